@@ -1,0 +1,17 @@
+public class ActionItemShow : IQueuedAction {
+	public Item item;
+	public bool immediately;
+
+	public void trigger() {
+		if (item != null) {
+			item.show(immediately);
+		}
+
+		item = null;
+	}
+
+	public void set(Item item, bool immediately = false) {
+		this.item = item;
+		this.immediately = immediately;
+	}
+}

@@ -1,0 +1,15 @@
+public class ActionStopHeadLook : IQueuedAction {
+	public Person person;
+
+	public void trigger() {
+		if (person != null) {
+			person.stopHeadLook();
+		}
+
+		person = null;
+	}
+
+	public void set(Person person) {
+		this.person = person;
+	}
+}

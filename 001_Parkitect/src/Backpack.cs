@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[RequireComponent(typeof(CustomColors))]
+public class Backpack : WearableProduct {
+}

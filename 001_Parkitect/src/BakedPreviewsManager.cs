@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class BakedPreviewsManager : ScriptableSingleton<BakedPreviewsManager>
+{
+	public Texture[] bakedPreviews;
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+public class BuildIndicatorBounceAnimator : MonoBehaviour {
+  private float pos;
+
+  private Vector3 defaultScale;
+
+  private float scaleRange = 0.05f;
+  private float scaleSpeed = 3f;
+
+  private void Start() {
+    defaultScale = transform.localScale;
+  }
+
+  private void Update() {
+    pos += Time.unscaledDeltaTime * scaleSpeed;
+
+    Vector3 scale = defaultScale;
+    float factor = 1f + ((Mathf.Sin(pos) + 1f) * scaleRange) - scaleRange;
+    scale.x *= factor;
+    scale.y *= factor;
+    transform.localScale = scale;
+  }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[AddComponentMenu("Scripts/Deco/Buoy Anchor")]
+public class BuoyAnchor : MonoBehaviour
+{
+    public Transform hookPosition;
+}

@@ -1,0 +1,4 @@
+public abstract class ContentProviderConstants
+{
+	public const string contentProviderDataFileID = "ContentProviderData_fileID";
+}

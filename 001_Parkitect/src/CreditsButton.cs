@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CreditsButton : MonoBehaviour
+{
+	public void onClick()
+	{
+		LoadingScreen.transitionToScene("credits");
+	}
+}

@@ -1,0 +1,166 @@
+using UnityEngine;
+
+public class FerrisWheel : FlatRide
+{
+	public UnityEngine.Transform mainAxis;
+
+	public UnityEngine.Transform[] gondolas;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private FerrisWheel.State currentState = FerrisWheel.State.SLOW_DOWN;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private float spinSoFar;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private float speed;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private int nextGondola;
+
+	[Serialized]
+	[DontInstantiateNewWhenDeserializing]
+	
+	private AttractionSettingRounds roundSettings = new AttractionSettingRounds(1);
+
+	private int accelerationSpeed = 2;
+
+	private float maxSpeed = 10f;
+
+	private const int seatsPerGondola = 2;
+
+	protected override void Awake()
+	{
+		base.Awake();
+		this.addAttractionSetting(this.roundSettings);
+	}
+
+	public override void eventStart()
+	{
+		base.eventStart();
+		int num = (this.nextGondola + 1) % this.gondolas.Length;
+		this.mainAxis.Rotate(Vector3.forward, (float)(this.gondolas.Length - num) * 360f / (float)this.gondolas.Length + this.spinSoFar);
+		this.updateGondolas();
+	}
+
+	public override void onStartRide()
+	{
+		base.onStartRide();
+		this.triggerAccelerateSound(this.mainAxis);
+		this.currentState = FerrisWheel.State.SPEED_UP;
+		this.spinSoFar = 0f;
+		this.nextGondola--;
+		if (this.nextGondola < 0)
+		{
+			this.nextGondola = this.gondolas.Length - 1;
+		}
+	}
+
+	public override void tick(StationController stationController)
+	{
+		if (stationController != null && stationController.getState() != StationController.State.ACTIVE)
+		{
+			return;
+		}
+		float num = this.speed * Time.deltaTime;
+		if (this.currentState == FerrisWheel.State.SPEED_UP)
+		{
+			if (this.speed < this.maxSpeed)
+			{
+				this.speed += Time.deltaTime * (float)this.accelerationSpeed;
+			}
+			this.spinSoFar += num;
+			if (this.spinSoFar >= (float)(this.roundSettings.value * 360))
+			{
+				this.currentState = FerrisWheel.State.SLOW_DOWN;
+				this.triggerDecelerateSound();
+			}
+		}
+		else if (this.currentState == FerrisWheel.State.SLOW_DOWN)
+		{
+			Quaternion to = Quaternion.Euler(0f, 0f, 360f / (float)this.gondolas.Length * (float)(this.gondolas.Length - this.nextGondola));
+			float num2 = Quaternion.Angle(to, this.mainAxis.localRotation);
+			this.speed = Mathf.Max(1f, Mathf.Min(this.speed, num2));
+			num = this.speed * Time.deltaTime;
+			this.spin(this.mainAxis, num);
+			if (Quaternion.Angle(to, this.mainAxis.localRotation) > num2)
+			{
+				this.mainAxis.localRotation = to;
+				this.speed = 0f;
+			}
+		}
+		if (this.currentState != FerrisWheel.State.SLOW_DOWN)
+		{
+			this.spin(this.mainAxis, num);
+		}
+		this.updateGondolas();
+	}
+
+	private void updateGondolas()
+	{
+		foreach (Transform transform in this.gondolas)
+		{
+			transform.forward = base.transform.forward;
+		}
+	}
+
+	public override bool shouldLetGuestsOut(StationController stationController)
+	{
+		return this.currentState == FerrisWheel.State.SLOW_DOWN && this.speed <= 0f;
+	}
+
+	public override bool isCycleFinished()
+	{
+		return this.nextGondola == 0;
+	}
+
+	private void spin(Transform axis, float deltaSpin)
+	{
+		axis.Rotate(Vector3.forward, deltaSpin);
+	}
+
+	public override bool canLetMoreGuestsIn()
+	{
+		for (int i = 0; i < 2; i++)
+		{
+			if (!this.seats[this.nextGondola * 2 + i].isOccupied)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	public override void letGuestIn(StationController stationController, Guest guest)
+	{
+		Seat seat = null;
+		for (int i = 0; i < 2; i++)
+		{
+			if (!this.seats[this.nextGondola * 2 + i].isOccupied)
+			{
+				seat = this.seats[this.nextGondola * 2 + i];
+				break;
+			}
+		}
+		this.makePersonWalkToSeat(guest, stationController, seat);
+	}
+
+	public override bool letGuestsOut(StationController stationController)
+	{
+		for (int i = 0; i < 2; i++)
+		{
+			this.makePersonOnSeatWalkToExit(this.seats[this.nextGondola * 2 + i], stationController);
+		}
+		return true;
+	}
+
+	private enum State
+	{
+		SPEED_UP,
+		SLOW_DOWN
+	}
+}

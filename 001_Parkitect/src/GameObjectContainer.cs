@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameObjectContainer : ScriptableObject
+{
+	public GameObject[] gameObjects;
+}

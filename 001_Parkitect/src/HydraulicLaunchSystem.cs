@@ -1,0 +1,279 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
+{
+	private enum State
+	{
+		PREPARING,
+		LOWERING_BRAKES,
+		WAITING_FOR_CLEAR_BLOCK,
+		LAUNCHING
+	}
+
+	private const float loweredBrakesDistance = -0.04f;
+
+	[NonSerialized]
+	public GameObject brakes;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private State state;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private float catchCarPosition;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private Train caughtTrain;
+
+	[Serialized]
+	[DontSerializeIn(SerializationContext.Context.Blueprint)]
+	private float enterVelocity;
+
+	private float brakePositionT;
+
+	[Serialized]
+	private float targetVelocity = -1f;
+
+	[SerializeField]
+	private GameObject catchCar;
+
+	[SerializeField]
+	private LaunchSpeedSettingsUI segmentSettingsUIGO;
+
+	private float catchCarSpeed = 2.2222223f;
+
+	public PooledLinkedListNode<IUpdateEvent> updateListNode { get; set; }
+
+	public override void Initialize()
+	{
+		base.Initialize();
+		catchCar.transform.forward = getTangentPoint(0f);
+		brakePositionT = getTForDistance(0.95f, 0);
+		if (state == State.LOWERING_BRAKES)
+		{
+			state = State.WAITING_FOR_CLEAR_BLOCK;
+		}
+	}
+
+	public void eventUpdate()
+	{
+		if (state == State.PREPARING)
+		{
+			float distance = Mathf.Max(0f, getDistanceForT(catchCarPosition, 0) - catchCarSpeed * 0.33333334f * Time.deltaTime);
+			catchCarPosition = Mathf.Max(brakePositionT, getTForDistance(distance, 0));
+		}
+		else if ((state == State.LAUNCHING || state == State.WAITING_FOR_CLEAR_BLOCK) && caughtTrain == null)
+		{
+			state = State.PREPARING;
+		}
+		catchCar.transform.position = getPoint(catchCarPosition, 0) + Vector3.up * track.TrackedRide.meshGenerator.trackOffsetY();
+	}
+
+	public override bool overrideSpeed(Train train, int trackSegmentIndex)
+	{
+		if (train != caughtTrain)
+		{
+			return base.overrideSpeed(train, trackSegmentIndex);
+		}
+		return true;
+	}
+
+	public override float getOverrideSpeed(Train train, int trackSegmentIndex)
+	{
+		if (train == caughtTrain)
+		{
+			float num = train.currentTrackPosition - (float)trackSegmentIndex;
+			if (state == State.PREPARING)
+			{
+				float num2 = Mathf.InverseLerp((enterVelocity > 0f) ? 0f : 1f, brakePositionT, num);
+				float num3 = (1f - num2) * 0.5f * Mathf.Sign(enterVelocity);
+				float num4 = (1f - num2) * enterVelocity;
+				if (Mathf.Abs(num3) > Mathf.Abs(num4))
+				{
+					num4 = num3;
+				}
+				if (num2 > 0.9f && Mathf.Abs(num4) < 0.1f)
+				{
+					num4 = 0f;
+					if (catchCarPosition <= brakePositionT)
+					{
+						state = State.LOWERING_BRAKES;
+						StopAllCoroutines();
+						StartCoroutine(animateDistance(-0.04f));
+					}
+				}
+				return num4;
+			}
+			if (state == State.WAITING_FOR_CLEAR_BLOCK)
+			{
+				if (!track.TrackedRide.isBlocked(train, trackSegmentIndex) || Mathf.Abs(train.velocity) > 0.1388889f || track.TrackedRide.isBroken(Attraction.BreakReason.HYDRAULIC_LAUNCH_FAILURE))
+				{
+					Debug.Log(Mathf.Abs(train.velocity));
+					state = State.LAUNCHING;
+					ScriptableSingleton<SoundAssetManager>.Instance.rideHydraulicLaunch.playFlat(base.transform, flat3d: false);
+				}
+				return 0f;
+			}
+			if (state == State.LAUNCHING)
+			{
+				catchCarPosition = Mathf.Max(num, brakePositionT);
+				float f = Mathf.Sqrt(Mathf.InverseLerp(brakePositionT, 0.8f, num));
+				float num5 = targetVelocity;
+				if (track.TrackedRide.isBroken(Attraction.BreakReason.HYDRAULIC_LAUNCH_FAILURE))
+				{
+					num5 *= 0.7f;
+				}
+				float num6 = Mathf.Clamp01(0.5f * f * f + 0.5f * f) * num5;
+				return Mathf.Max(0.2777778f, num6);
+			}
+		}
+		return base.getOverrideSpeed(train, trackSegmentIndex);
+	}
+
+	public override void onCarEnters(Train train, int carNumber)
+	{
+		base.onCarEnters(train, carNumber);
+		if (carNumber == 0 && caughtTrain == null)
+		{
+			caughtTrain = train;
+			enterVelocity = train.velocity;
+		}
+	}
+
+	public override void onCarLeaves(Train train, int carNumber)
+	{
+		base.onCarLeaves(train, carNumber);
+		if (carNumber == 0)
+		{
+			if (train == caughtTrain)
+			{
+				state = State.PREPARING;
+				catchCarPosition = 1f;
+				StopAllCoroutines();
+				StartCoroutine(animateDistance(0f));
+			}
+			caughtTrain = null;
+		}
+	}
+
+	public override float getBrakedPositionT(Train train)
+	{
+		return brakePositionT;
+	}
+
+	public override void applySettingsFromUI(SegmentSettingsUI settingsUI)
+	{
+		base.applySettingsFromUI(settingsUI);
+		if (settingsUI is LaunchSpeedSettingsUI)
+		{
+			LaunchSpeedSettingsUI launchSpeedSettingsUI = (LaunchSpeedSettingsUI)settingsUI;
+			targetVelocity = launchSpeedSettingsUI.targetSpeed;
+		}
+	}
+
+	public override IEnumerable<SegmentSettingsUI> loadSettingsToUI()
+	{
+		foreach (SegmentSettingsUI item in base.loadSettingsToUI())
+		{
+			yield return item;
+		}
+		LaunchSpeedSettingsUI settingsUIInstance = UnityEngine.Object.Instantiate(segmentSettingsUIGO);
+		settingsUIInstance.setMinSpeed(getMinLaunchSpeed());
+		settingsUIInstance.setMaxSpeed(getMaxLaunchSpeed());
+		if (targetVelocity < 0f)
+		{
+			targetVelocity = 0.2777778f * MathUtility.roundToNearest(getMaxLaunchSpeed() * 0.75f * 3.6f, 5f);
+		}
+		settingsUIInstance.targetSpeed = Mathf.Clamp(targetVelocity, getMinLaunchSpeed(), getMaxLaunchSpeed());
+		yield return settingsUIInstance;
+	}
+
+	private float getMinLaunchSpeed()
+	{
+		return 1.388889f;
+	}
+
+	private float getMaxLaunchSpeed()
+	{
+		float f = 20f;
+		float f2 = Mathf.Sqrt(2f * f * getLength(0) * 3f);
+		return Mathf.Round(f2 * 3.6f) * 0.2777778f;
+	}
+
+	public override bool canBeBanked()
+	{
+		return false;
+	}
+
+	public override TrackOptionAvailability checkValidBuildOption(TrackSegment4 previousSegment)
+	{
+		TrackOptionAvailability obj = new TrackOptionAvailability();
+		if (Mathf.Abs(previousSegment.getDeltaHeight()) > 0.75f)
+		{
+			obj.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_STEEP_SLOPES);
+		}
+		if (Mathf.Abs(Mathf.DeltaAngle(previousSegment.totalRotation, 0f)) > 1f)
+		{
+			obj.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
+		}
+		return base.checkValidBuildOption(previousSegment).merge(obj);
+	}
+
+	protected override int getMinimumSize()
+	{
+		return 6;
+	}
+
+	public override int getMaximumSize()
+	{
+		return 45;
+	}
+
+	public override float getPriceMultiplier()
+	{
+		return base.getPriceMultiplier() * 2.5f;
+	}
+
+	public override float calculateMaintenanceCost()
+	{
+		return base.calculateMaintenanceCost() * 3f;
+	}
+
+	public override bool isBlockSegment()
+	{
+		return true;
+	}
+
+	protected override float getBlockSpeedLimit()
+	{
+		return float.PositiveInfinity;
+	}
+
+	private IEnumerator animateDistance(float distance)
+	{
+		Vector3 brakePosition = brakes.transform.localPosition;
+		float t = 0f;
+		while (t < 1f)
+		{
+			t = Mathf.Clamp01(t + Time.deltaTime);
+			brakePosition.y = Mathfx.Hermite(brakePosition.y, distance, t);
+			brakes.transform.localPosition = brakePosition;
+			yield return null;
+		}
+		if (state == State.LOWERING_BRAKES)
+		{
+			yield return new WaitForSeconds(1f);
+			while (track.TrackedRide.isBroken(Attraction.BreakReason.HYDRAULIC_LAUNCH_FAILURE))
+			{
+				yield return null;
+			}
+			track.TrackedRide.triggerIsBroken(Attraction.BreakReason.HYDRAULIC_LAUNCH_FAILURE);
+			state = State.WAITING_FOR_CLEAR_BLOCK;
+		}
+	}
+}

@@ -1,0 +1,4 @@
+public interface IStartEvent : IEventedObject
+{
+	void eventStart();
+}

@@ -1,0 +1,4 @@
+public interface ISubjectJob
+{
+	BuildableObject subject { get; }
+}

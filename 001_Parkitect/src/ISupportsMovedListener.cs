@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ISupportsMovedListener
+{
+	void onSupportsMoved();
+
+	GameObject gameObject{ get; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface ITickedWhileIdleItem
+{
+	void tick( Person person, float deltaTime );
+}

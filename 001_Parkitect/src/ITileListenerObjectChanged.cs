@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ITileListenerObjectChanged
+{
+	GameObject gameObject{ get; }
+
+	void onTileObjectChanged();
+}

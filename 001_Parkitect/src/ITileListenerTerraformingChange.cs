@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface ITileListenerTerraformingChange
+{
+	GameObject gameObject{ get; }
+
+	void onTileTerraformed();
+}

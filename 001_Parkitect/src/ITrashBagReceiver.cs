@@ -1,0 +1,8 @@
+public interface ITrashBagReceiver
+{
+	void onTrashBagReceived( TrashBag trashBag );
+
+	bool canReceiveTrashBag();
+
+	Block getTrashDumpBlock();
+}

@@ -1,0 +1,6 @@
+public interface IUpdateEvent : IEventedObject
+{
+	PooledLinkedListNode<IUpdateEvent> updateListNode { get; set; }
+
+	void eventUpdate();
+}

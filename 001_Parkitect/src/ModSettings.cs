@@ -1,0 +1,5 @@
+public class ModSettings : SerializedRawObject
+{
+	[Serialized]
+	public bool active = true;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public abstract class Motor : SerializedRawObject
+{
+    public abstract void tick(float dt);
+
+    public abstract bool isStopped();
+}

@@ -1,0 +1,4 @@
+public interface NameReferenceableEntity
+{
+	string getReferenceName();
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class NonBlockingUIElement : MonoBehaviour
+{
+    [EnumFlags]
+    public GameController.GameFeature usedGameFeatures;
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class NonFatalException : Exception
+{
+	public NonFatalException(string message)
+		: base(message)
+	{
+	}
+}

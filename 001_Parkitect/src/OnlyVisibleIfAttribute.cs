@@ -1,0 +1,8 @@
+using System;
+using UnityEngine;
+
+public class OnlyVisibleIfAttribute : ConditionalHideAttribute
+{
+    public OnlyVisibleIfAttribute(string conditionalSourceField, object value) : base(conditionalSourceField, value) {}
+    public override bool isVisible(object value) { return object.Equals(this.value, value); }
+}

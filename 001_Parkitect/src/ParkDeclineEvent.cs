@@ -1,0 +1,109 @@
+using System.Collections.Generic;
+using Parkitect.UI;
+using UnityEngine;
+
+public class ParkDeclineEvent : SerializedRawObject, IRandomEvent
+{
+	public bool isActive
+	{
+		get
+		{
+			return this.endTime != int.MaxValue;
+		}
+	}
+
+	[Serialized]
+	public int decrease;
+
+	[Serialized]
+	private int message = 0;
+
+	[Serialized]
+	private int startTime = int.MaxValue;
+
+	[Serialized]
+	private int endTime = int.MaxValue;
+
+	private NotificationBarEntry entry;
+
+	private List<string> messages = new List<string>() {
+		I18N.GetString("Recent negative news decreased the interest in theme parks"),
+		I18N.GetString("A crash in a nearby theme park has scared potential customers"),
+	};
+	private string secondary = I18N.GetString("Your park will see a decrease in visitors for a time");
+
+	public void init()
+	{
+		if (this.endTime != int.MaxValue)
+		{
+			this.showNotification(this.messages[this.message], true);
+		}
+	}
+
+	public void stop()
+	{
+	}
+
+	public bool canTrigger()
+	{
+		return this.decrease == 0 && !GameController.Instance.park.randomEventManager.isParkEventActive() && GameController.Instance.park.getGuestCount() > 0;
+	}
+
+	public float triggerChance()
+	{
+		return 1.25f;
+	}
+
+	public void trigger()
+	{
+		if (GameController.Instance.park.getGuestCount() > 0)
+		{
+			int guestCount = GameController.Instance.park.getGuestCount() / 3;
+			this.decrease = UnityEngine.Random.Range(guestCount / 3, guestCount);
+			this.startTime = ParkInfo.ParkTime;
+			this.endTime = ParkInfo.ParkTime + 300 * UnityEngine.Random.Range(1, 4);
+		}
+	}
+
+	public bool mayStop()
+	{
+		return ParkInfo.ParkTime > this.endTime;
+	}
+
+	private float getCompletionPercent()
+	{
+		return Mathf.InverseLerp((float)this.startTime, (float)this.endTime, (float)ParkInfo.ParkTime);
+	}
+
+	public void end()
+	{
+		this.decrease = 0;
+		this.endTime = int.MaxValue;
+		if (this.entry != null)
+		{
+			this.entry.cancel();
+		}
+	}
+
+	public void notifyStart()
+	{
+		this.message = UnityEngine.Random.Range(0, this.messages.Count);
+		this.showNotification(this.messages[this.message], false);
+	}
+
+	private void showNotification(string message, bool silent = false)
+	{
+		Notification notification = new Notification(message, this.secondary, Notification.Type.DEFAULT, default(Vector3?));
+		notification.getCompletionPercent = new Notification.GetCompletionPercent(this.getCompletionPercent);
+		this.entry = NotificationBar.Instance.addOngoingNotification(notification, silent);
+	}
+
+	public void tick()
+	{
+	}
+
+	public string getDebugName()
+	{
+		return "Park decline";
+	}
+}

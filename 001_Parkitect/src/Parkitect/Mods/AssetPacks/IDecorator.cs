@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Parkitect.Mods.AssetPacks
+{
+	internal interface IDecorator
+	{
+		void Decorate(GameObject assetGO, Asset asset, AssetBundle assetBundle);
+	}
+}

@@ -1,0 +1,10 @@
+namespace Parkitect.Tutorial
+{
+	public class StepText : TutorialStep
+	{
+		public StepText()
+		{
+			this.continueAutomatically = false;
+		}
+	}
+}

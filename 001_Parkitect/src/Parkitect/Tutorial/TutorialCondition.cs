@@ -1,0 +1,7 @@
+namespace Parkitect.Tutorial
+{
+	public interface TutorialCondition
+	{
+		bool isFinished();
+	}
+}

@@ -1,0 +1,9 @@
+namespace Parkitect.Tutorial
+{
+	public interface TutorialPrecondition
+	{
+		void setup();
+
+		void remove();
+	}
+}

@@ -1,0 +1,6 @@
+namespace Parkitect.UI
+{
+    internal class AttractionJobInfoPanel : JobInfoPanel<Attraction>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Parkitect.UI
+{
+    public class AttractionOpinionsTab : ObjectOpinionsTab<Attraction>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Parkitect.UI
+{
+	public interface IFilterable
+	{
+		void filter(WordFilter filter);
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine.Events;
+
+namespace Parkitect.UI
+{
+    [Serializable]
+    public class OnTabChanged : UnityEvent
+    {
+
+    }
+}

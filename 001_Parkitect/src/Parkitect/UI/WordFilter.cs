@@ -1,0 +1,7 @@
+namespace Parkitect.UI
+{
+	public class WordFilter
+	{
+		public string filterString;
+	}
+}

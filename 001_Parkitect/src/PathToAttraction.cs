@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface PathToAttraction
+{
+	StationController getStationController();
+
+	int distanceToEntrance { get; }
+}

@@ -1,0 +1,10 @@
+public class PooledLinkedListNode<T>
+{
+	public PooledLinkedListNode<T> previous;
+
+	public PooledLinkedListNode<T> next;
+
+	public bool disabled;
+
+	public T value;
+}

@@ -1,0 +1,5 @@
+public abstract class QueuedActionWithResult : IQueuedAction
+{
+	public bool hasResult = false;
+	public abstract void trigger();
+}

@@ -1,0 +1,18 @@
+public class ResearchItem
+{
+	public ResearchCategoryType category { get; private set; }
+
+	public string name { get; private set; }
+
+	public string referenceName { get; private set; }
+
+	public IResearchable researchable { get; private set; }
+
+	public ResearchItem(IResearchable researchable)
+	{
+		category = researchable.getResearchCategory();
+		name = researchable.getResearchName();
+		referenceName = researchable.getResearchReferenceName();
+		this.researchable = researchable;
+	}
+}

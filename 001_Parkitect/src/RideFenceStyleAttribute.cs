@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RideFenceStyleAttribute : PropertyAttribute
+{
+    public RideFenceStyleAttribute() { }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SerializedColorPalette : SerializedRawObject
+{
+
+	[Serialized]
+	public Color[] colors;
+	
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SoundUtility : MonoBehaviour
+{
+
+	public SoundUtility()
+	{
+	}
+}

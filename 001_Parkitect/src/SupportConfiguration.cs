@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class SupportConfiguration : ScriptableObject
+{
+    public SupportLocation supportLocationGO;
+    public SupportSettings[] supportSettings;
+}
+
+[System.Serializable]
+public class SupportSettings
+{
+    public Support supportGO;
+    public float minimumHeightAboveGround;
+}

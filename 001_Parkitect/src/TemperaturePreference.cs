@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum TemperaturePreference
+{
+	NONE,
+	COLD,
+	HOT
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TerrainProjectedQuad : TerrainQuad {
+  private void Update() {
+    project();
+  }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public struct TransactionValue
+{
+	public MonthlyTransactions.Transaction transaction;
+
+	public float value;
+}

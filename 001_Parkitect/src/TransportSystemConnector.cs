@@ -1,0 +1,10 @@
+using DoubleDecoder;
+
+[DontSerialize]
+public class TransportSystemConnector : TransportSystem
+{
+    protected override void spawnCorrectTile()
+    {
+        // don't
+    }
+}

@@ -1,0 +1,6 @@
+public class VOAssetManager : ScriptableSingleton<VOAssetManager>
+{
+	public VOContainer[] maleVOs;
+
+	public VOContainer[] femaleVOs;
+}

@@ -1,0 +1,85 @@
+using System.Collections.Generic;
+using Caldavo;
+
+namespace Caldavo
+{
+    public class HashedPoolableList<T> where T : MPoolable
+    {
+
+        private List<T> _list;
+        private HashSet<T> _set;
+
+        public HashedPoolableList()
+        {
+            _list = new List<T>();
+            _set = new HashSet<T>();
+        }
+
+        public HashedPoolableList(int initialCapacity)
+        {
+            _list = new List<T>(initialCapacity);
+            _set = new HashSet<T>();
+        }
+
+        public List<T> Elements { get { return _list; } }
+
+        public T this[int i]
+        {
+            get {
+                if (i < Count)
+                    return _list[i];
+                return null;
+            }
+
+            set
+            {
+                if (i < Count)
+                    _list[i] = value;
+            }
+        }
+
+        public int Count { get { return _list.Count; } }
+
+        public bool Contains(T obj)
+        {
+            return _set.Contains(obj);
+        }
+
+        public bool Add(T obj)
+        {
+            if (!_set.Add(obj))
+            {
+                return false;
+            }
+            _list.Add(obj);
+            return true;
+        }
+
+        public bool Remove(T obj)
+        {
+            if (!_set.Remove(obj))
+            {
+                return false;
+            }
+            return _list.Remove(obj);
+        }
+
+        public bool RemoveAt(int index)
+        {
+            if (Count > index && _list[index] != null)
+            {
+                T temp = _list[index];
+                _list.RemoveAt(index);
+                _set.Remove(temp);
+                return true;
+            }
+
+            return false;
+        }
+
+        public void CopyTo(ref T[] array)
+        {
+            _list.CopyTo(array);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using Caldavo.Assets;
+using UnityEngine;
+
+namespace Caldavo
+{
+    public class MReport
+    {
+
+    }
+}
