@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Galaxy.Api;
-using ULogger;
 using UnityEngine;
 
 public class AchievementController : SerializedRawObject, IAchievementAdapter

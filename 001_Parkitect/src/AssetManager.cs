@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Parkitect.UI;
-using Parkitect.UI.Editor;
-using Parkitect.UI.Editor.Inspectors;
 using UnityEngine;
 using UnityEngine.Rendering;
 using Random = System.Random;

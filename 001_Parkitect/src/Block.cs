@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Timers;
-using I2.Loc;
 using JetBrains.Annotations;
 using Parkitect.UI;
 using UnityEngine;

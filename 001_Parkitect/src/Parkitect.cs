@@ -1,4 +1,3 @@
-using ThirdParty;
 using UnityEngine;
 
 public class AttractionPlatform : Block

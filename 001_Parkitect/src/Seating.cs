@@ -1,4 +1,3 @@
-using ObjectSerialization;
 using UnityEngine;
 
 public class Seating : PathAttachment

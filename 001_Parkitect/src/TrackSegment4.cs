@@ -1404,42 +1404,42 @@ public abstract class TrackSegment4 : BuildableObject, IExtractDebugInfo, ITerra
         cell.sampleY(toPoint.y);
     }
 
-    public virtual void applySettingsFromUI(Parkitect.UI.SegmentSettingsUI settingsUI)
+    public virtual void applySettingsFromUI(SegmentSettingsUI settingsUI)
     {
         if(!this.isPreview && this.track != null && this.track.TrackedRide != null)
         {
             this.track.TrackedRide.statsAreOutdated = true;
         }
 
-        if (settingsUI is Parkitect.UI.ChangeCarRotationSettingsUI)
+        if (settingsUI is ChangeCarRotationSettingsUI)
         {
-            var changeRotationSettings = (Parkitect.UI.ChangeCarRotationSettingsUI)settingsUI;
+            var changeRotationSettings = (ChangeCarRotationSettingsUI)settingsUI;
             this.specialValueCarRotationAngle = changeRotationSettings.rotationAngle;
         }
-        else if (settingsUI is Parkitect.UI.ChangeTrainTargetVelocitySettingsUI)
+        else if (settingsUI is ChangeTrainTargetVelocitySettingsUI)
         {
-            var changeTrainTargetVelocitySettings = (Parkitect.UI.ChangeTrainTargetVelocitySettingsUI)settingsUI;
+            var changeTrainTargetVelocitySettings = (ChangeTrainTargetVelocitySettingsUI)settingsUI;
             this.specialValueTrainTargetVelocity = changeTrainTargetVelocitySettings.targetVelocity;
         }
-        else if (settingsUI is Parkitect.UI.LaunchSpeedSettingsUI)
+        else if (settingsUI is LaunchSpeedSettingsUI)
         {
-            var launchSettings = (Parkitect.UI.LaunchSpeedSettingsUI)settingsUI;
+            var launchSettings = (LaunchSpeedSettingsUI)settingsUI;
             this.specialValueLaunchSpeed = launchSettings.targetSpeed;
         }
-        else if (settingsUI is Parkitect.UI.LSMLaunchSpeedSettingsUI)
+        else if (settingsUI is LSMLaunchSpeedSettingsUI)
         {
-            var lsmLaunchSettings = (Parkitect.UI.LSMLaunchSpeedSettingsUI)settingsUI;
+            var lsmLaunchSettings = (LSMLaunchSpeedSettingsUI)settingsUI;
             this.specialValueLaunchSpeed = lsmLaunchSettings.targetSpeed;
             this.specialValueLaunchAcceleration = lsmLaunchSettings.targetAcceleration;
         }
-        else if (settingsUI is Parkitect.UI.HoldingBrakeSettingsUI)
+        else if (settingsUI is HoldingBrakeSettingsUI)
         {
-            var holdingBrakeSettings = (Parkitect.UI.HoldingBrakeSettingsUI)settingsUI;
+            var holdingBrakeSettings = (HoldingBrakeSettingsUI)settingsUI;
             this.specialValueHoldingBrakeDuration = holdingBrakeSettings.holdingDuration;
         }
     }
 
-    public virtual IEnumerable<Parkitect.UI.SegmentSettingsUI> loadSettingsToUI()
+    public virtual IEnumerable<SegmentSettingsUI> loadSettingsToUI()
     {
         if (this.isChangeCarRotation)
         {

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using I2.Loc;
 using Parkitect;
 using Parkitect.UI;
 

@@ -1,4 +1,3 @@
-using DoubleDecoder;
 
 [DontSerialize]
 public class TransportSystemConnector : TransportSystem

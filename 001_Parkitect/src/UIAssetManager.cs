@@ -1,3 +1,4 @@
+using Parkitect.UI.Extensions;
 using Parkitect.UI;
 using TMPro;
 using UnityEngine;

@@ -1,3 +1,4 @@
+using Parkitect.UI.Extensions;
 namespace Parkitect.UI
 {
     internal class AttractionJobInfoPanel : JobInfoPanel<Attraction>

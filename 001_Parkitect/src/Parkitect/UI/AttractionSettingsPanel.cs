@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Jukebox;
+using static Jukebox;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,9 +1,7 @@
-using DG.Tweening;
 using Parkitect.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityEngine.UI.Extensions;
 
 namespace Parkitect.UI
 {

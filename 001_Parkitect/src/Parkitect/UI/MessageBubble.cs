@@ -1,5 +1,4 @@
 using System.Collections;
-using EasingFunction;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -289,9 +289,9 @@ namespace Parkitect.UI
             {
                 if (xsavegameFile.contentSource != ysavegameFile.contentSource)
                 {
-                    if (xsavegameFile.contentSource == ContentSource.USER)
+                    if (xsavegameFile.contentSource == AbstractGameContent.ContentSource.USER_CREATED)
                         return 1;
-                    if (ysavegameFile.contentSource == ContentSource.USER)
+                    if (ysavegameFile.contentSource == AbstractGameContent.ContentSource.USER_CREATED)
                         return -1;
                 }
 

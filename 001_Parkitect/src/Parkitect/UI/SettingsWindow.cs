@@ -1,5 +1,4 @@
 using System.Collections;
-using CatmullRom.Runtime.Scripts;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;

@@ -1,3 +1,4 @@
+using Parkitect.UI.Extensions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using Parkitect.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace Parkitect.UI;
 
 public class TrackBuilder : TabbedBuilderBase
 {

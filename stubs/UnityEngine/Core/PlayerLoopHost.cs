@@ -1,0 +1,96 @@
+// Stand-in player loop, not Unity API: the host (Player/, tests) registers scenes and runs frames with a fixed time step.
+using System;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    // Runs repeat exactly: time moves by FrameDuration a frame, never by the wall clock.
+    public static class PlayerLoopHost
+    {
+        // real seconds per frame
+        public static float FrameDuration = 1f / 60f;
+
+        // root of Application's paths: env STANDIN_DATA_ROOT, else <current dir>/PlayerData
+        public static string DataRoot = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("STANDIN_DATA_ROOT"))
+            ? Path.Combine(Directory.GetCurrentDirectory(), "PlayerData")
+            : Environment.GetEnvironmentVariable("STANDIN_DATA_ROOT");
+
+        public static void RegisterScene(string name, int buildIndex, Action build)
+        {
+            SceneManager.Register(name, buildIndex, build);
+        }
+
+        // Marks a GameObject built in code as a prefab asset, as the editor would hold it: it and its children are
+        // in no scene, never wake or update, survive scene loads, and Instantiate makes live copies of it.
+        public static void MakePrefab(GameObject root)
+        {
+            root.m_IsPrefab = true;
+            root.m_SceneHandle = 0;
+            Runtime.UpdateActivation(root);
+        }
+
+        // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, end of frame
+        public static void RunFrame()
+        {
+            Runtime.mainThread = System.Threading.Thread.CurrentThread;
+            Debug.FlushOtherThreads();
+            Time.BeginFrame(FrameDuration);
+            Runtime.RunPendingStarts();
+            while (Time.NextFixedStep())
+            {
+                Time.s_InFixedStep = true;
+                try
+                {
+                    Runtime.RunUpdates(Runtime.FixedUpdatePhase);
+                    Coroutine.RunAfterFixedUpdate();
+                }
+                finally
+                {
+                    Time.s_InFixedStep = false;
+                }
+                Runtime.RunPendingStarts();
+            }
+            Runtime.RunUpdates(Runtime.UpdatePhase);
+            Runtime.RunPendingStarts();
+            Coroutine.RunAfterUpdate();
+            MonoBehaviour.RunInvokes();
+            Runtime.RunPendingStarts();
+            Runtime.RunUpdates(Runtime.LateUpdatePhase);
+            Coroutine.RunEndOfFrame();
+            Runtime.RunPendingDestroys();
+            SceneManager.RunPendingLoads();
+        }
+
+        // frames until Application.Quit() or maxFrames (< 0: no limit); answers the number of frames run.
+        // On Quit, OnApplicationQuit is sent, PlayerPrefs are saved and every object is destroyed, as the player does.
+        public static int Run(int maxFrames)
+        {
+            int frames = 0;
+            while (!Runtime.quitRequested && (maxFrames < 0 || frames < maxFrames))
+            {
+                RunFrame();
+                frames++;
+            }
+            if (Runtime.quitRequested)
+            {
+                Runtime.SendApplicationQuit();
+                PlayerPrefs.Save();
+                Runtime.DestroyEverything();
+            }
+            return frames;
+        }
+
+        // for tests: every object destroyed at once, no scenes, time back to 0, the quit flag and all callbacks cleared
+        public static void Reset()
+        {
+            Runtime.DestroyEverything();
+            Coroutine.Clear();
+            MonoBehaviour.ClearInvokes();
+            SceneManager.Reset();
+            Application.ClearCallbacks();
+            PlayerPrefs.Unload();
+            Time.Reset();
+        }
+    }
+}

@@ -1,0 +1,285 @@
+// Part of the stand-in for the Unity engine: SceneManager, Scene and LoadSceneMode.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    public struct Scene
+    {
+        private readonly int m_Handle;
+
+        internal Scene(int handle)
+        {
+            m_Handle = handle;
+        }
+
+        internal int handle
+        {
+            get { return m_Handle; }
+        }
+
+        private SceneManager.SceneData Data
+        {
+            get { return SceneManager.Find(m_Handle); }
+        }
+
+        public string name
+        {
+            get { return Data != null ? Data.name : null; }
+        }
+
+        public int buildIndex
+        {
+            get { return Data != null ? Data.buildIndex : -1; }
+        }
+
+        public bool isLoaded
+        {
+            get { return Data != null && Data.loaded; }
+        }
+
+        public bool IsValid()
+        {
+            return Data != null;
+        }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (GameObject go in Runtime.gameObjects)
+            {
+                if (!go.isDestroyed && (object)go.transform.parent == null && go.m_SceneHandle == m_Handle)
+                {
+                    roots.Add(go);
+                }
+            }
+            return roots.ToArray();
+        }
+
+        public static bool operator ==(Scene lhs, Scene rhs)
+        {
+            return lhs.m_Handle == rhs.m_Handle;
+        }
+
+        public static bool operator !=(Scene lhs, Scene rhs)
+        {
+            return lhs.m_Handle != rhs.m_Handle;
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is Scene && ((Scene)other).m_Handle == m_Handle;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_Handle;
+        }
+    }
+
+    // Scenes are not authored files here: the host registers, by name and build index, the code that creates a scene's
+    // objects (PlayerLoopHost.RegisterScene); a load runs at the end of the frame.
+    public class SceneManager
+    {
+        internal sealed class SceneData
+        {
+            internal int handle;
+            internal string name;
+            internal int buildIndex;
+            internal bool loaded;
+        }
+
+        private sealed class Registered
+        {
+            internal string name;
+            internal int buildIndex;
+            internal Action build;
+        }
+
+        private sealed class PendingLoad
+        {
+            internal Registered scene;
+            internal LoadSceneMode mode;
+            internal AsyncOperation operation;
+        }
+
+        internal const int DontDestroyOnLoadHandle = -1;
+
+        private static readonly List<Registered> registered = new List<Registered>();
+        private static readonly Dictionary<int, SceneData> scenes = new Dictionary<int, SceneData>();
+        private static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
+        private static int lastHandle;
+        private static SceneData active;
+        private static SceneData loading;
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        static SceneManager()
+        {
+            Reset();
+        }
+
+        internal static SceneData Find(int handle)
+        {
+            SceneData data;
+            return scenes.TryGetValue(handle, out data) ? data : null;
+        }
+
+        // new objects belong to the scene being built, else to the active scene
+        internal static int HandleForNewObjects
+        {
+            get { return (loading ?? active).handle; }
+        }
+
+        public static Scene GetActiveScene()
+        {
+            return new Scene(active.handle);
+        }
+
+        public static void LoadScene(string sceneName)
+        {
+            LoadScene(sceneName, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(int sceneBuildIndex)
+        {
+            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        }
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            Queue(registered.Find(r => r.name == sceneName), "'" + sceneName + "'", mode);
+        }
+
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            Queue(registered.Find(r => r.buildIndex == sceneBuildIndex), "with build index " + sceneBuildIndex, mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName)
+        {
+            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
+        {
+            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            return Queue(registered.Find(r => r.name == sceneName), "'" + sceneName + "'", mode);
+        }
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            return Queue(registered.Find(r => r.buildIndex == sceneBuildIndex), "with build index " + sceneBuildIndex, mode);
+        }
+
+        // the load happens at the end of the frame
+        private static AsyncOperation Queue(Registered scene, string what, LoadSceneMode mode)
+        {
+            if (scene == null)
+            {
+                Debug.LogError("Scene " + what + " couldn't be loaded because it has not been added to the build settings.");
+                return null;
+            }
+            AsyncOperation operation = new AsyncOperation { progress = 0.9f };
+            pendingLoads.Add(new PendingLoad { scene = scene, mode = mode, operation = operation });
+            return operation;
+        }
+
+        internal static void Register(string name, int buildIndex, Action build)
+        {
+            registered.RemoveAll(r => r.name == name || r.buildIndex == buildIndex);
+            registered.Add(new Registered { name = name, buildIndex = buildIndex, build = build });
+        }
+
+        // end of frame: the queued loads whose activation is allowed
+        internal static void RunPendingLoads()
+        {
+            while (pendingLoads.Count > 0 && pendingLoads[0].operation.allowSceneActivation)
+            {
+                PendingLoad load = pendingLoads[0];
+                pendingLoads.RemoveAt(0);
+                Load(load.scene, load.mode);
+                load.operation.Complete();
+            }
+        }
+
+        private static void Load(Registered scene, LoadSceneMode mode)
+        {
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (GameObject go in Runtime.gameObjects.ToArray())
+                {
+                    if (!go.isDestroyed && (object)go.transform.parent == null && go.m_SceneHandle != DontDestroyOnLoadHandle && !go.m_IsPrefab)
+                    {
+                        Runtime.DestroyNow(go);
+                    }
+                }
+                foreach (SceneData old in new List<SceneData>(scenes.Values))
+                {
+                    if (old.handle != DontDestroyOnLoadHandle)
+                    {
+                        old.loaded = false;
+                        scenes.Remove(old.handle);
+                    }
+                }
+            }
+            SceneData data = new SceneData { handle = ++lastHandle, name = scene.name, buildIndex = scene.buildIndex, loaded = true };
+            scenes[data.handle] = data;
+            SceneData previous = active;
+            if (mode == LoadSceneMode.Single)
+            {
+                active = data;
+                Time.s_LevelLoadTime = Time.s_Time;
+            }
+            loading = data;
+            Runtime.Suspend();
+            try
+            {
+                scene.build();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+            finally
+            {
+                loading = null;
+                Runtime.Resume();
+            }
+            if (active != previous && activeSceneChanged != null)
+            {
+                activeSceneChanged(new Scene(previous.handle), new Scene(active.handle));
+            }
+            if (sceneLoaded != null)
+            {
+                sceneLoaded(new Scene(data.handle), mode);
+            }
+        }
+
+        // the host's reset: no scenes registered, one empty untitled scene active
+        internal static void Reset()
+        {
+            registered.Clear();
+            scenes.Clear();
+            pendingLoads.Clear();
+            sceneLoaded = null;
+            activeSceneChanged = null;
+            loading = null;
+            scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+            active = new SceneData { handle = ++lastHandle, name = "", buildIndex = -1, loaded = true };
+            scenes[active.handle] = active;
+        }
+    }
+}

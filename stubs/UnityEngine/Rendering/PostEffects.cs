@@ -1,0 +1,252 @@
+// Part of the stand-in for the Unity engine (see PLAN.md): the Post-processing Stack v2 and the Standard Assets image effects are plain; they hold their settings and change no image, as nothing is drawn.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine.Rendering.PostProcessing
+{
+    public abstract class ParameterOverride
+    {
+        public bool overrideState;
+
+        internal abstract void CopyFrom(ParameterOverride other);
+    }
+
+    public class ParameterOverride<T> : ParameterOverride
+    {
+        public T value;
+
+        public ParameterOverride()
+        {
+        }
+
+        public ParameterOverride(T value)
+        {
+            this.value = value;
+        }
+
+        public void Override(T x)
+        {
+            overrideState = true;
+            value = x;
+        }
+
+        internal override void CopyFrom(ParameterOverride other)
+        {
+            ParameterOverride<T> source = (ParameterOverride<T>)other;
+            overrideState = source.overrideState;
+            value = source.value;
+        }
+
+        public static implicit operator T(ParameterOverride<T> prop)
+        {
+            return prop.value;
+        }
+    }
+
+    [Serializable]
+    public sealed class BoolParameter : ParameterOverride<bool>
+    {
+    }
+
+    [Serializable]
+    public sealed class FloatParameter : ParameterOverride<float>
+    {
+    }
+
+    [Serializable]
+    public sealed class IntParameter : ParameterOverride<int>
+    {
+    }
+
+    [Serializable]
+    public sealed class ColorParameter : ParameterOverride<Color>
+    {
+    }
+
+    public class PostProcessEffectSettings : ScriptableObject
+    {
+        public bool active = true;
+        public BoolParameter enabled = new BoolParameter();
+
+        // A copy with its own parameters, as the volume's profile instance needs.
+        internal PostProcessEffectSettings Copy()
+        {
+            PostProcessEffectSettings copy = (PostProcessEffectSettings)CreateInstance(GetType());
+            copy.active = active;
+            foreach (FieldInfo field in GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+            {
+                ParameterOverride source = field.GetValue(this) as ParameterOverride;
+                ParameterOverride target = field.GetValue(copy) as ParameterOverride;
+                if (source != null && target != null) target.CopyFrom(source);
+            }
+            return copy;
+        }
+    }
+
+    public sealed class Bloom : PostProcessEffectSettings
+    {
+        public FloatParameter intensity = new FloatParameter();
+        public FloatParameter threshold = new FloatParameter { value = 1f };
+    }
+
+    public sealed class AmbientOcclusion : PostProcessEffectSettings
+    {
+        public FloatParameter intensity = new FloatParameter();
+    }
+
+    public sealed class ScreenSpaceReflections : PostProcessEffectSettings
+    {
+    }
+
+    public sealed class PostProcessProfile : ScriptableObject
+    {
+        public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
+
+        public T AddSettings<T>() where T : PostProcessEffectSettings
+        {
+            T effect = CreateInstance<T>();
+            settings.Add(effect);
+            return effect;
+        }
+
+        public bool HasSettings<T>() where T : PostProcessEffectSettings
+        {
+            T outSetting;
+            return TryGetSettings(out outSetting);
+        }
+
+        public T GetSetting<T>() where T : PostProcessEffectSettings
+        {
+            T outSetting;
+            TryGetSettings(out outSetting);
+            return outSetting;
+        }
+
+        public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
+        {
+            foreach (PostProcessEffectSettings effect in settings)
+            {
+                T match = effect as T;
+                if (match != null)
+                {
+                    outSetting = match;
+                    return true;
+                }
+            }
+            outSetting = null;
+            return false;
+        }
+    }
+
+    public sealed class PostProcessVolume : MonoBehaviour
+    {
+        private PostProcessProfile internalProfile;
+
+        public PostProcessProfile sharedProfile;
+        public bool isGlobal;
+        public float blendDistance;
+        public float weight = 1f;
+        public float priority;
+
+        // The first use gives the volume its own copy of the shared profile, as the stack does.
+        public PostProcessProfile profile
+        {
+            get
+            {
+                if (internalProfile == null)
+                {
+                    internalProfile = ScriptableObject.CreateInstance<PostProcessProfile>();
+                    if (sharedProfile != null)
+                    {
+                        foreach (PostProcessEffectSettings effect in sharedProfile.settings)
+                        {
+                            internalProfile.settings.Add(effect.Copy());
+                        }
+                    }
+                }
+                return internalProfile;
+            }
+            set { internalProfile = value; }
+        }
+    }
+
+    public sealed class PostProcessLayer : MonoBehaviour
+    {
+        public enum Antialiasing
+        {
+            None = 0,
+            FastApproximateAntialiasing = 1,
+            SubpixelMorphologicalAntialiasing = 2,
+            TemporalAntialiasing = 3
+        }
+
+        public Antialiasing antialiasingMode = Antialiasing.None;
+        public Transform volumeTrigger;
+        public LayerMask volumeLayer;
+        public bool stopNaNPropagation = true;
+    }
+}
+
+namespace UnityStandardAssets.ImageEffects
+{
+    using UnityEngine;
+
+    // The base of the Standard Assets image effects that render through a material made from a shader.
+    public class ImageEffectBase : MonoBehaviour
+    {
+        private Material m_Material;
+
+        public Shader shader;
+
+        protected virtual void Start()
+        {
+            if (shader == null) enabled = false;
+        }
+
+        protected Material material
+        {
+            get
+            {
+                if (m_Material == null)
+                {
+                    m_Material = new Material(shader);
+                    m_Material.hideFlags = HideFlags.HideAndDontSave;
+                }
+                return m_Material;
+            }
+        }
+
+        protected virtual void OnDisable()
+        {
+            if (m_Material) DestroyImmediate(m_Material);
+        }
+    }
+
+    public class PostEffectsBase : MonoBehaviour
+    {
+    }
+
+    public class BlurOptimized : PostEffectsBase
+    {
+        public enum BlurType
+        {
+            StandardGauss = 0,
+            SgxGauss = 1
+        }
+
+        [Range(0, 2)] public int downsample = 1;
+        [Range(0.0f, 10.0f)] public float blurSize = 3.0f;
+        [Range(1, 4)] public int blurIterations = 2;
+        public BlurType blurType = BlurType.StandardGauss;
+        public Shader blurShader;
+    }
+
+    public class ColorCorrectionCurves : PostEffectsBase
+    {
+        public AnimationCurve redChannel = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        public AnimationCurve greenChannel = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        public AnimationCurve blueChannel = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+        public float saturation = 1.0f;
+    }
+}
