@@ -117,8 +117,8 @@ public class BlueprintSerializer {
         File.WriteAllBytes(screenshotPath, screenshot.EncodeToPNG());
         UnityEngine.Object.Destroy(screenshot);
 
-        PngReader pngBg = FileHelper.CreatePngReader(Path.Combine(Application.streamingAssetsPath, "designsave_bg.png"));
-        PngReader pngFg = FileHelper.CreatePngReader(Path.Combine(Application.streamingAssetsPath, "designsave_fg.png"));
+        PngReader pngBg = FileHelper.CreatePngReader(System.IO.Path.Combine(Application.streamingAssetsPath, "designsave_bg.png"));
+        PngReader pngFg = FileHelper.CreatePngReader(System.IO.Path.Combine(Application.streamingAssetsPath, "designsave_fg.png"));
         PngReader pngSs = FileHelper.CreatePngReader(screenshotPath);
         PngWriter pngResult = FileHelper.CreatePngWriter(filePath, pngSs.ImgInfo, true);
 
@@ -195,7 +195,7 @@ public class BlueprintSerializer {
 
         if (SteamManager.Initialized) {
             byte[] handle = File.ReadAllBytes(filePath);
-            SteamRemoteStorage.FileWriteAsync(Path.GetFileName(filePath), handle, (uint) handle.Length);
+            SteamRemoteStorage.FileWriteAsync(System.IO.Path.GetFileName(filePath), handle, (uint) handle.Length);
         }
 
         File.Delete(screenshotPath);

@@ -85,7 +85,7 @@ public class Jukebox : ScriptableObject
 			" custom songs from ",
 			GameController.customMusicPath
 		}));
-		string cachePath = Path.Combine(GameController.customMusicPath, "cache.json");
+		string cachePath = System.IO.Path.Combine(GameController.customMusicPath, "cache.json");
 		if (File.Exists(cachePath))
 		{
 			Dictionary<string, object> jsonObj = Json.Deserialize(File.ReadAllText(cachePath)) as Dictionary<string, object>;

@@ -395,7 +395,7 @@ public class ParkInfo : SerializedRawObject
 
             using (MemoryStream stream = new MemoryStream())
             {
-                Serializer.Serialize(stream, monthlyTransactions);
+                ProtoBuf.Serializer.Serialize(stream, monthlyTransactions);
                 stream.Flush();//optional
                 stream.Position = 0;//optional
 
@@ -420,7 +420,7 @@ public class ParkInfo : SerializedRawObject
             {
                 stream.Seek(0, System.IO.SeekOrigin.Begin);
 
-                monthlyTransactions = Serializer.Deserialize<List<MonthlyTransactions>>(stream);
+                monthlyTransactions = ProtoBuf.Serializer.Deserialize<List<MonthlyTransactions>>(stream);
             }
         }
     }

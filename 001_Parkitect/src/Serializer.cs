@@ -87,6 +87,10 @@ public abstract class Serializer
 		return item;
 	}
 
+	public static Dictionary<string, object> serialize<T>(SerializationContext context, T serializedObject) where T : ISerialized {
+		return serialize(context, (ISerialized)serializedObject);
+	}
+
 	public static Dictionary<string, object> serialize(SerializationContext context, ISerialized serializedObject) {
 		var values = new Dictionary<string, object>();
 
@@ -230,6 +234,10 @@ public abstract class Serializer
 
 		// Enums and anything that is not specifically serialized, will be serialized by the later call to JSON.Encode!
 		return value;
+	}
+
+	public static void deserialize<T>(SerializationContext context, T serializedObject, Dictionary<string, object> values) where T : ISerialized {
+		deserialize(context, (ISerialized)serializedObject, values);
 	}
 
 	public static void deserialize(SerializationContext context, ISerialized serializedObject, Dictionary<string, object> values) {

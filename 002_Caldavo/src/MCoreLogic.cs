@@ -187,6 +187,19 @@ namespace Caldavo
 				}
 			}
 
+			//Messages: stop their target, or set their parameter group
+			MStop stop = input as MStop;
+			if (stop != null)
+			{
+				global::MObjectExtension.Stop(stop.Target, MUtil.StopMode.all, stop.FadeOutTime);
+				return false;
+			}
+			if (input is MParam)
+			{
+				MRtpcManager.ApplyParam(input as MParam);
+				return false;
+			}
+
 			MPlayable pInput = input as MPlayable;
 			if (pInput == null)
 			{
@@ -601,13 +614,8 @@ namespace Caldavo
 
 		static SourceData GetSourceData(AudioClip clip, float volumeFactor, float pitchFactor)
 		{
-			SourceData source = new SourceData
-			{
-				//Clip is optional for the MObject. Input to voice can be null!
-				Clip = clip,
-				TriggerVolume = volumeFactor,
-				TriggerPitch = pitchFactor
-			};
+			//Clip is optional for the MObject. Input to voice can be null!
+			SourceData source = new SourceData(clip, volumeFactor, pitchFactor);
 
 			//Flags
 			bool gotSpatial = false;

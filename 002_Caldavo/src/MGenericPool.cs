@@ -45,9 +45,9 @@ namespace Caldavo
         /// without it, no objects are created.
         /// </param>
         /// <param name="warnOnCreate"></param>
-        public MGenericPool(int initialCapacity = 0, int maxCapacity = 0, Func<MPoolable> creationFunc = null, bool warnOnCreate = false)
+        public MGenericPool(int extendCount = 0, int maxCount = 0, Func<MPoolable> createFunction = null, bool isVerbose = false)
         {
-            Init(initialCapacity, maxCapacity, creationFunc, warnOnCreate);
+            Init(extendCount, maxCount, createFunction, isVerbose);
         }
         
         /// <summary>

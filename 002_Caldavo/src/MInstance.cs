@@ -501,7 +501,8 @@ namespace Caldavo
 
         private void UpdateVoiceContext(MVoice voice, ref MInstanceParameters param)
         {
-            voice.Position = _context.Position;
+            if (!(this is MQuadInstance)) // quad voices keep their places around the listener
+                voice.Position = _context.Position;
 
             if (param == null)
                 return;
@@ -579,7 +580,7 @@ namespace Caldavo
                 if (isLead)
                 {
                     MVoice newVoice = inst.GetLongestVoice();
-                    MVoice thisVoice = GetLongestVoice();
+                    MVoice thisVoice = this.GetLongestVoice();
                     float longestClip = newVoice.ClipLength;
                     float newFadeout = newVoice.FadeOut;
 

@@ -212,7 +212,7 @@ namespace Caldavo
 
         internal bool StopAllSounds(float fadeTime = 0f, List<MPoolable> excluded = null)
         {
-            List<MPoolable> Actives = _iActive.GetObjects();
+            List<MPoolable> Actives = new List<MPoolable>(_iActive.GetObjects());
 
             for (int i = 0; i < Actives.Count; i++)
             {
@@ -228,7 +228,7 @@ namespace Caldavo
 
 
             // Voices
-            List<MPoolable> ActiveVoices = _vActive.GetObjects();
+            List<MPoolable> ActiveVoices = new List<MPoolable>(_vActive.GetObjects());
             for (int i = 0; i < ActiveVoices.Count; i++)
             {
                 var poolable = ActiveVoices[i];
@@ -306,6 +306,7 @@ namespace Caldavo
                 {
                     return null;
                 }
+                if (child.VoiceUnsubscription != null) child.VoiceUnsubscription(); // the robbed voice lets go of it
             }
             return child;
         }

@@ -35,7 +35,7 @@ namespace Caldavo
 
         #region Attenuation
         /// <summary>Fading method for sound with distance</summary>
-        public MAttenuation.Rolloff RollOff = MAttenuation.Rolloff.InverseSquared;
+        public MAttenuation.Rolloff RollOff = MAttenuation.Rolloff.Logarithmic;
 
         /// <summary> Distance where sound begins Attenuating </summary>
         public double MinDistance = 1.0f;

@@ -7,10 +7,10 @@ namespace Caldavo
     {
         private Dictionary<byte, List<MPoolable>> _priorityCache = new Dictionary<byte, List<MPoolable>>();
 
-        public MStealablePool(int initialCapacity = 0, int maxCapacity = 0, System.Func<MPoolable> creationFunc = null, bool warnOnCreate = false)
+        public MStealablePool(int extendCount = 0, int maxCount = 0, System.Func<MPoolable> createFunction = null, bool isVerbose = false)
             : base(0, 0, null, false)
         {
-            Init(initialCapacity, maxCapacity, creationFunc, warnOnCreate);
+            Init(extendCount, maxCount, createFunction, isVerbose);
             _priorityCache = new Dictionary<byte, List<MPoolable>>();
         }
 

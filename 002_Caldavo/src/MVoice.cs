@@ -190,6 +190,8 @@ namespace Caldavo
             {
                 SetState(MPoolableState.ToPlay);
                 Update();
+                if (State == MPoolableState.Virtualizing)
+                    SetState(MPoolableState.Virtual); // still no child: stays virtual, its time running on
             }
 
             return true;
@@ -300,7 +302,7 @@ namespace Caldavo
             {
                 if (_requestedFadeTime < 0 && _sourceData.FadeOutTime > _requestedFadeTime)
                     _requestedFadeTime = _sourceData.FadeOutTime;
-                else
+                else if (_requestedFadeTime <= 0f)
                     _requestedFadeTime = 0.05f;
             }
             else
@@ -439,7 +441,7 @@ namespace Caldavo
                 }
             }
 
-            bool isNew = State == MPoolableState.ToPlay;
+            bool isNew = State == MPoolableState.ToPlay && mPreviousState != MPoolableState.Virtual; // a virtual voice coming back does not rob its equals
             _context.Child = MManager.Pool.GetChild(GetPriority(), isNew);
             if (_context.Child == null)
                 return false;

@@ -353,6 +353,11 @@ namespace UnityEngine
             CombineMeshes(combine, mergeSubMeshes, true, false);
         }
 
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
+        {
+            CombineMeshes(combine, mergeSubMeshes, useMatrices, false);
+        }
+
         // Appends the chosen sub-mesh of every mesh, moved by its matrix; attributes that only some meshes
         // have are filled with zeros for the others, as Unity does.
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)

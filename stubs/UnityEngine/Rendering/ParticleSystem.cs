@@ -90,15 +90,15 @@ namespace UnityEngine
             public MinMaxCurve startSpeed { get { return d.startSpeed; } set { d.startSpeed = value; } }
             public MinMaxGradient startColor { get { return d.startColor; } set { d.startColor = value; } }
 
+            public float startLifetimeMultiplier { get { return d.startLifetime.constantMax; } set { d.startLifetime = Scaled(d.startLifetime, value); } }
+            public float startSpeedMultiplier { get { return d.startSpeed.constantMax; } set { d.startSpeed = Scaled(d.startSpeed, value); } }
+
             // Unity's multiplier on a constant curve: the constant itself; on a range: the upper end, the range scaled with it.
-            public float startLifetimeMultiplier
+            private static MinMaxCurve Scaled(MinMaxCurve curve, float multiplier)
             {
-                get { return d.startLifetime.constantMax; }
-                set
-                {
-                    float ratio = d.startLifetime.constantMax != 0f ? value / d.startLifetime.constantMax : 0f;
-                    d.startLifetime = new MinMaxCurve(d.startLifetime.constantMin == d.startLifetime.constantMax ? value : d.startLifetime.constantMin * ratio, value);
-                }
+                if (curve.constantMin == curve.constantMax) return new MinMaxCurve(multiplier);
+                float ratio = curve.constantMax != 0f ? multiplier / curve.constantMax : 0f;
+                return new MinMaxCurve(curve.constantMin * ratio, multiplier);
             }
         }
 
@@ -116,6 +116,7 @@ namespace UnityEngine
 
         private MainData mainData = new MainData();
         private EmissionData emissionData = new EmissionData();
+
         // The play state is runtime state: a clone starts stopped and plays on awake, as in Unity.
         [System.NonSerialized] private bool playing;
         [System.NonSerialized] private bool paused;

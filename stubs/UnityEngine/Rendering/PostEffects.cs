@@ -54,16 +54,6 @@ namespace UnityEngine.Rendering.PostProcessing
     {
     }
 
-    [Serializable]
-    public sealed class IntParameter : ParameterOverride<int>
-    {
-    }
-
-    [Serializable]
-    public sealed class ColorParameter : ParameterOverride<Color>
-    {
-    }
-
     public class PostProcessEffectSettings : ScriptableObject
     {
         public bool active = true;
@@ -86,8 +76,6 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public sealed class Bloom : PostProcessEffectSettings
     {
-        public FloatParameter intensity = new FloatParameter();
-        public FloatParameter threshold = new FloatParameter { value = 1f };
     }
 
     public sealed class AmbientOcclusion : PostProcessEffectSettings
@@ -102,26 +90,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessProfile : ScriptableObject
     {
         public List<PostProcessEffectSettings> settings = new List<PostProcessEffectSettings>();
-
-        public T AddSettings<T>() where T : PostProcessEffectSettings
-        {
-            T effect = CreateInstance<T>();
-            settings.Add(effect);
-            return effect;
-        }
-
-        public bool HasSettings<T>() where T : PostProcessEffectSettings
-        {
-            T outSetting;
-            return TryGetSettings(out outSetting);
-        }
-
-        public T GetSetting<T>() where T : PostProcessEffectSettings
-        {
-            T outSetting;
-            TryGetSettings(out outSetting);
-            return outSetting;
-        }
 
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
         {
@@ -144,10 +112,7 @@ namespace UnityEngine.Rendering.PostProcessing
         private PostProcessProfile internalProfile;
 
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
-        public float blendDistance;
         public float weight = 1f;
-        public float priority;
 
         // The first use gives the volume its own copy of the shared profile, as the stack does.
         public PostProcessProfile profile
@@ -182,9 +147,6 @@ namespace UnityEngine.Rendering.PostProcessing
         }
 
         public Antialiasing antialiasingMode = Antialiasing.None;
-        public Transform volumeTrigger;
-        public LayerMask volumeLayer;
-        public bool stopNaNPropagation = true;
     }
 }
 
@@ -229,24 +191,10 @@ namespace UnityStandardAssets.ImageEffects
 
     public class BlurOptimized : PostEffectsBase
     {
-        public enum BlurType
-        {
-            StandardGauss = 0,
-            SgxGauss = 1
-        }
-
-        [Range(0, 2)] public int downsample = 1;
         [Range(0.0f, 10.0f)] public float blurSize = 3.0f;
-        [Range(1, 4)] public int blurIterations = 2;
-        public BlurType blurType = BlurType.StandardGauss;
-        public Shader blurShader;
     }
 
     public class ColorCorrectionCurves : PostEffectsBase
     {
-        public AnimationCurve redChannel = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-        public AnimationCurve greenChannel = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-        public AnimationCurve blueChannel = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
-        public float saturation = 1.0f;
     }
 }

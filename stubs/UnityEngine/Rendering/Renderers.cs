@@ -27,7 +27,6 @@ namespace UnityEngine
             set
             {
                 if (materialArray.Length == 0) materialArray = new Material[1];
-                else materialArray = (Material[])materialArray.Clone();
                 materialArray[0] = value;
             }
         }
@@ -44,7 +43,6 @@ namespace UnityEngine
             get
             {
                 if (materialArray.Length == 0) return null;
-                materialArray = (Material[])materialArray.Clone();
                 materialArray[0] = Own(materialArray[0]);
                 return materialArray[0];
             }
@@ -59,7 +57,6 @@ namespace UnityEngine
         {
             get
             {
-                materialArray = (Material[])materialArray.Clone();
                 for (int i = 0; i < materialArray.Length; i++) materialArray[i] = Own(materialArray[i]);
                 return (Material[])materialArray.Clone();
             }

@@ -13,7 +13,9 @@ namespace UnityEngine
         RGB24 = 3,
         RGBA32 = 4,
         ARGB32 = 5,
-        DXT1 = 10
+        DXT1 = 10,
+        RGBAHalf = 17,
+        RGBAFloat = 20
     }
 
     public enum RenderTextureFormat
@@ -354,6 +356,7 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> temporaryPool = new List<RenderTexture>();
+        [NonSerialized] private bool created;
 
         public static RenderTexture active;
 
@@ -375,6 +378,23 @@ namespace UnityEngine
 
         public RenderBuffer colorBuffer { get { return default(RenderBuffer); } }
         public RenderBuffer depthBuffer { get { return default(RenderBuffer); } }
+
+        // No graphics device holds the texture: creating it only marks it created.
+        public bool Create()
+        {
+            created = true;
+            return true;
+        }
+
+        public void Release()
+        {
+            created = false;
+        }
+
+        public bool IsCreated()
+        {
+            return created;
+        }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
         {

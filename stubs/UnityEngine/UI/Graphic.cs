@@ -10,6 +10,7 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] private Color m_Color = Color.white;
+        [SerializeField] protected Material m_Material;
 
         [NonSerialized] private RectTransform m_RectTransform;
         [NonSerialized] private CanvasRenderer m_CanvasRenderer;
@@ -18,6 +19,12 @@ namespace UnityEngine.UI
         {
             get { return m_Color; }
             set { m_Color = value; }
+        }
+
+        public virtual Material material
+        {
+            get { return m_Material; }
+            set { m_Material = value; }
         }
 
         public RectTransform rectTransform

@@ -1,0 +1,7 @@
+/// <summary>
+/// An object that can describe its state for the debug cursor viewer.
+/// </summary>
+public interface IExtractDebugInfo
+{
+    string getDebugInfo();
+}

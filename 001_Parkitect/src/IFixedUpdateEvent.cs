@@ -1,0 +1,6 @@
+public interface IFixedUpdateEvent : IEventedObject
+{
+	PooledLinkedListNode<IFixedUpdateEvent> fixedUpdateListNode { get; set; }
+
+	void eventFixedUpdate();
+}

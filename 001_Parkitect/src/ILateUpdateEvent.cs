@@ -1,0 +1,6 @@
+public interface ILateUpdateEvent : IEventedObject
+{
+	PooledLinkedListNode<ILateUpdateEvent> lateUpdateListNode { get; set; }
+
+	void eventLateUpdate();
+}

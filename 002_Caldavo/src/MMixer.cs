@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+
+namespace Caldavo {
+	/// <summary>Caldavo's mixer: keeps the MMixerGroups in use and updates their volume factors, parents before children; Mute silences them all</summary>
+	public class MMixer {
+		readonly List<MMixerGroup> _groups = new List<MMixerGroup>();
+		bool _mute = false;
+		bool _muteChanged = false;
+
+		public bool Mute {
+			get { return _mute; }
+			set {
+				if (_mute == value) return;
+				_mute = value;
+				_muteChanged = true;
+			}
+		}
+
+		public void AddGroup(MMixerGroup group) {
+			if (group == null || _groups.Contains(group)) return;
+			if (group.OutputGroup != null) AddGroup(group.OutputGroup);
+
+			// Keep parents ahead of their children, so a change reaches the whole tree in one update
+			int depth = Depth(group);
+			int index = _groups.Count;
+			while (index > 0 && Depth(_groups[index - 1]) > depth) index--;
+			_groups.Insert(index, group);
+		}
+
+		public void Update() {
+			bool force = _muteChanged;
+			_muteChanged = false;
+			for (int i = 0; i < _groups.Count; i++) {
+				if (_groups[i] != null) _groups[i].UpdateGroup(force);
+			}
+		}
+
+		public void Quit() {
+			_groups.Clear();
+			_mute = false;
+		}
+
+		static int Depth(MMixerGroup group) {
+			int depth = 0;
+			for (MMixerGroup g = group.OutputGroup; g != null && depth < 64; g = g.OutputGroup) depth++;
+			return depth;
+		}
+	}
+}

@@ -1,0 +1,201 @@
+// Stand-in for Steamworks.NET's handle types (PublishedFileId_t, UGCQueryHandle_t, UGCUpdateHandle_t,
+// SteamAPICall_t, AppId_t): small value wrappers; an absent Steam only ever hands out their Invalid values.
+using System;
+
+namespace Steamworks
+{
+    [Serializable]
+    public struct PublishedFileId_t
+    {
+        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0UL);
+
+        public ulong m_PublishedFileId;
+
+        public PublishedFileId_t(ulong value)
+        {
+            m_PublishedFileId = value;
+        }
+
+        public override string ToString()
+        {
+            return m_PublishedFileId.ToString();
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is PublishedFileId_t && this == (PublishedFileId_t)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_PublishedFileId.GetHashCode();
+        }
+
+        public static bool operator ==(PublishedFileId_t x, PublishedFileId_t y)
+        {
+            return x.m_PublishedFileId == y.m_PublishedFileId;
+        }
+
+        public static bool operator !=(PublishedFileId_t x, PublishedFileId_t y)
+        {
+            return !(x == y);
+        }
+
+        public static explicit operator ulong(PublishedFileId_t that)
+        {
+            return that.m_PublishedFileId;
+        }
+    }
+
+    [Serializable]
+    public struct UGCQueryHandle_t
+    {
+        public static readonly UGCQueryHandle_t Invalid = new UGCQueryHandle_t(0xffffffffffffffffUL);
+
+        public ulong m_UGCQueryHandle;
+
+        public UGCQueryHandle_t(ulong value)
+        {
+            m_UGCQueryHandle = value;
+        }
+
+        public override string ToString()
+        {
+            return m_UGCQueryHandle.ToString();
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is UGCQueryHandle_t && this == (UGCQueryHandle_t)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_UGCQueryHandle.GetHashCode();
+        }
+
+        public static bool operator ==(UGCQueryHandle_t x, UGCQueryHandle_t y)
+        {
+            return x.m_UGCQueryHandle == y.m_UGCQueryHandle;
+        }
+
+        public static bool operator !=(UGCQueryHandle_t x, UGCQueryHandle_t y)
+        {
+            return !(x == y);
+        }
+    }
+
+    [Serializable]
+    public struct UGCUpdateHandle_t
+    {
+        public static readonly UGCUpdateHandle_t Invalid = new UGCUpdateHandle_t(0xffffffffffffffffUL);
+
+        public ulong m_UGCUpdateHandle;
+
+        public UGCUpdateHandle_t(ulong value)
+        {
+            m_UGCUpdateHandle = value;
+        }
+
+        public override string ToString()
+        {
+            return m_UGCUpdateHandle.ToString();
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is UGCUpdateHandle_t && this == (UGCUpdateHandle_t)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_UGCUpdateHandle.GetHashCode();
+        }
+
+        public static bool operator ==(UGCUpdateHandle_t x, UGCUpdateHandle_t y)
+        {
+            return x.m_UGCUpdateHandle == y.m_UGCUpdateHandle;
+        }
+
+        public static bool operator !=(UGCUpdateHandle_t x, UGCUpdateHandle_t y)
+        {
+            return !(x == y);
+        }
+    }
+
+    [Serializable]
+    public struct SteamAPICall_t
+    {
+        public static readonly SteamAPICall_t Invalid = new SteamAPICall_t(0x0UL);
+
+        public ulong m_SteamAPICall;
+
+        public SteamAPICall_t(ulong value)
+        {
+            m_SteamAPICall = value;
+        }
+
+        public override string ToString()
+        {
+            return m_SteamAPICall.ToString();
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is SteamAPICall_t && this == (SteamAPICall_t)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_SteamAPICall.GetHashCode();
+        }
+
+        public static bool operator ==(SteamAPICall_t x, SteamAPICall_t y)
+        {
+            return x.m_SteamAPICall == y.m_SteamAPICall;
+        }
+
+        public static bool operator !=(SteamAPICall_t x, SteamAPICall_t y)
+        {
+            return !(x == y);
+        }
+    }
+
+    [Serializable]
+    public struct AppId_t
+    {
+        public static readonly AppId_t Invalid = new AppId_t(0x0);
+
+        public uint m_AppId;
+
+        public AppId_t(uint value)
+        {
+            m_AppId = value;
+        }
+
+        public override string ToString()
+        {
+            return m_AppId.ToString();
+        }
+
+        public override bool Equals(object other)
+        {
+            return other is AppId_t && this == (AppId_t)other;
+        }
+
+        public override int GetHashCode()
+        {
+            return m_AppId.GetHashCode();
+        }
+
+        public static bool operator ==(AppId_t x, AppId_t y)
+        {
+            return x.m_AppId == y.m_AppId;
+        }
+
+        public static bool operator !=(AppId_t x, AppId_t y)
+        {
+            return !(x == y);
+        }
+    }
+}
