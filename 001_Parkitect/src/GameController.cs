@@ -307,10 +307,6 @@ public class GameController : MonoBehaviour
         }
 
         timePlayedBeforeLoad = header.timePlayed;
-        if (header.isScenario)
-        {
-            gameMode = GameMode.SCENARIO_EDITOR;
-        }
 
         if (park.settings == null)
         {
@@ -559,7 +555,8 @@ public class GameController : MonoBehaviour
 
     public void addSerializedObject(SerializedMonoBehaviour serializedObject)
     {
-        if (serializedObject == null || !serializedObjectsSet.Add(serializedObject))
+        // the park is saved on its own line, not among its objects
+        if (serializedObject == null || serializedObject is Park || !serializedObjectsSet.Add(serializedObject))
         {
             return;
         }

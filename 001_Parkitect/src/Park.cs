@@ -308,7 +308,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         utilityBuildingsReadOnly = utilityBuildings.AsReadOnly();
         resourceDeliveriesReadOnly = resourceDeliveries.AsReadOnly();
 
-        ySize = 100;
+        ySize = 64;
         state = State.CLOSED;
 
         // a new park; loading a savegame replaces these with the saved ones
@@ -606,30 +606,21 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     public void createTerrain(int xSize, int zSize, float landHeight)
     {
         LandPatch[] patches = new LandPatch[xSize * zSize];
-        for (int z = 0; z < zSize; z++)
+        for (int i = 0; i < patches.Length; i++)
         {
-            for (int x = 0; x < xSize; x++)
-            {
-                LandPatch patch = new LandPatch();
-                patch.h = new float[] { landHeight, landHeight, landHeight, landHeight };
-                bool border = x < defaultUnownedBorder || z < defaultUnownedBorder || x >= xSize - defaultUnownedBorder || z >= zSize - defaultUnownedBorder;
-                patches[x + z * xSize] = patch;
-                patch.x = x;
-                patch.z = z;
-                if (!border)
-                {
-                    setInitialOwnership(patch, LandPatch.OwnershipState.OWNED);
-                }
-            }
+            patches[i] = new LandPatch();
+            patches[i].h = new float[] { landHeight, landHeight, landHeight, landHeight };
         }
 
         buildTerrain(patches, xSize, zSize, null);
-    }
 
-    private static void setInitialOwnership(LandPatch patch, LandPatch.OwnershipState ownership)
-    {
-        // set through the protobuf field so that no fences are marked before the terrain exists
-        typeof(LandPatch).GetField("__ownership", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(patch, ownership);
+        for (int z = defaultUnownedBorder; z < zSize - defaultUnownedBorder; z++)
+        {
+            for (int x = defaultUnownedBorder; x < xSize - defaultUnownedBorder; x++)
+            {
+                getTerrain(x, z).Ownership = LandPatch.OwnershipState.OWNED;
+            }
+        }
     }
 
     private void buildTerrain(LandPatch[] patches, int xSize, int zSize, byte[] texels)
@@ -983,7 +974,6 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
             foreach (LandPatch landPatch in changedPatches)
             {
                 landPatch.FencesDirty = false;
-                dirtyFences.Remove(landPatch);
                 landPatch.rebuildFences();
             }
         }

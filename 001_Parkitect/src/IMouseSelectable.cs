@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface IMouseSelectable
+{
+    GameObject gameObject { get; }
+    bool canBeSelected();
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[System.Flags]
+public enum ObjectFlags
+{
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Parkitect.UI
+{
+    public class UIBankingAngleSlider : MonoBehaviour
+    {
+    }
+}

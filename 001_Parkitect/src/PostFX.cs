@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class PostFX : MonoBehaviour
+{
+    public class TiltShift
+    {
+    }
+}

@@ -1,0 +1,3 @@
+public class Track4 : SerializedMonoBehaviour
+{
+}
