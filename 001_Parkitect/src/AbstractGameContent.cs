@@ -12,7 +12,8 @@ public abstract class AbstractGameContent
     {
         BUILT_IN,
         USER_CREATED,
-        EXTERNAL
+        EXTERNAL,
+        UNSPECIFIED
     }
 
     public delegate void OnDeleteResultHandler(bool successful, string resultMessage);
@@ -97,7 +98,7 @@ public abstract class AbstractGameContent
                     File.Delete(this.path);
                     if (SteamManager.Initialized)
                     {
-                        SteamRemoteStorage.FileDelete(Path.GetFileName(this.path));
+                        SteamRemoteStorage.FileDelete(System.IO.Path.GetFileName(this.path));
                     }
                 }
                 onDeleteResultHandler(true, string.Empty);

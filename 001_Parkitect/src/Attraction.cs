@@ -35,7 +35,8 @@ public abstract class Attraction : BuildableObject, IOpinionableObject, ICustomi
         STATION_BRAKE_FAILURE = 1 << 7,
         CONTROL_FAILURE = 1 << 8,
         HYDRAULIC_LAUNCH_FAILURE = 1 << 9,
-        STUCK = 1 << 10
+        STUCK = 1 << 10,
+        ON_FIRE = 1 << 11
     }
 
     public enum FillAmountWait

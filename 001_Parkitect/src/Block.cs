@@ -947,7 +947,7 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
         DelayedExecution.add(this.gameObject, spawnDecorators);
     }
 
-    protected virtual void informNeighboursAboutChange(bool removed)
+    protected virtual void informNeighboursAboutChange(bool removed = false)
     {
         if (dontRegisterBlock) return;
         foreach (BlockNeighbour blockNeighbour in this.getAdjacent())

@@ -7,6 +7,7 @@ using UnityEngine;
 [DisallowMultipleComponent]
 public class BuildableObject : SerializedMonoBehaviour, IExtractString {
     private const string UndefinedCategoryTag = "Other";
+    public enum BuildLayer { DECO_ONLY_ON_WATER = LayerMasks.ID_WATER, TERRAIN = LayerMasks.ID_TERRAIN, SURFACES_FOR_DECO = LayerMasks.ID_MOUSECOLLIDERS }
 
     [SerializeField] private string displayName = null;
 

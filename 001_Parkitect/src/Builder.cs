@@ -810,7 +810,7 @@ public abstract class Builder : BuilderBase
 		
 		if ((layerMask & 2097152) != 0)
 		{
-			List<MouseCollider.HitInfo> uiHitInfo = MouseCollisions.Instance.raycastAll(ray, result.hitDistance);
+			MouseCollider.HitInfo[] uiHitInfo = MouseCollisions.Instance.raycastAll(ray, result.hitDistance);
 			foreach (var hit in uiHitInfo)
 			{
 				if (hit.hitDistance < result.hitDistance)

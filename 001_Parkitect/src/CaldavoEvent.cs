@@ -23,11 +23,15 @@ public class CaldavoEvent
 		return false;
 	}
 
-	public MHandle playFlat(Transform transform, bool playEvenIfUnderground = true)
+	public MHandle playFlat(Transform transform, bool playEvenIfUnderground = true, bool replayOneShotIfPlaying = true)
 	{
 		if (mObject == null)
 		{
 			return null;
+		}
+		if (!replayOneShotIfPlaying && isPlaying())
+		{
+			return handle;
 		}
 		if (playEvenIfUnderground || !isUnderground(transform))
 		{

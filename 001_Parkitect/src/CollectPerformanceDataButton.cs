@@ -67,7 +67,7 @@ public class CollectPerformanceDataButton : MonoBehaviour
         const string entryName = "performanceData.raw"; 
         string localEntryName = ZipEntry.CleanName(entryName);
 
-        ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+        ZipStrings.CodePage = Encoding.UTF8.CodePage;
 
         ZipEntry newEntry = new ZipEntry(localEntryName);
         newEntry.DateTime = fi.LastWriteTime;

@@ -90,7 +90,7 @@ public class DebugObjectToolsMenu : DebugWindow
 					Vector3 point = hitInfo.point;
 					point.y += 0.5f;
 					List<Trash> list = new List<Trash>();
-					Item[] itemObjects = ScriptableSingleton<AssetManager>.Instance.getItemObjects();
+					IList<Item> itemObjects = ScriptableSingleton<AssetManager>.Instance.getItemObjects();
 					foreach (Item item in itemObjects)
 					{
 						if (item is Trash)

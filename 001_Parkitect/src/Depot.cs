@@ -217,7 +217,7 @@ public class Depot : UtilityBuilding, ITrashBagReceiver, IUpdateEvent, IEventedO
 	public override void onOpenInfoWindow()
 	{
 		UtilityBuildingInfoWindow depotInfoWindow =
-			UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>((GameObject) ScriptableSingleton<UIAssetManager>.Instance.depotInfoWindowGO, this);
+			UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>(ScriptableSingleton<UIAssetManager>.Instance.depotInfoWindowGO, this);
 
 		depotInfoWindow.setObject(this);
 	}

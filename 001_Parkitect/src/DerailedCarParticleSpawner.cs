@@ -12,7 +12,7 @@ public class DerailedCarParticleSpawner : MonoBehaviour
 		}
 		if (collision.relativeVelocity.sqrMagnitude > 0.25f)
 		{
-			ScriptableSingleton<SoundAssetManager>.Instance.rideImpactLight.playFlat(base.transform, fadeOut: false);
+			ScriptableSingleton<SoundAssetManager>.Instance.rideImpactLight.playFlat(base.transform);
 		}
 	}
 }

@@ -237,7 +237,7 @@ public abstract class EntranceExit : Block
 
     public override bool TryKill()
     {
-        if (attraction != null && attraction.state != Attraction.State.Closed)
+        if (attraction != null && attraction.state != Attraction.State.CLOSED)
         {
             ErrorMessageController.showErrorMessage(I18N.GetString("You need to close \"{0}\" first before you can remove this.", attraction.getCustomizedName()));
             return false;

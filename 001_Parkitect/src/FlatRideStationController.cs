@@ -23,7 +23,7 @@ public class FlatRideStationController : StationController {
 	public override void tick() {
 		base.tick();
 
-		if (flatRide == null || (state == State.IDLE && flatRide.state == FlatRide.State.IDLE)) {
+		if (flatRide == null || (state == State.WAITING_FOR_ENTERING_GUESTS && flatRide.state == FlatRide.State.CLOSED)) {
 			return;
 		}
 

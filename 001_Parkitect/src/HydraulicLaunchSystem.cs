@@ -115,7 +115,7 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 				{
 					Debug.Log(Mathf.Abs(train.velocity));
 					state = State.LAUNCHING;
-					ScriptableSingleton<SoundAssetManager>.Instance.rideHydraulicLaunch.playFlat(base.transform, flat3d: false);
+					ScriptableSingleton<SoundAssetManager>.Instance.rideHydraulicLaunch.playFlat(base.transform);
 				}
 				return 0f;
 			}

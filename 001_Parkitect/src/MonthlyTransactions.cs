@@ -245,6 +245,7 @@ public class MonthlyTransactions {
         RESEARCH,
         REWARD,
         BUILDING_MAINTENANCE,
-        STAFF_TRAINING
+        STAFF_TRAINING,
+        TOILET_USE
     }
 }

@@ -1,12 +1,10 @@
-public class ResearchItem
+public class ResearchItem : UnlockableItem
 {
 	public ResearchCategoryType category { get; private set; }
 
 	public string name { get; private set; }
 
 	public string referenceName { get; private set; }
-
-	public IResearchable researchable { get; private set; }
 
 	public ResearchItem(IResearchable researchable)
 	{

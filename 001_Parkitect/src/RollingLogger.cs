@@ -34,9 +34,9 @@ public static class RollingLogger
             var fi = new FileInfo(logFilePath);
             if (fi.Length > MaxLogSize)
             {
-                var logFileDir = Path.GetDirectoryName(logFilePath);
-                var logFileName = Path.GetFileNameWithoutExtension(logFilePath) + "*" + Path.GetExtension(logFilePath);
-                var logFilePathWithoutExtension = Path.Combine(logFileDir,Path.GetFileNameWithoutExtension(logFilePath));
+                var logFileDir = System.IO.Path.GetDirectoryName(logFilePath);
+                var logFileName = System.IO.Path.GetFileNameWithoutExtension(logFilePath) + "*" + System.IO.Path.GetExtension(logFilePath);
+                var logFilePathWithoutExtension = System.IO.Path.Combine(logFileDir,System.IO.Path.GetFileNameWithoutExtension(logFilePath));
                 var rolledLogs = Directory.GetFiles(logFileDir,logFileName,SearchOption.TopDirectoryOnly);
                 
                 if (rolledLogs.Length > 0)
@@ -53,10 +53,10 @@ public static class RollingLogger
                     }
                     for (int i = logs.Length; i > 0; --i)
                     {
-                        File.Move(logs[i-1],logFilePathWithoutExtension+"."+i+Path.GetExtension(logFilePath));
+                        File.Move(logs[i-1],logFilePathWithoutExtension+"."+i+System.IO.Path.GetExtension(logFilePath));
                     }
 
-                    var newName = logFilePathWithoutExtension + ".0" + Path.GetExtension(logFilePath);
+                    var newName = logFilePathWithoutExtension + ".0" + System.IO.Path.GetExtension(logFilePath);
                     File.Move(logFilePath,newName);
                 }
             }

@@ -1,5 +1,22 @@
 using UnityEngine;
+using UnityStandardAssets.ImageEffects;
 
-public class ScreenWipeImageEffect : MonoBehaviour
+/// <summary>
+/// Wipes the screen over with the effect's shader; weight 0 shows the plain image, 1 the full wipe.
+/// </summary>
+public class ScreenWipeImageEffect : ImageEffectBase
 {
+    [Range(0, 1)]
+    public float weight;
+
+    private void OnRenderImage(RenderTexture source, RenderTexture destination)
+    {
+        if (weight > 0)
+        {
+            material.SetFloat("_Weight", weight);
+            material.mainTexture = source;
+        }
+
+        Graphics.Blit(source, destination);
+    }
 }

@@ -75,6 +75,23 @@ public class Seat : SerializedRawObject
 	{
 		cachedTransform.kill();
 	}
+
+	private HappyBot happyBot;
+
+	public void addHappyBot()
+	{
+		if (happyBot != null || isOccupied || transform == null)
+			return;
+		happyBot = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.happyBot);
+		happyBot.sitDownOn(this);
+	}
+
+	public void removeHappyBot()
+	{
+		if (happyBot != null)
+			UnityEngine.Object.Destroy(happyBot.gameObject);
+		happyBot = null;
+	}
 	
 	public void reserve()
 	{

@@ -56,7 +56,7 @@ public class Skyfall : TowerRide
 
     public override bool shouldLetGuestsOut(StationController stationController)
     {
-        if (state == StationController.State.CYCLE_FINISHING)
+        if (state == Attraction.State.CLOSED)
         {
             bool val = true;
             foreach (var c in cars)
@@ -203,7 +203,7 @@ public class Skyfall : TowerRide
             }
             else if (currentState == State.HOLDING)
             {
-                if (otherCar.isWaiting() && skyfall.state != StationController.State.CYCLE_FINISHING)
+                if (otherCar.isWaiting() && skyfall.state != Attraction.State.CLOSED)
                     return;
 
                 dropSoundInstance = skyfall.dropLoopSound.playFlat(transform, false);

@@ -61,7 +61,7 @@ public class StaffRoom : UtilityBuilding, IUpdateEvent, IEventedObject
 	public override void onOpenInfoWindow()
 	{
 		UtilityBuildingInfoWindow staffRoomInfoWindow =
-			UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>((GameObject) ScriptableSingleton<UIAssetManager>.Instance.staffRoomInfoWindowGO, this);
+			UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>(ScriptableSingleton<UIAssetManager>.Instance.staffRoomInfoWindowGO, this);
 
 		staffRoomInfoWindow.setObject(this);
 	}

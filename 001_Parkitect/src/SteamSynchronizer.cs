@@ -103,7 +103,7 @@ class SteamSynchronizer
             toFilePath = fromFilePath;
         }
 
-        string steamPath = Path.GetFileName(fromFilePath);
+        string steamPath = System.IO.Path.GetFileName(fromFilePath);
         long steamTimeStamp = 0;
         if (SteamRemoteStorage.FileExists(steamPath))
         {
@@ -173,7 +173,7 @@ class SteamSynchronizer
                 type_saves =
                     from b in BlueprintManager.Instance.getAllBlueprints()
                     where (b.contentSource == AbstractGameContent.ContentSource.USER_CREATED)
-                    select new KeyValuePair<string, SaveInfo>(Path.GetFileName(b.path), getSaveInfoForFile(b.path));
+                    select new KeyValuePair<string, SaveInfo>(System.IO.Path.GetFileName(b.path), getSaveInfoForFile(b.path));
                 break;
 
             case SaveType.SCENARIO:
@@ -181,7 +181,7 @@ class SteamSynchronizer
                 type_saves =
                     from s in SavegameManager.Scenarios.getFiles()
                     where (s.contentSource == AbstractGameContent.ContentSource.USER_CREATED)
-                    select new KeyValuePair<string, SaveInfo>(Path.GetFileName(s.path), getSaveInfoForFile(s.path));
+                    select new KeyValuePair<string, SaveInfo>(System.IO.Path.GetFileName(s.path), getSaveInfoForFile(s.path));
                 break;
 
             case SaveType.SAVE:
@@ -189,7 +189,7 @@ class SteamSynchronizer
                 type_saves =
                     from s in SavegameManager.Savegames.getFiles()
                     where (s.contentSource == AbstractGameContent.ContentSource.USER_CREATED)
-                    select new KeyValuePair<string, SaveInfo>(Path.GetFileName(s.path), getSaveInfoForFile(s.path));
+                    select new KeyValuePair<string, SaveInfo>(System.IO.Path.GetFileName(s.path), getSaveInfoForFile(s.path));
                 break;
 
             default:
@@ -409,7 +409,7 @@ class SteamSynchronizer
 
     private static void cleanup()
     {
-        foreach (string file in Directory.GetFiles(GameController.blueprintsPath).Where(f => Path.GetFileName(f).StartsWith("previewfile_")))
+        foreach (string file in Directory.GetFiles(GameController.blueprintsPath).Where(f => System.IO.Path.GetFileName(f).StartsWith("previewfile_")))
         {
             File.Delete(file);
         }

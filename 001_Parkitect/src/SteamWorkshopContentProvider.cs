@@ -190,7 +190,7 @@ public class SteamWorkshopContentProvider : IContentProvider
             } else if (contentProviderItem.gameContent is SavegameFile) {
                 SavegameFile savegameFile = (SavegameFile) contentProviderItem.gameContent;
 
-                if (savegameFile.type == SavegameFile.SavegameType.PARK) {
+                if (savegameFile.type == SavegameFile.SavegameType.SAVEGAME) {
                     tags.Add("Park");
                 } else if (savegameFile.type == SavegameFile.SavegameType.SCENARIO) {
                     tags.Add("Scenario");

@@ -5,7 +5,7 @@ public class SupportAngledSteel : SupportSteel
     protected override bool build()
     {
         Vector3 g_point = this.origin;
-        if (this.supportOffsetOrientation == SupportSteel.SupportOffsetOrientation.NORMAL)
+        if (this.supportOffsetOrientation == SupportSteel.SupportPartOrientation.NORMAL)
         {
             g_point += this.normal * this.supportOffset;
         }

@@ -109,7 +109,7 @@ public class Toilet : AdmissionShop, IUpdateEvent, IEventedObject
 
 	public override float gaugeInterest(Person person)
 	{
-		if (person.ToiletUrgency > this.dirtinessThresholdNeedsCleaning)
+		if (person.ToiletUrgency > dirtinessThresholdNeedsCleaning)
 		{
 			return 1f;
 		}
@@ -123,7 +123,7 @@ public class Toilet : AdmissionShop, IUpdateEvent, IEventedObject
 		{
 			return 0f;
 		}
-		return Mathf.Clamp01(num) * Mathf.Lerp(1f, this.dirtinessThresholdNeedsCleaning, this.dirtiness);
+		return Mathf.Clamp01(num) * Mathf.Lerp(1f, dirtinessThresholdNeedsCleaning, this.dirtiness);
 	}
 
 	public override float calculateRealisticValueFor(Person person)

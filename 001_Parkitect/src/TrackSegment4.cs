@@ -692,7 +692,7 @@ public abstract class TrackSegment4 : BuildableObject, IExtractDebugInfo, ITerra
         return this.canBeBanked();
     }
 
-    public virtual void initiateFromSettings(TrackSegmentSettings settings, bool isPreview)
+    public virtual void initiateFromSettings(TrackSegmentSettings settings, bool isPreview = false)
     {
         this.specials = (int)settings.special;
         this.deltaRotation = settings.deltaRotation;

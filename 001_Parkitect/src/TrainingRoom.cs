@@ -35,7 +35,7 @@ public class TrainingRoom : UtilityBuilding
 	public override void onOpenInfoWindow()
     {
         UtilityBuildingInfoWindow trainingRoomInfoWindow =
-            UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>((GameObject) ScriptableSingleton<UIAssetManager>.Instance.trainingRoomInfoWindowGO, this);
+            UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>(ScriptableSingleton<UIAssetManager>.Instance.trainingRoomInfoWindowGO, this);
 
         trainingRoomInfoWindow.setObject(this);
     }

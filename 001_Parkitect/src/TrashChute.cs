@@ -137,7 +137,7 @@ public class TrashChute : UtilityBuilding, ITrashBagReceiver, IUpdateEvent, IEve
 	public override void onOpenInfoWindow()
 	{
 		UtilityBuildingInfoWindow trashChuteInfoWindow =
-			UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>((GameObject) ScriptableSingleton<UIAssetManager>.Instance.trashChuteInfoWindowGO, this);
+			UIWindowsController.Instance.spawnWindowFromPrefab<UtilityBuildingInfoWindow>(ScriptableSingleton<UIAssetManager>.Instance.trashChuteInfoWindowGO, this);
 
 		trashChuteInfoWindow.setObject(this);
 	}

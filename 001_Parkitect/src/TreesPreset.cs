@@ -1,5 +1,11 @@
-using UnityEngine;
+using System;
 
-public class TreesPreset : ScriptableObject
+/// <summary>
+/// A kind of tree the land generator can plant: the tree variants it picks from, and whether it's chosen by default.
+/// </summary>
+[Serializable]
+public class TreesPreset
 {
+    public TreeEntity[] treeGOs = new TreeEntity[0];
+    public bool enabledByDefault = true;
 }

@@ -48,13 +48,13 @@ public abstract class Utility
     }
 
     public static MaterialReplacementManager.ReplacementEntry attachMaterialManager(Transform transform, string tag, Material material,
-        MaterialPropertyBlock materialPropertyBlock, bool rendererEnabled = true)
+        MaterialPropertyBlock materialPropertyBlock = null, bool rendererEnabled = true)
     {
         return attachMaterialManager(transform.GetComponent<MeshRenderer>(), tag, material, materialPropertyBlock, rendererEnabled);
     }
 
     public static void attachMaterialManagerRecursive(Transform transform, string tag, Material material,
-        MaterialPropertyBlock materialPropertyBlock, bool dontAttachToSubSMB = false)
+        MaterialPropertyBlock materialPropertyBlock = null, bool dontAttachToSubSMB = false)
     {
         MeshRenderer[] renderers = transform.GetComponentsInChildren<MeshRenderer>();
 
@@ -85,7 +85,7 @@ public abstract class Utility
         return manager.pushReplacementMaterial(material, materialPropertyBlock, tag, rendererEnabled);
     }
 
-    public static void destroyMaterialManager(Transform transform, string tag, bool recursive)
+    public static void destroyMaterialManager(Transform transform, string tag, bool recursive = true)
     {
         MaterialReplacementManager[] matManagers;
 
@@ -99,7 +99,7 @@ public abstract class Utility
     }
 
     public static void attachMaterialManagerByObject(SerializedMonoBehaviour rootObject, string tag, Material material,
-        MaterialPropertyBlock materialPropertyBlock, bool rendererEnabled = true)
+        MaterialPropertyBlock materialPropertyBlock = null, bool rendererEnabled = true)
     {
         MeshRenderer[] renderers = rootObject.GetComponentsInChildren<MeshRenderer>();
         foreach (MeshRenderer renderer in renderers)
@@ -348,13 +348,13 @@ public abstract class Utility
 
     public static void MoveDirectory(string source, string target)
     {
-        var sourcePath = source.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
-        var targetPath = target.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+        var sourcePath = source.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
+        var targetPath = target.TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar);
         if (sourcePath.Equals(targetPath))
             return;
 
         var files = from file in Directory.GetFiles(sourcePath, "*", SearchOption.AllDirectories)
-            group file by Path.GetDirectoryName(file);
+            group file by System.IO.Path.GetDirectoryName(file);
 
         foreach (var folder in files)
         {
@@ -362,7 +362,7 @@ public abstract class Utility
             Directory.CreateDirectory(targetFolder);
             foreach (var file in folder)
             {
-                var targetFile = Path.Combine(targetFolder, Path.GetFileName(file));
+                var targetFile = System.IO.Path.Combine(targetFolder, System.IO.Path.GetFileName(file));
                 if (File.Exists(targetFile))
                     File.Delete(targetFile);
                 File.Move(file, targetFile);

@@ -99,7 +99,7 @@ public class VisibilityGrid
 	public void add(IVisibilityGridEntry obj)
 	{
 		var data = obj.visibilityGridData;
-		if(data.status != VisibilityGridStatus.UNINITIALIZED)
+		if(data.status != VisibilityGridStatus.NONE)
 		{
 			Debug.LogWarning("Not adding object to visibility grid; object is in invalid state: " + data.status);
 			return;

@@ -135,7 +135,7 @@ public class WatchAttractionBehaviour : TreeBehaviour
     protected override void startNextBehaviourOnFinished()
     {
         if (attraction != null && // someone went to watch this attraction
-            ((Guest)person).canHeadFor(attraction, out float waitDuration, out Queue<Guest> waitingLine, out bool hasHigherQueuePriority) &&
+            ((Guest)person).canHeadFor(attraction, out float waitDuration, out Queue waitingLine, out bool hasHigherQueuePriority) &&
             RandomGenerator.value < attraction.gaugeInterest(person))
         {
             person.startLongTermPlan(new GoOnAttractionPlan(person, attraction, false));

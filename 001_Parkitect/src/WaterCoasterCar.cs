@@ -59,7 +59,7 @@ public class WaterCoasterCar : Car
 			}
 			if (!flag)
 			{
-				splashLargeSound.playFlat(base.transform, fadeOut: false);
+				splashLargeSound.playFlat(base.transform);
 			}
 		}
 	}

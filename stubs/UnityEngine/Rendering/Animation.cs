@@ -99,6 +99,10 @@ namespace UnityEngine
             return info;
         }
 
+        // no controller: a state never blends into another
+        public bool IsInTransition(int layerIndex) { return false; }
+        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
+
         public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
 
         public void Play(string stateName, int layer, float normalizedTime)

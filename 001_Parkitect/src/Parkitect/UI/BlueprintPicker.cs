@@ -8,10 +8,10 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using IList = System.Collections.IList;
 using Object = System.Object;
-using Path = System.IO.Path;
 
 namespace Parkitect.UI
 {
+    using Path = System.IO.Path;
     public class BlueprintPicker : MonoBehaviour
     {
         [SerializeField] private RectTransform contentPanel;

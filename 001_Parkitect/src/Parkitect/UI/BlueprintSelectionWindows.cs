@@ -8,6 +8,7 @@ using TMPro;
 
 namespace Parkitect.UI
 {
+    using Path = System.IO.Path;
     public class LoadBlueprintWindow : BlueprintBaseWindow
     {
         public delegate void OnLoadHandler(BlueprintEntry selectedBlueprintEntry, bool skipDeco);

@@ -59,7 +59,7 @@ namespace Parkitect.UI
 
             StopAllCoroutines();
 
-            if (job.state == Job.State.PENDING || job.assignedTo == null)
+            if (job.state == Job.State.WAITING || job.assignedTo == null)
             {
                 StartCoroutine(updateCreatedAtTime());
             }

@@ -7,6 +7,7 @@ using UnityEngine.UI;
 
 namespace Parkitect.UI
 {
+    using Path = System.IO.Path;
     public class SaveGameWindow : UIWindow
     {
         [SerializeField] private SavegamePicker savegamePicker;

@@ -9,6 +9,7 @@ using UnityEngine.UI;
 
 namespace Parkitect.UI
 {
+    using Path = System.IO.Path;
     public class SavegamePicker : MonoBehaviour
     {
         public delegate void OnDoubleClickedHandler(SavegameFile savegameFile);

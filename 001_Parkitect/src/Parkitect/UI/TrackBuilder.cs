@@ -184,7 +184,7 @@ public class TrackBuilder : TabbedBuilderBase
 		}
 		trackedRide = null;
 		InternalEventManager.Instance.OnUpdateTrackBuilderOptions += updateBuildOptions;
-		AudioController.Instance.setTrackBuilderOpened(opened: true);
+		AudioController.Instance.setTrackBuilderOpened(value: true);
 	}
 
 	protected override void OnDisable()
@@ -196,7 +196,7 @@ public class TrackBuilder : TabbedBuilderBase
 			onStopEditing();
 			removeHeightmarks();
 			removeAnglemarks();
-			AudioController.Instance.setTrackBuilderOpened(opened: false);
+			AudioController.Instance.setTrackBuilderOpened(value: false);
 		}
 	}
 
@@ -307,7 +307,7 @@ public class TrackBuilder : TabbedBuilderBase
 		trackedRide.OnKilled += onRideKilled;
 		trackedRide.onStartEditing();
 		trackedRide.setState(Attraction.State.CLOSED);
-		Train obj = trackedRide.addTrain(trackedRide.trainGO, visible: false);
+		Train obj = trackedRide.addTrain(trackedRide.trainGO, initialize: false);
 		ghostTrainControl = obj.gameObject.AddComponent<GhostTrainControl>();
 		ghostTrainControl.ghostMaterial = ghostTrainMaterial;
 		ghostTrainControl.showStats(showGhostStatsToggle.isOn);
@@ -1114,7 +1114,7 @@ public class TrackBuilder : TabbedBuilderBase
 		trackSegment.canBeRefunded = false;
 		trackSegment.dontSerialize = true;
 		trackSegment.isPreview = true;
-		trackSegment.initiateFromSettings(trackSegmentSettings, previewMode: true);
+		trackSegment.initiateFromSettings(trackSegmentSettings, isPreview: true);
 		TrackSegment4 previousSegment = trackedRide.Track.trackSegments[trackCursorPosition];
 		if (trackedRide.Track.trackSegments.Count > 0)
 		{
@@ -1538,7 +1538,7 @@ public class TrackBuilder : TabbedBuilderBase
 		}
 		if (trackSegment5 != null)
 		{
-			SegmentSettingsUI[] array = trackSegment5.loadSettingsToUI();
+			IEnumerable<SegmentSettingsUI> array = trackSegment5.loadSettingsToUI();
 			foreach (SegmentSettingsUI segmentSettingsUI in array)
 			{
 				segmentSettingsUI.trackSegment = trackSegment5;

@@ -1,0 +1,2 @@
+// Raised by an ITransactionGroupToggle when a group of monthly transactions is opened or closed.
+public delegate void GroupToggledHandler(MonthlyTransactions.Group group, bool enabled);

@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Reflection;
+using Steamworks;
+using UnityEngine;
+
+/// <summary>
+/// Finds the mods (in the mods folder and those the content providers install), loads their assemblies and
+/// turns on the ones the player wants on, unless all mods are disabled in the settings.
+/// A mod is a folder with one or more assemblies; each class in them that implements IMod is created once.
+/// </summary>
+public class ModManager
+{
+    public class ModEntry : AbstractGameContent
+    {
+        private const string activeKeyPrefix = "modActive_";
+
+        [NonSerialized] private Texture2D previewImage;
+
+        public IMod mod { get; private set; }
+
+        /// <summary>Whether the mod is running now.</summary>
+        public bool isEnabled { get; private set; }
+
+        public ModEntry(IMod mod, string path, ContentSource contentSource)
+        {
+            this.mod = mod;
+            this.path = path;
+            this.contentSource = contentSource;
+            isValidFile = true;
+        }
+
+        /// <summary>Whether the player wants the mod on; remembered across sessions.</summary>
+        public bool isActive()
+        {
+            return PlayerPrefs.GetInt(activeKeyPrefix + mod.Identifier, 1) == 1;
+        }
+
+        public void setActive(bool active)
+        {
+            PlayerPrefs.SetInt(activeKeyPrefix + mod.Identifier, active ? 1 : 0);
+            PlayerPrefs.Save();
+
+            if (active && !Settings.Instance.disableAllMods)
+            {
+                enable();
+            }
+            else if (!active)
+            {
+                disable();
+            }
+        }
+
+        public void enable()
+        {
+            if (isEnabled)
+            {
+                return;
+            }
+
+            // what the mod registers while it is turned on belongs to it
+            ScriptableSingleton<AssetManager>.Instance.modContext = this;
+            ScriptableSingleton<InputManager>.Instance.modContext = this;
+            try
+            {
+                mod.onEnabled();
+                isEnabled = true;
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("Couldn't enable mod " + mod.Name + " (" + mod.Identifier + "): " + e);
+            }
+            finally
+            {
+                ScriptableSingleton<AssetManager>.Instance.modContext = null;
+                ScriptableSingleton<InputManager>.Instance.modContext = null;
+            }
+        }
+
+        public void disable()
+        {
+            if (!isEnabled)
+            {
+                return;
+            }
+
+            isEnabled = false;
+            try
+            {
+                mod.onDisabled();
+            }
+            catch (Exception e)
+            {
+                Debug.LogError("Couldn't disable mod " + mod.Name + " (" + mod.Identifier + "): " + e);
+            }
+        }
+
+        public override void onShare(IContentProvider contentProvider, ulong id)
+        {
+        }
+
+        public override ulong getId(IContentProvider contentProvider)
+        {
+            if (contentProvider is SteamWorkshopContentProvider)
+            {
+                return (ulong)getContentProviderData(contentProvider).get<PublishedFileId_t>("SteamWorkshopContentProvider_publishedFileID");
+            }
+            return 0;
+        }
+
+        public override bool hasId(IContentProvider contentProvider)
+        {
+            return getId(contentProvider) != 0;
+        }
+
+        // the preview.png beside the mod's assemblies, if there is one
+        public override Texture2D getPreviewImage()
+        {
+            if (previewImage == null)
+            {
+                string previewPath = System.IO.Path.Combine(getFolder(path), "preview.png");
+                if (File.Exists(previewPath))
+                {
+                    Texture2D texture = new Texture2D(1, 1, TextureFormat.ARGB32, false);
+                    if (texture.LoadImage(File.ReadAllBytes(previewPath)))
+                    {
+                        previewImage = texture;
+                    }
+                    else
+                    {
+                        UnityEngine.Object.Destroy(texture);
+                    }
+                }
+            }
+            return previewImage;
+        }
+
+        public override string getName()
+        {
+            return mod.Name;
+        }
+
+        public override string getDescription()
+        {
+            return mod.Description;
+        }
+    }
+
+    private static ModManager instance;
+
+    private readonly List<ModEntry> modEntries = new List<ModEntry>();
+    private bool modsLoaded;
+
+    public static ModManager Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = new ModManager();
+            }
+            return instance;
+        }
+    }
+
+    public static string modsPath
+    {
+        get { return FilePaths.getFolderPath("Mods"); }
+    }
+
+    /// <summary>
+    /// Registers every mod in the mods folder, once per run of the game.
+    /// </summary>
+    public void loadMods()
+    {
+        if (modsLoaded)
+        {
+            return;
+        }
+        modsLoaded = true;
+
+        if (!Directory.Exists(modsPath))
+        {
+            return;
+        }
+
+        foreach (string modFolder in Directory.GetDirectories(modsPath))
+        {
+            registerMod(modFolder, AbstractGameContent.ContentSource.USER_CREATED);
+        }
+    }
+
+    /// <summary>
+    /// Loads the mod at path (its folder, one of its assemblies or its asset project file) and turns it on if the
+    /// player wants it on. Returns its entry, or null if path holds no mod.
+    /// </summary>
+    public ModEntry registerMod(string path, AbstractGameContent.ContentSource contentSource)
+    {
+        foreach (ModEntry modEntry in modEntries)
+        {
+            if (modEntry.path == path)
+            {
+                return modEntry;
+            }
+        }
+
+        string[] assemblyPaths;
+        if (path.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) && File.Exists(path))
+        {
+            assemblyPaths = new string[] { path };
+        }
+        else
+        {
+            string folder = getFolder(path);
+            assemblyPaths = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.dll") : new string[0];
+        }
+
+        ModEntry entry = null;
+        foreach (string assemblyPath in assemblyPaths)
+        {
+            foreach (IMod mod in createMods(assemblyPath))
+            {
+                ModEntry modEntry = new ModEntry(mod, path, contentSource);
+                modEntries.Add(modEntry);
+                if (modEntry.isActive() && !Settings.Instance.disableAllMods)
+                {
+                    modEntry.enable();
+                }
+
+                if (entry == null)
+                {
+                    entry = modEntry;
+                }
+            }
+        }
+
+        return entry;
+    }
+
+    private static List<IMod> createMods(string assemblyPath)
+    {
+        List<IMod> mods = new List<IMod>();
+        try
+        {
+            Assembly assembly = Assembly.LoadFrom(assemblyPath);
+            foreach (Type type in assembly.GetTypes())
+            {
+                if (typeof(IMod).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface && type.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    mods.Add((IMod)Activator.CreateInstance(type));
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("Couldn't load mod assembly " + assemblyPath + ": " + e);
+        }
+        return mods;
+    }
+
+    private static string getFolder(string path)
+    {
+        return Directory.Exists(path) ? path : System.IO.Path.GetDirectoryName(path);
+    }
+
+    public void removeMod(ModEntry modEntry)
+    {
+        modEntry.disable();
+        modEntries.Remove(modEntry);
+    }
+
+    public ReadOnlyCollection<ModEntry> getModEntries()
+    {
+        return modEntries.AsReadOnly();
+    }
+
+    /// <summary>
+    /// All mods off, as when the player disables all mods in the settings.
+    /// </summary>
+    public void triggerDisable()
+    {
+        foreach (ModEntry modEntry in modEntries)
+        {
+            modEntry.disable();
+        }
+    }
+
+    /// <summary>
+    /// The mods the player wants on are turned on again.
+    /// </summary>
+    public void triggerEnable()
+    {
+        foreach (ModEntry modEntry in modEntries)
+        {
+            if (modEntry.isActive())
+            {
+                modEntry.enable();
+            }
+        }
+    }
+}
