@@ -558,6 +558,11 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
             randomEventManager.tick();
             campaignRunner.tick();
         }
+
+        if (scenario != null && scenario.goals != null)
+        {
+            scenario.goals.checkGoals();
+        }
     }
 
     // Guests keep arriving at the spawns while the park is open and not full; the fewer guests there are
@@ -738,6 +743,12 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     public LandPatch getTerrain(Vector3 position)
     {
         return getTerrain(Mathf.FloorToInt(position.x), Mathf.FloorToInt(position.z));
+    }
+
+    // the patch dx/dz tiles away from the one at position (the terrain has no layers, so dy does not matter)
+    public LandPatch getTerrain(Vector3 position, int dx, int dy, int dz)
+    {
+        return getTerrain(Mathf.FloorToInt(position.x) + dx, Mathf.FloorToInt(position.z) + dz);
     }
 
     public LandChunk getLandChunkAt(int x, int z)

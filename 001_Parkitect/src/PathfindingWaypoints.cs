@@ -45,15 +45,18 @@ public class PathfindingWaypoints
             int start = waypointList.IndexOf(startWaypoint);
             int end = waypointList.IndexOf(endWaypoint);
 
-            Transform transform = waypoints.transform;
+            // the cached matrix can be read off the main thread, where people find their paths
+            Matrix4x4 localToWorld = waypoints.cachedTransform != null
+                ? waypoints.cachedTransform.localToWorldMatrix
+                : waypoints.transform.localToWorldMatrix;
             if (start < 0 || end < 0)
             {
-                path.Add(endWaypoint.getWorldPosition(transform));
-                path.Add(startWaypoint.getWorldPosition(transform));
+                path.Add(localToWorld.MultiplyPoint3x4(endWaypoint.localPosition));
+                path.Add(localToWorld.MultiplyPoint3x4(startWaypoint.localPosition));
                 return path;
             }
 
-            prepareGraph(waypointList, transform);
+            prepareGraph(waypointList, localToWorld);
 
             costs[start] = 0f;
             estimates[start] = Vector3.Distance(positions[start], positions[end]);
@@ -122,7 +125,7 @@ public class PathfindingWaypoints
         return path;
     }
 
-    private void prepareGraph(IList<Waypoint> waypointList, Transform transform)
+    private void prepareGraph(IList<Waypoint> waypointList, Matrix4x4 localToWorld)
     {
         int count = waypointList.Count;
         while (neighbours.Count < count)
@@ -140,7 +143,7 @@ public class PathfindingWaypoints
         for (int i = 0; i < count; i++)
         {
             neighbours[i].Clear();
-            positions.Add(waypointList[i].getWorldPosition(transform));
+            positions.Add(localToWorld.MultiplyPoint3x4(waypointList[i].localPosition));
             costs.Add(float.PositiveInfinity);
             estimates.Add(float.PositiveInfinity);
             cameFrom.Add(-1);
