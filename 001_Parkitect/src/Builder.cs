@@ -901,7 +901,7 @@ public abstract class Builder : BuilderBase
 			
 			if (result.hitLayerMask == 16 && hitLayerMask != 16)
 			{
-				result.hitPosition.y = result.hitPosition.y.ceilToNearest(.5f);
+				result.hitPosition.y = MathUtility.ceilToNearest(result.hitPosition.y, .5f);
 			}
 		}
 

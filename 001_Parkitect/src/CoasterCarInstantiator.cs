@@ -25,13 +25,13 @@ public class CoasterCarInstantiator : ReferenceableScriptableObject, IExtractStr
 		new AttractionSeatConfiguration()
 	};
 
-	public Vehicle instantiateVehicle(int carIndex, int trainLength)
+	public Vehicle instantiateVehicle(int carIndex = 0, int trainLength = 1)
 	{
 		Vehicle result = Object.Instantiate(getVehicleGO(carIndex, trainLength), Vector3.zero, Quaternion.identity);
 		return result;
 	}
 
-	public virtual Vehicle getVehicleGO(int carIndex, int trainLength)
+	public virtual Vehicle getVehicleGO(int carIndex = 0, int trainLength = 1)
 	{
 		if (carIndex == 0 && frontVehicleGO != null)
 		{

@@ -117,7 +117,7 @@ public class DebugSettingsMenu : DebugWindow
 		if (GUILayout.Button("Toggle Trees"))
 		{
 			treesEnabled = !treesEnabled;
-			SerializedMonoBehaviour[] serializedObjects = this.gameController.getSerializedObjects();
+			List<SerializedMonoBehaviour> serializedObjects = this.gameController.getSerializedObjects();
 			foreach (SerializedMonoBehaviour serializedMonoBehaviour in serializedObjects)
 			{
 				if (serializedMonoBehaviour is TreeEntity)

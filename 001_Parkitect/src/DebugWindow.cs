@@ -11,10 +11,13 @@ public abstract class DebugWindow : MonoBehaviour
 
     private static readonly List<DebugWindow> openWindows = new List<DebugWindow>();
 
+    protected GameController gameController;
+
     private Vector2 scrollPosition;
 
     protected virtual void Awake()
     {
+        gameController = GameController.Instance;
         openWindows.Add(this);
     }
 

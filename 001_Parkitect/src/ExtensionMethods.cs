@@ -102,6 +102,20 @@ public static class ExtensionMethods
     }
 
     /// <summary>
+    /// Puts the list's items into a random order (Fisher-Yates).
+    /// </summary>
+    public static void Shuffle<T>(this System.Collections.Generic.IList<T> list)
+    {
+        for (int i = list.Count - 1; i > 0; i--)
+        {
+            int j = Random.Range(0, i + 1);
+            T item = list[i];
+            list[i] = list[j];
+            list[j] = item;
+        }
+    }
+
+    /// <summary>
     /// A random number from min (inclusive) to max (exclusive).
     /// </summary>
     public static float NextFloat(this System.Random random, float min, float max)

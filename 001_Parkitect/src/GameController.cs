@@ -704,6 +704,14 @@ public class GameController : MonoBehaviour
         return gameInputLocks > 0;
     }
 
+    /// <summary>
+    /// Turns the coordinates drawn at the mouse (CursorDebugViewer) on or off.
+    /// </summary>
+    public void setMouseInspectorEnabled(bool enabled)
+    {
+        Global.DRAW_COORDS_AT_MOUSE = enabled;
+    }
+
     public void setGameSpeed(float speed, bool playSound = false)
     {
         float oldSpeed = Time.timeScale;

@@ -80,9 +80,10 @@ public class Seat : SerializedRawObject
 
 	public void addHappyBot()
 	{
-		if (happyBot != null || isOccupied || transform == null)
+		HappyBot happyBotGO = ScriptableSingleton<AssetManager>.Instance.happyBot;
+		if (happyBot != null || happyBotGO == null || isOccupied || transform == null)
 			return;
-		happyBot = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.happyBot);
+		happyBot = UnityEngine.Object.Instantiate(happyBotGO);
 		happyBot.sitDownOn(this);
 	}
 

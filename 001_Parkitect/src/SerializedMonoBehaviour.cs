@@ -16,12 +16,19 @@ public class SerializedMonoBehaviour : MonoBehaviour, ISerialized, IStartEvent, 
 
     public delegate void OnStartedHandler();
 
+    public delegate void OnDestroyedHandler();
+
     public event OnKilledHandler OnKilled;
 
     /// <summary>
     /// Raised once the ObjectEventManager has run eventStart().
     /// </summary>
     public event OnStartedHandler OnStarted;
+
+    /// <summary>
+    /// Raised when the object's GameObject is destroyed (e.g. info windows close then).
+    /// </summary>
+    public event OnDestroyedHandler OnDestroyed;
 
     [NonSerialized]
     public bool dontSerialize;
@@ -167,6 +174,11 @@ public class SerializedMonoBehaviour : MonoBehaviour, ISerialized, IStartEvent, 
         {
             ObjectEventManager.remove(this);
             isRegisteredForEvents = false;
+        }
+
+        if (OnDestroyed != null)
+        {
+            OnDestroyed();
         }
     }
 

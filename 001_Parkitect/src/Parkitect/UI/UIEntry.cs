@@ -34,6 +34,11 @@ namespace Parkitect.UI
 
         protected virtual void OnDestroy()
         {
+            if (GameController.Instance != null && GameController.Instance.isQuittingGame)
+            {
+                return;
+            }
+
             if (isBound)
             {
                 isBound = false;
