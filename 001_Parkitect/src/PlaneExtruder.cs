@@ -17,7 +17,9 @@ public class PlaneExtruder : Extruder
 
     private float uTo = 1f;
 
-    private float vPerUnit = 1f;
+    private float uvLength;
+
+    private float repeatsPerUnit = 1f;
 
     public PlaneExtruder(float width, bool doubleSided = false)
     {
@@ -39,12 +41,8 @@ public class PlaneExtruder : Extruder
     {
         this.uFrom = uFrom;
         this.uTo = uTo;
-        vPerUnit = repeatsPerUnit;
-        if (cleanUVRepeat && length > 0f)
-        {
-            float repeats = Mathf.Max(1f, Mathf.Round(length * repeatsPerUnit));
-            vPerUnit = repeats / length;
-        }
+        uvLength = length;
+        this.repeatsPerUnit = repeatsPerUnit;
     }
 
     public override void extrude(Vector3 position, Vector3 tangent, Vector3 normal)
@@ -77,6 +75,12 @@ public class PlaneExtruder : Extruder
 
     protected override Vector2 getUV(int shapeIndex)
     {
+        float vPerUnit = repeatsPerUnit;
+        if (cleanUVRepeat && uvLength > 0f)
+        {
+            vPerUnit = Mathf.Max(1f, Mathf.Round(uvLength * repeatsPerUnit)) / uvLength;
+        }
+
         return new Vector2(shapeIndex == 0 ? uFrom : uTo, stripLength * vPerUnit);
     }
 }

@@ -109,6 +109,13 @@ public class TrackedRideStationController : StationController
 
         trainsInStation.Remove(train);
         train.leaveStation(this);
+
+        // from now on the first train's runs rate the ride (until it breaks down)
+        if (trackedRide.startedRunningAtTime <= 0f)
+        {
+            trackedRide.startedRunningAtTime = Mathf.Max(Time.time, 0.001f);
+        }
+
         trackedRide.onStartRide();
     }
 

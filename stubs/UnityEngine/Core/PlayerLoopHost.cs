@@ -30,6 +30,17 @@ namespace UnityEngine
             Runtime.UpdateActivation(root);
         }
 
+        // Loads a ScriptableObject asset as the player does: the object is made, fill sets its serialized data
+        // (what the editor saved), and only then it wakes (Awake, OnEnable).
+        public static T LoadAsset<T>(Action<T> fill) where T : ScriptableObject
+        {
+            T asset = (T)Activator.CreateInstance(typeof(T), true);
+            SerializationRules.FillDefaults(asset);
+            fill(asset);
+            ScriptableObject.Wake(asset);
+            return asset;
+        }
+
         // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, end of frame
         public static void RunFrame()
         {

@@ -1,0 +1,141 @@
+// The assets that the game's ScriptableObjects (AssetManager, UIAssetManager, SoundAssetManager) and scenes
+// refer to. In Unity they are editor-made prefabs and art; here the prefabs are put together in code from
+// the game's real components, and art (materials, textures, meshes, sounds) is a blank placeholder.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Caldavo;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public static partial class EditorAssets
+    {
+        public static MConfig audioConfig { get; private set; }
+
+        /// <summary>Fills the asset managers' references, once (again after PlayerLoopHost.Reset destroyed them).</summary>
+        public static void setUp()
+        {
+            if (audioConfig != null)
+            {
+                return;
+            }
+            audioConfig = ScriptableObject.CreateInstance<MConfig>();
+
+            PlayerLoopHost.LoadAsset<AssetManager>(assetManager =>
+            {
+                GameObjectContainer serializablePrefabs = ScriptableObject.CreateInstance<GameObjectContainer>();
+                serializablePrefabs.gameObjects = prefabsByType();
+                Scene.set(assetManager, "serializablePrefabs", serializablePrefabs);
+                ScriptableObjectContainer scriptableObjectPrefabs = ScriptableObject.CreateInstance<ScriptableObjectContainer>();
+                scriptableObjectPrefabs.scriptableObjects = new ScriptableObject[0];
+                Scene.set(assetManager, "scriptableObjectPrefabs", scriptableObjectPrefabs);
+                fillMissing(assetManager, 2);
+            });
+            PlayerLoopHost.LoadAsset<UIAssetManager>(uiAssetManager => fillMissing(uiAssetManager, 2));
+            PlayerLoopHost.LoadAsset<SoundAssetManager>(soundAssetManager => fillMissing(soundAssetManager, 2));
+        }
+
+        // The serializable prefabs in the order of the Prefabs enum: those that jobs build here are put together
+        // from the game's components; the others are blank placeholders of the same name.
+        private static GameObject[] prefabsByType()
+        {
+            Dictionary<Prefabs, GameObject> built = new Dictionary<Prefabs, GameObject>();
+            Prefabs[] types = (Prefabs[])Enum.GetValues(typeof(Prefabs));
+            GameObject[] prefabs = new GameObject[types.Length];
+            foreach (Prefabs type in types)
+            {
+                GameObject prefab;
+                prefabs[(int)type] = built.TryGetValue(type, out prefab) ? prefab : blank(type.ToString());
+            }
+            return prefabs;
+        }
+
+        /// <summary>A blank placeholder prefab for art that is missing.</summary>
+        public static GameObject blank(string name)
+        {
+            GameObject prefab = new GameObject(name);
+            PlayerLoopHost.MakePrefab(prefab);
+            return prefab;
+        }
+
+        /// <summary>A prefab holding the game's component T (and what it requires), as a plain prefab of the editor.</summary>
+        public static T prefab<T>(string name) where T : Component
+        {
+            return (T)prefab(typeof(T), name);
+        }
+
+        private static Component prefab(Type type, string name)
+        {
+            GameObject prefab = blank(name);
+            return type == typeof(Transform) ? prefab.transform : prefab.AddComponent(type);
+        }
+
+        // Each serialized reference of the asset that the editor would have set and that no code here set
+        // gets the plainest working object of its type: a prefab with the component, a new ScriptableObject
+        // (filled the same way, to the given depth), blank art.
+        private static void fillMissing(Object asset, int depth)
+        {
+            for (Type type = asset.GetType(); type != null && type != typeof(ScriptableObject) && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!isSerialized(field) || !typeof(Object).IsAssignableFrom(field.FieldType) || field.FieldType.IsAbstract)
+                    {
+                        continue;
+                    }
+                    Object value = field.GetValue(asset) as Object;
+                    if (value == null)
+                    {
+                        value = placeholder(field.FieldType, field.Name, depth);
+                        if (value != null)
+                        {
+                            field.SetValue(asset, value);
+                        }
+                    }
+                }
+            }
+        }
+
+        private static bool isSerialized(FieldInfo field)
+        {
+            return !field.IsNotSerialized && !field.IsInitOnly && (field.IsPublic || field.IsDefined(typeof(SerializeField), true));
+        }
+
+        private static Object placeholder(Type type, string name, int depth)
+        {
+            if (type == typeof(GameObject))
+            {
+                return blank(name);
+            }
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                return prefab(type, name);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                ScriptableObject scriptableObject = ScriptableObject.CreateInstance(type);
+                scriptableObject.name = name;
+                if (depth > 1)
+                {
+                    fillMissing(scriptableObject, depth - 1);
+                }
+                return scriptableObject;
+            }
+            if (type == typeof(Material))
+            {
+                return new Material(Shader.Find("Standard")) { name = name };
+            }
+            if (type == typeof(Texture2D) || type == typeof(Texture))
+            {
+                return new Texture2D(2, 2) { name = name };
+            }
+            if (type == typeof(Mesh))
+            {
+                return new Mesh { name = name };
+            }
+            return null;
+        }
+    }
+}

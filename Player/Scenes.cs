@@ -1,0 +1,123 @@
+// The scenes that the game's code loads. Unity scenes are editor-made assets; here each scene is the
+// code that puts its objects together with the game's real components and the references the editor
+// would have set, as the Unity player would load them.
+using Caldavo;
+using Parkitect.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        public const string campaignMap = "campaignMap";
+        public const string credits = "credits";
+
+        /// <summary>Registers the scenes in the build's order, with the stand-in's data folder at dataRoot.</summary>
+        public static void register(string dataRoot)
+        {
+            PlayerLoopHost.DataRoot = dataRoot;
+            PlayerLoopHost.RegisterScene(campaignMap, 0, buildCampaignMap);
+            PlayerLoopHost.RegisterScene(Loader.parkSceneName, 1, buildPark);
+            PlayerLoopHost.RegisterScene(credits, 2, buildCredits);
+        }
+
+        // The boot scene: the campaign map with the splash menu over it.
+        private static void buildCampaignMap()
+        {
+            EditorAssets.setUp();
+
+            Canvas menuCanvas = Scene.canvas("Menu Canvas");
+            UIWindowsController windows = Scene.ui<UIWindowsController>("Windows", menuCanvas.transform);
+            Scene.eventSystem();
+
+            SplashMenu splashMenu = Scene.ui<SplashMenu>("Splash Menu", menuCanvas.transform);
+            Scene.set(splashMenu, "canvasGroup", splashMenu.gameObject.AddComponent<CanvasGroup>());
+            Scene.set(splashMenu, "versionNameText", Scene.ui<TextMeshProUGUI>("Version", splashMenu.transform));
+            RectTransform versionPanel = Scene.ui<RectTransform>("Newest Version", splashMenu.transform);
+            Scene.set(splashMenu, "newestAvailableVersionPanel", versionPanel);
+            Scene.set(splashMenu, "newestAvailableVersionNameText", Scene.ui<TextMeshProUGUI>("Newest Version Name", versionPanel));
+            Scene.set(splashMenu, "steamButton", Scene.ui<Button>("Steam", splashMenu.transform));
+            Scene.set(splashMenu, "buildChallengePanel", Scene.ui<RectTransform>("Build Challenge", splashMenu.transform));
+            Scene.set(splashMenu, "playSubMenu", Scene.ui<RectTransform>("Play", splashMenu.transform).gameObject);
+            Scene.set(splashMenu, "scenarioSubMenu", Scene.ui<RectTransform>("Scenario Editor", splashMenu.transform).gameObject);
+            Scene.set(splashMenu, "logoAnimator", Scene.ui<RectTransform>("Logo", splashMenu.transform).gameObject);
+
+            CampaignUIController campaignUI = Scene.ui<CampaignUIController>("Campaign UI", menuCanvas.transform);
+
+            CampaignMapController map = new GameObject("Campaign Map").AddComponent<CampaignMapController>();
+            map.menuCanvas = menuCanvas;
+            map.splashMenu = splashMenu;
+            map.scenarioTree = new GameObject("Scenario Tree");
+            map.clouds = new GameObject("Clouds").AddComponent<CloudLayer>();
+            map.clouds.cloudGOs = new[] { EditorAssets.blank("Cloud") };
+            map.clouds.sizeX = 8;
+            map.clouds.sizeZ = 4;
+            map.confettiParticles = new GameObject("Confetti").AddComponent<ParticleSystem>();
+            map.trophyUnlockCamera = new GameObject("Trophy Camera").AddComponent<Camera>().gameObject.AddComponent<TrophyUnlockCamera>();
+            map.cloudMaterial = new Material(Shader.Find("Standard"));
+            map.grassMaterial = new Material(Shader.Find("Standard"));
+            map.snowTexture = new Texture2D(2, 2);
+            SavegameManager.Campaign.updateCache();
+            foreach (SavegameFile scenario in SavegameManager.Campaign.getFiles())
+            {
+                ScenarioMarker marker = new GameObject("Marker " + scenario.getName()).AddComponent<ScenarioMarker>();
+                marker.transform.SetParent(map.scenarioTree.transform, false);
+                marker.scenarioGUID = scenario.savegameHeader.scenario.guid;
+                marker.dot = new GameObject("Dot");
+                marker.dot.AddComponent<Animator>();
+                marker.dot.transform.SetParent(marker.transform, false);
+            }
+
+            GameObject cameraGO = new GameObject("Main Camera");
+            cameraGO.tag = "MainCamera";
+            cameraGO.AddComponent<Camera>();
+            cameraGO.AddComponent<CameraControllerCampaignMap>();
+
+            AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
+            audio.Config = EditorAssets.audioConfig;
+        }
+
+        // The park scene: the GameController (which finds or makes the Park), its camera and the park's UI.
+        private static void buildPark()
+        {
+            EditorAssets.setUp();
+
+            Canvas canvas = Scene.canvas("UI Canvas");
+            Scene.ui<UIWindowsController>("Windows", canvas.transform);
+            Scene.eventSystem();
+
+            new GameObject("Game Controller").AddComponent<GameController>();
+            new GameObject("Event Manager").AddComponent<EventManager>();
+            new GameObject("Scenario Editor").AddComponent<ScenarioEditorController>();
+
+            GameObject cameraGO = new GameObject("Main Camera");
+            cameraGO.tag = "MainCamera";
+            cameraGO.AddComponent<Camera>();
+            cameraGO.AddComponent<CameraController>();
+
+            AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
+            audio.Config = EditorAssets.audioConfig;
+        }
+
+        private static void buildCredits()
+        {
+            EditorAssets.setUp();
+
+            Canvas canvas = Scene.canvas("Credits Canvas");
+            Scene.eventSystem();
+            CreditsController creditsController = Scene.ui<CreditsController>("Credits", canvas.transform);
+            ScrollRect scrollRect = Scene.ui<ScrollRect>("Scroll View", creditsController.transform);
+            scrollRect.content = Scene.ui<RectTransform>("Content", scrollRect.transform);
+            Scene.set(creditsController, "scrollRect", scrollRect);
+            Scene.set(creditsController, "screenHeightSpacer", Scene.ui<LayoutElement>("Spacer", scrollRect.content));
+            Scene.set(creditsController, "screenHeightHalfSpacers", new LayoutElement[0]);
+            Scene.set(creditsController, "scrollbarCanvasGroup", Scene.ui<CanvasGroup>("Scrollbar", creditsController.transform));
+
+            AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
+            audio.Config = EditorAssets.audioConfig;
+        }
+    }
+}
