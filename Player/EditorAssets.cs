@@ -31,10 +31,15 @@ namespace Player
                 ScriptableObjectContainer scriptableObjectPrefabs = ScriptableObject.CreateInstance<ScriptableObjectContainer>();
                 scriptableObjectPrefabs.scriptableObjects = new ScriptableObject[0];
                 Scene.set(assetManager, "scriptableObjectPrefabs", scriptableObjectPrefabs);
-                fillMissing(assetManager, 2);
+                assetManager.terrainTypes = new[] { terrainType("Grass", 0), terrainType("Sand", 1), terrainType("Dirt", 2) };
+                fillMissing(assetManager, 2, false);
             });
-            PlayerLoopHost.LoadAsset<UIAssetManager>(uiAssetManager => fillMissing(uiAssetManager, 2));
-            PlayerLoopHost.LoadAsset<SoundAssetManager>(soundAssetManager => fillMissing(soundAssetManager, 2));
+            PlayerLoopHost.LoadAsset<UIAssetManager>(uiAssetManager =>
+            {
+                fillUIAssets(uiAssetManager);
+                fillMissing(uiAssetManager, 2, true);
+            });
+            PlayerLoopHost.LoadAsset<SoundAssetManager>(soundAssetManager => fillMissing(soundAssetManager, 2, false));
         }
 
         // The serializable prefabs in the order of the Prefabs enum: those that jobs build here are put together
@@ -50,6 +55,16 @@ namespace Player
                 prefabs[(int)type] = built.TryGetValue(type, out prefab) ? prefab : blank(type.ToString());
             }
             return prefabs;
+        }
+
+        private static TerrainType terrainType(string name, int sortOrder)
+        {
+            TerrainType terrainType = ScriptableObject.CreateInstance<TerrainType>();
+            terrainType.name = name;
+            terrainType.sortOrder = sortOrder;
+            terrainType.groundTexture = new Texture2D(2, 2) { name = name };
+            terrainType.cliffMaterial = new Material(Shader.Find("Standard")) { name = name + " Cliff" };
+            return terrainType;
         }
 
         /// <summary>A blank placeholder prefab for art that is missing.</summary>
@@ -74,8 +89,8 @@ namespace Player
 
         // Each serialized reference of the asset that the editor would have set and that no code here set
         // gets the plainest working object of its type: a prefab with the component, a new ScriptableObject
-        // (filled the same way, to the given depth), blank art.
-        private static void fillMissing(Object asset, int depth)
+        // (filled the same way, to the given depth), blank art. UI prefabs get a RectTransform.
+        private static void fillMissing(Object asset, int depth, bool ui)
         {
             for (Type type = asset.GetType(); type != null && type != typeof(ScriptableObject) && type != typeof(MonoBehaviour); type = type.BaseType)
             {
@@ -88,7 +103,7 @@ namespace Player
                     Object value = field.GetValue(asset) as Object;
                     if (value == null)
                     {
-                        value = placeholder(field.FieldType, field.Name, depth);
+                        value = placeholder(field.FieldType, field.Name, depth, ui);
                         if (value != null)
                         {
                             field.SetValue(asset, value);
@@ -103,15 +118,15 @@ namespace Player
             return !field.IsNotSerialized && !field.IsInitOnly && (field.IsPublic || field.IsDefined(typeof(SerializeField), true));
         }
 
-        private static Object placeholder(Type type, string name, int depth)
+        private static Object placeholder(Type type, string name, int depth, bool ui)
         {
             if (type == typeof(GameObject))
             {
-                return blank(name);
+                return ui ? uiPrefab(name).gameObject : blank(name);
             }
             if (typeof(Component).IsAssignableFrom(type))
             {
-                return prefab(type, name);
+                return ui ? uiPrefab(name).gameObject.AddComponent(type) : prefab(type, name);
             }
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
@@ -119,7 +134,7 @@ namespace Player
                 scriptableObject.name = name;
                 if (depth > 1)
                 {
-                    fillMissing(scriptableObject, depth - 1);
+                    fillMissing(scriptableObject, depth - 1, ui);
                 }
                 return scriptableObject;
             }

@@ -195,13 +195,13 @@ public class CaldavoJobTests : CaldavoTest {
 	[Fact]
 	public void C8_ExportsAndImportsSoundDataAsCsv() {
 		string csv = "sep=;\nGUID;Name;Volume\n1;Footstep;-3\n2;Splash;0";
-		MFileIO.ExportStringData("sounds", csv, Dir + Path.DirectorySeparatorChar);
+		MFileIO.ExportStringData("sounds", csv, Dir + System.IO.Path.DirectorySeparatorChar);
 		string file = Directory.GetFiles(Dir, "sounds_*.csv").Single();
 
 		CsvIndex index = new CsvIndex(MFileIO.ImportStringData(file));
 		Assert.Equal(new[] { "GUID", "Name", "Volume" }, index.Header);
 		Assert.Equal(2, index.Lines.Count);
 		Assert.Equal(new[] { "2", "Splash", "0" }, index.Lines[1]);
-		Assert.Null(MFileIO.ImportStringData(Path.Combine(Dir, "missing.csv")));
+		Assert.Null(MFileIO.ImportStringData(System.IO.Path.Combine(Dir, "missing.csv")));
 	}
 }

@@ -15,7 +15,7 @@ public abstract class CaldavoTest : IDisposable {
 
 	protected CaldavoTest(int minVoices, int maxVoices) {
 		PlayerLoopHost.Reset();
-		Dir = Path.Combine(Path.GetTempPath(), "caldavo-tests-" + Guid.NewGuid().ToString("N"));
+		Dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "caldavo-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Dir);
 		PlayerLoopHost.DataRoot = Dir;
 		Config = ScriptableObject.CreateInstance<MConfig>();

@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+// Base of the game's tests: a fresh engine, the scenes registered as Player/ registers them, the game's data
+// and user folders in a temporary folder, and every error or exception the game logs collected.
+public abstract class GameTest : IDisposable
+{
+    protected readonly string Root;
+    protected readonly List<string> Errors = new List<string>();
+
+    protected GameTest()
+    {
+        PlayerLoopHost.Reset();
+        Root = Directory.CreateTempSubdirectory("parkitect-test").FullName;
+        string data = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
+        if (Directory.Exists(data))
+            Directory.CreateSymbolicLink(System.IO.Path.Combine(Root, "Data"), data);
+        Directory.CreateDirectory(System.IO.Path.Combine(Root, "home", "Documents"));
+        Environment.SetEnvironmentVariable("HOME", System.IO.Path.Combine(Root, "home"));
+        Application.logMessageReceived += OnLog;
+        Player.Scenes.register(Root);
+    }
+
+    public virtual void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        PlayerLoopHost.Reset();
+        Directory.Delete(Root, true);
+    }
+
+    private void OnLog(string message, string stackTrace, LogType type)
+    {
+        if (type == LogType.Exception || type == LogType.Error || type == LogType.Assert)
+            Errors.Add(message + "\n" + stackTrace);
+    }
+
+    protected static Park Park => GameController.Instance.park;
+
+    /// <summary>Loads the park scene as the menus do (Loader) and runs frames until the park plays.</summary>
+    protected void StartPark(string savegamePath = null, GameController.GameMode mode = GameController.GameMode.SCENARIO_EDITOR, ParkSettings settings = null)
+    {
+        Loader.Instance.loadSavegame(savegamePath, mode, settings);
+        RunUntil(() => SceneManager.GetActiveScene().name == Loader.parkSceneName && GameController.Instance != null && !GameController.Instance.isLoadingGame);
+    }
+
+    protected static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+            PlayerLoopHost.RunFrame();
+    }
+
+    protected static void Seconds(float seconds)
+    {
+        Frames(Mathf.CeilToInt(seconds / PlayerLoopHost.FrameDuration - 0.001f));
+    }
+
+    protected static void RunUntil(Func<bool> condition, int maxFrames = 1200)
+    {
+        for (int i = 0; i < maxFrames && !condition(); i++)
+            PlayerLoopHost.RunFrame();
+        if (!condition())
+            throw new TimeoutException("condition not met after " + maxFrames + " frames");
+    }
+}
