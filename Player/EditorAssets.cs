@@ -22,6 +22,7 @@ namespace Player
                 return;
             }
             audioConfig = ScriptableObject.CreateInstance<MConfig>();
+            fillAudioConfig(audioConfig);
 
             PlayerLoopHost.LoadAsset<AssetManager>(assetManager =>
             {
@@ -32,21 +33,65 @@ namespace Player
                 scriptableObjectPrefabs.scriptableObjects = new ScriptableObject[0];
                 Scene.set(assetManager, "scriptableObjectPrefabs", scriptableObjectPrefabs);
                 assetManager.terrainTypes = new[] { terrainType("Grass", 0), terrainType("Sand", 1), terrainType("Dirt", 2) };
+                assetsStart(assetManager);
+                assetsBuilding(assetManager);
+                assetsRides(assetManager);
+                assetsPeople(assetManager);
+                assetsManagement(assetManager);
+                assetsSystems(assetManager);
                 fillMissing(assetManager, 2, false);
             });
             PlayerLoopHost.LoadAsset<UIAssetManager>(uiAssetManager =>
             {
                 fillUIAssets(uiAssetManager);
+                uiAssetsStart(uiAssetManager);
+                uiAssetsBuilding(uiAssetManager);
+                uiAssetsRides(uiAssetManager);
+                uiAssetsPeople(uiAssetManager);
+                uiAssetsManagement(uiAssetManager);
+                uiAssetsSystems(uiAssetManager);
                 fillMissing(uiAssetManager, 2, true);
             });
-            PlayerLoopHost.LoadAsset<SoundAssetManager>(soundAssetManager => fillMissing(soundAssetManager, 2, false));
+            PlayerLoopHost.LoadAsset<SoundAssetManager>(soundAssetManager =>
+            {
+                soundAssetsSystems(soundAssetManager);
+                fillMissing(soundAssetManager, 2, false);
+            });
         }
+
+        // Each part of the game puts its prefabs and assets together in its own file (EditorAssets.<Part>.cs).
+        static partial void fillAudioConfig(MConfig config);
+        static partial void prefabsStart(Dictionary<Prefabs, GameObject> prefabs);
+        static partial void prefabsBuilding(Dictionary<Prefabs, GameObject> prefabs);
+        static partial void prefabsRides(Dictionary<Prefabs, GameObject> prefabs);
+        static partial void prefabsPeople(Dictionary<Prefabs, GameObject> prefabs);
+        static partial void prefabsManagement(Dictionary<Prefabs, GameObject> prefabs);
+        static partial void prefabsSystems(Dictionary<Prefabs, GameObject> prefabs);
+        static partial void assetsStart(AssetManager assets);
+        static partial void assetsBuilding(AssetManager assets);
+        static partial void assetsRides(AssetManager assets);
+        static partial void assetsPeople(AssetManager assets);
+        static partial void assetsManagement(AssetManager assets);
+        static partial void assetsSystems(AssetManager assets);
+        static partial void uiAssetsStart(UIAssetManager ui);
+        static partial void uiAssetsBuilding(UIAssetManager ui);
+        static partial void uiAssetsRides(UIAssetManager ui);
+        static partial void uiAssetsPeople(UIAssetManager ui);
+        static partial void uiAssetsManagement(UIAssetManager ui);
+        static partial void uiAssetsSystems(UIAssetManager ui);
+        static partial void soundAssetsSystems(SoundAssetManager sound);
 
         // The serializable prefabs in the order of the Prefabs enum: those that jobs build here are put together
         // from the game's components; the others are blank placeholders of the same name.
         private static GameObject[] prefabsByType()
         {
             Dictionary<Prefabs, GameObject> built = new Dictionary<Prefabs, GameObject>();
+            prefabsStart(built);
+            prefabsBuilding(built);
+            prefabsRides(built);
+            prefabsPeople(built);
+            prefabsManagement(built);
+            prefabsSystems(built);
             Prefabs[] types = (Prefabs[])Enum.GetValues(typeof(Prefabs));
             GameObject[] prefabs = new GameObject[types.Length];
             foreach (Prefabs type in types)

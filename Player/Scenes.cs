@@ -10,7 +10,7 @@ using UnityEngine.UI;
 
 namespace Player
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public const string campaignMap = "campaignMap";
         public const string credits = "credits";
@@ -78,6 +78,8 @@ namespace Player
 
             AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
             audio.Config = EditorAssets.audioConfig;
+            campaignMapStart(menuCanvas);
+            campaignMapSystems(menuCanvas);
         }
 
         // The park scene: the GameController (which finds or makes the Park), its camera and the park's UI.
@@ -100,7 +102,23 @@ namespace Player
 
             AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
             audio.Config = EditorAssets.audioConfig;
+            parkStart(canvas);
+            parkBuilding(canvas);
+            parkRides(canvas);
+            parkPeople(canvas);
+            parkManagement(canvas);
+            parkSystems(canvas);
         }
+
+        // Each part of the game adds the objects it needs to a scene in its own file (Scenes.<Part>.cs).
+        static partial void campaignMapStart(Canvas menuCanvas);
+        static partial void campaignMapSystems(Canvas menuCanvas);
+        static partial void parkStart(Canvas canvas);
+        static partial void parkBuilding(Canvas canvas);
+        static partial void parkRides(Canvas canvas);
+        static partial void parkPeople(Canvas canvas);
+        static partial void parkManagement(Canvas canvas);
+        static partial void parkSystems(Canvas canvas);
 
         private static void buildCredits()
         {
