@@ -10,10 +10,21 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    // Only runtime listeners exist: no scene or prefab assets carry persistent ones.
+    // A listener the editor saved with the event (a method of an object, by name): Instantiate copies it and
+    // points it at the copy of its target, as Unity does.
+    [Serializable]
+    internal class PersistentCall
+    {
+        public Object m_Target;
+        public string m_MethodName;
+    }
+
+    // Persistent listeners (set in the editor; UnityEditor.Events.UnityEventTools) run before runtime ones.
     [Serializable]
     public abstract class UnityEventBase
     {
+        [SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
         // Instantiate does not copy runtime listeners, as in Unity
         [NonSerialized] private List<Delegate> m_Listeners = new List<Delegate>();
 
@@ -42,7 +53,27 @@ namespace UnityEngine.Events
 
         public int GetPersistentEventCount()
         {
-            return 0;
+            return m_PersistentCalls.Count;
+        }
+
+        internal void AddPersistentCall(Object target, string methodName)
+        {
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
+        }
+
+        // a persistent call takes the event's arguments if its method has parameters, else none
+        protected void InvokePersistent(params object[] args)
+        {
+            foreach (PersistentCall call in m_PersistentCalls.ToArray())
+            {
+                if (call.m_Target == null)
+                {
+                    continue;
+                }
+                System.Reflection.MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName,
+                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args);
+            }
         }
 
         // listeners added or removed while the event runs take effect at the next Invoke
@@ -67,6 +98,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
+            InvokePersistent();
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction)call)();
@@ -89,6 +121,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
+            InvokePersistent(arg0);
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction<T0>)call)(arg0);
@@ -111,6 +144,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
+            InvokePersistent(arg0, arg1);
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction<T0, T1>)call)(arg0, arg1);
@@ -133,6 +167,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {
+            InvokePersistent(arg0, arg1, arg2);
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction<T0, T1, T2>)call)(arg0, arg1, arg2);
@@ -155,6 +190,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3)
         {
+            InvokePersistent(arg0, arg1, arg2, arg3);
             foreach (Delegate call in Snapshot())
             {
                 ((UnityAction<T0, T1, T2, T3>)call)(arg0, arg1, arg2, arg3);
