@@ -55,6 +55,7 @@ namespace Player
             PlayerLoopHost.LoadAsset<SoundAssetManager>(soundAssetManager =>
             {
                 soundAssetsSystems(soundAssetManager);
+                soundAssetsRides(soundAssetManager);
                 fillMissing(soundAssetManager, 2, false);
             });
         }
@@ -80,6 +81,7 @@ namespace Player
         static partial void uiAssetsManagement(UIAssetManager ui);
         static partial void uiAssetsSystems(UIAssetManager ui);
         static partial void soundAssetsSystems(SoundAssetManager sound);
+        static partial void soundAssetsRides(SoundAssetManager sound);
 
         // The serializable prefabs in the order of the Prefabs enum: those that jobs build here are put together
         // from the game's components; the others are blank placeholders of the same name.

@@ -39,11 +39,7 @@ namespace Player
             RectTransform versionPanel = Scene.ui<RectTransform>("Newest Version", splashMenu.transform);
             Scene.set(splashMenu, "newestAvailableVersionPanel", versionPanel);
             Scene.set(splashMenu, "newestAvailableVersionNameText", Scene.ui<TextMeshProUGUI>("Newest Version Name", versionPanel));
-            Scene.set(splashMenu, "steamButton", Scene.ui<Button>("Steam", splashMenu.transform));
-            Scene.set(splashMenu, "buildChallengePanel", Scene.ui<RectTransform>("Build Challenge", splashMenu.transform));
-            Scene.set(splashMenu, "playSubMenu", Scene.ui<RectTransform>("Play", splashMenu.transform).gameObject);
-            Scene.set(splashMenu, "scenarioSubMenu", Scene.ui<RectTransform>("Scenario Editor", splashMenu.transform).gameObject);
-            Scene.set(splashMenu, "logoAnimator", Scene.ui<RectTransform>("Logo", splashMenu.transform).gameObject);
+            splashMenuButtons(splashMenu);
 
             CampaignUIController campaignUI = Scene.ui<CampaignUIController>("Campaign UI", menuCanvas.transform);
 
@@ -60,16 +56,7 @@ namespace Player
             map.cloudMaterial = new Material(Shader.Find("Standard"));
             map.grassMaterial = new Material(Shader.Find("Standard"));
             map.snowTexture = new Texture2D(2, 2);
-            SavegameManager.Campaign.updateCache();
-            foreach (SavegameFile scenario in SavegameManager.Campaign.getFiles())
-            {
-                ScenarioMarker marker = new GameObject("Marker " + scenario.getName()).AddComponent<ScenarioMarker>();
-                marker.transform.SetParent(map.scenarioTree.transform, false);
-                marker.scenarioGUID = scenario.savegameHeader.scenario.guid;
-                marker.dot = new GameObject("Dot");
-                marker.dot.AddComponent<Animator>();
-                marker.dot.transform.SetParent(marker.transform, false);
-            }
+            campaignMarkers(map.scenarioTree.transform);
 
             GameObject cameraGO = new GameObject("Main Camera");
             cameraGO.tag = "MainCamera";
@@ -133,6 +120,12 @@ namespace Player
             Scene.set(creditsController, "screenHeightSpacer", Scene.ui<LayoutElement>("Spacer", scrollRect.content));
             Scene.set(creditsController, "screenHeightHalfSpacers", new LayoutElement[0]);
             Scene.set(creditsController, "scrollbarCanvasGroup", Scene.ui<CanvasGroup>("Scrollbar", creditsController.transform));
+            creditsController.fadeBackgroundToColor = Color.black;
+            creditsLines(scrollRect.content);
+
+            GameObject cameraGO = new GameObject("Main Camera");
+            cameraGO.tag = "MainCamera";
+            cameraGO.AddComponent<Camera>();
 
             AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
             audio.Config = EditorAssets.audioConfig;

@@ -124,11 +124,13 @@ public class Collisions
     }
 
     /// <summary>
-    /// As above, with the volume first put at the given position and rotation.
+    /// As above, with the volume first put at the given position and rotation. A volume that hasn't started yet
+    /// first learns which object it belongs to, so that a preview's volume is not registered as built.
     /// </summary>
     public void getColliding(List<GameObject> result, BoundingVolume boundingVolume, BoundingVolume.Layers layers,
         Vector3 position, Quaternion rotation)
     {
+        boundingVolume.onInitialize();
         boundingVolume.setPosition(position, rotation);
         getColliding(result, boundingVolume, layers);
     }

@@ -15,8 +15,6 @@ public class ModManager
 {
     public class ModEntry : AbstractGameContent
     {
-        private const string activeKeyPrefix = "modActive_";
-
         [NonSerialized] private Texture2D previewImage;
 
         public IMod mod { get; private set; }
@@ -32,16 +30,16 @@ public class ModManager
             isValidFile = true;
         }
 
-        /// <summary>Whether the player wants the mod on; remembered across sessions.</summary>
+        /// <summary>Whether the player wants the mod on; remembered across sessions in the mod settings.</summary>
         public bool isActive()
         {
-            return PlayerPrefs.GetInt(activeKeyPrefix + mod.Identifier, 1) == 1;
+            return Instance.getModSettings(mod.Identifier).active;
         }
 
         public void setActive(bool active)
         {
-            PlayerPrefs.SetInt(activeKeyPrefix + mod.Identifier, active ? 1 : 0);
-            PlayerPrefs.Save();
+            Instance.getModSettings(mod.Identifier).active = active;
+            Instance.saveModSettings();
 
             if (active && !Settings.Instance.disableAllMods)
             {
@@ -153,6 +151,9 @@ public class ModManager
     private readonly List<ModEntry> modEntries = new List<ModEntry>();
     private bool modsLoaded;
 
+    // the settings of each mod by its identifier, read from the mod settings file the first time they are asked for
+    private Dictionary<string, ModSettings> modSettings;
+
     public static ModManager Instance
     {
         get
@@ -168,6 +169,88 @@ public class ModManager
     public static string modsPath
     {
         get { return FilePaths.getFolderPath("Mods"); }
+    }
+
+    public static string modSettingsFilePath
+    {
+        get { return FilePaths.getFolderPath("modsettings.json"); }
+    }
+
+    /// <summary>
+    /// The settings of the mod with the identifier; a mod not seen before is on.
+    /// </summary>
+    public ModSettings getModSettings(string identifier)
+    {
+        if (modSettings == null)
+        {
+            loadModSettings();
+        }
+
+        ModSettings settings;
+        if (!modSettings.TryGetValue(identifier, out settings))
+        {
+            settings = new ModSettings();
+            modSettings[identifier] = settings;
+        }
+        return settings;
+    }
+
+    private void loadModSettings()
+    {
+        modSettings = new Dictionary<string, ModSettings>();
+        if (!File.Exists(modSettingsFilePath))
+        {
+            return;
+        }
+
+        try
+        {
+            Dictionary<string, object> values = MiniJSON.Json.Deserialize(File.ReadAllText(modSettingsFilePath)) as Dictionary<string, object>;
+            if (values == null)
+            {
+                return;
+            }
+
+            SerializationContext context = new SerializationContext(SerializationContext.Context.Savegame);
+            foreach (KeyValuePair<string, object> entry in values)
+            {
+                Dictionary<string, object> settingsValues = entry.Value as Dictionary<string, object>;
+                if (settingsValues != null)
+                {
+                    ModSettings settings = new ModSettings();
+                    Serializer.deserialize(context, settings, settingsValues);
+                    modSettings[entry.Key] = settings;
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("Couldn't load mod settings file! " + e);
+        }
+    }
+
+    public void saveModSettings()
+    {
+        if (modSettings == null)
+        {
+            return;
+        }
+
+        try
+        {
+            SerializationContext context = new SerializationContext(SerializationContext.Context.Savegame);
+            Dictionary<string, object> values = new Dictionary<string, object>();
+            foreach (KeyValuePair<string, ModSettings> entry in modSettings)
+            {
+                values[entry.Key] = Serializer.serialize(context, entry.Value);
+            }
+            Directory.CreateDirectory(System.IO.Path.GetDirectoryName(modSettingsFilePath));
+            File.WriteAllText(modSettingsFilePath, MiniJSON.Json.Serialize(values));
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("Couldn't save mod settings file! " + e);
+        }
     }
 
     /// <summary>

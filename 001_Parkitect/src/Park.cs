@@ -190,6 +190,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     [Serialized] public MarketResearchCampaign.ResearchResults lastMarketResearchResults;
     [Serialized] public int advertisementGuestIncreasement;
     [Serialized] public State state { get; private set; }
+    // park time since when the park is in debt, -1 while it isn't
+    [Serialized] private int bankruptStartTime = -1;
 
     public bool isGameOver;
 
@@ -410,6 +412,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
 
         isPlaying = false;
         StopAllCoroutines();
+        PathfindingScheduler.Instance.cleanup();
+        ConnectivityMapper.Instance.cleanup();
         randomEventManager.stop();
         if (statTracker != null)
         {
@@ -506,6 +510,10 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     // main thread is queued meanwhile and run after all of them have ticked.
     private void tickPeople(float deltaTime)
     {
+        // the paths' connectivity is mapped again after they changed, and finished pathfinding jobs report back
+        ConnectivityMapper.Instance.run();
+        PathfindingScheduler.Instance.update(deltaTime);
+
         Person[] tickedPeople = people.ToArray();
 
         ExecuteOnMainThread.isCurrentlyRunningOnMainThread = false;
@@ -557,11 +565,41 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         {
             randomEventManager.tick();
             campaignRunner.tick();
+            checkBankruptcy();
         }
 
         if (scenario != null && scenario.goals != null)
         {
             scenario.goals.checkGoals();
+        }
+    }
+
+    // A park in debt has two months to get out of it (the menu's bankruptcy warning counts them down), else it is
+    // closed for good: the game is over.
+    private void checkBankruptcy()
+    {
+        UIMenuController menu = UIMenuController.Instance;
+        if (!settings.moneyEnabled || settings.isSandboxMode || isGameOver || parkInfo.money >= 0f)
+        {
+            bankruptStartTime = -1;
+            if (menu != null && menu.bankruptcyWarning != null)
+            {
+                menu.bankruptcyWarning.gameObject.SetActive(false);
+            }
+            return;
+        }
+
+        if (bankruptStartTime < 0)
+        {
+            bankruptStartTime = ParkInfo.ParkTime;
+        }
+        if (menu != null && menu.bankruptcyWarning != null)
+        {
+            menu.bankruptcyWarning.update(bankruptStartTime);
+        }
+        if (ParkInfo.ParkTime >= bankruptStartTime + 600)
+        {
+            GameOverMenu.launch(I18N.GetString("Your park went bankrupt."));
         }
     }
 
@@ -781,7 +819,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         return isValidPosition(position.x, position.y, position.z);
     }
 
-    // inside the park and within the build height
+    // inside the park and within the build height: on land the park owns, or on land with construction rights clear
+    // of its ground (a tile above or below it); the scenario editor and the debug option build anywhere
     public bool isValidBuildPosition(Vector3 position)
     {
         if (!isValidPosition(position))
@@ -789,7 +828,25 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
             return false;
         }
 
-        return limitedBuildPositionsTileIDs.Count == 0 || limitedBuildPositionsTileIDs.Contains(LandPatch.getLandPatchID(Mathf.FloorToInt(position.x), Mathf.FloorToInt(position.z)));
+        int x = Mathf.FloorToInt(position.x);
+        int z = Mathf.FloorToInt(position.z);
+        if (limitedBuildPositionsTileIDs.Count > 0 && !limitedBuildPositionsTileIDs.Contains(LandPatch.getLandPatchID(x, z)))
+        {
+            return false;
+        }
+
+        if (GameController.Instance.isInScenarioEditor || Global.CAN_BUILD_OUTSIDE_PARKBOUNDS)
+        {
+            return true;
+        }
+
+        LandPatch landPatch = getTerrain(x, z);
+        if (landPatch.BelongsToPark)
+        {
+            return true;
+        }
+
+        return landPatch.HasBuildRights && (position.y >= landPatch.getHighestHeight() + 1f || position.y + 1f <= landPatch.getLowestHeight());
     }
 
     // moves a position onto the terrain, keeping the given distance to its borders

@@ -48,6 +48,17 @@ public class Track4 : SerializedMonoBehaviour
         }
     }
 
+    public override void Initialize()
+    {
+        base.Initialize();
+
+        // the track and its segments move with their ride (the builder moves a ride's ghost with the mouse)
+        if (TrackedRide != null)
+        {
+            transform.parent = TrackedRide.transform;
+        }
+    }
+
     /// <summary>
     /// Adds a segment at the given index (at the end if none is given): it continues from the segment before it
     /// (unless it already has its shape), snaps onto the one after it, and becomes a child of the track.

@@ -92,11 +92,11 @@ public class WalkToPositionAction : BehaviourTree.Node
 
         float step = walkingSpeed * deltaTime;
         Vector3 newPosition;
-        if (step >= distance - goalRange)
+        if (step >= distance)
         {
-            // arrive: stop just inside the goal range
-            newPosition = target - direction * Mathf.Max(0f, goalRange - 0.0001f);
-            step = distance - Mathf.Max(0f, goalRange - 0.0001f);
+            // arrive: on the target itself (targets at a block's border, like a shop's counter, lie just inside it)
+            newPosition = target;
+            step = distance;
         }
         else
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -14,14 +15,33 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         PlayerLoopHost.Reset();
+        ResetGameSingletons();
         Root = Directory.CreateTempSubdirectory("parkitect-test").FullName;
         string data = System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
         if (Directory.Exists(data))
             Directory.CreateSymbolicLink(System.IO.Path.Combine(Root, "Data"), data);
-        Directory.CreateDirectory(System.IO.Path.Combine(Root, "home", "Documents"));
-        Environment.SetEnvironmentVariable("HOME", System.IO.Path.Combine(Root, "home"));
+        // one HOME a run (the game keeps some of its paths for the whole run), emptied for each test
+        if (Directory.Exists(Home))
+            Directory.Delete(Home, true);
+        Directory.CreateDirectory(System.IO.Path.Combine(Home, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", Home);
         Application.logMessageReceived += OnLog;
         Player.Scenes.register(Root);
+    }
+
+    private static readonly string Home = Directory.CreateTempSubdirectory("parkitect-home").FullName;
+
+    // The game's singletons (a static field holding an object of its own class) start anew, as in a new run.
+    private static void ResetGameSingletons()
+    {
+        foreach (Type type in typeof(GameController).Assembly.GetTypes())
+        {
+            if (type.ContainsGenericParameters)
+                continue;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (field.FieldType == type && !field.IsInitOnly && !field.IsLiteral)
+                    field.SetValue(null, null);
+        }
     }
 
     public virtual void Dispose()
@@ -42,8 +62,10 @@ public abstract class GameTest : IDisposable
     /// <summary>Loads the park scene as the menus do (Loader) and runs frames until the park plays.</summary>
     protected void StartPark(string savegamePath = null, GameController.GameMode mode = GameController.GameMode.SCENARIO_EDITOR, ParkSettings settings = null)
     {
+        GameController previous = GameController.Instance;
         Loader.Instance.loadSavegame(savegamePath, mode, settings);
-        RunUntil(() => SceneManager.GetActiveScene().name == Loader.parkSceneName && GameController.Instance != null && !GameController.Instance.isLoadingGame);
+        RunUntil(() => SceneManager.GetActiveScene().name == Loader.parkSceneName && GameController.Instance != null && GameController.Instance != previous && !GameController.Instance.isLoadingGame
+            && GameObject.Find("LoadingScreen") == null);
     }
 
     protected static void Frames(int count)

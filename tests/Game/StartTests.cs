@@ -1,10 +1,57 @@
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Parkitect.UI;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
-// G1 boot and main menu, G2 start a new park
+// G1 boot and main menu, G2 start a new park, G3 load a savegame, G4 save the park, G7 campaign map and progress,
+// G8 build challenges, G28 Steam Cloud sync at boot, G41 error reporting and logs, G42 devlog and credits
 public class StartTests : GameTest
 {
+    private static string Parkitect => System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "Documents", "Parkitect");
+
+    private static void Boot()
+    {
+        SceneManager.LoadScene(Player.Scenes.campaignMap);
+        Frames(5);
+    }
+
+    private static T Find<T>() where T : Component => Object.FindObjectsOfType<T>().Single(c => c.gameObject.activeInHierarchy);
+
+    private static Button Button(Component within, string name) =>
+        within.GetComponentsInChildren<Button>(true).Single(b => b.name == name);
+
+    private static void Click(Component within, string name)
+    {
+        Button button = Button(within, name);
+        Assert.True(button.gameObject.activeInHierarchy && button.interactable, name + " can't be clicked");
+        button.onClick.Invoke();
+        Frames(2);
+    }
+
+    // after a scene change through the loading screen, until the new park plays and the loading screen is gone
+    private static void WaitForNewPark(GameController old)
+    {
+        RunUntil(() => GameController.Instance != null && GameController.Instance != old && !GameController.Instance.isLoadingGame);
+        Frames(30);
+    }
+
+    private static string BuiltIn(string file) => System.IO.Path.Combine(Application.streamingAssetsPath, file);
+
+    private static ScenarioMarker Marker(string name) => CampaignMapController.Instance.scenarioTree.GetComponentsInChildren<ScenarioMarker>(true).Single(m => m.name == "Marker " + name);
+
+    // the lines of a savegame file as the game wrote them (gzip), without the header's date, play time and screenshot
+    private static string[] SavedLines(string path)
+    {
+        using (StreamReader reader = new StreamReader(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)))
+            return reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1).OrderBy(l => l).ToArray();
+    }
+
     [Fact]
     public void G1_BootSceneWakesTheMenuAndTheServices()
     {
@@ -14,6 +61,12 @@ public class StartTests : GameTest
         Assert.NotNull(CampaignMapController.Instance);
         Assert.True(CampaignMapController.Instance.splashMenu.visible);
         Assert.False(SteamManager.Initialized);
+        // without Steam: no cloud sync (G28), no Steam button, no build challenges; the version check finds no network (G42)
+        Assert.False(File.Exists(System.IO.Path.Combine(Parkitect, "Saves", ".sync")));
+        Assert.Null(GameObject.Find("Steam Forums"));
+        Assert.Null(GameObject.Find("Newest Version"));
+        Assert.NotNull(HotkeyManager.Instance);
+        Assert.Equal("Version 1.4", GameObject.Find("Version").GetComponent<TextMeshProUGUI>().text);
     }
 
     [Fact]
@@ -25,5 +78,253 @@ public class StartTests : GameTest
         int parkTime = ParkInfo.ParkTime;
         Seconds(2f);
         Assert.True(ParkInfo.ParkTime > parkTime);
+    }
+
+    [Fact]
+    public void G2_NewParkFromTheMenuPlaysTheChosenScenarioWithTheChosenSettings()
+    {
+        Boot();
+        SplashMenu menu = Find<SplashMenu>();
+        Click(menu, "Play");
+        Click(menu, "New Park");
+        NewGameWindow window = Find<NewGameWindow>();
+        SavegameFile scenario = window.savegamePicker.getSelectedSavegameFile();
+        Assert.Equal("Empty Park", scenario.getName());
+        Click(window, "Money");
+        Click(window, "Start");
+        WaitForNewPark(null);
+        Assert.Empty(Errors);
+        Assert.Equal(scenario.savegameHeader.scenario.guid, Park.scenario.guid);
+        Assert.Equal("An empty meadow to build a park on.", Park.scenario.description);
+        Assert.False(Park.settings.moneyEnabled);
+        Assert.Equal(GameController.GameMode.SANDBOX, GameController.Instance.gameMode);
+        // a built-in scenario is never saved over
+        Assert.Null(GameController.Instance.loadedSavegamePath);
+    }
+
+    [Fact]
+    public void G4_G3_TheSavedParkLoadsBackWithItsObjectsAndValues()
+    {
+        StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
+        Frames(30);
+        GameObject.Find("Paths").GetComponent<Toggle>().isOn = true;
+        Frames(1);
+        PathBuilder builder = Object.FindObjectOfType<PathBuilder>();
+        for (int i = 0; i < 3; i++)
+            Click(builder, "Build");
+        Park.setParkName("Round Trip Park");
+        Seconds(2f);
+        Vector3[] paths = Object.FindObjectsOfType<Path>().Where(p => !p.isPreview).Select(p => p.transform.position).OrderBy(p => p.z).ToArray();
+        Assert.Equal(3, paths.Length);
+
+        // options menu → save window → the player's file name
+        Click(Find<OptionsMenuButton>(), "Options");
+        OptionsMenu options = OptionsMenu.instance;
+        Click(options, "Save");
+        SaveGameWindow save = Find<SaveGameWindow>();
+        Assert.Equal("Round Trip Park", save.GetComponentInChildren<TMP_InputField>().text);
+        Click(save, "Save");
+        string path = GameController.savegamesPath + "Round Trip Park.park";
+        Assert.True(File.Exists(path));
+        Assert.Equal(path, GameController.Instance.loadedSavegamePath);
+        float money = Park.parkInfo.money;
+        int parkTime = ParkInfo.ParkTime;
+        string[] saved = SavedLines(path);
+
+        // options menu → load window → the saved file
+        Click(options, "Load");
+        LoadGameWindow load = Find<LoadGameWindow>();
+        Assert.Equal(path, load.savegamePicker.getSelectedSavegameFile().path);
+        GameController old = GameController.Instance;
+        Click(load, "Load");
+        WaitForNewPark(old);
+        Assert.Empty(Errors);
+        Assert.Equal("Round Trip Park", Park.parkName);
+        Assert.Equal(money, Park.parkInfo.money);
+        Assert.True(ParkInfo.ParkTime >= parkTime);
+        Assert.Equal(paths, Object.FindObjectsOfType<Path>().Select(p => p.transform.position).OrderBy(p => p.z).ToArray());
+        Assert.Equal(path, GameController.Instance.loadedSavegamePath);
+
+        // what was read back is written again as it was (the park's clock stopped)
+        GameController.Instance.setGameSpeed(0f);
+        string again = GameController.savegamesPath + "again.park";
+        GameController.Instance.saveGame(again, false);
+        Assert.Equal(saved.Length, SavedLines(again).Length);
+    }
+
+    [Fact]
+    public void G4_SaveWindowGuardsTheAutosaveAndAsksBeforeOverwriting()
+    {
+        StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
+        Frames(30);
+        File.WriteAllText(GameController.savegamesPath + "taken.park", "");
+        SaveGameWindow save = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.saveGameWindowGO);
+        Frames(2);
+        TMP_InputField name = save.GetComponentInChildren<TMP_InputField>();
+        name.text = "autosave";
+        Click(save, "Save");
+        Assert.NotNull(Find<ErrorWindow>());
+        Assert.False(File.Exists(GameController.savegamesPath + "autosave.park"));
+
+        name.text = "taken";
+        Click(save, "Save");
+        ConfirmationWindow confirm = Find<ConfirmationWindow>();
+        Assert.Equal(0, new FileInfo(GameController.savegamesPath + "taken.park").Length);
+        Click(confirm, "Confirm");
+        Assert.True(new FileInfo(GameController.savegamesPath + "taken.park").Length > 0);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void G4_AutosaveAndQuicksaveWriteTheParkAndTheSaveLogRolls()
+    {
+        StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
+        Frames(30);
+        string saveLog = System.IO.Path.Combine(Parkitect, "save.log");
+        File.WriteAllText(saveLog, new string('x', 1024 * 1024 + 1));
+        SaveController.Instance.AutosaveInterval = 2;
+        Seconds(2.5f);
+        string autosave = GameController.savegamesPath + "autosave.park";
+        Assert.True(File.Exists(autosave));
+        Assert.Null(GameController.Instance.loadedSavegamePath);
+        Assert.True(File.Exists(System.IO.Path.Combine(Parkitect, "save.0.log")));
+        Assert.Contains("MANUAL WRITE of file " + autosave, File.ReadAllText(saveLog));
+
+        // the quicksave key opens the save window while the park has no file of its own, then saves to it
+        List<Hotkey> hotkeys = (List<Hotkey>)typeof(HotkeyManager).GetField("hotkeys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(HotkeyManager.Instance);
+        Hotkey quicksave = hotkeys.Single(h => h.keyMapping.keyIdentifier == "Quicksave");
+        quicksave.onKeyDown();
+        Frames(2);
+        SaveGameWindow save = Find<SaveGameWindow>();
+        save.GetComponentInChildren<TMP_InputField>().text = "mine";
+        Click(save, "Save");
+        string mine = GameController.savegamesPath + "mine.park";
+        System.DateTime written = File.GetLastWriteTimeUtc(mine);
+        File.SetLastWriteTimeUtc(mine, written.AddMinutes(-1));
+        quicksave.onKeyDown();
+        Assert.True(File.GetLastWriteTimeUtc(mine) > written.AddSeconds(-30));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void G3_LoadFromTheMainMenuPlaysTheSavegameAsSaved()
+    {
+        StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.SANDBOX);
+        Frames(30);
+        Park.setParkName("Sandbox Park");
+        GameController.Instance.saveGame(GameController.savegamesPath + "sandbox.park", true);
+        GameController.Instance.quitToCampaignMap();
+        RunUntil(() => CampaignMapController.Instance != null);
+        Frames(30);
+        SplashMenu menu = Find<SplashMenu>();
+        Click(menu, "Play");
+        Click(menu, "Load Park");
+        LoadGameWindow load = Find<LoadGameWindow>();
+        Assert.Equal("sandbox", load.savegamePicker.getSelectedSavegameFile().getName());
+        Click(load, "Load");
+        WaitForNewPark(null);
+        Assert.Empty(Errors);
+        Assert.Equal("Sandbox Park", Park.parkName);
+        Assert.Equal(GameController.GameMode.SANDBOX, GameController.Instance.gameMode);
+    }
+
+    [Fact]
+    public void G7_CampaignScenarioIsPlayedFromItsMarkerAndCompletingItUnlocksTheNext()
+    {
+        Boot();
+        ScenarioMarker tutorial = Marker("Tutorial"), first = Marker("Sunny Meadow"), next = Marker("Windy Hills");
+        string meadow = first.scenarioGUID;
+        Assert.True(tutorial.gameObject.activeSelf && tutorial.isCompleted());
+        Assert.True(first.gameObject.activeSelf && !first.isCompleted());
+        Assert.False(next.gameObject.activeSelf);
+
+        Click(Find<SplashMenu>(), "Campaign");
+        Seconds(5f);
+        first.SendMessage("OnMouseDown");
+        ScenarioMarkerTooltip tooltip = Find<ScenarioMarkerTooltip>();
+        Assert.Equal("Sunny Meadow", tooltip.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name").text);
+        Assert.False(Button(tooltip, "Continue").gameObject.activeSelf);
+        Click(tooltip, "Start");
+        WaitForNewPark(null);
+        Assert.Equal(meadow, Park.scenario.guid);
+
+        // won (as the scenario's goals record it), then back to the map: the path to the next scenario opens
+        CampaignProgress.Instance.setScenarioCompleted(Park.scenario.guid, ParkInfo.ParkTime);
+        GameController.Instance.saveGame(GameController.savegamesPath + "meadow.park", true);
+        GameController.Instance.quitToCampaignMap();
+        RunUntil(() => CampaignMapController.Instance != null);
+        Assert.False(CampaignMapController.Instance.splashMenu.visible);
+        RunUntil(() => Marker("Windy Hills").gameObject.activeSelf, 1200);
+        Seconds(3f);
+        Assert.Empty(Errors);
+        Assert.Equal(1, CampaignProgress.Instance.getTokenCount());
+        Assert.False(CampaignProgress.Instance.getTokenCountChanged(meadow));
+
+        // its savegame can be continued from the marker
+        Marker("Sunny Meadow").SendMessage("OnMouseDown");
+        tooltip = Find<ScenarioMarkerTooltip>();
+        Click(tooltip, "Continue");
+        WaitForNewPark(null);
+        Assert.Equal(GameController.savegamesPath + "meadow.park", GameController.Instance.loadedSavegamePath);
+    }
+
+    [Fact]
+    public void G8_BuildChallengeShowsItsSceneryBudget()
+    {
+        Boot();
+        SplashMenu menu = Find<SplashMenu>();
+        Click(menu, "Play");
+        // only offered with Steam; its button still starts it
+        Button start = Button(menu, "Start Build Challenge");
+        Assert.False(start.gameObject.activeInHierarchy);
+        start.onClick.Invoke();
+        Frames(2);
+        NewGameWindow window = Find<NewGameWindow>();
+        Assert.False(Button(window, "Money").gameObject.activeSelf);
+        Click(window, "Start");
+        WaitForNewPark(null);
+        Assert.Empty(Errors);
+        BuildChallengeScenario challenge = Assert.IsType<BuildChallengeScenario>(Park.scenario);
+        Assert.Equal(0f, challenge.calculateUsedSceneryBudget());
+        string errorMessage;
+        Assert.True(challenge.canSubmit(out errorMessage));
+        BuildChallengeController controller = Find<BuildChallengeController>();
+        Assert.Contains("Remaining scenery budget", controller.GetComponentInChildren<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void G41_RepeatedErrorsOpenTheErrorWindowUntilHidden()
+    {
+        Boot();
+        for (int i = 0; i < 51; i++)
+            Debug.LogError("The same error");
+        Frames(2);
+        PerformanceIssuesWindow window = Find<PerformanceIssuesWindow>();
+        Assert.Contains("The same error", window.GetComponentInChildren<TMP_InputField>().text);
+        window.hideErrorSessionToggle.isOn = true;
+        Click(window, "Close");
+        for (int i = 0; i < 51; i++)
+            Debug.LogError("The same error");
+        Frames(2);
+        Assert.Empty(Object.FindObjectsOfType<PerformanceIssuesWindow>());
+    }
+
+    [Fact]
+    public void G42_DevlogOpensFullyCompletedScenariosAndCreditsReturnToTheMap()
+    {
+        Boot();
+        string meadow = Marker("Sunny Meadow").scenarioGUID;
+        CampaignProgress.Instance.setScenarioCompleted(meadow, 100, true);
+        Click(Find<CampaignUIController>(), "Devlog");
+        DevlogWindow devlog = Find<DevlogWindow>();
+        DevlogDateEntry[] entries = devlog.GetComponentsInChildren<DevlogDateEntry>();
+        Assert.Equal(new[] { true, false }, entries.Select(e => e.toggle.interactable));
+        entries[0].toggle.isOn = true;
+        Assert.Equal("How Sunny Meadow was made.", devlog.GetComponentsInChildren<TextMeshProUGUI>().Single(t => t.name == "Text").text);
+
+        Click(Find<CampaignUIController>(), "Credits");
+        RunUntil(() => SceneManager.GetActiveScene().name == Player.Scenes.credits);
+        RunUntil(() => SceneManager.GetActiveScene().name == Player.Scenes.campaignMap, 60 * 200);
+        Assert.Empty(Errors);
     }
 }

@@ -205,7 +205,8 @@ namespace UnityEngine
                 object value = field.GetValue(source);
                 if (IsSerializable(t))
                 {
-                    field.SetValue(target, CopyValue(value, t, map, depth));
+                    // only the fields Unity serializes come back from a null as a new instance or empty collection
+                    field.SetValue(target, value == null && !native && !IsSerialized(field) ? null : CopyValue(value, t, map, depth));
                 }
                 else if (native)
                 {

@@ -17,6 +17,9 @@ namespace UnityEngine.Events
     {
         public Object m_Target;
         public string m_MethodName;
+        // the argument the editor set for the call (a float, int, string, bool or Object), or none
+        public bool m_HasArgument;
+        public object m_Argument;
     }
 
     // Persistent listeners (set in the editor; UnityEditor.Events.UnityEventTools) run before runtime ones.
@@ -61,6 +64,11 @@ namespace UnityEngine.Events
             m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName });
         }
 
+        internal void AddPersistentCall(Object target, string methodName, object argument)
+        {
+            m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = methodName, m_HasArgument = true, m_Argument = argument });
+        }
+
         // a persistent call takes the event's arguments if its method has parameters, else none
         protected void InvokePersistent(params object[] args)
         {
@@ -70,10 +78,50 @@ namespace UnityEngine.Events
                 {
                     continue;
                 }
-                System.Reflection.MethodInfo method = call.m_Target.GetType().GetMethod(call.m_MethodName,
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : args);
+                object[] callArgs = call.m_HasArgument ? new[] { call.m_Argument } : args;
+                System.Reflection.MethodInfo method = FindMethod(call.m_Target.GetType(), call.m_MethodName, callArgs);
+                method.Invoke(call.m_Target, method.GetParameters().Length == 0 ? null : callArgs);
             }
+        }
+
+        // the method of that name taking the call's arguments (or none), as the editor picked it
+        private static System.Reflection.MethodInfo FindMethod(Type type, string name, object[] args)
+        {
+            System.Reflection.MethodInfo noParameters = null;
+            for (; type != null; type = type.BaseType)
+            {
+                foreach (System.Reflection.MethodInfo method in type.GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public |
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (method.Name != name)
+                    {
+                        continue;
+                    }
+                    System.Reflection.ParameterInfo[] parameters = method.GetParameters();
+                    if (parameters.Length == 0)
+                    {
+                        noParameters = noParameters ?? method;
+                        continue;
+                    }
+                    if (parameters.Length == args.Length && Matches(parameters, args))
+                    {
+                        return method;
+                    }
+                }
+            }
+            return noParameters;
+        }
+
+        private static bool Matches(System.Reflection.ParameterInfo[] parameters, object[] args)
+        {
+            for (int i = 0; i < parameters.Length; i++)
+            {
+                if (args[i] == null ? parameters[i].ParameterType.IsValueType : !parameters[i].ParameterType.IsInstanceOfType(args[i]))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         // listeners added or removed while the event runs take effect at the next Invoke

@@ -16,5 +16,16 @@ namespace UnityEditor.Events
         {
             unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name);
         }
+
+        // a call with an argument set in the inspector
+        public static void AddFloatPersistentListener(UnityEventBase unityEvent, UnityAction<float> call, float argument)
+        {
+            unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
+        }
+
+        public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
+        {
+            unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
+        }
     }
 }

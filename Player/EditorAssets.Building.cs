@@ -1,0 +1,284 @@
+// The building part's editor assets: paths, queues and path attachments with their styles and tile mappers,
+// scenery, the builders and tools of the park (deco builder, bulldozer's destruct manager, guest pick-up tool,
+// blueprint builder and camera), put together from the game's real components as the editor's prefabs held them.
+// Art is blank; meshes are plain boxes so that the game's own mouse collisions (MouseCollisions) can hit them.
+using System.Collections.Generic;
+using Parkitect.UI;
+using TMPro;
+using UnityEngine;
+
+namespace Player
+{
+    public static partial class EditorAssets
+    {
+        static partial void prefabsBuilding(Dictionary<Prefabs, GameObject> prefabs)
+        {
+            prefabs[Prefabs.Path] = path<Path>(Prefabs.Path, "Path", 10f).gameObject;
+            prefabs[Prefabs.EmployeePath] = path<EmployeePath>(Prefabs.EmployeePath, "Employee Path", 8f).gameObject;
+            prefabs[Prefabs.Queue] = path<Queue>(Prefabs.Queue, "Queue", 12f).gameObject;
+            prefabs[Prefabs.BenchGeneric1] = bench(Prefabs.BenchGeneric1, "Bench", 30f).gameObject;
+            prefabs[Prefabs.TrashBinGeneric1] = pathAttachment<TrashBin>(Prefabs.TrashBinGeneric1, "Trash Bin", 25f).gameObject;
+            prefabs[Prefabs.Lamp] = pathAttachment<PathAttachment>(Prefabs.Lamp, "Lamp", 20f).gameObject;
+            prefabs[Prefabs.PathTextSign] = pathTextSign(Prefabs.PathTextSign).gameObject;
+            prefabs[Prefabs.TreeMaple] = deco<Deco>(Prefabs.TreeMaple, "Maple Tree", 40f, new Vector3(0.6f, 2f, 0.6f), Vector3.zero).gameObject;
+            prefabs[Prefabs.FantasyWall0] = wall(Prefabs.FantasyWall0, "Fantasy Wall", 35f).gameObject;
+        }
+
+        static partial void assetsBuilding(AssetManager assets)
+        {
+            assets.pathTileMapper = tileMapper("Path Tiles", true);
+            assets.queueTileMapper = tileMapper("Queue Tiles", true);
+            assets.platformTileMapper = tileMapper("Platform Tiles", true);
+            assets.tunnelTileMapper = tileMapper("Tunnel Tiles", false);
+            assets.glassTunnelTileMapper = tileMapper("Glass Tunnel Tiles", false);
+            assets.transportSystemTileMapper = tileMapper("Transport System Tiles", true);
+            assets.pathStyles = pathStyles("Concrete", "Asphalt");
+            assets.employeePathStyles = pathStyles("Employee Concrete");
+            assets.queueStyles = pathStyles("Queue Concrete", "Queue Tiles");
+            assets.builderHeightMarkerGO = heightMarker();
+            assets.pathAttachmentBuilderGO = builder<PathAttachmentBuilder>("Path Attachment Builder");
+            assets.pathAttachmentBuilderGO.buildIndicatorGO = blank("Path Attachment Build Indicator");
+            assets.decoBuilderGO = builder<DecoBuilder>("Deco Builder");
+            assets.blueprintBuilderGO = builder<BlueprintBuilder>("Blueprint Builder");
+            assets.defaultQueueSignGO = pathTextSign(Prefabs.PathTextSign);
+            assets.trashBinFillStateGOs = new[] { blank("Bin Empty"), blank("Bin Half"), blank("Bin Full") };
+            assets.destructManagerGO = prefab<DestructManager>("Destruct Manager");
+            assets.personPickUpToolGO = prefab<PersonPickUpTool>("Person Pick Up Tool");
+            assets.personPickUpToolGO.clawGO = blank("Claw");
+            assets.selectionCubeGO = box(blank("Selection Cube"), Vector3.one);
+            assets.selectionOutlineGO = blank("Selection Outline").AddComponent<MeshFilter>().gameObject.AddComponent<MeshRenderer>().gameObject.AddComponent<WireCube>();
+            GameObject screenshotCamera = blank("Blueprint Screenshot Camera");
+            new GameObject("Camera", typeof(Camera)).transform.SetParent(screenshotCamera.transform, false);
+            assets.blueprintScreenshotCameraGO = screenshotCamera.AddComponent<BlueprintScreenshotCamera>();
+        }
+
+        static partial void uiAssetsBuilding(UIAssetManager ui)
+        {
+            // the labels, texts and hints that builders show (set here unless an earlier part made them)
+            if (ui.moneyLabelGO == null)
+            {
+                ui.moneyLabelGO = moneyLabel();
+            }
+            if (ui.uiWorldSpaceTextGO == null)
+            {
+                ui.uiWorldSpaceTextGO = uiPrefab("World Space Text").gameObject.AddComponent<UIWorldSpaceText>();
+                ui.uiWorldSpaceTextGO.text = Scene.ui<TextMeshProUGUI>("Text", ui.uiWorldSpaceTextGO.transform);
+            }
+            if (ui.heightLineDrawerGO == null)
+            {
+                ui.heightLineDrawerGO = blank("Height Line").AddComponent<LineRenderer>().gameObject.AddComponent<HeightLineDrawer>();
+            }
+            if (ui.hintMessageEntryGO == null)
+            {
+                ui.hintMessageEntryGO = uiPrefab("Hint Message").gameObject.AddComponent<HintMessageEntry>();
+                Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
+            }
+        }
+
+        /// <summary>A builder prefab with its ghost materials.</summary>
+        public static T builder<T>(string name) where T : Builder
+        {
+            T builder = prefab<T>(name);
+            ghostMaterials(builder, name);
+            return builder;
+        }
+
+        public static void ghostMaterials(Builder builder, string name)
+        {
+            builder.ghostMaterial = material(name + " Ghost");
+            builder.ghostStencilMaterial = material(name + " Ghost Stencil");
+            builder.ghostCantBuildMaterial = material(name + " Ghost Can't Build");
+            builder.ghostIntersectMaterial = material(name + " Ghost Intersect");
+            builder.plopParticlesGO = blank(name + " Plop");
+        }
+
+        private static Material material(string name)
+        {
+            return new Material(Shader.Find("Standard")) { name = name };
+        }
+
+        // A path prefab: the block itself on the paths layer with the bounding box that keeps other objects off it.
+        private static T path<T>(Prefabs type, string displayName, float price) where T : Path
+        {
+            GameObject prefab = blank(type.ToString());
+            prefab.layer = LayerMasks.ID_PATHS;
+            T path = prefab.AddComponent<T>();
+            path.setDisplayName(displayName);
+            path.price = price;
+            // the tile's edges stay free for walls and fences
+            boundingBox(prefab, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 0.05f, 0f), new Vector3(0.8f, 0.1f, 0.8f));
+            return path;
+        }
+
+        private static BoundingBox boundingBox(GameObject prefab, BoundingVolume.Layers layers, Vector3 center, Vector3 size)
+        {
+            BoundingBox bounds = prefab.AddComponent<BoundingBox>();
+            bounds.layers = layers;
+            bounds.bounds = new Bounds(center, size);
+            return bounds;
+        }
+
+        // Benches, bins, lamps and signs stand on a path's edge; a bench's seats are the children named "Seat".
+        private static T pathAttachment<T>(Prefabs type, string displayName, float price) where T : PathAttachment
+        {
+            GameObject prefab = box(blank(type.ToString()), new Vector3(0.3f, 0.5f, 0.1f));
+            T attachment = prefab.AddComponent<T>();
+            attachment.setDisplayName(displayName);
+            attachment.price = price;
+            attachment.categoryTag = "Path Attachments";
+            attachment.brokenModel = new Mesh { name = displayName + " Broken" };
+            boundingBox(prefab, BoundingVolume.Layers.Selectable, new Vector3(0f, 0.25f, 0f), new Vector3(0.3f, 0.5f, 0.1f));
+            return attachment;
+        }
+
+        private static Seating bench(Prefabs type, string displayName, float price)
+        {
+            Seating bench = pathAttachment<Seating>(type, displayName, price);
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject seat = new GameObject("Seat " + (i + 1));
+                seat.transform.SetParent(bench.transform, false);
+                seat.transform.localPosition = new Vector3(i * 0.3f - 0.15f, 0.2f, 0f);
+            }
+            return bench;
+        }
+
+        private static PathTextSign pathTextSign(Prefabs type)
+        {
+            PathTextSign sign = pathAttachment<PathTextSign>(type, "Sign", 20f);
+            GameObject text = new GameObject("Text");
+            text.transform.SetParent(sign.transform, false);
+            text.AddComponent<TextMeshPro>();
+            text.AddComponent<ScrollingSignText>();
+            return sign;
+        }
+
+        // Scenery on the deco layer that can be coloured in by the player; its model stands at offset from its origin.
+        private static T deco<T>(Prefabs type, string displayName, float price, Vector3 size, Vector3 offset) where T : Deco
+        {
+            GameObject prefab = blank(type.ToString());
+            GameObject model = new GameObject("Model");
+            model.transform.SetParent(prefab.transform, false);
+            model.transform.localPosition = offset;
+            box(model, size);
+            prefab.layer = LayerMasks.ID_DECO;
+            model.layer = LayerMasks.ID_DECO;
+            T deco = prefab.AddComponent<T>();
+            deco.setDisplayName(displayName);
+            deco.price = price;
+            deco.canAutoRemove = true;
+            deco.categoryTag = "Scenery";
+            deco.spawnAnimation = Deco.SpawnAnimation.Grow;
+            CustomColors colors = prefab.AddComponent<CustomColors>();
+            Scene.set(colors, "customColors", new[] { new Color(0.2f, 0.5f, 0.2f), new Color(0.4f, 0.25f, 0.1f) });
+            boundingBox(prefab, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, offset + new Vector3(0f, size.y / 2f, 0f), size * 0.98f);
+            return deco;
+        }
+
+        // A wall piece stands on the back edge of the tile it is built on (at the tile's center), facing into the tile.
+        private static Wall wall(Prefabs type, string displayName, float price)
+        {
+            Wall wall = deco<Wall>(type, displayName, price, new Vector3(1f, 1f, 0.1f), new Vector3(0f, 0f, -0.45f));
+            wall.buildOnGrid = true;
+            wall.categoryTag = "Walls";
+            return wall;
+        }
+
+        private static PathStyleContainer pathStyles(params string[] names)
+        {
+            PathStyleContainer container = new PathStyleContainer();
+            foreach (string name in names)
+            {
+                container.pathStyles.Add(new PathStyle
+                {
+                    identifier = name.ToLowerInvariant().Replace(' ', '_'),
+                    name = name,
+                    material = material(name),
+                    handRailGO = blank(name + " Handrail"),
+                    handRailRampGO = blank(name + " Handrail Ramp"),
+                    handRailRampHalfGO = blank(name + " Handrail Ramp Half"),
+                    platformTileMapper = tileMapper(name + " Platform Tiles", true),
+                    spawnSound = new CaldavoEvent(),
+                    spawnLastSound = new CaldavoEvent(),
+                    despawnSoundEvent = new CaldavoEvent(),
+                });
+            }
+            return container;
+        }
+
+        // The tile mapper's tiles are meshes with a renderer; it maps them when it loads, so they are set before.
+        private static PathTileMapper tileMapper(string name, bool withSupports)
+        {
+            return PlayerLoopHost.LoadAsset<PathTileMapper>(mapper =>
+            {
+                mapper.name = name;
+                mapper.tileCornerGO = tile(name + " Corner");
+                mapper.tileStraightGO = tile(name + " Straight");
+                mapper.tile4WayGO = tile(name + " 4 Way");
+                mapper.tile3WayGO = tile(name + " 3 Way");
+                mapper.tileEndGO = tile(name + " End");
+                mapper.tileSingleGO = tile(name + " Single");
+                mapper.tileRamp = tile(name + " Ramp");
+                mapper.tileRampHalf = tile(name + " Ramp Half");
+                mapper.tileShopConnectorGO = tile(name + " Shop Connector");
+                if (withSupports)
+                {
+                    mapper.supportPillarGO = prefab<SupportPillar>(name + " Support").gameObject;
+                    mapper.supportPillarRampGO = prefab<SupportPillar>(name + " Support Ramp").gameObject;
+                }
+            });
+        }
+
+        private static GameObject tile(string name)
+        {
+            return box(blank(name), new Vector3(1f, 0.02f, 1f));
+        }
+
+        // A blank box model (mesh and renderer) standing on the object's origin.
+        private static GameObject box(GameObject gameObject, Vector3 size)
+        {
+            Mesh mesh = new Mesh { name = gameObject.name };
+            Vector3[] vertices = new Vector3[8];
+            for (int i = 0; i < 8; i++)
+            {
+                vertices[i] = new Vector3(((i & 1) - 0.5f) * size.x, ((i >> 1) & 1) * size.y, (((i >> 2) & 1) - 0.5f) * size.z);
+            }
+            mesh.vertices = vertices;
+            mesh.triangles = new[]
+            {
+                0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4,
+                2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5,
+            };
+            mesh.RecalculateNormals();
+            mesh.RecalculateBounds();
+            gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+            gameObject.AddComponent<MeshRenderer>().sharedMaterial = material(gameObject.name);
+            return gameObject;
+        }
+
+        private static MoneyLabel moneyLabel()
+        {
+            RectTransform root = uiPrefab("Money Label");
+            root.gameObject.AddComponent<CanvasGroup>();
+            MoneyLabel label = root.gameObject.AddComponent<MoneyLabel>();
+            Scene.set(label, "moneyText", Scene.ui<TextMeshProUGUI>("Money", root));
+            Scene.set(label, "additionalText", Scene.ui<TextMeshProUGUI>("Additional", root));
+            Scene.set(label, "positiveColor", new Color(0.3f, 0.8f, 0.3f));
+            Scene.set(label, "negativeColor", new Color(0.9f, 0.3f, 0.3f));
+            return label;
+        }
+
+        // The marker below a builder's ghost that shows its height over the ground.
+        private static BuilderHeightMarker heightMarker()
+        {
+            GameObject root = blank("Builder Height Marker");
+            GameObject dot = new GameObject("Dot Projector");
+            dot.transform.SetParent(root.transform, false);
+            dot.AddComponent<Projector>();
+            BuilderHeightMarker marker = root.AddComponent<BuilderHeightMarker>();
+            marker.markerSquare = new GameObject("Marker Square");
+            marker.markerSquare.transform.SetParent(root.transform, false);
+            return marker;
+        }
+    }
+}

@@ -1,0 +1,527 @@
+// The prefabs of park management as the editor holds them: the park, finance and research windows, the
+// scenario editor with its goals and research tabs, the land generator it starts with, the goal panels and
+// the game over menu. Each is put together from the game's components; buttons, toggles, sliders and
+// dropdowns call the game's handlers as the inspector wired them.
+using System.Collections.Generic;
+using Parkitect.UI;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class EditorAssets
+    {
+        /// <summary>The scenario editor window, opened from its menu button in the park scene.</summary>
+        public static ScenarioEditorWindow scenarioEditorWindowGO { get; private set; }
+
+        static partial void uiAssetsManagement(UIAssetManager ui)
+        {
+            ui.landGeneratorWindowGO = ManagementPrefabs.landGeneratorWindow();
+            ui.coastersEditorPanelGO = ManagementPrefabs.coastersEditorPanel();
+            ui.terrainEditorPanelGO = ManagementPrefabs.terrainEditorPanel();
+            ui.parkGoalRewardTextGO = ManagementPrefabs.rewardEntry<ParkGoalRewardText>("ParkGoalRewardText");
+            ui.parkGoalRewardTerrainGO = ManagementPrefabs.rewardEntry<ParkGoalRewardTerrain>("ParkGoalRewardTerrain");
+            Scene.set(ui.parkGoalRewardTerrainGO, "visualizationGO", prefab<TerrainCollectionVisualization>("TerrainCollectionVisualization"));
+            ui.gameOverMenuGO = ManagementPrefabs.gameOverMenu();
+            ui.parkInfoWindowGO = ManagementPrefabs.parkInfoWindow();
+            ui.parkFinanceWindowGo = ManagementPrefabs.parkFinanceWindow();
+            ui.researchWindowGo = ManagementPrefabs.researchWindow();
+            ui.campaignEntryGO = ManagementPrefabs.campaignEntry();
+            scenarioEditorWindowGO = ManagementPrefabs.scenarioEditorWindow();
+            if (ui.confirmationBubbleGO == null)
+            {
+                ui.confirmationBubbleGO = ManagementPrefabs.confirmationBubble();
+            }
+        }
+
+        // the management prefabs, in a class of their own so that their helpers keep apart from the other parts
+        private static class ManagementPrefabs
+        {
+            // ---- controls ----
+
+            private static TextMeshProUGUI label(string name, Transform parent)
+            {
+                return Scene.ui<TextMeshProUGUI>(name, parent);
+            }
+
+            private static Button button(string name, Transform parent, UnityEngine.Events.UnityAction onClick = null)
+            {
+                Button button = Scene.ui<Button>(name, parent);
+                label("Text", button.transform);
+                if (onClick != null)
+                {
+                    UnityEventTools.AddPersistentListener(button.onClick, onClick);
+                }
+                return button;
+            }
+
+            private static Toggle toggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onValueChanged = null, ToggleGroup group = null)
+            {
+                Toggle toggle = Scene.ui<Toggle>(name, parent);
+                toggle.group = group;
+                if (onValueChanged != null)
+                {
+                    UnityEventTools.AddPersistentListener(toggle.onValueChanged, onValueChanged);
+                }
+                return toggle;
+            }
+
+            private static Slider slider(string name, Transform parent, float min = 0f, float max = 1f, UnityEngine.Events.UnityAction<float> onValueChanged = null)
+            {
+                Slider slider = Scene.ui<Slider>(name, parent);
+                slider.minValue = min;
+                slider.maxValue = max;
+                slider.fillRect = Scene.ui<Image>("Fill", slider.transform).rectTransform;
+                if (onValueChanged != null)
+                {
+                    UnityEventTools.AddPersistentListener(slider.onValueChanged, onValueChanged);
+                }
+                return slider;
+            }
+
+            private static TMP_Dropdown dropdown(string name, Transform parent, UnityEngine.Events.UnityAction<int> onValueChanged = null)
+            {
+                TMP_Dropdown dropdown = Scene.ui<TMP_Dropdown>(name, parent);
+                if (onValueChanged != null)
+                {
+                    UnityEventTools.AddPersistentListener(dropdown.onValueChanged, onValueChanged);
+                }
+                return dropdown;
+            }
+
+            // a number field with its spinner; the validator announces the entered values
+            private static UIUnitInputField numberField(string name, Transform parent, UnityEngine.Events.UnityAction<int> onValueSet = null)
+            {
+                TMP_InputField inputField = Scene.ui<TMP_InputField>(name, parent);
+                InputFieldValidatorInteger validator = inputField.gameObject.AddComponent<InputFieldValidatorInteger>();
+                if (onValueSet != null)
+                {
+                    UnityEventTools.AddPersistentListener(validator.onValueSet, onValueSet);
+                }
+                return inputField.gameObject.AddComponent<UIUnitInputField>();
+            }
+
+            private static UIUnitInputField moneyField(string name, Transform parent, UnityEngine.Events.UnityAction<float> onValueSet = null)
+            {
+                TMP_InputField inputField = Scene.ui<TMP_InputField>(name, parent);
+                InputFieldValidatorFloat validator = inputField.gameObject.AddComponent<InputFieldValidatorFloat>();
+                if (onValueSet != null)
+                {
+                    UnityEventTools.AddPersistentListener(validator.onValueSet, onValueSet);
+                }
+                return inputField.gameObject.AddComponent<UIUnitInputField>();
+            }
+
+            // ---- windows ----
+
+            private static T window<T>(string name, string title, string uniqueTag = null) where T : UIWindow
+            {
+                RectTransform root = uiPrefab(name);
+                UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
+                settings.title = title;
+                settings.uniqueTagString = uniqueTag;
+                return root.gameObject.AddComponent<T>();
+            }
+
+            // A window with tabs: the tab buttons under "Tabs", one panel for each under "Content" (UITabGroup finds both).
+            private static void tabGroup(UIWindow window, out RectTransform tabs, out RectTransform content)
+            {
+                tabs = Scene.ui<RectTransform>("Tabs", window.transform);
+                content = Scene.ui<RectTransform>("Content", window.transform);
+                window.gameObject.AddComponent<UITabGroup>();
+            }
+
+            private static T tab<T>(RectTransform tabs, RectTransform content, string title, UITabSettings.TabTag tag = UITabSettings.TabTag.NONE) where T : Component
+            {
+                button(title, tabs);
+                T panel = Scene.ui<T>(title, content);
+                UITabSettings settings = panel.gameObject.AddComponent<UITabSettings>();
+                settings.title = title;
+                settings.tabTag = tag;
+                return panel;
+            }
+
+            public static ConfirmationBubble confirmationBubble()
+            {
+                RectTransform root = uiPrefab("ConfirmationBubble");
+                ConfirmationBubble bubble = root.gameObject.AddComponent<ConfirmationBubble>();
+                bubble.arrow = Scene.ui<RectTransform>("Arrow", root);
+                button("Confirm", root, bubble.confirm);
+                button("Cancel", root, bubble.cancel);
+                return bubble;
+            }
+
+            // ---- scenario editor ----
+
+            public static LandGeneratorWindow landGeneratorWindow()
+            {
+                LandGeneratorWindow window = window<LandGeneratorWindow>("LandGeneratorWindow", "Land Generator");
+                Transform root = window.transform;
+                Scene.set(window, "progressSlider", slider("Progress", root));
+                Button previous = button("Previous", root);
+                Button next = button("Next", root, window.finish);
+                button("Generate", root, window.generate);
+                Scene.set(window, "previousButton", previous);
+                Scene.set(window, "nextButton", next);
+
+                RectTransform steps = Scene.ui<RectTransform>("Steps", root);
+
+                SizeGeneratorStep size = Scene.ui<SizeGeneratorStep>("Size", steps);
+                Scene.set(size, "widthInputField", numberField("Width", size.transform));
+                Scene.set(size, "lengthInputField", numberField("Length", size.transform));
+                Scene.set(size, "heightInputField", numberField("Build Height", size.transform));
+                Scene.set(size, "landHeightInputField", numberField("Land Height", size.transform));
+                Scene.set(size, "flatLandToggle", toggle("Flat Land", size.transform, size.generateFlatLandChanged));
+
+                LandGeneratorStep land = Scene.ui<LandGeneratorStep>("Land", steps);
+                Scene.set(land, "hillsSlider", slider("Hills", land.transform));
+                Scene.set(land, "valleysSlider", slider("Valleys", land.transform));
+                Scene.set(land, "waterSlider", slider("Water", land.transform));
+                Scene.set(land, "diversitySlider", slider("Diversity", land.transform));
+
+                TerrainTypeGeneratorStep types = Scene.ui<TerrainTypeGeneratorStep>("Terrain Types", steps);
+                Scene.set(types, "primaryTerrainToggleGroup", Scene.ui<ToggleGroup>("Primary Group", types.transform));
+                Scene.set(types, "secondaryTerrainToggleGroup", Scene.ui<ToggleGroup>("Secondary Group", types.transform));
+                Scene.set(types, "primaryTerrainPanel", Scene.ui<RectTransform>("Primary", types.transform));
+                Scene.set(types, "secondaryTerrainPanel", Scene.ui<RectTransform>("Secondary", types.transform));
+                Scene.set(types, "terrainTypeEntryGO", terrainTypeEntry());
+                Scene.set(types, "secondaryTerrainAmountSlider", slider("Secondary Amount", types.transform));
+                Scene.set(types, "beachesSlider", slider("Beaches", types.transform));
+                Scene.set(types, "beachSizeSlider", slider("Beach Size", types.transform));
+                Scene.set(types, "terrainTypeDiversitySlider", slider("Terrain Type Diversity", types.transform));
+                Scene.set(types, "lowImage", Scene.ui<RawImage>("Low", types.transform));
+                Scene.set(types, "highImage", Scene.ui<RawImage>("High", types.transform));
+
+                // the land, terrain type and tree steps are skipped for flat land
+                Scene.set(window, "optionButtons", new[] { button("Land Options", root), button("Terrain Type Options", root) });
+                return window;
+            }
+
+            private static TerrainTypeEntry terrainTypeEntry()
+            {
+                RectTransform root = uiPrefab("TerrainTypeEntry");
+                Toggle toggle = root.gameObject.AddComponent<Toggle>();
+                TerrainTypeEntry entry = root.gameObject.AddComponent<TerrainTypeEntry>();
+                entry.toggle = toggle;
+                entry.image = Scene.ui<RawImage>("Image", root);
+                return entry;
+            }
+
+            public static ScenarioEditorWindow scenarioEditorWindow()
+            {
+                ScenarioEditorWindow window = window<ScenarioEditorWindow>("ScenarioEditorWindow", "Scenario Editor", "ScenarioEditorWindow");
+                Scene.set(window, "uglyObjectsButton", button("Ugly Objects", window.transform).transform);
+                RectTransform tabs;
+                RectTransform content;
+                tabGroup(window, out tabs, out content);
+
+                GoalsEditorTab goals = tab<GoalsEditorTab>(tabs, content, "Goals", UITabSettings.TabTag.GOALS);
+                Scene.set(goals, "timespansDropdown", dropdown("Time Restraint", goals.transform, goals.timespanSelected));
+                Scene.set(goals, "goalTypesDropdown", dropdown("Goal Types", goals.transform));
+                button("Add Goal", goals.transform, goals.addGoal);
+                Scene.set(goals, "goalsContainer", Scene.ui<RectTransform>("Goals", goals.transform));
+                Scene.set(goals, "goalEditorPanelGO", goalEditorPanel());
+
+                ResearchEditorTab research = tab<ResearchEditorTab>(tabs, content, "Research", UITabSettings.TabTag.RESEARCH);
+                Scene.set(research, "content", Scene.ui<RectTransform>("Categories", research.transform));
+                Scene.set(research, "entryGO", researchItemCategoryEntry());
+
+                ScenarioSettingsPanel settings = tab<ScenarioSettingsPanel>(tabs, content, "Scenario Settings");
+                Transform panel = settings.transform;
+                Scene.set(settings, "moneyText", moneyField("Money", panel, settings.setMoney));
+                Scene.set(settings, "loansEnabledToggle", toggle("Loans Enabled", panel, settings.setLoansEnabled));
+                Scene.set(settings, "landTilePriceText", moneyField("Land Tile Price", panel, settings.setLandTilePrice));
+                Scene.set(settings, "disallowTerraformingToggle", toggle("Disallow Terraforming", panel, settings.setDisallowTerraforming));
+                Scene.set(settings, "globalHeightRestriction", numberField("Height Restriction", panel, settings.setGlobalHeightRestriction));
+                Scene.set(settings, "cantChangeParkEntranceFeeToggle", toggle("Fixed Entrance Fee", panel, settings.setCantChangeParkEntranceFee));
+                Scene.set(settings, "freeRideEntranceFeeToggle", toggle("Free Rides", panel, settings.setFreeRideEntranceFee));
+                Scene.set(settings, "freeShopProductsToggle", toggle("Free Shop Products", panel, settings.setFreeShopProducts));
+                TMP_InputField description = Scene.ui<TMP_InputField>("Description", panel);
+                UnityEventTools.AddPersistentListener(description.onEndEdit, settings.onScenarioDescriptionChanged);
+                Scene.set(settings, "descriptionInputField", description);
+                return window;
+            }
+
+            private static GoalEditorPanel goalEditorPanel()
+            {
+                RectTransform root = uiPrefab("GoalEditorPanel");
+                GoalEditorPanel panel = root.gameObject.AddComponent<GoalEditorPanel>();
+                Scene.set(panel, "nameLabel", label("Name", root));
+                Scene.set(panel, "optionalToggle", toggle("Optional", root, panel.optionalChanged));
+                button("Delete", root, panel.delete);
+                Scene.set(panel, "editorContainer", Scene.ui<RectTransform>("Editor", root));
+                Scene.set(panel, "rewardTypesDropdown", dropdown("Reward Types", root));
+                Scene.set(panel, "addRewardButton", button("Add Reward", root, panel.addReward));
+                Scene.set(panel, "rewardsContainer", Scene.ui<RectTransform>("Rewards", root));
+
+                RectTransform rewardRoot = uiPrefab("RewardEditorPanel");
+                RewardEditorPanel rewardPanel = rewardRoot.gameObject.AddComponent<RewardEditorPanel>();
+                Scene.set(rewardPanel, "nameLabel", label("Name", rewardRoot));
+                button("Delete", rewardRoot, rewardPanel.delete);
+                Scene.set(rewardPanel, "editorContainer", Scene.ui<RectTransform>("Editor", rewardRoot));
+                Scene.set(panel, "rewardEditorPanelGO", rewardPanel);
+                return panel;
+            }
+
+            public static GoalCoastersEditorPanel coastersEditorPanel()
+            {
+                RectTransform root = uiPrefab("GoalCoastersEditorPanel");
+                GoalCoastersEditorPanel panel = root.gameObject.AddComponent<GoalCoastersEditorPanel>();
+                Scene.set(panel, "coasterCountInputField", numberField("Coaster Count", root));
+                Scene.set(panel, "ratingSlider", slider("Rating", root, 0f, 10f, panel.onRatingValueChanged));
+                Scene.set(panel, "ratingValueLabel", label("Rating Value", root));
+                Scene.set(panel, "ratingTypeDropdown", dropdown("Rating Type", root, panel.onRatingTypeValueChanged));
+                return panel;
+            }
+
+            public static GoalTerrainEditorPanel terrainEditorPanel()
+            {
+                RectTransform root = uiPrefab("GoalTerrainEditorPanel");
+                GoalTerrainEditorPanel panel = root.gameObject.AddComponent<GoalTerrainEditorPanel>();
+                panel.toggle = toggle("Edit Land", root, panel.setEditing);
+                panel.terrainSelectionToolGO = prefab<TerrainSelectionTool>("TerrainSelectionTool");
+                panel.terrainCollectionVisualizationGO = prefab<TerrainCollectionVisualization>("TerrainCollectionVisualization");
+                return panel;
+            }
+
+            public static T rewardEntry<T>(string name) where T : ParkGoalRewardText
+            {
+                RectTransform root = uiPrefab(name);
+                T entry = root.gameObject.AddComponent<T>();
+                Scene.set(entry, "label", label("Label", root));
+                return entry;
+            }
+
+            private static ResearchItemCategoryEntry researchItemCategoryEntry()
+            {
+                RectTransform root = uiPrefab("ResearchItemCategoryEntry");
+                ResearchItemCategoryEntry entry = root.gameObject.AddComponent<ResearchItemCategoryEntry>();
+                Scene.set(entry, "categoryLabel", label("Category", root));
+                button("All Unlocked", root, entry.markAllUnlocked);
+                button("All Researchable", root, entry.markAllResearchable);
+                Scene.set(entry, "content", Scene.ui<RectTransform>("Rules", root));
+
+                RectTransform ruleRoot = uiPrefab("ResearchRuleEntry");
+                ResearchRuleEntry rule = ruleRoot.gameObject.AddComponent<ResearchRuleEntry>();
+                Scene.set(rule, "nameLabel", label("Name", ruleRoot));
+                rule.unlockedToggle = toggle("Unlocked", ruleRoot, rule.setUnlocked);
+                rule.researchableToggle = toggle("Researchable", ruleRoot, rule.setResearchable);
+                Scene.set(entry, "entryGO", rule);
+                return entry;
+            }
+
+            // ---- park ----
+
+            public static GameOverMenu gameOverMenu()
+            {
+                RectTransform root = uiPrefab("GameOverMenu");
+                CanvasGroup canvasGroup = root.gameObject.AddComponent<CanvasGroup>();
+                GameOverMenu menu = root.gameObject.AddComponent<GameOverMenu>();
+                Scene.set(menu, "canvasGroup", canvasGroup);
+                Scene.set(menu, "gameOverText", label("Reason", root));
+                button("Load", root, menu.onLoad);
+                button("Quit", root, menu.onQuit);
+                return menu;
+            }
+
+            public static ParkInfoWindow parkInfoWindow()
+            {
+                ParkInfoWindow window = window<ParkInfoWindow>("ParkInfoWindow", "Park", "ParkInfoWindow");
+                RectTransform tabs;
+                RectTransform content;
+                tabGroup(window, out tabs, out content);
+
+                ParkStateTab state = tab<ParkStateTab>(tabs, content, "Park");
+                Transform panel = state.transform;
+                TMP_InputField nameInput = Scene.ui<TMP_InputField>("Name", panel);
+                UnityEventTools.AddPersistentListener(nameInput.onEndEdit, state.onNameChanged);
+                Scene.set(state, "nameInput", nameInput);
+                Scene.set(state, "entranceFeeInput", moneyField("Entrance Fee", panel, state.onParkEntranceFeeChanged));
+                ToggleGroup stateGroup = Scene.ui<ToggleGroup>("State", panel);
+                Scene.set(state, "openedToggle", toggle("Opened", stateGroup.transform, state.onChangeOpened, stateGroup));
+                Scene.set(state, "closedToggle", toggle("Closed", stateGroup.transform, state.onChangeClosed, stateGroup));
+                Scene.set(state, "closedSendGuestsHomeToggle", toggle("Closed Send Guests Home", stateGroup.transform, state.onChangeClosedSendGuestsHome, stateGroup));
+                Scene.set(state, "statusText", label("Status", panel));
+                Scene.set(state, "statusBackground", Scene.ui<Image>("Status Background", panel));
+                Scene.set(state, "descriptionText", label("Description", panel));
+
+                ParkGoalsTab goals = tab<ParkGoalsTab>(tabs, content, "Goals", UITabSettings.TabTag.GOALS);
+                panel = goals.transform;
+                Scene.set(goals, "goalPanelGO", parkGoalPanel());
+                Scene.set(goals, "infoContainer", Scene.ui<RectTransform>("Info", panel));
+                Scene.set(goals, "statusText", label("Status", panel));
+                Scene.set(goals, "timeRestraintText", label("Time Restraint", panel));
+                Scene.set(goals, "statusSlider", slider("Status", panel));
+                Scene.set(goals, "sliderColorPaletteGradient", paletteGradient());
+                RectTransform parkGoals = Scene.ui<RectTransform>("Park Goals", panel);
+                Scene.set(goals, "parkGoalsContainer", parkGoals);
+                Scene.set(goals, "goalsPanel", Scene.ui<RectTransform>("Goals", parkGoals));
+                RectTransform optionalGoals = Scene.ui<RectTransform>("Optional Goals", panel);
+                Scene.set(goals, "optionalGoalsContainer", optionalGoals);
+                Scene.set(goals, "optionalGoalsText", label("Optional Goals Text", optionalGoals));
+                Scene.set(goals, "optionalGoalsPanel", Scene.ui<RectTransform>("Goals", optionalGoals));
+                return window;
+            }
+
+            private static PaletteGradient paletteGradient()
+            {
+                PaletteGradient gradient = ScriptableObject.CreateInstance<PaletteGradient>();
+                gradient.name = "Progress Gradient";
+                return gradient;
+            }
+
+            private static ParkGoalPanel parkGoalPanel()
+            {
+                RectTransform root = uiPrefab("ParkGoalPanel");
+                ParkGoalPanel panel = root.gameObject.AddComponent<ParkGoalPanel>();
+                Scene.set(panel, "label", label("Label", root));
+                Scene.set(panel, "image", Scene.ui<Image>("Image", root));
+                RectTransform progress = Scene.ui<RectTransform>("Progress", root);
+                Scene.set(panel, "progressDisplay", progress);
+                Scene.set(panel, "progressLabel", label("Progress Label", progress));
+                Scene.set(panel, "progressSlider", slider("Progress Slider", root));
+                Scene.set(panel, "sliderColorPaletteGradient", paletteGradient());
+                Scene.set(panel, "rewardsHeading", label("Rewards", root));
+                Scene.set(panel, "rewardsPanel", Scene.ui<RectTransform>("Rewards Panel", root));
+                return panel;
+            }
+
+            public static ParkFinanceWindow parkFinanceWindow()
+            {
+                ParkFinanceWindow window = window<ParkFinanceWindow>("ParkFinanceWindow", "Finances", "ParkFinanceWindow");
+                RectTransform tabs;
+                RectTransform content;
+                tabGroup(window, out tabs, out content);
+
+                LoanTab loans = tab<LoanTab>(tabs, content, "Loans");
+                Scene.set(window, "loansButton", tabs.GetChild(0));
+                RectTransform loansContent = Scene.ui<RectTransform>("Tab Content", loans.transform);
+                Scene.set(loans, "tabContent", loansContent);
+                Scene.set(loans, "loansContent", Scene.ui<RectTransform>("Loans", loansContent));
+                Scene.set(loans, "loanPlanEntryGO", loanPlanEntry());
+                Scene.set(loans, "disabledText", label("Disabled", loans.transform));
+                loans.activeLoansLabel = label("Active Loans", loansContent);
+                loans.totalPaymentLabel = label("Total Payment", loansContent);
+
+                CampaignTab campaigns = tab<CampaignTab>(tabs, content, "Marketing", UITabSettings.TabTag.CAMPAIGNS);
+                Transform panel = campaigns.transform;
+                campaigns.campaignDropdown = dropdown("Campaign", panel, campaigns.onCampaignSelected);
+                campaigns.runtimeDropdown = dropdown("Runtime", panel, campaigns.onRuntimeSelected);
+                campaigns.mediaDropdown = dropdown("Medium", panel, campaigns.onMediumSelected);
+                campaigns.costsLabel = label("Costs", panel);
+                campaigns.shopSelectButton = button("Select Shop", panel, campaigns.onStartSelectingShop);
+                campaigns.attractionSelectButton = button("Select Attraction", panel, campaigns.onStartSelectingAttraction);
+                campaigns.startButton = button("Start", panel, campaigns.onStart);
+                campaigns.tooltip = campaigns.startButton.gameObject.AddComponent<UITooltip>();
+                campaigns.advertisingForLabel = label("Advertising For", panel);
+                campaigns.runningCampaignsHolder = Scene.ui<RectTransform>("Running", panel);
+                campaigns.endedCampaignsHolder = Scene.ui<RectTransform>("Ended", panel);
+                return window;
+            }
+
+            private static LoanPlanEntry loanPlanEntry()
+            {
+                RectTransform root = uiPrefab("LoanPlanEntry");
+                LoanPlanEntry entry = root.gameObject.AddComponent<LoanPlanEntry>();
+                Scene.set(entry, "bankLogo", Scene.ui<Image>("Logo", root));
+                Scene.set(entry, "nameLabel", label("Name", root));
+                Scene.set(entry, "amountLabel", label("Amount", root));
+                Scene.set(entry, "infoLabel", label("Info", root));
+                Scene.set(entry, "takeButton", button("Take", root));
+                RectTransform repay = Scene.ui<RectTransform>("Repay Panel", root);
+                Scene.set(entry, "repayPanel", repay);
+                UIUnitInputField repayAmount = numberField("Repay Amount", repay);
+                UnityEventTools.AddPersistentListener(repayAmount.GetComponent<TMP_InputField>().onValueChanged, entry.onRepayAmountChanged);
+                Scene.set(entry, "repayAmountInput", repayAmount);
+                Scene.set(entry, "repayAmountValidator", repayAmount.GetComponent<InputFieldValidatorInteger>());
+                Scene.set(entry, "repayInfoLabel", label("Repay Info", repay));
+                button("Repay", repay, entry.repay);
+                return entry;
+            }
+
+            public static CampaignEntry campaignEntry()
+            {
+                RectTransform root = uiPrefab("CampaignEntry");
+                CampaignEntry entry = root.gameObject.AddComponent<CampaignEntry>();
+                entry.campaignText = label("Campaign", root);
+                entry.timeLeftText = label("Time Left", root);
+                entry.timeLeftSlider = slider("Time Left Slider", root);
+                return entry;
+            }
+
+            public static ResearchWindow researchWindow()
+            {
+                ResearchWindow window = window<ResearchWindow>("ResearchWindow", "Research", "ResearchWindow");
+                RectTransform tabs;
+                RectTransform content;
+                tabGroup(window, out tabs, out content);
+
+                ResearchTab research = tab<ResearchTab>(tabs, content, "Research", UITabSettings.TabTag.RESEARCH);
+                RectTransform main = Scene.ui<RectTransform>("Main", research.transform);
+                Scene.set(research, "mainTabContent", main);
+                Scene.set(research, "content", Scene.ui<RectTransform>("Teams", main));
+                Scene.set(research, "hireButton", button("Hire", main, research.clickAddTeam));
+                Scene.set(research, "disabledText", label("Disabled", research.transform));
+                Scene.set(research, "researchTeamEntryGO", researchTeamEntry());
+
+                // the market research tab and its graphs are internal to the game
+                Component market = tab<RectTransform>(tabs, content, "Market Research", UITabSettings.TabTag.MARKET_RESEARCH).gameObject.AddComponent(internalType("Parkitect.UI.MarketResearchTab"));
+                Transform panel = market.transform;
+                Scene.set(market, "runtimeDropdown", dropdown("Runtime", panel, handler<UnityEngine.Events.UnityAction<int>>(market, "onRuntimeSelected")));
+                Scene.set(market, "reachLabel", label("Reach", panel));
+                Scene.set(market, "costsLabel", label("Costs", panel));
+                Scene.set(market, "nextResultsInSlider", slider("Next Results In", panel));
+                Scene.set(market, "nextResultsInLabel", label("Next Results In Label", panel));
+                Button start = button("Start", panel, handler<UnityEngine.Events.UnityAction>(market, "onStart"));
+                Scene.set(market, "startButton", start);
+                Scene.set(market, "startButtonText", start.GetComponentInChildren<TextMeshProUGUI>());
+                RectTransform results = Scene.ui<RectTransform>("Results", panel);
+                Scene.set(market, "resultsPanel", results);
+                Scene.set(market, "lastResearchLabel", label("Last Research", results));
+                Scene.set(market, "populationLabel", label("Population", results));
+                foreach (string graph in new[] { "satisfactionGraph", "pricesGraph", "intensityPreferenceGraph", "hungerGraph", "thirstGraph", "cleanlinessGraph", "decorationGraph", "vandalismGraph" })
+                {
+                    Component graphController = Scene.ui<RectTransform>(graph, results).gameObject.AddComponent(internalType("Parkitect.UI.GraphController"));
+                    Scene.set(graphController, "graph", graphController.gameObject.AddComponent<WMG_Axis_Graph>());
+                    Scene.set(market, graph, graphController);
+                }
+                Component thoughts = Scene.ui<RectTransform>("Thoughts", results).gameObject.AddComponent(internalType("Parkitect.UI.ThoughtsController"));
+                RectTransform thoughtEntry = uiPrefab("ThoughtEntry");
+                label("Text", thoughtEntry);
+                Scene.set(thoughts, "thoughtEntry", thoughtEntry.gameObject);
+                Scene.set(thoughts, "thoughtsList", Scene.ui<RectTransform>("List", thoughts.transform).gameObject);
+                Scene.set(market, "thoughtsController", thoughts);
+                return window;
+            }
+
+            private static System.Type internalType(string name)
+            {
+                return typeof(ResearchTab).Assembly.GetType(name, true);
+            }
+
+            private static T handler<T>(Component target, string method) where T : class
+            {
+                return System.Delegate.CreateDelegate(typeof(T), target, method) as T;
+            }
+
+            private static ResearchTeamEntry researchTeamEntry()
+            {
+                RectTransform root = uiPrefab("ResearchTeamEntry");
+                ResearchTeamEntry entry = root.gameObject.AddComponent<ResearchTeamEntry>();
+                Scene.set(entry, "nameLabel", label("Name", root));
+                Scene.set(entry, "statusLabel", label("Status", root));
+                Scene.set(entry, "budgetLabel", label("Budget Label", root));
+                Scene.set(entry, "currentResearchLabel", label("Current Research", root));
+                Scene.set(entry, "progressSlider", slider("Progress", root));
+                Scene.set(entry, "budgetSlider", slider("Budget", root, 0f, 30f, entry.budgetChanged));
+                Scene.set(entry, "researchAimDropdown", dropdown("Aim", root, entry.changeAim));
+                Scene.set(entry, "hiredSinceLabel", label("Hired Since", root));
+                Scene.set(entry, "lastCompleted", label("Last Completed", root));
+                Scene.set(entry, "fireButton", button("Fire", root, entry.fire));
+                return entry;
+            }
+        }
+    }
+}

@@ -1,0 +1,622 @@
+// The rides part's editor assets: a flat ride (the carousel, its turning axis, horses and seats, waypoints and
+// platform tiles), ride entrances and exits with their gates, the builders that place them, and the windows of
+// the attraction builder and the ride's info window, put together from the game's real components as the
+// editor's prefabs held them. Art is blank.
+using System.Collections.Generic;
+using Caldavo;
+using Parkitect.UI;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static partial class EditorAssets
+    {
+        static partial void prefabsRides(Dictionary<Prefabs, GameObject> prefabs)
+        {
+            Entrance entrance = entranceExit<Entrance>(Prefabs.AttractionEntrance, "Ride Entrance");
+            Exit exit = entranceExit<Exit>(Prefabs.AttractionExit, "Ride Exit");
+            prefabs[Prefabs.AttractionEntrance] = entrance.gameObject;
+            prefabs[Prefabs.AttractionExit] = exit.gameObject;
+            prefabs[Prefabs.FlatRidePlatform] = flatRidePlatform().gameObject;
+            prefabs[Prefabs.Carousel] = carousel(entrance, exit).gameObject;
+
+            prefabs[Prefabs.Track] = prefab<Track4>(Prefabs.Track.ToString()).gameObject;
+            prefabs[Prefabs.Station] = trackSegment<Station>(Prefabs.Station, 20f).gameObject;
+            prefabs[Prefabs.Straight] = trackSegment<Straight4>(Prefabs.Straight, 10f).gameObject;
+            prefabs[Prefabs.ChangeHeight] = trackSegment<ChangeHeight4>(Prefabs.ChangeHeight, 12f).gameObject;
+            prefabs[Prefabs.Curve] = trackSegment<Curve4>(Prefabs.Curve, 12f).gameObject;
+            prefabs[Prefabs.LeftCurve] = trackSegment<LeftCurve4>(Prefabs.LeftCurve, 14f).gameObject;
+            prefabs[Prefabs.Train] = prefab<Train>(Prefabs.Train.ToString()).gameObject;
+            StationPlatform platform = prefab<StationPlatform>(Prefabs.MiniCoasterStationPlatform.ToString());
+            prefabs[Prefabs.MiniCoasterStationPlatform] = platform.gameObject;
+            Car leadCar = car(Prefabs.MiniCoasterLeadCar);
+            Car car2 = car(Prefabs.MiniCoasterCar);
+            prefabs[Prefabs.MiniCoasterLeadCar] = leadCar.gameObject;
+            prefabs[Prefabs.MiniCoasterCar] = car2.gameObject;
+            prefabs[Prefabs.MiniCoaster] = miniCoaster(entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
+        }
+
+        // A small coaster: its track's mesh generator and station platform, its trains of a lead car and cars.
+        private static Coaster miniCoaster(Entrance entrance, Exit exit, StationPlatform platform, Car leadCar, Car car, Train train)
+        {
+            GameObject root = blank(Prefabs.MiniCoaster.ToString());
+            Coaster coaster = root.AddComponent<Coaster>();
+            coaster.setDisplayName("Mini Coaster");
+            coaster.categoryTag = "Attractions/Coasters";
+            coaster.price = 400f;
+            coaster.isStatic = false;
+            coaster.defaultEntranceFee = 2f;
+            coaster.maintenanceCost = 30f;
+            coaster.entranceGO = entrance;
+            coaster.exitGO = exit;
+            coaster.entranceExitBuilderGO = entranceExitBuilder<TrackedRideEntranceExitBuilder>();
+            coaster.trainGO = train;
+            coaster.maxBankingAngle = 0;
+            coaster.maxDeltaHeightUp = 2f;
+            coaster.maxDeltaHeightDown = 2f;
+            coaster.minDeltaHeightUp = 0.25f;
+            coaster.minDeltaHeightDown = 0.25f;
+            coaster.meshGenerator = PlayerLoopHost.LoadAsset<MiniCoasterMeshGenerator>(generator =>
+            {
+                generator.name = "Mini Coaster Mesh Generator";
+                generator.material = new Material(Shader.Find("Standard")) { name = "Mini Coaster Track" };
+                generator.liftMaterial = new Material(Shader.Find("Standard")) { name = "Mini Coaster Lift" };
+                generator.stationPlatformGO = platform;
+                generator.customColors = new[] { Color.red, Color.white };
+            });
+            coaster.supportConfiguration = ScriptableObject.CreateInstance<SupportConfiguration>();
+            CoasterCarInstantiator cars = ScriptableObject.CreateInstance<CoasterCarInstantiator>();
+            cars.name = "Mini Coaster Cars";
+            cars.displayName = "Mini Coaster Cars";
+            cars.frontVehicleGO = leadCar;
+            cars.vehicleGO = car;
+            cars.defaultTrainLength = 2;
+            cars.minTrainLength = 1;
+            cars.maxTrainLength = 4;
+            coaster.carTypes = new[] { cars };
+            return coaster;
+        }
+
+        private static T trackSegment<T>(Prefabs type, float price) where T : TrackSegment4
+        {
+            GameObject root = blank(type.ToString());
+            root.layer = LayerMasks.ID_COASTER_TRACKS;
+            root.AddComponent<MeshFilter>();
+            root.AddComponent<MeshRenderer>();
+            T segment = root.AddComponent<T>();
+            segment.setDisplayName(type.ToString());
+            segment.price = price;
+            return segment;
+        }
+
+        // A car with two seats side by side.
+        private static Car car(Prefabs type)
+        {
+            GameObject root = blank(type.ToString());
+            root.layer = LayerMasks.ID_COASTER_CARS;
+            root.AddComponent<MeshFilter>();
+            root.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = type.ToString() };
+            Car car = root.AddComponent<Car>();
+            car.lengthAxis = 0.5f;
+            car.offsetFront = 0.05f;
+            car.offsetBack = 0.05f;
+            for (int i = 0; i < 2; i++)
+            {
+                Transform seat = new GameObject("Seat " + i).transform;
+                seat.SetParent(root.transform, false);
+                seat.localPosition = new Vector3(i == 0 ? -0.12f : 0.12f, 0.2f, -0.25f);
+            }
+            return car;
+        }
+
+        static partial void assetsRides(AssetManager assets)
+        {
+            assets.flatRideBuilderGO = flatRideBuilder<FlatRideBuilder>();
+            assets.flatRideEntranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
+            assets.trackedRideBuilderGO = trackedRideBuilder<TrackedRideBuilder>();
+            if (assets.blueprintCameraGO == null)
+            {
+                BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
+                blueprintRenderer.blueprintQuadGO = blank("Blueprint Quad");
+                blueprintRenderer.blueprintQuadGO.AddComponent<MeshFilter>();
+                blueprintRenderer.blueprintQuadGO.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Blueprint" };
+                assets.blueprintCameraGO = blueprintRenderer;
+            }
+            assets.buildAreaIndicatorGO = buildAreaIndicator();
+            // the pips over objects that need the player's attention (a ride's entrance with no path, a broken ride, ...)
+            foreach (System.Reflection.FieldInfo field in typeof(AssetManager).GetFields())
+            {
+                if (field.FieldType == typeof(InfoPip) && field.GetValue(assets) as InfoPip == null)
+                {
+                    RectTransform pip = uiPrefab(field.Name);
+                    InfoPip infoPip = pip.gameObject.AddComponent<InfoPip>();
+                    infoPip.ring = Scene.ui<Image>("Ring", pip).rectTransform;
+                    field.SetValue(assets, infoPip);
+                }
+            }
+        }
+
+        // The border drawn around a flat ride's area while it is placed.
+        private static BuildAreaIndicator buildAreaIndicator()
+        {
+            GameObject root = blank("Build Area Indicator");
+            foreach (string border in new[] { "borderXMin", "borderXMax", "borderZMin", "borderZMax" })
+            {
+                GameObject borderGO = new GameObject(border);
+                borderGO.transform.SetParent(root.transform, false);
+            }
+            BuildAreaIndicator indicator = root.AddComponent<BuildAreaIndicator>();
+            foreach (Transform border in root.transform)
+            {
+                Scene.set(indicator, border.name, border.gameObject);
+            }
+            return indicator;
+        }
+
+        static partial void uiAssetsRides(UIAssetManager ui)
+        {
+            ui.attractionInfoWindowGO = attractionInfoWindow();
+            ui.attractionSettingsPanelGO = attractionSettingsPanel();
+            ui.attractionTestResultsPanelGO = textPanel("Parkitect.UI.AttractionTestResultsPanel", "Test Results Panel");
+            ui.attractionStatsPanelGO = textPanel("Parkitect.UI.AttractionStatsPanel", "Stats Panel");
+            ui.attractionFinancePanelGO = textPanel("Parkitect.UI.AttractionFinancePanel", "Finance Panel");
+            ui.flatRideColorSettingsPanelGO = flatRideColorsPanel();
+            ui.attractionSettingNumberSliderUIGO = numberSliderSetting();
+            ui.trackBuilderWindowGO = trackBuilderWindow();
+        }
+
+        // The track builder: the shape of the next segment (curve, slope, banking, size), the station and the other
+        // segment kinds, build and remove, the entrance and exit builders. A selected toggle clicked again builds.
+        private static UIWindow trackBuilderWindow()
+        {
+            RectTransform root = uiPrefab("Track Builder");
+            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
+            settings.title = "Track Builder";
+            settings.uniqueTagString = "TrackBuilder";
+            root.gameObject.AddComponent<CanvasGroup>();
+            UIWindow window = root.gameObject.AddComponent<UIWindow>();
+            TrackBuilder builder = root.gameObject.AddComponent<TrackBuilder>();
+            builder.ghostMaterial = new Material(Shader.Find("Standard")) { name = "Ghost" };
+            builder.ghostStencilMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Stencil" };
+            builder.ghostCantBuildMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Cant Build" };
+            builder.ghostIntersectMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Intersect" };
+            builder.ghostTrainMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Train" };
+            builder.currentlySelectedSegmentMaterial = new Material(Shader.Find("Standard")) { name = "Selected Segment" };
+            builder.buildDirectionIndicatorGO = blank("Build Direction Indicator");
+            builder.coasterGO = Scene.ui<RectTransform>("Coaster", root).gameObject;
+            builder.ghostGO = Scene.ui<RectTransform>("Ghost", root).gameObject;
+
+            Transform shape = Scene.ui<RectTransform>("Track Shape", root);
+            builder.trackShapeModule = shape.gameObject;
+            builder.curveToggleGroup = Scene.ui<TrackBuilderToggleGroup>("Curves", shape);
+            builder.curveToggleGroup.allowSwitchOff = true;
+            List<CurveButton> curves = new List<CurveButton>();
+            foreach (int angle in new[] { -90, -45, 0, 45, 90 })
+            {
+                CurveButton curve = shapeToggle<CurveButton>(angle == 0 ? "Straight" : "Curve " + angle, builder.curveToggleGroup, builder.onSelectedCurveChanged, angle == 0);
+                curve.angle = angle;
+                curves.Add(curve);
+            }
+            builder.curveButtons = curves.ToArray();
+            builder.straightToggle = curves[2].toggle;
+            builder.slopeToggleGroup = Scene.ui<TrackBuilderToggleGroup>("Slopes", shape);
+            builder.slopeToggleGroup.allowSwitchOff = true;
+            List<SlopeButton> slopes = new List<SlopeButton>();
+            foreach (float deltaHeight in new[] { -1f, -0.5f, -0.25f, 0f, 0.25f, 0.5f, 1f })
+            {
+                SlopeButton slope = shapeToggle<SlopeButton>(deltaHeight == 0f ? "Flat" : "Slope " + deltaHeight, builder.slopeToggleGroup, builder.onSelectedSlopeChanged, deltaHeight == 0f);
+                slope.deltaHeight = deltaHeight;
+                slopes.Add(slope);
+            }
+            builder.slopeButtons = slopes.ToArray();
+            builder.flatToggle = slopes[3].toggle;
+
+            Transform banking = Scene.ui<RectTransform>("Banking", root);
+            builder.bankingModule = banking.gameObject;
+            UIBankingAngleSlider bankingSlider = Scene.ui<UIBankingAngleSlider>("Banking Angle", banking);
+            Scene.set(bankingSlider, "slider", slider("Slider", bankingSlider.transform, -180f, 180f));
+            Scene.set(bankingSlider, "angleText", Scene.ui<TextMeshProUGUI>("Angle", bankingSlider.transform));
+            builder.resetBankingAngleButton = button("Reset Banking", banking, builder.resetBankingAngle);
+
+            Transform modifiers = Scene.ui<RectTransform>("Segment Modifiers", root);
+            builder.segmentModifiersToggleGroup = modifiers.gameObject.AddComponent<ToggleGroup>();
+            builder.segmentModifiersToggleGroup.allowSwitchOff = true;
+            builder.stationToggle = modifierToggle("Station", modifiers, null, builder.changeUseStation);
+            UnityEventTools.AddPersistentListener(builder.stationToggle.onValueChanged, builder.generateNewGhost);
+            builder.liftToggle = modifierToggle("Lift", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseLift);
+            builder.brakeToggle = modifierToggle("Brake", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseBrake);
+            builder.blockBrakeToggle = modifierToggle("Block Brake", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseBlockBrake);
+            builder.holdingBrakeToggle = modifierToggle("Holding Brake", modifiers, builder.segmentModifiersToggleGroup, null);
+            builder.launchToggle = modifierToggle("Launch", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseLaunch);
+            builder.changeCarRotationToggle = modifierToggle("Car Rotation", modifiers, null, builder.changeUseChangeCarRotation);
+            builder.changeTrainTargetVelocityToggle = modifierToggle("Train Velocity", modifiers, null, builder.changeUseChangeTrainTargetVelocity);
+            builder.changeCannonAimLockToggle = modifierToggle("Cannon Aim Lock", modifiers, null, builder.changeUseChangeCannonAimLock);
+            builder.buildSplashBattleTargetButton = button("Splash Battle Target", modifiers, builder.startBuildingSplashBattleTarget);
+
+            Transform special = Scene.ui<RectTransform>("Special Segments", root);
+            builder.specialSegmentModule = special.gameObject;
+            builder.specialSegmentToggleGroup = Scene.ui<TrackBuilderToggleGroup>("Entries", special);
+            builder.specialSegmentToggleGroup.allowSwitchOff = true;
+            builder.specialSegmentContentPanel = builder.specialSegmentToggleGroup.transform;
+            builder.specialSegmentSettingsPanel = Scene.ui<RectTransform>("Settings", special);
+            RectTransform entry = uiPrefab("Special Segment Entry");
+            entry.gameObject.AddComponent<TrackBuilderToggle>();
+            entry.gameObject.AddComponent<TrackBuilderTooltip>();
+            builder.specialSegmentEntryGO = entry.gameObject.AddComponent<TrackBuilderSpecialSegmentEntry>();
+
+            Transform size = Scene.ui<RectTransform>("Size", root);
+            builder.segmentSizeInputField = Scene.ui<InputField>("Segment Size", size);
+            UnityEventTools.AddPersistentListener(builder.segmentSizeInputField.onEndEdit, builder.onChangeSegmentSize);
+            builder.increaseSegmentSizeButton = Scene.ui<Button>("Increase Size", size);
+            UnityEventTools.AddIntPersistentListener(builder.increaseSegmentSizeButton.onClick, builder.changeSegmentSize, 1);
+            builder.decreaseSegmentSizeButton = Scene.ui<Button>("Decrease Size", size);
+            UnityEventTools.AddIntPersistentListener(builder.decreaseSegmentSizeButton.onClick, builder.changeSegmentSize, -1);
+
+            builder.removePanel = Scene.ui<CanvasGroup>("Remove", root);
+            button("Remove Segment", builder.removePanel.transform, builder.remove);
+            button("Build Entrance", root, builder.startBuildingEntrance);
+            button("Build Exit", root, builder.startBuildingExit);
+            button("Follow", root, builder.follow);
+            builder.showHeightMarksToggle = Scene.ui<Toggle>("Show Heightmarks", root);
+            UnityEventTools.AddPersistentListener(builder.showHeightMarksToggle.onValueChanged, builder.changeShowHeightmarks);
+            builder.showGhostStatsToggle = Scene.ui<Toggle>("Show Ghost Stats", root);
+            UnityEventTools.AddPersistentListener(builder.showGhostStatsToggle.onValueChanged, builder.changeShowGhostStats);
+            builder.visualizerSelectionDropdown = Scene.ui<TMP_Dropdown>("Visualizer", root).gameObject.AddComponent<TrackedRideVisualizerSelectionDropdown>();
+            return window;
+        }
+
+        private static T shapeToggle<T>(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged, bool isOn) where T : Component
+        {
+            TrackBuilderToggle toggle = Scene.ui<TrackBuilderToggle>(name, group.transform);
+            toggle.group = group;
+            toggle.isOn = isOn;
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
+            T button = toggle.gameObject.AddComponent<T>();
+            Scene.set(button, "toggle", toggle);
+            return button;
+        }
+
+        private static TrackBuilderToggle modifierToggle(string name, Transform parent, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged)
+        {
+            TrackBuilderToggle toggle = Scene.ui<TrackBuilderToggle>(name, parent);
+            toggle.group = group;
+            if (onChanged != null)
+            {
+                UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
+            }
+            return toggle;
+        }
+
+        // The window of an attraction: its state (open, test, close, entrance fee, entrance and exit builders),
+        // its settings panels and its stats panels, each a tab the window hands the attraction to.
+        private static AttractionInfoWindow attractionInfoWindow()
+        {
+            RectTransform root = uiPrefab("Attraction Info Window");
+            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
+            settings.title = "Attraction";
+            settings.uniqueTagString = "AttractionInfoWindow";
+            AttractionInfoWindow window = root.gameObject.AddComponent<AttractionInfoWindow>();
+            Scene.set(window, "trackedRideGraphsButton", Scene.ui<Button>("Graphs", root).gameObject);
+
+            AttractionStateTab state = Scene.ui<AttractionStateTab>("State", root);
+            Scene.set(state, "infoText", Scene.ui<TextMeshProUGUI>("Info", state.transform));
+            UIUnitInputField fee = Scene.ui<TMP_InputField>("Entrance Fee", state.transform).gameObject.AddComponent<UIUnitInputField>();
+            fee.changeAmount = 0.1f;
+            InputFieldValidatorFloat feeValidator = fee.gameObject.AddComponent<InputFieldValidatorFloat>();
+            feeValidator.minValue = 0f;
+            feeValidator.maxValue = 100f;
+            UnityEventTools.AddPersistentListener(feeValidator.onValueSet, state.onChangeEntranceFee);
+            Scene.set(state, "entranceFeeInput", fee);
+            AttractionStatusToggles toggles = Scene.ui<AttractionStatusToggles>("Status", state.transform);
+            ToggleGroup group = toggles.gameObject.AddComponent<ToggleGroup>();
+            Scene.set(toggles, "openedToggle", groupToggle("Open", group, toggles.onChangeOpened));
+            Scene.set(toggles, "testingToggle", groupToggle("Test", group, toggles.onChangeTesting));
+            Scene.set(toggles, "closedToggle", groupToggle("Close", group, toggles.onChangeClosed));
+            Scene.set(state, "attractionStatusToggles", toggles);
+            Scene.set(state, "buildEntranceButton", button("Build Entrance", state.transform, state.buildEntrance));
+            Scene.set(state, "buildExitButton", button("Build Exit", state.transform, state.buildExit));
+            Scene.set(state, "demolishButton", button("Demolish", state.transform, state.demolish));
+            Scene.set(state, "saveBlueprintButton", button("Save Blueprint", state.transform, state.saveBlueprint));
+            Scene.set(state, "editRideButton", button("Edit Ride", state.transform, state.editRide));
+            button("Follow", state.transform, state.follow);
+            Scene.set(state, "statusText", Scene.ui<TextMeshProUGUI>("Status Text", state.transform));
+            Scene.set(state, "statusBackground", Scene.ui<Image>("Status Background", state.transform));
+
+            AttractionSettingsTab settingsTab = Scene.ui<AttractionSettingsTab>("Settings", root);
+            Scene.set(settingsTab, "content", Scene.ui<RectTransform>("Content", settingsTab.transform));
+            AttractionStatsTab statsTab = Scene.ui<AttractionStatsTab>("Stats", root);
+            Scene.set(statsTab, "content", Scene.ui<RectTransform>("Content", statsTab.transform));
+            return window;
+        }
+
+        // The general settings of an attraction: ride music and its volume, waiting times, maintenance.
+        private static RectTransform attractionSettingsPanel()
+        {
+            RectTransform root = uiPrefab("Attraction Settings Panel");
+            AttractionSettingsPanel panel = root.gameObject.AddComponent<AttractionSettingsPanel>();
+            TMP_Dropdown music = Scene.ui<TMP_Dropdown>("Ride Music", root);
+            UnityEventTools.AddPersistentListener(music.onValueChanged, panel.onRideMusicChanged);
+            Scene.set(panel, "rideMusicDropdown", music);
+            Slider volume = slider("Ride Music Volume", root, 0f, 20f);
+            UnityEventTools.AddPersistentListener(volume.onValueChanged, (UnityEngine.Events.UnityAction)panel.onRideMusicVolumeChanged);
+            Scene.set(panel, "rideMusicVolumeSlider", volume);
+            Scene.set(panel, "rideMusicVolumeValue", Scene.ui<TextMeshProUGUI>("Ride Music Volume Value", root));
+            Scene.set(panel, "maintenanceIntervalInput", intInput("Maintenance Interval", root, panel.onMaintenanceIntervalChanged));
+            PaletteGradient safetyGradient = ScriptableObject.CreateInstance<PaletteGradient>();
+            safetyGradient.gradient = new Gradient();
+            Scene.set(panel, "safetySliderColorPaletteGradient", safetyGradient);
+            Scene.set(panel, "safetySlider", slider("Safety", root, 0f, 1f));
+            Scene.set(panel, "safetyLabel", Scene.ui<TextMeshProUGUI>("Safety Label", root));
+            RectTransform minimumWaitTime = Scene.ui<RectTransform>("Minimum Wait Time", root);
+            Scene.set(panel, "minimumWaitTimeInput", intInput("Input", minimumWaitTime, panel.onMinimumWaitTimeChanged));
+            Scene.set(panel, "minimumWaitTimeContent", minimumWaitTime);
+            RectTransform maximumWaitTime = Scene.ui<RectTransform>("Maximum Wait Time", root);
+            Scene.set(panel, "maximumWaitTimeInput", intInput("Input", maximumWaitTime, panel.onMaximumWaitTimeChanged));
+            Scene.set(panel, "maximumWaitTimeContent", maximumWaitTime);
+            Scene.set(panel, "additionalSafetyInfoText", Scene.ui<TextMeshProUGUI>("Safety Info", root));
+            Scene.set(panel, "maintainButton", button("Maintain", root, panel.triggerMaintenance).gameObject.AddComponent<JobStatusButton>());
+            TMP_Dropdown fillAmount = Scene.ui<TMP_Dropdown>("Fill Amount Wait", root);
+            UnityEventTools.AddPersistentListener(fillAmount.onValueChanged, panel.onFillAmountWaitChanged);
+            Scene.set(panel, "fillAmountWaitDropdown", fillAmount);
+            Scene.set(panel, "synchronizedStationsContent", Scene.ui<RectTransform>("Synchronized Stations", root));
+            RectTransform chainLift = Scene.ui<RectTransform>("Chain Lift Speed", root);
+            Slider chainLiftSpeed = slider("Slider", chainLift, 0f, 20f);
+            UnityEventTools.AddPersistentListener(chainLiftSpeed.onValueChanged, panel.onChainLiftSpeedChanged);
+            Scene.set(panel, "chainLiftSpeedSlider", chainLiftSpeed);
+            Scene.set(panel, "chainLiftSpeedContent", chainLift);
+            Scene.set(panel, "chainLiftSpeedValue", Scene.ui<TextMeshProUGUI>("Value", chainLift));
+            Slider budget = slider("Maintenance Budget", root, 0f, 8f);
+            budget.wholeNumbers = true;
+            UnityEventTools.AddPersistentListener(budget.onValueChanged, panel.onBudgetChanged);
+            Scene.set(panel, "maintenanceBudgetSlider", budget);
+            Scene.set(panel, "maintenanceBudgetValue", Scene.ui<TextMeshProUGUI>("Maintenance Budget Value", root));
+            return root;
+        }
+
+        // The colours of a flat ride, its fences and its lights.
+        private static RectTransform flatRideColorsPanel()
+        {
+            RectTransform root = uiPrefab("Flat Ride Colors Panel");
+            FlatRideColorsPanel panel = root.gameObject.AddComponent<FlatRideColorsPanel>();
+            Scene.set(panel, "rideColorPickerButton", colorPickerButton("Ride Colors", root));
+            Toggle fences = Scene.ui<Toggle>("Disable Fences", root);
+            UnityEventTools.AddPersistentListener(fences.onValueChanged, panel.onDisableFencesChanged);
+            Scene.set(panel, "disableFencesToggle", fences);
+            RectTransform lights = Scene.ui<RectTransform>("Light Colors", root);
+            Scene.set(panel, "lightColorSettingsPanel", lights);
+            Scene.set(panel, "lightColorPickerButton", colorPickerButton("Light Color Picker", lights));
+            Toggle disableLights = Scene.ui<Toggle>("Disable Lights", lights);
+            UnityEventTools.AddPersistentListener(disableLights.onValueChanged, panel.onDisableLightsChanged);
+            Scene.set(panel, "disableLightsToggle", disableLights);
+            return root;
+        }
+
+        // The slider of a number setting of an attraction (e.g. its rounds).
+        private static AttractionSettingNumberSliderUI numberSliderSetting()
+        {
+            RectTransform root = uiPrefab("Attraction Setting Number Slider");
+            AttractionSettingNumberSliderUI setting = root.gameObject.AddComponent<AttractionSettingNumberSliderUI>();
+            Scene.set(setting, "labelText", Scene.ui<TextMeshProUGUI>("Label", root));
+            Scene.set(setting, "numberText", Scene.ui<TextMeshProUGUI>("Number", root));
+            Slider numberSlider = slider("Slider", root, 0f, 1f);
+            numberSlider.wholeNumbers = true;
+            UnityEventTools.AddPersistentListener(numberSlider.onValueChanged, setting.onValueChanged);
+            Scene.set(setting, "numberSlider", numberSlider);
+            return setting;
+        }
+
+        // a panel that writes its attraction's figures into one text (some of these classes are internal to the game)
+        private static RectTransform textPanel(string typeName, string name)
+        {
+            RectTransform root = uiPrefab(name);
+            Component panel = root.gameObject.AddComponent(typeof(AttractionInfoWindow).Assembly.GetType(typeName, true));
+            Scene.set(panel, "statsText", Scene.ui<TextMeshProUGUI>("Text", root));
+            return root;
+        }
+
+        private static ColorPickerButton colorPickerButton(string name, Transform parent)
+        {
+            ColorPickerButton picker = Scene.ui<ColorPickerButton>(name, parent);
+            picker.gameObject.AddComponent<ToggleGroup>();
+            RectTransform slot = uiPrefab("Color Slot");
+            slot.gameObject.AddComponent<Image>();
+            slot.gameObject.AddComponent<Toggle>();
+            ColorPickerButtonSlot colorSlot = slot.gameObject.AddComponent<ColorPickerButtonSlot>();
+            Scene.set(colorSlot, "dragBox", Scene.ui<Image>("Drag Box", slot).rectTransform);
+            Scene.set(picker, "colorEntryGO", colorSlot);
+            return picker;
+        }
+
+        private static Toggle groupToggle(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged)
+        {
+            Toggle toggle = Scene.ui<Toggle>(name, group.transform);
+            toggle.group = group;
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
+            return toggle;
+        }
+
+        private static Button button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
+        {
+            Button button = Scene.ui<Button>(name, parent);
+            UnityEventTools.AddPersistentListener(button.onClick, onClick);
+            return button;
+        }
+
+        private static Slider slider(string name, Transform parent, float min, float max)
+        {
+            Slider slider = Scene.ui<Slider>(name, parent);
+            slider.minValue = min;
+            slider.maxValue = max;
+            slider.fillRect = Scene.ui<Image>("Fill", slider.transform).rectTransform;
+            return slider;
+        }
+
+        private static UIUnitInputField intInput(string name, Transform parent, UnityEngine.Events.UnityAction<int> onValueSet)
+        {
+            UIUnitInputField input = Scene.ui<TMP_InputField>(name, parent).gameObject.AddComponent<UIUnitInputField>();
+            InputFieldValidatorInteger validator = input.gameObject.AddComponent<InputFieldValidatorInteger>();
+            UnityEventTools.AddPersistentListener(validator.onValueSet, onValueSet);
+            return input;
+        }
+
+        // The ride jukebox: the game's own songs (placeholder tunes) that rides can play; custom MP3 songs join them.
+        static partial void soundAssetsRides(SoundAssetManager sound)
+        {
+            MMixerGroup rideMusic = sound.rideMusicMixerGroup;
+            sound.rideJukebox = PlayerLoopHost.LoadAsset<Jukebox>(jukebox =>
+            {
+                jukebox.name = "Ride Jukebox";
+                jukebox.rideMusicMixerGroup = rideMusic;
+                Scene.set(jukebox, "songs", new[] { song("Carousel Waltz", 392f, rideMusic), song("Coaster Rock", 330f, rideMusic) });
+            });
+        }
+
+        private static Jukebox.Song song(string title, float frequency, MMixerGroup group)
+        {
+            Jukebox.Song song = new Jukebox.Song(title.Replace(" ", string.Empty));
+            song.title = title;
+            song.songEvent = sysEvent(title, sysTone(title, frequency, 8f), true, group);
+            return song;
+        }
+
+        // The carousel: a turning axis with four horses, each with a seat; a 4x4 platform.
+        private static Carousel carousel(Entrance entrance, Exit exit)
+        {
+            GameObject root = blank(Prefabs.Carousel.ToString());
+            root.layer = LayerMasks.ID_FLAT_RIDES;
+            Waypoints waypoints = root.AddComponent<Waypoints>();
+            Carousel carousel = root.AddComponent<Carousel>();
+            carousel.setDisplayName("Carousel");
+            carousel.categoryTag = "Attractions/Calm Rides";
+            carousel.price = 1600f;
+            carousel.isStatic = false;
+            carousel.collidesWith = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Terrain;
+            carousel.xSize = 4;
+            carousel.zSize = 4;
+            carousel.excitementRating = 0.25f;
+            carousel.intensityRating = 0.1f;
+            carousel.nauseaRating = 0.15f;
+            carousel.approximateRideDuration = 25f;
+            carousel.defaultEntranceFee = 1.5f;
+            carousel.maintenanceCost = 20f;
+            carousel.entranceGO = entrance;
+            carousel.exitGO = exit;
+            carousel.entranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
+
+            Transform axis = new GameObject("Main Axis").transform;
+            axis.SetParent(root.transform, false);
+            carousel.mainAxis = axis;
+            axis.gameObject.AddComponent<MeshFilter>();
+            axis.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Parkitect/CustomColorsDiffuse")) { name = "Carousel" };
+            CustomColors colors = root.AddComponent<CustomColors>();
+            Scene.set(colors, "customColors", new[] { new Color(0.8f, 0.1f, 0.1f), new Color(0.9f, 0.8f, 0.2f) });
+            List<Transform> even = new List<Transform>();
+            List<Transform> odd = new List<Transform>();
+            for (int i = 0; i < 4; i++)
+            {
+                Transform horse = new GameObject("Horse " + i).transform;
+                horse.SetParent(axis, false);
+                horse.localPosition = Quaternion.Euler(0f, i * 90f, 0f) * new Vector3(0f, 0.4f, 1.2f);
+                horse.localRotation = Quaternion.Euler(0f, i * 90f + 90f, 0f);
+                Transform seat = new GameObject("Seat").transform;
+                seat.SetParent(horse, false);
+                seat.localPosition = new Vector3(0f, 0.3f, 0f);
+                (i % 2 == 0 ? even : odd).Add(horse);
+            }
+            carousel.evenHorses = even.ToArray();
+            carousel.oddHorses = odd.ToArray();
+
+            // a ring of points around the axis that people walk along to and from their seats
+            for (int i = 0; i < 8; i++)
+            {
+                Waypoint waypoint = new Waypoint();
+                waypoint.localPosition = Quaternion.Euler(0f, i * 45f, 0f) * new Vector3(0f, 0f, 1.7f);
+                waypoint.connectedTo.Add((i + 1) % 8);
+                waypoint.connectedTo.Add((i + 7) % 8);
+                waypoints.waypoints.Add(waypoint);
+            }
+
+            BoundingBox bounds = root.AddComponent<BoundingBox>();
+            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
+            bounds.setBounds(new Bounds(new Vector3(0f, 1f, 0f), new Vector3(3.98f, 2f, 3.98f)));
+            return carousel;
+        }
+
+        // A tile of a flat ride's platform: guests stand on it; entrances and exits are placed next to it.
+        private static FlatRidePlatform flatRidePlatform()
+        {
+            GameObject root = blank(Prefabs.FlatRidePlatform.ToString());
+            FlatRidePlatform platform = root.AddComponent<FlatRidePlatform>();
+            platform.hasFences = false;
+            return platform;
+        }
+
+        private static T entranceExit<T>(Prefabs type, string displayName) where T : EntranceExit
+        {
+            GameObject root = blank(type.ToString());
+            root.layer = LayerMasks.ID_PATHS;
+            T entranceExit = root.AddComponent<T>();
+            entranceExit.setDisplayName(displayName);
+            entranceExit.price = 50f;
+            entranceExit.gateGO = prefab<AttractionGate>(displayName + " Gate");
+            Entrance entrance = entranceExit as Entrance;
+            if (entrance != null)
+            {
+                entrance.boothGO = blank(displayName + " Booth");
+                entrance.fenceGO = blank(displayName + " Fence");
+            }
+            Exit exit = entranceExit as Exit;
+            if (exit != null)
+            {
+                exit.fenceGO = blank(displayName + " Fence");
+            }
+            BoundingBox bounds = root.AddComponent<BoundingBox>();
+            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
+            bounds.setBounds(new Bounds(new Vector3(0f, 0.5f, 0f), new Vector3(0.98f, 1f, 0.98f)));
+            return entranceExit;
+        }
+
+        /// <summary>The flat ride builder's prefab, holding the builder T.</summary>
+        public static T flatRideBuilder<T>() where T : FlatRideBuilder
+        {
+            T builder = builderPrefab<T>("Flat Ride Builder");
+            builder.blueprintSpriteGO = blank("Blueprint Sprite");
+            builder.blueprintNoBuildSpriteGO = blank("Blueprint No Build Sprite");
+            builder.noBuildIndicatorGO = blank("No Build Indicator");
+            return builder;
+        }
+
+        /// <summary>The builder that places a tracked ride's first station, holding the builder T.</summary>
+        public static T trackedRideBuilder<T>() where T : TrackedRideBuilder
+        {
+            T builder = builderPrefab<T>("Tracked Ride Builder");
+            builder.buildIndicatorGO = blank("Build Indicator");
+            builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
+            return builder;
+        }
+
+        /// <summary>The builder of a ride's entrances and exits, holding the builder T.</summary>
+        public static T entranceExitBuilder<T>() where T : BlockBuilder
+        {
+            T builder = builderPrefab<T>("Entrance Exit Builder");
+            builder.buildIndicatorGO = blank("Build Indicator");
+            builder.buildIndicator4WayGO = blank("Build Indicator 4 Way");
+            builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
+            return builder;
+        }
+
+        private static T builderPrefab<T>(string name) where T : Builder
+        {
+            T builder = prefab<T>(name);
+            builder.ghostMaterial = new Material(Shader.Find("Standard")) { name = "Ghost" };
+            builder.ghostStencilMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Stencil" };
+            builder.ghostCantBuildMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Cant Build" };
+            builder.ghostIntersectMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Intersect" };
+            builder.plopParticlesGO = blank("Plop Particles");
+            return builder;
+        }
+    }
+}

@@ -1,0 +1,541 @@
+// The systems part's editor assets: the key mappings of the InputManager, the audio (Caldavo config, the master
+// mixer and its groups, a placeholder sound for every sound event), weather and rain, the screenshot camera and the
+// UI prefabs of the settings window, content manager, notifications, visualizer legend and tutorial window, put
+// together from the game's real components as the editor's assets held them. Art and sounds are blank placeholders
+// (sounds are short generated tones).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Caldavo;
+using Parkitect.UI;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Player
+{
+    public static partial class EditorAssets
+    {
+        // made with the audio config, first in each setUp, and shared by the sound assets
+        private static AudioMixer sysMixer;
+
+        #region Key mappings
+
+        // The keys the game's code asks the InputManager for, with their defaults (fixed keys work besides the
+        // player's binding), in the groups of the controls settings.
+        private static void sysKeyMappings()
+        {
+            List<KeyGroup> groups = new List<KeyGroup>
+            {
+                sysKeyGroup("camera", "Camera"),
+                sysKeyGroup("building", "Building"),
+                sysKeyGroup("view", "View"),
+                sysKeyGroup("windows", "Windows"),
+                sysKeyGroup("general", "General"),
+            };
+            List<KeyMapping> mappings = new List<KeyMapping>
+            {
+                sysKey(InputManager.KeyCameraMoveUp, "camera", "Move camera forward", KeyCode.W, KeyCode.UpArrow),
+                sysKey(InputManager.KeyCameraMoveDown, "camera", "Move camera back", KeyCode.S, KeyCode.DownArrow),
+                sysKey(InputManager.KeyCameraMoveLeft, "camera", "Move camera left", KeyCode.A, KeyCode.LeftArrow),
+                sysKey(InputManager.KeyCameraMoveRight, "camera", "Move camera right", KeyCode.D, KeyCode.RightArrow),
+                sysKey(InputManager.KeyCameraRotateLeft, "camera", "Rotate camera left", KeyCode.Q, KeyCode.None),
+                sysKey(InputManager.KeyCameraRotateRight, "camera", "Rotate camera right", KeyCode.E, KeyCode.None),
+                sysKey(InputManager.KeyCameraZoomIn, "camera", "Zoom in", KeyCode.PageUp, KeyCode.KeypadPlus),
+                sysKey(InputManager.KeyCameraZoomOut, "camera", "Zoom out", KeyCode.PageDown, KeyCode.KeypadMinus),
+                sysKey(InputManager.KeyCameraRotateDrag, "camera", "Rotate camera (hold and drag)", KeyCode.Mouse2, KeyCode.None),
+                sysKey(InputManager.KeyCameraPanDrag, "camera", "Move camera (hold and drag)", KeyCode.Mouse1, KeyCode.None, false),
+                sysKey("CameraMapView", "camera", "Map view", KeyCode.M, KeyCode.None),
+                sysKey(InputManager.KeyBuildingRotateObject, "building", "Rotate object", KeyCode.R, KeyCode.None),
+                sysKey(InputManager.KeyBuildingChangeHeight, "building", "Change height (hold)", KeyCode.LeftShift, KeyCode.None),
+                sysKey(InputManager.KeyBuildingSnapToHeight, "building", "Snap to height of object under cursor (hold)", KeyCode.LeftControl, KeyCode.None),
+                sysKey(InputManager.KeyBuildingIncreaseObjectSize, "building", "Increase size", KeyCode.Period, KeyCode.None),
+                sysKey(InputManager.KeyBuildingDecreaseObjectSize, "building", "Decrease size", KeyCode.Comma, KeyCode.None),
+                sysKey("PipetteTool", "building", "Pick object (pipette)", KeyCode.P, KeyCode.None),
+                sysKey("HotkeyToggleUnderground", "view", "Toggle underground view", KeyCode.U, KeyCode.None),
+                sysKey("HotkeyToggleScenery", "view", "Hide scenery", KeyCode.H, KeyCode.None),
+                sysKey("HotkeyTogglePaths", "view", "Hide paths", KeyCode.J, KeyCode.None),
+                sysKey("HotkeyToggleAttractions", "view", "Hide attractions", KeyCode.K, KeyCode.None),
+                sysKey("BuildPaths", "windows", "Paths", KeyCode.Alpha1, KeyCode.None),
+                sysKey("BuildAttractions", "windows", "Attractions", KeyCode.Alpha2, KeyCode.None),
+                sysKey("BuildShops", "windows", "Shops", KeyCode.Alpha3, KeyCode.None),
+                sysKey("BuildDeco", "windows", "Scenery", KeyCode.Alpha4, KeyCode.None),
+                sysKey("BuildTerraform", "windows", "Terraforming", KeyCode.Alpha5, KeyCode.None),
+                sysKey("BuildBlueprints", "windows", "Blueprints", KeyCode.Alpha6, KeyCode.None),
+                sysKey("NextTab", "windows", "Next tab", KeyCode.Tab, KeyCode.None),
+                sysKey("PreviousTab", "windows", "Previous tab", KeyCode.BackQuote, KeyCode.None),
+                sysKey("Quicksave", "general", "Quicksave", KeyCode.F5, KeyCode.None),
+                sysKey(InputManager.KeyGeneralCancelAction, "general", "Cancel", KeyCode.Escape, KeyCode.None, false),
+            };
+            PlayerLoopHost.LoadAsset<InputManager>(input =>
+            {
+                Scene.set(input, "defaultKeyMappings", mappings);
+                Scene.set(input, "defaultKeyGroups", groups);
+            });
+        }
+
+        private static KeyGroup sysKeyGroup(string identifier, string name)
+        {
+            return new KeyGroup(identifier) { keyGroupName = name };
+        }
+
+        private static KeyMapping sysKey(string identifier, string group, string name, KeyCode defaultKey, KeyCode fixedKey, bool canRebind = true)
+        {
+            return new KeyMapping(identifier, defaultKey, fixedKey) { keyName = name, keyGroupIdentifier = group, canRebind = canRebind };
+        }
+
+        #endregion
+
+        #region Audio
+
+        // The listener lives with the audio manager, so that it outlasts the scenes' cameras.
+        static partial void fillAudioConfig(MConfig config)
+        {
+            config.StaticListener = true;
+            sysMixer = new AudioMixer { name = "Master" };
+            config.Mixer = sysMixer;
+            config.MASTER = new AudioMixerGroup { name = "Master" };
+            config.SFX = new AudioMixerGroup { name = "SFX" };
+            config.MX = new AudioMixerGroup { name = "Music" };
+            config.UI = new AudioMixerGroup { name = "UI" };
+            config.VO = new AudioMixerGroup { name = "Voices" };
+        }
+
+        // The master mixer with its groups, and a placeholder sound for each sound event: a looping tone for music and
+        // ambiences, a short one for the rest, each played through its mixer group.
+        static partial void soundAssetsSystems(SoundAssetManager sound)
+        {
+            sound.masterMixer = sysMixer;
+            sound.defaultMixSnapshot = new AudioMixerSnapshot { name = "Default" };
+            sound.undergroundMixSnapshot = new AudioMixerSnapshot { name = "Underground" };
+            sound.backgroundMusicMixerGroup = sysMixerGroup("Background Music");
+            sound.ambianceMixerGroup = sysMixerGroup("Ambiance");
+            sound.uiSoundsMixerGroup = sysMixerGroup("UI");
+            sound.voicesMixerGroup = sysMixerGroup("Voices");
+            sound.worldSoundEffectsMixerGroup = sysMixerGroup("World SFX");
+            sound.rideMusicMixerGroup = sysMixerGroup("Ride Music");
+
+            AudioClip loop = sysTone("Loop", 220f, 4f);
+            AudioClip shortTone = sysTone("Effect", 880f, 0.25f);
+            foreach (FieldInfo field in typeof(SoundAssetManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (field.FieldType != typeof(CaldavoEvent))
+                {
+                    continue;
+                }
+                string name = field.Name;
+                bool music = name.StartsWith("backgroundMusic") || name.StartsWith("introMusic");
+                bool looping = music || name.StartsWith("ambient");
+                MMixerGroup group = music ? sound.backgroundMusicMixerGroup
+                    : name.StartsWith("ambient") ? sound.ambianceMixerGroup
+                    : name.StartsWith("ui") || name == "confirmSound" || name == "cancelSound" || name == "buildError" || name.StartsWith("campaign") ? sound.uiSoundsMixerGroup
+                    : name.StartsWith("person") || name.StartsWith("security") || name.StartsWith("guest") || name.StartsWith("entertainer") ? sound.voicesMixerGroup
+                    : sound.worldSoundEffectsMixerGroup;
+                field.SetValue(sound, sysEvent(name, looping ? loop : shortTone, looping, group));
+            }
+        }
+
+        private static MMixerGroup sysMixerGroup(string name)
+        {
+            MMixerGroup group = ScriptableObject.CreateInstance<MMixerGroup>();
+            group.name = name;
+            group.UnityBus = new AudioMixerGroup { name = name };
+            return group;
+        }
+
+        /// <summary>A sound event of the game playing a placeholder sound through Caldavo.</summary>
+        public static CaldavoEvent sysEvent(string name, AudioClip clip, bool looping, MMixerGroup group)
+        {
+            MSound sound = ScriptableObject.CreateInstance<MSound>();
+            sound.name = name;
+            sound.AudioProp.Looping = looping;
+            sound.OutputGroup = group;
+            sound.AddPlayableItem(clip);
+            return new CaldavoEvent { mObject = sound };
+        }
+
+        /// <summary>A sine tone as placeholder sound.</summary>
+        public static AudioClip sysTone(string name, float frequency, float seconds)
+        {
+            const int rate = 8000;
+            float[] samples = new float[Mathf.CeilToInt(rate * seconds)];
+            for (int i = 0; i < samples.Length; i++)
+            {
+                samples[i] = 0.25f * Mathf.Sin(2f * Mathf.PI * frequency * i / rate);
+            }
+            AudioClip clip = AudioClip.Create(name, samples.Length, 1, rate, false);
+            clip.SetData(samples, 0);
+            return clip;
+        }
+
+        #endregion
+
+        #region Weather, light and screenshots
+
+        static partial void prefabsSystems(Dictionary<Prefabs, GameObject> prefabs)
+        {
+            // the weather of the park with its cloud shadows (an image effect it fades with the cloudiness)
+            GameObject weatherGO = blank(Prefabs.WeatherController.ToString());
+            GameObject cloudsGO = new GameObject("Cloud Shadows");
+            cloudsGO.transform.SetParent(weatherGO.transform, false);
+            ScreenSpaceCloudShadow clouds = cloudsGO.AddComponent<ScreenSpaceCloudShadow>();
+            clouds.shader = Shader.Find("Hidden/CloudShadow");
+            WeatherController weather = weatherGO.AddComponent<WeatherController>();
+            weather.cloudShadows = clouds;
+            weather.sunnySprite = sysSprite("Sunny");
+            weather.cloudySprite = sysSprite("Cloudy");
+            weather.rainSprite = sysSprite("Rain");
+            weather.stormySprite = sysSprite("Storm");
+            prefabs[Prefabs.WeatherController] = weatherGO;
+        }
+
+        static partial void assetsSystems(AssetManager assets)
+        {
+            sysKeyMappings();
+
+            assets.tutorialGUID = "b7a3e6f0-7c1d-4d2a-9c4e-5f0a1b2c3d4e";
+            assets.rainControllerGO = prefab<RainController>("Rain");
+            assets.rainSheetsGO = prefab<ParticleSystem>("Rain Sheets");
+            assets.lightningStrikeGO = prefab<ParticleSystem>("Lightning Strike");
+            LightningBolt bolt = prefab<LineRenderer>("Lightning Bolt").gameObject.AddComponent<LightningBolt>();
+            assets.lightningBoltGO = bolt;
+            LightningImpact impact = prefab<LightningImpact>("Lightning Impact");
+            GameObject flash = new GameObject("Flash");
+            flash.transform.SetParent(impact.transform, false);
+            flash.AddComponent<Light>().intensity = 4f;
+            new GameObject("Sparks").AddComponent<ParticleSystem>().transform.SetParent(impact.transform, false);
+            assets.lightningImpactGO = impact;
+
+            GameObject screenshotGO = blank("Park Screenshot Camera");
+            GameObject screenshotCamera = new GameObject("Camera");
+            screenshotCamera.transform.SetParent(screenshotGO.transform, false);
+            screenshotCamera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
+            screenshotCamera.AddComponent<Camera>().enabled = false;
+            assets.parkScreenshotCameraGO = screenshotGO.AddComponent<ParkScreenshotCamera>();
+
+            if (assets.dataViewMaterial == null)
+            {
+                assets.dataViewMaterial = new Material(Shader.Find("Standard")) { name = "Data View" };
+                assets.dataViewMaterialInstanced = new Material(Shader.Find("Standard")) { name = "Data View Instanced" };
+            }
+            if (assets.negativeToPositiveColorPalette == null)
+            {
+                assets.negativeToPositiveColorPalette = ScriptableObject.CreateInstance<PaletteGradient>();
+                assets.negativeToPositiveColorPalette.gradient = new Gradient();
+                assets.negativeToPositiveColorPalette.gradient.SetKeys(
+                    new[] { new GradientColorKey(new Color(0.8f, 0f, 0f), 0f), new GradientColorKey(new Color(0.9f, 0.8f, 0f), 0.5f), new GradientColorKey(new Color(0f, 0.8f, 0f), 1f) },
+                    new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+            }
+        }
+
+        private static Sprite sysSprite(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(2, 2) { name = name }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return sprite;
+        }
+
+        #endregion
+
+        #region UI prefabs
+
+        static partial void uiAssetsSystems(UIAssetManager ui)
+        {
+            ui.noImageTexture = new Texture2D(2, 2) { name = "No Image" };
+            ui.steamWorkshopProviderIcon = new Texture2D(2, 2) { name = "Steam Workshop" };
+            ui.colorMessageBubbleBackgroundError = new Color(0.8f, 0.2f, 0.2f);
+            if (ui.messageBubbleGO == null)
+            {
+                ui.messageBubbleGO = sysMessageBubble();
+            }
+            if (ui.confirmationBubbleGO == null)
+            {
+                ui.confirmationBubbleGO = sysConfirmationBubble();
+            }
+
+            ui.keyRebindEntryGO = sysKeyRebindEntry();
+            ui.keyRebindGroupHeaderEntryGO = sysUIPrefab<TextMeshProUGUI>("Key Group Header").gameObject;
+            ui.settingsWindowGO = sysSettingsWindow();
+
+            ui.contentManagerItemEntryGO = sysContentManagerItemEntry();
+            ui.contentManagerSharedToEntryGO = sysFill(sysUIPrefab<Button>("Shared To").gameObject.AddComponent<ContentManagerSharedToEntry>());
+            ui.contentManagerWindowGO = sysContentManagerWindow();
+            ui.shareItemWindowGO = sysShareItemWindow();
+            ui.steamWorkshopProviderSpecificContentGO = sysUIPrefab<SteamWorkshopProviderSpecificContent>("Steam Workshop Terms");
+
+            ui.notificationBarEntryGO = sysFill(sysUIPrefab<NotificationBarEntry>("Notification Entry"));
+            SystemNotification systemNotification = sysFill(sysUIPrefab<CanvasGroup>("System Notification").gameObject.AddComponent<SystemNotification>());
+            ((RectTransform)systemNotification.transform).sizeDelta = new Vector2(300f, 60f);
+            ui.systemNotificationGO = systemNotification;
+
+            ui.legendGO = sysFill(sysUIPrefab<Legend>("Legend"));
+            ui.legendEntryGO = sysFill(sysUIPrefab<LegendEntry>("Legend Entry"));
+            TutorialWindow tutorial = sysWindow<TutorialWindow>("Tutorial", "Tutorial");
+            UnityEventTools.AddPersistentListener(sysField<Button>(tutorial, "nextButton").onClick, tutorial.next);
+            ui.tutorialWindowGO = tutorial;
+            if (ui.highlightGO == null)
+            {
+                ui.highlightGO = sysUIPrefab<Image>("Highlight").rectTransform;
+            }
+        }
+
+        // the settings window: its tabs (game, graphics, controls, mods) switched by the toggles of its tab bar
+        private static SettingsWindow sysSettingsWindow()
+        {
+            CanvasGroup root = sysUIPrefab<CanvasGroup>("Settings Window");
+            SettingsWindow window = root.gameObject.AddComponent<SettingsWindow>();
+            window.background = Scene.ui<Image>("Background", root.transform);
+            window.background.color = new Color(0.1f, 0.1f, 0.1f, 0.8f);
+            RectTransform tabBar = Scene.ui<RectTransform>("Tabs", root.transform);
+            ToggleGroup tabGroup = tabBar.gameObject.AddComponent<ToggleGroup>();
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Close", root.transform).onClick, window.close);
+
+            GameSettingsTab game = sysTab<GameSettingsTab>("Game", root.transform, tabGroup, true);
+            sysToggle(game, "showTutorialToggle", game.onShowTutorialChanged);
+            sysToggle(game, "runInBackgroundToggle", game.onRunInBackgroundChanged);
+            sysToggle(game, "sandboxMoney", game.onSandboxMoneyChanged);
+            sysDropdown(game, "unitSystemDropdown", game.onUnitSystemChanged);
+            UnityEventTools.AddPersistentListener(sysField<TMP_Dropdown>(game, "autosaveIntervalDropdown").onValueChanged, game.onAutosaveIntervalChanged);
+            sysSlider(game, "uiScaleSlider", game.onUIScaleChanged, 5f, 20f);
+            sysSlider(game, "gridLineIntensitySlider", game.onGridLineIntensityChanged, 0f, 10f);
+            sysSlider(game, "worldSfxSlider", game.onWorldSfxValueChanged, 0f, 1f);
+            sysSlider(game, "voicesSlider", game.onVoicesValueChanged, 0f, 1f);
+            sysSlider(game, "globalSfxSlider", game.onGlobalSfxValueChanged, 0f, 1f);
+            sysSlider(game, "ambianceSlider", game.onAmbianceValueChanged, 0f, 1f);
+            sysSlider(game, "uiSlider", game.onUIValueChanged, 0f, 1f);
+            sysSlider(game, "backgroundMusicSlider", game.onBackgroundMusicValueChanged, 0f, 1f);
+            sysSlider(game, "rideMusicSlider", game.onRideMusicValueChanged, 0f, 1f);
+
+            GraphicsSettingsTab graphics = sysTab<GraphicsSettingsTab>("Graphics", root.transform, tabGroup, false);
+            ResolutionEntry resolution = sysUIPrefab<ResolutionEntry>("Resolution");
+            resolution.toggle = resolution.gameObject.AddComponent<Toggle>();
+            UnityEventTools.AddPersistentListener(resolution.toggle.onValueChanged, resolution.onSelectionChanged);
+            sysFill(resolution);
+            graphics.resolutionEntryGO = resolution;
+            sysToggle(graphics, "fullscreenToggle", graphics.onFullscreenChanged);
+            sysToggle(graphics, "vsyncToggle", graphics.onVSyncChanged);
+            sysToggle(graphics, "bloomToggle", graphics.onBloomChanged);
+            sysToggle(graphics, "screenSpaceReflectionsToggle", graphics.onScreenSpaceReflectionsChanged);
+            sysToggle(graphics, "rainEffectToggle", graphics.onRainEffectChanged);
+            sysDropdown(graphics, "monitorSelectionDropdown", graphics.onMonitorChanged);
+            sysDropdown(graphics, "framerateCapDropdown", graphics.onFramerateCapChanged);
+            sysDropdown(graphics, "antiAliasingDropdown", graphics.onAntiAliasingChanged);
+            sysDropdown(graphics, "qualityLevelSelectionDropdown", graphics.onQualityLevelChanged);
+            sysDropdown(graphics, "colorCorrectionFilterDropdown", graphics.onColorCorrectionFilterChanged);
+            sysSlider(graphics, "tiltShiftIntensitySlider", graphics.onTiltShiftIntensityChanged, 0f, 1f);
+            sysSlider(graphics, "shadowFadeoutDistanceSlider", graphics.onShadowFadeoutDistanceChanged, 0f, 1f);
+            sysSlider(graphics, "lodBiasSlider", graphics.onLODBiasChanged, 1f, 16f);
+            sysSlider(graphics, "ambientOcclusionSlider", graphics.onAmbientOcclusionIntensityChanged, 0f, 1f);
+
+            ControlSettingsTab controls = sysTab<ControlSettingsTab>("Controls", root.transform, tabGroup, false);
+            sysToggle(controls, "edgeScrollingToggle", controls.onEdgeScrollingChanged);
+            sysToggle(controls, "lockCursorToggle", controls.onCursorLockChanged);
+            ToggleGroup rotationGroup = controls.gameObject.AddComponent<ToggleGroup>();
+            sysToggle(controls, "cameraSnapRotationToggle", controls.onCameraSnapRotationChanged).group = rotationGroup;
+            sysToggle(controls, "cameraFreeRotationToggle", controls.onCameraFreeRotationChanged).group = rotationGroup;
+            ToggleGroup snapGroup = Scene.ui<ToggleGroup>("Snap Angles", controls.transform);
+            sysToggle(controls, "cameraSnapDefaultToggle", controls.onCameraSnapAngleDefaultChanged).group = snapGroup;
+            sysToggle(controls, "cameraSnapIsoToggle", controls.onCameraSnapAngleIsoChanged).group = snapGroup;
+            sysSlider(controls, "panSpeedSlider", controls.onPanSpeedValueChanged, 0f, 10f);
+            sysSlider(controls, "zoomSpeedSlider", controls.onZoomSpeedValueChanged, 0f, 10f);
+            sysSlider(controls, "cameraRotationSpeedSlider", controls.onRotationSpeedValueChanged, 0f, 10f);
+
+            ModsSettingsTab mods = sysTab<ModsSettingsTab>("Mods", root.transform, tabGroup, false);
+            sysToggle(mods, "disableAllMods", mods.onDisableAllModsChanged);
+            return window;
+        }
+
+        // a tab of the settings window and the toggle of the tab bar that shows it
+        private static T sysTab<T>(string name, Transform window, ToggleGroup tabGroup, bool visible) where T : MonoBehaviour
+        {
+            T tab = sysFill(Scene.ui<T>(name, window));
+            tab.gameObject.SetActive(visible);
+            Toggle toggle = Scene.ui<Toggle>(name, tabGroup.transform);
+            toggle.group = tabGroup;
+            toggle.isOn = visible;
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, tab.gameObject.SetActive);
+            return tab;
+        }
+
+        private static KeyRebindEntry sysKeyRebindEntry()
+        {
+            KeyRebindEntry entry = sysUIPrefab<KeyRebindEntry>("Key Rebind Entry");
+            sysFill(entry);
+            UnityEventTools.AddPersistentListener(sysField<Button>(entry, "rebindButton").onClick, entry.toggleIsListening);
+            Button reset = sysField<Button>(entry, "resetButton");
+            reset.gameObject.AddComponent<CanvasGroup>();
+            UnityEventTools.AddPersistentListener(reset.onClick, entry.resetKey);
+            Button clear = sysField<Button>(entry, "clearButton");
+            clear.gameObject.AddComponent<CanvasGroup>();
+            UnityEventTools.AddPersistentListener(clear.onClick, entry.clearKey);
+            return entry;
+        }
+
+        private static ContentManagerWindow sysContentManagerWindow()
+        {
+            ContentManagerWindow window = sysWindow<ContentManagerWindow>("Content Manager", "ContentManager");
+            RectTransform tabs = Scene.ui<RectTransform>("Tabs", window.transform);
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Blueprints", tabs).onClick, window.loadBlueprints);
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Parks", tabs).onClick, window.loadSavegames);
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Scenarios", tabs).onClick, window.loadScenarios);
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Mods", tabs).onClick, window.loadMods);
+            return window;
+        }
+
+        private static ContentManagerItemEntry sysContentManagerItemEntry()
+        {
+            ContentManagerItemEntry entry = sysUIPrefab<ContentManagerItemEntry>("Content Entry");
+            DeleteGameContentButton delete = Scene.ui<Button>("deleteButton", entry.transform).gameObject.AddComponent<DeleteGameContentButton>();
+            Scene.set(entry, "deleteButton", delete);
+            sysFill(delete);
+            sysFill(entry);
+            UnityEventTools.AddPersistentListener(delete.GetComponent<Button>().onClick, delete.onDelete);
+            UnityEventTools.AddPersistentListener(sysField<Button>(entry, "shareButton").onClick, entry.onShare);
+            return entry;
+        }
+
+        private static ShareItemWindow sysShareItemWindow()
+        {
+            ShareItemWindow window = sysWindow<ShareItemWindow>("Share", "ShareItem");
+            UnityEventTools.AddPersistentListener(sysField<Button>(window, "uploadButton").onClick, window.onShare);
+            sysDropdown(window, "providerSelectionDropdown", window.onChangeSelectedContentProvider);
+            return window;
+        }
+
+        private static MessageBubble sysMessageBubble()
+        {
+            MessageBubble bubble = sysUIPrefab<MessageBubble>("Message Bubble");
+            bubble.arrow = Scene.ui<Image>("Arrow", bubble.transform).rectTransform;
+            return sysFill(bubble);
+        }
+
+        private static ConfirmationBubble sysConfirmationBubble()
+        {
+            ConfirmationBubble bubble = sysUIPrefab<ConfirmationBubble>("Confirmation Bubble");
+            bubble.arrow = Scene.ui<Image>("Arrow", bubble.transform).rectTransform;
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Confirm", bubble.transform).onClick, bubble.confirm);
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Cancel", bubble.transform).onClick, bubble.cancel);
+            return bubble;
+        }
+
+        /// <summary>A window content prefab with its frame settings and its UI references.</summary>
+        public static T sysWindow<T>(string title, string uniqueTag) where T : UIWindow
+        {
+            RectTransform root = uiPrefab(title);
+            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
+            settings.title = title;
+            settings.uniqueTagString = uniqueTag;
+            return sysFill(root.gameObject.AddComponent<T>());
+        }
+
+        /// <summary>A UI prefab root carrying T.</summary>
+        public static T sysUIPrefab<T>(string name) where T : Component
+        {
+            RectTransform root = uiPrefab(name);
+            return typeof(T) == typeof(RectTransform) ? (T)(Component)root : root.gameObject.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// Each serialized reference of the component to a UI object that is still empty gets a child object carrying
+        /// the field's type, named after the field (the game's components among them filled the same way; buttons and
+        /// toggles with a label), as the editor's prefab or scene held them. Prefab references (…GO) are left alone.
+        /// </summary>
+        public static T sysFill<T>(T component) where T : Component
+        {
+            sysFill(component, 3);
+            return component;
+        }
+
+        private static void sysFill(Component component, int depth)
+        {
+            for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    bool isUIReference = fieldType == typeof(GameObject) || (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract);
+                    if (!isUIReference || !isSerialized(field) || field.Name.EndsWith("GO") || (field.GetValue(component) as Object) != null)
+                    {
+                        continue;
+                    }
+
+                    GameObject child = new GameObject(field.Name, typeof(RectTransform));
+                    child.transform.SetParent(component.transform, false);
+                    if (fieldType == typeof(GameObject))
+                    {
+                        field.SetValue(component, child);
+                        continue;
+                    }
+
+                    Component value = fieldType == typeof(RectTransform) || fieldType == typeof(Transform) ? child.transform : child.AddComponent(fieldType);
+                    if (value is Button || value is Toggle)
+                    {
+                        Scene.ui<TextMeshProUGUI>("Label", child.transform);
+                    }
+                    if (depth > 1 && value.GetType().Assembly == typeof(GameController).Assembly)
+                    {
+                        sysFill(value, depth - 1);
+                    }
+                    if (value is ProgressIcon)
+                    {
+                        sysProgressStates((ProgressIcon)value);
+                    }
+                    field.SetValue(component, value);
+                }
+            }
+        }
+
+        // a progress icon's working, success and failure images, hidden until their state is shown
+        private static void sysProgressStates(ProgressIcon icon)
+        {
+            GameObject[] states = new GameObject[3];
+            string[] names = { "Working", "Success", "Failure" };
+            for (int i = 0; i < states.Length; i++)
+            {
+                states[i] = Scene.ui<Image>(names[i], icon.transform).gameObject;
+                states[i].SetActive(false);
+            }
+            Scene.set(icon, "stateObjects", states);
+        }
+
+        /// <summary>The value of a serialized field of the component, as the inspector shows it.</summary>
+        public static T sysField<T>(Component component, string field) where T : class
+        {
+            for (Type type = component.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return info.GetValue(component) as T;
+                }
+            }
+            throw new MissingFieldException(component.GetType().Name, field);
+        }
+
+        private static Toggle sysToggle(Component component, string field, UnityAction<bool> call)
+        {
+            Toggle toggle = sysField<Toggle>(component, field);
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, call);
+            return toggle;
+        }
+
+        private static void sysSlider(Component component, string field, UnityAction<float> call, float min, float max)
+        {
+            Slider slider = sysField<Slider>(component, field);
+            slider.minValue = min;
+            slider.maxValue = max;
+            UnityEventTools.AddPersistentListener(slider.onValueChanged, call);
+        }
+
+        private static void sysDropdown(Component component, string field, UnityAction<int> call)
+        {
+            UnityEventTools.AddPersistentListener(sysField<TMP_Dropdown>(component, field).onValueChanged, call);
+        }
+
+        #endregion
+    }
+}

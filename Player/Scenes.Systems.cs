@@ -1,0 +1,220 @@
+// The systems part of the scenes: the notification bar and the system notifications, the light rig with its mood
+// controller, the camera's image effects, the debug windows, the visualizers button with its window, the tutorial's
+// controller and the scaled overlay the settings window opens in, put together from the game's components as the
+// editor's scenes held them.
+using System;
+using System.Collections.Generic;
+using Parkitect.Tutorial;
+using Parkitect.UI;
+using TMPro;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+
+namespace Player
+{
+    public static partial class Scenes
+    {
+        static partial void campaignMapSystems(Canvas menuCanvas)
+        {
+            sysScaledOverlay(menuCanvas);
+            sysAudioMix();
+        }
+
+        static partial void parkSystems(Canvas canvas)
+        {
+            sysScaledOverlay(canvas);
+            sysAudioMix();
+            if (UnityEngine.Object.FindObjectOfType<UIMenuController>() == null)
+            {
+                GameObject menuGO = sysInactiveUI("Menu", canvas.transform);
+                UIMenuController menu = menuGO.AddComponent<UIMenuController>();
+                Scene.set(menu, "versionText", Scene.ui<TextMeshProUGUI>("Version", menuGO.transform));
+                menuGO.SetActive(true);
+            }
+            if (UnityEngine.Object.FindObjectOfType<HintMessages>() == null)
+            {
+                Scene.ui<HintMessages>("Hint Messages", canvas.transform);
+            }
+
+            sysNotificationBar(canvas);
+            RectTransform systemNotifications = Scene.ui<SystemNotificationManager>("System Notifications", canvas.transform).GetComponent<RectTransform>();
+            systemNotifications.sizeDelta = new Vector2(320f, 200f);
+
+            sysLightRig();
+            sysCameraEffects(GameObject.FindWithTag("MainCamera").GetComponent<Camera>());
+
+            VisualizersButton visualizers = Scene.ui<Button>("Visualizers", canvas.transform).gameObject.AddComponent<VisualizersButton>();
+            visualizers.windowGO = sysVisualizersWindow();
+            UnityEventTools.AddPersistentListener(visualizers.GetComponent<Button>().onClick, visualizers.onClick);
+
+            new GameObject("Tutorial").AddComponent<TutorialController>();
+
+            // the debug windows draw while the debug preferences say so
+            GameObject debug = new GameObject("Debug");
+            foreach (Type window in new[] { typeof(DebugSettingsMenu), typeof(DebugInformation), typeof(DebugObjectToolsMenu), typeof(DebugParkSettings),
+                typeof(DebugRideInterests), typeof(DebugShopInterests), typeof(DebugInformationGuests), typeof(CameraPanning),
+                typeof(GameController).Assembly.GetType("AchievementsDebugWindow") })
+            {
+                debug.AddComponent(window);
+            }
+        }
+
+        // the overlay over everything, scaled with the UI, that the settings window opens in
+        private static void sysScaledOverlay(Canvas canvas)
+        {
+            if (UnityEngine.Object.FindObjectOfType<UIScaledOverlayController>() == null)
+            {
+                RectTransform overlay = Scene.ui<UIScaledOverlayController>("Scaled Overlay", canvas.transform).GetComponent<RectTransform>();
+                overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
+            }
+        }
+
+        // how loud the world's sounds, voices and ambiences are from close up (1) to far out (0)
+        private static void sysAudioMix()
+        {
+            AudioController audio = UnityEngine.Object.FindObjectOfType<AudioController>();
+            if (audio != null)
+            {
+                audio.SfxVolumeOverZoom = AnimationCurve.Linear(0f, 0.25f, 1f, 1f);
+                audio.VoVolumeOverZoom = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                audio.AmbianceVolumeOverZoom = AnimationCurve.Linear(0f, 0.5f, 1f, 1f);
+            }
+        }
+
+        // a UI object that wakes only once its references are set
+        private static GameObject sysInactiveUI(string name, Transform parent)
+        {
+            GameObject gameObject = new GameObject(name, typeof(RectTransform));
+            gameObject.SetActive(false);
+            gameObject.transform.SetParent(parent, false);
+            return gameObject;
+        }
+
+        // the notification bar at the right edge with its toggle button, the peeking notification and a style per notification type
+        private static void sysNotificationBar(Canvas canvas)
+        {
+            GameObject barGO = sysInactiveUI("Notification Bar", canvas.transform);
+            ((RectTransform)barGO.transform).sizeDelta = new Vector2(320f, 600f);
+            NotificationBar bar = barGO.AddComponent<NotificationBar>();
+
+            NotificationPeekEntry peek = Scene.ui<CanvasGroup>("Peek", barGO.transform).gameObject.AddComponent<NotificationPeekEntry>();
+            ((RectTransform)peek.transform).sizeDelta = new Vector2(300f, 60f);
+            Scene.set(bar, "peekNotification", EditorAssets.sysFill(peek));
+
+            NotificationBarToggleButton toggleButton = Scene.ui<CanvasGroup>("Toggle", canvas.transform).gameObject.AddComponent<NotificationBarToggleButton>();
+            EditorAssets.sysFill(toggleButton);
+            Toggle toggle = toggleButton.gameObject.AddComponent<Toggle>();
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, bar.onToggleVisibility);
+            GameObject counter = EditorAssets.sysField<GameObject>(toggleButton, "alertCounter");
+            Scene.set(bar, "notificationBarToggleButton", toggleButton);
+            Scene.set(bar, "ongoingNotificationsCounter", counter);
+            Scene.set(bar, "ongoingNotificationsCounterText", Scene.ui<TextMeshProUGUI>("Count", counter.transform));
+
+            AudioClip slide = EditorAssets.sysTone("Slide", 660f, 0.2f);
+            AudioClip chime = EditorAssets.sysTone("Chime", 990f, 0.3f);
+            Caldavo.MMixerGroup uiGroup = ScriptableSingleton<SoundAssetManager>.Instance.uiSoundsMixerGroup;
+            Scene.set(bar, "soundSlideIn", EditorAssets.sysEvent("Notification Slide In", slide, false, uiGroup));
+            Scene.set(bar, "soundSlideOut", EditorAssets.sysEvent("Notification Slide Out", slide, false, uiGroup));
+            List<NotificationStyle> styles = new List<NotificationStyle>();
+            foreach (Notification.Type type in Enum.GetValues(typeof(Notification.Type)))
+            {
+                bool alert = type == Notification.Type.BROKEN_RIDE || type == Notification.Type.PERSON_DEATH;
+                styles.Add(new NotificationStyle
+                {
+                    notificationType = type,
+                    backgroundColor = alert ? new Color(0.9f, 0.4f, 0.4f) : Color.white,
+                    sound = EditorAssets.sysEvent("Notification " + type, chime, false, uiGroup),
+                });
+            }
+            Scene.set(bar, "notificationStyles", styles.ToArray());
+            EditorAssets.sysFill(bar);
+            barGO.SetActive(true);
+        }
+
+        // the sun (key light) and the sky's fill light, whose mood follows the weather and the time of day
+        private static void sysLightRig()
+        {
+            GameObject rig = new GameObject("Light Rig");
+            rig.SetActive(false);
+            Light keyLight = new GameObject("Key Light").AddComponent<Light>();
+            keyLight.intensity = 1f;
+            keyLight.shadowStrength = 0.6f;
+            keyLight.transform.SetParent(rig.transform, false);
+            keyLight.transform.rotation = Quaternion.Euler(35f, 315f, 0f);
+            Light fillLight = new GameObject("Fill Light").AddComponent<Light>();
+            fillLight.intensity = 0.5f;
+            fillLight.transform.SetParent(rig.transform, false);
+            LightMoodController mood = rig.AddComponent<LightMoodController>();
+            mood.keyLight = keyLight;
+            mood.fillLight = fillLight;
+            mood.c = rig.AddComponent<ColorCorrectionCurves>();
+            mood.ambientColorNight = new Color(0.1f, 0.12f, 0.25f);
+            if (RenderSettings.skybox == null)
+            {
+                RenderSettings.skybox = new Material(Shader.Find("Skybox/Procedural")) { name = "Sky" };
+                RenderSettings.skybox.SetFloat("_Exposure", 1f);
+            }
+            rig.SetActive(true);
+            UnityEngine.Object.FindObjectOfType<GameController>().lightRig = rig;
+        }
+
+        // the park camera's stats view (for the visualizers), post processing and the listener the video recorder records
+        private static void sysCameraEffects(Camera camera)
+        {
+            GameObject cameraGO = camera.gameObject;
+            if (cameraGO.GetComponent<PostProcessLayer>() == null)
+            {
+                cameraGO.AddComponent<PostProcessLayer>();
+            }
+            if (cameraGO.GetComponent<StatsViewImageEffect>() == null)
+            {
+                StatsViewImageEffect statsView = cameraGO.AddComponent<StatsViewImageEffect>();
+                statsView.shader = Shader.Find("Hidden/StatsView");
+                statsView.replacedShaders = new StatsViewImageEffect.ShaderReplacement[0];
+                Caldavo.MMixerGroup uiGroup = ScriptableSingleton<SoundAssetManager>.Instance.uiSoundsMixerGroup;
+                AudioClip whoosh = EditorAssets.sysTone("Stats View", 440f, 0.3f);
+                statsView.turnOnSound = EditorAssets.sysEvent("Stats View On", whoosh, false, uiGroup);
+                statsView.turnOffSound = EditorAssets.sysEvent("Stats View Off", whoosh, false, uiGroup);
+            }
+            if (cameraGO.GetComponentInChildren<AudioListener>() == null)
+            {
+                cameraGO.AddComponent<AudioListener>();
+            }
+        }
+
+        // the visualizers window: view toggles, the see-through slider, the park visualizers and the guests' stat views
+        private static ParkVisualizersWindow sysVisualizersWindow()
+        {
+            ParkVisualizersWindow window = EditorAssets.sysWindow<ParkVisualizersWindow>("Visualizers", "ParkVisualizers");
+            sysToggle(window, "undergroundToggle", window.toggleShowUnderground);
+            sysToggle(window, "terrainGridToggle", window.toggleShowGrid);
+            sysToggle(window, "hideSceneryToggle", window.toggleHideScenery);
+            sysToggle(window, "hidePathsToggle", window.toggleHidePaths);
+            sysToggle(window, "hideAttractionsToggle", window.toggleHideAttractions);
+            UnityEventTools.AddPersistentListener(EditorAssets.sysField<Slider>(window, "seeThoughObjectsAlphaSlider").onValueChanged, window.onChangeSeeThroughObjectsAlpha);
+            UnityEventTools.AddPersistentListener(EditorAssets.sysField<TMP_Dropdown>(window, "peopleVisualizationDropdown").onValueChanged, window.changePeopleVisualization);
+            ToggleGroup parkVisualizers = Scene.ui<ToggleGroup>("Park Visualizers", window.transform);
+            parkVisualizers.allowSwitchOff = true;
+            sysVisualizerToggle("Decoration", parkVisualizers, window.toggleShowDecoration);
+            sysVisualizerToggle("Rain Protection", parkVisualizers, window.toggleShowRainProtection);
+            sysVisualizerToggle("Trash", parkVisualizers, window.toggleShowTrash);
+            sysVisualizerToggle("Vandalism", parkVisualizers, window.toggleShowVandalism);
+            return window;
+        }
+
+        private static void sysToggle(Component component, string field, UnityEngine.Events.UnityAction<bool> call)
+        {
+            UnityEventTools.AddPersistentListener(EditorAssets.sysField<Toggle>(component, field).onValueChanged, call);
+        }
+
+        private static void sysVisualizerToggle(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> call)
+        {
+            Toggle toggle = Scene.ui<Toggle>(name, group.transform);
+            toggle.group = group;
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, call);
+        }
+    }
+}

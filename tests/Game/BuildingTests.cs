@@ -1,0 +1,446 @@
+using System.IO;
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// G9 paths and queues, G16 scenery, G17 terrain and water, G26 blueprints, G37 selection and bulldozer, G38 camera and speed
+public class BuildingTests : GameTest
+{
+    // The stand-in engine has no mouse and no physics: these builders stand for the player's click, with the mouse
+    // ray hitting Target. Everything else runs through the game's own builder code.
+    private static Vector3 Target;
+    private static bool Press;
+
+    private static BuilderMousePositionInfo Hit()
+    {
+        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
+    }
+
+    private class ClickingPathBuilder : PathBuilder
+    {
+        protected override bool checkIsMouseDown() { return Press; }
+        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
+    }
+
+    private class ClickingDecoBuilder : DecoBuilder
+    {
+        protected override bool checkIsMouseDown() { return Press; }
+        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
+    }
+
+    private class ClickingPathAttachmentBuilder : PathAttachmentBuilder
+    {
+        protected override bool checkIsMouseDown() { return Press; }
+        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
+    }
+
+    private class ClickingWaterTools : WaterTools
+    {
+        protected override bool checkIsMouseDown() { return Press; }
+        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
+    }
+
+    private void Clean() => Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
+
+    private void ClickAt(Vector3 target)
+    {
+        Target = target;
+        AimMouseAt(target);
+        Frames(3);
+        Press = true;
+        Frames(2);
+    }
+
+    // The path builder also measures the drag from the mouse ray: the camera moves so that the mouse (at the corner
+    // of the screen) looks at the target.
+    private static void AimMouseAt(Vector3 target)
+    {
+        Settings.Instance.controlsEdgeScrolling = false; // else the mouse in the corner scrolls the view away
+        Camera camera = Camera.main;
+        for (int i = 0; i < 120; i++) // the view eases in to its zoom after the park starts
+        {
+            Ray ray = camera.ScreenPointToRay(Input.mousePosition);
+            float distance;
+            Assert.True(new Plane(Vector3.up, target).Raycast(ray, out distance));
+            Vector3 offset = target - ray.GetPoint(distance);
+            if (offset.sqrMagnitude < 0.0004f)
+                return;
+            camera.transform.position += new Vector3(offset.x, 0f, offset.z);
+            Frames(1);
+        }
+        Assert.Fail("the camera can't look at " + target);
+    }
+
+    private T Open<T>(string menuButton) where T : Component
+    {
+        Clean();
+        GameObject.Find(menuButton).GetComponent<Toggle>().isOn = true;
+        Frames(1);
+        Clean();
+        return Object.FindObjectOfType<T>();
+    }
+
+    private static void Click(Component window, string button)
+    {
+        window.GetComponentsInChildren<Button>().First(b => b.name == button).onClick.Invoke();
+    }
+
+    private static T[] Built<T>() where T : BuildableObject
+    {
+        return Object.FindObjectsOfType<T>().Where(o => !o.isPreview && o.GetType() == typeof(T)).ToArray();
+    }
+
+    private static T Prefab<T>(Prefabs type) where T : SerializedMonoBehaviour
+    {
+        return ScriptableSingleton<AssetManager>.Instance.getPrefab<T>(type);
+    }
+
+    // a row of paths: the first tile clicked on the terrain, the others from the path window's build button
+    private PathBuilder BuildPaths(int count, Vector3 start)
+    {
+        GameObject.Find("Paths").GetComponent<UIMenuWindowButton>().windowContentGO = Player.Scenes.pathsWindow<ClickingPathBuilder>();
+        PathBuilder builder = Open<PathBuilder>("Paths");
+        ClickAt(start);
+        Assert.Single(Built<Path>());
+        for (int i = 1; i < count; i++)
+            Click(builder, "Build");
+        Frames(2);
+        Clean();
+        return builder;
+    }
+
+    private static Vector3 Ground(float x, float z)
+    {
+        return new Vector3(x, Park.getHeightAt(new Vector3(x, 0f, z)), z);
+    }
+
+    [Fact]
+    public void G9_PathWindowBuildsConnectedPathsAndQueues()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        float money = Park.parkInfo.money;
+        PathBuilder builder = BuildPaths(3, Ground(50.5f, 50.5f));
+        Path[] paths = Built<Path>().OrderBy(p => p.transform.position.z).ToArray();
+        Assert.Equal(3, paths.Length);
+        for (int i = 0; i < 3; i++)
+        {
+            Assert.Same(paths[i], Park.blockData.getBlock(paths[i].transform.position));
+            Assert.Equal(new TileVector3(50, 1, 50 + i), paths[i].tilePosition);
+        }
+        Assert.Equal(new[] { 1, 2, 1 }, paths.Select(p => p.getConnected().Length));
+        Assert.Equal(money - 3 * paths[0].getRealPrice(), Park.parkInfo.money, 2);
+
+        // a queue continues the row; queues link to each other and not to the path beside them
+        builder.GetComponentsInChildren<Toggle>().First(t => t.name == "Queue").isOn = true;
+        Click(builder, "Build");
+        Click(builder, "Build");
+        Frames(2);
+        Clean();
+        Queue[] queues = Built<Queue>().OrderBy(p => p.transform.position.z).ToArray();
+        Assert.Equal(new[] { 53, 54 }, queues.Select(q => q.tilePosition.z));
+        Assert.True(queues[0].connection1 == queues[1] || queues[0].connection2 == queues[1]);
+
+        // removing the last tile refunds it and leaves its neighbour with one connection
+        money = Park.parkInfo.money;
+        Click(builder, "Remove");
+        Frames(2);
+        Clean();
+        Assert.Single(Built<Queue>());
+        Assert.Null(Park.blockData.getBlock(queues[1].transform.position));
+        Assert.True(Park.parkInfo.money > money);
+    }
+
+    [Fact]
+    public void G9_PathAttachmentsSnapToThePathEdge()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        ScriptableSingleton<AssetManager>.Instance.pathAttachmentBuilderGO = Player.EditorAssets.builder<ClickingPathAttachmentBuilder>("Bench Builder");
+        BuildPaths(1, Ground(50.5f, 50.5f));
+        Path path = Built<Path>().Single();
+        float money = Park.parkInfo.money;
+
+        Seating prefab = Prefab<Seating>(Prefabs.BenchGeneric1);
+        Builder builder = prefab.instantiateBuilder();
+        ClickAt(path.centerPosition + new Vector3(0.3f, 0f, 0f));
+        Clean();
+        Seating bench = Built<Seating>().Single();
+        Assert.Same(path, bench.path);
+        Assert.Contains(bench, path.getPathAttachments());
+        Assert.Equal(money - prefab.price, Park.parkInfo.money, 2);
+        Assert.NotNull(bench.getFreeSeat());
+
+        // off the path there is no edge to stand on: nothing is built, the player is told why
+        ClickAt(path.centerPosition + new Vector3(3f, 0f, 3f));
+        Assert.Single(Built<Seating>());
+        Object.Destroy(builder.gameObject);
+        Frames(1);
+
+        // the bench goes with its path
+        path.destruct();
+        Frames(2);
+        Clean();
+        Assert.Empty(Built<Seating>());
+    }
+
+    [Fact]
+    public void G16_DecoBuilderPlacesColouredSceneryAndWallsSplitPaths()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        assets.decoBuilderGO = Player.EditorAssets.builder<ClickingDecoBuilder>("Deco Builder");
+        float money = Park.parkInfo.money;
+
+        Deco tree = Prefab<Deco>(Prefabs.TreeMaple);
+        Builder builder = tree.instantiateBuilder();
+        Frames(1);
+        Color[] colors = { Color.red, Color.blue };
+        builder.setColors(colors);
+        ClickAt(Ground(50.5f, 50.5f));
+        Clean();
+        Deco built = Built<Deco>().Single();
+        Assert.Equal(new Vector3(50.5f, built.transform.position.y, 50.5f), built.transform.position);
+        Assert.Equal(colors, built.GetComponent<CustomColors>().getColors());
+        Assert.Equal(money - tree.price, Park.parkInfo.money, 2);
+
+        // the same spot is taken now
+        ClickAt(built.transform.position);
+        Assert.Single(Built<Deco>());
+        Object.Destroy(builder.gameObject);
+        Frames(1);
+
+        // a wall between two paths keeps them apart
+        BuildPaths(2, Ground(40.5f, 40.5f));
+        Path[] paths = Built<Path>().OrderBy(p => p.tilePosition.z).ToArray();
+        Assert.Single(paths[0].getConnected());
+        builder = Prefab<Wall>(Prefabs.FantasyWall0).instantiateBuilder();
+        ClickAt(paths[0].centerPosition);
+        Frames(2);
+        Clean();
+        Wall wall = Built<Wall>().Single();
+        Assert.Equal(2, wall.getBuiltOnSide());
+        Assert.Contains(wall, Park.walls.getWalls(paths[0].tilePosition.x, paths[0].tilePosition.z));
+        Assert.Empty(paths[0].getConnected());
+        Assert.False(paths[0].canMoveBetweenThisAnd(paths[1]));
+    }
+
+    [Fact]
+    public void G17_TerraformingFloodingOwnershipAndPaint()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        float step = LandPatch.TERRAIN_STEP_HEIGHT;
+
+        // raising a corner lifts the corners of the three tiles meeting there, as the terraformer does it
+        LandPatch patch = Park.getTerrain(60, 60);
+        float h = patch.h[2];
+        Assert.True(LandPatch.smoothChangeHeight(Park, patch, 2, step) >= 4);
+        Assert.Equal(h + step, patch.h[2]);
+        Assert.Equal(h + step, Park.getTerrain(61, 60).h[3]);
+        Assert.Equal(h + step, Park.getTerrain(61, 61).h[0]);
+        Assert.Equal(h + step, Park.getTerrain(60, 61).h[1]);
+        Assert.Equal(h, Park.getTerrain(63, 63).h[0]);
+        Assert.Equal(0, Park.getTerrain(1, 1).changeHeight(0, step)); // not the park's land
+        Frames(2);
+        Clean();
+
+        // a pit two steps deep holds the water poured into it at ground level
+        LandPatch pit = Park.getTerrain(70, 70);
+        for (int i = 0; i < 2; i++)
+            for (int corner = 0; corner < 4; corner++)
+                LandPatch.smoothChangeHeight(Park, pit, corner, -step);
+        Assert.Equal(h - 2 * step, pit.getHighestHeight());
+        WaterTools water = Object.Instantiate(Player.EditorAssets.builder<ClickingWaterTools>("Water"));
+        ClickAt(new Vector3(70.5f, h, 70.5f));
+        Clean();
+        Assert.Equal(h, pit.WaterHeight);
+        Assert.True(Park.getTerrain(71, 70).hasWater()); // its corners dip into the water
+        Assert.False(Park.getTerrain(73, 70).hasWater());
+        Assert.False(Park.getTerrain(60, 60).hasWater());
+        // pouring again at a lower level first drains the pond
+        ClickAt(new Vector3(70.5f, h - step, 70.5f));
+        Assert.Equal(h - step, pit.WaterHeight);
+        Assert.False(Park.getTerrain(71, 70).hasWater());
+        Object.Destroy(water.gameObject);
+        Frames(1);
+        Clean();
+
+        // only the park's land is built on; construction rights allow building clear of the ground
+        LandPatch land = Park.getTerrain(80, 80);
+        Assert.True(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        land.Ownership = LandPatch.OwnershipState.FOR_SALE;
+        Assert.True(Park.isAnyLandAvailableForPurchase());
+        Assert.False(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        Assert.Equal(0, land.changeHeight(0, step));
+        land.Ownership = LandPatch.OwnershipState.SUPPORT_RIGHTS;
+        Assert.False(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        Assert.True(Park.isValidBuildPosition(new Vector3(80.5f, h + 2f, 80.5f)));
+
+        // painting the ground gives the tiles under the brush its terrain type
+        Park.setTerrainTexture(50.5f, 50.5f, 2);
+        Assert.Equal(2, Park.getTerrain(50, 50).TerrainType);
+        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
+        Park.setTerrainTextureSubRectangle(55.25f, 55.25f, 1);
+        Frames(2);
+        Clean();
+    }
+
+    [Fact]
+    public void G26_BlueprintIsSavedToAFileAndBuiltFromIt()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        assets.blueprintBuilderGO = Player.EditorAssets.builder<ClickingBlueprintBuilder>("Blueprint Builder");
+        BuildPaths(3, Ground(50.5f, 50.5f));
+        Path[] paths = Built<Path>();
+
+        // selected as the blueprint window's selection tool picks them, saved as its save window does
+        ObjectSelectionTool selection = new ObjectSelectionTool { objectFilter = BlueprintCreationUtility.isValidBlueprintObject };
+        foreach (Path path in paths)
+            selection.addSelectedObject(path);
+        var objects = BlueprintCreationUtility.collectBlueprintedObjects(selection.getSelectedObjects(), true);
+        Assert.Equal(3, objects.Count);
+        Directory.CreateDirectory(GameController.blueprintsPath);
+        string file = System.IO.Path.Combine(GameController.blueprintsPath, "Walkway.png");
+        BlueprintFile blueprint = new BlueprintSerializer(objects, "Walkway").save(file);
+        BlueprintManager.Instance.updateCache();
+        Clean();
+        Assert.True(File.Exists(file));
+        Assert.Contains(blueprint, BlueprintManager.Instance.getAllBlueprints());
+        Assert.Equal("Walkway", blueprint.blueprintHeader.name);
+
+        // built from the file somewhere else: the same paths, connected, paid for
+        float money = Park.parkInfo.money;
+        BlueprintBuilder builder = Object.Instantiate(assets.blueprintBuilderGO);
+        builder.filePath = blueprint.path;
+        ClickAt(Ground(60.5f, 60.5f));
+        Frames(2);
+        Clean();
+        Path[] copies = Built<Path>().Where(p => p.tilePosition.x > 55).OrderBy(p => p.tilePosition.z).ToArray();
+        Assert.Equal(3, copies.Length);
+        Assert.Equal(new[] { 1, 2, 1 }, copies.Select(p => p.getConnected().Length));
+        Assert.All(copies, p => Assert.Same(p, Park.blockData.getBlock(p.transform.position)));
+        Assert.True(Park.parkInfo.money < money);
+
+        // a file that is no blueprint is not listed
+        File.WriteAllBytes(System.IO.Path.Combine(GameController.blueprintsPath, "Broken.png"), new byte[] { 1, 2, 3 });
+        BlueprintManager.Instance.updateCache();
+        Assert.Single(BlueprintManager.Instance.getAllBlueprints());
+    }
+
+    private class ClickingBlueprintBuilder : BlueprintBuilder
+    {
+        protected override bool checkIsMouseDown() { return Press; }
+        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
+    }
+
+    [Fact]
+    public void G37_PickingAndBulldozingThroughTheMouseCollisions()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        BuildPaths(2, Ground(50.5f, 50.5f));
+        Object.Destroy(Object.FindObjectOfType<PathBuilder>().GetComponentInParent<UIWindowFrame>().gameObject);
+        Path[] paths = Built<Path>().OrderBy(p => p.tilePosition.z).ToArray();
+
+        // the object under the mouse is found by the game's own mouse colliders
+        AimMouseAt(paths[1].centerPosition);
+        Utility.ObjectBelowMouseInfo below = Utility.getObjectBelowMouse<BuildableObject>();
+        Assert.Same(paths[1], below.hitObject);
+
+        // the bulldozer selects what the player clicks and removes it when the bubble is confirmed
+        float money = Park.parkInfo.money;
+        BulldozerTool bulldozer = new BulldozerTool { attachedToRectTransform = (RectTransform)GameObject.Find("Building Menu").transform };
+        GameController.Instance.enableMouseTool(bulldozer);
+        bulldozer.addSelectedObject((SerializedMonoBehaviour)below.hitObject);
+        Frames(1);
+        ConfirmationBubble bubble = Object.FindObjectOfType<ConfirmationBubble>();
+        Assert.NotNull(bubble);
+        bubble.confirm();
+        Frames(3);
+        Clean();
+        Assert.Single(Built<Path>());
+        Assert.Null(Park.blockData.getBlock(paths[1].transform.position));
+        Assert.Empty(paths[0].getConnected());
+        Assert.Equal(money + paths[1].getRealPrice(), Park.parkInfo.money, 2);
+        Assert.Empty(bulldozer.getSelectedObjects());
+
+        // objects on land that is not the park's are not for the bulldozer
+        Park.getTerrain(50, 50).Ownership = LandPatch.OwnershipState.FOR_SALE;
+        bulldozer.addSelectedObject(paths[0]);
+        Assert.Empty(bulldozer.getSelectedObjects());
+    }
+
+    [Fact]
+    public void G37_PickedUpGuestIsDroppedBackWhenTheToolIsLeft()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        Guest guest = Park.spawnGuest();
+        Frames(2);
+        Vector3 from = guest.transform.position;
+        PersonPickUpTool tool = PersonPickUpTool.Instance;
+        tool.pickUpPerson(guest);
+        Frames(2);
+        Assert.True(GameController.Instance.isActiveMouseTool(tool));
+        Assert.Same(guest, tool.pickedUpPerson);
+        GameController.Instance.removeMouseTool(tool); // what its escape handler does
+        Frames(2);
+        Clean();
+        Assert.False(GameController.Instance.isActiveMouseTool(tool));
+        Assert.True(Vector3.Distance(from, guest.transform.position) < 0.2f);
+    }
+
+    [Fact]
+    public void G38_GameSpeedCameraAndViewOptions()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        TimeSpeedControlButton fastest = GameObject.Find("Speed 3").GetComponent<TimeSpeedControlButton>();
+        ExecuteEvents.Execute(fastest.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Assert.Equal(3f, Time.timeScale);
+        Assert.NotEqual(Color.white, fastest.image.color);
+        Assert.Equal(Color.white, GameObject.Find("Speed 1").GetComponent<TimeSpeedControlButton>().image.color);
+        int parkTime = ParkInfo.ParkTime;
+        Seconds(1f);
+        Assert.True(ParkInfo.ParkTime - parkTime >= 3);
+        ExecuteEvents.Execute(GameObject.Find("Speed 0"), new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        parkTime = ParkInfo.ParkTime;
+        Seconds(1f);
+        Assert.Equal(parkTime, ParkInfo.ParkTime);
+
+        // the camera pans to a place; while it is locked it doesn't zoom
+        CameraController cameraController = GameController.Instance.cameraController;
+        cameraController.panTo(new Vector3(30f, 1f, 30f));
+        Seconds(2f);
+        Ray center = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f));
+        float distance;
+        new Plane(Vector3.up, new Vector3(0f, 1f, 0f)).Raycast(center, out distance);
+        Assert.True(Vector3.Distance(center.GetPoint(distance), new Vector3(30f, 1f, 30f)) < 1f);
+        GameController.Instance.pushCameraControlLock();
+        Vector3 position = Camera.main.transform.position;
+        cameraController.setZoomPercentage(1f);
+        Seconds(1f);
+        Assert.Equal(position, Camera.main.transform.position);
+        GameController.Instance.popCameraControlLock();
+        Seconds(1f);
+        Assert.NotEqual(position, Camera.main.transform.position);
+
+        // hiding the scenery keeps it from being picked
+        Deco tree = Object.Instantiate(Prefab<Deco>(Prefabs.TreeMaple), Ground(40.5f, 40.5f), Quaternion.identity);
+        tree.Initialize();
+        Assert.True(tree.canBeSelected());
+        Park.userRequestSetHideScenery(true);
+        Assert.True(Park.hideSceneryEnabled);
+        Assert.False(tree.canBeSelected());
+        Park.userRequestSetHideScenery(false);
+        Assert.True(tree.canBeSelected());
+        GameController.Instance.pushGameInputLock();
+        Assert.False(UIUtility.isMouseUsable());
+        GameController.Instance.popGameInputLock();
+        Clean();
+    }
+}

@@ -1,0 +1,402 @@
+using System.Collections.Generic;
+using System.Linq;
+using Parkitect.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// G5 scenario editor, G6 goals, G20 finances and loans, G21 park management, G22 research, G23 campaigns,
+// G24 achievements, G25 random events
+public class ManagementTests : GameTest
+{
+    private void noErrors()
+    {
+        Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Select(e => string.Join("\n", e.Split('\n').Take(6)))));
+    }
+
+    private static T find<T>(Component root, string name) where T : Component
+    {
+        Transform found = root.transform.FindRecursive(name);
+        Assert.True(found != null, name + " not found under " + root.name);
+        return found.GetComponent<T>();
+    }
+
+    private static void click(Component root, string name)
+    {
+        find<Button>(root, name).onClick.Invoke();
+    }
+
+    // the menu bar toggle opens its window
+    private static T openWindow<T>(string menuButton) where T : UIWindow
+    {
+        Toggle toggle = GameObject.Find("Management Menu").transform.Find(menuButton).GetComponent<Toggle>();
+        toggle.isOn = true;
+        Frames(2);
+        return Object.FindObjectOfType<T>();
+    }
+
+    // a park goal that the test completes or makes impossible, to drive the goals controller as a real goal does
+    private class TestGoal : ScenarioGoal
+    {
+        public bool completed;
+        public bool possible = true;
+        public override string description { get { return "Test goal"; } }
+        public override string editorName { get { return "Test"; } }
+        public override bool isCompleted { get { return completed; } }
+        public override bool canStillBeCompleted { get { return possible; } }
+        public override string progressText { get { return completed ? "" : "0 of 1"; } }
+        public override float progress { get { return completed ? 1f : 0f; } }
+        public override void addEditorInstances(List<UIEntry<IEditable>> editorInstances) { }
+    }
+
+    // park time runs ten times as fast, as at the game's fastest speeds
+    private static void parkSeconds(float seconds)
+    {
+        Time.timeScale = 10f;
+        Seconds(seconds / 10f);
+        Time.timeScale = 1f;
+    }
+
+    [Fact]
+    public void G5_ScenarioEditorGeneratesLandEditsGoalsAndSavesTheScenario()
+    {
+        StartPark(null, GameController.GameMode.SCENARIO_EDITOR);
+        Frames(2);
+        LandGeneratorWindow generator = Object.FindObjectOfType<LandGeneratorWindow>();
+        Assert.NotNull(generator);
+
+        find<TMP_InputField>(generator, "Width").text = "60";
+        find<TMP_InputField>(generator, "Length").text = "50";
+        find<Slider>(generator, "Hills").value = 1f;
+        find<Slider>(generator, "Water").value = 0f;
+        click(generator, "Next");
+        RunUntil(() => Object.FindObjectOfType<ConfirmationBubble>() != null);
+        Assert.Equal(60, Park.xSize);
+        Assert.Equal(50, Park.zSize);
+        Assert.Contains(Enumerable.Range(0, 50).Select(z => Park.getTerrain(30, z).h[0]), h => h != Park.getTerrain(0, 0).h[0]);
+        Object.FindObjectOfType<ConfirmationBubble>().confirm();
+        Frames(5);
+        Assert.True(generator == null);
+
+        ScenarioEditorWindow editor = openWindow<ScenarioEditorWindow>("Scenario Editor");
+        Assert.NotNull(editor);
+        GoalsEditorTab goalsTab = editor.GetComponentInChildren<GoalsEditorTab>(true);
+        click(goalsTab, "Add Goal");
+        Frames(2);
+        GoalEditorPanel goalPanel = goalsTab.GetComponentInChildren<GoalEditorPanel>();
+        click(goalPanel, "Add Reward");
+        find<TMP_Dropdown>(goalsTab, "Time Restraint").value = 1;
+        CoastersGoal goal = (CoastersGoal)Park.scenario.goals.getGoals().Single();
+        TerrainGoalReward reward = (TerrainGoalReward)goal.rewards.Single();
+        reward.terrain.add(0, 1, 0, 1, Park.canChangeOwnershipPatch);
+
+        string path = System.IO.Path.Combine(GameController.scenariosPath, "Test.scenario");
+        GameController.Instance.saveGame(path, true);
+        noErrors();
+
+        StartPark(path, GameController.GameMode.NORMAL);
+        Assert.Equal(60, Park.xSize);
+        Assert.Equal(300, Park.scenario.goals.timeRestraint);
+        Assert.IsType<TerrainGoalReward>(Park.scenario.goals.getGoals().Single().rewards.Single());
+        noErrors();
+    }
+
+    [Fact]
+    public void G6_ParkGoalsHeldForTheTimeRestraintWinTheScenarioAndHandOutTheirRewards()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        GoalsController goals = Park.scenario.goals;
+        TestGoal goal = new TestGoal();
+        TerrainGoalReward land = new TerrainGoalReward();
+        land.setup();
+        land.terrain.add(0, 1, 0, 1, Park.canChangeOwnershipPatch);
+        goal.addReward(land);
+        goals.addGoal(goal);
+        goals.timeRestraint = 300;
+        LandPatch patch = Park.getTerrain(0, 0);
+        Assert.NotEqual(LandPatch.OwnershipState.OWNED, patch.Ownership);
+
+        ParkInfoWindow window = openWindow<ParkInfoWindow>("Park");
+        window.windowFrame.openTabByTag(UITabSettings.TabTag.GOALS);
+        ParkGoalsTab goalsTab = window.GetComponentInChildren<ParkGoalsTab>();
+        Seconds(2);
+        Assert.Equal(0f, goals.getProgress());
+        Assert.StartsWith("Completed 0 out of 1", find<TextMeshProUGUI>(goalsTab, "Status").text);
+
+        goal.completed = true;
+        Seconds(2);
+        Assert.True(UIMenuController.Instance.holdGoalsMessage.gameObject.activeSelf);
+        goal.completed = false;
+        Seconds(2);
+        Assert.False(UIMenuController.Instance.holdGoalsMessage.gameObject.activeSelf);
+        goal.completed = true;
+        parkSeconds(250);
+        Assert.False(goals.hasWonScenario);
+        Assert.NotEqual(LandPatch.OwnershipState.OWNED, patch.Ownership);
+        parkSeconds(60);
+        Assert.True(goals.hasWonScenario);
+        Assert.True(goal.hasReceivedRewards);
+        Assert.Equal(LandPatch.OwnershipState.OWNED, patch.Ownership);
+        Seconds(2);
+        Assert.Equal("You have completed all goals!", find<TextMeshProUGUI>(goalsTab, "Status").text);
+        noErrors();
+    }
+
+    [Fact]
+    public void G6_AGoalThatCantBeCompletedOrTwoMonthsInDebtEndTheGame()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        Park.scenario.goals.addGoal(new TestGoal { possible = false });
+        Seconds(2);
+        Assert.True(Park.isGameOver);
+        Assert.NotNull(GameOverMenu.instance);
+        Assert.Contains("Test goal", find<TextMeshProUGUI>(GameOverMenu.instance, "Reason").text);
+        Assert.Equal(0f, Time.timeScale);
+
+        StartPark(null, GameController.GameMode.NORMAL);
+        BankruptcyWarning warning = UIMenuController.Instance.bankruptcyWarning;
+        Park.parkInfo.moneyTransaction(-30000f, MonthlyTransactions.Transaction.CONSTRUCTION);
+        Seconds(2);
+        Assert.True(warning.gameObject.activeSelf);
+        Park.parkInfo.moneyTransaction(10000f, MonthlyTransactions.Transaction.LOAN);
+        Seconds(2);
+        Assert.False(warning.gameObject.activeSelf);
+        Park.parkInfo.moneyTransaction(-10000f, MonthlyTransactions.Transaction.CONSTRUCTION);
+        parkSeconds(590);
+        Assert.False(Park.isGameOver);
+        parkSeconds(20);
+        Assert.True(Park.isGameOver);
+        Assert.True(GameOverMenu.instance != null);
+        noErrors();
+    }
+
+    [Fact]
+    public void G20_LoansAreTakenAndPaidBackWithTheirMonthlyInterestInTheTransactions()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        ParkFinanceWindow window = openWindow<ParkFinanceWindow>("Finances");
+        LoanPlanEntry[] entries = window.GetComponentsInChildren<LoanPlanEntry>();
+        Assert.Equal(4, entries.Length);
+        float money = Park.parkInfo.money;
+        click(entries[1], "Take");
+        LoanPlan loan = entries[1].getObject();
+        Assert.True(loan.isActive);
+        Assert.Equal(money + loan.amount, Park.parkInfo.money);
+        click(entries[0], "Take");
+        Assert.False(find<Button>(entries[2], "Take").interactable);
+        Assert.Equal("2/2", window.GetComponentInChildren<LoanTab>().activeLoansLabel.text);
+
+        MonthlyTransactions month = Park.parkInfo.getMonthlyTransactions().Last();
+        parkSeconds(310);
+        // the month is closed and the new one starts with the interest on what is left of the loans
+        Assert.Equal(2, Park.parkInfo.getMonthlyTransactions().Count);
+        Assert.Equal(loan.amount + 5000f, month.getSum(MonthlyTransactions.Transaction.LOAN), 2);
+        Assert.Equal(Park.parkInfo.money - month.getProfit() - 25000f, Park.parkInfo.getMonthlyTransactions().Last().getProfit(), 2);
+        Assert.Equal(-(loan.amount * loan.interest + 5000f * 0.01f), Park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN_FEES), 2);
+
+        money = Park.parkInfo.money;
+        find<TMP_InputField>(entries[1], "Repay Amount").text = "4000";
+        click(entries[1], "Repay");
+        Assert.Equal(6000f, loan.amountLeft);
+        find<TMP_InputField>(entries[1], "Repay Amount").text = "6000";
+        click(entries[1], "Repay");
+        Assert.False(loan.isActive);
+        Assert.Equal(money - 10000f, Park.parkInfo.money, 2);
+        Assert.True(find<Button>(entries[2], "Take").interactable);
+        noErrors();
+    }
+
+    [Fact]
+    public void G21_TheParkWindowRenamesOpensAndClosesThePark()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        ParkInfoWindow window = openWindow<ParkInfoWindow>("Park");
+        ParkStateTab tab = window.GetComponentInChildren<ParkStateTab>();
+        TMP_InputField name = find<TMP_InputField>(tab, "Name");
+        name.text = "Coaster Kingdom";
+        name.onEndEdit.Invoke(name.text);
+        Assert.Equal("Coaster Kingdom", Park.parkName);
+        Assert.StartsWith("Coaster Kingdom", window.windowFrame.titleText.text);
+        TMP_InputField fee = find<TMP_InputField>(tab, "Entrance Fee");
+        fee.text = "12.5";
+        fee.onEndEdit.Invoke(fee.text);
+        Assert.Equal(12.5f, Park.parkInfo.parkEntranceFee);
+
+        Assert.True(Park.isClosed());
+        find<Toggle>(tab, "Opened").isOn = true;
+        Assert.True(Park.isOpen());
+        Frames(2);
+        Assert.Equal("Opened", find<TextMeshProUGUI>(tab, "Status").text);
+        find<Toggle>(tab, "Closed Send Guests Home").isOn = true;
+        Assert.True(Park.isClosedSendGuestsHome());
+        Assert.False(find<Toggle>(tab, "Opened").isOn);
+        noErrors();
+
+        // a park in the scenario editor is never opened
+        StartPark(null, GameController.GameMode.SCENARIO_EDITOR);
+        tab = openWindow<ParkInfoWindow>("Park").GetComponentInChildren<ParkStateTab>();
+        find<Toggle>(tab, "Opened").isOn = true;
+        Frames(2);
+        Assert.False(Park.isOpen());
+    }
+
+    [Fact]
+    public void G22_AResearchTeamResearchesTheScenariosItemsOverTimeAndUnlocksThem()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        ResearchController research = Park.scenario.research;
+        research.addRule(new ResearchRule { name = "statTotalGuests", canUnlock = true });
+        Assert.False(research.isUnlocked("statTotalGuests"));
+
+        ResearchWindow window = openWindow<ResearchWindow>("Research");
+        click(window, "Hire");
+        Frames(2);
+        ResearchTeamEntry entry = window.GetComponentInChildren<ResearchTeamEntry>();
+        ResearchTeam team = research.getTeams().Single();
+        find<TMP_Dropdown>(entry, "Aim").value = research.getCategories().IndexOf(research.getCategory(ResearchCategoryType.STATISTICS));
+        find<Slider>(entry, "Budget").value = 30;
+        Assert.Equal(ResearchCategoryType.STATISTICS, team.categoryType);
+        Assert.Equal(ResearchTeam.BUDGET_MAX, team.getBudget());
+
+        parkSeconds(60);
+        Assert.Equal(ResearchTeam.State.IN_RESEARCH, team.getState());
+        Assert.Equal("statTotalGuests", team.researchItem.referenceName);
+        Assert.InRange(team.getProgress(), 0.1f, 0.9f);
+        parkSeconds(60);
+        Assert.True(research.isUnlocked("statTotalGuests"));
+        Assert.Equal(ResearchTeam.State.POST_RESEARCH, team.getState());
+        Assert.Equal("Total guests", team.previousResearchItem.name);
+        // the team's budget is paid week by week
+        Assert.True(Park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.RESEARCH) < 0f);
+
+        // nothing is left to research: the team waits
+        parkSeconds(130);
+        Assert.Equal(ResearchTeam.State.NO_RESEARCH, team.getState());
+        noErrors();
+    }
+
+    [Fact]
+    public void G24_AchievementsProgressAndUnlockThroughTheGamesOwnTracking()
+    {
+        // the player's progress so far, as the game keeps it
+        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(AchievementsTracker.achievementsFilePath));
+        System.IO.File.WriteAllText(AchievementsTracker.achievementsFilePath,
+            "{\"EARNED_X_MONEY\":{\"completed\":false,\"progress\":99995000.0},\"PAYBACK_X_LOANS\":{\"completed\":false,\"paidBackCount\":9}}\n");
+        StartPark(null, GameController.GameMode.NORMAL);
+        AbstractProgressableAchievement earnedMoney = (AbstractProgressableAchievement)AchievementsTracker.Instance.getAchievement("EARNED_X_MONEY");
+        AbstractAchievement paybackLoans = (AbstractAchievement)AchievementsTracker.Instance.getAchievement("PAYBACK_X_LOANS");
+        Assert.False(Park.achievementController.achievementsEnabled);
+        Assert.False(earnedMoney.completed);
+        Assert.Equal(0.99995f, earnedMoney.getUnlockProgress(), 5);
+
+        LoanPlan loan = Park.loanController.loanPlans[0];
+        loan.take();
+        Assert.True(earnedMoney.completed);
+        Assert.False(paybackLoans.completed);
+        loan.pay(loan.amountLeft);
+        Assert.True(paybackLoans.completed);
+        // no platform to tell
+        Assert.False(Park.achievementController.isUnlocked("EARNED_X_MONEY"));
+
+        GameController.Instance.quitToCampaignMap();
+        Frames(5);
+        string saved = System.IO.File.ReadAllText(AchievementsTracker.achievementsFilePath);
+        Assert.Contains("\"PAYBACK_X_LOANS\":{\"completed\":true,\"paidBackCount\":10", saved.Replace(" ", ""));
+        noErrors();
+    }
+
+    [Fact]
+    public void G23_AdvertisingCampaignsDrawMoreGuestsAndRaiseTheInterestInTheirShop()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        ProductShop shop = Object.Instantiate(AssetManager.Instance.getPrefab<ProductShop>(Prefabs.BurgerStall));
+        shop.transform.position = new Vector3(51.5f, Park.defaultLandHeight, 9.5f);
+        shop.transform.forward = Vector3.left;
+        shop.Initialize();
+        Seconds(2);
+        int attractedGuests = Park.maxGuestCount;
+
+        ParkFinanceWindow window = openWindow<ParkFinanceWindow>("Finances");
+        window.windowFrame.openTabByTag(UITabSettings.TabTag.CAMPAIGNS);
+        CampaignTab tab = window.GetComponentInChildren<CampaignTab>();
+        tab.campaignDropdown.value = 2;
+        tab.mediaDropdown.value = AdvertisingCampaign.humanReadableMedia.FindIndex(m => m.Value == AdvertisingCampaign.Medium.TV);
+        tab.runtimeDropdown.value = 0;
+        Assert.True(tab.startButton.interactable);
+        float money = Park.parkInfo.money;
+        tab.startButton.onClick.Invoke();
+        AdvertisingCampaign parkCampaign = (AdvertisingCampaign)Park.campaignRunner.runningCampaigns.Single();
+        Assert.Same(Park, parkCampaign.advertisable);
+        Assert.Equal(money - parkCampaign.getCost(), Park.parkInfo.money);
+        Assert.Equal(1, tab.runningCampaignsHolder.childCount);
+        Seconds(2);
+        Assert.True(Park.maxGuestCount > attractedGuests);
+
+        // a campaign for the shop picked on the map raises the guests' interest in it
+        Guest guest = Park.spawnGuest();
+        guest.Hunger = 0.6f;
+        float interest = shop.gaugeInterest(guest);
+        AdvertisingCampaign shopCampaign = (AdvertisingCampaign)System.Activator.CreateInstance(Park.campaignRunner.advertisingCampaigns[1].GetType());
+        shopCampaign.setAdvertisable(shop);
+        shopCampaign.setMedium(AdvertisingCampaign.Medium.TV);
+        shopCampaign.setRunTime(shopCampaign.getRuntimes()[0]);
+        Assert.True(Park.campaignRunner.startCampaign(shopCampaign));
+        Assert.True(shop.gaugeInterest(guest) > interest);
+
+        // once over, the campaigns end and their effects go
+        parkSeconds(910);
+        Assert.Empty(Park.campaignRunner.runningCampaigns);
+        Assert.Equal(2, Park.campaignRunner.endedCampaigns.Count());
+        Assert.Equal(1f, Park.getExtraCampaignInterestMultiplier(shop));
+        Assert.Equal(attractedGuests, Park.maxGuestCount);
+        Assert.Equal(2, tab.endedCampaignsHolder.childCount);
+        noErrors();
+    }
+
+    // guests that come into the open park (they pay the entrance fee as they step on its land)
+    private static List<Guest> guestsInPark(int count)
+    {
+        List<Guest> guests = new List<Guest>();
+        for (int i = 0; i < count; i++)
+        {
+            Guest guest = Park.spawnGuest();
+            guest.setPosition(new Vector3(40.5f + i, Park.defaultLandHeight, 50.5f));
+            guests.Add(guest);
+        }
+        Frames(5);
+        return guests;
+    }
+
+    [Fact]
+    public void G25_RandomEventsFireFromTheirManagerAndChangeThePark()
+    {
+        StartPark(null, GameController.GameMode.NORMAL);
+        Park.setState(Park.State.OPENED);
+        List<Guest> guests = guestsInPark(9);
+        Assert.Equal(9, Park.getGuestCount());
+        RandomEventManager events = Park.randomEventManager;
+        System.Func<bool> fired = () => events.isParkEventActive() || guests.Any(g => g.isVandal);
+
+        Time.timeScale = 30f;
+        RunUntil(fired, 3000);
+        Frames(1);
+        Time.timeScale = 1f;
+        if (events.parkBoostEvent.isActive)
+        {
+            Assert.InRange(events.parkBoostEvent.increase, 1, 2);
+            Assert.Equal(events.parkBoostEvent.increase, Park.maxGuestCount);
+        }
+        else if (events.parkDeclineEvent.isActive)
+        {
+            Assert.InRange(events.parkDeclineEvent.decrease, 1, 2);
+        }
+        else
+        {
+            Assert.True(ParkInfo.ParkTime > 900);
+            Assert.InRange(guests.Count(g => g.isVandal), 1, 2);
+        }
+        noErrors();
+    }
+}

@@ -1,0 +1,320 @@
+using System.Linq;
+using Parkitect.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// G10 flat rides, G11 coasters, G12 boat and transport rides, G13 operating attractions, G33 ride music
+public class RidesTests : GameTest
+{
+    // The stand-in engine has no mouse and no physics: these builders stand for the player's click, with the
+    // mouse ray hitting the terrain at Target. Everything else runs through the game's own builder code.
+    private static Vector3 Target;
+    private static bool Click;
+
+    private static BuilderMousePositionInfo TerrainHit()
+    {
+        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
+    }
+
+    private class ClickingFlatRideBuilder : FlatRideBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
+    }
+
+    private class ClickingEntranceExitBuilder : FlatRideEntranceExitBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
+    }
+
+    // the menu bar's attractions button opens the attraction builder window
+    private AttractionBuilderTab OpenAttractionBuilder()
+    {
+        GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        NoErrors();
+        return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
+    }
+
+    private void NoErrors()
+    {
+        Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
+    }
+
+    private class ClickingTrackedRideBuilder : TrackedRideBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
+    }
+
+    private class ClickingTrackedEntranceExitBuilder : TrackedRideEntranceExitBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
+    }
+
+    // a click on a UI control, as the event system sends it
+    private static void Press(Component control)
+    {
+        UnityEngine.EventSystems.ExecuteEvents.Execute(control.gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left },
+            UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Frames(1);
+    }
+
+    // selects the track builder's toggle, then clicks it again to build the segment
+    private static void BuildSegment(Toggle toggle)
+    {
+        if (!toggle.isOn)
+            Press(toggle);
+        Press(toggle);
+    }
+
+    private void ClickAt(Vector3 target)
+    {
+        target.y = Park.getTerrain(target).getHighestHeight();
+        Target = target;
+        Frames(5);
+        Click = true;
+        Frames(2);
+    }
+
+    // builds a carousel through the attraction builder, with its entrance and exit, as the player places them
+    private Carousel BuildCarousel(out AttractionInfoWindow window)
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        assets.flatRideBuilderGO = Player.EditorAssets.flatRideBuilder<ClickingFlatRideBuilder>();
+        Carousel prefab = assets.getPrefab<Carousel>(Prefabs.Carousel);
+        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingEntranceExitBuilder>();
+        float money = Park.parkInfo.money;
+
+        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
+        ClickAt(new Vector3(20f, 0f, 20f));
+        NoErrors();
+        Carousel carousel = Park.getAttractions().OfType<Carousel>().Single();
+        Assert.True(Park.parkInfo.money < money);
+
+        // the ride's window opened and asks for the entrance, then the exit, next to the platform
+        window = Object.FindObjectOfType<AttractionInfoWindow>();
+        Assert.NotNull(window);
+        Assert.False(carousel.canOpen(out string message));
+        ClickAt(new Vector3(20.5f, 0f, 17.5f));
+        ClickAt(new Vector3(19.5f, 0f, 17.5f));
+        NoErrors();
+        Assert.True(carousel.canOpen(out message), message);
+        return carousel;
+    }
+
+    [Fact]
+    public void G10_FlatRideIsBuiltTestedAndOpened()
+    {
+        Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
+        StationController station = carousel.getStationControllers()[0];
+        Assert.NotNull(station.getEntrance());
+        Assert.NotNull(station.getExit());
+
+        // fewer rounds in the settings tab; testing: happy bots ride, the axis turns over game time, the cycle is timed
+        window.GetComponentInChildren<AttractionSettingNumberSliderUI>(true).GetComponentInChildren<UnityEngine.UI.Slider>(true).value = 2;
+        GameController.Instance.setGameSpeed(3f);
+        Toggle(window, "Test");
+        Assert.Equal(Attraction.State.TESTING, carousel.state);
+        Assert.Equal(4, Object.FindObjectsOfType<HappyBot>().Length); // one on each seat
+        Quaternion rest = carousel.mainAxis.localRotation;
+        RunUntil(() => station.getState() == StationController.State.ACTIVE, 600);
+        Seconds(1f);
+        Assert.NotEqual(rest, carousel.mainAxis.localRotation);
+        RunUntil(() => !carousel.statsAreOutdated, 1500);
+        Assert.InRange(carousel.duration, 45f, 65f); // two rounds at 15 degrees a second, with speeding up and braking
+        Assert.True(Quaternion.Angle(rest, carousel.mainAxis.localRotation) < 1f);
+        NoErrors();
+
+        Toggle(window, "Open");
+        Assert.Equal(Attraction.State.OPENED, carousel.state);
+        NoErrors();
+    }
+
+    [Fact]
+    public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
+        TrackedRide prefab = assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
+        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
+        float money = Park.parkInfo.money;
+
+        // the station is placed, then the track builder builds on from it with its own buttons
+        prefab.instantiateBuilder();
+        ClickAt(new Vector3(30f, 0f, 20f));
+        NoErrors();
+        TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Single();
+        TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
+        Assert.True(trackBuilder.stationToggle.isOn);
+        BuildSegment(trackBuilder.stationToggle);
+        trackBuilder.stationToggle.isOn = false;
+        Frames(1);
+        CurveButton left = trackBuilder.curveButtons.First(c => c.angle == -90);
+        BuildSegment(left.toggle);
+        BuildSegment(left.toggle);
+        BuildSegment(trackBuilder.straightToggle);
+        BuildSegment(trackBuilder.straightToggle);
+        BuildSegment(left.toggle);
+        NoErrors();
+        Assert.False(coaster.Track.isClosedTrack);
+        BuildSegment(left.toggle);
+        NoErrors();
+        Assert.True(coaster.Track.isClosedTrack);
+        Assert.Equal(8, coaster.Track.trackSegments.Count);
+        Assert.True(Park.parkInfo.money < money - coaster.price);
+
+        // the closed track opens the ride's window, which asks for the entrance and exit beside the station
+        AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
+        Assert.NotNull(window);
+        ClickAt(new Vector3(30.5f, 0f, 21.5f));
+        ClickAt(new Vector3(29.5f, 0f, 21.5f));
+        NoErrors();
+        Assert.True(coaster.canOpen(out string message), message);
+
+        // testing: the train runs its laps and the ride is rated from what it measured
+        GameController.Instance.setGameSpeed(3f);
+        Toggle(window, "Test");
+        Assert.Equal(Attraction.State.TESTING, coaster.state);
+        Assert.Single(coaster.Track.trains);
+        Train train = coaster.Track.trains[0];
+        float position = train.currentTrackPosition;
+        RunUntil(() => train.velocity > 0.5f, 900); // after the station's waiting time
+        Assert.NotEqual(position, train.currentTrackPosition);
+        RunUntil(() => !coaster.statsAreOutdated, 3600);
+        Assert.InRange(coaster.stats.ratingExcitement, 0.001f, 1f);
+        Assert.InRange(coaster.stats.ratingIntensity, 0.001f, 1f);
+        Assert.InRange(coaster.stats.ratingNausea, 0f, 1f);
+        Assert.True(coaster.stats.maxVelocity > 0f && coaster.stats.rideLengthDistance > 5f);
+        NoErrors();
+
+        Toggle(window, "Open");
+        Assert.Equal(Attraction.State.OPENED, coaster.state);
+        NoErrors();
+    }
+
+    [Fact]
+    public void G13_PricesSettingsColoursAndMusicChangeTheRide()
+    {
+        Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
+        StationController station = carousel.getStationControllers()[0];
+
+        // the entrance fee and the minimum waiting time are typed into the window's fields
+        Type(window, "Entrance Fee", "3.5");
+        Assert.Equal(3.5f, carousel.entranceFee);
+        Type(window.GetComponentsInChildren<RectTransform>(true).First(t => t.name == "Minimum Wait Time"), "Input", "0");
+        Assert.Equal(0, carousel.minimumWaitTime);
+        Toggle(window, "Test");
+        RunUntil(() => station.getState() == StationController.State.ACTIVE, 120); // at once, not after the default 10 s
+
+        // colours picked for the ride paint its parts
+        Color[] colors = { Color.blue, Color.green };
+        window.GetComponentsInChildren<Parkitect.UI.ColorPickerButton>(true).First(p => p.name == "Ride Colors").updateColors(colors);
+        Assert.Equal(colors, carousel.GetComponent<CustomColors>().getColors());
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+        carousel.mainAxis.GetComponent<Renderer>().GetPropertyBlock(block);
+        Assert.Equal(Color.blue, block.GetColor("_CustomColor1"));
+
+        // ride music from the jukebox plays at the ride while it runs (heard with the camera following the ride) and
+        // stops when it closes
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Follow").onClick.Invoke();
+        Seconds(2f);
+        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
+        Assert.Equal(new[] { "None", "Carousel Waltz", "Coaster Rock" }, music.options.Select(o => o.text));
+        music.value = 1;
+        Frames(2);
+        Assert.Equal("CarouselWaltz", carousel.rideMusicReferenceName);
+        Assert.True(Playing("Carousel Waltz"));
+        Toggle(window, "Close");
+        Seconds(1f);
+        Assert.False(Playing("Carousel Waltz"));
+        NoErrors();
+    }
+
+    [Fact]
+    public void G33_CustomMp3MusicJoinsTheJukeboxAndPlaysAtTheRide()
+    {
+        Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
+        System.IO.Directory.CreateDirectory(GameController.customMusicPath);
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(GameController.customMusicPath, "tune.mp3"), Mp3("Test Tune", 40));
+
+        Jukebox jukebox = SoundAssetManager.Instance.rideJukebox;
+        jukebox.loadCustomMusicSync();
+        Jukebox.IPlayableSong song = jukebox.getSongs().Single(s => s.songTitle == "Test Tune"); // the title from its ID3 tag
+        var cache = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(
+            System.IO.File.ReadAllText(System.IO.Path.Combine(GameController.customMusicPath, "cache.json")));
+        var data = (System.Collections.Generic.Dictionary<string, object>)cache[song.getReferenceName()]; // counted once, kept for later loads
+        Assert.Equal(40L * 1152, System.Convert.ToInt64(data["lengthSamples"]));
+        Assert.Equal(44100L, System.Convert.ToInt64(data["frequency"]));
+
+        // the ride's window offers it among the songs; chosen, the ride plays the decoded file
+        Toggle(window, "Test");
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Follow").onClick.Invoke();
+        Seconds(2f);
+        window.windowFrame.close();
+        Frames(1);
+        carousel.onOpenInfoWindow();
+        window = Object.FindObjectOfType<AttractionInfoWindow>();
+        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
+        music.value = music.options.FindIndex(o => o.text == "Test Tune");
+        Frames(2);
+        Assert.Equal(song.getReferenceName(), carousel.rideMusicReferenceName);
+        AudioSource source = Object.FindObjectsOfType<AudioSource>().Single(a => a.isPlaying && a.clip != null && a.clip.name == "Test Tune");
+        Assert.Equal(40 * 1152, source.clip.samples);
+        float[] samples = new float[1152];
+        Assert.True(source.clip.GetData(samples, 0));
+        Assert.All(samples, v => Assert.Equal(0f, v)); // the frames hold silence
+        NoErrors();
+    }
+
+    // an MPEG-1 layer III file of silent mono frames (44.1 kHz, 128 kbit/s) behind an ID3v2.3 title tag
+    private static byte[] Mp3(string title, int frames)
+    {
+        var bytes = new System.Collections.Generic.List<byte>();
+        byte[] text = System.Text.Encoding.ASCII.GetBytes(title);
+        int frameSize = text.Length + 1;
+        bytes.AddRange(new byte[] { (byte)'I', (byte)'D', (byte)'3', 3, 0, 0, 0, 0, 0, (byte)(10 + frameSize) });
+        bytes.AddRange(new byte[] { (byte)'T', (byte)'I', (byte)'T', (byte)'2', 0, 0, 0, (byte)frameSize, 0, 0, 0 });
+        bytes.AddRange(text);
+        for (int i = 0; i < frames; i++)
+        {
+            byte[] frame = new byte[417];
+            frame[0] = 0xFF;
+            frame[1] = 0xFB;
+            frame[2] = 0x90;
+            frame[3] = 0xC0;
+            bytes.AddRange(frame);
+        }
+        return bytes.ToArray();
+    }
+
+    private static bool Playing(string clipName)
+    {
+        return Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip != null && a.clip.name == clipName);
+    }
+
+    // text typed into an input field of the window, ended as the player leaves the field
+    private static void Type(Component window, string field, string text)
+    {
+        TMPro.TMP_InputField input = window.GetComponentsInChildren<TMPro.TMP_InputField>(true).First(f => f.name == field);
+        input.text = text;
+        input.onEndEdit.Invoke(text);
+        Frames(1);
+    }
+
+    private static void Toggle(Component window, string name)
+    {
+        window.GetComponentsInChildren<Toggle>(true).First(t => t.name == name).isOn = true;
+        Frames(1);
+    }
+}
