@@ -36,6 +36,7 @@ namespace Player
             assets.employeePathStyles = pathStyles("Employee Concrete");
             assets.queueStyles = pathStyles("Queue Concrete", "Queue Tiles");
             assets.builderHeightMarkerGO = heightMarker();
+            Scene.set(assets, "defaultThemes", new[] { theme("Generic", "Generic"), theme("Fantasy", "Fantasy") });
             assets.pathAttachmentBuilderGO = builder<PathAttachmentBuilder>("Path Attachment Builder");
             assets.pathAttachmentBuilderGO.buildIndicatorGO = blank("Path Attachment Build Indicator");
             assets.decoBuilderGO = builder<DecoBuilder>("Deco Builder");
@@ -47,6 +48,22 @@ namespace Player
             assets.personPickUpToolGO.clawGO = blank("Claw");
             assets.selectionCubeGO = box(blank("Selection Cube"), Vector3.one);
             assets.selectionOutlineGO = blank("Selection Outline").AddComponent<MeshFilter>().gameObject.AddComponent<MeshRenderer>().gameObject.AddComponent<WireCube>();
+            assets.terrainAreaHighlightGO = blank("Terrain Area Highlight").AddComponent<TerrainAreaHighlight>();
+            assets.terrainAreaHighlightGO.terrainAreaHighlightChunkGO = highlightChunk();
+            TerrainAreaHighlightRectangle rectangle = blank("Terrain Area Highlight Rectangle").AddComponent<TerrainAreaHighlightRectangle>();
+            rectangle.terrainAreaHighlightChunkGO = highlightChunk();
+            rectangle.lengthMarkerX = lengthMarker(rectangle.transform, "Length X");
+            rectangle.lengthMarkerZ = lengthMarker(rectangle.transform, "Length Z");
+            assets.terrainAreaHighlightRectangleGO = rectangle;
+            // renders the thumbnails of the builders' lists (unless an earlier part made it)
+            if (assets.previewRendererGO == null)
+            {
+                GameObject renderer = blank("Preview Renderer");
+                GameObject camera = new GameObject("Camera", typeof(Camera));
+                camera.transform.SetParent(renderer.transform, false);
+                assets.previewRendererGO = renderer.AddComponent<PreviewRenderer>();
+                assets.previewRendererGO.previewRendererCamera = camera.GetComponent<Camera>();
+            }
             GameObject screenshotCamera = blank("Blueprint Screenshot Camera");
             new GameObject("Camera", typeof(Camera)).transform.SetParent(screenshotCamera.transform, false);
             assets.blueprintScreenshotCameraGO = screenshotCamera.AddComponent<BlueprintScreenshotCamera>();
@@ -68,11 +85,29 @@ namespace Player
             {
                 ui.heightLineDrawerGO = blank("Height Line").AddComponent<LineRenderer>().gameObject.AddComponent<HeightLineDrawer>();
             }
+            if (ui.colorPickerButton == null)
+            {
+                RectTransform picker = uiPrefab("Color Picker Button");
+                picker.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                ui.colorPickerButton = picker.gameObject.AddComponent<ColorPickerButton>();
+                Scene.set(ui.colorPickerButton, "colorEntryGO", colorSlot());
+            }
             if (ui.hintMessageEntryGO == null)
             {
                 ui.hintMessageEntryGO = uiPrefab("Hint Message").gameObject.AddComponent<HintMessageEntry>();
                 Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
             }
+        }
+
+        /// <summary>A colour slot of a colour picker button.</summary>
+        public static ColorPickerButtonSlot colorSlot()
+        {
+            RectTransform root = uiPrefab("Color Slot");
+            root.gameObject.AddComponent<UnityEngine.UI.Image>();
+            root.gameObject.AddComponent<UnityEngine.UI.Toggle>();
+            ColorPickerButtonSlot slot = root.gameObject.AddComponent<ColorPickerButtonSlot>();
+            Scene.set(slot, "dragBox", Scene.ui<RectTransform>("Drag Box", root));
+            return slot;
         }
 
         /// <summary>A builder prefab with its ghost materials.</summary>
@@ -181,6 +216,7 @@ namespace Player
             Wall wall = deco<Wall>(type, displayName, price, new Vector3(1f, 1f, 0.1f), new Vector3(0f, 0f, -0.45f));
             wall.buildOnGrid = true;
             wall.categoryTag = "Walls";
+            wall.themeTag = "Fantasy";
             return wall;
         }
 
@@ -201,6 +237,7 @@ namespace Player
                     spawnSound = new CaldavoEvent(),
                     spawnLastSound = new CaldavoEvent(),
                     despawnSoundEvent = new CaldavoEvent(),
+                    customColors = new[] { Color.gray },
                 });
             }
             return container;
@@ -254,6 +291,40 @@ namespace Player
             gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
             gameObject.AddComponent<MeshRenderer>().sharedMaterial = material(gameObject.name);
             return gameObject;
+        }
+
+        private static ThemeContainer theme(string themeTag, string displayName)
+        {
+            ThemeContainer theme = ScriptableObject.CreateInstance<ThemeContainer>();
+            theme.name = displayName;
+            theme.themeTag = themeTag;
+            theme.displayName = displayName;
+            return theme;
+        }
+
+        private static TerrainAreaHighlightChunk highlightChunk()
+        {
+            GameObject chunk = blank("Terrain Area Highlight Chunk");
+            chunk.AddComponent<MeshFilter>();
+            chunk.AddComponent<MeshRenderer>();
+            return chunk.AddComponent<TerrainAreaHighlightChunk>();
+        }
+
+        private static LengthMarker lengthMarker(Transform parent, string name)
+        {
+            GameObject markerGO = new GameObject(name);
+            markerGO.transform.SetParent(parent, false);
+            LengthMarker marker = markerGO.AddComponent<LengthMarker>();
+            foreach (string part in new[] { "length1", "length2", "border1", "border2" })
+            {
+                GameObject partGO = new GameObject(part);
+                partGO.transform.SetParent(markerGO.transform, false);
+                Scene.set(marker, part, partGO);
+            }
+            GameObject text = new GameObject("Text");
+            text.transform.SetParent(markerGO.transform, false);
+            marker.text = text.AddComponent<TextMeshPro>();
+            return marker;
         }
 
         private static MoneyLabel moneyLabel()

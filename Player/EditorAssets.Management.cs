@@ -1,7 +1,8 @@
-// The prefabs of park management as the editor holds them: the park, finance and research windows, the
-// scenario editor with its goals and research tabs, the land generator it starts with, the goal panels and
-// the game over menu. Each is put together from the game's components; buttons, toggles, sliders and
-// dropdowns call the game's handlers as the inspector wired them.
+// The prefabs of park management as the editor holds them: the park window (state, rating, statistics, goals),
+// the finance window (overview, loans, marketing), the research window (teams, market research), the stats and
+// scenario feedback windows, the scenario editor with its goals, research and settings tabs, the land generator
+// it starts with, the goal panels, the game over menu and the bandana of vandals. Each is put together from the
+// game's components; buttons, toggles, sliders and dropdowns call the game's handlers as the inspector wired them.
 using System.Collections.Generic;
 using Parkitect.UI;
 using TMPro;
@@ -16,6 +17,11 @@ namespace Player
         /// <summary>The scenario editor window, opened from its menu button in the park scene.</summary>
         public static ScenarioEditorWindow scenarioEditorWindowGO { get; private set; }
 
+        static partial void prefabsManagement(Dictionary<Prefabs, GameObject> prefabs)
+        {
+            prefabs[Prefabs.VandalBandana] = ManagementPrefabs.vandalBandana().gameObject;
+        }
+
         static partial void uiAssetsManagement(UIAssetManager ui)
         {
             ui.landGeneratorWindowGO = ManagementPrefabs.landGeneratorWindow();
@@ -25,15 +31,14 @@ namespace Player
             ui.parkGoalRewardTerrainGO = ManagementPrefabs.rewardEntry<ParkGoalRewardTerrain>("ParkGoalRewardTerrain");
             Scene.set(ui.parkGoalRewardTerrainGO, "visualizationGO", prefab<TerrainCollectionVisualization>("TerrainCollectionVisualization"));
             ui.gameOverMenuGO = ManagementPrefabs.gameOverMenu();
-            ui.parkInfoWindowGO = ManagementPrefabs.parkInfoWindow();
+            ui.parkInfoWindowGO = ManagementPrefabs.parkInfoWindow(ui);
             ui.parkFinanceWindowGo = ManagementPrefabs.parkFinanceWindow();
+            ManagementPrefabs.financeColumns(ui);
             ui.researchWindowGo = ManagementPrefabs.researchWindow();
             ui.campaignEntryGO = ManagementPrefabs.campaignEntry();
+            ui.campaignFeedbackWindowGO = ManagementPrefabs.campaignFeedbackWindow();
+            ui.statWindowGO = ManagementPrefabs.statWindow();
             scenarioEditorWindowGO = ManagementPrefabs.scenarioEditorWindow();
-            if (ui.confirmationBubbleGO == null)
-            {
-                ui.confirmationBubbleGO = ManagementPrefabs.confirmationBubble();
-            }
         }
 
         // the management prefabs, in a class of their own so that their helpers keep apart from the other parts
@@ -143,14 +148,19 @@ namespace Player
                 return panel;
             }
 
-            public static ConfirmationBubble confirmationBubble()
+            // ---- random events ----
+
+            // what the guests that a vandalism wave turns into vandals wear over their face
+            public static WearableProduct vandalBandana()
             {
-                RectTransform root = uiPrefab("ConfirmationBubble");
-                ConfirmationBubble bubble = root.gameObject.AddComponent<ConfirmationBubble>();
-                bubble.arrow = Scene.ui<RectTransform>("Arrow", root);
-                button("Confirm", root, bubble.confirm);
-                button("Cancel", root, bubble.cancel);
-                return bubble;
+                GameObject root = blank(Prefabs.VandalBandana.ToString());
+                root.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "Bandana" };
+                root.AddComponent<MeshRenderer>();
+                WearableProduct bandana = root.AddComponent<WearableProduct>();
+                Scene.set(bandana, "displayName", "Bandana");
+                bandana.bodyLocation = WearableProduct.BodyLocation.FACE;
+                bandana.ingredients = new Ingredient[0];
+                return bandana;
             }
 
             // ---- scenario editor ----
@@ -314,6 +324,40 @@ namespace Player
 
             // ---- park ----
 
+            // the player's stats as the platform (Steam, GOG Galaxy) keeps them, beside everyone's
+            public static StatWindow statWindow()
+            {
+                StatWindow window = window<StatWindow>("StatWindow", "Stats", "StatWindow");
+                Scene.set(window, "entriesTransform", Scene.ui<RectTransform>("Entries", window.transform));
+                RectTransform header = uiPrefab("StatHeader");
+                Scene.set(header.gameObject.AddComponent<StatHeader>(), "name", label("Name", header));
+                Scene.set(window, "header", header.gameObject);
+                Scene.set(window, "spacer", uiPrefab("StatSpacer").gameObject);
+                RectTransform entry = uiPrefab("StatEntry");
+                StatEntry statEntry = entry.gameObject.AddComponent<StatEntry>();
+                Scene.set(statEntry, "key", label("Key", entry));
+                Scene.set(statEntry, "yours", label("Yours", entry));
+                Scene.set(statEntry, "global", label("Global", entry));
+                Scene.set(window, "entry", entry.gameObject);
+                return window;
+            }
+
+            public static CampaignFeedbackWindow campaignFeedbackWindow()
+            {
+                CampaignFeedbackWindow window = window<CampaignFeedbackWindow>("CampaignFeedbackWindow", "Feedback", "CampaignFeedbackWindow");
+                Transform root = window.transform;
+                Slider difficulty = slider("Difficulty", root, 0f, 4f, window.onDifficultyRatingChanged);
+                difficulty.wholeNumbers = true;
+                Scene.set(window, "difficultySlider", difficulty);
+                Scene.set(window, "difficultyLabel", label("Difficulty Label", root));
+                Slider fun = slider("Fun", root, 0f, 4f, window.onFunRatingChanged);
+                fun.wholeNumbers = true;
+                Scene.set(window, "funSlider", fun);
+                Scene.set(window, "funLabel", label("Fun Label", root));
+                Scene.set(window, "commentInputField", Scene.ui<TMP_InputField>("Comment", root));
+                return window;
+            }
+
             public static GameOverMenu gameOverMenu()
             {
                 RectTransform root = uiPrefab("GameOverMenu");
@@ -326,7 +370,7 @@ namespace Player
                 return menu;
             }
 
-            public static ParkInfoWindow parkInfoWindow()
+            public static ParkInfoWindow parkInfoWindow(UIAssetManager ui)
             {
                 ParkInfoWindow window = window<ParkInfoWindow>("ParkInfoWindow", "Park", "ParkInfoWindow");
                 RectTransform tabs;
@@ -347,6 +391,26 @@ namespace Player
                 Scene.set(state, "statusBackground", Scene.ui<Image>("Status Background", panel));
                 Scene.set(state, "descriptionText", label("Description", panel));
 
+                // the ratings the guests give the park, each as a bar with its value
+                ParkRatingBarsUpdater ratings = tab<ParkRatingBarsUpdater>(tabs, content, "Rating");
+                foreach (string rating in new[] { "happiness", "tiredness", "hunger", "thirst", "experiences", "decoration", "prices", "cleanliness", "overall" })
+                {
+                    Scene.set(ratings, rating + "RatingBar", slider(rating + " Rating", ratings.transform));
+                    Scene.set(ratings, rating + "RatingValueText", label(rating + " Rating Value", ratings.transform));
+                }
+                ratings.parkRatingParent = Scene.ui<RectTransform>("Recent Ratings", ratings.transform);
+                ui.parkRatingGO = parkRatingEntry();
+
+                // the statistics that research made available
+                ParkStatsTab stats = tab<ParkStatsTab>(tabs, content, "Statistics");
+                Scene.set(stats, "statsPanel", Scene.ui<RectTransform>("Stats", stats.transform));
+                RectTransform statsPanel = uiPrefab("ParkStatsPanel");
+                ParkStatsPanel statsPanelEntry = statsPanel.gameObject.AddComponent<ParkStatsPanel>();
+                Scene.set(statsPanelEntry, "header", label("Header", statsPanel));
+                Scene.set(statsPanelEntry, "content", label("Content", statsPanel));
+                Scene.set(statsPanelEntry, "line", Scene.ui<RectTransform>("Line", statsPanel));
+                Scene.set(stats, "parkStatsPanelGO", statsPanelEntry);
+
                 ParkGoalsTab goals = tab<ParkGoalsTab>(tabs, content, "Goals", UITabSettings.TabTag.GOALS);
                 panel = goals.transform;
                 Scene.set(goals, "goalPanelGO", parkGoalPanel());
@@ -363,6 +427,17 @@ namespace Player
                 Scene.set(goals, "optionalGoalsText", label("Optional Goals Text", optionalGoals));
                 Scene.set(goals, "optionalGoalsPanel", Scene.ui<RectTransform>("Goals", optionalGoals));
                 return window;
+            }
+
+            // what a guest leaving the park thought of its prices and of what it had to offer
+            private static ParkRatingEntry parkRatingEntry()
+            {
+                RectTransform root = uiPrefab("ParkRatingEntry");
+                ParkRatingEntry entry = root.gameObject.AddComponent<ParkRatingEntry>();
+                entry.name = label("Name", root);
+                entry.prices = Scene.ui<Image>("Prices", root);
+                entry.experiences = Scene.ui<Image>("Experiences", root);
+                return entry;
             }
 
             private static PaletteGradient paletteGradient()
@@ -395,8 +470,14 @@ namespace Player
                 RectTransform content;
                 tabGroup(window, out tabs, out content);
 
+                FinancesOverviewTab overview = tab<FinancesOverviewTab>(tabs, content, "Finances");
+                overview.scrollRect = Scene.ui<ScrollRect>("Scroll View", overview.transform);
+                overview.categoryColumn = Scene.ui<CategoryColumn>("Categories", overview.scrollRect.transform);
+                overview.monthlyEntries = Scene.ui<RectTransform>("Months", overview.scrollRect.transform);
+                overview.scrollRect.content = (RectTransform)overview.monthlyEntries;
+
                 LoanTab loans = tab<LoanTab>(tabs, content, "Loans");
-                Scene.set(window, "loansButton", tabs.GetChild(0));
+                Scene.set(window, "loansButton", tabs.Find("Loans"));
                 RectTransform loansContent = Scene.ui<RectTransform>("Tab Content", loans.transform);
                 Scene.set(loans, "tabContent", loansContent);
                 Scene.set(loans, "loansContent", Scene.ui<RectTransform>("Loans", loansContent));
@@ -419,6 +500,40 @@ namespace Player
                 campaigns.runningCampaignsHolder = Scene.ui<RectTransform>("Running", panel);
                 campaigns.endedCampaignsHolder = Scene.ui<RectTransform>("Ended", panel);
                 return window;
+            }
+
+            // the month columns of the finances overview: a column of money balances for each group of transactions
+            public static void financeColumns(UIAssetManager ui)
+            {
+                RectTransform month = uiPrefab("FinancesMonthColumn");
+                ui.financesMonthColumnGO = month.gameObject.AddComponent<FinancesMonthColumn>();
+                ui.financesMonthColumnGO.monthText = label("Month", month);
+
+                RectTransform balance = uiPrefab("MoneyBalanceEntry");
+                balance.gameObject.AddComponent<VerticalLayoutGroup>();
+                ui.moneyBalanceEntryGO = balance.gameObject.AddComponent<MoneyBalanceEntry>();
+                ui.moneyBalanceEntryGO.overallText = label("Overall", balance);
+                ui.moneyBalanceEntryGO.overalImage = Scene.ui<Image>("Overall Arrow", balance);
+                ui.moneyBalanceEntryGO.details = Scene.ui<RectTransform>("Details", balance);
+                ui.moneyBalanceEntryGO.line = Scene.ui<LayoutElement>("Line", balance).GetComponent<RectTransform>();
+
+                RectTransform detail = uiPrefab("MoneyBalanceDetailsEntry");
+                ui.moneyBalanceDetailsEntryGO = detail.gameObject.AddComponent<MoneyBalanceDetailsEntry>();
+                ui.moneyBalanceDetailsEntryGO.moneyText = label("Money", detail);
+                ui.moneyBalanceDetailsEntryGO.tooltip = detail.gameObject.AddComponent<UITooltip>();
+                ui.moneyBalanceDetailsEntryGO.arrow = Scene.ui<Image>("Arrow", detail);
+
+                RectTransform group = uiPrefab("CategoryColumnGroup");
+                group.gameObject.AddComponent<VerticalLayoutGroup>();
+                ui.categoryColumnGroupGO = group.gameObject.AddComponent<CategoryColumnGroup>();
+                Scene.set(ui.categoryColumnGroupGO, "headerText", label("Header", group));
+                Scene.set(ui.categoryColumnGroupGO, "toggle", toggle("Toggle", group, ui.categoryColumnGroupGO.toggleCategories));
+                Scene.set(ui.categoryColumnGroupGO, "toggleArrow", Scene.ui<Image>("Toggle Arrow", group));
+                Scene.set(ui.categoryColumnGroupGO, "categories", Scene.ui<RectTransform>("Categories", group));
+
+                RectTransform category = uiPrefab("CategoryColumnCategory");
+                ui.categoryColumnCategoryGO = category.gameObject.AddComponent<CategoryColumnCategory>();
+                ui.categoryColumnCategoryGO.text = label("Text", category);
             }
 
             private static LoanPlanEntry loanPlanEntry()

@@ -3,67 +3,93 @@
 // buildings of the supply chain (depot, deliveries building, trash chute) with their pads. They are put together
 // from the game's real components as the editor's prefabs held them; art (meshes, materials) is blank.
 using System.Collections.Generic;
+using Parkitect.UI;
+using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Player
 {
     public static partial class EditorAssets
     {
-        private static readonly string[] skeleton = { "Hips", "Spine", "Head", "Hand.L", "Hand.R", "Butt" };
+        private static readonly string[] personSkeleton = { "Hips", "Spine", "Head", "Hand.L", "Hand.R", "Butt" };
 
         static partial void prefabsPeople(Dictionary<Prefabs, GameObject> prefabs)
         {
-            prefabs[Prefabs.Guest] = person<Guest>(Prefabs.Guest).gameObject;
-            prefabs[Prefabs.ParkEntranceSmall] = building<ParkEntranceBuildingSmall>(Prefabs.ParkEntranceSmall, "Park Entrance", 1, 2, false).gameObject;
-            prefabs[Prefabs.ParkEntrance] = building<ParkEntranceBuildingBig>(Prefabs.ParkEntrance, "Big Park Entrance", 5, 2, false).gameObject;
-            prefabs[Prefabs.GuestEntrance] = guestEntrance();
-            prefabs[Prefabs.UtilityBuildingPlatform] = block<UtilityBuildingPlatform>(Prefabs.UtilityBuildingPlatform).gameObject;
-            Spawn spawn = block<Spawn>(Prefabs.Spawn);
+            prefabs[Prefabs.Guest] = personPrefab<Guest>(Prefabs.Guest).gameObject;
+            prefabs[Prefabs.ParkEntranceSmall] = utilityBuildingPrefab<ParkEntranceBuildingSmall>(Prefabs.ParkEntranceSmall, "Park Entrance", 1, 2, false, 0f).gameObject;
+            prefabs[Prefabs.ParkEntrance] = utilityBuildingPrefab<ParkEntranceBuildingBig>(Prefabs.ParkEntrance, "Big Park Entrance", 7, 2, false, 0f).gameObject;
+            prefabs[Prefabs.GuestEntrance] = guestEntrancePrefab();
+            prefabs[Prefabs.UtilityBuildingPlatform] = blockPrefab<UtilityBuildingPlatform>(Prefabs.UtilityBuildingPlatform, "Platform", 0f).gameObject;
+            Spawn spawn = blockPrefab<Spawn>(Prefabs.Spawn, "Spawn", 0f);
             Scene.set(spawn, "spawnIndicatorGO", blank("Spawn Indicator"));
             Scene.set(spawn, "spawnIndicatorOffset", new Vector3(0f, 0.5f, 0f));
             prefabs[Prefabs.Spawn] = spawn.gameObject;
 
-            prefabs[Prefabs.ParkTicket] = item<ParkTicket>(Prefabs.ParkTicket, "Park Ticket").gameObject;
-            prefabs[Prefabs.BackpackHome] = wearable<Backpack>(Prefabs.BackpackHome, "Backpack", WearableProduct.BodyLocation.BACK).gameObject;
-            prefabs[Prefabs.BackpackPark] = wearable<Backpack>(Prefabs.BackpackPark, "Park Backpack", WearableProduct.BodyLocation.BACK).gameObject;
-            prefabs[Prefabs.BackpackPuglie] = wearable<Backpack>(Prefabs.BackpackPuglie, "Puglie Backpack", WearableProduct.BodyLocation.BACK).gameObject;
-            Trash friesTrash = item<Trash>(Prefabs.FriesTrash, "Fries Box");
+            prefabs[Prefabs.ParkTicket] = itemPrefab<ParkTicket>(Prefabs.ParkTicket, "Park Ticket").gameObject;
+            prefabs[Prefabs.BackpackHome] = wearablePrefab<Backpack>(Prefabs.BackpackHome, "Backpack", WearableProduct.BodyLocation.BACK).gameObject;
+            prefabs[Prefabs.BackpackPark] = wearablePrefab<Backpack>(Prefabs.BackpackPark, "Park Backpack", WearableProduct.BodyLocation.BACK).gameObject;
+            prefabs[Prefabs.BackpackPuglie] = wearablePrefab<Backpack>(Prefabs.BackpackPuglie, "Puglie Backpack", WearableProduct.BodyLocation.BACK).gameObject;
+            Trash friesTrash = itemPrefab<Trash>(Prefabs.FriesTrash, "Fries Box");
             prefabs[Prefabs.FriesTrash] = friesTrash.gameObject;
-            ConsumableProduct hamburger = food(Prefabs.Hamburger, "Hamburger", 4f, null,
-                ingredient(resource("Bun", 0.3f, ConsumableEffect.AffectedStat.HUNGER, -0.4f)),
-                ingredient(resource("Meat", 0.8f, ConsumableEffect.AffectedStat.HUNGER, -0.5f)));
-            ConsumableProduct fries = food(Prefabs.Fries, "Fries", 2.5f, friesTrash,
-                ingredient(resource("Potato", 0.2f, ConsumableEffect.AffectedStat.HUNGER, -0.3f)));
+            ConsumableProduct hamburger = foodPrefab(Prefabs.Hamburger, "Hamburger", 4f, null,
+                ingredientOf(resourceAsset("Bun", 0.3f, ConsumableEffect.AffectedStat.HUNGER, -0.4f)),
+                ingredientOf(resourceAsset("Meat", 0.8f, ConsumableEffect.AffectedStat.HUNGER, -0.5f)));
+            ConsumableProduct fries = foodPrefab(Prefabs.Fries, "Fries", 2.5f, friesTrash,
+                ingredientOf(resourceAsset("Potato", 0.2f, ConsumableEffect.AffectedStat.HUNGER, -0.3f)));
             prefabs[Prefabs.Hamburger] = hamburger.gameObject;
             prefabs[Prefabs.Fries] = fries.gameObject;
-            ResourceDelivery delivery = item<ResourceDelivery>(Prefabs.ResourceDelivery, "Delivery");
-            GameObject sticker = bone("Sticker", delivery.transform).gameObject;
+            ResourceDelivery delivery = itemPrefab<ResourceDelivery>(Prefabs.ResourceDelivery, "Delivery");
+            GameObject sticker = boneOf("Sticker", delivery.transform).gameObject;
             sticker.AddComponent<MeshRenderer>();
             delivery.sticker = sticker;
             prefabs[Prefabs.ResourceDelivery] = delivery.gameObject;
-            prefabs[Prefabs.BurgerStall] = productShop(Prefabs.BurgerStall, "Burger Stall", 250f, hamburger, fries).gameObject;
+            prefabs[Prefabs.BurgerStall] = productShopPrefab(Prefabs.BurgerStall, "Burger Stall", 250f, hamburger, fries).gameObject;
 
-            prefabs[Prefabs.Shopkeeper] = employee<Shopkeeper>(Prefabs.Shopkeeper, 0).gameObject;
-            prefabs[Prefabs.Janitor] = employee<Janitor>(Prefabs.Janitor, 200).gameObject;
-            prefabs[Prefabs.Mechanic] = employee<Mechanic>(Prefabs.Mechanic, 300).gameObject;
-            prefabs[Prefabs.Handyman] = employee<Handyman>(Prefabs.Handyman, 200).gameObject;
-            prefabs[Prefabs.Security] = employee<Security>(Prefabs.Security, 250).gameObject;
-            prefabs[Prefabs.Entertainer] = employee<Entertainer>(Prefabs.Entertainer, 250).gameObject;
+            prefabs[Prefabs.StaffRoom] = staffRoomPrefab().gameObject;
+            prefabs[Prefabs.TrainingRoom] = trainingRoomPrefab().gameObject;
+            prefabs[Prefabs.TransportSystem] = blockPrefab<TransportSystem>(Prefabs.TransportSystem, "Transport System", 8f).gameObject;
+            prefabs[Prefabs.TransportSystemConnector] = blockPrefab<TransportSystemConnector>(Prefabs.TransportSystemConnector, "Transport System Connector", 0f).gameObject;
+            prefabs[Prefabs.DeliveriesPadDeliveriesBuilding] = blockPrefab<DeliveriesPad>(Prefabs.DeliveriesPadDeliveriesBuilding, "Deliveries", 0f).gameObject;
+            prefabs[Prefabs.DeliveriesPadDepot] = blockPrefab<DeliveriesPad>(Prefabs.DeliveriesPadDepot, "Deliveries", 0f).gameObject;
+            prefabs[Prefabs.DeliveriesPadStandalone] = blockPrefab<DeliveriesPad>(Prefabs.DeliveriesPadStandalone, "Deliveries", 0f).gameObject;
+            prefabs[Prefabs.TrashDump] = blockPrefab<TrashDump>(Prefabs.TrashDump, "Trash Dump", 0f).gameObject;
+            prefabs[Prefabs.TrashDumpStandalone] = blockPrefab<TrashDump>(Prefabs.TrashDumpStandalone, "Trash Dump", 0f).gameObject;
+            prefabs[Prefabs.DeliveriesBuilding] = deliveriesBuildingPrefab().gameObject;
+            Depot depot = utilityBuildingPrefab<Depot>(Prefabs.Depot, "Depot", 2, 1, true, 600f);
+            depot.transportSystemConnectorLocalPosition = new Vector3(-0.5f, 0f, -1f);
+            prefabs[Prefabs.Depot] = depot.gameObject;
+            TrashChute chute = utilityBuildingPrefab<TrashChute>(Prefabs.TrashChute, "Trash Chute", 1, 1, true, 400f);
+            chute.transportSystemConnectorLocalPosition = new Vector3(0f, 0f, -1f);
+            prefabs[Prefabs.TrashChute] = chute.gameObject;
+            TrashBag trashBag = itemPrefab<TrashBag>(Prefabs.TrashBag, "Trash Bag");
+            trashBag.carriedState = boneOf("Carried", trashBag.transform);
+            trashBag.droppedStates = new[] { boneOf("Dropped", trashBag.transform), boneOf("Dropped Flat", trashBag.transform) };
+            prefabs[Prefabs.TrashBag] = trashBag.gameObject;
+
+            prefabs[Prefabs.Shopkeeper] = employeePrefab<Shopkeeper>(Prefabs.Shopkeeper, 0).gameObject;
+            prefabs[Prefabs.Janitor] = employeePrefab<Janitor>(Prefabs.Janitor, 200).gameObject;
+            prefabs[Prefabs.Mechanic] = employeePrefab<Mechanic>(Prefabs.Mechanic, 300).gameObject;
+            prefabs[Prefabs.Handyman] = employeePrefab<Handyman>(Prefabs.Handyman, 200).gameObject;
+            prefabs[Prefabs.Security] = employeePrefab<Security>(Prefabs.Security, 250).gameObject;
+            prefabs[Prefabs.Entertainer] = employeePrefab<Entertainer>(Prefabs.Entertainer, 250).gameObject;
         }
 
         static partial void assetsPeople(AssetManager assets)
         {
-            assets.maleGuestBodyparts = bodyParts("Male Guest");
-            assets.femaleGuestBodyparts = bodyParts("Female Guest");
-            assets.defaultPersonMeshAnimations = meshAnimations("Person");
-            assets.peopleFacePartsGO = faceParts();
+            assets.maleGuestBodyparts = bodyPartsAsset("Male Guest");
+            assets.femaleGuestBodyparts = bodyPartsAsset("Female Guest");
+            assets.defaultPersonMeshAnimations = meshAnimationsAsset("Person");
+            assets.peopleFacePartsGO = facePartsPrefab();
             assets.skinColorPalette = ScriptableObject.CreateInstance<Palette>();
             assets.skinColorPalette.colors = new[] { new Color(0.96f, 0.8f, 0.69f), new Color(0.55f, 0.38f, 0.26f) };
-            assets.forenamesMale = names("Forenames Male", "Adam", "Ben", "Carl", "Dan");
-            assets.forenamesFemale = names("Forenames Female", "Ann", "Beth", "Clara", "Dora");
-            assets.surnames = names("Surnames", "Miller", "Smith", "Taylor", "Wood");
-            assets.broomGO = item<ToolItem>("Broom", "Broom");
-            assets.wrenchGO = item<ToolItem>("Wrench", "Wrench");
+            assets.forenamesMale = nameListAsset("Forenames Male", "Adam", "Ben", "Carl", "Dan");
+            assets.forenamesFemale = nameListAsset("Forenames Female", "Ann", "Beth", "Clara", "Dora");
+            assets.surnames = nameListAsset("Surnames", "Miller", "Smith", "Taylor", "Wood");
+            assets.blockBuilderGO = blockBuilder<BlockBuilder>();
+            assets.broomGO = itemPrefab<ToolItem>("Broom", "Broom");
+            assets.wrenchGO = itemPrefab<ToolItem>("Wrench", "Wrench");
             PlayerLoopHost.LoadAsset<VOAssetManager>(vo =>
             {
                 vo.maleVOs = new[] { ScriptableObject.CreateInstance<VOContainer>() };
@@ -72,12 +98,12 @@ namespace Player
         }
 
         // An item people carry: a blank mesh with its name.
-        private static T item<T>(Prefabs type, string displayName) where T : Item
+        private static T itemPrefab<T>(Prefabs type, string displayName) where T : Item
         {
-            return item<T>(type.ToString(), displayName);
+            return itemPrefab<T>(type.ToString(), displayName);
         }
 
-        private static T item<T>(string name, string displayName) where T : Item
+        private static T itemPrefab<T>(string name, string displayName) where T : Item
         {
             GameObject prefab = blank(name);
             prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
@@ -87,30 +113,30 @@ namespace Player
             return item;
         }
 
-        private static T wearable<T>(Prefabs type, string displayName, WearableProduct.BodyLocation bodyLocation) where T : WearableProduct
+        private static T wearablePrefab<T>(Prefabs type, string displayName, WearableProduct.BodyLocation bodyLocation) where T : WearableProduct
         {
-            T wearable = item<T>(type, displayName);
+            T wearable = itemPrefab<T>(type, displayName);
             wearable.bodyLocation = bodyLocation;
             wearable.ingredients = new Ingredient[0];
             return wearable;
         }
 
-        private static ConsumableProduct food(Prefabs type, string displayName, float price, Trash trash, params Ingredient[] ingredients)
+        private static ConsumableProduct foodPrefab(Prefabs type, string displayName, float price, Trash trash, params Ingredient[] ingredients)
         {
-            ConsumableProduct food = item<ConsumableProduct>(type, displayName);
+            ConsumableProduct food = itemPrefab<ConsumableProduct>(type, displayName);
             food.defaultPrice = price;
             food.trash = trash;
             food.ingredients = ingredients;
             return food;
         }
 
-        private static Ingredient ingredient(Resource resource)
+        private static Ingredient ingredientOf(Resource resource)
         {
             return new Ingredient { resource = resource, defaultAmount = 1f, tweakable = true };
         }
 
         // A resource shops stock (and haulers deliver) for the products made of it, with its effect on who consumes it.
-        private static Resource resource(string name, float costs, ConsumableEffect.AffectedStat stat, float amount)
+        private static Resource resourceAsset(string name, float costs, ConsumableEffect.AffectedStat stat, float amount)
         {
             Resource resource = ScriptableObject.CreateInstance<Resource>();
             resource.name = name + "Resource";
@@ -122,7 +148,7 @@ namespace Player
         }
 
         // A shop selling its products over the counter at its front, which connects to the path there.
-        private static ProductShop productShop(Prefabs type, string displayName, float price, params Product[] products)
+        private static ProductShop productShopPrefab(Prefabs type, string displayName, float price, params Product[] products)
         {
             GameObject prefab = blank(type.ToString());
             prefab.layer = LayerMasks.ID_SHOPS;
@@ -139,9 +165,9 @@ namespace Player
         }
 
         // A member of staff in the costume of the job, at the monthly wage.
-        private static T employee<T>(Prefabs type, int wage) where T : Employee
+        private static T employeePrefab<T>(Prefabs type, int wage) where T : Employee
         {
-            T employee = person<T>(type);
+            T employee = personPrefab<T>(type);
             employee.wage = wage;
             EmployeeCostume costume = ScriptableObject.CreateInstance<EmployeeCostume>();
             costume.name = type + "Costume";
@@ -153,21 +179,27 @@ namespace Player
         }
 
         // A buildable object on its own tile(s), with the bounding box that keeps other objects off them.
-        private static T block<T>(Prefabs type) where T : BuildableObject
+        private static T blockPrefab<T>(Prefabs type, string displayName, float price) where T : BuildableObject
         {
             GameObject prefab = blank(type.ToString());
+            prefab.layer = LayerMasks.ID_PATHS;
             T block = prefab.AddComponent<T>();
-            block.setDisplayName(type.ToString());
+            block.setDisplayName(displayName);
+            block.price = price;
             return block;
         }
 
         // A utility building xSize by zSize tiles, employees walking in at entranceX, entranceZ if it has an entrance.
-        private static T building<T>(Prefabs type, string displayName, int xSize, int zSize, bool hasEntrance) where T : UtilityBuilding
+        private static T utilityBuildingPrefab<T>(Prefabs type, string displayName, int xSize, int zSize, bool hasEntrance, float price) where T : UtilityBuilding
         {
             GameObject prefab = blank(type.ToString());
             prefab.layer = LayerMasks.ID_SHOPS;
+            prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = displayName };
+            prefab.AddComponent<MeshRenderer>();
             T building = prefab.AddComponent<T>();
             building.setDisplayName(displayName);
+            building.price = price;
+            Scene.set(building, "maintenanceCost", price / 20f);
             building.xSize = xSize;
             building.zSize = zSize;
             building.hasEntrance = hasEntrance;
@@ -177,8 +209,58 @@ namespace Player
             return building;
         }
 
+        // Where tired staff take a break; the fan turns while its entrance is connected.
+        private static StaffRoom staffRoomPrefab()
+        {
+            StaffRoom room = utilityBuildingPrefab<StaffRoom>(Prefabs.StaffRoom, "Staff Room", 2, 2, true, 800f);
+            room.fan = boneOf("fan", room.transform);
+            return room;
+        }
+
+        // Where staff train at seats, reached along the room's waypoints from its entrance.
+        private static TrainingRoom trainingRoomPrefab()
+        {
+            TrainingRoom room = utilityBuildingPrefab<TrainingRoom>(Prefabs.TrainingRoom, "Training Room", 3, 3, true, 1500f);
+            room.entranceX = 1;
+            Waypoints waypoints = room.gameObject.AddComponent<Waypoints>();
+            Vector3[] points = { new Vector3(0f, 0f, 1f), new Vector3(0f, 0f, 0f), new Vector3(-1f, 0f, -0.5f), new Vector3(1f, 0f, -0.5f) };
+            for (int i = 0; i < points.Length; i++)
+            {
+                Waypoint waypoint = new Waypoint { localPosition = points[i] };
+                waypoint.connectedTo.Add(i == 0 ? 1 : 0);
+                if (i == 1)
+                {
+                    waypoint.connectedTo.Add(2);
+                    waypoint.connectedTo.Add(3);
+                }
+                else if (i > 1)
+                {
+                    waypoint.connectedTo[0] = 1;
+                }
+                waypoints.waypoints.Add(waypoint);
+            }
+            boneOf("seat1", room.transform).localPosition = points[2];
+            boneOf("treadmill1", room.transform).localPosition = points[3];
+            return room;
+        }
+
+        // The building at the park's border where delivery trucks bring crates (onto its pad) and take the trash bags
+        // (from its dump); its transport system connector links it to the depots and trash chutes in the park.
+        private static DeliveriesBuilding deliveriesBuildingPrefab()
+        {
+            DeliveriesBuilding building = utilityBuildingPrefab<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, "Deliveries Building", 6, 4, false, 0f);
+            RestraintRotationController lid = building.gameObject.AddComponent<RestraintRotationController>();
+            lid.startClosed = true;
+            lid.openAngles = new Vector3(-80f, 0f, 0f);
+            boneOf("restraint", building.transform).localPosition = new Vector3(0.5f, 1.5f, 0.2f);
+            building.trashSpawnPoint = boneOf("Trash Spawn", building.transform);
+            building.trashSpawnPoint.localPosition = new Vector3(0.5f, 1.5f, 0f);
+            building.transportSystemConnectorLocalPosition = new Vector3(-2.5f, 0f, 1.5f);
+            return building;
+        }
+
         // The park entrance's path tile on the park's side: a path guests enter the park on.
-        private static GameObject guestEntrance()
+        private static GameObject guestEntrancePrefab()
         {
             GameObject prefab = blank(Prefabs.GuestEntrance.ToString());
             prefab.layer = LayerMasks.ID_PATHS;
@@ -190,9 +272,57 @@ namespace Player
             return prefab;
         }
 
+        /// <summary>The builder of single-tile blocks (shops and the like), holding the builder T.</summary>
+        public static T blockBuilder<T>() where T : BlockBuilder
+        {
+            T builder = prefab<T>("Block Builder");
+            builder.ghostMaterial = new Material(Shader.Find("Standard")) { name = "Ghost" };
+            builder.ghostStencilMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Stencil" };
+            builder.ghostCantBuildMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Cant Build" };
+            builder.ghostIntersectMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Intersect" };
+            builder.plopParticlesGO = blank("Plop Particles");
+            builder.buildIndicatorGO = blank("Block Build Indicator");
+            builder.buildIndicator4WayGO = blank("Block Build Indicator 4 Way");
+            builder.buildIndicatorNoBuildGO = blank("Block No Build Indicator");
+            return builder;
+        }
+
+        static partial void uiAssetsPeople(UIAssetManager ui)
+        {
+            ui.employeeEntryGO = employeeEntryPrefab();
+        }
+
+        // An employee in the staff window's lists: name and status, the zone to work in, experience and training.
+        private static EmployeeEntry employeeEntryPrefab()
+        {
+            RectTransform root = uiPrefab("Employee Entry");
+            EmployeeEntry entry = root.gameObject.AddComponent<EmployeeEntry>();
+            Scene.set(entry, "nameText", Scene.ui<TextMeshProUGUI>("Name", root));
+            Scene.set(entry, "statusText", Scene.ui<TextMeshProUGUI>("Status", root));
+
+            TMP_Dropdown zones = Scene.ui<TMP_Dropdown>("Zone", root);
+            ZoneSelectionDropdown zoneSelection = zones.gameObject.AddComponent<ZoneSelectionDropdown>();
+            UnityEventTools.AddPersistentListener(zones.onValueChanged, zoneSelection.onValueChanged);
+            OnSelectedZoneChanged onZoneChanged = new OnSelectedZoneChanged();
+            UnityEventTools.AddPersistentListener(onZoneChanged, entry.setAssignedZone);
+            Scene.set(zoneSelection, "onSelectedZoneChanged", onZoneChanged);
+            Scene.set(entry, "zoneSelectionDropdown", zoneSelection);
+
+            EmployeeExperienceLevelBar experience = Scene.ui<EmployeeExperienceLevelBar>("Experience", root);
+            Scene.set(experience, "experienceSlider", Scene.ui<Slider>("Level", experience.transform));
+            Scene.set(experience, "experienceLevelText", Scene.ui<TextMeshProUGUI>("Level Text", experience.transform));
+            Scene.set(entry, "employeeExperienceLevelBar", experience);
+
+            Toggle training = Scene.ui<Toggle>("Training", root);
+            EmployeeTrainingToggle trainingToggle = training.gameObject.AddComponent<EmployeeTrainingToggle>();
+            UnityEventTools.AddPersistentListener(training.onValueChanged, trainingToggle.onTrainingChanged);
+            Scene.set(entry, "employeeTrainingToggle", trainingToggle);
+            return entry;
+        }
+
         // A person: the animated body with the bones the code reaches (head, hands, butt, spine), its renderer and
         // the visual interest other people take in it.
-        private static T person<T>(Prefabs type) where T : Person
+        private static T personPrefab<T>(Prefabs type) where T : Person
         {
             GameObject prefab = blank(type.ToString());
             prefab.layer = LayerMasks.ID_PEOPLE;
@@ -203,47 +333,52 @@ namespace Player
             Scene.set(customColors, "customColors", new[] { Color.black, Color.white, Color.gray, Color.gray });
             customColors.slot2Initialization = CustomColors.InitializationOption.RANDOMIZE_SATURATED;
             customColors.slot3Initialization = CustomColors.InitializationOption.RANDOMIZE_SATURATED;
-            Transform hips = bone("Hips", prefab.transform);
-            Transform spine = bone("Spine", hips);
+            Transform hips = boneOf("Hips", prefab.transform);
+            Transform spine = boneOf("Spine", hips);
             T person = prefab.AddComponent<T>();
-            person.head = bone("Head", spine);
-            person.leftHandTransform = bone("Hand.L", spine);
-            person.rightHandTransform = bone("Hand.R", spine);
-            person.butt = bone("Butt", hips);
+            person.head = boneOf("Head", spine);
+            person.leftHandTransform = boneOf("Hand.L", spine);
+            person.rightHandTransform = boneOf("Hand.R", spine);
+            person.butt = boneOf("Butt", hips);
             Guest guest = person as Guest;
             if (guest != null)
             {
                 guest.spine = spine;
             }
+            Handyman handyman = person as Handyman;
+            if (handyman != null)
+            {
+                handyman.crateAttachment = boneOf("Crate", spine);
+            }
             return person;
         }
 
-        private static Transform bone(string name, Transform parent)
+        private static Transform boneOf(string name, Transform parent)
         {
             Transform bone = new GameObject(name).transform;
             bone.SetParent(parent, false);
             return bone;
         }
 
-        // One head, torso and legs, each a skinned blank mesh on the skeleton's bones, and one hairstyle.
-        private static BodyPartsContainer bodyParts(string name)
+        // One head, torso and legs, each a skinned blank mesh on the personSkeleton's bones, and one hairstyle.
+        private static BodyPartsContainer bodyPartsAsset(string name)
         {
             BodyPartsContainer container = ScriptableObject.CreateInstance<BodyPartsContainer>();
             container.name = name;
-            container.heads = new[] { bodyPart(name + " Head") };
-            container.torsos = new[] { bodyPart(name + " Torso") };
-            container.legs = new[] { bodyPart(name + " Legs") };
+            container.heads = new[] { bodyPartPrefab(name + " Head") };
+            container.torsos = new[] { bodyPartPrefab(name + " Torso") };
+            container.legs = new[] { bodyPartPrefab(name + " Legs") };
             container.hairstyles = new[] { blank(name + " Hair") };
             return container;
         }
 
-        private static GameObject bodyPart(string name)
+        private static GameObject bodyPartPrefab(string name)
         {
             GameObject part = blank(name);
-            Transform[] bones = new Transform[skeleton.Length];
-            for (int i = 0; i < skeleton.Length; i++)
+            Transform[] bones = new Transform[personSkeleton.Length];
+            for (int i = 0; i < personSkeleton.Length; i++)
             {
-                bones[i] = bone(skeleton[i], part.transform);
+                bones[i] = boneOf(personSkeleton[i], part.transform);
             }
             SkinnedMeshRenderer renderer = part.AddComponent<SkinnedMeshRenderer>();
             renderer.sharedMesh = new Mesh { name = name };
@@ -254,7 +389,7 @@ namespace Player
         }
 
         // The baked animations for people drawn without an animator: one blank frame each.
-        private static MeshAnimationCollection meshAnimations(string name)
+        private static MeshAnimationCollection meshAnimationsAsset(string name)
         {
             MeshAnimationCollection collection = ScriptableObject.CreateInstance<MeshAnimationCollection>();
             collection.name = name;
@@ -273,19 +408,19 @@ namespace Player
             return collection;
         }
 
-        private static GameObject faceParts()
+        private static GameObject facePartsPrefab()
         {
             GameObject face = blank("Face Parts");
             foreach (string part in new[] { "eyes", "brows", "mouth" })
             {
-                Transform partTransform = bone(part, face.transform);
+                Transform partTransform = boneOf(part, face.transform);
                 partTransform.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = part };
                 partTransform.gameObject.AddComponent<MeshRenderer>();
             }
             return face;
         }
 
-        private static NameList names(string name, params string[] names)
+        private static NameList nameListAsset(string name, params string[] names)
         {
             NameList list = ScriptableObject.CreateInstance<NameList>();
             list.name = name;

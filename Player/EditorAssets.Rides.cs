@@ -36,7 +36,71 @@ namespace Player
             Car car2 = car(Prefabs.MiniCoasterCar);
             prefabs[Prefabs.MiniCoasterLeadCar] = leadCar.gameObject;
             prefabs[Prefabs.MiniCoasterCar] = car2.gameObject;
+            BoatRidePlatform boatPlatform = boatRidePlatform();
+            prefabs[Prefabs.PaddleboatsRidePlatform] = boatPlatform.gameObject;
+            Boat paddleboat = boat(Prefabs.Paddleboat);
+            prefabs[Prefabs.Paddleboat] = paddleboat.gameObject;
+            prefabs[Prefabs.Paddleboats] = paddleboats(entrance, exit, boatPlatform, paddleboat).gameObject;
+            if (!prefabs.ContainsKey(Prefabs.AnalogClock))
+            {
+                // the clock over the paddleboats' station
+                Deco clock = prefab<Deco>(Prefabs.AnalogClock.ToString());
+                clock.setDisplayName("Analog Clock");
+                prefabs[Prefabs.AnalogClock] = clock.gameObject;
+            }
             prefabs[Prefabs.MiniCoaster] = miniCoaster(entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
+        }
+
+        // Paddleboats: boats that guests pedal around the water from the ride's station platform and back.
+        private static Paddleboats paddleboats(Entrance entrance, Exit exit, BoatRidePlatform platform, Boat boat)
+        {
+            GameObject root = blank(Prefabs.Paddleboats.ToString());
+            Paddleboats ride = root.AddComponent<Paddleboats>();
+            ride.setDisplayName("Paddleboats");
+            ride.categoryTag = "Attractions/Water Rides";
+            ride.price = 600f;
+            ride.isStatic = false;
+            ride.defaultEntranceFee = 1.5f;
+            ride.excitementRating = 0.2f;
+            ride.intensityRating = 0.05f;
+            ride.nauseaRating = 0.05f;
+            ride.entranceGO = entrance;
+            ride.exitGO = exit;
+            ride.boatRidePlatformGO = platform;
+            ride.entranceExitBuilderGO = entranceExitBuilder<BoatRideEntranceExitBuilder>();
+            CoasterCarInstantiator boats = ScriptableObject.CreateInstance<CoasterCarInstantiator>();
+            boats.name = "Paddleboats Boats";
+            boats.displayName = "Paddleboat";
+            boats.vehicleGO = boat;
+            ride.carTypes = new[] { boats };
+            return ride;
+        }
+
+        private static BoatRidePlatform boatRidePlatform()
+        {
+            GameObject root = blank(Prefabs.PaddleboatsRidePlatform.ToString());
+            BoatRidePlatform platform = root.AddComponent<BoatRidePlatformPaddleboats>();
+            platform.supportPillarGO = prefab<SupportPillar>("Boat Platform Support").gameObject;
+            platform.handrailGO = blank("Boat Platform Handrail");
+            platform.handrailEndGO = blank("Boat Platform Handrail End");
+            return platform;
+        }
+
+        // A boat with two seats, the front one the driver's.
+        private static Boat boat(Prefabs type)
+        {
+            GameObject root = blank(type.ToString());
+            root.AddComponent<MeshFilter>();
+            root.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = type.ToString() };
+            Boat boat = root.AddComponent<Boat>();
+            boat.drivingSeatName = "Seat Front";
+            foreach (string seatName in new[] { "Seat Front", "Seat Back" })
+            {
+                Transform seat = new GameObject(seatName).transform;
+                seat.SetParent(root.transform, false);
+                seat.localPosition = new Vector3(0f, 0.1f, seatName == "Seat Front" ? 0.1f : -0.1f);
+            }
+            return boat;
         }
 
         // A small coaster: its track's mesh generator and station platform, its trains of a lead car and cars.
@@ -117,6 +181,7 @@ namespace Player
             assets.flatRideBuilderGO = flatRideBuilder<FlatRideBuilder>();
             assets.flatRideEntranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
             assets.trackedRideBuilderGO = trackedRideBuilder<TrackedRideBuilder>();
+            assets.boatRideBuilderGO = boatRideBuilder<BoatRideBuilder>();
             if (assets.blueprintCameraGO == null)
             {
                 BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
@@ -165,6 +230,8 @@ namespace Player
             ui.attractionFinancePanelGO = textPanel("Parkitect.UI.AttractionFinancePanel", "Finance Panel");
             ui.flatRideColorSettingsPanelGO = flatRideColorsPanel();
             ui.attractionSettingNumberSliderUIGO = numberSliderSetting();
+            ui.attractionSettingDurationUIGO = durationSetting();
+            ui.attractionSettingToggleUIGO = toggleSetting();
             ui.trackBuilderWindowGO = trackBuilderWindow();
         }
 
@@ -409,6 +476,31 @@ namespace Player
         }
 
         // a panel that writes its attraction's figures into one text (some of these classes are internal to the game)
+        // The slider of an attraction's ride duration, in steps of 15 seconds.
+        private static AttractionSettingDurationUI durationSetting()
+        {
+            RectTransform root = uiPrefab("Attraction Setting Duration");
+            AttractionSettingDurationUI setting = root.gameObject.AddComponent<AttractionSettingDurationUI>();
+            Scene.set(setting, "labelText", Scene.ui<TextMeshProUGUI>("Label", root));
+            Scene.set(setting, "durationText", Scene.ui<TextMeshProUGUI>("Duration", root));
+            Slider durationSlider = slider("Slider", root, 0f, 1f);
+            UnityEventTools.AddPersistentListener(durationSlider.onValueChanged, setting.onDurationChanged);
+            Scene.set(setting, "durationSlider", durationSlider);
+            return setting;
+        }
+
+        // The switch of an on/off setting of an attraction.
+        private static AttractionSettingToggleUI toggleSetting()
+        {
+            RectTransform root = uiPrefab("Attraction Setting Toggle");
+            AttractionSettingToggleUI setting = root.gameObject.AddComponent<AttractionSettingToggleUI>();
+            Scene.set(setting, "labelText", Scene.ui<TextMeshProUGUI>("Label", root));
+            Toggle toggle = Scene.ui<Toggle>("Toggle", root);
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, setting.onValueChanged);
+            Scene.set(setting, "toggle", toggle);
+            return setting;
+        }
+
         private static RectTransform textPanel(string typeName, string name)
         {
             RectTransform root = uiPrefab(name);
@@ -593,6 +685,15 @@ namespace Player
         public static T trackedRideBuilder<T>() where T : TrackedRideBuilder
         {
             T builder = builderPrefab<T>("Tracked Ride Builder");
+            builder.buildIndicatorGO = blank("Build Indicator");
+            builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
+            return builder;
+        }
+
+        /// <summary>The builder that places a boat ride's station on the water, holding the builder T.</summary>
+        public static T boatRideBuilder<T>() where T : BoatRideBuilder
+        {
+            T builder = builderPrefab<T>("Boat Ride Builder");
             builder.buildIndicatorGO = blank("Build Indicator");
             builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
             return builder;

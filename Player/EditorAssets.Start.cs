@@ -1,6 +1,7 @@
 // The start's UI prefabs, put together from the game's components as the editor's prefabs held them: the
 // windows that start, load and save a park (with their savegame list and its entries), the in-game options menu,
-// the campaign map's scenario tooltip and devlog entries, and the windows that confirm a choice or report an error.
+// the campaign map's scenario tooltip and devlog entries, the windows that confirm a choice or report an error and
+// the error message under a form's field.
 using Parkitect.UI;
 using TMPro;
 using UnityEditor.Events;
@@ -24,6 +25,7 @@ namespace Player
             ui.errorWindowGO = errorWindow<ErrorWindow>("Error Window");
             ui.stacktraceErrorWindowGO = errorWindow<StacktraceErrorWindow>("Stacktrace Error Window");
             ui.performanceIssuesWindowGO = errorWindow<PerformanceIssuesWindow>("Performance Issues Window");
+            ui.formValidationErrorMessageGO = formValidationMessage();
             ui.tokenActive = Sprite.Create(new Texture2D(2, 2) { name = "Token Active" }, new Rect(0, 0, 2, 2), Vector2.zero);
             ui.tokenInactive = Sprite.Create(new Texture2D(2, 2) { name = "Token Inactive" }, new Rect(0, 0, 2, 2), Vector2.zero);
         }
@@ -91,6 +93,7 @@ namespace Player
                 state.SetActive(false);
             }
             Scene.set(progress, "stateObjects", states);
+            Scene.set(deleteButton, "progressIcon", progress);
             UnityEventTools.AddPersistentListener(delete.onClick, deleteButton.onDelete);
             SavegameEntry entry = root.gameObject.AddComponent<SavegameEntry>();
             Scene.set(entry, "parkNameText", Scene.ui<TextMeshProUGUI>("Park Name", root));
@@ -210,6 +213,14 @@ namespace Player
             startButton("Confirm", window.transform, window.confirm);
             startButton("Cancel", window.transform, window.cancel);
             return window;
+        }
+
+        private static FormValidationMessage formValidationMessage()
+        {
+            RectTransform root = uiPrefab("Form Validation Message");
+            FormValidationMessage message = root.gameObject.AddComponent<FormValidationMessage>();
+            Scene.set(message, "messageText", Scene.ui<TextMeshProUGUI>("Message", root));
+            return message;
         }
 
         private static T errorWindow<T>(string name) where T : ErrorWindow

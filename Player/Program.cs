@@ -15,6 +15,12 @@ namespace Player
             Scenes.register(AppContext.BaseDirectory);
             SceneManager.LoadScene(Scenes.campaignMap);
             int ran = PlayerLoopHost.Run(frames);
+            if (frames >= 0 && ran >= frames)
+            {
+                // the frames asked for have run: the game quits as when its window is closed
+                Application.Quit();
+                PlayerLoopHost.Run(1);
+            }
             Console.WriteLine("ran " + ran + " frames, " + Time.time.ToString("0.0") + " s of game time");
             return 0;
         }

@@ -1,5 +1,6 @@
-// The building part of the park scene: the buttons of the main menu bar that open the building tools and the
-// tool windows they open (paths, ...), put together from the game's components as the editor's scene held them.
+// The building part of the park scene: the buttons of the main menu bar that open the building tools' windows
+// (paths, scenery and path attachments, terraforming, water, land, terrain paint), the game speed buttons, the
+// park camera's place and the control hints, put together from the game's components as the editor's scene held them.
 using Parkitect.UI;
 using UnityEditor.Events;
 using UnityEngine;
@@ -25,6 +26,11 @@ namespace Player
 
             RectTransform menu = Scene.ui<RectTransform>("Building Menu", canvas.transform);
             windowButton(menu, "Paths", "BuildPaths", pathsWindow<PathBuilder>());
+            windowButton(menu, "Scenery", "BuildDeco", sceneryWindow());
+            windowButton(menu, "Terraform", "BuildTerraform", terraformWindow());
+            windowButton(menu, "Water", null, landscapeWindow<WaterTools>("Water").GetComponent<UIWindow>());
+            windowButton(menu, "Land", null, landOwnershipWindow());
+            windowButton(menu, "Terrain Paint", null, terrainPaintWindow());
 
             // the game speed buttons of the clock bar: pause, normal, fast, fastest
             RectTransform speed = Scene.ui<RectTransform>("Game Speed", canvas.transform);
@@ -74,6 +80,124 @@ namespace Player
             return button;
         }
 
+        // The scenery window: a tab of scenery and one of path attachments (benches, bins, lamps, signs), each a list
+        // of the objects by category with their colour pickers, and the pipette that picks an object of the park to
+        // build more of it.
+        private static UIWindow sceneryWindow()
+        {
+            UIWindow window = windowContent<UIWindow>("Scenery", "DecoBuilderWindow");
+            Transform root = window.transform;
+            RectTransform tabButtons = Scene.ui<RectTransform>("Tabs", root);
+            RectTransform content = Scene.ui<RectTransform>("Content", root);
+            DecoBuilderTab decoTab = builderTab<DecoBuilderTab>("Scenery", tabButtons, content);
+            PathAttachmentsBuilderTab attachmentsTab = builderTab<PathAttachmentsBuilderTab>("Path Attachments", tabButtons, content);
+            UITabGroup tabGroup = window.gameObject.AddComponent<UITabGroup>();
+
+            Toggle pipetteToggle = Scene.ui<Toggle>("Pipette", root);
+            ObjectPipetteButton pipette = pipetteToggle.gameObject.AddComponent<ObjectPipetteButton>();
+            pipette.tabGroup = tabGroup;
+            pipette.pathAttachmentBuilder = ScriptableSingleton<AssetManager>.Instance.pathAttachmentBuilderGO;
+            UnityEventTools.AddPersistentListener(pipetteToggle.onValueChanged, (UnityEngine.Events.UnityAction)pipette.objectPipetteButtonClick);
+            Scene.set(decoTab, "objectPipetteButton", pipette);
+            Scene.set(attachmentsTab, "objectPipetteButton", pipette);
+            return window;
+        }
+
+        private static T builderTab<T>(string name, Transform tabButtons, Transform content) where T : ThemedBuilderTab
+        {
+            Scene.ui<Button>(name, tabButtons);
+            RectTransform tabTransform = Scene.ui<RectTransform>(name, content);
+            tabTransform.gameObject.AddComponent<UITabSettings>().title = name;
+            UICategorizedListPanel list = Scene.ui<UICategorizedListPanel>("List", tabTransform);
+            Scene.set(list, "entriesContent", Scene.ui<RectTransform>("Entries", list.transform));
+            ThemeFiltersBar themes = Scene.ui<ThemeFiltersBar>("Themes", tabTransform);
+            RectTransform themeToggle = EditorAssets.uiPrefab("Theme Filter");
+            themeToggle.gameObject.AddComponent<Toggle>();
+            themeToggle.gameObject.AddComponent<UITooltip>();
+            themeToggle.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+            Scene.set(themeToggle.gameObject.AddComponent<ThemeFilterToggle>(), "image", Scene.ui<Image>("Icon", themeToggle));
+            Scene.set(themes, "themeFilterToggleGO", themeToggle.GetComponent<ThemeFilterToggle>());
+
+            T tab = tabTransform.gameObject.AddComponent<T>();
+            Scene.set(tab, "builderListPanel", list);
+            Scene.set(tab, "themeFiltersBar", themes);
+            tab.categoryTag = name;
+            RectTransform entry = EditorAssets.uiPrefab(name + " Entry");
+            entry.gameObject.AddComponent<Button>();
+            entry.gameObject.AddComponent<ToggleGroup>();
+            Scene.ui<RawImage>("Preview", entry);
+            DecoBuilderEntry builderEntry = entry.gameObject.AddComponent<DecoBuilderEntry>();
+            builderEntry.nameText = Scene.ui<TMPro.TextMeshProUGUI>("Name", entry);
+            builderEntry.priceText = Scene.ui<TMPro.TextMeshProUGUI>("Price", entry);
+            builderEntry.themeIcon = Scene.ui<Image>("Theme", entry);
+            builderEntry.customizationControlsPanel = Scene.ui<RectTransform>("Customization", entry);
+            tab.builderItemEntryGO = builderEntry;
+            return tab;
+        }
+
+        // The landscape tools: each in a window of the bottom menu; opening one closes the others.
+        private static T landscapeWindow<T>(string name) where T : BuilderBase
+        {
+            T tool = windowContent<T>(name, name);
+            tool.GetComponent<UIWindowSettings>().mask = UIWindowSettings.WindowMask.GroundTerrainRelated;
+            Builder builder = tool as Builder;
+            if (builder != null)
+            {
+                EditorAssets.ghostMaterials(builder, name);
+            }
+            else
+            {
+                tool.ghostMaterial = new Material(Shader.Find("Standard")) { name = name + " Ghost" };
+            }
+            return tool;
+        }
+
+        private static UIWindow terraformWindow()
+        {
+            Parkitect.UI.Terraformer terraformer = landscapeWindow<Parkitect.UI.Terraformer>("Terraform");
+            Transform root = terraformer.transform;
+            terraformer.cursorMarkerGO = EditorAssets.blank("Terraform Cursor");
+            terraformer.toolSizeText = Scene.ui<TMPro.TextMeshProUGUI>("Size", root);
+            terraformer.sizeSlider = Scene.ui<Slider>("Size Slider", root);
+            terraformer.sizeSlider.minValue = 0f;
+            terraformer.sizeSlider.maxValue = 10f;
+            terraformer.sizeSlider.wholeNumbers = true;
+            UnityEventTools.AddPersistentListener(terraformer.sizeSlider.onValueChanged, terraformer.onChangeToolSize);
+            ToggleGroup types = Scene.ui<ToggleGroup>("Tool Types", root);
+            terraformer.toolTypeToggles = new[] { Scene.ui<Toggle>("Raise And Lower", types.transform), Scene.ui<Toggle>("Flatten", types.transform) };
+            for (int i = 0; i < terraformer.toolTypeToggles.Length; i++)
+            {
+                terraformer.toolTypeToggles[i].group = types;
+                UnityEventTools.AddIntPersistentListener(terraformer.toolTypeToggles[i].onValueChanged, terraformer.setToolType, i);
+            }
+            terraformer.smoothenToggle = Scene.ui<Toggle>("Smoothen", root);
+            UnityEventTools.AddPersistentListener(terraformer.smoothenToggle.onValueChanged, terraformer.changeSmoothen);
+            return terraformer.GetComponent<UIWindow>();
+        }
+
+        private static UIWindow landOwnershipWindow()
+        {
+            Parkitect.UI.LandOwnershipTools tools = landscapeWindow<Parkitect.UI.LandOwnershipTools>("Land");
+            Scene.set(tools, "additionalInfoText", Scene.ui<TMPro.TextMeshProUGUI>("Info", tools.transform));
+            tools.forSaleMaterial = new Material(Shader.Find("Standard")) { name = "For Sale" };
+            return tools.GetComponent<UIWindow>();
+        }
+
+        private static UIWindow terrainPaintWindow()
+        {
+            TerrainTypeTool tool = landscapeWindow<TerrainTypeTool>("Terrain Paint");
+            tool.terrainTypeToggleGroup = Scene.ui<ToggleGroup>("Terrain Types", tool.transform);
+            tool.terrainTypeContentPanel = (RectTransform)tool.terrainTypeToggleGroup.transform;
+            tool.rectanglePaintToggle = Scene.ui<Toggle>("Rectangle Paint", tool.transform);
+            UnityEventTools.AddPersistentListener(tool.rectanglePaintToggle.onValueChanged, tool.onRectanglePaintToggleChanged);
+            RectTransform entry = EditorAssets.uiPrefab("Terrain Type Entry");
+            entry.gameObject.AddComponent<UITooltip>();
+            tool.terrainTypeEntryGO = entry.gameObject.AddComponent<TerrainTypeEntry>();
+            tool.terrainTypeEntryGO.toggle = entry.gameObject.AddComponent<Toggle>();
+            tool.terrainTypeEntryGO.image = Scene.ui<RawImage>("Image", entry);
+            return tool.GetComponent<UIWindow>();
+        }
+
         // A window content prefab with its frame settings.
         private static T windowContent<T>(string name, string uniqueTag) where T : Component
         {
@@ -115,7 +239,7 @@ namespace Player
             builder.pathStyleEntryGO = pathStyleEntry();
             builder.colorPickerButton = Scene.ui<ColorPickerButton>("Colors", root);
             builder.colorPickerButton.gameObject.AddComponent<ToggleGroup>();
-            Scene.set(builder.colorPickerButton, "colorEntryGO", colorSlot());
+            Scene.set(builder.colorPickerButton, "colorEntryGO", EditorAssets.colorSlot());
             builder.customColorsMaskedDiffuseUnlitMaterial = new Material(Shader.Find("Standard")) { name = "Custom Colors Masked" };
             builder.buildButtonsCanvasGroup = Scene.ui<CanvasGroup>("Build Buttons", root);
             builder.buildButtonsGroup = builder.buildButtonsCanvasGroup;
@@ -141,12 +265,5 @@ namespace Player
             return root.gameObject.AddComponent<PathStyleEntry>();
         }
 
-        private static ColorPickerButtonSlot colorSlot()
-        {
-            RectTransform root = EditorAssets.uiPrefab("Color Slot");
-            root.gameObject.AddComponent<Image>();
-            root.gameObject.AddComponent<Toggle>();
-            return root.gameObject.AddComponent<ColorPickerButtonSlot>();
-        }
     }
 }

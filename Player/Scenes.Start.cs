@@ -107,10 +107,6 @@ namespace Player
 
             CreditsButton credits = Scene.ui<CreditsButton>("Credits", campaignUI.transform);
             UnityEventTools.AddPersistentListener(credits.gameObject.AddComponent<Button>().onClick, credits.onClick);
-
-            GameObject cameraGO = GameObject.FindWithTag("MainCamera");
-            cameraGO.transform.position = new Vector3(0f, 12f, -12f);
-            cameraGO.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
         }
 
         // The devlog: an entry for each campaign scenario after the tutorial, shown once its marker is unlocked and

@@ -58,8 +58,11 @@ namespace Player
             map.snowTexture = new Texture2D(2, 2);
             campaignMarkers(map.scenarioTree.transform);
 
+            // looking down on the map from in front of the first markers
             GameObject cameraGO = new GameObject("Main Camera");
             cameraGO.tag = "MainCamera";
+            cameraGO.transform.position = new Vector3(0f, 12f, -12f);
+            cameraGO.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
             cameraGO.AddComponent<Camera>();
             cameraGO.AddComponent<CameraControllerCampaignMap>();
 

@@ -118,7 +118,6 @@ public class AchievementsTracker : SerializedRawObject
     {
         SerializationContext context = new SerializationContext(SerializationContext.Context.Savegame);
 
-        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(achievementsFilePath));
         using (FileStream fileStream = new FileStream(achievementsFilePath, FileMode.Create))
         {
             using (StreamWriter streamWriter = new StreamWriter(fileStream))

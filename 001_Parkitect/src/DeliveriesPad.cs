@@ -44,6 +44,18 @@ public class DeliveriesPad : Path
         return hasPickupPosition ? pickupPosition : centerPosition;
     }
 
+    public override void Initialize()
+    {
+        base.Initialize();
+
+        // trucks bring the park's orders to the pads of deliveries buildings and to standalone ones; a depot's pad gets its
+        // crates through the transport system
+        if (!isPreview && getPrefabType() != Prefabs.DeliveriesPadDepot && !gameController.park.deliveriesPads.Contains(this))
+        {
+            gameController.park.deliveriesPads.Add(this);
+        }
+    }
+
     public void receiveDelivery(ResourceDelivery delivery)
     {
         getStackWithFewestDeliveries().addDelivery(delivery);
@@ -151,6 +163,7 @@ public class DeliveriesPad : Path
         }
 
         stacks.Clear();
+        gameController.park.deliveriesPads.Remove(this);
 
         base.onKill();
     }

@@ -39,10 +39,10 @@ public static class Global
 
     // Shops
     public static float SHOP_PRODUCTS_SOLD_UNTIL_DIRTY = 100f;
-    // resources are ordered when the stock falls below this part of the stock target...
-    public static float SHOP_ORDER_AT_STOCK_LEFT = 0.5f;
-    // ...and this part of the stock target is ordered
-    public static float SHOP_ORDER_AMOUNT = 0.5f;
+    // a shop orders an ingredient when (with what is on its way) it has it left for fewer than this many products...
+    public static float SHOP_ORDER_AT_STOCK_LEFT = 10f;
+    // ...and a crate then brings it for this many products
+    public static float SHOP_ORDER_AMOUNT = 40f;
 
     // Advertising: the most a campaign can raise interest, per guest of a shop / per customer of an attraction
     public static float AD_MAX_SHOP_INTEREST_INCREASEMENT = 0.5f;

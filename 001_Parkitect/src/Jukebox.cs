@@ -280,7 +280,8 @@ public class Jukebox : ScriptableObject
 				MaxVoices = 5,
 				Priority = 1,
 				FadeInTime = 0f,
-				FadeOutTime = 4.9f
+				FadeOutTime = 4.9f,
+				VirtualizationBehaviour = MUtil.VirtualizationBehaviour.Virtualize
 			};
 			msound.OutputGroup = this.mixerGroup;
 			(msound as MPlayable).PItems = new List<MPlayableItem>

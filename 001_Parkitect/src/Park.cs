@@ -221,6 +221,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     public readonly List<Buoy> buoys = new List<Buoy>();
     public readonly List<ParkEntranceBuilding> parkEntrances = new List<ParkEntranceBuilding>();
     public readonly List<DeliveriesBuilding> deliveriesBuildings = new List<DeliveriesBuilding>();
+    // the pads delivery trucks bring ordered crates to (in deliveries buildings or standing alone)
+    public readonly List<DeliveriesPad> deliveriesPads = new List<DeliveriesPad>();
     public readonly List<ITrashBagReceiver> trashBagReceivers = new List<ITrashBagReceiver>();
     public readonly HashSet<int> limitedBuildPositionsTileIDs = new HashSet<int>();
     public Dictionary<string, Color[]> employeeCostumeNameColorAssoc = new Dictionary<string, Color[]>();
@@ -421,6 +423,13 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         }
     }
 
+    // the pathfinding thread must end with the park, also when its scene is left without quitting the game first
+    protected override void OnDestroy()
+    {
+        onQuit();
+        base.OnDestroy();
+    }
+
     private void onParkRatingChanged()
     {
         OnSatisfactionRateChanged.raise();
@@ -513,6 +522,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         // the paths' connectivity is mapped again after they changed, and finished pathfinding jobs report back
         ConnectivityMapper.Instance.run();
         PathfindingScheduler.Instance.update(deltaTime);
+        CachedTransformSynchronizer.Instance.synchronize();
 
         Person[] tickedPeople = people.ToArray();
 
@@ -1992,7 +2002,8 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     }
 
     // A shop needs resources: a crate that nobody waits for takes the order, or a new crate is bought and brought
-    // in where staff arrive, from where haulers carry it to the shop.
+    // onto a deliveries pad (from which the deliveries building sends it on to the shop's depot) or else in where staff
+    // arrive, from where haulers carry it to the shop.
     public void orderResources(ProductShop shop, Resource resource, int amount)
     {
         foreach (ResourceDelivery waitingDelivery in resourceDeliveries)
@@ -2020,10 +2031,36 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         delivery.resource = resource;
         delivery.amount = amount;
 
+        DeliveriesPad pad = getDeliveriesPadFor(shop);
         Spawn spawn = getReachableSpawnForStaff(shop);
-        delivery.transform.position = spawn != null ? spawn.centerPosition : shop.centerPosition;
+        delivery.transform.position = pad != null ? pad.centerPosition : spawn != null ? spawn.centerPosition : shop.centerPosition;
         delivery.Initialize();
         delivery.setDeliverTo(shop);
+        if (pad != null)
+        {
+            pad.receiveDelivery(delivery);
+        }
+    }
+
+    // the pad crates for the shop are brought to: one its depot is connected to by transport system, else one staff can walk from
+    private DeliveriesPad getDeliveriesPadFor(ProductShop shop)
+    {
+        foreach (DeliveriesPad pad in deliveriesPads)
+        {
+            DeliveriesBuilding building = pad.GetComponentInParent<DeliveriesBuilding>();
+            if (shop.depot != null && building != null && ConnectivityMapper.Instance.canReachEmployees(building.transportSystemConnector, shop.depot.transportSystemConnector))
+            {
+                return pad;
+            }
+        }
+        foreach (DeliveriesPad pad in deliveriesPads)
+        {
+            if (ConnectivityMapper.Instance.canReachEmployees(pad.centerPosition, shop.centerPosition))
+            {
+                return pad;
+            }
+        }
+        return null;
     }
 
     // a crate that was put down on its way: it is picked up again for its shop, or waits for another order

@@ -12,7 +12,9 @@ public class Waypoints : MonoBehaviour
 
     private void Awake()
     {
+        // kept up to date every frame, so people can find their way along the waypoints wherever the object was moved to
         cachedTransform = new CachedTransform(transform);
+        CachedTransformSynchronizer.Instance.add(cachedTransform);
     }
 
     /// <summary>

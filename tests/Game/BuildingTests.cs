@@ -92,6 +92,11 @@ public class BuildingTests : GameTest
         window.GetComponentsInChildren<Button>().First(b => b.name == button).onClick.Invoke();
     }
 
+    private static DecoBuilderEntry Entry(Component window, BuildableObject prefab)
+    {
+        return window.GetComponentsInChildren<DecoBuilderEntry>().Single(e => e.item == prefab);
+    }
+
     private static T[] Built<T>() where T : BuildableObject
     {
         return Object.FindObjectsOfType<T>().Where(o => !o.isPreview && o.GetType() == typeof(T)).ToArray();
@@ -167,7 +172,10 @@ public class BuildingTests : GameTest
         float money = Park.parkInfo.money;
 
         Seating prefab = Prefab<Seating>(Prefabs.BenchGeneric1);
-        Builder builder = prefab.instantiateBuilder();
+        UITabGroup tabs = Open<UITabGroup>("Scenery");
+        tabs.openTab(1);
+        Frames(1);
+        Entry(tabs, prefab).button.onClick.Invoke();
         ClickAt(path.centerPosition + new Vector3(0.3f, 0f, 0f));
         Clean();
         Seating bench = Built<Seating>().Single();
@@ -179,7 +187,7 @@ public class BuildingTests : GameTest
         // off the path there is no edge to stand on: nothing is built, the player is told why
         ClickAt(path.centerPosition + new Vector3(3f, 0f, 3f));
         Assert.Single(Built<Seating>());
-        Object.Destroy(builder.gameObject);
+        Object.Destroy(tabs.GetComponentInParent<UIWindowFrame>().gameObject);
         Frames(1);
 
         // the bench goes with its path
@@ -198,28 +206,30 @@ public class BuildingTests : GameTest
         float money = Park.parkInfo.money;
 
         Deco tree = Prefab<Deco>(Prefabs.TreeMaple);
-        Builder builder = tree.instantiateBuilder();
+        DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
         Frames(1);
-        Color[] colors = { Color.red, Color.blue };
-        builder.setColors(colors);
+        // colours picked in the list's entry are those of the pieces built
+        DecoBuilderEntry entry = Entry(tab, tree);
+        ColorPickerButton picker = entry.GetComponentInChildren<ColorPickerButton>();
+        picker[0] = Color.red;
+        picker[1] = Color.blue;
+        entry.button.onClick.Invoke();
         ClickAt(Ground(50.5f, 50.5f));
         Clean();
         Deco built = Built<Deco>().Single();
         Assert.Equal(new Vector3(50.5f, built.transform.position.y, 50.5f), built.transform.position);
-        Assert.Equal(colors, built.GetComponent<CustomColors>().getColors());
+        Assert.Equal(new[] { Color.red, Color.blue }, built.GetComponent<CustomColors>().getColors());
         Assert.Equal(money - tree.price, Park.parkInfo.money, 2);
 
         // the same spot is taken now
         ClickAt(built.transform.position);
         Assert.Single(Built<Deco>());
-        Object.Destroy(builder.gameObject);
-        Frames(1);
 
         // a wall between two paths keeps them apart
         BuildPaths(2, Ground(40.5f, 40.5f));
         Path[] paths = Built<Path>().OrderBy(p => p.tilePosition.z).ToArray();
         Assert.Single(paths[0].getConnected());
-        builder = Prefab<Wall>(Prefabs.FantasyWall0).instantiateBuilder();
+        Entry(tab, Prefab<Wall>(Prefabs.FantasyWall0)).button.onClick.Invoke();
         ClickAt(paths[0].centerPosition);
         Frames(2);
         Clean();
@@ -235,6 +245,21 @@ public class BuildingTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         float step = LandPatch.TERRAIN_STEP_HEIGHT;
+
+        // the landscape windows of the menu bar hold the tools; one closes the other
+        Terraformer terraformer = Open<Terraformer>("Terraform");
+        Assert.True(GameController.Instance.isActiveMouseTool(terraformer));
+        terraformer.toolTypeToggles[1].isOn = true;
+        Assert.False(terraformer.sizeSlider.gameObject.activeSelf);
+        LandOwnershipTools landTools = Open<LandOwnershipTools>("Land");
+        Frames(1);
+        Assert.True(GameController.Instance.isActiveMouseTool(landTools));
+        Assert.True(terraformer == null);
+        TerrainTypeTool paint = Open<TerrainTypeTool>("Terrain Paint");
+        Assert.Equal(ScriptableSingleton<AssetManager>.Instance.terrainTypes.Length, paint.terrainTypeContentPanel.childCount);
+        Object.Destroy(paint.GetComponentInParent<UIWindowFrame>().gameObject);
+        Frames(1);
+        Clean();
 
         // raising a corner lifts the corners of the three tiles meeting there, as the terraformer does it
         LandPatch patch = Park.getTerrain(60, 60);
@@ -260,12 +285,14 @@ public class BuildingTests : GameTest
         Clean();
         Assert.Equal(h, pit.WaterHeight);
         Assert.True(Park.getTerrain(71, 70).hasWater()); // its corners dip into the water
+        Assert.True(Park.getTerrain(72, 70).hasWater());
         Assert.False(Park.getTerrain(73, 70).hasWater());
         Assert.False(Park.getTerrain(60, 60).hasWater());
         // pouring again at a lower level first drains the pond
         ClickAt(new Vector3(70.5f, h - step, 70.5f));
         Assert.Equal(h - step, pit.WaterHeight);
-        Assert.False(Park.getTerrain(71, 70).hasWater());
+        Assert.True(Park.getTerrain(71, 70).hasWater());
+        Assert.False(Park.getTerrain(72, 70).hasWater());
         Object.Destroy(water.gameObject);
         Frames(1);
         Clean();
@@ -285,7 +312,13 @@ public class BuildingTests : GameTest
         Park.setTerrainTexture(50.5f, 50.5f, 2);
         Assert.Equal(2, Park.getTerrain(50, 50).TerrainType);
         Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
+        // the rectangle brush paints quarter tiles, the way the tool walks its rectangle
         Park.setTerrainTextureSubRectangle(55.25f, 55.25f, 1);
+        Assert.NotEqual(1, Park.getTerrain(55, 55).TerrainType);
+        for (float x = 55f; x < 56f; x += 0.5f)
+            for (float z = 55f; z < 56f; z += 0.5f)
+                Park.setTerrainTextureSubRectangle(x + 0.25f, z + 0.25f, 1);
+        Assert.Equal(1, Park.getTerrain(55, 55).TerrainType);
         Frames(2);
         Clean();
     }
@@ -353,6 +386,13 @@ public class BuildingTests : GameTest
         Utility.ObjectBelowMouseInfo below = Utility.getObjectBelowMouse<BuildableObject>();
         Assert.Same(paths[1], below.hitObject);
 
+        // the scenery window's pipette takes over the mouse while it is on
+        Toggle pipette = Open<ObjectPipetteButton>("Scenery").GetComponent<Toggle>();
+        pipette.isOn = true;
+        Assert.IsType<ObjectPipetteTool>(GameController.Instance.getActiveMouseTool());
+        pipette.isOn = false;
+        Assert.Null(GameController.Instance.getActiveMouseTool());
+
         // the bulldozer selects what the player clicks and removes it when the bubble is confirmed
         float money = Park.parkInfo.money;
         BulldozerTool bulldozer = new BulldozerTool { attachedToRectTransform = (RectTransform)GameObject.Find("Building Menu").transform };
@@ -371,9 +411,9 @@ public class BuildingTests : GameTest
         Assert.Empty(bulldozer.getSelectedObjects());
 
         // objects on land that is not the park's are not for the bulldozer
+        Assert.True(bulldozer.objectFilter(paths[0]));
         Park.getTerrain(50, 50).Ownership = LandPatch.OwnershipState.FOR_SALE;
-        bulldozer.addSelectedObject(paths[0]);
-        Assert.Empty(bulldozer.getSelectedObjects());
+        Assert.False(bulldozer.objectFilter(paths[0]));
     }
 
     [Fact]
@@ -413,16 +453,17 @@ public class BuildingTests : GameTest
         Assert.Equal(parkTime, ParkInfo.ParkTime);
 
         // the camera pans to a place; while it is locked it doesn't zoom
+        Settings.Instance.controlsEdgeScrolling = false; // else the mouse in the corner scrolls the view away
         CameraController cameraController = GameController.Instance.cameraController;
         cameraController.panTo(new Vector3(30f, 1f, 30f));
         Seconds(2f);
         Ray center = Camera.main.ViewportPointToRay(new Vector3(0.5f, 0.5f));
         float distance;
         new Plane(Vector3.up, new Vector3(0f, 1f, 0f)).Raycast(center, out distance);
-        Assert.True(Vector3.Distance(center.GetPoint(distance), new Vector3(30f, 1f, 30f)) < 1f);
+        Assert.True(Vector3.Distance(center.GetPoint(distance), new Vector3(30f, 1f, 30f)) < 0.1f);
         GameController.Instance.pushCameraControlLock();
+        cameraController.setZoomPercentage(1f); // takes its first step at once, eases in over the next frames
         Vector3 position = Camera.main.transform.position;
-        cameraController.setZoomPercentage(1f);
         Seconds(1f);
         Assert.Equal(position, Camera.main.transform.position);
         GameController.Instance.popCameraControlLock();

@@ -23,7 +23,8 @@ public abstract class GameTest : IDisposable
         // one HOME a run (the game keeps some of its paths for the whole run), emptied for each test
         if (Directory.Exists(Home))
             Directory.Delete(Home, true);
-        Directory.CreateDirectory(System.IO.Path.Combine(Home, "Documents"));
+        // the game's user folder, which the boot (its logs, mods and savegame folders) makes before a park is played
+        Directory.CreateDirectory(System.IO.Path.Combine(Home, "Documents", "Parkitect"));
         Environment.SetEnvironmentVariable("HOME", Home);
         Application.logMessageReceived += OnLog;
         Player.Scenes.register(Root);

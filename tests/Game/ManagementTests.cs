@@ -88,9 +88,15 @@ public class ManagementTests : GameTest
         GoalEditorPanel goalPanel = goalsTab.GetComponentInChildren<GoalEditorPanel>();
         click(goalPanel, "Add Reward");
         find<TMP_Dropdown>(goalsTab, "Time Restraint").value = 1;
+        TMP_InputField coasterCount = find<TMP_InputField>(goalPanel, "Coaster Count");
+        coasterCount.text = "2";
+        coasterCount.onEndEdit.Invoke(coasterCount.text);
         CoastersGoal goal = (CoastersGoal)Park.scenario.goals.getGoals().Single();
+        Assert.Equal(2, goal.coasterCount);
         TerrainGoalReward reward = (TerrainGoalReward)goal.rewards.Single();
         reward.terrain.add(0, 1, 0, 1, Park.canChangeOwnershipPatch);
+        click(editor, "Research");
+        editor.GetComponentsInChildren<ResearchRuleEntry>().Single(e => e.getObject().referenceName == "statTotalGuests").researchableToggle.isOn = true;
 
         string path = System.IO.Path.Combine(GameController.scenariosPath, "Test.scenario");
         GameController.Instance.saveGame(path, true);
@@ -99,14 +105,22 @@ public class ManagementTests : GameTest
         StartPark(path, GameController.GameMode.NORMAL);
         Assert.Equal(60, Park.xSize);
         Assert.Equal(300, Park.scenario.goals.timeRestraint);
-        Assert.IsType<TerrainGoalReward>(Park.scenario.goals.getGoals().Single().rewards.Single());
+        CoastersGoal loaded = (CoastersGoal)Park.scenario.goals.getGoals().Single();
+        Assert.Equal(2, loaded.coasterCount);
+        Assert.False(loaded.isCompleted);
+        Assert.Equal("0 of 2 coasters", loaded.progressText);
+        Assert.Equal(4, ((TerrainGoalReward)Park.scenario.goals.getGoals().Single().rewards.Single()).terrain.getLandPatches().Count);
+        Assert.True(Park.scenario.research.isResearchable("statTotalGuests"));
         noErrors();
     }
 
     [Fact]
     public void G6_ParkGoalsHeldForTheTimeRestraintWinTheScenarioAndHandOutTheirRewards()
     {
-        StartPark(null, GameController.GameMode.NORMAL);
+        // a campaign scenario, as the campaign map (which lists them at boot) starts it
+        SavegameManager.Campaign.updateCache();
+        StartPark(System.IO.Path.Combine(GameController.builtInCampaignPath, "Sunny Meadow.scenario"), GameController.GameMode.NORMAL);
+        Assert.False(CampaignProgress.Instance.isScenarioCompleted(Park.scenario.guid));
         GoalsController goals = Park.scenario.goals;
         TestGoal goal = new TestGoal();
         TerrainGoalReward land = new TerrainGoalReward();
@@ -139,8 +153,20 @@ public class ManagementTests : GameTest
         Assert.True(goals.hasWonScenario);
         Assert.True(goal.hasReceivedRewards);
         Assert.Equal(LandPatch.OwnershipState.OWNED, patch.Ownership);
+        Assert.True(CampaignProgress.Instance.isScenarioFullyCompleted(Park.scenario.guid));
         Seconds(2);
         Assert.Equal("You have completed all goals!", find<TextMeshProUGUI>(goalsTab, "Status").text);
+
+        // the player's feedback on the scenario, with how it went
+        GameObject.Find("Management Menu").transform.Find("Feedback").GetComponent<Button>().onClick.Invoke();
+        CampaignFeedbackWindow feedbackWindow = Object.FindObjectOfType<CampaignFeedbackWindow>();
+        find<Slider>(feedbackWindow, "Fun").value = 4;
+        feedbackWindow.windowFrame.close();
+        Frames(2);
+        CampaignFeedback.ScenarioFeedback feedback = CampaignFeedback.Instance.getFeedback(Park.scenario.guid);
+        Assert.Equal(4, feedback.funRating);
+        Assert.True(feedback.finished);
+        Assert.True(System.IO.File.Exists(CampaignFeedback.campaignFeedbackFilePath));
         noErrors();
     }
 
@@ -177,6 +203,7 @@ public class ManagementTests : GameTest
     {
         StartPark(null, GameController.GameMode.NORMAL);
         ParkFinanceWindow window = openWindow<ParkFinanceWindow>("Finances");
+        click(window, "Loans");
         LoanPlanEntry[] entries = window.GetComponentsInChildren<LoanPlanEntry>();
         Assert.Equal(4, entries.Length);
         float money = Park.parkInfo.money;
@@ -195,6 +222,7 @@ public class ManagementTests : GameTest
         Assert.Equal(loan.amount + 5000f, month.getSum(MonthlyTransactions.Transaction.LOAN), 2);
         Assert.Equal(Park.parkInfo.money - month.getProfit() - 25000f, Park.parkInfo.getMonthlyTransactions().Last().getProfit(), 2);
         Assert.Equal(-(loan.amount * loan.interest + 5000f * 0.01f), Park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.LOAN_FEES), 2);
+        Assert.Equal(2, window.GetComponentInChildren<FinancesOverviewTab>(true).monthlyEntries.childCount);
 
         money = Park.parkInfo.money;
         find<TMP_InputField>(entries[1], "Repay Amount").text = "4000";
@@ -209,7 +237,7 @@ public class ManagementTests : GameTest
     }
 
     [Fact]
-    public void G21_TheParkWindowRenamesOpensAndClosesThePark()
+    public void G21_TheParkWindowRenamesOpensAndClosesTheParkAndSetsItsEntranceFee()
     {
         StartPark(null, GameController.GameMode.NORMAL);
         ParkInfoWindow window = openWindow<ParkInfoWindow>("Park");
@@ -229,9 +257,15 @@ public class ManagementTests : GameTest
         Assert.True(Park.isOpen());
         Frames(2);
         Assert.Equal("Opened", find<TextMeshProUGUI>(tab, "Status").text);
+        // the guests coming in pay the entrance fee
+        guestsInPark(2);
+        Assert.Equal(25f, Park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.PARK_ADMISSION));
         find<Toggle>(tab, "Closed Send Guests Home").isOn = true;
         Assert.True(Park.isClosedSendGuestsHome());
         Assert.False(find<Toggle>(tab, "Opened").isOn);
+        // the park's rating shows in its own tab
+        click(window, "Rating");
+        Assert.Equal(TextUtility.formatPercentage(Park.parkInfo.getOverallRating()), find<TextMeshProUGUI>(window, "overall Rating Value").text);
         noErrors();
 
         // a park in the scenario editor is never opened
@@ -271,6 +305,12 @@ public class ManagementTests : GameTest
         // the team's budget is paid week by week
         Assert.True(Park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.RESEARCH) < 0f);
 
+        // the statistic shows in the park window now
+        ParkInfoWindow parkWindow = openWindow<ParkInfoWindow>("Park");
+        click(parkWindow, "Statistics");
+        ParkStatsPanel stats = parkWindow.GetComponentsInChildren<ParkStatsPanel>().Single();
+        Assert.Equal("<b>Total guests:</b> 0", stats.text);
+
         // nothing is left to research: the team waits
         parkSeconds(130);
         Assert.Equal(ResearchTeam.State.NO_RESEARCH, team.getState());
@@ -281,7 +321,6 @@ public class ManagementTests : GameTest
     public void G24_AchievementsProgressAndUnlockThroughTheGamesOwnTracking()
     {
         // the player's progress so far, as the game keeps it
-        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(AchievementsTracker.achievementsFilePath));
         System.IO.File.WriteAllText(AchievementsTracker.achievementsFilePath,
             "{\"EARNED_X_MONEY\":{\"completed\":false,\"progress\":99995000.0},\"PAYBACK_X_LOANS\":{\"completed\":false,\"paidBackCount\":9}}\n");
         StartPark(null, GameController.GameMode.NORMAL);
@@ -297,8 +336,11 @@ public class ManagementTests : GameTest
         Assert.False(paybackLoans.completed);
         loan.pay(loan.amountLeft);
         Assert.True(paybackLoans.completed);
-        // no platform to tell
+        // no platform to tell, nor to ask for the stats
         Assert.False(Park.achievementController.isUnlocked("EARNED_X_MONEY"));
+        StatWindow stats = UIWindowsController.Instance.spawnWindowFromPrefab(ScriptableSingleton<UIAssetManager>.Instance.statWindowGO);
+        StatEntry loanStat = stats.GetComponentsInChildren<StatEntry>().Single(e => find<TextMeshProUGUI>(e, "Key").text == "Loan taken");
+        Assert.Equal("$0.00", find<TextMeshProUGUI>(loanStat, "Yours").text);
 
         GameController.Instance.quitToCampaignMap();
         Frames(5);
@@ -335,7 +377,7 @@ public class ManagementTests : GameTest
         Assert.True(Park.maxGuestCount > attractedGuests);
 
         // a campaign for the shop picked on the map raises the guests' interest in it
-        Guest guest = Park.spawnGuest();
+        Guest guest = guestsInPark(4)[0];
         guest.Hunger = 0.6f;
         float interest = shop.gaugeInterest(guest);
         AdvertisingCampaign shopCampaign = (AdvertisingCampaign)System.Activator.CreateInstance(Park.campaignRunner.advertisingCampaigns[1].GetType());
@@ -345,10 +387,18 @@ public class ManagementTests : GameTest
         Assert.True(Park.campaignRunner.startCampaign(shopCampaign));
         Assert.True(shop.gaugeInterest(guest) > interest);
 
+        // a market research asks the guests what they think of the park
+        ResearchWindow research = openWindow<ResearchWindow>("Research");
+        click(research, "Market Research");
+        click(research, "Start");
+        Assert.Equal(3, Park.campaignRunner.runningCampaigns.Count);
+
         // once over, the campaigns end and their effects go
         parkSeconds(910);
+        Assert.Equal(1, Park.lastMarketResearchResults.population);
+        Assert.True(find<RectTransform>(research, "Results").gameObject.activeSelf);
         Assert.Empty(Park.campaignRunner.runningCampaigns);
-        Assert.Equal(2, Park.campaignRunner.endedCampaigns.Count());
+        Assert.Equal(3, Park.campaignRunner.endedCampaigns.Count());
         Assert.Equal(1f, Park.getExtraCampaignInterestMultiplier(shop));
         Assert.Equal(attractedGuests, Park.maxGuestCount);
         Assert.Equal(2, tab.endedCampaignsHolder.childCount);
@@ -381,7 +431,7 @@ public class ManagementTests : GameTest
 
         Time.timeScale = 30f;
         RunUntil(fired, 3000);
-        Frames(1);
+        Frames(3);
         Time.timeScale = 1f;
         if (events.parkBoostEvent.isActive)
         {

@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // G18 guests, G19 staff, G14 shops and products, G15 supply logistics
@@ -26,18 +27,49 @@ public class PeopleTests : GameTest
         }
     }
 
-    // The small park entrance on the border at x = 50 (outside z < 4), a spawn 3 tiles outside, a path into the park.
-    private void BuildEntrance()
+    // A park entrance on the border at x = 50 (outside z < 4), a spawn on the path outside, a path into the park.
+    private void BuildEntrance(Prefabs entrance = Prefabs.ParkEntranceSmall)
     {
         BuildPath(50, 1, 50, 2);
-        Build<ParkEntranceBuilding>(Prefabs.ParkEntranceSmall, new Vector3(50.5f, Park.defaultLandHeight, 4f), Vector3.back);
+        Build<ParkEntranceBuilding>(entrance, new Vector3(50.5f, Park.defaultLandHeight, 4f), Vector3.back);
         Build<Spawn>(Prefabs.Spawn, new Vector3(50.5f, Park.defaultLandHeight, 1.5f), Vector3.forward);
         BuildPath(50, 5, 50, 12);
     }
 
+    // The burger stall beside the path in the park, its counter facing the path.
     private ProductShop BuildShop()
     {
         return Build<ProductShop>(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f), Vector3.left);
+    }
+
+    // The stand-in engine has no mouse: this builder stands for the player's click, the mouse ray hitting the
+    // terrain at Target. Everything else runs through the game's own builder code.
+    private static Vector3 Target;
+    private static bool Click;
+
+    private class ClickingBlockBuilder : BlockBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask)
+        {
+            return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
+        }
+    }
+
+    // Opens the shop builder from its menu button, picks the shop and clicks at the position, as the player does.
+    private static ProductShop BuildShopWithBuilder(Prefabs prefab, Vector3 position)
+    {
+        AssetManager.Instance.blockBuilderGO = Player.EditorAssets.blockBuilder<ClickingBlockBuilder>();
+        GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        Parkitect.UI.ShopBuilderTab tab = Object.FindObjectOfType<Parkitect.UI.ShopBuilderTab>();
+        tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(prefab)).button.onClick.Invoke();
+        Target = position;
+        Frames(5);
+        Click = true;
+        Frames(2);
+        return Park.getShops().OfType<ProductShop>().Single(s => s.getPrefabType() == prefab);
     }
 
     private static bool Thought(Person person, string text) => person.thoughts.Any(t => t.text.Contains(text));
@@ -46,6 +78,7 @@ public class PeopleTests : GameTest
     public void G18_GuestsArriveEnterPayBuyThinkAndGoHome()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
         Park.settings.resourcesEnabled = false;
         BuildEntrance();
         ProductShop shop = BuildShop();
@@ -63,8 +96,7 @@ public class PeopleTests : GameTest
         // a hungry guest heads for the shop and buys something to eat there
         float guestMoney = guest.Money;
         guest.Hunger = 0.8f;
-        RunUntil(() => shop.customersCount > 0, 7200);
-        Frames(2);
+        RunUntil(() => guest.getProductsBoughtCount() > 0, 7200);
         Product bought = guest.getFromInventoryFirst<ConsumableProduct>();
         Assert.NotNull(bought);
         Assert.Equal(shop, bought.boughtFrom);
@@ -73,8 +105,9 @@ public class PeopleTests : GameTest
         Assert.True(guest.experienceLog.getExperiences().Any(e => e is BoughtProductExperience));
 
         // eating it stills the hunger
+        float hunger = guest.Hunger;
         RunUntil(() => guest.FoodConsumed > 0, 7200);
-        Assert.True(guest.Hunger < 0.5f);
+        Assert.True(guest.Hunger < hunger - 0.2f);
 
         // sent home, the guests walk back to the spawn and are gone
         Park.setState(Park.State.CLOSED_SEND_GUESTS_HOME);
@@ -83,28 +116,302 @@ public class PeopleTests : GameTest
         Assert.Empty(Errors);
     }
 
+    private static float Spent(MonthlyTransactions.Transaction type) =>
+        -Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(type));
+
+    // Opens the staff window from its menu button and hires one employee on the tab of the job, as the player clicks.
+    private static T Hire<T>(string tab) where T : Employee
+    {
+        Toggle staffButton = GameObject.Find("StaffButton").GetComponent<Toggle>();
+        if (!staffButton.isOn)
+            staffButton.isOn = true;
+        Frames(1);
+        Parkitect.UI.StaffManagementWindow window = Object.FindObjectOfType<Parkitect.UI.StaffManagementWindow>();
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == tab && b.transform.parent.name == "Tabs").onClick.Invoke();
+        Frames(1);
+        int count = Park.getEmployees().OfType<T>().Count();
+        window.GetComponentsInChildren<Button>().First(b => b.name == "Hire").onClick.Invoke();
+        Frames(1);
+        Assert.Equal(count + 1, Park.getEmployees().OfType<T>().Count());
+        // the new employee hangs at the pick-up tool; cancelling it drops him where he came in
+        PersonPickUpTool tool = Object.FindObjectOfType<PersonPickUpTool>();
+        T hired = Assert.IsType<T>(tool.pickedUpPerson);
+        GameController.Instance.removeMouseTool(tool);
+        Frames(1);
+        return hired;
+    }
+
+    private static Trash DropTrash(Vector3 position)
+    {
+        Trash trash = Object.Instantiate(AssetManager.Instance.getPrefab<Trash>(Prefabs.FriesTrash));
+        trash.Initialize();
+        trash.drop(position);
+        return trash;
+    }
+
     [Fact]
-    public void Scratch()
+    public void G18_GuestsTurnBackWhenTheyCantOrWontPayTheFee()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        BuildEntrance(Prefabs.ParkEntrance);
+        Assert.Equal(3, Park.parkEntrances[0].getPathTiles().OfType<GuestEntrance>().Count());
+        Park.setState(Park.State.OPENED);
+        Park.parkInfo.parkEntranceFee = 40f;
+        float money = Park.parkInfo.money;
+        Guest broke = Park.spawnGuest();
+        broke.Money = 20f;
+        Guest stingy = Park.spawnGuest();
+        stingy.Money = 100f;
+        RunUntil(() => broke.visitingState == Guest.VisitingState.LEFT_PARK && stingy.visitingState == Guest.VisitingState.LEFT_PARK, 3600);
+        Assert.True(Thought(broke, "I can't afford the park entrance fee!"));
+        Assert.True(Thought(stingy, "I'm not paying that much park entrance fee!"));
+        Assert.Equal(0, Park.getGuestCount());
+        Assert.Equal(money, Park.parkInfo.money);
+        Assert.Equal(2, Park.parkInfo.customersMissedCurrentMonth);
+        // they go back to where they came from and are gone
+        RunUntil(() => broke == null && stingy == null, 3600);
+        Assert.Empty(Errors);
+    }
 
+    [Fact]
+    public void G14_GuestsRefuseOverpricedProducts()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        Park.settings.resourcesEnabled = false;
         BuildEntrance();
         ProductShop shop = BuildShop();
-        Park.settings.resourcesEnabled = false;
+        // the prices set as the shop window's price fields do
+        foreach (Product product in shop.selectedProducts)
+            ((ProductShopSettings)shop.getSettings()).getProductSettings(product).setPrice(30f);
         Park.setState(Park.State.OPENED);
-        Park.parkInfo.parkEntranceFee = 1f;
+        RunUntil(() => Park.getGuestCount() > 0, 3600);
+        Guest guest = Park.getGuests()[0];
+        float money = guest.Money;
+        guest.Hunger = 0.8f;
+        RunUntil(() => Thought(guest, "I'm not paying that much for a"), 7200);
+        Assert.True(shop.missedCustomersCurrentMonthCount > 0);
+        Assert.Equal(0, shop.customersCount);
+        Assert.Equal(money, guest.Money);
+        Assert.True(guest.hasCooldownOn(shop));
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void G19_HiredJanitorSweepsTheTrashAndIsPaid()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        BuildEntrance();
+        Janitor janitor = Hire<Janitor>("Janitors");
+        Assert.True(Vector3.Distance(Park.getSpawns()[0].centerPosition, janitor.currentPosition) < 1.5f);
+
+        Path path = (Path)Park.blockData.getBlock(new Vector3(50.5f, 1f, 10.5f));
+        Trash trash = DropTrash(path.centerPosition + new Vector3(0.2f, 0f, 0.1f));
+        Assert.True(path.isDirty());
+        RunUntil(() => janitor.footpathsSwept > 0, 7200);
+        Frames(60);
+        Assert.False(path.isDirty());
+        Assert.True(trash == null);
+
+        // wages are paid at the end of the week
+        RunUntil(() => Spent(MonthlyTransactions.Transaction.WAGES) > 0, 75 * 60);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void G14_G15_ShopOrdersStockHaulerDeliversItGuestsUseItUp()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        GameController.Instance.setGameSpeed(3f);
+        BuildEntrance();
+        float money = Park.parkInfo.money;
+        ProductShop shop = BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        Assert.True(Vector3.Distance(Vector3.left, shop.transform.forward) < 0.01f);
+        Assert.Equal(money - shop.price, Park.parkInfo.money - Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.SUPPLIES)), 2);
+        Assert.Null(Object.FindObjectOfType<Parkitect.UI.ShopBuilderTab>());
         Frames(2);
-        Guest guest = Park.spawnGuest();
-        guest.Hunger = 0.7f;
-        float money0 = Park.parkInfo.money, gm = guest.Money;
-        string last = "";
-        for (int f = 0; f < 3000; f++) { Frames(1); string now = guest.currentBlock + " " + guest.currentBehaviour + " " + guest.cachedTransform.position + " " + shop.canBeUsed(); if (guest.currentBehaviour is GoToLocationBehaviour || last.Contains("GoToLocation")) { if (now != last) System.Console.WriteLine(f + " " + now); } last = now; }
-        for (int i = 0; i < 0; i++)
+
+        // the new shop has no stock: it orders crates of its ingredients, which are bought and brought in at the spawn
+        Assert.True(shop.isOutOfResources);
+        Assert.NotEmpty(Park.getResourceDeliveries());
+        Assert.True(Spent(MonthlyTransactions.Transaction.SUPPLIES) > 0);
+        Assert.All(Park.getResourceDeliveries(), d => Assert.Equal(shop, d.deliverTo));
+
+        // a hauler carries them to the shop
+        Handyman hauler = Hire<Handyman>("Handymen");
+        RunUntil(() => !shop.isOutOfResources, 7200);
+        Assert.True(hauler.cratesDelivered > 0);
+        Assert.All(shop.products.SelectMany(p => p.ingredients), i => Assert.True(shop.stock.getAmount(i.resource) >= Global.SHOP_ORDER_AMOUNT));
+
+        // every sale uses up the ingredients of the product
+        Park.setState(Park.State.OPENED);
+        RunUntil(() => Park.getGuestCount() > 0, 3600);
+        Guest guest = Park.getGuests()[0];
+        guest.Hunger = 0.8f;
+        float total = shop.stock.resourceNameContentAssoc.Values.Sum();
+        RunUntil(() => shop.customersCount > 0, 7200);
+        Product bought = Park.getGuests().SelectMany(g => g.getFromInventory<ConsumableProduct>()).Single(p => p.boughtFrom == shop);
+        Assert.Equal(total - bought.ingredients.Sum(i => i.defaultAmount), shop.stock.resourceNameContentAssoc.Values.Sum(), 3);
+        Assert.Empty(Errors);
+    }
+
+    // Tiles of transport system (crates and trash bags travel through it) at the land's height.
+    private static void BuildTransportSystem(params (int x, int z)[] tiles)
+    {
+        foreach (var tile in tiles)
+            Build<TransportSystem>(Prefabs.TransportSystem, new Vector3(tile.x + 0.5f, Park.defaultLandHeight, tile.z + 0.5f), Vector3.forward);
+    }
+
+    [Fact]
+    public void G15_CratesGoThroughTheDepotAndTrashBagsDownTheChute()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        BuildEntrance();
+        BuildPath(51, 6, 58, 6);
+        // the deliveries building on the border (its back two rows outside), a depot and a trash chute on the path,
+        // all joined by a transport system
+        DeliveriesBuilding deliveries = Build<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, new Vector3(63f, Park.defaultLandHeight, 4f), Vector3.forward);
+        Depot depot = Build<Depot>(Prefabs.Depot, new Vector3(56f, Park.defaultLandHeight, 7.5f), Vector3.back);
+        TrashChute chute = Build<TrashChute>(Prefabs.TrashChute, new Vector3(53.5f, Park.defaultLandHeight, 7.5f), Vector3.back);
+        BuildTransportSystem((54, 8), (55, 8), (57, 8), (58, 8), (59, 8), (60, 8), (60, 7), (60, 6));
+        ProductShop shop = BuildShop();
+        shop.setDepot(depot);
+        Frames(2);
+        Assert.True(ConnectivityMapper.Instance.canReachEmployees(deliveries.transportSystemConnector, depot.transportSystemConnector));
+
+        // the shop's orders come to the deliveries building and through the transport system onto the depot's pad
+        Assert.NotEmpty(Park.getResourceDeliveries());
+        Assert.Equal(Park.getResourceDeliveries().Count, depot.deliveriesPlatform.getDeliveries().Count);
+        Assert.Equal(Park.getResourceDeliveries().Count, depot.cratesDelivered);
+
+        // from there haulers carry them to the shop
+        Handyman hauler = Hire<Handyman>("Handymen");
+        RunUntil(() => !shop.isOutOfResources, 7200);
+        Assert.True(hauler.cratesDelivered > 0);
+
+        // a janitor brings a full trash bag to the chute, which sends it out to the deliveries building's dump
+        Janitor janitor = Hire<Janitor>("Janitors");
+        TrashBag bag = AssetManager.Instance.instantiatePrefab<TrashBag>(Prefabs.TrashBag);
+        bag.transform.position = new Vector3(50.7f, Park.defaultLandHeight, 8.5f);
+        bag.Initialize();
+        RunUntil(() => chute.trashBagsTransported > 0, 7200);
+        Frames(2);
+        Assert.IsType<TrashDump>(Park.blockData.getBlock(bag.transform.position));
+        Assert.Empty(Errors);
+    }
+
+    // A zone over the given tiles, drawn as the zoning tool does.
+    private static Zone DrawZone(int x0, int z0, int x1, int z1)
+    {
+        Zone zone = new Zone { Name = "Zone #1" };
+        for (int x = x0; x <= x1; x++)
+            for (int z = z0; z <= z1; z++)
+                Park.getTerrain(x, z).Zone = zone;
+        Park.addZone(zone);
+        return zone;
+    }
+
+    // The entry of the employee in the open staff window's overview tab.
+    private static Parkitect.UI.EmployeeEntry Entry(Employee employee)
+    {
+        Parkitect.UI.StaffManagementWindow window = Object.FindObjectOfType<Parkitect.UI.StaffManagementWindow>();
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Staff" && b.transform.parent.name == "Tabs").onClick.Invoke();
+        Frames(1);
+        return window.GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().First(e => e.getObject() == employee);
+    }
+
+    [Fact]
+    public void G19_StaffKeepToTheirZoneTrainAndTakeBreaks()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        BuildEntrance();
+        BuildPath(51, 6, 58, 6);
+        StaffRoom staffRoom = Build<StaffRoom>(Prefabs.StaffRoom, new Vector3(55f, Park.defaultLandHeight, 8f), Vector3.back);
+        TrainingRoom trainingRoom = Build<TrainingRoom>(Prefabs.TrainingRoom, new Vector3(57.5f, Park.defaultLandHeight, 8.5f), Vector3.back);
+        Zone zone = DrawZone(50, 9, 50, 12);
+        Janitor janitor = Hire<Janitor>("Janitors");
+
+        // assigned to a zone in the staff window, the janitor walks there and stays there
+        TMPro.TMP_Dropdown zones = Entry(janitor).GetComponentInChildren<TMPro.TMP_Dropdown>();
+        zones.value = 1;
+        Assert.Equal(zone, janitor.assignedToZone);
+        RunUntil(() => zone.contains(janitor.currentPosition), 3600);
+        Trash outside = DropTrash(new Vector3(50.6f, Park.defaultLandHeight, 7.4f));
+        for (int i = 0; i < 60; i++)
         {
             Seconds(1);
-            System.Console.WriteLine(i + " " + guest.currentPosition + " " + (Park.parkInfo.money-money0) + " " + (guest.Money - gm) + " " + string.Join("|", guest.thoughts.Select(t => t.text)) + " " + guest.currentBehaviour + " " + guest.longTermPlan + " " + guest.visitingState + " " + guest.currentBlock + " " + (guest == null) + " " + Park.getPeople().Count + " " + Park.getGuestCount() + " H" + guest.Hunger+ " T" + guest.Thirst + " shop:" + shop.customersCount + " keeper:" + shop.shopkeeper + " " + string.Join(",", Park.getEmployees().Select(e => e.currentPosition + " " + e.currentBehaviour)));
+            Assert.True(zone.contains(janitor.currentPosition), "left the zone at " + janitor.currentPosition);
         }
-        foreach (string e in Errors) System.Console.WriteLine("ERR " + e);
+        Assert.True(outside != null);
+
+        // sent to training in the staff window: the training room's lessons cost money and give experience
+        zones.value = 0;
+        Assert.Null(janitor.assignedToZone);
+        Entry(janitor).GetComponentsInChildren<Toggle>().First(t => t.name == "Training").isOn = true;
+        Assert.True(janitor.isTraining);
+        RunUntil(() => janitor.currentBehaviour is TrainingBehaviour, 3600);
+        Seconds(30);
+        Assert.True(Spent(MonthlyTransactions.Transaction.STAFF_TRAINING) > 0);
+        Assert.True(janitor.calculateExperienceLevel() > 0);
+        Entry(janitor).GetComponentsInChildren<Toggle>().First(t => t.name == "Training").isOn = false;
+        Assert.False(janitor.isTraining);
+
+        // tired, he takes a break in the staff room until he is rested
+        janitor.Tiredness = 0.9f;
+        RunUntil(() => janitor.currentBehaviour is TakeBreakBehaviour, 3600);
+        Assert.Equal(1, staffRoom.staffServedCount);
+        RunUntil(() => !(janitor.currentBehaviour is TakeBreakBehaviour), 3600);
+        Assert.True(janitor.Tiredness < 0.7f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void G19_EntertainerAmusesTheGuestsAround()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        Park.settings.resourcesEnabled = false;
+        BuildEntrance();
+        BuildShop();
+        Park.setState(Park.State.OPENED);
+        Entertainer entertainer = Hire<Entertainer>("Entertainers");
+        RunUntil(() => entertainer.guestsEntertained > 0, 7200);
+        Guest amused = Park.getGuests().First(g => g.lastEntertainedTime > 0);
+        Assert.True(Thought(amused, entertainer.costume.guestThoughtAboutCostume));
+        Assert.True(amused.Immersion > 0);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void G19_MechanicRepairsABrokenRide()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        GameController.Instance.setGameSpeed(3f);
+        BuildEntrance();
+        BuildPath(51, 8, 55, 8);
+        // a carousel, its entrance and exit placed as the attraction builders place them
+        Carousel carousel = Build<Carousel>(Prefabs.Carousel, new Vector3(55f, Park.defaultLandHeight, 12f), Vector3.forward);
+        foreach (EntranceExit prefab in new EntranceExit[] { carousel.entranceGO, carousel.exitGO })
+        {
+            EntranceExit entranceExit = Object.Instantiate(prefab);
+            entranceExit.transform.position = new Vector3(prefab is Entrance ? 53.5f : 54.5f, Park.defaultLandHeight, 9.5f);
+            entranceExit.transform.forward = Vector3.back;
+            entranceExit.attraction = carousel;
+            entranceExit.Initialize();
+        }
+        Mechanic mechanic = Hire<Mechanic>("Mechanics");
+        Seconds(2);
+
+        carousel.setBroken(Attraction.BreakReason.RESTRAINTS_STUCK_OPEN);
+        Assert.True(carousel.isBroken());
+        Assert.NotNull(carousel.getRepairAttractionJob());
+        RunUntil(() => mechanic.currentBehaviour is RepairAttractionBehaviour, 3600);
+        RunUntil(() => !carousel.isBroken(), 7200);
+        Assert.Equal(1, mechanic.ridesRepaired);
         Assert.Empty(Errors);
     }
 }

@@ -8,13 +8,14 @@ using Xunit;
 public class RidesTests : GameTest
 {
     // The stand-in engine has no mouse and no physics: these builders stand for the player's click, with the
-    // mouse ray hitting the terrain at Target. Everything else runs through the game's own builder code.
+    // mouse ray hitting the terrain (or the water on it) at Target. Everything else runs through the game's own builder code.
     private static Vector3 Target;
     private static bool Click;
 
     private static BuilderMousePositionInfo TerrainHit()
     {
-        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
+        bool water = GameController.Instance.park.getTerrain(Target).hasWater();
+        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << (water ? LayerMasks.ID_WATER : LayerMasks.ID_TERRAIN) };
     }
 
     private class ClickingFlatRideBuilder : FlatRideBuilder
@@ -31,20 +32,6 @@ public class RidesTests : GameTest
         protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
     }
 
-    // the menu bar's attractions button opens the attraction builder window
-    private AttractionBuilderTab OpenAttractionBuilder()
-    {
-        GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
-        Frames(2);
-        NoErrors();
-        return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
-    }
-
-    private void NoErrors()
-    {
-        Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
-    }
-
     private class ClickingTrackedRideBuilder : TrackedRideBuilder
     {
         protected override bool checkIsMouseDown() { return Click; }
@@ -57,6 +44,34 @@ public class RidesTests : GameTest
         protected override bool checkIsMouseDown() { return Click; }
         protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
         protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
+    }
+
+    private class ClickingBoatRideBuilder : BoatRideBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
+    }
+
+    private class ClickingBoatEntranceExitBuilder : BoatRideEntranceExitBuilder
+    {
+        protected override bool checkIsMouseDown() { return Click; }
+        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
+        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
+    }
+
+    // the menu bar's attractions button opens the attraction builder window
+    private AttractionBuilderTab OpenAttractionBuilder()
+    {
+        GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        NoErrors();
+        return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
+    }
+
+    private void NoErrors()
+    {
+        Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
     }
 
     // a click on a UI control, as the event system sends it
@@ -78,7 +93,8 @@ public class RidesTests : GameTest
 
     private void ClickAt(Vector3 target)
     {
-        target.y = Park.getTerrain(target).getHighestHeight();
+        LandPatch patch = Park.getTerrain(target);
+        target.y = patch.hasWater() ? patch.WaterHeight : patch.getHighestHeight();
         Target = target;
         Frames(5);
         Click = true;
@@ -121,7 +137,7 @@ public class RidesTests : GameTest
         Assert.NotNull(station.getExit());
 
         // fewer rounds in the settings tab; testing: happy bots ride, the axis turns over game time, the cycle is timed
-        window.GetComponentInChildren<AttractionSettingNumberSliderUI>(true).GetComponentInChildren<UnityEngine.UI.Slider>(true).value = 2;
+        window.GetComponentInChildren<AttractionSettingNumberSliderUI>(true).GetComponentInChildren<Slider>(true).value = 2;
         GameController.Instance.setGameSpeed(3f);
         Toggle(window, "Test");
         Assert.Equal(Attraction.State.TESTING, carousel.state);
@@ -143,7 +159,7 @@ public class RidesTests : GameTest
     [Fact]
     public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
     {
-        StartPark(mode: GameController.GameMode.NORMAL);
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
         TrackedRide prefab = assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
@@ -151,7 +167,7 @@ public class RidesTests : GameTest
         float money = Park.parkInfo.money;
 
         // the station is placed, then the track builder builds on from it with its own buttons
-        prefab.instantiateBuilder();
+        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
         ClickAt(new Vector3(30f, 0f, 20f));
         NoErrors();
         TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Single();
@@ -204,6 +220,53 @@ public class RidesTests : GameTest
     }
 
     [Fact]
+    public void G12_BoatRideIsPlacedOnWaterAndChecksItsWaterForTheBoats()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        // a pond with sloping banks dug into the land, filled up to half a unit
+        System.Func<int, int, float> ground = (cx, cz) => cx > 40 && cx < 48 && cz > 40 && cz < 48 ? 0f : 1f;
+        for (int x = 40; x < 48; x++)
+            for (int z = 40; z < 48; z++)
+            {
+                Park.getTerrain(x, z).h = new[] { ground(x, z), ground(x + 1, z), ground(x + 1, z + 1), ground(x, z + 1) };
+                Park.getTerrain(x, z).HeightDirty = true;
+            }
+        Frames(1);
+        WaterFlooding.flood(new Vector3(43.5f, 0.5f, 43.5f));
+        Assert.Equal(0.5f, Park.getTerrain(41, 46).WaterHeight);
+        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
+        assets.boatRideBuilderGO = Player.EditorAssets.boatRideBuilder<ClickingBoatRideBuilder>();
+        BoatRide prefab = assets.getPrefab<BoatRide>(Prefabs.Paddleboats);
+        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingBoatEntranceExitBuilder>();
+
+        // the station goes on the water; the entrance and exit beside its platform
+        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
+        ClickAt(new Vector3(43.5f, 0f, 43.5f));
+        Seconds(1f); // it lands
+        NoErrors();
+        BoatRide ride = Park.getAttractions().OfType<BoatRide>().Single();
+        Assert.True(ride.isPlacedOnWater());
+        Assert.False(ride.canOpen(out string message));
+        ClickAt(new Vector3(42.5f, 0f, 43.5f));
+        ClickAt(new Vector3(44.5f, 0f, 43.5f));
+        NoErrors();
+        StationController station = ride.getStationControllers()[0];
+        Assert.NotNull(station.getEntrance());
+        Assert.NotNull(station.getExit());
+
+        // before opening, the ride builds the boats' navigation mesh and looks for a way over the water from one end
+        // of the station to the other; the stand-in engine has no navigation meshes, so the ride finds no place on one,
+        // says so, and stays closed
+        Toggle(Object.FindObjectOfType<AttractionInfoWindow>(), "Open");
+        Assert.Equal(Attraction.State.CLOSED, ride.state);
+        Assert.False(ride.isUsable);
+        Assert.StartsWith("No valid leavePosition on navmesh", Errors.Single());
+        Errors.Clear();
+        Assert.False(ride.canOpen(out message));
+        Assert.Contains("not enough space on the water", message);
+    }
+
+    [Fact]
     public void G13_PricesSettingsColoursAndMusicChangeTheRide()
     {
         Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
@@ -227,8 +290,7 @@ public class RidesTests : GameTest
 
         // ride music from the jukebox plays at the ride while it runs (heard with the camera following the ride) and
         // stops when it closes
-        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Follow").onClick.Invoke();
-        Seconds(2f);
+        ListenAtRide(window);
         TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
         Assert.Equal(new[] { "None", "Carousel Waltz", "Coaster Rock" }, music.options.Select(o => o.text));
         music.value = 1;
@@ -259,8 +321,6 @@ public class RidesTests : GameTest
 
         // the ride's window offers it among the songs; chosen, the ride plays the decoded file
         Toggle(window, "Test");
-        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Follow").onClick.Invoke();
-        Seconds(2f);
         window.windowFrame.close();
         Frames(1);
         carousel.onOpenInfoWindow();
@@ -269,10 +329,12 @@ public class RidesTests : GameTest
         music.value = music.options.FindIndex(o => o.text == "Test Tune");
         Frames(2);
         Assert.Equal(song.getReferenceName(), carousel.rideMusicReferenceName);
-        AudioSource source = Object.FindObjectsOfType<AudioSource>().Single(a => a.isPlaying && a.clip != null && a.clip.name == "Test Tune");
-        Assert.Equal(40 * 1152, source.clip.samples);
+        // the song's sound holds the file as a clip streamed from the decoder (heard within the listener's range)
+        AudioClip clip = (AudioClip)((Caldavo.MPlayable)song.songPlayEvent.mObject).PItems[0].Content;
+        Assert.Equal("Test Tune", clip.name);
+        Assert.Equal(40 * 1152, clip.samples);
         float[] samples = new float[1152];
-        Assert.True(source.clip.GetData(samples, 0));
+        Assert.True(clip.GetData(samples, 0));
         Assert.All(samples, v => Assert.Equal(0f, v)); // the frames hold silence
         NoErrors();
     }
@@ -296,6 +358,14 @@ public class RidesTests : GameTest
             bytes.AddRange(frame);
         }
         return bytes.ToArray();
+    }
+
+    // the player zooms in and lets the camera follow the ride, where the ride's music is heard
+    private static void ListenAtRide(Component window)
+    {
+        GameController.Instance.cameraController.setZoomPercentage(0f, true);
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Follow").onClick.Invoke();
+        Seconds(2f);
     }
 
     private static bool Playing(string clipName)

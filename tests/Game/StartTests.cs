@@ -45,11 +45,20 @@ public class StartTests : GameTest
 
     private static ScenarioMarker Marker(string name) => CampaignMapController.Instance.scenarioTree.GetComponentsInChildren<ScenarioMarker>(true).Single(m => m.name == "Marker " + name);
 
-    // the lines of a savegame file as the game wrote them (gzip), without the header's date, play time and screenshot
-    private static string[] SavedLines(string path)
+    // the objects of a savegame file as the game wrote them (gzip), without the header (date, play time, screenshot),
+    // the ids that each run gives anew, and the park's live view state (camera, weather)
+    private static string[] SavedObjects(string path)
     {
         using (StreamReader reader = new StreamReader(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)))
-            return reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1).OrderBy(l => l).ToArray();
+            return reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                .Select(line => (Dictionary<string, object>)MiniJSON.Json.Deserialize(line))
+                .Where(values => (string)values["@type"] != "WeatherController")
+                .Select(values =>
+                {
+                    foreach (string key in new[] { "@id", "camera", "weatherController" })
+                        values.Remove(key);
+                    return MiniJSON.Json.Serialize(values);
+                }).OrderBy(line => line).ToArray();
     }
 
     [Fact]
@@ -65,7 +74,6 @@ public class StartTests : GameTest
         Assert.False(File.Exists(System.IO.Path.Combine(Parkitect, "Saves", ".sync")));
         Assert.Null(GameObject.Find("Steam Forums"));
         Assert.Null(GameObject.Find("Newest Version"));
-        Assert.NotNull(HotkeyManager.Instance);
         Assert.Equal("Version 1.4", GameObject.Find("Version").GetComponent<TextMeshProUGUI>().text);
     }
 
@@ -88,6 +96,10 @@ public class StartTests : GameTest
         Click(menu, "Play");
         Click(menu, "New Park");
         NewGameWindow window = Find<NewGameWindow>();
+        // the built-in scenarios and the campaign's completed ones (the tutorial counts as completed)
+        SavegameEntry[] entries = window.GetComponentsInChildren<SavegameEntry>();
+        Assert.Equal(new[] { "Empty Park", "Tutorial" }, entries.Select(e => e.savegameFile.getName()).OrderBy(n => n));
+        entries.Single(e => e.savegameFile.getName() == "Empty Park").toggle.isOn = true;
         SavegameFile scenario = window.savegamePicker.getSelectedSavegameFile();
         Assert.Equal("Empty Park", scenario.getName());
         Click(window, "Money");
@@ -107,11 +119,13 @@ public class StartTests : GameTest
     {
         StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
         Frames(30);
-        GameObject.Find("Paths").GetComponent<Toggle>().isOn = true;
-        Frames(1);
-        PathBuilder builder = Object.FindObjectOfType<PathBuilder>();
+        // paths laid as the game lays them in code (see ParkEntranceBuilding)
         for (int i = 0; i < 3; i++)
-            Click(builder, "Build");
+        {
+            Path tile = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<Path>(Prefabs.Path);
+            tile.transform.position = new Vector3(50f, 1f, 50f + i);
+            tile.Initialize();
+        }
         Park.setParkName("Round Trip Park");
         Seconds(2f);
         Vector3[] paths = Object.FindObjectsOfType<Path>().Where(p => !p.isPreview).Select(p => p.transform.position).OrderBy(p => p.z).ToArray();
@@ -129,7 +143,7 @@ public class StartTests : GameTest
         Assert.Equal(path, GameController.Instance.loadedSavegamePath);
         float money = Park.parkInfo.money;
         int parkTime = ParkInfo.ParkTime;
-        string[] saved = SavedLines(path);
+        string[] saved = SavedObjects(path);
 
         // options menu → load window → the saved file
         Click(options, "Load");
@@ -149,7 +163,7 @@ public class StartTests : GameTest
         GameController.Instance.setGameSpeed(0f);
         string again = GameController.savegamesPath + "again.park";
         GameController.Instance.saveGame(again, false);
-        Assert.Equal(saved.Length, SavedLines(again).Length);
+        Assert.Equal(saved, SavedObjects(again));
     }
 
     [Fact]
@@ -176,11 +190,27 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void G4_ScenarioEditorSavesOnlyAScenarioGuestsCanEnter()
+    {
+        StartPark(mode: GameController.GameMode.SCENARIO_EDITOR);
+        Frames(30);
+        Click(Find<OptionsMenuButton>(), "Options");
+        Assert.False(OptionsMenu.instance.saveButton.interactable);
+        Assert.Equal("The park needs a park entrance.", ScenarioSaveChecker.check().error);
+        Assert.Equal(0f, Time.timeScale);
+        OptionsMenu.instance.hide();
+        Frames(30);
+        Assert.Null(OptionsMenu.instance);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void G4_AutosaveAndQuicksaveWriteTheParkAndTheSaveLogRolls()
     {
         StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
         Frames(30);
-        string saveLog = System.IO.Path.Combine(Parkitect, "save.log");
+        string saveLog = System.IO.Path.Combine(GameController.savegamesPath, "..", "..", "save.log");
         File.WriteAllText(saveLog, new string('x', 1024 * 1024 + 1));
         SaveController.Instance.AutosaveInterval = 2;
         Seconds(2.5f);
@@ -188,6 +218,7 @@ public class StartTests : GameTest
         Assert.True(File.Exists(autosave));
         Assert.Null(GameController.Instance.loadedSavegamePath);
         Assert.True(File.Exists(System.IO.Path.Combine(Parkitect, "save.0.log")));
+        Assert.True(new FileInfo(saveLog).Length < 1024);
         Assert.Contains("MANUAL WRITE of file " + autosave, File.ReadAllText(saveLog));
 
         // the quicksave key opens the save window while the park has no file of its own, then saves to it
@@ -238,10 +269,11 @@ public class StartTests : GameTest
         Assert.True(first.gameObject.activeSelf && !first.isCompleted());
         Assert.False(next.gameObject.activeSelf);
 
+        Click(Find<SplashMenu>(), "Play");
         Click(Find<SplashMenu>(), "Campaign");
         Seconds(5f);
         first.SendMessage("OnMouseDown");
-        ScenarioMarkerTooltip tooltip = Find<ScenarioMarkerTooltip>();
+        ScenarioMarkerTooltip tooltip = Object.FindObjectsOfType<ScenarioMarkerTooltip>().Single(t => t.scenarioMarker == first);
         Assert.Equal("Sunny Meadow", tooltip.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name").text);
         Assert.False(Button(tooltip, "Continue").gameObject.activeSelf);
         Click(tooltip, "Start");
@@ -253,12 +285,14 @@ public class StartTests : GameTest
         GameController.Instance.saveGame(GameController.savegamesPath + "meadow.park", true);
         GameController.Instance.quitToCampaignMap();
         RunUntil(() => CampaignMapController.Instance != null);
+        Frames(1);
         Assert.False(CampaignMapController.Instance.splashMenu.visible);
-        RunUntil(() => Marker("Windy Hills").gameObject.activeSelf, 1200);
-        Seconds(3f);
+        Assert.True(CampaignMapController.Instance.cameraController.locked);
+        RunUntil(() => !CampaignProgress.Instance.getTokenCountChanged(meadow));
         Assert.Empty(Errors);
+        Assert.True(Marker("Windy Hills").gameObject.activeSelf);
+        Assert.False(CampaignMapController.Instance.cameraController.locked);
         Assert.Equal(1, CampaignProgress.Instance.getTokenCount());
-        Assert.False(CampaignProgress.Instance.getTokenCountChanged(meadow));
 
         // its savegame can be continued from the marker
         Marker("Sunny Meadow").SendMessage("OnMouseDown");

@@ -28,23 +28,14 @@ public class SystemsTests : GameTest
 {
     public SystemsTests()
     {
-        NewGameRun();
-    }
-
-    public override void Dispose()
-    {
-        NewGameRun();
-        base.Dispose();
+        Directory.CreateDirectory(FilePaths.getFolderPath(""));
     }
 
     // what a fresh start of the game program has: settings and mods read again from disk
     private static void NewGameRun()
     {
-        Directory.CreateDirectory(FilePaths.getFolderPath(""));
         typeof(Settings).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(ModManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        foreach (string manager in new[] { "__savegamesInstance", "__scenariosInstance", "__campaignInstance" })
-            typeof(SavegameManager).GetField(manager, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     private void AssertNoErrors() => Assert.True(Errors.Count == 0, string.Join("\n-----\n", Errors));
@@ -118,6 +109,8 @@ public class SystemsTests : GameTest
         Child<Button>(scenery, "resetButton").onClick.Invoke();
         Assert.Equal(KeyCode.H, Settings.Instance.getKeyMapping(sceneryKey.keyIdentifier));
         Child<Button>(paths, "clearButton").onClick.Invoke();
+        ShowTab(window, "Graphics");
+        Child<Toggle>(window, "Graphics/rainEffectToggle").isOn = false;
 
         Child<Button>(window, "Close").onClick.Invoke();
         Frames(30);
@@ -125,7 +118,7 @@ public class SystemsTests : GameTest
 
         NewGameRun();
         Assert.Equal(0.5f, Settings.Instance.audioBackgroundMusicVolume);
-        Assert.False(Settings.Instance.tutorialEnabled);
+        Assert.False(Settings.Instance.tutorialEnabled || Settings.Instance.graphicsRainEffect);
         Assert.Equal(KeyCode.H, Settings.Instance.getKeyMapping("HotkeyToggleScenery"));
         Assert.Equal(KeyCode.None, Settings.Instance.getKeyMapping("HotkeyTogglePaths"));
         AssertNoErrors();
@@ -384,15 +377,11 @@ public class SystemsTests : GameTest
     [Fact]
     public void G31_TutorialScenarioLeadsThePlayerThroughTheTutorialSteps()
     {
-        // a park of the tutorial scenario (its scenario carries the tutorial's guid), as saved while playing it
-        StartNormalPark();
-        Assert.Null(Object.FindObjectOfType<TutorialWindow>());
-        Park.scenario.guid = AssetManager.Instance.tutorialGUID;
-        string tutorial = GameController.savegamesPath + "Tutorial.park";
-        GameController.Instance.saveGame(tutorial, true);
-        Seconds(1f);
-
-        StartPark(tutorial, GameController.GameMode.NORMAL);
+        // the campaign's scenario with the tutorial's guid, started as its marker starts it
+        Player.EditorAssets.setUp();
+        SavegameManager.Campaign.updateCache();
+        string tutorial = SavegameManager.Campaign.getFiles().Single(file => file.savegameHeader.scenario.guid == AssetManager.Instance.tutorialGUID).path;
+        StartPark(tutorial, GameController.GameMode.NO_OVERRIDE);
         TutorialWindow window = Object.FindObjectOfType<TutorialWindow>();
         Assert.NotNull(window);
         TextMeshProUGUI text = Child<TextMeshProUGUI>(window, "descriptionText");
@@ -429,7 +418,7 @@ public class SystemsTests : GameTest
 
         // with the tutorial turned off in the settings it does not start
         Settings.Instance.changeTutorialEnabled(false);
-        StartPark(tutorial, GameController.GameMode.NORMAL);
+        StartPark(tutorial, GameController.GameMode.NO_OVERRIDE);
         Assert.Null(Object.FindObjectOfType<TutorialWindow>());
         AssertNoErrors();
     }
@@ -516,9 +505,9 @@ public class SystemsTests : GameTest
         // a screenshot of the whole park is written as PNG and announced
         ParkScreenshotCamera.takeScreenshot();
         string screenshot = Directory.GetFiles(FilePaths.getFolderPath("Screenshots"), "*.png").Single();
-        Texture2D image = new Texture2D(2, 2);
-        Assert.True(image.LoadImage(File.ReadAllBytes(screenshot)));
-        Assert.Equal(4096, image.width);
+        byte[] png = File.ReadAllBytes(screenshot);
+        Assert.Equal("PNG", System.Text.Encoding.ASCII.GetString(png, 1, 3));
+        Assert.Equal(4096, (png[18] << 8) | png[19]); // the width in the image header
         Assert.Equal("Screenshot saved", Text(Child(NotificationBar.Instance, "recentContent").GetChild(0), "headerText"));
         Frames(2);
         Assert.Null(Object.FindObjectOfType<ParkScreenshotCamera>());

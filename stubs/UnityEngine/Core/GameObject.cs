@@ -60,6 +60,28 @@ namespace UnityEngine
             get { return m_ActiveSelf; }
         }
 
+        // Component queries of Unity see a prefab asset's objects as active when they and their parents are active
+        // themselves (the game looks up the components of its prefabs), though a prefab never wakes.
+        internal bool activeForQueries
+        {
+            get
+            {
+                for (GameObject go = this; ; )
+                {
+                    if (!go.m_ActiveSelf)
+                    {
+                        return false;
+                    }
+                    Transform parent = go.m_Transform.m_Parent;
+                    if ((object)parent == null)
+                    {
+                        return true;
+                    }
+                    go = parent.m_GameObject;
+                }
+            }
+        }
+
         public bool activeInHierarchy
         {
             get
@@ -238,7 +260,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Runtime.Subtree(this))
             {
-                if (includeInactive || go.activeInHierarchy)
+                if (includeInactive || go.activeForQueries)
                 {
                     T component = go.GetComponent<T>();
                     if (component != null)
@@ -272,7 +294,7 @@ namespace UnityEngine
             results.Clear();
             foreach (GameObject go in Runtime.Subtree(this))
             {
-                if (includeInactive || go.activeInHierarchy)
+                if (includeInactive || go.activeForQueries)
                 {
                     AddComponentsOf(go, results);
                 }
@@ -284,7 +306,7 @@ namespace UnityEngine
             List<Component> list = new List<Component>();
             foreach (GameObject go in Runtime.Subtree(this))
             {
-                if (includeInactive || go.activeInHierarchy)
+                if (includeInactive || go.activeForQueries)
                 {
                     list.AddRange(go.GetComponents(type));
                 }
@@ -301,7 +323,7 @@ namespace UnityEngine
         {
             for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
             {
-                if (includeInactive || t.m_GameObject.activeInHierarchy)
+                if (includeInactive || t.m_GameObject.activeForQueries)
                 {
                     T component = t.m_GameObject.GetComponent<T>();
                     if (component != null)
@@ -323,7 +345,7 @@ namespace UnityEngine
             List<T> list = new List<T>();
             for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
             {
-                if (includeInactive || t.m_GameObject.activeInHierarchy)
+                if (includeInactive || t.m_GameObject.activeForQueries)
                 {
                     AddComponentsOf(t.m_GameObject, list);
                 }
