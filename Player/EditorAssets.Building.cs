@@ -67,6 +67,40 @@ namespace Player
             GameObject screenshotCamera = blank("Blueprint Screenshot Camera");
             new GameObject("Camera", typeof(Camera)).transform.SetParent(screenshotCamera.transform, false);
             assets.blueprintScreenshotCameraGO = screenshotCamera.AddComponent<BlueprintScreenshotCamera>();
+            // the park border's fences, buoys where it runs through water; land for sale has its own, alternating
+            assets.parkFenceBuyLandGOs = new[] { prefab<Fence>("Fence Buy Land 1"), prefab<Fence>("Fence Buy Land 2") };
+            assets.parkFenceBuoyGO = buoy("Park Fence Buoy");
+            assets.parkFenceBuoyBuyLandGOs = new[] { buoy("Buoy Buy Land 1"), buoy("Buoy Buy Land 2") };
+            // the grass hanging over the top edges of cliffs: flat, sloped either way (fully or half), at corners
+            assets.overhangFlatGOs = new[] { overhang("Overhang Flat") };
+            assets.overhangCornerGO = overhang("Overhang Corner");
+            assets.overhangSlopeLeftGO = overhang("Overhang Slope Left");
+            assets.overhangSlopeRightGO = overhang("Overhang Slope Right");
+            assets.overhangSlopeLeftHalfGO = overhang("Overhang Slope Left Half");
+            assets.overhangSlopeRightHalfGO = overhang("Overhang Slope Right Half");
+        }
+
+        private static GameObject overhang(string name)
+        {
+            GameObject overhang = blank(name);
+            overhang.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = name };
+            overhang.AddComponent<MeshRenderer>().sharedMaterial = material(name);
+            return overhang;
+        }
+
+        // A buoy floating on the water: anchored to the ground below by its string, roped to the buoys beside it.
+        private static Buoy buoy(string name)
+        {
+            Buoy buoy = prefab<Buoy>(name);
+            buoy.hook = new GameObject("Hook").transform;
+            buoy.hook.SetParent(buoy.transform, false);
+            buoy.hook.localPosition = new Vector3(0f, 0.1f, 0f);
+            buoy.stringRenderer = buoy.gameObject.AddComponent<LineRenderer>();
+            buoy.stringRenderer.positionCount = 2;
+            buoy.anchorGO = prefab<BuoyAnchor>(name + " Anchor");
+            buoy.anchorGO.hookPosition = buoy.anchorGO.transform;
+            buoy.buoyConnectionGO = blank(name + " Rope").AddComponent<LineRenderer>().gameObject.AddComponent<BuoyConnection>();
+            return buoy;
         }
 
         static partial void uiAssetsBuilding(UIAssetManager ui)
@@ -104,7 +138,9 @@ namespace Player
         {
             RectTransform root = uiPrefab("Color Slot");
             root.gameObject.AddComponent<UnityEngine.UI.Image>();
+            // a toggle where its picker has a toggle group, a button where the picker fills it before it woke
             root.gameObject.AddComponent<UnityEngine.UI.Toggle>();
+            root.gameObject.AddComponent<UnityEngine.UI.Button>();
             ColorPickerButtonSlot slot = root.gameObject.AddComponent<ColorPickerButtonSlot>();
             Scene.set(slot, "dragBox", Scene.ui<RectTransform>("Drag Box", root));
             return slot;

@@ -2,7 +2,9 @@
 // animations; the park entrance and the guest spawn; a food shop with its products and ingredients; the utility
 // buildings of the supply chain (depot, deliveries building, trash chute) with their pads. They are put together
 // from the game's real components as the editor's prefabs held them; art (meshes, materials) is blank.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Parkitect.UI;
 using TMPro;
 using UnityEditor.Events;
@@ -90,11 +92,35 @@ namespace Player
             assets.blockBuilderGO = blockBuilder<BlockBuilder>();
             assets.broomGO = itemPrefab<ToolItem>("Broom", "Broom");
             assets.wrenchGO = itemPrefab<ToolItem>("Wrench", "Wrench");
+            registerReferenceables(assets);
             PlayerLoopHost.LoadAsset<VOAssetManager>(vo =>
             {
                 vo.maleVOs = new[] { ScriptableObject.CreateInstance<VOContainer>() };
                 vo.femaleVOs = new[] { ScriptableObject.CreateInstance<VOContainer>() };
             });
+        }
+
+        // The resources and costumes made for the prefabs above go into the editor's list of referenceable assets, at
+        // their place in the ScriptableObjectPrefab enum: the asset manager registers them by name, so that saved
+        // stock, crates and supply events find their resources again.
+        private static readonly List<ReferenceableScriptableObject> referenceables = new List<ReferenceableScriptableObject>();
+
+        private static void registerReferenceables(AssetManager assets)
+        {
+            ScriptableObjectContainer container = (ScriptableObjectContainer)typeof(AssetManager)
+                .GetField("scriptableObjectPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(assets);
+            ScriptableObject[] byType = new ScriptableObject[Enum.GetValues(typeof(ScriptableObjectPrefab)).Length];
+            Array.Copy(container.scriptableObjects, byType, Math.Min(container.scriptableObjects.Length, byType.Length));
+            foreach (ReferenceableScriptableObject referenceable in referenceables)
+            {
+                ScriptableObjectPrefab type;
+                if (Enum.TryParse(referenceable.name, out type))
+                {
+                    byType[(int)type] = referenceable;
+                }
+            }
+            container.scriptableObjects = byType;
+            referenceables.Clear();
         }
 
         // An item people carry: a blank mesh with its name.
@@ -144,6 +170,7 @@ namespace Player
             Scene.set(resource, "costs", costs);
             resource.resourceTexture = new Texture2D(2, 2) { name = name };
             resource.effects = new[] { new ConsumableEffect { affectedStat = stat, amount = amount } };
+            referenceables.Add(resource);
             return resource;
         }
 
@@ -175,6 +202,7 @@ namespace Player
             costume.customColors = new[] { new Color(0.2f, 0.3f, 0.7f), new Color(0.9f, 0.9f, 0.9f) };
             costume.guestThoughtAboutCostume = "What a funny costume!";
             employee.costumes = new[] { costume };
+            referenceables.Add(costume);
             return employee;
         }
 

@@ -20,8 +20,6 @@ public class AttractionRepairBox : MonoBehaviour
 
     private Attraction attraction;
 
-    public bool isOpen { get; private set; }
-
     private void Awake()
     {
         animator = GetComponent<Animator>();
@@ -39,7 +37,6 @@ public class AttractionRepairBox : MonoBehaviour
 
     public void open()
     {
-        isOpen = true;
         if (animator != null)
         {
             animator.SetBool(animationParamOpen, true);
@@ -48,7 +45,6 @@ public class AttractionRepairBox : MonoBehaviour
 
     public void close()
     {
-        isOpen = false;
         if (animator != null)
         {
             animator.SetBool(animationParamOpen, false);

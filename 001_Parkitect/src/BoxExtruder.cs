@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class BoxExtruder : Extruder
 {
-    public float width { get; private set; }
+    private float width;
 
     public float height { get; private set; }
 

@@ -10,11 +10,11 @@ public class BrakeExtruder : BoxExtruder
 
     private const float finHeight = 0.05f;
 
+    // the fins start with the first sampleAt (block brakes and stations place them apart from the segment's start)
     public BrakeExtruder(Vector3 point, Vector3 tangent, Vector3 normal) : base(finWidth, finHeight)
     {
         setUV(15, 15);
         closeEnds = true;
-        extrude(point, tangent, normal);
     }
 
     public void sampleAt(Vector3 point, Vector3 tangent, Vector3 normal)

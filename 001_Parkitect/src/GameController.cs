@@ -167,6 +167,10 @@ public class GameController : MonoBehaviour
         ScriptableSingleton<UIAssetManager>.Instance.onStartGame();
         ScriptableSingleton<SoundAssetManager>.Instance.onStartGame();
 
+        // the player's own MP3 songs join the ride jukebox (once a run) before the park loads: a saved ride asks for
+        // its song when it is initialized and forgets a song the jukebox does not have
+        yield return ScriptableSingleton<SoundAssetManager>.Instance.rideJukebox.loadCustomMusic();
+
         instantiateGameObjects();
 
         Loader loader = Loader.Instance;

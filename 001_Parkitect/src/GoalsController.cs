@@ -54,7 +54,7 @@ public class GoalsController : SerializedRawObject
     /// <summary>
     /// Lets the goals set themselves up for the running park.
     /// </summary>
-    public void initialize()
+    private void initialize()
     {
         initialized = true;
         foreach (IScenarioGoal goal in goals)

@@ -30,16 +30,6 @@ public struct IntVector3 : IEquatable<IntVector3>
         return new Vector3(v.x, v.y, v.z);
     }
 
-    public static IntVector3 operator +(IntVector3 a, IntVector3 b)
-    {
-        return new IntVector3(a.x + b.x, a.y + b.y, a.z + b.z);
-    }
-
-    public static IntVector3 operator -(IntVector3 a, IntVector3 b)
-    {
-        return new IntVector3(a.x - b.x, a.y - b.y, a.z - b.z);
-    }
-
     public static bool operator ==(IntVector3 a, IntVector3 b)
     {
         return a.x == b.x && a.y == b.y && a.z == b.z;

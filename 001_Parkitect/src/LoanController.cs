@@ -82,7 +82,7 @@ public class LoanController : SerializedRawObject
         return banks[Mathf.Clamp(bankIndex, 0, banks.Length - 1)];
     }
 
-    public int getActiveLoansCount()
+    private int getActiveLoansCount()
     {
         int count = 0;
         foreach (LoanPlan loanPlan in loanPlans)

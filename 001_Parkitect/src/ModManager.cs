@@ -103,7 +103,7 @@ public class ModManager
         {
             if (contentProvider is SteamWorkshopContentProvider)
             {
-                return (ulong)getContentProviderData(contentProvider).get<PublishedFileId_t>("SteamWorkshopContentProvider_publishedFileID");
+                return (ulong)getContentProviderData(contentProvider).get<PublishedFileId_t>(SteamWorkshopContentProvider.contentProviderDataPublishedFileID);
             }
             return 0;
         }
@@ -171,7 +171,7 @@ public class ModManager
         get { return FilePaths.getFolderPath("Mods"); }
     }
 
-    public static string modSettingsFilePath
+    private static string modSettingsFilePath
     {
         get { return FilePaths.getFolderPath("modsettings.json"); }
     }
@@ -179,7 +179,7 @@ public class ModManager
     /// <summary>
     /// The settings of the mod with the identifier; a mod not seen before is on.
     /// </summary>
-    public ModSettings getModSettings(string identifier)
+    private ModSettings getModSettings(string identifier)
     {
         if (modSettings == null)
         {
@@ -229,7 +229,7 @@ public class ModManager
         }
     }
 
-    public void saveModSettings()
+    private void saveModSettings()
     {
         if (modSettings == null)
         {

@@ -2138,7 +2138,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         raiseZonesChanged();
     }
 
-    public void removeZone(Zone zone)
+    private void removeZone(Zone zone)
     {
         if (!zones.Remove(zone))
         {

@@ -8,8 +8,8 @@ using UnityEngine;
 /// </summary>
 public abstract class PathStatVisualizer : StatVisualizer
 {
-    protected readonly Color badColor = new Color(0.8f, 0f, 0f);
-    protected readonly Color goodColor = new Color(0f, 0.8f, 0f);
+    private readonly Color badColor = new Color(0.8f, 0f, 0f);
+    private readonly Color goodColor = new Color(0f, 0.8f, 0f);
 
     private int propertyColor;
 

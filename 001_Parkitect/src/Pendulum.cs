@@ -21,8 +21,6 @@ public class Pendulum : SerializedRawObject
 
     public Transform axis { get; private set; }
 
-    private Vector3 rotationAxis = Vector3.right;
-
     private Quaternion initialRotation = Quaternion.identity;
 
     private float maxAngle;
@@ -41,15 +39,9 @@ public class Pendulum : SerializedRawObject
 
     public void Initialize(Transform axis, float maxAngle, float period)
     {
-        Initialize(axis, maxAngle, period, Vector3.right);
-    }
-
-    public void Initialize(Transform axis, float maxAngle, float period, Vector3 rotationAxis)
-    {
         this.axis = axis;
         this.maxAngle = maxAngle;
         this.period = Mathf.Max(0.001f, period);
-        this.rotationAxis = rotationAxis;
         initialRotation = axis.localRotation;
         applyRotation();
     }
@@ -127,7 +119,7 @@ public class Pendulum : SerializedRawObject
     {
         if (axis != null)
         {
-            axis.localRotation = initialRotation * Quaternion.AngleAxis(amplitude * Mathf.Sin(phase), rotationAxis);
+            axis.localRotation = initialRotation * Quaternion.AngleAxis(amplitude * Mathf.Sin(phase), Vector3.right);
         }
     }
 }

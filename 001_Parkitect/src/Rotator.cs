@@ -49,7 +49,7 @@ public class Rotator : SerializedRawObject
 
     // degrees turned since the rotator was started
     [Serialized]
-    protected float rotatedDegrees;
+    private float rotatedDegrees;
 
     public void Initialize(Transform axis, float accelerationSpeed, float maxSpeed)
     {
@@ -224,7 +224,7 @@ public class Rotator : SerializedRawObject
         }
     }
 
-    protected virtual void updateSpeed(float deltaTime)
+    private void updateSpeed(float deltaTime)
     {
         switch (state)
         {
@@ -291,7 +291,7 @@ public class Rotator : SerializedRawObject
         applyRotation();
     }
 
-    protected Quaternion getCurrentRotation()
+    private Quaternion getCurrentRotation()
     {
         return initialRotation * Quaternion.AngleAxis(angle, rotationAxis);
     }

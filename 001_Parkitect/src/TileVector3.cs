@@ -1,10 +1,9 @@
-using System;
 using UnityEngine;
 
 /// <summary>
 /// The position of a tile: whole x and z, and the height y, which lies at full or half units.
 /// </summary>
-public struct TileVector3 : IEquatable<TileVector3>
+public struct TileVector3
 {
     public static readonly TileVector3 forward = new TileVector3(0, 0f, 1);
     public static readonly TileVector3 back = new TileVector3(0, 0f, -1);
@@ -40,31 +39,6 @@ public struct TileVector3 : IEquatable<TileVector3>
     public static TileVector3 operator -(TileVector3 a, TileVector3 b)
     {
         return new TileVector3(a.x - b.x, a.y - b.y, a.z - b.z);
-    }
-
-    public static bool operator ==(TileVector3 a, TileVector3 b)
-    {
-        return a.x == b.x && a.y == b.y && a.z == b.z;
-    }
-
-    public static bool operator !=(TileVector3 a, TileVector3 b)
-    {
-        return !(a == b);
-    }
-
-    public bool Equals(TileVector3 other)
-    {
-        return this == other;
-    }
-
-    public override bool Equals(object obj)
-    {
-        return obj is TileVector3 && this == (TileVector3)obj;
-    }
-
-    public override int GetHashCode()
-    {
-        return (x * 73856093) ^ (y.GetHashCode() * 19349663) ^ (z * 83492791);
     }
 
     public override string ToString()

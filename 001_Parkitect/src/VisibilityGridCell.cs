@@ -88,9 +88,4 @@ public struct VisibilityGridCell : IEquatable<VisibilityGridCell>
     {
         return position.GetHashCode() * 257 + cell;
     }
-
-    public override string ToString()
-    {
-        return position + " (" + cell + ")";
-    }
 }

@@ -201,7 +201,7 @@ namespace Caldavo
         {
             SetFadeOutTime();
             Reset();
-            if (!PutPoolAvailable())
+            if (!MManager.ApplicationIsQuitting && !PutPoolAvailable())
                 Debug.LogError("Could not put MVoice back into Pool!");
             return true;
         }

@@ -3,13 +3,8 @@ namespace Galaxy.Api
 {
     public class InitParams
     {
-        public string clientID;
-        public string clientSecret;
-
         public InitParams(string clientID, string clientSecret)
         {
-            this.clientID = clientID;
-            this.clientSecret = clientSecret;
         }
     }
 }

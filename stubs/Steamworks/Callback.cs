@@ -6,11 +6,8 @@ namespace Steamworks
     {
         public delegate void DispatchDelegate(T param);
 
-        private DispatchDelegate func;
-
         public Callback(DispatchDelegate func)
         {
-            this.func = func;
         }
 
         public static Callback<T> Create(DispatchDelegate func)

@@ -7,8 +7,6 @@ namespace Steamworks
     [Serializable]
     public struct PublishedFileId_t
     {
-        public static readonly PublishedFileId_t Invalid = new PublishedFileId_t(0UL);
-
         public ulong m_PublishedFileId;
 
         public PublishedFileId_t(ulong value)

@@ -288,6 +288,15 @@ public class BuildingTests : GameTest
         Assert.True(Park.getTerrain(72, 70).hasWater());
         Assert.False(Park.getTerrain(73, 70).hasWater());
         Assert.False(Park.getTerrain(60, 60).hasWater());
+        // where the park's border runs through the water, a buoy floats on it, anchored to the ground below
+        Park.getTerrain(70, 71).Ownership = LandPatch.OwnershipState.NONE;
+        Frames(1);
+        Assert.NotEmpty(Object.FindObjectsOfType<Buoy>());
+        Assert.All(Object.FindObjectsOfType<Buoy>(), buoy => Assert.Equal(h, buoy.transform.position.y));
+        Assert.All(Object.FindObjectsOfType<BuoyAnchor>(), anchor => Assert.True(anchor.transform.position.y < h));
+        Park.getTerrain(70, 71).Ownership = LandPatch.OwnershipState.OWNED;
+        Frames(1);
+        Clean();
         // pouring again at a lower level first drains the pond
         ClickAt(new Vector3(70.5f, h - step, 70.5f));
         Assert.Equal(h - step, pit.WaterHeight);

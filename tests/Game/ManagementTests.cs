@@ -70,7 +70,6 @@ public class ManagementTests : GameTest
         find<TMP_InputField>(generator, "Width").text = "60";
         find<TMP_InputField>(generator, "Length").text = "50";
         find<Slider>(generator, "Hills").value = 1f;
-        find<Slider>(generator, "Water").value = 0f;
         click(generator, "Next");
         RunUntil(() => Object.FindObjectOfType<ConfirmationBubble>() != null);
         Assert.Equal(60, Park.xSize);

@@ -257,6 +257,24 @@ public class PeopleTests : GameTest
         Assert.Empty(Errors);
     }
 
+    [Fact]
+    public void G14_G15_SavedStockAndCratesOnTheirWayFindTheirResourcesWhenLoaded()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        ProductShop shop = BuildShop();
+        Frames(2);
+        Resource bun = shop.products[0].ingredients[0].resource;
+        shop.stock.modify(bun, 3f);
+        Assert.Equal(3, Park.getResourceDeliveries().Count); // a crate of each ingredient ordered
+        string path = GameController.savegamesPath + "stock.park";
+        GameController.Instance.saveGame(path, true);
+        StartPark(path, GameController.GameMode.NORMAL);
+        shop = Object.FindObjectsOfType<ProductShop>().Single();
+        Assert.Equal(3f, shop.stock.getAmount(bun));
+        Assert.Equal(3, Park.getResourceDeliveries().Count(d => d.resource != null && d.deliverTo == shop));
+        Assert.Empty(Errors);
+    }
+
     // Tiles of transport system (crates and trash bags travel through it) at the land's height.
     private static void BuildTransportSystem(params (int x, int z)[] tiles)
     {

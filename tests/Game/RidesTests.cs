@@ -306,13 +306,12 @@ public class RidesTests : GameTest
     [Fact]
     public void G33_CustomMp3MusicJoinsTheJukeboxAndPlaysAtTheRide()
     {
-        Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
+        // the park's start loads the player's songs into the jukebox
         System.IO.Directory.CreateDirectory(GameController.customMusicPath);
         System.IO.File.WriteAllBytes(System.IO.Path.Combine(GameController.customMusicPath, "tune.mp3"), Mp3("Test Tune", 40));
+        Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
 
-        Jukebox jukebox = SoundAssetManager.Instance.rideJukebox;
-        jukebox.loadCustomMusicSync();
-        Jukebox.IPlayableSong song = jukebox.getSongs().Single(s => s.songTitle == "Test Tune"); // the title from its ID3 tag
+        Jukebox.IPlayableSong song = SoundAssetManager.Instance.rideJukebox.getSongs().Single(s => s.songTitle == "Test Tune"); // the title from its ID3 tag
         var cache = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(
             System.IO.File.ReadAllText(System.IO.Path.Combine(GameController.customMusicPath, "cache.json")));
         var data = (System.Collections.Generic.Dictionary<string, object>)cache[song.getReferenceName()]; // counted once, kept for later loads
@@ -321,10 +320,6 @@ public class RidesTests : GameTest
 
         // the ride's window offers it among the songs; chosen, the ride plays the decoded file
         Toggle(window, "Test");
-        window.windowFrame.close();
-        Frames(1);
-        carousel.onOpenInfoWindow();
-        window = Object.FindObjectOfType<AttractionInfoWindow>();
         TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
         music.value = music.options.FindIndex(o => o.text == "Test Tune");
         Frames(2);

@@ -327,6 +327,27 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void G28_CloudSyncOffersTheLocalSavesAndHandlesTheAbsentCloud()
+    {
+        Boot();
+        string scenario = GameController.scenariosPath + "Mine.scenario";
+        File.Copy(BuiltIn("Scenarios/Empty Park.scenario"), scenario);
+        string preview = GameController.blueprintsPath + "previewfile_1.png";
+        File.WriteAllBytes(preview, new byte[1]);
+        // what the boot runs when Steam is up (SteamSynchronizer.onBoot); the absent cloud answers that it holds no file
+        System.Type synchronizer = typeof(GameController).Assembly.GetType("SteamSynchronizer");
+        synchronizer.GetMethod("synchronize").Invoke(null, null);
+        synchronizer.GetMethod("cleanup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
+        Assert.Empty(Errors);
+        // the local saves were gathered to offer to the cloud; none is overwritten or backed up from it; the sync time file is made
+        Assert.Contains(SavegameManager.Scenarios.getFiles(), f => f.path == scenario && f.contentSource == AbstractGameContent.ContentSource.USER_CREATED);
+        Assert.Equal(File.ReadAllBytes(BuiltIn("Scenarios/Empty Park.scenario")), File.ReadAllBytes(scenario));
+        Assert.Equal(new[] { scenario }, Directory.GetFiles(GameController.scenariosPath));
+        Assert.True(File.Exists(System.IO.Path.Combine(Parkitect, "Saves", ".sync")));
+        Assert.False(File.Exists(preview));
+    }
+
+    [Fact]
     public void G41_RepeatedErrorsOpenTheErrorWindowUntilHidden()
     {
         Boot();

@@ -34,11 +34,6 @@ namespace UnityEngine
             get { return m_Samples; }
         }
 
-        public int channels
-        {
-            get { return m_Channels; }
-        }
-
         public int frequency
         {
             get { return m_Frequency; }
@@ -47,11 +42,6 @@ namespace UnityEngine
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
             return Create(name, lengthSamples, channels, frequency, stream, null, null);
-        }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream, PCMReaderCallback pcmreadercallback)
-        {
-            return Create(name, lengthSamples, channels, frequency, stream, pcmreadercallback, null);
         }
 
         // a clip that is not streamed is filled from the reader at once; a streamed one asks the reader when read

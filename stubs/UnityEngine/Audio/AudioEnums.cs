@@ -9,24 +9,19 @@ namespace UnityEngine
 
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Logarithmic = 0,
+        Custom = 2
     }
 
     public enum AudioSourceCurveType
     {
-        CustomRolloff,
-        SpatialBlend,
-        ReverbZoneMix,
-        Spread
+        CustomRolloff
     }
 
     public enum AudioVelocityUpdateMode
     {
-        Auto,
-        Fixed,
-        Dynamic
+        Auto = 0,
+        Dynamic = 2
     }
 
     public enum AudioReverbPreset

@@ -18,11 +18,6 @@ namespace UnityEngine.Audio
         {
             return m_Values.TryGetValue(name, out value);
         }
-
-        public bool ClearFloat(string name)
-        {
-            return m_Values.Remove(name);
-        }
     }
 
     public class AudioMixerGroup : Object

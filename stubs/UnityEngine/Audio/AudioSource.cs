@@ -11,7 +11,6 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1f;
         public bool loop;
-        public bool mute;
         public bool playOnAwake = true;
         public int priority = 128;
         public float spatialBlend;
@@ -28,11 +27,9 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode = AudioRolloffMode.Logarithmic;
         public AudioVelocityUpdateMode velocityUpdateMode = AudioVelocityUpdateMode.Auto;
 
-        private readonly Dictionary<AudioSourceCurveType, AnimationCurve> m_Curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
         private float m_Pitch = 1f;
         private bool m_Playing;
         private bool m_Paused;
-        private bool m_PausedClip;
         private double m_AnchorTime;    // clock time at which the clip stands at m_Position (later than now while scheduled)
         private float m_Position;       // seconds into the clip at m_AnchorTime, or where it stands when not playing
         private readonly List<double> m_OneShots = new List<double>();  // end times, or remaining seconds while paused
@@ -104,12 +101,6 @@ namespace UnityEngine
             }
         }
 
-        public int timeSamples
-        {
-            get { return clip != null ? (int)(time * clip.frequency) : 0; }
-            set { time = clip != null ? (float)value / clip.frequency : 0f; }
-        }
-
         public void Play()
         {
             if (m_Playing)
@@ -117,11 +108,6 @@ namespace UnityEngine
                 m_Position = 0f;
             }
             Start(Now);
-        }
-
-        public void PlayDelayed(float delay)
-        {
-            Start(Now + System.Math.Max(0f, delay));
         }
 
         public void PlayScheduled(double time)
@@ -152,47 +138,6 @@ namespace UnityEngine
             m_OneShots.Clear();
         }
 
-        public void Pause()
-        {
-            if (m_Paused || !isPlaying)
-            {
-                return;
-            }
-            for (int i = 0; i < m_OneShots.Count; i++)
-            {
-                m_OneShots[i] -= Now;
-            }
-            m_PausedClip = m_Playing && !Finished();
-            if (m_PausedClip)
-            {
-                m_Position = time;
-            }
-            m_Playing = false;
-            m_Paused = true;
-        }
-
-        public void UnPause()
-        {
-            if (!m_Paused)
-            {
-                return;
-            }
-            m_Paused = false;
-            for (int i = 0; i < m_OneShots.Count; i++)
-            {
-                m_OneShots[i] += Now;
-            }
-            if (m_PausedClip)
-            {
-                Start(Now);
-            }
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-            PlayClipAtPoint(clip, position, 1f);
-        }
-
         // a temporary object plays the clip in 3D and is destroyed when it has played
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume)
         {
@@ -212,13 +157,6 @@ namespace UnityEngine
 
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve)
         {
-            m_Curves[type] = curve;
-        }
-
-        public AnimationCurve GetCustomCurve(AudioSourceCurveType type)
-        {
-            AnimationCurve curve;
-            return m_Curves.TryGetValue(type, out curve) ? curve : null;
         }
 
         private void Start(double at)

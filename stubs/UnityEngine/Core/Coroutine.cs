@@ -20,7 +20,6 @@ namespace UnityEngine
         private static readonly List<Coroutine> running = new List<Coroutine>();
 
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal string methodName;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         private readonly List<Coroutine> waiters = new List<Coroutine>();
@@ -36,7 +35,7 @@ namespace UnityEngine
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string methodName)
         {
-            Coroutine coroutine = new Coroutine { owner = owner, root = routine, methodName = methodName };
+            Coroutine coroutine = new Coroutine { owner = owner, methodName = methodName };
             coroutine.stack.Push(routine);
             owner.m_Coroutines.Add(coroutine);
             running.Add(coroutine);

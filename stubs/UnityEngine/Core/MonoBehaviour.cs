@@ -19,13 +19,6 @@ namespace UnityEngine
 
         internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
-        }
-
         // ---- coroutines ----
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -62,17 +55,6 @@ namespace UnityEngine
                 return null;
             }
             return Coroutine.Start(this, routine, methodName);
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine coroutine in m_Coroutines.ToArray())
-            {
-                if (coroutine.root == routine)
-                {
-                    coroutine.Stop();
-                }
-            }
         }
 
         public void StopCoroutine(Coroutine routine)
@@ -117,21 +99,6 @@ namespace UnityEngine
         public void CancelInvoke()
         {
             invokes.RemoveAll(i => (object)i.owner == this);
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invokes.RemoveAll(i => (object)i.owner == this && i.methodName == methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return invokes.Exists(i => (object)i.owner == this);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return invokes.Exists(i => (object)i.owner == this && i.methodName == methodName);
         }
 
         internal static void RunInvokes()

@@ -184,11 +184,6 @@ namespace UnityEngine
             Destroy(obj, 0f);
         }
 
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
-        {
-            Runtime.DestroyNow(obj);
-        }
-
         public static void DestroyImmediate(Object obj)
         {
             Runtime.DestroyNow(obj);
@@ -232,11 +227,6 @@ namespace UnityEngine
                 result[i] = (T)found[i];
             }
             return result;
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            return Runtime.FindObjects(type, false, false).ToArray();
         }
     }
 }

@@ -62,64 +62,14 @@ namespace UnityEngine
             return Values.TryGetValue(key, out value) && value is T ? (T)value : defaultValue;
         }
 
-        public static int GetInt(string key, int defaultValue)
-        {
-            return Get(key, defaultValue);
-        }
-
         public static int GetInt(string key)
         {
             return Get(key, 0);
         }
 
-        public static float GetFloat(string key, float defaultValue)
-        {
-            return Get(key, defaultValue);
-        }
-
-        public static float GetFloat(string key)
-        {
-            return Get(key, 0f);
-        }
-
-        public static string GetString(string key, string defaultValue)
-        {
-            return Get(key, defaultValue);
-        }
-
-        public static string GetString(string key)
-        {
-            return Get(key, "");
-        }
-
         public static void SetInt(string key, int value)
         {
             Values[key] = value;
-        }
-
-        public static void SetFloat(string key, float value)
-        {
-            Values[key] = value;
-        }
-
-        public static void SetString(string key, string value)
-        {
-            Values[key] = value ?? "";
-        }
-
-        public static bool HasKey(string key)
-        {
-            return Values.ContainsKey(key);
-        }
-
-        public static void DeleteKey(string key)
-        {
-            Values.Remove(key);
-        }
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
         }
 
         public static void Save()

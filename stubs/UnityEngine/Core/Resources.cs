@@ -6,24 +6,9 @@ namespace UnityEngine
     // FindObjectsOfTypeAll answers the live objects, inactive ones and prefabs too.
     public sealed class Resources
     {
-        public static Object Load(string path)
-        {
-            return null;
-        }
-
         public static T Load<T>(string path) where T : Object
         {
             return null;
-        }
-
-        public static Object[] LoadAll(string path)
-        {
-            return new Object[0];
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            return new T[0];
         }
 
         public static Object[] FindObjectsOfTypeAll(Type type)
@@ -34,11 +19,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfTypeAll<T>() where T : Object
         {
             return Array.ConvertAll(FindObjectsOfTypeAll(typeof(T)), o => (T)o);
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            return AsyncOperation.Done();
         }
     }
 }

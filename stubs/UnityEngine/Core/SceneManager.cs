@@ -7,8 +7,7 @@ namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode
     {
-        Single = 0,
-        Additive = 1
+        Single = 0
     }
 
     public struct Scene
@@ -18,11 +17,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle)
         {
             m_Handle = handle;
-        }
-
-        internal int handle
-        {
-            get { return m_Handle; }
         }
 
         private SceneManager.SceneData Data
@@ -38,39 +32,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex
         {
             get { return Data != null ? Data.buildIndex : -1; }
-        }
-
-        public bool isLoaded
-        {
-            get { return Data != null && Data.loaded; }
-        }
-
-        public bool IsValid()
-        {
-            return Data != null;
-        }
-
-        public GameObject[] GetRootGameObjects()
-        {
-            List<GameObject> roots = new List<GameObject>();
-            foreach (GameObject go in Runtime.gameObjects)
-            {
-                if (!go.isDestroyed && (object)go.transform.parent == null && go.m_SceneHandle == m_Handle)
-                {
-                    roots.Add(go);
-                }
-            }
-            return roots.ToArray();
-        }
-
-        public static bool operator ==(Scene lhs, Scene rhs)
-        {
-            return lhs.m_Handle == rhs.m_Handle;
-        }
-
-        public static bool operator !=(Scene lhs, Scene rhs)
-        {
-            return lhs.m_Handle != rhs.m_Handle;
         }
 
         public override bool Equals(object other)
@@ -93,7 +54,6 @@ namespace UnityEngine.SceneManagement
             internal int handle;
             internal string name;
             internal int buildIndex;
-            internal bool loaded;
         }
 
         private sealed class Registered
@@ -169,19 +129,9 @@ namespace UnityEngine.SceneManagement
             return LoadSceneAsync(sceneName, LoadSceneMode.Single);
         }
 
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
-        {
-            return LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             return Queue(registered.Find(r => r.name == sceneName), "'" + sceneName + "'", mode);
-        }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            return Queue(registered.Find(r => r.buildIndex == sceneBuildIndex), "with build index " + sceneBuildIndex, mode);
         }
 
         // the load happens at the end of the frame
@@ -192,7 +142,7 @@ namespace UnityEngine.SceneManagement
                 Debug.LogError("Scene " + what + " couldn't be loaded because it has not been added to the build settings.");
                 return null;
             }
-            AsyncOperation operation = new AsyncOperation { progress = 0.9f };
+            AsyncOperation operation = new AsyncOperation();
             pendingLoads.Add(new PendingLoad { scene = scene, mode = mode, operation = operation });
             return operation;
         }
@@ -230,18 +180,16 @@ namespace UnityEngine.SceneManagement
                 {
                     if (old.handle != DontDestroyOnLoadHandle)
                     {
-                        old.loaded = false;
                         scenes.Remove(old.handle);
                     }
                 }
             }
-            SceneData data = new SceneData { handle = ++lastHandle, name = scene.name, buildIndex = scene.buildIndex, loaded = true };
+            SceneData data = new SceneData { handle = ++lastHandle, name = scene.name, buildIndex = scene.buildIndex };
             scenes[data.handle] = data;
             SceneData previous = active;
             if (mode == LoadSceneMode.Single)
             {
                 active = data;
-                Time.s_LevelLoadTime = Time.s_Time;
             }
             loading = data;
             Runtime.Suspend();
@@ -277,8 +225,8 @@ namespace UnityEngine.SceneManagement
             sceneLoaded = null;
             activeSceneChanged = null;
             loading = null;
-            scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
-            active = new SceneData { handle = ++lastHandle, name = "", buildIndex = -1, loaded = true };
+            scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", buildIndex = -1 };
+            active = new SceneData { handle = ++lastHandle, name = "", buildIndex = -1 };
             scenes[active.handle] = active;
         }
     }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
     public class Time
     {
-        internal static double s_Time, s_UnscaledTime, s_FixedTime, s_LevelLoadTime;
+        internal static double s_Time, s_UnscaledTime, s_FixedTime;
         internal static float s_DeltaTime, s_UnscaledDeltaTime, s_SmoothDeltaTime;
         internal static int s_FrameCount;
         internal static bool s_InFixedStep;
@@ -41,11 +41,6 @@ namespace UnityEngine
             get { return (float)s_UnscaledTime; }
         }
 
-        public static float timeSinceLevelLoad
-        {
-            get { return (float)(s_Time - s_LevelLoadTime); }
-        }
-
         public static float fixedTime
         {
             get { return (float)s_FixedTime; }
@@ -73,12 +68,6 @@ namespace UnityEngine
                 }
                 s_TimeScale = value;
             }
-        }
-
-        public static float fixedDeltaTime
-        {
-            get { return s_FixedDeltaTime; }
-            set { s_FixedDeltaTime = Math.Max(value, 0.0001f); }
         }
 
         public static float maximumDeltaTime
@@ -119,7 +108,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_Time = s_UnscaledTime = s_FixedTime = s_LevelLoadTime = 0;
+            s_Time = s_UnscaledTime = s_FixedTime = 0;
             s_DeltaTime = s_UnscaledDeltaTime = s_SmoothDeltaTime = 0f;
             s_FrameCount = 0;
             s_InFixedStep = false;

@@ -1,5 +1,4 @@
 // Part of the stand-in for the Unity engine: the yield instructions a coroutine waits on, and AsyncOperation.
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -82,42 +81,10 @@ namespace UnityEngine
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitUntil(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return !m_Predicate(); }
-        }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_Predicate;
-
-        public WaitWhile(Func<bool> predicate)
-        {
-            m_Predicate = predicate;
-        }
-
-        public override bool keepWaiting
-        {
-            get { return m_Predicate(); }
-        }
-    }
-
     // an operation that finishes later (scene loads, UnloadUnusedAssets, ...); coroutines can wait for it
     public class AsyncOperation : YieldInstruction
     {
-        private Action<AsyncOperation> m_Completed;
         private bool m_IsDone;
-        private float m_Progress;
 
         internal AsyncOperation()
         {
@@ -136,45 +103,11 @@ namespace UnityEngine
             get { return m_IsDone; }
         }
 
-        public float progress
-        {
-            get { return m_Progress; }
-            internal set { m_Progress = value; }
-        }
-
         public bool allowSceneActivation { get; set; } = true;
-
-        // completed is raised at once for a handler added after the operation is over, as in Unity
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone)
-                {
-                    value(this);
-                }
-                else
-                {
-                    m_Completed += value;
-                }
-            }
-            remove { m_Completed -= value; }
-        }
 
         internal void Complete()
         {
-            if (m_IsDone)
-            {
-                return;
-            }
             m_IsDone = true;
-            m_Progress = 1f;
-            Action<AsyncOperation> handlers = m_Completed;
-            m_Completed = null;
-            if (handlers != null)
-            {
-                handlers(this);
-            }
         }
     }
 }

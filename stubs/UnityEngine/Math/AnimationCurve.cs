@@ -8,8 +8,6 @@ namespace UnityEngine
     public enum WrapMode
     {
         Default = 0,
-        Once = 1,
-        Clamp = 1,
         Loop = 2,
         PingPong = 4,
         ClampForever = 8
@@ -59,7 +57,6 @@ namespace UnityEngine
         }
 
         public int length { get { return m_Curve.Count; } }
-        public Keyframe this[int index] { get { return m_Curve[index]; } }
 
         // the index of the new key, or -1 if a key already stands at that time
         public int AddKey(Keyframe key)
@@ -78,22 +75,6 @@ namespace UnityEngine
             if (index >= 0) SmoothTangents(index, 0f);
             return index;
         }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Curve.RemoveAt(index);
-            int newIndex = AddKey(key);
-            if (newIndex < 0)
-            {
-                // a key already stands at that time: take its place
-                newIndex = 0;
-                while (m_Curve[newIndex].time != key.time) newIndex++;
-                m_Curve[newIndex] = key;
-            }
-            return newIndex;
-        }
-
-        public void RemoveKey(int index) { m_Curve.RemoveAt(index); }
 
         // both tangents of the key set to the blend of the slopes towards its neighbours (weight -1..1 leans left..right)
         public void SmoothTangents(int index, float weight)
@@ -155,17 +136,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
-        }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-        {
-            return Linear(timeStart, value, timeEnd, value);
         }
     }
 }

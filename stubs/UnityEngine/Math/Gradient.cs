@@ -1,15 +1,9 @@
-// Part of the stand-in for the Unity engine (UnityEngine.Gradient, GradientColorKey, GradientAlphaKey, GradientMode).
+// Part of the stand-in for the Unity engine (UnityEngine.Gradient, GradientColorKey, GradientAlphaKey).
 using System;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum GradientMode
-    {
-        Blend = 0,
-        Fixed = 1
-    }
-
     [Serializable]
     public struct GradientColorKey
     {
@@ -43,24 +37,10 @@ namespace UnityEngine
         GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
 
-        public GradientMode mode { get; set; }
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])m_ColorKeys.Clone(); }
-            set { m_ColorKeys = (value ?? new GradientColorKey[0]).OrderBy(k => k.time).ToArray(); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])m_AlphaKeys.Clone(); }
-            set { m_AlphaKeys = (value ?? new GradientAlphaKey[0]).OrderBy(k => k.time).ToArray(); }
-        }
-
         public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
         {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
+            m_ColorKeys = (colorKeys ?? new GradientColorKey[0]).OrderBy(k => k.time).ToArray();
+            m_AlphaKeys = (alphaKeys ?? new GradientAlphaKey[0]).OrderBy(k => k.time).ToArray();
         }
 
         public Color Evaluate(float time)
@@ -71,7 +51,6 @@ namespace UnityEngine
             {
                 int i = Segment(n, k => m_ColorKeys[k].time, time);
                 if (i <= 0 || i >= n) c = m_ColorKeys[i <= 0 ? 0 : n - 1].color;
-                else if (mode == GradientMode.Fixed) c = m_ColorKeys[i].color;
                 else c = Color.LerpUnclamped(m_ColorKeys[i - 1].color, m_ColorKeys[i].color, Fraction(m_ColorKeys[i - 1].time, m_ColorKeys[i].time, time));
             }
             float alpha = 1f;
@@ -80,7 +59,6 @@ namespace UnityEngine
             {
                 int i = Segment(n, k => m_AlphaKeys[k].time, time);
                 if (i <= 0 || i >= n) alpha = m_AlphaKeys[i <= 0 ? 0 : n - 1].alpha;
-                else if (mode == GradientMode.Fixed) alpha = m_AlphaKeys[i].alpha;
                 else alpha = Mathf.LerpUnclamped(m_AlphaKeys[i - 1].alpha, m_AlphaKeys[i].alpha, Fraction(m_AlphaKeys[i - 1].time, m_AlphaKeys[i].time, time));
             }
             c.a = alpha;

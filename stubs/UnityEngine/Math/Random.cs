@@ -93,14 +93,5 @@ namespace UnityEngine
                 return new Vector2(radius * (float)Math.Cos(angle), radius * (float)Math.Sin(angle));
             }
         }
-
-        public static Quaternion rotation
-        {
-            get
-            {
-                Quaternion q = new Quaternion(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
-                return Quaternion.Dot(q, q) < 1E-06f ? Quaternion.identity : q.normalized;
-            }
-        }
     }
 }

@@ -1,5 +1,4 @@
 // Part of the stand-in for the Unity engine (UnityEngine.Ray): an origin and a unit direction.
-using System;
 
 namespace UnityEngine
 {

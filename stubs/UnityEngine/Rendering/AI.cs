@@ -6,28 +6,21 @@ namespace UnityEngine.AI
     public struct NavMeshHit
     {
         public Vector3 position;
-        public Vector3 normal;
-        public float distance;
-        public int mask;
-        public bool hit;
     }
 
     public enum NavMeshPathStatus
     {
         PathComplete = 0,
-        PathPartial = 1,
         PathInvalid = 2
     }
 
     public sealed class NavMeshPath
     {
         public NavMeshPathStatus status { get; internal set; }
-        public Vector3[] corners { get; internal set; }
 
         public NavMeshPath()
         {
             status = NavMeshPathStatus.PathInvalid;
-            corners = new Vector3[0];
         }
     }
 
@@ -40,10 +33,7 @@ namespace UnityEngine.AI
     public enum NavMeshBuildSourceShape
     {
         Mesh = 0,
-        Terrain = 1,
         Box = 2,
-        Sphere = 3,
-        Capsule = 4,
         ModifierBox = 5
     }
 
@@ -53,8 +43,6 @@ namespace UnityEngine.AI
         public Vector3 size;
         public NavMeshBuildSourceShape shape;
         public int area;
-        public Object sourceObject;
-        public Component component;
     }
 
     public struct NavMeshBuildMarkup
@@ -77,20 +65,14 @@ namespace UnityEngine.AI
 
     public sealed class NavMeshData : Object
     {
-        public Vector3 position;
-        public Quaternion rotation = Quaternion.identity;
     }
 
     public struct NavMeshDataInstance
     {
-        internal int id;
-
-        public bool valid { get { return id != 0 && NavMesh.instances.Contains(id); } }
         public Object owner { get; set; }
 
         public void Remove()
         {
-            NavMesh.instances.Remove(id);
         }
     }
 
@@ -98,21 +80,17 @@ namespace UnityEngine.AI
     {
         public const int AllAreas = -1;
 
-        internal static readonly HashSet<int> instances = new HashSet<int>();
-        private static readonly HashSet<int> settingsIds = new HashSet<int>();
         private static int lastId;
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             hit = default(NavMeshHit);
             hit.position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
-            hit.distance = float.PositiveInfinity;
             return false;
         }
 
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.corners = new Vector3[0];
             path.status = NavMeshPathStatus.PathInvalid;
             return false;
         }
@@ -139,25 +117,17 @@ namespace UnityEngine.AI
                 voxelSize = 1f / 6f,
                 tileSize = 256
             };
-            settingsIds.Add(settings.agentTypeID);
             return settings;
         }
 
         public static void RemoveSettings(int agentTypeID)
         {
-            settingsIds.Remove(agentTypeID);
         }
 
         public static NavMeshDataInstance AddNavMeshData(NavMeshData navMeshData, Vector3 position, Quaternion rotation)
         {
-            NavMeshDataInstance instance = new NavMeshDataInstance();
-            instance.id = ++lastId;
-            instances.Add(instance.id);
-            navMeshData.position = position;
-            navMeshData.rotation = rotation;
-            return instance;
+            return new NavMeshDataInstance();
         }
-
     }
 
     // Collects nothing and bakes nothing: there are no physics or render meshes to read geometry from.
@@ -170,10 +140,7 @@ namespace UnityEngine.AI
 
         public static NavMeshData BuildNavMeshData(NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds, Vector3 position, Quaternion rotation)
         {
-            NavMeshData data = new NavMeshData();
-            data.position = position;
-            data.rotation = rotation;
-            return data;
+            return new NavMeshData();
         }
 
         public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
@@ -194,7 +161,6 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public float acceleration = 8f;
         public float angularSpeed = 120f;
-        public float radius = 0.5f;
         public float height = 2f;
         public int agentTypeID;
         public bool autoTraverseOffMeshLink = true;

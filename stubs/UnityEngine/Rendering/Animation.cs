@@ -7,34 +7,22 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_FullPath;
-        internal int m_Name;
         internal int m_Tag;
         internal float m_NormalizedTime;
-        internal float m_Speed;
 
         public int fullPathHash { get { return m_FullPath; } }
-        public int shortNameHash { get { return m_Name; } }
         public int nameHash { get { return m_FullPath; } }
         public int tagHash { get { return m_Tag; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
-        public float speed { get { return m_Speed; } }
-    }
-
-    public class RuntimeAnimatorController : Object
-    {
     }
 
     public class Animator : Behaviour
     {
         // Runtime state, which Instantiate does not copy: a clone starts from the defaults, as in Unity.
         [System.NonSerialized] private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-        [System.NonSerialized] private readonly Dictionary<int, int> integers = new Dictionary<int, int>();
         [System.NonSerialized] private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
         [System.NonSerialized] private readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
         [System.NonSerialized] private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
-
-        public float speed = 1f;
-        public RuntimeAnimatorController runtimeAnimatorController;
 
         // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
         public static int StringToHash(string name)
@@ -48,27 +36,17 @@ namespace UnityEngine
             return (int)~crc;
         }
 
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
         public void SetFloat(int id, float value) { floats[id] = value; }
 
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { float v; return floats.TryGetValue(id, out v) ? v : 0f; }
-
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { integers[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { int v; return integers.TryGetValue(id, out v) ? v : 0; }
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { bools[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
         public bool GetBool(int id) { bool v; return bools.TryGetValue(id, out v) && v; }
 
         // A trigger is a bool parameter that a transition resets; without a controller no transition
         // consumes it, so a set trigger stays set until reset.
-        public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
         public void SetTrigger(int id) { bools[id] = true; }
-        public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
         public void ResetTrigger(int id) { bools[id] = false; }
 
         public int GetLayerIndex(string layerName)
@@ -95,7 +73,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             AnimatorStateInfo info;
-            if (!states.TryGetValue(LayerKey(layerIndex), out info)) info.m_Speed = 1f;
+            states.TryGetValue(LayerKey(layerIndex), out info);
             return info;
         }
 
@@ -107,28 +85,22 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            int full = StringToHash(stateName);
-            int dot = stateName.LastIndexOf('.');
-            int shortName = dot >= 0 ? StringToHash(stateName.Substring(dot + 1)) : full;
-            SetState(full, shortName, layer, normalizedTime);
+            SetState(StringToHash(stateName), layer, normalizedTime);
         }
 
         public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer, float normalizedTime) { SetState(stateNameHash, stateNameHash, layer, normalizedTime); }
+        public void Play(int stateNameHash, int layer, float normalizedTime) { SetState(stateNameHash, layer, normalizedTime); }
 
         // A cross-fade needs the controller to advance it; the stand-in goes to the target state at once.
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
         public void CrossFade(int stateHashName, float normalizedTransitionDuration) { Play(stateHashName); }
 
-        private void SetState(int fullPath, int shortName, int layer, float normalizedTime)
+        private void SetState(int fullPath, int layer, float normalizedTime)
         {
             int key = LayerKey(layer);
             AnimatorStateInfo info = GetCurrentAnimatorStateInfo(key);
             bool sameState = info.m_FullPath == fullPath;
             info.m_FullPath = fullPath;
-            info.m_Name = shortName;
             info.m_Tag = 0;
-            info.m_Speed = speed;
             // A negative infinity keeps the time of a state that is playing already, else starts it at 0.
             info.m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? (sameState ? info.m_NormalizedTime : 0f) : normalizedTime;
             states[key] = info;
@@ -143,7 +115,6 @@ namespace UnityEngine
         public void Update(float deltaTime)
         {
         }
-
     }
 
     public abstract class StateMachineBehaviour : ScriptableObject

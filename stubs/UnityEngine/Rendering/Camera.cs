@@ -8,7 +8,6 @@ namespace UnityEngine
     public enum DepthTextureMode
     {
         None = 0,
-        Depth = 1,
         DepthNormals = 2,
         MotionVectors = 4
     }
@@ -131,11 +130,6 @@ namespace UnityEngine
             return ViewportToScreenPoint(WorldToViewportPoint(position));
         }
 
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(ScreenToViewportPoint(position));
-        }
-
         // The ray starts on the near plane, as Unity's does.
         public Ray ViewportPointToRay(Vector3 position)
         {
@@ -170,7 +164,6 @@ namespace UnityEngine
             List<CommandBuffer> list;
             if (commandBuffers.TryGetValue(evt, out list)) list.Remove(buffer);
         }
-
     }
 
     public struct Resolution

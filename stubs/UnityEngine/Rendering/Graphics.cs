@@ -1,6 +1,5 @@
 // Part of the stand-in for the Unity engine (see PLAN.md): Graphics, GL, Gizmos, command buffers and culling groups are plain (nothing is drawn); QualitySettings store their values and SystemInfo answers from the host.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -35,7 +34,6 @@ namespace UnityEngine
         public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation)
         {
         }
-
     }
 
     public static class GL
@@ -69,7 +67,6 @@ namespace UnityEngine
         public static void TexCoord(Vector3 v)
         {
         }
-
     }
 
     public static class Gizmos
@@ -79,20 +76,13 @@ namespace UnityEngine
         public static void DrawLine(Vector3 from, Vector3 to)
         {
         }
-
     }
 
     public struct BoundingSphere
     {
-        public Vector3 position;
-        public float radius;
-
         public BoundingSphere(Vector3 pos, float rad)
         {
-            position = pos;
-            radius = rad;
         }
-
     }
 
     public struct CullingGroupEvent
@@ -103,20 +93,16 @@ namespace UnityEngine
     }
 
     // Unity's culling runs while a camera renders; the stand-in renders nothing, so no event is ever
-    // raised and no sphere is visible. Distance bands are worked out from the reference point for real.
+    // raised and no sphere is visible.
     public class CullingGroup : IDisposable
     {
         public delegate void StateChanged(CullingGroupEvent sphere);
 
         private BoundingSphere[] spheres = new BoundingSphere[0];
         private int sphereCount;
-        private float[] distances = new float[0];
-        private Transform referenceTransform;
-        private Vector3 referencePoint;
 
         public Camera targetCamera;
         public StateChanged onStateChanged;
-        public bool enabled = true;
 
         public void SetBoundingSpheres(BoundingSphere[] array)
         {
@@ -142,34 +128,15 @@ namespace UnityEngine
 
         public void SetBoundingDistances(float[] distances)
         {
-            this.distances = (float[])distances.Clone();
         }
 
         public void SetDistanceReferencePoint(Transform transform)
         {
-            referenceTransform = transform;
-        }
-
-        public void SetDistanceReferencePoint(Vector3 point)
-        {
-            referenceTransform = null;
-            referencePoint = point;
         }
 
         public bool IsVisible(int index)
         {
             return false;
-        }
-
-        // The band the sphere's surface lies in: 0 before the first distance, distances.Length past the last.
-        public int GetDistance(int index)
-        {
-            Vector3 reference = referenceTransform != null ? referenceTransform.position : referencePoint;
-            BoundingSphere sphere = spheres[index];
-            float d = Vector3.Distance(reference, sphere.position) - sphere.radius;
-            int band = 0;
-            while (band < distances.Length && d > distances[band]) band++;
-            return band;
         }
 
         public void Dispose()
@@ -183,16 +150,13 @@ namespace UnityEngine
 
     public enum ColorSpace
     {
-        Uninitialized = -1,
         Gamma = 0,
         Linear = 1
     }
 
-    // Unity's default quality levels; the chosen level and the settings are stored.
+    // Unity's default quality levels; the settings are stored.
     public static class QualitySettings
     {
-        private static int level = 5;
-
         public static string[] names
         {
             get { return new string[] { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" }; }
@@ -204,14 +168,8 @@ namespace UnityEngine
 
         public static ColorSpace activeColorSpace { get { return ColorSpace.Gamma; } }
 
-        public static int GetQualityLevel()
-        {
-            return level;
-        }
-
         public static void SetQualityLevel(int index)
         {
-            level = Mathf.Clamp(index, 0, names.Length - 1);
         }
     }
 
@@ -219,11 +177,7 @@ namespace UnityEngine
     {
         public enum GraphicsDeviceType
         {
-            Direct3D11 = 2,
-            Null = 4,
-            OpenGLCore = 17,
-            Direct3D12 = 18,
-            Vulkan = 21
+            Null = 4
         }
     }
 
@@ -233,19 +187,6 @@ namespace UnityEngine
         public static string operatingSystem { get { return Environment.OSVersion.VersionString; } }
 
         public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
-                {
-                    byte[] hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName));
-                    return BitConverter.ToString(hash).Replace("-", string.Empty).ToLowerInvariant();
-                }
-            }
-        }
 
         public static string graphicsDeviceName { get { return "Stand-in"; } }
         public static GraphicsDeviceType graphicsDeviceType { get { return GraphicsDeviceType.Null; } }
@@ -260,79 +201,32 @@ namespace UnityEngine.Rendering
     public enum CameraEvent
     {
         BeforeDepthTexture = 0,
-        AfterDepthTexture = 1,
-        BeforeDepthNormalsTexture = 2,
-        AfterDepthNormalsTexture = 3,
-        BeforeGBuffer = 4,
-        AfterGBuffer = 5,
-        BeforeLighting = 6,
         AfterLighting = 7,
-        BeforeFinalPass = 8,
-        AfterFinalPass = 9,
-        BeforeForwardOpaque = 10,
-        AfterForwardOpaque = 11,
-        BeforeImageEffectsOpaque = 12,
-        AfterImageEffectsOpaque = 13,
-        BeforeSkybox = 14,
         AfterSkybox = 15,
-        BeforeForwardAlpha = 16,
-        AfterForwardAlpha = 17,
-        BeforeImageEffects = 18,
-        AfterImageEffects = 19,
-        AfterEverything = 20,
-        BeforeReflections = 21,
-        AfterReflections = 22
+        AfterEverything = 20
     }
 
     public enum BuiltinRenderTextureType
     {
         None = 0,
-        CurrentActive = 1,
-        CameraTarget = 2,
-        Depth = 3,
-        DepthNormals = 4
+        CurrentActive = 1
     }
 
     public struct RenderTargetIdentifier
     {
-        private readonly BuiltinRenderTextureType type;
-        private readonly int nameID;
-        private readonly Texture texture;
-
-        public RenderTargetIdentifier(BuiltinRenderTextureType type)
-        {
-            this.type = type;
-            nameID = -1;
-            texture = null;
-        }
-
-        public RenderTargetIdentifier(int nameID)
-        {
-            type = BuiltinRenderTextureType.None;
-            this.nameID = nameID;
-            texture = null;
-        }
-
-        public RenderTargetIdentifier(Texture tex)
-        {
-            type = BuiltinRenderTextureType.None;
-            nameID = -1;
-            texture = tex;
-        }
-
         public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type)
         {
-            return new RenderTargetIdentifier(type);
+            return default(RenderTargetIdentifier);
         }
 
         public static implicit operator RenderTargetIdentifier(int nameID)
         {
-            return new RenderTargetIdentifier(nameID);
+            return default(RenderTargetIdentifier);
         }
 
         public static implicit operator RenderTargetIdentifier(Texture tex)
         {
-            return new RenderTargetIdentifier(tex);
+            return default(RenderTargetIdentifier);
         }
     }
 
@@ -376,6 +270,5 @@ namespace UnityEngine.Rendering
         public void SetRenderTarget(RenderTargetIdentifier rt)
         {
         }
-
     }
 }

@@ -336,15 +336,11 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began = 0,
-        Moved = 1,
-        Stationary = 2,
-        Ended = 3,
-        Canceled = 4
+        Moved = 1
     }
 
     public struct Touch
     {
-        public Vector2 position;
         public Vector2 deltaPosition;
         public TouchPhase phase;
     }
@@ -352,8 +348,6 @@ namespace UnityEngine
     public static class Input
     {
         public static Vector3 mousePosition { get { return Vector3.zero; } }
-        public static bool anyKey { get { return false; } }
-        public static string inputString { get { return string.Empty; } }
         public static int touchCount { get { return 0; } }
 
         public static Touch GetTouch(int index)
@@ -362,11 +356,8 @@ namespace UnityEngine
         }
 
         public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKey(string name) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyDown(string name) { return false; }
         public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetKeyUp(string name) { return false; }
         public static bool GetMouseButton(int button) { return false; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
@@ -376,21 +367,18 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto = 0,
-        ForceSoftware = 1
+        Auto = 0
     }
 
     public enum CursorLockMode
     {
         None = 0,
-        Locked = 1,
         Confined = 2
     }
 
     // There is no pointer to show: the cursor's settings are held and nothing is drawn.
     public static class Cursor
     {
-        public static bool visible = true;
         public static CursorLockMode lockState = CursorLockMode.None;
 
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)

@@ -77,15 +77,8 @@ namespace UnityEngine
         public static void SetGlobalFloat(string name, float value) { globals.Set(PropertyToID(name), value); }
         public static void SetGlobalFloat(int nameID, float value) { globals.Set(nameID, value); }
         public static float GetGlobalFloat(string name) { return globals.Get(PropertyToID(name), 0f); }
-        public static float GetGlobalFloat(int nameID) { return globals.Get(nameID, 0f); }
-        public static void SetGlobalVector(string name, Vector4 value) { globals.Set(PropertyToID(name), value); }
         public static void SetGlobalVector(int nameID, Vector4 value) { globals.Set(nameID, value); }
-        public static Vector4 GetGlobalVector(string name) { return globals.Get(PropertyToID(name), default(Vector4)); }
-        public static Vector4 GetGlobalVector(int nameID) { return globals.Get(nameID, default(Vector4)); }
         public static void SetGlobalTexture(string name, Texture value) { globals.Set(PropertyToID(name), value); }
-        public static void SetGlobalTexture(int nameID, Texture value) { globals.Set(nameID, value); }
-        public static Texture GetGlobalTexture(string name) { return globals.Get<Texture>(PropertyToID(name), null); }
-        public static Texture GetGlobalTexture(int nameID) { return globals.Get<Texture>(nameID, null); }
     }
 
     public sealed class ShaderVariantCollection : Object
@@ -138,36 +131,19 @@ namespace UnityEngine
             set { SetTextureOffset(mainTexID, value); }
         }
 
-        // Without a shader file the queue of the shader is the default geometry queue (2000).
-        public int renderQueue
-        {
-            get { return customRenderQueue >= 0 ? customRenderQueue : 2000; }
-            set { customRenderQueue = value; }
-        }
-
         // The shader's property list is not known: a material has the properties it was given.
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
         public bool HasProperty(int nameID) { return properties.Has(nameID); }
 
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { properties.Set(nameID, value); }
-        public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public Color GetColor(int nameID) { return properties.Get(nameID, default(Color)); }
 
         public void SetFloat(string name, float value) { SetFloat(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { properties.Set(nameID, value); }
-        public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
         public float GetFloat(int nameID) { return properties.Get(nameID, 0f); }
-
-        public void SetInt(string name, int value) { SetFloat(name, value); }
-        public void SetInt(int nameID, int value) { SetFloat(nameID, value); }
-        public int GetInt(string name) { return (int)GetFloat(name); }
-        public int GetInt(int nameID) { return (int)GetFloat(nameID); }
 
         public void SetVector(string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { properties.Set(nameID, value); }
-        public Vector4 GetVector(string name) { return GetVector(Shader.PropertyToID(name)); }
-        public Vector4 GetVector(int nameID) { return properties.Get(nameID, default(Vector4)); }
 
         public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
         public void SetTexture(int nameID, Texture value) { properties.Set(nameID, value); }
@@ -176,20 +152,7 @@ namespace UnityEngine
 
         public void SetTextureOffset(string name, Vector2 value) { SetTextureOffset(Shader.PropertyToID(name), value); }
         public void SetTextureOffset(int nameID, Vector2 value) { textureOffsets[nameID] = value; }
-        public Vector2 GetTextureOffset(string name) { return GetTextureOffset(Shader.PropertyToID(name)); }
         public Vector2 GetTextureOffset(int nameID) { Vector2 v; return textureOffsets.TryGetValue(nameID, out v) ? v : Vector2.zero; }
-
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-
-        public void SetOverrideTag(string tag, string value) { tags[tag] = value; }
-
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue)
-        {
-            string value;
-            return tags.TryGetValue(tag, out value) ? value : defaultValue;
-        }
 
         public void CopyPropertiesFromMaterial(Material mat)
         {
@@ -217,26 +180,17 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { properties.Set(Shader.PropertyToID(name), value); }
         public void SetColor(int nameID, Color value) { properties.Set(nameID, value); }
         public Color GetColor(string name) { return properties.Get(Shader.PropertyToID(name), default(Color)); }
-        public Color GetColor(int nameID) { return properties.Get(nameID, default(Color)); }
 
         public void SetFloat(string name, float value) { properties.Set(Shader.PropertyToID(name), value); }
         public void SetFloat(int nameID, float value) { properties.Set(nameID, value); }
-        public float GetFloat(string name) { return properties.Get(Shader.PropertyToID(name), 0f); }
-        public float GetFloat(int nameID) { return properties.Get(nameID, 0f); }
 
         public void SetVector(string name, Vector4 value) { properties.Set(Shader.PropertyToID(name), value); }
         public void SetVector(int nameID, Vector4 value) { properties.Set(nameID, value); }
-        public Vector4 GetVector(string name) { return properties.Get(Shader.PropertyToID(name), default(Vector4)); }
         public Vector4 GetVector(int nameID) { return properties.Get(nameID, default(Vector4)); }
 
         public void SetTexture(string name, Texture value) { properties.Set(Shader.PropertyToID(name), value); }
-        public void SetTexture(int nameID, Texture value) { properties.Set(nameID, value); }
-        public Texture GetTexture(string name) { return properties.Get<Texture>(Shader.PropertyToID(name), null); }
-        public Texture GetTexture(int nameID) { return properties.Get<Texture>(nameID, null); }
 
         public void SetFloatArray(int nameID, float[] values) { properties.Set(nameID, (float[])values.Clone()); }
-        public float[] GetFloatArray(int nameID) { return properties.Get<float[]>(nameID, null); }
         public void SetVectorArray(int nameID, Vector4[] values) { properties.Set(nameID, (Vector4[])values.Clone()); }
-        public Vector4[] GetVectorArray(int nameID) { return properties.Get<Vector4[]>(nameID, null); }
     }
 }

@@ -8,10 +8,7 @@ namespace UnityEngine
     public enum MeshTopology
     {
         Triangles = 0,
-        Quads = 2,
-        Lines = 3,
-        LineStrip = 4,
-        Points = 5
+        Lines = 3
     }
 
     public struct CombineInstance
@@ -96,33 +93,6 @@ namespace UnityEngine
             set { meshNormals = value != null ? (Vector3[])value.Clone() : new Vector3[0]; }
         }
 
-        public Vector4[] tangents
-        {
-            get { return (Vector4[])meshTangents.Clone(); }
-            set { meshTangents = value != null ? (Vector4[])value.Clone() : new Vector4[0]; }
-        }
-
-        public Color[] colors
-        {
-            get { return (Color[])meshColors.Clone(); }
-            set { meshColors = value != null ? (Color[])value.Clone() : new Color[0]; }
-        }
-
-        public Color32[] colors32
-        {
-            get
-            {
-                Color32[] result = new Color32[meshColors.Length];
-                for (int i = 0; i < result.Length; i++) result[i] = meshColors[i];
-                return result;
-            }
-            set
-            {
-                meshColors = new Color[value != null ? value.Length : 0];
-                for (int i = 0; i < meshColors.Length; i++) meshColors[i] = value[i];
-            }
-        }
-
         private Vector2[] GetUV2(int channel)
         {
             Vector4[] source = meshUVs[channel];
@@ -140,8 +110,6 @@ namespace UnityEngine
 
         public Vector2[] uv { get { return GetUV2(0); } set { SetUV2(0, value); } }
         public Vector2[] uv2 { get { return GetUV2(1); } set { SetUV2(1, value); } }
-        public Vector2[] uv3 { get { return GetUV2(2); } set { SetUV2(2, value); } }
-        public Vector2[] uv4 { get { return GetUV2(3); } set { SetUV2(3, value); } }
 
         public int subMeshCount
         {
@@ -196,42 +164,15 @@ namespace UnityEngine
             meshNormals = inNormals.ToArray();
         }
 
-        public void SetColors(List<Color> inColors)
-        {
-            meshColors = inColors.ToArray();
-        }
-
-        public void SetColors(List<Color32> inColors)
-        {
-            colors32 = inColors.ToArray();
-        }
-
         public void SetUVs(int channel, List<Vector2> uvs)
         {
             SetUV2(channel, uvs.ToArray());
-        }
-
-        public void SetUVs(int channel, List<Vector3> uvs)
-        {
-            Vector4[] target = new Vector4[uvs.Count];
-            for (int i = 0; i < target.Length; i++) target[i] = new Vector4(uvs[i].x, uvs[i].y, uvs[i].z, 0f);
-            meshUVs[channel] = target;
-        }
-
-        public void SetUVs(int channel, List<Vector4> uvs)
-        {
-            meshUVs[channel] = uvs.ToArray();
         }
 
         public void GetUVs(int channel, List<Vector2> uvs)
         {
             uvs.Clear();
             uvs.AddRange(GetUV2(channel));
-        }
-
-        public void SetTriangles(int[] triangles, int submesh)
-        {
-            SetIndices(triangles, MeshTopology.Triangles, submesh, true);
         }
 
         public void SetTriangles(List<int> triangles, int submesh)
@@ -271,11 +212,6 @@ namespace UnityEngine
             subMeshIndices[submesh] = (int[])indices.Clone();
             subMeshTopology[submesh] = topology;
             if (calculateBounds) RecalculateBounds();
-        }
-
-        public int[] GetIndices(int submesh)
-        {
-            return (int[])subMeshIndices[submesh].Clone();
         }
 
         public void Clear()
@@ -339,18 +275,9 @@ namespace UnityEngine
         {
         }
 
-        public void UploadMeshData(bool markNoLongerReadable)
-        {
-        }
-
         public void CombineMeshes(CombineInstance[] combine)
         {
             CombineMeshes(combine, true, true, false);
-        }
-
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes)
-        {
-            CombineMeshes(combine, mergeSubMeshes, true, false);
         }
 
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)

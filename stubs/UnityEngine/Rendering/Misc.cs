@@ -7,10 +7,6 @@ namespace UnityEngine
     // Nothing is ever bundled: no bundle loads.
     public sealed class AssetBundle : Object
     {
-        public static AssetBundle LoadFromFile(string path)
-        {
-            return null;
-        }
     }
 
     // The stand-in player has no network: every request ends at once as an offline one does in Unity.
@@ -18,12 +14,8 @@ namespace UnityEngine
     {
         public WWW(string url)
         {
-            this.url = url;
         }
 
-        public string url { get; private set; }
-        public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
         public string error { get { return "Cannot resolve destination host"; } }
         public string text { get { return string.Empty; } }
         public byte[] bytes { get { return new byte[0]; } }
@@ -60,7 +52,6 @@ namespace UnityEngine.Analytics
     public enum AnalyticsResult
     {
         Ok = 0,
-        NotInitialized = 1,
         AnalyticsDisabled = 2
     }
 
@@ -80,24 +71,15 @@ namespace UnityEngine.Video
     {
         public uint width;
         public uint height;
-        public double length;
     }
 
-    // Decodes nothing: a prepared clip shows a blank texture of the clip's size; playing ends after the clip's length in game time.
+    // Decodes nothing: a prepared clip shows a blank texture of the clip's size.
     public sealed class VideoPlayer : Behaviour
     {
-        [NonSerialized] private bool playing;
-        [NonSerialized] private float startTime;
-
         public VideoClip clip;
 
         [field: NonSerialized] public bool isPrepared { get; private set; }
         [field: NonSerialized] public Texture texture { get; private set; }
-
-        public bool isPlaying
-        {
-            get { return playing && clip != null && Time.time - startTime < clip.length; }
-        }
 
         public void Prepare()
         {
@@ -110,14 +92,6 @@ namespace UnityEngine.Video
         {
             if (clip == null) return;
             if (!isPrepared) Prepare();
-            playing = true;
-            startTime = Time.time;
-        }
-
-        public void Stop()
-        {
-            playing = false;
-            isPrepared = false;
         }
     }
 }
@@ -154,11 +128,6 @@ namespace UnityEngine.Playables
             startTime = Time.time;
         }
 
-        public void Stop()
-        {
-            playing = false;
-        }
-
         public void RebuildGraph()
         {
         }
@@ -182,14 +151,6 @@ namespace UnityEngine.Timeline
         {
             return index >= 0 && index < tracks.Count ? tracks[index] : null;
         }
-
-        public T CreateTrack<T>(TrackAsset parent, string name) where T : TrackAsset
-        {
-            T track = CreateInstance<T>();
-            track.name = name;
-            tracks.Add(track);
-            return track;
-        }
     }
 }
 
@@ -198,13 +159,5 @@ namespace UnityEngine.Recorder
     // Unity Recorder's description of a kind of recorder input, as the game's InputGroupFilter lists them.
     public class InputFilter
     {
-        public string title;
-        public Type type;
-
-        public InputFilter(string title, Type type)
-        {
-            this.title = title;
-            this.type = type;
-        }
     }
 }

@@ -28,17 +28,6 @@ namespace UnityEngine
                 constantMin = min;
                 constantMax = max;
             }
-
-            public float constant
-            {
-                get { return constantMax; }
-                set { constantMin = value; constantMax = value; }
-            }
-
-            public static implicit operator MinMaxCurve(float constant)
-            {
-                return new MinMaxCurve(constant);
-            }
         }
 
         public struct MinMaxGradient
@@ -82,11 +71,6 @@ namespace UnityEngine
                 d = (MainData)data;
             }
 
-            public float duration { get { return d.duration; } set { d.duration = value; } }
-            public bool loop { get { return d.loop; } set { d.loop = value; } }
-            public bool playOnAwake { get { return d.playOnAwake; } set { d.playOnAwake = value; } }
-            public MinMaxCurve startDelay { get { return d.startDelay; } set { d.startDelay = value; } }
-            public MinMaxCurve startLifetime { get { return d.startLifetime; } set { d.startLifetime = value; } }
             public MinMaxCurve startSpeed { get { return d.startSpeed; } set { d.startSpeed = value; } }
             public MinMaxGradient startColor { get { return d.startColor; } set { d.startColor = value; } }
 
@@ -139,13 +123,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isStopped { get { return !isPlaying && !paused; } }
-
-        public float time
-        {
-            get { return isPlaying ? Time.time - playStartTime : 0f; }
-        }
-
         private void Awake()
         {
             if (mainData.playOnAwake) Play(false);
@@ -194,32 +171,6 @@ namespace UnityEngine
                 system.playing = false;
                 system.paused = false;
             }
-        }
-
-        public void Pause()
-        {
-            Pause(true);
-        }
-
-        public void Pause(bool withChildren)
-        {
-            foreach (ParticleSystem system in Systems(withChildren))
-            {
-                if (system.isPlaying) system.paused = true;
-            }
-        }
-
-        public void Clear()
-        {
-            Clear(true);
-        }
-
-        public void Clear(bool withChildren)
-        {
-        }
-
-        public void Emit(int count)
-        {
         }
 
         public bool IsAlive()

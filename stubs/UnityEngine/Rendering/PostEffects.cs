@@ -20,11 +20,6 @@ namespace UnityEngine.Rendering.PostProcessing
         {
         }
 
-        public ParameterOverride(T value)
-        {
-            this.value = value;
-        }
-
         public void Override(T x)
         {
             overrideState = true;
@@ -36,11 +31,6 @@ namespace UnityEngine.Rendering.PostProcessing
             ParameterOverride<T> source = (ParameterOverride<T>)other;
             overrideState = source.overrideState;
             value = source.value;
-        }
-
-        public static implicit operator T(ParameterOverride<T> prop)
-        {
-            return prop.value;
         }
     }
 
@@ -142,7 +132,6 @@ namespace UnityEngine.Rendering.PostProcessing
         {
             None = 0,
             FastApproximateAntialiasing = 1,
-            SubpixelMorphologicalAntialiasing = 2,
             TemporalAntialiasing = 3
         }
 

@@ -15,7 +15,6 @@ namespace UnityEngine
 
         public bool enabled = true;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
-        public bool receiveShadows = true;
         public int sortingOrder;
 
         // Nothing is ever drawn, so no renderer is seen by a camera.
@@ -261,13 +260,11 @@ namespace UnityEngine
     public enum LightShadows
     {
         None = 0,
-        Hard = 1,
         Soft = 2
     }
 
     public sealed class Light : Behaviour
     {
-        public Color color = Color.white;
         public float intensity = 1f;
         public LightShadows shadows = LightShadows.None;
         public float shadowStrength = 1f;
@@ -293,8 +290,6 @@ namespace UnityEngine.Rendering
     public enum ShadowCastingMode
     {
         Off = 0,
-        On = 1,
-        TwoSided = 2,
-        ShadowsOnly = 3
+        On = 1
     }
 }

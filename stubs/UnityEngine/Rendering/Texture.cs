@@ -26,8 +26,7 @@ namespace UnityEngine
 
     public enum RenderTextureReadWrite
     {
-        Default = 0,
-        Linear = 1
+        Default = 0
     }
 
     public enum FilterMode
@@ -101,70 +100,15 @@ namespace UnityEngine
             return c;
         }
 
-        private int Wrap(int v, int size)
-        {
-            if (size == 0) return 0;
-            if (wrapMode == TextureWrapMode.Repeat)
-            {
-                v %= size;
-                return v < 0 ? v + size : v;
-            }
-            return v < 0 ? 0 : (v >= size ? size - 1 : v);
-        }
-
-        public Color GetPixel(int x, int y)
-        {
-            if (pixels.Length == 0) return default(Color);
-            return pixels[Wrap(y, texHeight) * texWidth + Wrap(x, texWidth)];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= texWidth || y >= texHeight) return;
             pixels[y * texWidth + x] = Fit(color);
         }
 
-        public Color[] GetPixels()
-        {
-            return GetPixels(0, 0, texWidth, texHeight);
-        }
-
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            Color[] result = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    result[j * blockWidth + i] = pixels[(y + j) * texWidth + x + i];
-                }
-            }
-            return result;
-        }
-
         public Color32[] GetPixels32()
         {
             return (Color32[])pixels.Clone();
-        }
-
-        public void SetPixels(Color[] colors)
-        {
-            SetPixels(0, 0, texWidth, texHeight, colors);
-        }
-
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            if (colors == null || colors.Length < blockWidth * blockHeight)
-            {
-                throw new ArgumentException("Texture2D.SetPixels: the array holds fewer pixels than the block");
-            }
-            for (int j = 0; j < blockHeight; j++)
-            {
-                for (int i = 0; i < blockWidth; i++)
-                {
-                    SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-                }
-            }
         }
 
         public void SetPixels32(Color32[] colors)
@@ -179,17 +123,6 @@ namespace UnityEngine
         // The pixels live on the CPU side only, so there is nothing to upload.
         public void Apply()
         {
-        }
-
-        public bool Resize(int width, int height)
-        {
-            Allocate(width, height, texFormat);
-            return true;
-        }
-
-        public bool Reinitialize(int width, int height)
-        {
-            return Resize(width, height);
         }
 
         // Reads from the current render target: nothing is ever drawn, so the screen is opaque black
@@ -356,7 +289,6 @@ namespace UnityEngine
     public class RenderTexture : Texture
     {
         private static readonly List<RenderTexture> temporaryPool = new List<RenderTexture>();
-        [NonSerialized] private bool created;
 
         public static RenderTexture active;
 
@@ -379,21 +311,10 @@ namespace UnityEngine
         public RenderBuffer colorBuffer { get { return default(RenderBuffer); } }
         public RenderBuffer depthBuffer { get { return default(RenderBuffer); } }
 
-        // No graphics device holds the texture: creating it only marks it created.
+        // No graphics device holds the texture: there is nothing to create.
         public bool Create()
         {
-            created = true;
             return true;
-        }
-
-        public void Release()
-        {
-            created = false;
-        }
-
-        public bool IsCreated()
-        {
-            return created;
         }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
@@ -426,7 +347,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
@@ -449,7 +369,6 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             Sprite sprite = new Sprite();
-            sprite.texture = texture;
             sprite.rect = rect;
             // Unity takes the pivot as a fraction of the rect and keeps it in pixels.
             sprite.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);

@@ -5,21 +5,17 @@ namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     public interface ICanvasRaycastFilter
     {
-        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }
 
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
-        public Camera worldCamera;
         public float planeDistance = 100f;
         public int sortingOrder;
         public float scaleFactor = 1f;
@@ -31,25 +27,12 @@ namespace UnityEngine
         public bool interactable = true;
         public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera)
-        {
-            return blocksRaycasts;
-        }
     }
 
     public sealed class CanvasRenderer : Component
     {
-        private float m_Alpha = 1f;
-
         public void SetAlpha(float alpha)
         {
-            m_Alpha = alpha;
-        }
-
-        public float GetAlpha()
-        {
-            return m_Alpha;
         }
     }
 

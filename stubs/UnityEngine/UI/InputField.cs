@@ -1,13 +1,13 @@
 // Part of the stand-in for Unity's uGUI / TextMeshPro / EventSystems.
 // UGUI's InputField (text with its validation and character limit, focus through the event system, caret
-// and selection, onValueChanged and onEndEdit). There is no keyboard: text comes in through `text`.
+// and selection, onEndEdit). There is no keyboard: text comes in through `text`.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class InputField : Selectable, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -16,17 +16,11 @@ namespace UnityEngine.UI
         {
         }
 
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField] protected Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public bool shouldActivateOnSelect = true;
 
@@ -37,34 +31,10 @@ namespace UnityEngine.UI
 
         public OnValidateInput onValidateInput { get; set; }
 
-        public Text textComponent
-        {
-            get { return m_TextComponent; }
-            set { m_TextComponent = value; }
-        }
-
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            set { m_Placeholder = value; }
-        }
-
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
             set { m_OnEndEdit = value; }
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); }
         }
 
         public bool isFocused
@@ -75,7 +45,7 @@ namespace UnityEngine.UI
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
+            set { SetText(value); }
         }
 
         public int caretPosition
@@ -100,7 +70,7 @@ namespace UnityEngine.UI
             set { m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
         }
 
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             string newText = InputText.Apply(m_Text, value, m_CharacterLimit, onValidateInput == null ? (Func<string, int, char, char>)null : (t, i, c) => onValidateInput(t, i, c));
             if (newText == m_Text)
@@ -110,10 +80,6 @@ namespace UnityEngine.UI
             m_Text = newText;
             m_CaretPosition = Mathf.Min(m_CaretPosition, m_Text.Length);
             m_CaretSelectPosition = Mathf.Min(m_CaretSelectPosition, m_Text.Length);
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Text);
-            }
             UpdateLabel();
         }
 
@@ -207,18 +173,6 @@ namespace UnityEngine.UI
                 return;
             }
             ActivateInputField();
-        }
-
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            if (!isFocused)
-            {
-                m_ShouldActivateNextUpdate = true;
-            }
         }
     }
 

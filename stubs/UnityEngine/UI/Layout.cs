@@ -10,15 +10,7 @@ namespace UnityEngine
 {
     public enum TextAnchor
     {
-        UpperLeft = 0,
-        UpperCenter = 1,
-        UpperRight = 2,
-        MiddleLeft = 3,
-        MiddleCenter = 4,
-        MiddleRight = 5,
-        LowerLeft = 6,
-        LowerCenter = 7,
-        LowerRight = 8
+        UpperLeft = 0
     }
 
     [Serializable]
@@ -31,14 +23,6 @@ namespace UnityEngine
 
         public RectOffset()
         {
-        }
-
-        public RectOffset(int left, int right, int top, int bottom)
-        {
-            this.left = left;
-            this.right = right;
-            this.top = top;
-            this.bottom = bottom;
         }
 
         public int horizontal
@@ -259,7 +243,6 @@ namespace UnityEngine.UI
             rect.sizeDelta = sizeDelta;
             rect.anchoredPosition = anchoredPosition;
         }
-
     }
 
     [RequireComponent(typeof(RectTransform))]

@@ -11,12 +11,6 @@ namespace UnityEngine.UI
     public struct ColorBlock
     {
         public Color normalColor;
-        public Color highlightedColor;
-        public Color pressedColor;
-        public Color selectedColor;
-        public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
 
         public static ColorBlock defaultColorBlock
         {
@@ -24,53 +18,21 @@ namespace UnityEngine.UI
             {
                 ColorBlock block;
                 block.normalColor = new Color32(255, 255, 255, 255);
-                block.highlightedColor = new Color32(245, 245, 245, 255);
-                block.pressedColor = new Color32(200, 200, 200, 255);
-                block.selectedColor = new Color32(245, 245, 245, 255);
-                block.disabledColor = new Color32(200, 200, 200, 128);
-                block.colorMultiplier = 1f;
-                block.fadeDuration = 0.1f;
                 return block;
             }
         }
     }
 
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler,
-        IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
-        public enum Transition
-        {
-            None,
-            ColorTint,
-            SpriteSwap,
-            Animation
-        }
-
-        [SerializeField] private Transition m_Transition = Transition.ColorTint;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
-
-        [field: NonSerialized] protected bool isPointerInside { get; set; }
-        [field: NonSerialized] protected bool isPointerDown { get; set; }
-        [field: NonSerialized] protected bool hasSelection { get; set; }
-
-        public Transition transition
-        {
-            get { return m_Transition; }
-            set { m_Transition = value; }
-        }
 
         public ColorBlock colors
         {
             get { return m_Colors; }
             set { m_Colors = value; }
-        }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; }
         }
 
         public Image image
@@ -102,14 +64,6 @@ namespace UnityEngine.UI
             {
                 m_TargetGraphic = GetComponent<Graphic>();
             }
-        }
-
-        protected override void OnDisable()
-        {
-            isPointerInside = false;
-            isPointerDown = false;
-            hasSelection = false;
-            base.OnDisable();
         }
 
         // Interactable unless switched off here or by a canvas group above (up to one that ignores its parents).
@@ -147,50 +101,16 @@ namespace UnityEngine.UI
             EventSystem.current.SetSelectedGameObject(gameObject);
         }
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            if (IsInteractable() && EventSystem.current != null)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
-            }
-            isPointerDown = true;
-        }
-
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            isPointerDown = false;
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            isPointerInside = true;
-        }
-
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            isPointerInside = false;
-        }
-
         public virtual void OnSelect(BaseEventData eventData)
         {
-            hasSelection = true;
         }
 
         public virtual void OnDeselect(BaseEventData eventData)
         {
-            hasSelection = false;
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable]
         public class ButtonClickedEvent : UnityEvent

@@ -149,16 +149,6 @@ namespace UnityEngine.UI
             set { m_Size = Mathf.Clamp01(value); }
         }
 
-        public int numberOfSteps
-        {
-            get { return m_NumberOfSteps; }
-            set
-            {
-                m_NumberOfSteps = value;
-                Set(m_Value);
-            }
-        }
-
         public ScrollEvent onValueChanged
         {
             get { return m_OnValueChanged; }
@@ -205,7 +195,6 @@ namespace UnityEngine.UI
         public bool vertical = true;
         public MovementType movementType = MovementType.Elastic;
         public float scrollSensitivity = 1f;
-        public Vector2 velocity;
 
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
         [SerializeField] private Scrollbar m_VerticalScrollbar;
@@ -239,16 +228,6 @@ namespace UnityEngine.UI
         {
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
-        }
-
-        public Vector2 normalizedPosition
-        {
-            get { return m_NormalizedPosition; }
-            set
-            {
-                SetNormalizedPosition(value.x, 0);
-                SetNormalizedPosition(value.y, 1);
-            }
         }
 
         public float horizontalNormalizedPosition
@@ -348,7 +327,6 @@ namespace UnityEngine.UI
         protected override void OnDisable()
         {
             SetScrollbarListeners(false);
-            velocity = Vector2.zero;
             base.OnDisable();
         }
 
@@ -387,7 +365,8 @@ namespace UnityEngine.UI
             {
                 position = new Vector2(Mathf.Clamp01(position.x), Mathf.Clamp01(position.y));
             }
-            normalizedPosition = position;
+            SetNormalizedPosition(position.x, 0);
+            SetNormalizedPosition(position.y, 1);
         }
     }
 }

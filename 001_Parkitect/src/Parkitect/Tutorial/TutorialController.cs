@@ -8,7 +8,7 @@ namespace Parkitect.Tutorial
 	// of the tutorial sequence, which are laid out on the tutorial scenario's map.
 	public class TutorialController : MonoBehaviour
 	{
-		public const float groundHeight = 3f;
+		private const float groundHeight = 3f;
 
 		private void OnEnable()
 		{
@@ -32,7 +32,7 @@ namespace Parkitect.Tutorial
 			tutorialWindow.setTutorialSequence(createTutorialSequence());
 		}
 
-		public static bool isTutorialPark()
+		private static bool isTutorialPark()
 		{
 			GameController gameController = GameController.Instance;
 			if (gameController == null || gameController.isInScenarioEditor || gameController.park.scenario == null)
@@ -42,7 +42,7 @@ namespace Parkitect.Tutorial
 			return !string.IsNullOrEmpty(tutorialGUID) && gameController.park.scenario.guid == tutorialGUID;
 		}
 
-		public static TutorialSequence createTutorialSequence()
+		private static TutorialSequence createTutorialSequence()
 		{
 			float y = groundHeight;
 			return new TutorialSequence("Tutorial",

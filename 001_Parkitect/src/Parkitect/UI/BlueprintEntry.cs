@@ -21,8 +21,6 @@ namespace Parkitect.UI
 
         public string filePath { get; private set; }
 
-        public BlueprintFile blueprintFile { get; private set; }
-
         private void Awake()
         {
             toggle = GetComponent<Toggle>();
@@ -31,7 +29,6 @@ namespace Parkitect.UI
         public void Initialize(string filePath, BlueprintFile blueprintFile)
         {
             this.filePath = filePath;
-            this.blueprintFile = blueprintFile;
 
             if (nameText != null)
             {

@@ -27,8 +27,7 @@ namespace Parkitect.UI
         private bool isKilled;
         private Coroutine animationCoroutine;
         private CanvasGroup canvasGroup;
-
-        public RectTransform rectTransform { get; private set; }
+        private RectTransform rectTransform;
 
         protected virtual void Awake()
         {

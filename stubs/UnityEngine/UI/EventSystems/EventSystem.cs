@@ -31,12 +31,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
         public GameObject currentSelectedGameObject
         {
             get { return m_CurrentSelected; }
@@ -201,7 +195,6 @@ namespace UnityEngine.EventSystems
             {
                 m_BaseEventData = new BaseEventData(eventSystem);
             }
-            m_BaseEventData.Reset();
             return m_BaseEventData;
         }
     }
@@ -216,7 +209,7 @@ namespace UnityEngine.EventSystems
         {
             if (!m_PointerData.TryGetValue(id, out data) && create)
             {
-                data = new PointerEventData(eventSystem) { pointerId = id };
+                data = new PointerEventData(eventSystem);
                 m_PointerData.Add(id, data);
                 return true;
             }
@@ -255,7 +248,5 @@ namespace UnityEngine.EventSystems
     public abstract class BaseRaycaster : UIBehaviour
     {
         public abstract Camera eventCamera { get; }
-
-        public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
     }
 }

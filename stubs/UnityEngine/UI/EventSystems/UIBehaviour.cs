@@ -33,14 +33,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnRectTransformDimensionsChange()
         {
         }
-
-        protected virtual void OnTransformParentChanged()
-        {
-        }
-
-        public bool IsDestroyed()
-        {
-            return this == null;
-        }
     }
 }

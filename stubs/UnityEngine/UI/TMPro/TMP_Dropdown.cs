@@ -26,17 +26,6 @@ namespace TMPro
                 this.text = text;
             }
 
-            public OptionData(Sprite image)
-            {
-                this.image = image;
-            }
-
-            public OptionData(string text, Sprite image)
-            {
-                this.text = text;
-                this.image = image;
-            }
-
             public string text
             {
                 get { return m_Text; }
@@ -73,26 +62,6 @@ namespace TMPro
         [SerializeField] private OptionDataList m_Options = new OptionDataList();
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public TMP_Text captionText
-        {
-            get { return m_CaptionText; }
-            set
-            {
-                m_CaptionText = value;
-                RefreshShownValue();
-            }
-        }
-
-        public Image captionImage
-        {
-            get { return m_CaptionImage; }
-            set
-            {
-                m_CaptionImage = value;
-                RefreshShownValue();
-            }
-        }
-
         public List<OptionData> options
         {
             get { return m_Options.options; }
@@ -113,11 +82,6 @@ namespace TMPro
         {
             get { return m_Value; }
             set { SetValue(value); }
-        }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            SetValue(input, false);
         }
 
         // As in TextMeshPro: a value outside the options is brought inside them; no options, no change.
@@ -147,12 +111,6 @@ namespace TMPro
                 m_CaptionImage.sprite = data.image;
                 m_CaptionImage.enabled = m_CaptionImage.sprite != null;
             }
-        }
-
-        public void AddOptions(List<OptionData> options)
-        {
-            this.options.AddRange(options);
-            RefreshShownValue();
         }
 
         public void AddOptions(List<string> options)

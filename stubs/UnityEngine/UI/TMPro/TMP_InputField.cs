@@ -1,7 +1,6 @@
 // Part of the stand-in for Unity's uGUI / TextMeshPro / EventSystems.
 // TextMeshPro's input field (text with its validation and character limit, focus through the event system,
-// caret and selection, onValueChanged, onEndEdit, onSubmit, onSelect, onDeselect). There is no keyboard:
-// text comes in through `text`.
+// onValueChanged and onEndEdit). There is no keyboard: text comes in through `text`.
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -10,7 +9,7 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public class TMP_InputField : Selectable, IPointerClickHandler, ISubmitHandler
+    public class TMP_InputField : Selectable, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
@@ -24,42 +23,19 @@ namespace TMPro
         {
         }
 
-        [Serializable]
-        public class SelectionEvent : UnityEvent<string>
-        {
-        }
-
         [SerializeField] protected TMP_Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
-        [SerializeField] private SubmitEvent m_OnSubmit = new SubmitEvent();
-        [SerializeField] private SelectionEvent m_OnSelect = new SelectionEvent();
-        [SerializeField] private SelectionEvent m_OnDeselect = new SelectionEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public bool shouldActivateOnSelect = true;
-        public bool onFocusSelectAll = true;
 
-        [NonSerialized] protected int m_StringPosition;
-        [NonSerialized] protected int m_StringSelectPosition;
         [NonSerialized] private bool m_AllowInput;
         [NonSerialized] private bool m_ShouldActivateNextUpdate;
 
         public OnValidateInput onValidateInput { get; set; }
-
-        public TMP_Text textComponent
-        {
-            get { return m_TextComponent; }
-            set { m_TextComponent = value; }
-        }
-
-        public Graphic placeholder
-        {
-            get { return m_Placeholder; }
-            set { m_Placeholder = value; }
-        }
 
         public SubmitEvent onEndEdit
         {
@@ -67,34 +43,10 @@ namespace TMPro
             set { m_OnEndEdit = value; }
         }
 
-        public SubmitEvent onSubmit
-        {
-            get { return m_OnSubmit; }
-            set { m_OnSubmit = value; }
-        }
-
-        public SelectionEvent onSelect
-        {
-            get { return m_OnSelect; }
-            set { m_OnSelect = value; }
-        }
-
-        public SelectionEvent onDeselect
-        {
-            get { return m_OnDeselect; }
-            set { m_OnDeselect = value; }
-        }
-
         public OnChangeEvent onValueChanged
         {
             get { return m_OnValueChanged; }
             set { m_OnValueChanged = value; }
-        }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set { m_CharacterLimit = Math.Max(0, value); }
         }
 
         public bool isFocused
@@ -105,32 +57,10 @@ namespace TMPro
         public string text
         {
             get { return m_Text; }
-            set { SetText(value, true); }
+            set { SetText(value); }
         }
 
-        public int caretPosition
-        {
-            get { return m_StringSelectPosition; }
-            set
-            {
-                selectionAnchorPosition = value;
-                selectionFocusPosition = value;
-            }
-        }
-
-        public int selectionAnchorPosition
-        {
-            get { return m_StringPosition; }
-            set { m_StringPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        }
-
-        public int selectionFocusPosition
-        {
-            get { return m_StringSelectPosition; }
-            set { m_StringSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); }
-        }
-
-        private void SetText(string value, bool sendCallback)
+        private void SetText(string value)
         {
             string newText = InputText.Apply(m_Text, value, m_CharacterLimit, onValidateInput == null ? (Func<string, int, char, char>)null : (t, i, c) => onValidateInput(t, i, c));
             if (newText == m_Text)
@@ -138,12 +68,7 @@ namespace TMPro
                 return;
             }
             m_Text = newText;
-            m_StringPosition = Mathf.Min(m_StringPosition, m_Text.Length);
-            m_StringSelectPosition = Mathf.Min(m_StringSelectPosition, m_Text.Length);
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Text);
-            }
+            m_OnValueChanged.Invoke(m_Text);
             UpdateLabel();
         }
 
@@ -159,7 +84,7 @@ namespace TMPro
             }
         }
 
-        // As in TextMeshPro, focus comes at the next LateUpdate (with the whole text selected if so set).
+        // As in TextMeshPro, focus comes at the next LateUpdate.
         public void ActivateInputField()
         {
             if (m_TextComponent == null || !IsActive() || !IsInteractable())
@@ -185,11 +110,6 @@ namespace TMPro
                 EventSystem.current.SetSelectedGameObject(gameObject);
             }
             m_AllowInput = true;
-            if (onFocusSelectAll)
-            {
-                m_StringPosition = m_Text.Length;
-                m_StringSelectPosition = 0;
-            }
             UpdateLabel();
         }
 
@@ -206,7 +126,6 @@ namespace TMPro
             }
             if (m_TextComponent != null && IsInteractable())
             {
-                m_StringPosition = m_StringSelectPosition = 0;
                 m_OnEndEdit.Invoke(m_Text);
             }
         }
@@ -221,7 +140,6 @@ namespace TMPro
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
-            m_OnSelect.Invoke(m_Text);
             if (shouldActivateOnSelect)
             {
                 ActivateInputField();
@@ -232,7 +150,6 @@ namespace TMPro
         {
             DeactivateInputField();
             base.OnDeselect(eventData);
-            m_OnDeselect.Invoke(m_Text);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -242,24 +159,6 @@ namespace TMPro
                 return;
             }
             ActivateInputField();
-        }
-
-        // Submit while editing hands the text to onSubmit and ends the edit; otherwise it starts one.
-        public virtual void OnSubmit(BaseEventData eventData)
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            if (isFocused)
-            {
-                m_OnSubmit.Invoke(m_Text);
-                DeactivateInputField();
-            }
-            else
-            {
-                m_ShouldActivateNextUpdate = true;
-            }
         }
     }
 }

@@ -29,18 +29,6 @@ namespace TMPro
             set { m_text = value ?? string.Empty; }
         }
 
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
-
-        public bool richText
-        {
-            get { return m_isRichText; }
-            set { m_isRichText = value; }
-        }
-
         public virtual Vector4 margin
         {
             get { return m_margin; }
@@ -70,18 +58,11 @@ namespace TMPro
                 {
                     Group id = match.Groups[1].Success ? match.Groups[1] : match.Groups[2];
                     TMP_LinkInfo link = new TMP_LinkInfo();
-                    link.textComponent = this;
                     link.linkID = id.Value;
-                    link.linkText = AnyTag.Replace(match.Groups[3].Value, string.Empty);
-                    link.linkIdFirstCharacterIndex = id.Index;
-                    link.linkIdLength = id.Length;
-                    link.linkTextfirstCharacterIndex = AnyTag.Replace(m_text.Substring(0, match.Index), string.Empty).Length;
-                    link.linkTextLength = link.linkText.Length;
                     links.Add(link);
                 }
             }
             info.linkInfo = links.ToArray();
-            info.linkCount = links.Count;
             m_TextInfo = info;
             m_TextInfoSource = m_text;
         }
@@ -140,28 +121,16 @@ namespace TMPro
 
     public class TMP_TextInfo
     {
-        public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
     }
 
     public struct TMP_LinkInfo
     {
-        public TMP_Text textComponent;
-        public int linkIdFirstCharacterIndex;
-        public int linkIdLength;
-        public int linkTextfirstCharacterIndex;
-        public int linkTextLength;
         internal string linkID;
-        internal string linkText;
 
         public string GetLinkID()
         {
             return linkID ?? string.Empty;
-        }
-
-        public string GetLinkText()
-        {
-            return linkText ?? string.Empty;
         }
     }
 
