@@ -59,13 +59,12 @@ namespace Player
             if (assets.previewRendererGO == null)
             {
                 GameObject renderer = blank("Preview Renderer");
-                GameObject camera = new GameObject("Camera", typeof(Camera));
-                camera.transform.SetParent(renderer.transform, false);
+                Camera camera = child("Camera", renderer.transform).gameObject.AddComponent<Camera>();
                 assets.previewRendererGO = renderer.AddComponent<PreviewRenderer>();
-                assets.previewRendererGO.previewRendererCamera = camera.GetComponent<Camera>();
+                assets.previewRendererGO.previewRendererCamera = camera;
             }
             GameObject screenshotCamera = blank("Blueprint Screenshot Camera");
-            new GameObject("Camera", typeof(Camera)).transform.SetParent(screenshotCamera.transform, false);
+            child("Camera", screenshotCamera.transform).gameObject.AddComponent<Camera>();
             assets.blueprintScreenshotCameraGO = screenshotCamera.AddComponent<BlueprintScreenshotCamera>();
             // the park border's fences, buoys where it runs through water; land for sale has its own, alternating
             assets.parkFenceBuyLandGOs = new[] { prefab<Fence>("Fence Buy Land 1"), prefab<Fence>("Fence Buy Land 2") };
@@ -92,8 +91,7 @@ namespace Player
         private static Buoy buoy(string name)
         {
             Buoy buoy = prefab<Buoy>(name);
-            buoy.hook = new GameObject("Hook").transform;
-            buoy.hook.SetParent(buoy.transform, false);
+            buoy.hook = child("Hook", buoy.transform);
             buoy.hook.localPosition = new Vector3(0f, 0.1f, 0f);
             buoy.stringRenderer = buoy.gameObject.AddComponent<LineRenderer>();
             buoy.stringRenderer.positionCount = 2;
@@ -112,7 +110,7 @@ namespace Player
             }
             if (ui.uiWorldSpaceTextGO == null)
             {
-                ui.uiWorldSpaceTextGO = uiPrefab("World Space Text").gameObject.AddComponent<UIWorldSpaceText>();
+                ui.uiWorldSpaceTextGO = uiPrefab<UIWorldSpaceText>("World Space Text");
                 ui.uiWorldSpaceTextGO.text = Scene.ui<TextMeshProUGUI>("Text", ui.uiWorldSpaceTextGO.transform);
             }
             if (ui.heightLineDrawerGO == null)
@@ -121,81 +119,29 @@ namespace Player
             }
             if (ui.colorPickerButton == null)
             {
-                RectTransform picker = uiPrefab("Color Picker Button");
-                picker.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
-                ui.colorPickerButton = picker.gameObject.AddComponent<ColorPickerButton>();
-                Scene.set(ui.colorPickerButton, "colorEntryGO", colorSlot());
+                ui.colorPickerButton = colorPickerButton("Color Picker Button", null);
             }
             if (ui.hintMessageEntryGO == null)
             {
-                ui.hintMessageEntryGO = uiPrefab("Hint Message").gameObject.AddComponent<HintMessageEntry>();
+                ui.hintMessageEntryGO = uiPrefab<HintMessageEntry>("Hint Message");
                 Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
             }
-        }
-
-        /// <summary>A colour slot of a colour picker button.</summary>
-        public static ColorPickerButtonSlot colorSlot()
-        {
-            RectTransform root = uiPrefab("Color Slot");
-            root.gameObject.AddComponent<UnityEngine.UI.Image>();
-            // a toggle where its picker has a toggle group, a button where the picker fills it before it woke
-            root.gameObject.AddComponent<UnityEngine.UI.Toggle>();
-            root.gameObject.AddComponent<UnityEngine.UI.Button>();
-            ColorPickerButtonSlot slot = root.gameObject.AddComponent<ColorPickerButtonSlot>();
-            Scene.set(slot, "dragBox", Scene.ui<RectTransform>("Drag Box", root));
-            return slot;
-        }
-
-        /// <summary>A builder prefab with its ghost materials.</summary>
-        public static T builder<T>(string name) where T : Builder
-        {
-            T builder = prefab<T>(name);
-            ghostMaterials(builder, name);
-            return builder;
-        }
-
-        public static void ghostMaterials(Builder builder, string name)
-        {
-            builder.ghostMaterial = material(name + " Ghost");
-            builder.ghostStencilMaterial = material(name + " Ghost Stencil");
-            builder.ghostCantBuildMaterial = material(name + " Ghost Can't Build");
-            builder.ghostIntersectMaterial = material(name + " Ghost Intersect");
-            builder.plopParticlesGO = blank(name + " Plop");
-        }
-
-        private static Material material(string name)
-        {
-            return new Material(Shader.Find("Standard")) { name = name };
         }
 
         // A path prefab: the block itself on the paths layer with the bounding box that keeps other objects off it.
         private static T path<T>(Prefabs type, string displayName, float price) where T : Path
         {
-            GameObject prefab = blank(type.ToString());
-            prefab.layer = LayerMasks.ID_PATHS;
-            T path = prefab.AddComponent<T>();
-            path.setDisplayName(displayName);
-            path.price = price;
+            T path = blockPrefab<T>(type, displayName, price);
             // the tile's edges stay free for walls and fences
-            boundingBox(prefab, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 0.05f, 0f), new Vector3(0.8f, 0.1f, 0.8f));
+            boundingBox(path.gameObject, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 0.05f, 0f), new Vector3(0.8f, 0.1f, 0.8f));
             return path;
-        }
-
-        private static BoundingBox boundingBox(GameObject prefab, BoundingVolume.Layers layers, Vector3 center, Vector3 size)
-        {
-            BoundingBox bounds = prefab.AddComponent<BoundingBox>();
-            bounds.layers = layers;
-            bounds.bounds = new Bounds(center, size);
-            return bounds;
         }
 
         // Benches, bins, lamps and signs stand on a path's edge; a bench's seats are the children named "Seat".
         private static T pathAttachment<T>(Prefabs type, string displayName, float price) where T : PathAttachment
         {
-            GameObject prefab = box(blank(type.ToString()), new Vector3(0.3f, 0.5f, 0.1f));
-            T attachment = prefab.AddComponent<T>();
-            attachment.setDisplayName(displayName);
-            attachment.price = price;
+            T attachment = blockPrefab<T>(type, displayName, price, 0);
+            GameObject prefab = box(attachment.gameObject, new Vector3(0.3f, 0.5f, 0.1f));
             attachment.categoryTag = "Path Attachments";
             attachment.brokenModel = new Mesh { name = displayName + " Broken" };
             boundingBox(prefab, BoundingVolume.Layers.Selectable, new Vector3(0f, 0.25f, 0f), new Vector3(0.3f, 0.5f, 0.1f));
@@ -207,9 +153,7 @@ namespace Player
             Seating bench = pathAttachment<Seating>(type, displayName, price);
             for (int i = 0; i < 2; i++)
             {
-                GameObject seat = new GameObject("Seat " + (i + 1));
-                seat.transform.SetParent(bench.transform, false);
-                seat.transform.localPosition = new Vector3(i * 0.3f - 0.15f, 0.2f, 0f);
+                child("Seat " + (i + 1), bench.transform).localPosition = new Vector3(i * 0.3f - 0.15f, 0.2f, 0f);
             }
             return bench;
         }
@@ -217,8 +161,7 @@ namespace Player
         private static PathTextSign pathTextSign(Prefabs type)
         {
             PathTextSign sign = pathAttachment<PathTextSign>(type, "Sign", 20f);
-            GameObject text = new GameObject("Text");
-            text.transform.SetParent(sign.transform, false);
+            GameObject text = child("Text", sign.transform).gameObject;
             text.AddComponent<TextMeshPro>();
             text.AddComponent<ScrollingSignText>();
             return sign;
@@ -227,16 +170,12 @@ namespace Player
         // Scenery on the deco layer that can be coloured in by the player; its model stands at offset from its origin.
         private static T deco<T>(Prefabs type, string displayName, float price, Vector3 size, Vector3 offset) where T : Deco
         {
-            GameObject prefab = blank(type.ToString());
-            GameObject model = new GameObject("Model");
-            model.transform.SetParent(prefab.transform, false);
+            T deco = blockPrefab<T>(type, displayName, price, LayerMasks.ID_DECO);
+            GameObject prefab = deco.gameObject;
+            GameObject model = child("Model", prefab.transform).gameObject;
             model.transform.localPosition = offset;
             box(model, size);
-            prefab.layer = LayerMasks.ID_DECO;
             model.layer = LayerMasks.ID_DECO;
-            T deco = prefab.AddComponent<T>();
-            deco.setDisplayName(displayName);
-            deco.price = price;
             deco.canAutoRemove = true;
             deco.categoryTag = "Scenery";
             deco.spawnAnimation = Deco.SpawnAnimation.Grow;
@@ -348,18 +287,12 @@ namespace Player
 
         private static LengthMarker lengthMarker(Transform parent, string name)
         {
-            GameObject markerGO = new GameObject(name);
-            markerGO.transform.SetParent(parent, false);
-            LengthMarker marker = markerGO.AddComponent<LengthMarker>();
+            LengthMarker marker = child(name, parent).gameObject.AddComponent<LengthMarker>();
             foreach (string part in new[] { "length1", "length2", "border1", "border2" })
             {
-                GameObject partGO = new GameObject(part);
-                partGO.transform.SetParent(markerGO.transform, false);
-                Scene.set(marker, part, partGO);
+                Scene.set(marker, part, child(part, marker.transform).gameObject);
             }
-            GameObject text = new GameObject("Text");
-            text.transform.SetParent(markerGO.transform, false);
-            marker.text = text.AddComponent<TextMeshPro>();
+            marker.text = child("Text", marker.transform).gameObject.AddComponent<TextMeshPro>();
             return marker;
         }
 
@@ -379,12 +312,9 @@ namespace Player
         private static BuilderHeightMarker heightMarker()
         {
             GameObject root = blank("Builder Height Marker");
-            GameObject dot = new GameObject("Dot Projector");
-            dot.transform.SetParent(root.transform, false);
-            dot.AddComponent<Projector>();
+            child("Dot Projector", root.transform).gameObject.AddComponent<Projector>();
             BuilderHeightMarker marker = root.AddComponent<BuilderHeightMarker>();
-            marker.markerSquare = new GameObject("Marker Square");
-            marker.markerSquare.transform.SetParent(root.transform, false);
+            marker.markerSquare = child("Marker Square", root.transform).gameObject;
             return marker;
         }
     }

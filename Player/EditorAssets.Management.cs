@@ -19,7 +19,8 @@ namespace Player
 
         static partial void prefabsManagement(Dictionary<Prefabs, GameObject> prefabs)
         {
-            prefabs[Prefabs.VandalBandana] = ManagementPrefabs.vandalBandana().gameObject;
+            // what the guests that a vandalism wave turns into vandals wear over their face
+            prefabs[Prefabs.VandalBandana] = wearablePrefab<WearableProduct>(Prefabs.VandalBandana, "Bandana", WearableProduct.BodyLocation.FACE).gameObject;
         }
 
         static partial void uiAssetsManagement(UIAssetManager ui)
@@ -51,123 +52,11 @@ namespace Player
                 return Scene.ui<TextMeshProUGUI>(name, parent);
             }
 
-            private static Button button(string name, Transform parent, UnityEngine.Events.UnityAction onClick = null)
-            {
-                Button button = Scene.ui<Button>(name, parent);
-                label("Text", button.transform);
-                if (onClick != null)
-                {
-                    UnityEventTools.AddPersistentListener(button.onClick, onClick);
-                }
-                return button;
-            }
-
-            private static Toggle toggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onValueChanged = null, ToggleGroup group = null)
-            {
-                Toggle toggle = Scene.ui<Toggle>(name, parent);
-                toggle.group = group;
-                if (onValueChanged != null)
-                {
-                    UnityEventTools.AddPersistentListener(toggle.onValueChanged, onValueChanged);
-                }
-                return toggle;
-            }
-
-            private static Slider slider(string name, Transform parent, float min = 0f, float max = 1f, UnityEngine.Events.UnityAction<float> onValueChanged = null)
-            {
-                Slider slider = Scene.ui<Slider>(name, parent);
-                slider.minValue = min;
-                slider.maxValue = max;
-                slider.fillRect = Scene.ui<Image>("Fill", slider.transform).rectTransform;
-                if (onValueChanged != null)
-                {
-                    UnityEventTools.AddPersistentListener(slider.onValueChanged, onValueChanged);
-                }
-                return slider;
-            }
-
-            private static TMP_Dropdown dropdown(string name, Transform parent, UnityEngine.Events.UnityAction<int> onValueChanged = null)
-            {
-                TMP_Dropdown dropdown = Scene.ui<TMP_Dropdown>(name, parent);
-                if (onValueChanged != null)
-                {
-                    UnityEventTools.AddPersistentListener(dropdown.onValueChanged, onValueChanged);
-                }
-                return dropdown;
-            }
-
-            // a number field with its spinner; the validator announces the entered values
-            private static UIUnitInputField numberField(string name, Transform parent, UnityEngine.Events.UnityAction<int> onValueSet = null)
-            {
-                TMP_InputField inputField = Scene.ui<TMP_InputField>(name, parent);
-                InputFieldValidatorInteger validator = inputField.gameObject.AddComponent<InputFieldValidatorInteger>();
-                if (onValueSet != null)
-                {
-                    UnityEventTools.AddPersistentListener(validator.onValueSet, onValueSet);
-                }
-                return inputField.gameObject.AddComponent<UIUnitInputField>();
-            }
-
-            private static UIUnitInputField moneyField(string name, Transform parent, UnityEngine.Events.UnityAction<float> onValueSet = null)
-            {
-                TMP_InputField inputField = Scene.ui<TMP_InputField>(name, parent);
-                InputFieldValidatorFloat validator = inputField.gameObject.AddComponent<InputFieldValidatorFloat>();
-                if (onValueSet != null)
-                {
-                    UnityEventTools.AddPersistentListener(validator.onValueSet, onValueSet);
-                }
-                return inputField.gameObject.AddComponent<UIUnitInputField>();
-            }
-
-            // ---- windows ----
-
-            private static T window<T>(string name, string title, string uniqueTag = null) where T : UIWindow
-            {
-                RectTransform root = uiPrefab(name);
-                UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
-                settings.title = title;
-                settings.uniqueTagString = uniqueTag;
-                return root.gameObject.AddComponent<T>();
-            }
-
-            // A window with tabs: the tab buttons under "Tabs", one panel for each under "Content" (UITabGroup finds both).
-            private static void tabGroup(UIWindow window, out RectTransform tabs, out RectTransform content)
-            {
-                tabs = Scene.ui<RectTransform>("Tabs", window.transform);
-                content = Scene.ui<RectTransform>("Content", window.transform);
-                window.gameObject.AddComponent<UITabGroup>();
-            }
-
-            private static T tab<T>(RectTransform tabs, RectTransform content, string title, UITabSettings.TabTag tag = UITabSettings.TabTag.NONE) where T : Component
-            {
-                button(title, tabs);
-                T panel = Scene.ui<T>(title, content);
-                UITabSettings settings = panel.gameObject.AddComponent<UITabSettings>();
-                settings.title = title;
-                settings.tabTag = tag;
-                return panel;
-            }
-
-            // ---- random events ----
-
-            // what the guests that a vandalism wave turns into vandals wear over their face
-            public static WearableProduct vandalBandana()
-            {
-                GameObject root = blank(Prefabs.VandalBandana.ToString());
-                root.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = "Bandana" };
-                root.AddComponent<MeshRenderer>();
-                WearableProduct bandana = root.AddComponent<WearableProduct>();
-                Scene.set(bandana, "displayName", "Bandana");
-                bandana.bodyLocation = WearableProduct.BodyLocation.FACE;
-                bandana.ingredients = new Ingredient[0];
-                return bandana;
-            }
-
             // ---- scenario editor ----
 
             public static LandGeneratorWindow landGeneratorWindow()
             {
-                LandGeneratorWindow window = window<LandGeneratorWindow>("LandGeneratorWindow", "Land Generator");
+                LandGeneratorWindow window = window<LandGeneratorWindow>("LandGeneratorWindow", "Land Generator", null);
                 Transform root = window.transform;
                 Scene.set(window, "progressSlider", slider("Progress", root));
                 Button previous = button("Previous", root);
@@ -207,16 +96,6 @@ namespace Player
                 // the land, terrain type and tree steps are skipped for flat land
                 Scene.set(window, "optionButtons", new[] { button("Land Options", root), button("Terrain Type Options", root) });
                 return window;
-            }
-
-            private static TerrainTypeEntry terrainTypeEntry()
-            {
-                RectTransform root = uiPrefab("TerrainTypeEntry");
-                Toggle toggle = root.gameObject.AddComponent<Toggle>();
-                TerrainTypeEntry entry = root.gameObject.AddComponent<TerrainTypeEntry>();
-                entry.toggle = toggle;
-                entry.image = Scene.ui<RawImage>("Image", root);
-                return entry;
             }
 
             public static ScenarioEditorWindow scenarioEditorWindow()
@@ -609,16 +488,6 @@ namespace Player
                 Scene.set(thoughts, "thoughtsList", Scene.ui<RectTransform>("List", thoughts.transform).gameObject);
                 Scene.set(market, "thoughtsController", thoughts);
                 return window;
-            }
-
-            private static System.Type internalType(string name)
-            {
-                return typeof(ResearchTab).Assembly.GetType(name, true);
-            }
-
-            private static T handler<T>(Component target, string method) where T : class
-            {
-                return System.Delegate.CreateDelegate(typeof(T), target, method) as T;
             }
 
             private static ResearchTeamEntry researchTeamEntry()

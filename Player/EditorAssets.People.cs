@@ -43,7 +43,7 @@ namespace Player
             prefabs[Prefabs.Hamburger] = hamburger.gameObject;
             prefabs[Prefabs.Fries] = fries.gameObject;
             ResourceDelivery delivery = itemPrefab<ResourceDelivery>(Prefabs.ResourceDelivery, "Delivery");
-            GameObject sticker = boneOf("Sticker", delivery.transform).gameObject;
+            GameObject sticker = child("Sticker", delivery.transform).gameObject;
             sticker.AddComponent<MeshRenderer>();
             delivery.sticker = sticker;
             prefabs[Prefabs.ResourceDelivery] = delivery.gameObject;
@@ -66,8 +66,8 @@ namespace Player
             chute.transportSystemConnectorLocalPosition = new Vector3(0f, 0f, -1f);
             prefabs[Prefabs.TrashChute] = chute.gameObject;
             TrashBag trashBag = itemPrefab<TrashBag>(Prefabs.TrashBag, "Trash Bag");
-            trashBag.carriedState = boneOf("Carried", trashBag.transform);
-            trashBag.droppedStates = new[] { boneOf("Dropped", trashBag.transform), boneOf("Dropped Flat", trashBag.transform) };
+            trashBag.carriedState = child("Carried", trashBag.transform);
+            trashBag.droppedStates = new[] { child("Dropped", trashBag.transform), child("Dropped Flat", trashBag.transform) };
             prefabs[Prefabs.TrashBag] = trashBag.gameObject;
 
             prefabs[Prefabs.Shopkeeper] = employeePrefab<Shopkeeper>(Prefabs.Shopkeeper, 0).gameObject;
@@ -177,17 +177,11 @@ namespace Player
         // A shop selling its products over the counter at its front, which connects to the path there.
         private static ProductShop productShopPrefab(Prefabs type, string displayName, float price, params Product[] products)
         {
-            GameObject prefab = blank(type.ToString());
-            prefab.layer = LayerMasks.ID_SHOPS;
-            ProductShop shop = prefab.AddComponent<ProductShop>();
-            shop.setDisplayName(displayName);
-            shop.price = price;
+            ProductShop shop = blockPrefab<ProductShop>(type, displayName, price, LayerMasks.ID_SHOPS);
             shop.walkableFlag = Block.WalkableFlagType.FORWARD;
             shop.products = products;
             Scene.set(shop, "maintenanceCost", 20f);
-            BoundingBox bounds = prefab.AddComponent<BoundingBox>();
-            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
-            bounds.setBounds(new Bounds(new Vector3(0f, 1f, 0f), new Vector3(0.98f, 2f, 0.98f)));
+            boundingBox(shop.gameObject, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 1f, 0f), new Vector3(0.98f, 2f, 0.98f));
             return shop;
         }
 
@@ -206,34 +200,18 @@ namespace Player
             return employee;
         }
 
-        // A buildable object on its own tile(s), with the bounding box that keeps other objects off them.
-        private static T blockPrefab<T>(Prefabs type, string displayName, float price) where T : BuildableObject
-        {
-            GameObject prefab = blank(type.ToString());
-            prefab.layer = LayerMasks.ID_PATHS;
-            T block = prefab.AddComponent<T>();
-            block.setDisplayName(displayName);
-            block.price = price;
-            return block;
-        }
-
         // A utility building xSize by zSize tiles, employees walking in at entranceX, entranceZ if it has an entrance.
         private static T utilityBuildingPrefab<T>(Prefabs type, string displayName, int xSize, int zSize, bool hasEntrance, float price) where T : UtilityBuilding
         {
-            GameObject prefab = blank(type.ToString());
-            prefab.layer = LayerMasks.ID_SHOPS;
+            T building = blockPrefab<T>(type, displayName, price, LayerMasks.ID_SHOPS);
+            GameObject prefab = building.gameObject;
             prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = displayName };
             prefab.AddComponent<MeshRenderer>();
-            T building = prefab.AddComponent<T>();
-            building.setDisplayName(displayName);
-            building.price = price;
             Scene.set(building, "maintenanceCost", price / 20f);
             building.xSize = xSize;
             building.zSize = zSize;
             building.hasEntrance = hasEntrance;
-            BoundingBox bounds = prefab.AddComponent<BoundingBox>();
-            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
-            bounds.setBounds(new Bounds(new Vector3(0f, 1f, 0f), new Vector3(xSize - 0.02f, 2f, zSize - 0.02f)));
+            boundingBox(prefab, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 1f, 0f), new Vector3(xSize - 0.02f, 2f, zSize - 0.02f));
             return building;
         }
 
@@ -241,7 +219,7 @@ namespace Player
         private static StaffRoom staffRoomPrefab()
         {
             StaffRoom room = utilityBuildingPrefab<StaffRoom>(Prefabs.StaffRoom, "Staff Room", 2, 2, true, 800f);
-            room.fan = boneOf("fan", room.transform);
+            room.fan = child("fan", room.transform);
             return room;
         }
 
@@ -267,8 +245,8 @@ namespace Player
                 }
                 waypoints.waypoints.Add(waypoint);
             }
-            boneOf("seat1", room.transform).localPosition = points[2];
-            boneOf("treadmill1", room.transform).localPosition = points[3];
+            child("seat1", room.transform).localPosition = points[2];
+            child("treadmill1", room.transform).localPosition = points[3];
             return room;
         }
 
@@ -280,8 +258,8 @@ namespace Player
             RestraintRotationController lid = building.gameObject.AddComponent<RestraintRotationController>();
             lid.startClosed = true;
             lid.openAngles = new Vector3(-80f, 0f, 0f);
-            boneOf("restraint", building.transform).localPosition = new Vector3(0.5f, 1.5f, 0.2f);
-            building.trashSpawnPoint = boneOf("Trash Spawn", building.transform);
+            child("restraint", building.transform).localPosition = new Vector3(0.5f, 1.5f, 0.2f);
+            building.trashSpawnPoint = child("Trash Spawn", building.transform);
             building.trashSpawnPoint.localPosition = new Vector3(0.5f, 1.5f, 0f);
             building.transportSystemConnectorLocalPosition = new Vector3(-2.5f, 0f, 1.5f);
             return building;
@@ -290,28 +268,18 @@ namespace Player
         // The park entrance's path tile on the park's side: a path guests enter the park on.
         private static GameObject guestEntrancePrefab()
         {
-            GameObject prefab = blank(Prefabs.GuestEntrance.ToString());
-            prefab.layer = LayerMasks.ID_PATHS;
-            GuestEntrance path = prefab.AddComponent<GuestEntrance>();
-            path.setDisplayName("Park Entrance Path");
-            BoundingBox bounds = prefab.AddComponent<BoundingBox>();
-            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
-            bounds.setBounds(new Bounds(new Vector3(0f, 0.05f, 0f), new Vector3(0.98f, 0.1f, 0.98f)));
+            GameObject prefab = blockPrefab<GuestEntrance>(Prefabs.GuestEntrance, "Park Entrance Path", 0f).gameObject;
+            boundingBox(prefab, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 0.05f, 0f), new Vector3(0.98f, 0.1f, 0.98f));
             return prefab;
         }
 
-        /// <summary>The builder of single-tile blocks (shops and the like), holding the builder T.</summary>
-        public static T blockBuilder<T>() where T : BlockBuilder
+        /// <summary>The builder of single-tile blocks (shops, a ride's entrances and exits and the like), holding the builder T.</summary>
+        public static T blockBuilder<T>(string name = "Block Builder") where T : BlockBuilder
         {
-            T builder = prefab<T>("Block Builder");
-            builder.ghostMaterial = new Material(Shader.Find("Standard")) { name = "Ghost" };
-            builder.ghostStencilMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Stencil" };
-            builder.ghostCantBuildMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Cant Build" };
-            builder.ghostIntersectMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Intersect" };
-            builder.plopParticlesGO = blank("Plop Particles");
-            builder.buildIndicatorGO = blank("Block Build Indicator");
-            builder.buildIndicator4WayGO = blank("Block Build Indicator 4 Way");
-            builder.buildIndicatorNoBuildGO = blank("Block No Build Indicator");
+            T builder = builder<T>(name);
+            builder.buildIndicatorGO = blank(name + " Build Indicator");
+            builder.buildIndicator4WayGO = blank(name + " Build Indicator 4 Way");
+            builder.buildIndicatorNoBuildGO = blank(name + " No Build Indicator");
             return builder;
         }
 
@@ -361,13 +329,13 @@ namespace Player
             Scene.set(customColors, "customColors", new[] { Color.black, Color.white, Color.gray, Color.gray });
             customColors.slot2Initialization = CustomColors.InitializationOption.RANDOMIZE_SATURATED;
             customColors.slot3Initialization = CustomColors.InitializationOption.RANDOMIZE_SATURATED;
-            Transform hips = boneOf("Hips", prefab.transform);
-            Transform spine = boneOf("Spine", hips);
+            Transform hips = child("Hips", prefab.transform);
+            Transform spine = child("Spine", hips);
             T person = prefab.AddComponent<T>();
-            person.head = boneOf("Head", spine);
-            person.leftHandTransform = boneOf("Hand.L", spine);
-            person.rightHandTransform = boneOf("Hand.R", spine);
-            person.butt = boneOf("Butt", hips);
+            person.head = child("Head", spine);
+            person.leftHandTransform = child("Hand.L", spine);
+            person.rightHandTransform = child("Hand.R", spine);
+            person.butt = child("Butt", hips);
             Guest guest = person as Guest;
             if (guest != null)
             {
@@ -376,16 +344,9 @@ namespace Player
             Handyman handyman = person as Handyman;
             if (handyman != null)
             {
-                handyman.crateAttachment = boneOf("Crate", spine);
+                handyman.crateAttachment = child("Crate", spine);
             }
             return person;
-        }
-
-        private static Transform boneOf(string name, Transform parent)
-        {
-            Transform bone = new GameObject(name).transform;
-            bone.SetParent(parent, false);
-            return bone;
         }
 
         // One head, torso and legs, each a skinned blank mesh on the personSkeleton's bones, and one hairstyle.
@@ -406,11 +367,11 @@ namespace Player
             Transform[] bones = new Transform[personSkeleton.Length];
             for (int i = 0; i < personSkeleton.Length; i++)
             {
-                bones[i] = boneOf(personSkeleton[i], part.transform);
+                bones[i] = child(personSkeleton[i], part.transform);
             }
             SkinnedMeshRenderer renderer = part.AddComponent<SkinnedMeshRenderer>();
             renderer.sharedMesh = new Mesh { name = name };
-            renderer.sharedMaterial = new Material(Shader.Find("Standard")) { name = name };
+            renderer.sharedMaterial = material(name);
             renderer.bones = bones;
             renderer.rootBone = bones[0];
             return part;
@@ -421,7 +382,7 @@ namespace Player
         {
             MeshAnimationCollection collection = ScriptableObject.CreateInstance<MeshAnimationCollection>();
             collection.name = name;
-            collection.material = new Material(Shader.Find("Standard")) { name = name };
+            collection.material = material(name);
             collection.materialInstanced = collection.material;
             foreach (System.Reflection.FieldInfo field in typeof(MeshAnimationCollection).GetFields())
             {
@@ -441,7 +402,7 @@ namespace Player
             GameObject face = blank("Face Parts");
             foreach (string part in new[] { "eyes", "brows", "mouth" })
             {
-                Transform partTransform = boneOf(part, face.transform);
+                Transform partTransform = child(part, face.transform);
                 partTransform.gameObject.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = part };
                 partTransform.gameObject.AddComponent<MeshRenderer>();
             }

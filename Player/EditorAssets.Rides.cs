@@ -91,14 +91,12 @@ namespace Player
         {
             GameObject root = blank(type.ToString());
             root.AddComponent<MeshFilter>();
-            root.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = type.ToString() };
+            root.AddComponent<MeshRenderer>().sharedMaterial = material(type.ToString());
             Boat boat = root.AddComponent<Boat>();
             boat.drivingSeatName = "Seat Front";
             foreach (string seatName in new[] { "Seat Front", "Seat Back" })
             {
-                Transform seat = new GameObject(seatName).transform;
-                seat.SetParent(root.transform, false);
-                seat.localPosition = new Vector3(0f, 0.1f, seatName == "Seat Front" ? 0.1f : -0.1f);
+                child(seatName, root.transform).localPosition = new Vector3(0f, 0.1f, seatName == "Seat Front" ? 0.1f : -0.1f);
             }
             return boat;
         }
@@ -126,8 +124,8 @@ namespace Player
             coaster.meshGenerator = PlayerLoopHost.LoadAsset<MiniCoasterMeshGenerator>(generator =>
             {
                 generator.name = "Mini Coaster Mesh Generator";
-                generator.material = new Material(Shader.Find("Standard")) { name = "Mini Coaster Track" };
-                generator.liftMaterial = new Material(Shader.Find("Standard")) { name = "Mini Coaster Lift" };
+                generator.material = material("Mini Coaster Track");
+                generator.liftMaterial = material("Mini Coaster Lift");
                 generator.stationPlatformGO = platform;
                 generator.customColors = new[] { Color.red, Color.white };
             });
@@ -146,13 +144,9 @@ namespace Player
 
         private static T trackSegment<T>(Prefabs type, float price) where T : TrackSegment4
         {
-            GameObject root = blank(type.ToString());
-            root.layer = LayerMasks.ID_COASTER_TRACKS;
-            root.AddComponent<MeshFilter>();
-            root.AddComponent<MeshRenderer>();
-            T segment = root.AddComponent<T>();
-            segment.setDisplayName(type.ToString());
-            segment.price = price;
+            T segment = blockPrefab<T>(type, type.ToString(), price, LayerMasks.ID_COASTER_TRACKS);
+            segment.gameObject.AddComponent<MeshFilter>();
+            segment.gameObject.AddComponent<MeshRenderer>();
             return segment;
         }
 
@@ -162,16 +156,14 @@ namespace Player
             GameObject root = blank(type.ToString());
             root.layer = LayerMasks.ID_COASTER_CARS;
             root.AddComponent<MeshFilter>();
-            root.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = type.ToString() };
+            root.AddComponent<MeshRenderer>().sharedMaterial = material(type.ToString());
             Car car = root.AddComponent<Car>();
             car.lengthAxis = 0.5f;
             car.offsetFront = 0.05f;
             car.offsetBack = 0.05f;
             for (int i = 0; i < 2; i++)
             {
-                Transform seat = new GameObject("Seat " + i).transform;
-                seat.SetParent(root.transform, false);
-                seat.localPosition = new Vector3(i == 0 ? -0.12f : 0.12f, 0.2f, -0.25f);
+                child("Seat " + i, root.transform).localPosition = new Vector3(i == 0 ? -0.12f : 0.12f, 0.2f, -0.25f);
             }
             return car;
         }
@@ -187,7 +179,7 @@ namespace Player
                 BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
                 blueprintRenderer.blueprintQuadGO = blank("Blueprint Quad");
                 blueprintRenderer.blueprintQuadGO.AddComponent<MeshFilter>();
-                blueprintRenderer.blueprintQuadGO.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "Blueprint" };
+                blueprintRenderer.blueprintQuadGO.AddComponent<MeshRenderer>().sharedMaterial = material("Blueprint");
                 assets.blueprintCameraGO = blueprintRenderer;
             }
             assets.buildAreaIndicatorGO = buildAreaIndicator();
@@ -196,9 +188,8 @@ namespace Player
             {
                 if (field.FieldType == typeof(InfoPip) && field.GetValue(assets) as InfoPip == null)
                 {
-                    RectTransform pip = uiPrefab(field.Name);
-                    InfoPip infoPip = pip.gameObject.AddComponent<InfoPip>();
-                    infoPip.ring = Scene.ui<Image>("Ring", pip).rectTransform;
+                    InfoPip infoPip = uiPrefab<InfoPip>(field.Name);
+                    infoPip.ring = Scene.ui<Image>("Ring", infoPip.transform).rectTransform;
                     field.SetValue(assets, infoPip);
                 }
             }
@@ -210,8 +201,7 @@ namespace Player
             GameObject root = blank("Build Area Indicator");
             foreach (string border in new[] { "borderXMin", "borderXMax", "borderZMin", "borderZMax" })
             {
-                GameObject borderGO = new GameObject(border);
-                borderGO.transform.SetParent(root.transform, false);
+                child(border, root.transform);
             }
             BuildAreaIndicator indicator = root.AddComponent<BuildAreaIndicator>();
             foreach (Transform border in root.transform)
@@ -239,19 +229,13 @@ namespace Player
         // segment kinds, build and remove, the entrance and exit builders. A selected toggle clicked again builds.
         private static UIWindow trackBuilderWindow()
         {
-            RectTransform root = uiPrefab("Track Builder");
-            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
-            settings.title = "Track Builder";
-            settings.uniqueTagString = "TrackBuilder";
+            UIWindow window = window<UIWindow>("Track Builder", "TrackBuilder");
+            Transform root = window.transform;
             root.gameObject.AddComponent<CanvasGroup>();
-            UIWindow window = root.gameObject.AddComponent<UIWindow>();
             TrackBuilder builder = root.gameObject.AddComponent<TrackBuilder>();
-            builder.ghostMaterial = new Material(Shader.Find("Standard")) { name = "Ghost" };
-            builder.ghostStencilMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Stencil" };
-            builder.ghostCantBuildMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Cant Build" };
-            builder.ghostIntersectMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Intersect" };
-            builder.ghostTrainMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Train" };
-            builder.currentlySelectedSegmentMaterial = new Material(Shader.Find("Standard")) { name = "Selected Segment" };
+            ghostMaterials(builder, "Track Builder");
+            builder.ghostTrainMaterial = material("Ghost Train");
+            builder.currentlySelectedSegmentMaterial = material("Selected Segment");
             builder.buildDirectionIndicatorGO = blank("Build Direction Indicator");
             builder.coasterGO = Scene.ui<RectTransform>("Coaster", root).gameObject;
             builder.ghostGO = Scene.ui<RectTransform>("Ghost", root).gameObject;
@@ -291,16 +275,17 @@ namespace Player
             Transform modifiers = Scene.ui<RectTransform>("Segment Modifiers", root);
             builder.segmentModifiersToggleGroup = modifiers.gameObject.AddComponent<ToggleGroup>();
             builder.segmentModifiersToggleGroup.allowSwitchOff = true;
-            builder.stationToggle = modifierToggle("Station", modifiers, null, builder.changeUseStation);
+            ToggleGroup group = builder.segmentModifiersToggleGroup;
+            builder.stationToggle = toggle<TrackBuilderToggle>("Station", modifiers, builder.changeUseStation);
             UnityEventTools.AddPersistentListener(builder.stationToggle.onValueChanged, builder.generateNewGhost);
-            builder.liftToggle = modifierToggle("Lift", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseLift);
-            builder.brakeToggle = modifierToggle("Brake", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseBrake);
-            builder.blockBrakeToggle = modifierToggle("Block Brake", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseBlockBrake);
-            builder.holdingBrakeToggle = modifierToggle("Holding Brake", modifiers, builder.segmentModifiersToggleGroup, null);
-            builder.launchToggle = modifierToggle("Launch", modifiers, builder.segmentModifiersToggleGroup, builder.changeUseLaunch);
-            builder.changeCarRotationToggle = modifierToggle("Car Rotation", modifiers, null, builder.changeUseChangeCarRotation);
-            builder.changeTrainTargetVelocityToggle = modifierToggle("Train Velocity", modifiers, null, builder.changeUseChangeTrainTargetVelocity);
-            builder.changeCannonAimLockToggle = modifierToggle("Cannon Aim Lock", modifiers, null, builder.changeUseChangeCannonAimLock);
+            builder.liftToggle = toggle<TrackBuilderToggle>("Lift", modifiers, builder.changeUseLift, group);
+            builder.brakeToggle = toggle<TrackBuilderToggle>("Brake", modifiers, builder.changeUseBrake, group);
+            builder.blockBrakeToggle = toggle<TrackBuilderToggle>("Block Brake", modifiers, builder.changeUseBlockBrake, group);
+            builder.holdingBrakeToggle = toggle<TrackBuilderToggle>("Holding Brake", modifiers, null, group);
+            builder.launchToggle = toggle<TrackBuilderToggle>("Launch", modifiers, builder.changeUseLaunch, group);
+            builder.changeCarRotationToggle = toggle<TrackBuilderToggle>("Car Rotation", modifiers, builder.changeUseChangeCarRotation);
+            builder.changeTrainTargetVelocityToggle = toggle<TrackBuilderToggle>("Train Velocity", modifiers, builder.changeUseChangeTrainTargetVelocity);
+            builder.changeCannonAimLockToggle = toggle<TrackBuilderToggle>("Cannon Aim Lock", modifiers, builder.changeUseChangeCannonAimLock);
             builder.buildSplashBattleTargetButton = button("Splash Battle Target", modifiers, builder.startBuildingSplashBattleTarget);
 
             Transform special = Scene.ui<RectTransform>("Special Segments", root);
@@ -309,8 +294,7 @@ namespace Player
             builder.specialSegmentToggleGroup.allowSwitchOff = true;
             builder.specialSegmentContentPanel = builder.specialSegmentToggleGroup.transform;
             builder.specialSegmentSettingsPanel = Scene.ui<RectTransform>("Settings", special);
-            RectTransform entry = uiPrefab("Special Segment Entry");
-            entry.gameObject.AddComponent<TrackBuilderToggle>();
+            TrackBuilderToggle entry = uiPrefab<TrackBuilderToggle>("Special Segment Entry");
             entry.gameObject.AddComponent<TrackBuilderTooltip>();
             builder.specialSegmentEntryGO = entry.gameObject.AddComponent<TrackBuilderSpecialSegmentEntry>();
 
@@ -327,61 +311,41 @@ namespace Player
             button("Build Entrance", root, builder.startBuildingEntrance);
             button("Build Exit", root, builder.startBuildingExit);
             button("Follow", root, builder.follow);
-            builder.showHeightMarksToggle = Scene.ui<Toggle>("Show Heightmarks", root);
-            UnityEventTools.AddPersistentListener(builder.showHeightMarksToggle.onValueChanged, builder.changeShowHeightmarks);
-            builder.showGhostStatsToggle = Scene.ui<Toggle>("Show Ghost Stats", root);
-            UnityEventTools.AddPersistentListener(builder.showGhostStatsToggle.onValueChanged, builder.changeShowGhostStats);
+            builder.showHeightMarksToggle = toggle("Show Heightmarks", root, builder.changeShowHeightmarks);
+            builder.showGhostStatsToggle = toggle("Show Ghost Stats", root, builder.changeShowGhostStats);
             builder.visualizerSelectionDropdown = Scene.ui<TMP_Dropdown>("Visualizer", root).gameObject.AddComponent<TrackedRideVisualizerSelectionDropdown>();
             return window;
         }
 
         private static T shapeToggle<T>(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged, bool isOn) where T : Component
         {
-            TrackBuilderToggle toggle = Scene.ui<TrackBuilderToggle>(name, group.transform);
-            toggle.group = group;
-            toggle.isOn = isOn;
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
+            TrackBuilderToggle toggle = toggle<TrackBuilderToggle>(name, group.transform, onChanged, group, isOn);
             T button = toggle.gameObject.AddComponent<T>();
             Scene.set(button, "toggle", toggle);
             return button;
-        }
-
-        private static TrackBuilderToggle modifierToggle(string name, Transform parent, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged)
-        {
-            TrackBuilderToggle toggle = Scene.ui<TrackBuilderToggle>(name, parent);
-            toggle.group = group;
-            if (onChanged != null)
-            {
-                UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
-            }
-            return toggle;
         }
 
         // The window of an attraction: its state (open, test, close, entrance fee, entrance and exit builders),
         // its settings panels and its stats panels, each a tab the window hands the attraction to.
         private static AttractionInfoWindow attractionInfoWindow()
         {
-            RectTransform root = uiPrefab("Attraction Info Window");
-            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
-            settings.title = "Attraction";
-            settings.uniqueTagString = "AttractionInfoWindow";
-            AttractionInfoWindow window = root.gameObject.AddComponent<AttractionInfoWindow>();
+            AttractionInfoWindow window = window<AttractionInfoWindow>("Attraction Info Window", "Attraction", "AttractionInfoWindow");
+            Transform root = window.transform;
             Scene.set(window, "trackedRideGraphsButton", Scene.ui<Button>("Graphs", root).gameObject);
 
             AttractionStateTab state = Scene.ui<AttractionStateTab>("State", root);
             Scene.set(state, "infoText", Scene.ui<TextMeshProUGUI>("Info", state.transform));
-            UIUnitInputField fee = Scene.ui<TMP_InputField>("Entrance Fee", state.transform).gameObject.AddComponent<UIUnitInputField>();
+            UIUnitInputField fee = moneyField("Entrance Fee", state.transform, state.onChangeEntranceFee);
             fee.changeAmount = 0.1f;
-            InputFieldValidatorFloat feeValidator = fee.gameObject.AddComponent<InputFieldValidatorFloat>();
+            InputFieldValidatorFloat feeValidator = fee.GetComponent<InputFieldValidatorFloat>();
             feeValidator.minValue = 0f;
             feeValidator.maxValue = 100f;
-            UnityEventTools.AddPersistentListener(feeValidator.onValueSet, state.onChangeEntranceFee);
             Scene.set(state, "entranceFeeInput", fee);
             AttractionStatusToggles toggles = Scene.ui<AttractionStatusToggles>("Status", state.transform);
             ToggleGroup group = toggles.gameObject.AddComponent<ToggleGroup>();
-            Scene.set(toggles, "openedToggle", groupToggle("Open", group, toggles.onChangeOpened));
-            Scene.set(toggles, "testingToggle", groupToggle("Test", group, toggles.onChangeTesting));
-            Scene.set(toggles, "closedToggle", groupToggle("Close", group, toggles.onChangeClosed));
+            Scene.set(toggles, "openedToggle", toggle("Open", group.transform, toggles.onChangeOpened, group));
+            Scene.set(toggles, "testingToggle", toggle("Test", group.transform, toggles.onChangeTesting, group));
+            Scene.set(toggles, "closedToggle", toggle("Close", group.transform, toggles.onChangeClosed, group));
             Scene.set(state, "attractionStatusToggles", toggles);
             Scene.set(state, "buildEntranceButton", button("Build Entrance", state.transform, state.buildEntrance));
             Scene.set(state, "buildExitButton", button("Build Exit", state.transform, state.buildExit));
@@ -404,35 +368,29 @@ namespace Player
         {
             RectTransform root = uiPrefab("Attraction Settings Panel");
             AttractionSettingsPanel panel = root.gameObject.AddComponent<AttractionSettingsPanel>();
-            TMP_Dropdown music = Scene.ui<TMP_Dropdown>("Ride Music", root);
-            UnityEventTools.AddPersistentListener(music.onValueChanged, panel.onRideMusicChanged);
-            Scene.set(panel, "rideMusicDropdown", music);
+            Scene.set(panel, "rideMusicDropdown", dropdown("Ride Music", root, panel.onRideMusicChanged));
             Slider volume = slider("Ride Music Volume", root, 0f, 20f);
             UnityEventTools.AddPersistentListener(volume.onValueChanged, (UnityEngine.Events.UnityAction)panel.onRideMusicVolumeChanged);
             Scene.set(panel, "rideMusicVolumeSlider", volume);
             Scene.set(panel, "rideMusicVolumeValue", Scene.ui<TextMeshProUGUI>("Ride Music Volume Value", root));
-            Scene.set(panel, "maintenanceIntervalInput", intInput("Maintenance Interval", root, panel.onMaintenanceIntervalChanged));
+            Scene.set(panel, "maintenanceIntervalInput", numberField("Maintenance Interval", root, panel.onMaintenanceIntervalChanged));
             PaletteGradient safetyGradient = ScriptableObject.CreateInstance<PaletteGradient>();
             safetyGradient.gradient = new Gradient();
             Scene.set(panel, "safetySliderColorPaletteGradient", safetyGradient);
             Scene.set(panel, "safetySlider", slider("Safety", root, 0f, 1f));
             Scene.set(panel, "safetyLabel", Scene.ui<TextMeshProUGUI>("Safety Label", root));
             RectTransform minimumWaitTime = Scene.ui<RectTransform>("Minimum Wait Time", root);
-            Scene.set(panel, "minimumWaitTimeInput", intInput("Input", minimumWaitTime, panel.onMinimumWaitTimeChanged));
+            Scene.set(panel, "minimumWaitTimeInput", numberField("Input", minimumWaitTime, panel.onMinimumWaitTimeChanged));
             Scene.set(panel, "minimumWaitTimeContent", minimumWaitTime);
             RectTransform maximumWaitTime = Scene.ui<RectTransform>("Maximum Wait Time", root);
-            Scene.set(panel, "maximumWaitTimeInput", intInput("Input", maximumWaitTime, panel.onMaximumWaitTimeChanged));
+            Scene.set(panel, "maximumWaitTimeInput", numberField("Input", maximumWaitTime, panel.onMaximumWaitTimeChanged));
             Scene.set(panel, "maximumWaitTimeContent", maximumWaitTime);
             Scene.set(panel, "additionalSafetyInfoText", Scene.ui<TextMeshProUGUI>("Safety Info", root));
             Scene.set(panel, "maintainButton", button("Maintain", root, panel.triggerMaintenance).gameObject.AddComponent<JobStatusButton>());
-            TMP_Dropdown fillAmount = Scene.ui<TMP_Dropdown>("Fill Amount Wait", root);
-            UnityEventTools.AddPersistentListener(fillAmount.onValueChanged, panel.onFillAmountWaitChanged);
-            Scene.set(panel, "fillAmountWaitDropdown", fillAmount);
+            Scene.set(panel, "fillAmountWaitDropdown", dropdown("Fill Amount Wait", root, panel.onFillAmountWaitChanged));
             Scene.set(panel, "synchronizedStationsContent", Scene.ui<RectTransform>("Synchronized Stations", root));
             RectTransform chainLift = Scene.ui<RectTransform>("Chain Lift Speed", root);
-            Slider chainLiftSpeed = slider("Slider", chainLift, 0f, 20f);
-            UnityEventTools.AddPersistentListener(chainLiftSpeed.onValueChanged, panel.onChainLiftSpeedChanged);
-            Scene.set(panel, "chainLiftSpeedSlider", chainLiftSpeed);
+            Scene.set(panel, "chainLiftSpeedSlider", slider("Slider", chainLift, 0f, 20f, panel.onChainLiftSpeedChanged));
             Scene.set(panel, "chainLiftSpeedContent", chainLift);
             Scene.set(panel, "chainLiftSpeedValue", Scene.ui<TextMeshProUGUI>("Value", chainLift));
             Slider budget = slider("Maintenance Budget", root, 0f, 8f);
@@ -449,15 +407,11 @@ namespace Player
             RectTransform root = uiPrefab("Flat Ride Colors Panel");
             FlatRideColorsPanel panel = root.gameObject.AddComponent<FlatRideColorsPanel>();
             Scene.set(panel, "rideColorPickerButton", colorPickerButton("Ride Colors", root));
-            Toggle fences = Scene.ui<Toggle>("Disable Fences", root);
-            UnityEventTools.AddPersistentListener(fences.onValueChanged, panel.onDisableFencesChanged);
-            Scene.set(panel, "disableFencesToggle", fences);
+            Scene.set(panel, "disableFencesToggle", toggle("Disable Fences", root, panel.onDisableFencesChanged));
             RectTransform lights = Scene.ui<RectTransform>("Light Colors", root);
             Scene.set(panel, "lightColorSettingsPanel", lights);
             Scene.set(panel, "lightColorPickerButton", colorPickerButton("Light Color Picker", lights));
-            Toggle disableLights = Scene.ui<Toggle>("Disable Lights", lights);
-            UnityEventTools.AddPersistentListener(disableLights.onValueChanged, panel.onDisableLightsChanged);
-            Scene.set(panel, "disableLightsToggle", disableLights);
+            Scene.set(panel, "disableLightsToggle", toggle("Disable Lights", lights, panel.onDisableLightsChanged));
             return root;
         }
 
@@ -483,9 +437,7 @@ namespace Player
             AttractionSettingDurationUI setting = root.gameObject.AddComponent<AttractionSettingDurationUI>();
             Scene.set(setting, "labelText", Scene.ui<TextMeshProUGUI>("Label", root));
             Scene.set(setting, "durationText", Scene.ui<TextMeshProUGUI>("Duration", root));
-            Slider durationSlider = slider("Slider", root, 0f, 1f);
-            UnityEventTools.AddPersistentListener(durationSlider.onValueChanged, setting.onDurationChanged);
-            Scene.set(setting, "durationSlider", durationSlider);
+            Scene.set(setting, "durationSlider", slider("Slider", root, 0f, 1f, setting.onDurationChanged));
             return setting;
         }
 
@@ -495,63 +447,16 @@ namespace Player
             RectTransform root = uiPrefab("Attraction Setting Toggle");
             AttractionSettingToggleUI setting = root.gameObject.AddComponent<AttractionSettingToggleUI>();
             Scene.set(setting, "labelText", Scene.ui<TextMeshProUGUI>("Label", root));
-            Toggle toggle = Scene.ui<Toggle>("Toggle", root);
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, setting.onValueChanged);
-            Scene.set(setting, "toggle", toggle);
+            Scene.set(setting, "toggle", toggle("Toggle", root, setting.onValueChanged));
             return setting;
         }
 
         private static RectTransform textPanel(string typeName, string name)
         {
             RectTransform root = uiPrefab(name);
-            Component panel = root.gameObject.AddComponent(typeof(AttractionInfoWindow).Assembly.GetType(typeName, true));
+            Component panel = root.gameObject.AddComponent(internalType(typeName));
             Scene.set(panel, "statsText", Scene.ui<TextMeshProUGUI>("Text", root));
             return root;
-        }
-
-        private static ColorPickerButton colorPickerButton(string name, Transform parent)
-        {
-            ColorPickerButton picker = Scene.ui<ColorPickerButton>(name, parent);
-            picker.gameObject.AddComponent<ToggleGroup>();
-            RectTransform slot = uiPrefab("Color Slot");
-            slot.gameObject.AddComponent<Image>();
-            slot.gameObject.AddComponent<Toggle>();
-            ColorPickerButtonSlot colorSlot = slot.gameObject.AddComponent<ColorPickerButtonSlot>();
-            Scene.set(colorSlot, "dragBox", Scene.ui<Image>("Drag Box", slot).rectTransform);
-            Scene.set(picker, "colorEntryGO", colorSlot);
-            return picker;
-        }
-
-        private static Toggle groupToggle(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged)
-        {
-            Toggle toggle = Scene.ui<Toggle>(name, group.transform);
-            toggle.group = group;
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
-            return toggle;
-        }
-
-        private static Button button(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
-        {
-            Button button = Scene.ui<Button>(name, parent);
-            UnityEventTools.AddPersistentListener(button.onClick, onClick);
-            return button;
-        }
-
-        private static Slider slider(string name, Transform parent, float min, float max)
-        {
-            Slider slider = Scene.ui<Slider>(name, parent);
-            slider.minValue = min;
-            slider.maxValue = max;
-            slider.fillRect = Scene.ui<Image>("Fill", slider.transform).rectTransform;
-            return slider;
-        }
-
-        private static UIUnitInputField intInput(string name, Transform parent, UnityEngine.Events.UnityAction<int> onValueSet)
-        {
-            UIUnitInputField input = Scene.ui<TMP_InputField>(name, parent).gameObject.AddComponent<UIUnitInputField>();
-            InputFieldValidatorInteger validator = input.gameObject.AddComponent<InputFieldValidatorInteger>();
-            UnityEventTools.AddPersistentListener(validator.onValueSet, onValueSet);
-            return input;
         }
 
         // The ride jukebox: the game's own songs (placeholder tunes) that rides can play; custom MP3 songs join them.
@@ -598,8 +503,7 @@ namespace Player
             carousel.exitGO = exit;
             carousel.entranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
 
-            Transform axis = new GameObject("Main Axis").transform;
-            axis.SetParent(root.transform, false);
+            Transform axis = child("Main Axis", root.transform);
             carousel.mainAxis = axis;
             axis.gameObject.AddComponent<MeshFilter>();
             axis.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Parkitect/CustomColorsDiffuse")) { name = "Carousel" };
@@ -609,13 +513,10 @@ namespace Player
             List<Transform> odd = new List<Transform>();
             for (int i = 0; i < 4; i++)
             {
-                Transform horse = new GameObject("Horse " + i).transform;
-                horse.SetParent(axis, false);
+                Transform horse = child("Horse " + i, axis);
                 horse.localPosition = Quaternion.Euler(0f, i * 90f, 0f) * new Vector3(0f, 0.4f, 1.2f);
                 horse.localRotation = Quaternion.Euler(0f, i * 90f + 90f, 0f);
-                Transform seat = new GameObject("Seat").transform;
-                seat.SetParent(horse, false);
-                seat.localPosition = new Vector3(0f, 0.3f, 0f);
+                child("Seat", horse).localPosition = new Vector3(0f, 0.3f, 0f);
                 (i % 2 == 0 ? even : odd).Add(horse);
             }
             carousel.evenHorses = even.ToArray();
@@ -631,9 +532,7 @@ namespace Player
                 waypoints.waypoints.Add(waypoint);
             }
 
-            BoundingBox bounds = root.AddComponent<BoundingBox>();
-            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
-            bounds.setBounds(new Bounds(new Vector3(0f, 1f, 0f), new Vector3(3.98f, 2f, 3.98f)));
+            boundingBox(root, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 1f, 0f), new Vector3(3.98f, 2f, 3.98f));
             return carousel;
         }
 
@@ -648,11 +547,7 @@ namespace Player
 
         private static T entranceExit<T>(Prefabs type, string displayName) where T : EntranceExit
         {
-            GameObject root = blank(type.ToString());
-            root.layer = LayerMasks.ID_PATHS;
-            T entranceExit = root.AddComponent<T>();
-            entranceExit.setDisplayName(displayName);
-            entranceExit.price = 50f;
+            T entranceExit = blockPrefab<T>(type, displayName, 50f);
             entranceExit.gateGO = prefab<AttractionGate>(displayName + " Gate");
             Entrance entrance = entranceExit as Entrance;
             if (entrance != null)
@@ -665,16 +560,14 @@ namespace Player
             {
                 exit.fenceGO = blank(displayName + " Fence");
             }
-            BoundingBox bounds = root.AddComponent<BoundingBox>();
-            bounds.layers = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable;
-            bounds.setBounds(new Bounds(new Vector3(0f, 0.5f, 0f), new Vector3(0.98f, 1f, 0.98f)));
+            boundingBox(entranceExit.gameObject, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 0.5f, 0f), new Vector3(0.98f, 1f, 0.98f));
             return entranceExit;
         }
 
         /// <summary>The flat ride builder's prefab, holding the builder T.</summary>
         public static T flatRideBuilder<T>() where T : FlatRideBuilder
         {
-            T builder = builderPrefab<T>("Flat Ride Builder");
+            T builder = builder<T>("Flat Ride Builder");
             builder.blueprintSpriteGO = blank("Blueprint Sprite");
             builder.blueprintNoBuildSpriteGO = blank("Blueprint No Build Sprite");
             builder.noBuildIndicatorGO = blank("No Build Indicator");
@@ -684,7 +577,7 @@ namespace Player
         /// <summary>The builder that places a tracked ride's first station, holding the builder T.</summary>
         public static T trackedRideBuilder<T>() where T : TrackedRideBuilder
         {
-            T builder = builderPrefab<T>("Tracked Ride Builder");
+            T builder = builder<T>("Tracked Ride Builder");
             builder.buildIndicatorGO = blank("Build Indicator");
             builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
             return builder;
@@ -693,7 +586,7 @@ namespace Player
         /// <summary>The builder that places a boat ride's station on the water, holding the builder T.</summary>
         public static T boatRideBuilder<T>() where T : BoatRideBuilder
         {
-            T builder = builderPrefab<T>("Boat Ride Builder");
+            T builder = builder<T>("Boat Ride Builder");
             builder.buildIndicatorGO = blank("Build Indicator");
             builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
             return builder;
@@ -702,22 +595,7 @@ namespace Player
         /// <summary>The builder of a ride's entrances and exits, holding the builder T.</summary>
         public static T entranceExitBuilder<T>() where T : BlockBuilder
         {
-            T builder = builderPrefab<T>("Entrance Exit Builder");
-            builder.buildIndicatorGO = blank("Build Indicator");
-            builder.buildIndicator4WayGO = blank("Build Indicator 4 Way");
-            builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
-            return builder;
-        }
-
-        private static T builderPrefab<T>(string name) where T : Builder
-        {
-            T builder = prefab<T>(name);
-            builder.ghostMaterial = new Material(Shader.Find("Standard")) { name = "Ghost" };
-            builder.ghostStencilMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Stencil" };
-            builder.ghostCantBuildMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Cant Build" };
-            builder.ghostIntersectMaterial = new Material(Shader.Find("Standard")) { name = "Ghost Intersect" };
-            builder.plopParticlesGO = blank("Plop Particles");
-            return builder;
+            return blockBuilder<T>("Entrance Exit Builder");
         }
     }
 }

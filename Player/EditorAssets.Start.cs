@@ -30,25 +30,6 @@ namespace Player
             ui.tokenInactive = Sprite.Create(new Texture2D(2, 2) { name = "Token Inactive" }, new Rect(0, 0, 2, 2), Vector2.zero);
         }
 
-        /// <summary>A window content prefab (T on a UI prefab root) with its window settings.</summary>
-        public static T startWindow<T>(string name, string uniqueTag) where T : UIWindow
-        {
-            RectTransform root = uiPrefab(name);
-            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
-            settings.title = name;
-            settings.uniqueTagString = uniqueTag;
-            return root.gameObject.AddComponent<T>();
-        }
-
-        /// <summary>A button under parent whose click calls the given handler, wired as in the inspector.</summary>
-        public static Button startButton(string name, Transform parent, UnityEngine.Events.UnityAction onClick)
-        {
-            Button button = Scene.ui<Button>(name, parent);
-            Scene.ui<TextMeshProUGUI>("Text", button.transform).text = name;
-            UnityEventTools.AddPersistentListener(button.onClick, onClick);
-            return button;
-        }
-
         // the list of savegames or scenarios with the details of the selected one, inside the new/load/save windows
         private static SavegamePicker savegamePicker(Transform window)
         {
@@ -73,9 +54,7 @@ namespace Player
             Scene.set(picker, "moneySetting", Scene.ui<Image>("Money", settings));
             Scene.set(picker, "researchSetting", Scene.ui<Image>("Research", settings));
             Scene.set(picker, "goalSetting", Scene.ui<Image>("Goals", settings));
-            TMP_Dropdown sortOrder = Scene.ui<TMP_Dropdown>("Sort Order", pickerGO.transform);
-            UnityEventTools.AddPersistentListener(sortOrder.onValueChanged, picker.changeSortOrder);
-            Scene.set(picker, "sortOrderDropdown", sortOrder);
+            Scene.set(picker, "sortOrderDropdown", dropdown("Sort Order", pickerGO.transform, picker.changeSortOrder));
             return picker;
         }
 
@@ -83,65 +62,54 @@ namespace Player
         {
             RectTransform root = uiPrefab("Savegame Entry");
             root.gameObject.AddComponent<Toggle>();
-            Button delete = Scene.ui<Button>("Delete", root);
-            DeleteGameContentButton deleteButton = delete.gameObject.AddComponent<DeleteGameContentButton>();
-            Scene.set(deleteButton, "defaultIcon", Scene.ui<Image>("Icon", delete.transform));
-            ProgressIcon progress = Scene.ui<ProgressIcon>("Progress", delete.transform);
-            GameObject[] states = { Scene.ui<Image>("Working", progress.transform).gameObject, Scene.ui<Image>("Success", progress.transform).gameObject, Scene.ui<Image>("Failure", progress.transform).gameObject };
-            foreach (GameObject state in states)
-            {
-                state.SetActive(false);
-            }
-            Scene.set(progress, "stateObjects", states);
-            Scene.set(deleteButton, "progressIcon", progress);
-            UnityEventTools.AddPersistentListener(delete.onClick, deleteButton.onDelete);
+            DeleteGameContentButton delete = deleteButton("Delete", root);
             SavegameEntry entry = root.gameObject.AddComponent<SavegameEntry>();
             Scene.set(entry, "parkNameText", Scene.ui<TextMeshProUGUI>("Park Name", root));
             Scene.set(entry, "parkDateText", Scene.ui<TextMeshProUGUI>("Park Date", root));
             Scene.set(entry, "fileNameText", Scene.ui<TextMeshProUGUI>("File Name", root));
             Scene.set(entry, "fileDateText", Scene.ui<TextMeshProUGUI>("File Date", root));
             Scene.set(entry, "parkIcon", Scene.ui<RawImage>("Park Icon", root));
-            Scene.set(entry, "deleteButton", deleteButton);
+            Scene.set(entry, "deleteButton", delete);
             return entry;
         }
 
         private static NewGameWindow newGameWindow()
         {
-            NewGameWindow window = startWindow<NewGameWindow>("New Game", null);
+            NewGameWindow window = window<NewGameWindow>("New Game", null);
             window.savegamePicker = savegamePicker(window.transform);
-            Scene.set(window, "newGameButton", startButton("Start", window.transform, window.onStartClicked));
-            window.moneyEnabledButton = startButton("Money", window.transform, window.onMoneyEnabledClicked);
-            window.researchEnabledButton = startButton("Research", window.transform, window.onResearchEnabledClicked);
-            window.goalsEnabledButton = startButton("Goals", window.transform, window.onGoalsEnabledClicked);
+            Scene.set(window, "newGameButton", button("Start", window.transform, window.onStartClicked));
+            window.moneyEnabledButton = button("Money", window.transform, window.onMoneyEnabledClicked);
+            window.researchEnabledButton = button("Research", window.transform, window.onResearchEnabledClicked);
+            window.goalsEnabledButton = button("Goals", window.transform, window.onGoalsEnabledClicked);
             window.moneyEnabledImage = window.moneyEnabledButton.gameObject.AddComponent<Image>();
             window.researchEnabledImage = window.researchEnabledButton.gameObject.AddComponent<Image>();
             window.goalsEnabledImage = window.goalsEnabledButton.gameObject.AddComponent<Image>();
             window.moneyEnabledTooltip = window.moneyEnabledButton.gameObject.AddComponent<UITooltip>();
             window.researchEnabledTooltip = window.researchEnabledButton.gameObject.AddComponent<UITooltip>();
             window.goalsEnabledTooltip = window.goalsEnabledButton.gameObject.AddComponent<UITooltip>();
-            startButton("Cancel", window.transform, window.onClose);
+            button("Cancel", window.transform, window.onClose);
             return window;
         }
 
         private static LoadGameWindow loadGameWindow()
         {
-            LoadGameWindow window = startWindow<LoadGameWindow>("Load Game", null);
+            LoadGameWindow window = window<LoadGameWindow>("Load Game", null);
             window.savegamePicker = savegamePicker(window.transform);
-            Scene.set(window, "loadGameButton", startButton("Load", window.transform, window.onLoadClicked));
-            startButton("Cancel", window.transform, window.onClose);
+            Scene.set(window, "loadGameButton", button("Load", window.transform, window.onLoadClicked));
+            button("Cancel", window.transform, window.onClose);
             return window;
         }
 
         private static SaveGameWindow saveGameWindow()
         {
-            SaveGameWindow window = startWindow<SaveGameWindow>("Save Game", "SaveGameWindow");
+            SaveGameWindow window = window<SaveGameWindow>("Save Game", "SaveGameWindow");
             Scene.set(window, "savegamePicker", savegamePicker(window.transform));
             TMP_InputField filename = Scene.ui<TMP_InputField>("File Name", window.transform);
             UnityEventTools.AddPersistentListener(filename.onValueChanged, window.onFileNameChanged);
             Scene.set(window, "filenameInput", filename);
             Scene.set(window, "fileExtensionText", Scene.ui<TextMeshProUGUI>("File Extension", window.transform));
-            Scene.set(window, "saveButton", startButton("Save", window.transform, window.onSave));
-            startButton("Cancel", window.transform, window.onClose);
+            Scene.set(window, "saveButton", button("Save", window.transform, window.onSave));
+            button("Cancel", window.transform, window.onClose);
             return window;
         }
 
@@ -150,14 +118,14 @@ namespace Player
             RectTransform root = uiPrefab("Options Menu");
             OptionsMenu menu = root.gameObject.AddComponent<OptionsMenu>();
             Scene.set(menu, "canvasGroup", root.gameObject.AddComponent<CanvasGroup>());
-            startButton("Resume", root, menu.hide);
-            menu.saveButton = startButton("Save", root, menu.onSave);
-            startButton("Load", root, menu.onLoad);
-            startButton("Settings", root, menu.openSettings);
-            menu.statsButton = startButton("Stats", root, menu.onOpenStatsWindow);
-            startButton("Achievements", root, menu.onOpenAchievementsWindow);
-            startButton("Content Manager", root, menu.onOpenContentManager);
-            menu.quitButton = startButton("Quit", root, menu.onQuit);
+            button("Resume", root, menu.hide);
+            menu.saveButton = button("Save", root, menu.onSave);
+            button("Load", root, menu.onLoad);
+            button("Settings", root, menu.openSettings);
+            menu.statsButton = button("Stats", root, menu.onOpenStatsWindow);
+            button("Achievements", root, menu.onOpenAchievementsWindow);
+            button("Content Manager", root, menu.onOpenContentManager);
+            menu.quitButton = button("Quit", root, menu.onQuit);
             Scene.set(menu, "stillSavingMessageContent", Scene.ui<RectTransform>("Still Saving", root));
             RectTransform warning = Scene.ui<RectTransform>("Save Warning", root);
             Scene.set(menu, "saveWarningMessageContent", warning);
@@ -184,8 +152,8 @@ namespace Player
             Scene.set(tooltip, "arrowTop", Scene.ui<Image>("Arrow Top", root).transform);
             Scene.set(tooltip, "arrowBottom", Scene.ui<Image>("Arrow Bottom", root).transform);
             Scene.set(tooltip, "arrowRight", Scene.ui<Image>("Arrow Right", root).transform);
-            startButton("Start", root, tooltip.onStart);
-            Scene.set(tooltip, "continueButton", startButton("Continue", root, tooltip.onContinue));
+            button("Start", root, tooltip.onStart);
+            Scene.set(tooltip, "continueButton", button("Continue", root, tooltip.onContinue));
             Image[] tokens = { Scene.ui<Image>("Token 1", root), Scene.ui<Image>("Token 2", root) };
             foreach (Image token in tokens)
             {
@@ -207,11 +175,11 @@ namespace Player
 
         private static ConfirmationWindow confirmationWindow()
         {
-            ConfirmationWindow window = startWindow<ConfirmationWindow>("Confirmation", null);
+            ConfirmationWindow window = window<ConfirmationWindow>("Confirmation", null);
             window.GetComponent<UIWindowSettings>().modal = true;
             Scene.set(window, "messageText", Scene.ui<TextMeshProUGUI>("Message", window.transform));
-            startButton("Confirm", window.transform, window.confirm);
-            startButton("Cancel", window.transform, window.cancel);
+            button("Confirm", window.transform, window.confirm);
+            button("Cancel", window.transform, window.cancel);
             return window;
         }
 
@@ -225,7 +193,7 @@ namespace Player
 
         private static T errorWindow<T>(string name) where T : ErrorWindow
         {
-            T window = startWindow<T>(name, null);
+            T window = window<T>(name, null);
             Scene.set(window, "textComponent", Scene.ui<TextMeshProUGUI>("Message", window.transform));
             if (window is StacktraceErrorWindow)
             {
@@ -236,7 +204,7 @@ namespace Player
             {
                 performanceIssuesWindow.hideErrorSessionToggle = Scene.ui<Toggle>("Hide For This Session", window.transform);
             }
-            startButton("Close", window.transform, window.close);
+            button("Close", window.transform, window.close);
             return window;
         }
     }

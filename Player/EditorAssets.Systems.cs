@@ -180,9 +180,7 @@ namespace Player
         {
             // the weather of the park with its cloud shadows (an image effect it fades with the cloudiness)
             GameObject weatherGO = blank(Prefabs.WeatherController.ToString());
-            GameObject cloudsGO = new GameObject("Cloud Shadows");
-            cloudsGO.transform.SetParent(weatherGO.transform, false);
-            ScreenSpaceCloudShadow clouds = cloudsGO.AddComponent<ScreenSpaceCloudShadow>();
+            ScreenSpaceCloudShadow clouds = child("Cloud Shadows", weatherGO.transform).gameObject.AddComponent<ScreenSpaceCloudShadow>();
             clouds.shader = Shader.Find("Hidden/CloudShadow");
             WeatherController weather = weatherGO.AddComponent<WeatherController>();
             weather.cloudShadows = clouds;
@@ -204,23 +202,20 @@ namespace Player
             LightningBolt bolt = prefab<LineRenderer>("Lightning Bolt").gameObject.AddComponent<LightningBolt>();
             assets.lightningBoltGO = bolt;
             LightningImpact impact = prefab<LightningImpact>("Lightning Impact");
-            GameObject flash = new GameObject("Flash");
-            flash.transform.SetParent(impact.transform, false);
-            flash.AddComponent<Light>().intensity = 4f;
-            new GameObject("Sparks").AddComponent<ParticleSystem>().transform.SetParent(impact.transform, false);
+            child("Flash", impact.transform).gameObject.AddComponent<Light>().intensity = 4f;
+            child("Sparks", impact.transform).gameObject.AddComponent<ParticleSystem>();
             assets.lightningImpactGO = impact;
 
             GameObject screenshotGO = blank("Park Screenshot Camera");
-            GameObject screenshotCamera = new GameObject("Camera");
-            screenshotCamera.transform.SetParent(screenshotGO.transform, false);
-            screenshotCamera.transform.rotation = Quaternion.Euler(45f, 45f, 0f);
-            screenshotCamera.AddComponent<Camera>().enabled = false;
+            Transform screenshotCamera = child("Camera", screenshotGO.transform);
+            screenshotCamera.rotation = Quaternion.Euler(45f, 45f, 0f);
+            screenshotCamera.gameObject.AddComponent<Camera>().enabled = false;
             assets.parkScreenshotCameraGO = screenshotGO.AddComponent<ParkScreenshotCamera>();
 
             if (assets.dataViewMaterial == null)
             {
-                assets.dataViewMaterial = new Material(Shader.Find("Standard")) { name = "Data View" };
-                assets.dataViewMaterialInstanced = new Material(Shader.Find("Standard")) { name = "Data View Instanced" };
+                assets.dataViewMaterial = material("Data View");
+                assets.dataViewMaterialInstanced = material("Data View Instanced");
             }
             if (assets.negativeToPositiveColorPalette == null)
             {
@@ -258,41 +253,41 @@ namespace Player
             }
 
             ui.keyRebindEntryGO = sysKeyRebindEntry();
-            ui.keyRebindGroupHeaderEntryGO = sysUIPrefab<TextMeshProUGUI>("Key Group Header").gameObject;
+            ui.keyRebindGroupHeaderEntryGO = uiPrefab<TextMeshProUGUI>("Key Group Header").gameObject;
             ui.settingsWindowGO = sysSettingsWindow();
 
             ui.contentManagerItemEntryGO = sysContentManagerItemEntry();
-            ui.contentManagerSharedToEntryGO = sysFill(sysUIPrefab<Button>("Shared To").gameObject.AddComponent<ContentManagerSharedToEntry>());
+            ui.contentManagerSharedToEntryGO = sysFill(uiPrefab<Button>("Shared To").gameObject.AddComponent<ContentManagerSharedToEntry>());
             ui.contentManagerWindowGO = sysContentManagerWindow();
             ui.shareItemWindowGO = sysShareItemWindow();
-            ui.steamWorkshopProviderSpecificContentGO = sysUIPrefab<SteamWorkshopProviderSpecificContent>("Steam Workshop Terms");
+            ui.steamWorkshopProviderSpecificContentGO = uiPrefab<SteamWorkshopProviderSpecificContent>("Steam Workshop Terms");
 
-            ui.notificationBarEntryGO = sysFill(sysUIPrefab<NotificationBarEntry>("Notification Entry"));
-            SystemNotification systemNotification = sysFill(sysUIPrefab<CanvasGroup>("System Notification").gameObject.AddComponent<SystemNotification>());
+            ui.notificationBarEntryGO = sysFill(uiPrefab<NotificationBarEntry>("Notification Entry"));
+            SystemNotification systemNotification = sysFill(uiPrefab<CanvasGroup>("System Notification").gameObject.AddComponent<SystemNotification>());
             ((RectTransform)systemNotification.transform).sizeDelta = new Vector2(300f, 60f);
             ui.systemNotificationGO = systemNotification;
 
-            ui.legendGO = sysFill(sysUIPrefab<Legend>("Legend"));
-            ui.legendEntryGO = sysFill(sysUIPrefab<LegendEntry>("Legend Entry"));
-            TutorialWindow tutorial = sysWindow<TutorialWindow>("Tutorial", "Tutorial");
+            ui.legendGO = sysFill(uiPrefab<Legend>("Legend"));
+            ui.legendEntryGO = sysFill(uiPrefab<LegendEntry>("Legend Entry"));
+            TutorialWindow tutorial = sysFill(window<TutorialWindow>("Tutorial", "Tutorial"));
             UnityEventTools.AddPersistentListener(sysField<Button>(tutorial, "nextButton").onClick, tutorial.next);
             ui.tutorialWindowGO = tutorial;
             if (ui.highlightGO == null)
             {
-                ui.highlightGO = sysUIPrefab<Image>("Highlight").rectTransform;
+                ui.highlightGO = uiPrefab<Image>("Highlight").rectTransform;
             }
         }
 
         // the settings window: its tabs (game, graphics, controls, mods) switched by the toggles of its tab bar
         private static SettingsWindow sysSettingsWindow()
         {
-            CanvasGroup root = sysUIPrefab<CanvasGroup>("Settings Window");
+            CanvasGroup root = uiPrefab<CanvasGroup>("Settings Window");
             SettingsWindow window = root.gameObject.AddComponent<SettingsWindow>();
             window.background = Scene.ui<Image>("Background", root.transform);
             window.background.color = new Color(0.1f, 0.1f, 0.1f, 0.8f);
             RectTransform tabBar = Scene.ui<RectTransform>("Tabs", root.transform);
             ToggleGroup tabGroup = tabBar.gameObject.AddComponent<ToggleGroup>();
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Close", root.transform).onClick, window.close);
+            button("Close", root.transform, window.close);
 
             GameSettingsTab game = sysTab<GameSettingsTab>("Game", root.transform, tabGroup, true);
             sysToggle(game, "showTutorialToggle", game.onShowTutorialChanged);
@@ -311,7 +306,7 @@ namespace Player
             sysSlider(game, "rideMusicSlider", game.onRideMusicValueChanged, 0f, 1f);
 
             GraphicsSettingsTab graphics = sysTab<GraphicsSettingsTab>("Graphics", root.transform, tabGroup, false);
-            ResolutionEntry resolution = sysUIPrefab<ResolutionEntry>("Resolution");
+            ResolutionEntry resolution = uiPrefab<ResolutionEntry>("Resolution");
             resolution.toggle = resolution.gameObject.AddComponent<Toggle>();
             UnityEventTools.AddPersistentListener(resolution.toggle.onValueChanged, resolution.onSelectionChanged);
             sysFill(resolution);
@@ -354,16 +349,13 @@ namespace Player
         {
             T tab = sysFill(Scene.ui<T>(name, window));
             tab.gameObject.SetActive(visible);
-            Toggle toggle = Scene.ui<Toggle>(name, tabGroup.transform);
-            toggle.group = tabGroup;
-            toggle.isOn = visible;
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, tab.gameObject.SetActive);
+            toggle(name, tabGroup.transform, tab.gameObject.SetActive, tabGroup, visible);
             return tab;
         }
 
         private static KeyRebindEntry sysKeyRebindEntry()
         {
-            KeyRebindEntry entry = sysUIPrefab<KeyRebindEntry>("Key Rebind Entry");
+            KeyRebindEntry entry = uiPrefab<KeyRebindEntry>("Key Rebind Entry");
             sysFill(entry);
             UnityEventTools.AddPersistentListener(sysField<Button>(entry, "rebindButton").onClick, entry.toggleIsListening);
             Button reset = sysField<Button>(entry, "resetButton");
@@ -377,30 +369,27 @@ namespace Player
 
         private static ContentManagerWindow sysContentManagerWindow()
         {
-            ContentManagerWindow window = sysWindow<ContentManagerWindow>("Content Manager", "ContentManager");
+            ContentManagerWindow window = sysFill(window<ContentManagerWindow>("Content Manager", "ContentManager"));
             RectTransform tabs = Scene.ui<RectTransform>("Tabs", window.transform);
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Blueprints", tabs).onClick, window.loadBlueprints);
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Parks", tabs).onClick, window.loadSavegames);
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Scenarios", tabs).onClick, window.loadScenarios);
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Mods", tabs).onClick, window.loadMods);
+            button("Blueprints", tabs, window.loadBlueprints);
+            button("Parks", tabs, window.loadSavegames);
+            button("Scenarios", tabs, window.loadScenarios);
+            button("Mods", tabs, window.loadMods);
             return window;
         }
 
         private static ContentManagerItemEntry sysContentManagerItemEntry()
         {
-            ContentManagerItemEntry entry = sysUIPrefab<ContentManagerItemEntry>("Content Entry");
-            DeleteGameContentButton delete = Scene.ui<Button>("deleteButton", entry.transform).gameObject.AddComponent<DeleteGameContentButton>();
-            Scene.set(entry, "deleteButton", delete);
-            sysFill(delete);
+            ContentManagerItemEntry entry = uiPrefab<ContentManagerItemEntry>("Content Entry");
+            Scene.set(entry, "deleteButton", deleteButton("deleteButton", entry.transform));
             sysFill(entry);
-            UnityEventTools.AddPersistentListener(delete.GetComponent<Button>().onClick, delete.onDelete);
             UnityEventTools.AddPersistentListener(sysField<Button>(entry, "shareButton").onClick, entry.onShare);
             return entry;
         }
 
         private static ShareItemWindow sysShareItemWindow()
         {
-            ShareItemWindow window = sysWindow<ShareItemWindow>("Share", "ShareItem");
+            ShareItemWindow window = sysFill(window<ShareItemWindow>("Share", "ShareItem"));
             UnityEventTools.AddPersistentListener(sysField<Button>(window, "uploadButton").onClick, window.onShare);
             sysDropdown(window, "providerSelectionDropdown", window.onChangeSelectedContentProvider);
             return window;
@@ -408,35 +397,18 @@ namespace Player
 
         private static MessageBubble sysMessageBubble()
         {
-            MessageBubble bubble = sysUIPrefab<MessageBubble>("Message Bubble");
+            MessageBubble bubble = uiPrefab<MessageBubble>("Message Bubble");
             bubble.arrow = Scene.ui<Image>("Arrow", bubble.transform).rectTransform;
             return sysFill(bubble);
         }
 
         private static ConfirmationBubble sysConfirmationBubble()
         {
-            ConfirmationBubble bubble = sysUIPrefab<ConfirmationBubble>("Confirmation Bubble");
+            ConfirmationBubble bubble = uiPrefab<ConfirmationBubble>("Confirmation Bubble");
             bubble.arrow = Scene.ui<Image>("Arrow", bubble.transform).rectTransform;
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Confirm", bubble.transform).onClick, bubble.confirm);
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Cancel", bubble.transform).onClick, bubble.cancel);
+            button("Confirm", bubble.transform, bubble.confirm);
+            button("Cancel", bubble.transform, bubble.cancel);
             return bubble;
-        }
-
-        /// <summary>A window content prefab with its frame settings and its UI references.</summary>
-        public static T sysWindow<T>(string title, string uniqueTag) where T : UIWindow
-        {
-            RectTransform root = uiPrefab(title);
-            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
-            settings.title = title;
-            settings.uniqueTagString = uniqueTag;
-            return sysFill(root.gameObject.AddComponent<T>());
-        }
-
-        /// <summary>A UI prefab root carrying T.</summary>
-        public static T sysUIPrefab<T>(string name) where T : Component
-        {
-            RectTransform root = uiPrefab(name);
-            return typeof(T) == typeof(RectTransform) ? (T)(Component)root : root.gameObject.AddComponent<T>();
         }
 
         /// <summary>
@@ -482,24 +454,11 @@ namespace Player
                     }
                     if (value is ProgressIcon)
                     {
-                        sysProgressStates((ProgressIcon)value);
+                        progressStates((ProgressIcon)value);
                     }
                     field.SetValue(component, value);
                 }
             }
-        }
-
-        // a progress icon's working, success and failure images, hidden until their state is shown
-        private static void sysProgressStates(ProgressIcon icon)
-        {
-            GameObject[] states = new GameObject[3];
-            string[] names = { "Working", "Success", "Failure" };
-            for (int i = 0; i < states.Length; i++)
-            {
-                states[i] = Scene.ui<Image>(names[i], icon.transform).gameObject;
-                states[i].SetActive(false);
-            }
-            Scene.set(icon, "stateObjects", states);
         }
 
         /// <summary>The value of a serialized field of the component, as the inspector shows it.</summary>
@@ -516,7 +475,7 @@ namespace Player
             throw new MissingFieldException(component.GetType().Name, field);
         }
 
-        private static Toggle sysToggle(Component component, string field, UnityAction<bool> call)
+        public static Toggle sysToggle(Component component, string field, UnityAction<bool> call)
         {
             Toggle toggle = sysField<Toggle>(component, field);
             UnityEventTools.AddPersistentListener(toggle.onValueChanged, call);
@@ -531,7 +490,7 @@ namespace Player
             UnityEventTools.AddPersistentListener(slider.onValueChanged, call);
         }
 
-        private static void sysDropdown(Component component, string field, UnityAction<int> call)
+        public static void sysDropdown(Component component, string field, UnityAction<int> call)
         {
             UnityEventTools.AddPersistentListener(sysField<TMP_Dropdown>(component, field).onValueChanged, call);
         }

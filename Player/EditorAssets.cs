@@ -110,7 +110,7 @@ namespace Player
             terrainType.name = name;
             terrainType.sortOrder = sortOrder;
             terrainType.groundTexture = new Texture2D(2, 2) { name = name };
-            terrainType.cliffMaterial = new Material(Shader.Find("Standard")) { name = name + " Cliff" };
+            terrainType.cliffMaterial = material(name + " Cliff");
             return terrainType;
         }
 
@@ -132,6 +132,74 @@ namespace Player
         {
             GameObject prefab = blank(name);
             return type == typeof(Transform) ? prefab.transform : prefab.AddComponent(type);
+        }
+
+        /// <summary>A blank material (placeholder art).</summary>
+        public static Material material(string name)
+        {
+            return new Material(Shader.Find("Standard")) { name = name };
+        }
+
+        /// <summary>An empty child object of parent (a seat, a bone, a part the code finds or moves).</summary>
+        public static Transform child(string name, Transform parent)
+        {
+            Transform child = new GameObject(name).transform;
+            child.SetParent(parent, false);
+            return child;
+        }
+
+        /// <summary>A buildable object's prefab in its layer, named by its type.</summary>
+        public static T blockPrefab<T>(Prefabs type, string displayName, float price, int layer = LayerMasks.ID_PATHS) where T : BuildableObject
+        {
+            GameObject prefab = blank(type.ToString());
+            prefab.layer = layer;
+            T block = prefab.AddComponent<T>();
+            block.setDisplayName(displayName);
+            block.price = price;
+            return block;
+        }
+
+        /// <summary>The bounding box of a buildable object, in its layers, that keeps other objects off it.</summary>
+        public static BoundingBox boundingBox(GameObject prefab, BoundingVolume.Layers layers, Vector3 center, Vector3 size)
+        {
+            BoundingBox bounds = prefab.AddComponent<BoundingBox>();
+            bounds.layers = layers;
+            bounds.setBounds(new Bounds(center, size));
+            return bounds;
+        }
+
+        /// <summary>A builder prefab with its ghost materials.</summary>
+        public static T builder<T>(string name) where T : Builder
+        {
+            T builder = prefab<T>(name);
+            ghostMaterials(builder, name);
+            return builder;
+        }
+
+        /// <summary>The materials a builder draws its ghost with (and a Builder's plop particles).</summary>
+        public static void ghostMaterials(BuilderBase builder, string name)
+        {
+            builder.ghostMaterial = material(name + " Ghost");
+            builder.ghostStencilMaterial = material(name + " Ghost Stencil");
+            builder.ghostCantBuildMaterial = material(name + " Ghost Can't Build");
+            builder.ghostIntersectMaterial = material(name + " Ghost Intersect");
+            Builder plopping = builder as Builder;
+            if (plopping != null)
+            {
+                plopping.plopParticlesGO = blank(name + " Plop");
+            }
+        }
+
+        /// <summary>A class of the game that is internal to it, by its full name.</summary>
+        public static Type internalType(string name)
+        {
+            return typeof(GameController).Assembly.GetType(name, true);
+        }
+
+        /// <summary>A handler of the component (one the game keeps private) as a delegate of type T, for an event to call.</summary>
+        public static T handler<T>(Component target, string method) where T : class
+        {
+            return Delegate.CreateDelegate(typeof(T), target, method) as T;
         }
 
         // Each serialized reference of the asset that the editor would have set and that no code here set
@@ -187,7 +255,7 @@ namespace Player
             }
             if (type == typeof(Material))
             {
-                return new Material(Shader.Find("Standard")) { name = name };
+                return material(name);
             }
             if (type == typeof(Texture2D) || type == typeof(Texture))
             {

@@ -25,21 +25,19 @@ namespace Player
             Camera.main.transform.SetPositionAndRotation(new Vector3(50f, 12f, 38f), Quaternion.Euler(45f, 0f, 0f));
 
             RectTransform menu = Scene.ui<RectTransform>("Building Menu", canvas.transform);
-            windowButton(menu, "Paths", "BuildPaths", pathsWindow<PathBuilder>());
-            windowButton(menu, "Scenery", "BuildDeco", sceneryWindow());
-            windowButton(menu, "Terraform", "BuildTerraform", terraformWindow());
-            windowButton(menu, "Water", null, landscapeWindow<WaterTools>("Water").GetComponent<UIWindow>());
-            windowButton(menu, "Land", null, landOwnershipWindow());
-            windowButton(menu, "Terrain Paint", null, terrainPaintWindow());
+            Scene.windowButton(menu, "Paths", "BuildPaths", pathsWindow<PathBuilder>());
+            Scene.windowButton(menu, "Scenery", "BuildDeco", sceneryWindow());
+            Scene.windowButton(menu, "Terraform", "BuildTerraform", terraformWindow());
+            Scene.windowButton(menu, "Water", null, landscapeWindow<WaterTools>("Water").GetComponent<UIWindow>());
+            Scene.windowButton(menu, "Land", null, landOwnershipWindow());
+            Scene.windowButton(menu, "Terrain Paint", null, terrainPaintWindow());
 
             // the game speed buttons of the clock bar: pause, normal, fast, fastest
             RectTransform speed = Scene.ui<RectTransform>("Game Speed", canvas.transform);
             for (int level = 0; level <= 3; level++)
             {
                 // set up before it wakes, as a scene's objects are loaded
-                GameObject buttonGO = new GameObject("Speed " + level, typeof(RectTransform));
-                buttonGO.SetActive(false);
-                buttonGO.transform.SetParent(speed, false);
+                GameObject buttonGO = Scene.inactiveUI("Speed " + level, speed);
                 TimeSpeedControlButton button = buttonGO.AddComponent<TimeSpeedControlButton>();
                 button.speedLevel = level;
                 button.image = buttonGO.AddComponent<Image>();
@@ -50,9 +48,7 @@ namespace Player
         // The hints that builders and tools show, by the identifiers the code asks for.
         private static void hintMessages(Transform parent)
         {
-            GameObject hintsGO = new GameObject("Hint Messages", typeof(RectTransform));
-            hintsGO.transform.SetParent(parent, false);
-            HintMessages hints = hintsGO.AddComponent<HintMessages>();
+            HintMessages hints = Scene.ui<HintMessages>("Hint Messages", parent);
             Scene.set(hints, "hintMessages", new System.Collections.Generic.List<HintMessages.HintMessage>
             {
                 hint("ObjectChangeRotation", "[[BuildingRotateObject]] Rotate"),
@@ -69,17 +65,6 @@ namespace Player
             return new HintMessages.HintMessage { identifier = identifier, text = text };
         }
 
-        // A button of the main menu bar that opens the window content prefab while it is on.
-        private static UIMenuWindowButton windowButton(Transform menu, string name, string hotkey, UIWindow window)
-        {
-            Toggle toggle = Scene.ui<Toggle>(name, menu);
-            UIMenuWindowButton button = toggle.gameObject.AddComponent<UIMenuWindowButton>();
-            button.hotkeyIdentifier = hotkey;
-            button.windowContentGO = window;
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, (UnityEngine.Events.UnityAction)button.onChanged);
-            return button;
-        }
-
         // The scenery window: a tab of scenery and one of path attachments (benches, bins, lamps, signs), each a list
         // of the objects by category with their colour pickers, and the pipette that picks an object of the park to
         // build more of it.
@@ -87,11 +72,11 @@ namespace Player
         {
             UIWindow window = windowContent<UIWindow>("Scenery", "DecoBuilderWindow");
             Transform root = window.transform;
-            RectTransform tabButtons = Scene.ui<RectTransform>("Tabs", root);
-            RectTransform content = Scene.ui<RectTransform>("Content", root);
+            RectTransform tabButtons;
+            RectTransform content;
+            UITabGroup tabGroup = EditorAssets.tabGroup(window, out tabButtons, out content);
             DecoBuilderTab decoTab = builderTab<DecoBuilderTab>("Scenery", tabButtons, content);
             PathAttachmentsBuilderTab attachmentsTab = builderTab<PathAttachmentsBuilderTab>("Path Attachments", tabButtons, content);
-            UITabGroup tabGroup = window.gameObject.AddComponent<UITabGroup>();
 
             Toggle pipetteToggle = Scene.ui<Toggle>("Pipette", root);
             ObjectPipetteButton pipette = pipetteToggle.gameObject.AddComponent<ObjectPipetteButton>();
@@ -105,11 +90,8 @@ namespace Player
 
         private static T builderTab<T>(string name, Transform tabButtons, Transform content) where T : ThemedBuilderTab
         {
-            Scene.ui<Button>(name, tabButtons);
-            RectTransform tabTransform = Scene.ui<RectTransform>(name, content);
-            tabTransform.gameObject.AddComponent<UITabSettings>().title = name;
-            UICategorizedListPanel list = Scene.ui<UICategorizedListPanel>("List", tabTransform);
-            Scene.set(list, "entriesContent", Scene.ui<RectTransform>("Entries", list.transform));
+            RectTransform tabTransform = EditorAssets.tab<RectTransform>(tabButtons, content, name);
+            UICategorizedListPanel list = EditorAssets.categorizedList(tabTransform);
             ThemeFiltersBar themes = Scene.ui<ThemeFiltersBar>("Themes", tabTransform);
             RectTransform themeToggle = EditorAssets.uiPrefab("Theme Filter");
             themeToggle.gameObject.AddComponent<Toggle>();
@@ -122,13 +104,10 @@ namespace Player
             Scene.set(tab, "builderListPanel", list);
             Scene.set(tab, "themeFiltersBar", themes);
             tab.categoryTag = name;
-            RectTransform entry = EditorAssets.uiPrefab(name + " Entry");
-            entry.gameObject.AddComponent<Button>();
+            DecoBuilderEntry builderEntry = EditorAssets.itemEntry<DecoBuilderEntry>(name + " Entry");
+            Transform entry = builderEntry.transform;
             entry.gameObject.AddComponent<ToggleGroup>();
             Scene.ui<RawImage>("Preview", entry);
-            DecoBuilderEntry builderEntry = entry.gameObject.AddComponent<DecoBuilderEntry>();
-            builderEntry.nameText = Scene.ui<TMPro.TextMeshProUGUI>("Name", entry);
-            builderEntry.priceText = Scene.ui<TMPro.TextMeshProUGUI>("Price", entry);
             builderEntry.themeIcon = Scene.ui<Image>("Theme", entry);
             builderEntry.customizationControlsPanel = Scene.ui<RectTransform>("Customization", entry);
             tab.builderItemEntryGO = builderEntry;
@@ -147,7 +126,7 @@ namespace Player
             }
             else
             {
-                tool.ghostMaterial = new Material(Shader.Find("Standard")) { name = name + " Ghost" };
+                tool.ghostMaterial = EditorAssets.material(name + " Ghost");
             }
             return tool;
         }
@@ -170,8 +149,7 @@ namespace Player
                 terraformer.toolTypeToggles[i].group = types;
                 UnityEventTools.AddIntPersistentListener(terraformer.toolTypeToggles[i].onValueChanged, terraformer.setToolType, i);
             }
-            terraformer.smoothenToggle = Scene.ui<Toggle>("Smoothen", root);
-            UnityEventTools.AddPersistentListener(terraformer.smoothenToggle.onValueChanged, terraformer.changeSmoothen);
+            terraformer.smoothenToggle = EditorAssets.toggle("Smoothen", root, terraformer.changeSmoothen);
             return terraformer.GetComponent<UIWindow>();
         }
 
@@ -179,7 +157,7 @@ namespace Player
         {
             Parkitect.UI.LandOwnershipTools tools = landscapeWindow<Parkitect.UI.LandOwnershipTools>("Land");
             Scene.set(tools, "additionalInfoText", Scene.ui<TMPro.TextMeshProUGUI>("Info", tools.transform));
-            tools.forSaleMaterial = new Material(Shader.Find("Standard")) { name = "For Sale" };
+            tools.forSaleMaterial = EditorAssets.material("For Sale");
             return tools.GetComponent<UIWindow>();
         }
 
@@ -188,39 +166,16 @@ namespace Player
             TerrainTypeTool tool = landscapeWindow<TerrainTypeTool>("Terrain Paint");
             tool.terrainTypeToggleGroup = Scene.ui<ToggleGroup>("Terrain Types", tool.transform);
             tool.terrainTypeContentPanel = (RectTransform)tool.terrainTypeToggleGroup.transform;
-            tool.rectanglePaintToggle = Scene.ui<Toggle>("Rectangle Paint", tool.transform);
-            UnityEventTools.AddPersistentListener(tool.rectanglePaintToggle.onValueChanged, tool.onRectanglePaintToggleChanged);
-            RectTransform entry = EditorAssets.uiPrefab("Terrain Type Entry");
-            entry.gameObject.AddComponent<UITooltip>();
-            tool.terrainTypeEntryGO = entry.gameObject.AddComponent<TerrainTypeEntry>();
-            tool.terrainTypeEntryGO.toggle = entry.gameObject.AddComponent<Toggle>();
-            tool.terrainTypeEntryGO.image = Scene.ui<RawImage>("Image", entry);
+            tool.rectanglePaintToggle = EditorAssets.toggle("Rectangle Paint", tool.transform, tool.onRectanglePaintToggleChanged);
+            tool.terrainTypeEntryGO = EditorAssets.terrainTypeEntry();
             return tool.GetComponent<UIWindow>();
         }
 
-        // A window content prefab with its frame settings.
+        // A window content prefab of the bottom menu, carrying the tool T (or just the window).
         private static T windowContent<T>(string name, string uniqueTag) where T : Component
         {
-            RectTransform root = EditorAssets.uiPrefab(name);
-            UIWindowSettings settings = root.gameObject.AddComponent<UIWindowSettings>();
-            settings.title = name;
-            settings.uniqueTagString = uniqueTag;
-            settings.spawnLocation = UIWindowSettings.SpawnLocation.BottomMenu;
-            if (typeof(T) == typeof(UIWindow))
-            {
-                return (T)(Component)root.gameObject.AddComponent<UIWindow>();
-            }
-            root.gameObject.AddComponent<UIWindow>();
-            return root.gameObject.AddComponent<T>();
-        }
-
-        private static Toggle toggle(string name, ToggleGroup group, bool isOn, UnityEngine.Events.UnityAction<bool> onChanged)
-        {
-            Toggle toggle = Scene.ui<Toggle>(name, group.transform);
-            toggle.isOn = isOn;
-            toggle.group = group;
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, onChanged);
-            return toggle;
+            UIWindow window = EditorAssets.window<UIWindow>(name, uniqueTag, UIWindowSettings.SpawnLocation.BottomMenu);
+            return typeof(T) == typeof(UIWindow) ? (T)(Component)window : window.gameObject.AddComponent<T>();
         }
 
         // The path window: the path builder with its path type toggles, style list, colour picker and build buttons.
@@ -231,16 +186,14 @@ namespace Player
             ToggleGroup typeGroup = Scene.ui<ToggleGroup>("Path Types", root);
             builder.pathTypeToggles = new[]
             {
-                toggle("Path", typeGroup, true, builder.togglePath),
-                toggle("Employee Path", typeGroup, false, builder.toggleEmployeePath),
-                toggle("Queue", typeGroup, false, builder.toggleQueue),
+                EditorAssets.toggle("Path", typeGroup.transform, builder.togglePath, typeGroup, true),
+                EditorAssets.toggle("Employee Path", typeGroup.transform, builder.toggleEmployeePath, typeGroup),
+                EditorAssets.toggle("Queue", typeGroup.transform, builder.toggleQueue, typeGroup),
             };
             builder.pathStyleContentPanel = Scene.ui<ToggleGroup>("Path Styles", root).GetComponent<RectTransform>();
             builder.pathStyleEntryGO = pathStyleEntry();
-            builder.colorPickerButton = Scene.ui<ColorPickerButton>("Colors", root);
-            builder.colorPickerButton.gameObject.AddComponent<ToggleGroup>();
-            Scene.set(builder.colorPickerButton, "colorEntryGO", EditorAssets.colorSlot());
-            builder.customColorsMaskedDiffuseUnlitMaterial = new Material(Shader.Find("Standard")) { name = "Custom Colors Masked" };
+            builder.colorPickerButton = EditorAssets.colorPickerButton("Colors", root);
+            builder.customColorsMaskedDiffuseUnlitMaterial = EditorAssets.material("Custom Colors Masked");
             builder.buildButtonsCanvasGroup = Scene.ui<CanvasGroup>("Build Buttons", root);
             builder.buildButtonsGroup = builder.buildButtonsCanvasGroup;
             Transform buttons = builder.buildButtonsCanvasGroup.transform;

@@ -1,13 +1,12 @@
 // What park management adds to the park scene: the menu with its messages about the goals to hold and a
 // bankruptcy, the menu buttons that open the park, finance and research windows and (in the scenario editor
-// only) the scenario editor window, the button of the scenario feedback window, and the blur of the main
-// camera that the game over menu fades in.
+// only) the scenario editor window and the button of the scenario feedback window. (The blur of the main camera
+// that the game over menu fades in is the one the options menu fades in, set up in Scenes.Start.)
 using Parkitect.UI;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityStandardAssets.ImageEffects;
 
 namespace Player
 {
@@ -15,18 +14,14 @@ namespace Player
     {
         static partial void parkManagement(Canvas canvas)
         {
-            if (Camera.main.GetComponent<BlurOptimized>() == null)
-            {
-                Camera.main.gameObject.AddComponent<BlurOptimized>().enabled = false;
-            }
             ManagementScene.menuController(canvas);
 
             RectTransform menu = Scene.ui<RectTransform>("Management Menu", canvas.transform);
             UIAssetManager ui = ScriptableSingleton<UIAssetManager>.Instance;
-            ManagementScene.menuWindowButton("Park", menu, ui.parkInfoWindowGO);
-            ManagementScene.menuWindowButton("Finances", menu, ui.parkFinanceWindowGo);
-            ManagementScene.menuWindowButton("Research", menu, ui.researchWindowGo);
-            ManagementScene.menuWindowButton("Scenario Editor", menu, EditorAssets.scenarioEditorWindowGO).gameObject.AddComponent<ScenarioEditorRestricted>();
+            Scene.windowButton(menu, "Park", null, ui.parkInfoWindowGO);
+            Scene.windowButton(menu, "Finances", null, ui.parkFinanceWindowGo);
+            Scene.windowButton(menu, "Research", null, ui.researchWindowGo);
+            Scene.windowButton(menu, "Scenario Editor", null, EditorAssets.scenarioEditorWindowGO).gameObject.AddComponent<ScenarioEditorRestricted>();
 
             // what the player thinks of the scenario
             UISimpleWindowOpenButton feedback = Scene.ui<Button>("Feedback", menu).gameObject.AddComponent<UISimpleWindowOpenButton>();
@@ -44,9 +39,7 @@ namespace Player
                 {
                     return;
                 }
-                GameObject menuGO = new GameObject("Menu", typeof(RectTransform));
-                menuGO.SetActive(false);
-                menuGO.transform.SetParent(canvas.transform, false);
+                GameObject menuGO = Scene.inactiveUI("Menu", canvas.transform);
                 UIMenuController menu = menuGO.AddComponent<UIMenuController>();
                 Scene.set(menu, "versionText", Scene.ui<TextMeshProUGUI>("Version", menuGO.transform));
 
@@ -60,16 +53,6 @@ namespace Player
                 Scene.set(menu.bankruptcyWarning, "countdownSlider", Scene.ui<Slider>("Countdown", menu.bankruptcyWarning.transform));
                 menu.bankruptcyWarning.gameObject.SetActive(false);
                 menuGO.SetActive(true);
-            }
-
-            // a menu bar toggle that opens its window while it is on
-            public static UIMenuWindowButton menuWindowButton(string name, Transform parent, UIWindow window)
-            {
-                Toggle toggle = Scene.ui<Toggle>(name, parent);
-                UIMenuWindowButton button = toggle.gameObject.AddComponent<UIMenuWindowButton>();
-                button.windowContentGO = window;
-                UnityEventTools.AddPersistentListener(toggle.onValueChanged, button.onChanged);
-                return button;
             }
         }
     }

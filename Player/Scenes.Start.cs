@@ -23,23 +23,23 @@ namespace Player
         {
             Transform menu = splashMenu.transform;
             Scene.set(splashMenu, "logoAnimator", Scene.ui<Image>("Logo", menu).gameObject);
-            EditorAssets.startButton("Play", menu, splashMenu.clickPlay);
+            EditorAssets.button("Play", menu, splashMenu.clickPlay);
             RectTransform play = Scene.ui<RectTransform>("Play Menu", menu);
             Scene.set(splashMenu, "playSubMenu", play.gameObject);
-            EditorAssets.startButton("Campaign", play, splashMenu.hide);
-            EditorAssets.startButton("New Park", play, splashMenu.clickNewPark);
-            EditorAssets.startButton("Load Park", play, splashMenu.clickLoad);
+            EditorAssets.button("Campaign", play, splashMenu.hide);
+            EditorAssets.button("New Park", play, splashMenu.clickNewPark);
+            EditorAssets.button("Load Park", play, splashMenu.clickLoad);
             RectTransform buildChallenge = Scene.ui<RectTransform>("Build Challenge", play);
             Scene.set(splashMenu, "buildChallengePanel", buildChallenge);
-            EditorAssets.startButton("Start Build Challenge", buildChallenge, splashMenu.clickStartBuildChallenge);
-            EditorAssets.startButton("Scenario Editor", menu, splashMenu.clickScenarioEditor);
+            EditorAssets.button("Start Build Challenge", buildChallenge, splashMenu.clickStartBuildChallenge);
+            EditorAssets.button("Scenario Editor", menu, splashMenu.clickScenarioEditor);
             RectTransform scenarioEditor = Scene.ui<RectTransform>("Scenario Editor Menu", menu);
             Scene.set(splashMenu, "scenarioSubMenu", scenarioEditor.gameObject);
-            EditorAssets.startButton("New Scenario", scenarioEditor, splashMenu.clickNewScenario);
-            EditorAssets.startButton("Load Scenario", scenarioEditor, splashMenu.clickLoadScenario);
-            EditorAssets.startButton("Settings", menu, splashMenu.clickSettings);
-            Scene.set(splashMenu, "steamButton", EditorAssets.startButton("Steam Forums", menu, splashMenu.clickSteamForums));
-            EditorAssets.startButton("Quit", menu, splashMenu.clickQuit);
+            EditorAssets.button("New Scenario", scenarioEditor, splashMenu.clickNewScenario);
+            EditorAssets.button("Load Scenario", scenarioEditor, splashMenu.clickLoadScenario);
+            EditorAssets.button("Settings", menu, splashMenu.clickSettings);
+            Scene.set(splashMenu, "steamButton", EditorAssets.button("Steam Forums", menu, splashMenu.clickSteamForums));
+            EditorAssets.button("Quit", menu, splashMenu.clickQuit);
         }
 
         // A marker for each campaign scenario, the tutorial first, each one unlocked by a path from the one before.
@@ -99,7 +99,7 @@ namespace Player
         {
             CampaignUIController campaignUI = Object.FindObjectOfType<CampaignUIController>();
             SplashMenu splashMenu = Object.FindObjectOfType<SplashMenu>();
-            EditorAssets.startButton("Main Menu", campaignUI.transform, splashMenu.show);
+            EditorAssets.button("Main Menu", campaignUI.transform, splashMenu.show);
 
             DevlogButton devlog = Scene.ui<DevlogButton>("Devlog", campaignUI.transform);
             UnityEventTools.AddPersistentListener(devlog.gameObject.AddComponent<Button>().onClick, devlog.onClick);
@@ -113,7 +113,7 @@ namespace Player
         // readable once the scenario is fully completed.
         private static DevlogWindow devlogWindow()
         {
-            DevlogWindow window = EditorAssets.startWindow<DevlogWindow>("Devlog", "DevlogWindow");
+            DevlogWindow window = EditorAssets.window<DevlogWindow>("Devlog", "DevlogWindow");
             Transform root = window.transform;
             List<DevlogEntry> entries = new List<DevlogEntry>();
             foreach (SavegameFile scenario in campaignScenarios().Skip(1))

@@ -27,18 +27,6 @@ namespace Player
         {
             sysScaledOverlay(canvas);
             sysAudioMix();
-            if (UnityEngine.Object.FindObjectOfType<UIMenuController>() == null)
-            {
-                GameObject menuGO = sysInactiveUI("Menu", canvas.transform);
-                UIMenuController menu = menuGO.AddComponent<UIMenuController>();
-                Scene.set(menu, "versionText", Scene.ui<TextMeshProUGUI>("Version", menuGO.transform));
-                menuGO.SetActive(true);
-            }
-            if (UnityEngine.Object.FindObjectOfType<HintMessages>() == null)
-            {
-                Scene.ui<HintMessages>("Hint Messages", canvas.transform);
-            }
-
             sysNotificationBar(canvas);
             RectTransform systemNotifications = Scene.ui<SystemNotificationManager>("System Notifications", canvas.transform).GetComponent<RectTransform>();
             systemNotifications.sizeDelta = new Vector2(320f, 200f);
@@ -56,7 +44,7 @@ namespace Player
             GameObject debug = new GameObject("Debug");
             foreach (Type window in new[] { typeof(DebugSettingsMenu), typeof(DebugInformation), typeof(DebugObjectToolsMenu), typeof(DebugParkSettings),
                 typeof(DebugRideInterests), typeof(DebugShopInterests), typeof(DebugInformationGuests), typeof(CameraPanning),
-                typeof(GameController).Assembly.GetType("AchievementsDebugWindow") })
+                EditorAssets.internalType("AchievementsDebugWindow") })
             {
                 debug.AddComponent(window);
             }
@@ -84,19 +72,10 @@ namespace Player
             }
         }
 
-        // a UI object that wakes only once its references are set
-        private static GameObject sysInactiveUI(string name, Transform parent)
-        {
-            GameObject gameObject = new GameObject(name, typeof(RectTransform));
-            gameObject.SetActive(false);
-            gameObject.transform.SetParent(parent, false);
-            return gameObject;
-        }
-
         // the notification bar at the right edge with its toggle button, the peeking notification and a style per notification type
         private static void sysNotificationBar(Canvas canvas)
         {
-            GameObject barGO = sysInactiveUI("Notification Bar", canvas.transform);
+            GameObject barGO = Scene.inactiveUI("Notification Bar", canvas.transform);
             ((RectTransform)barGO.transform).sizeDelta = new Vector2(320f, 600f);
             NotificationBar bar = barGO.AddComponent<NotificationBar>();
 
@@ -188,33 +167,21 @@ namespace Player
         // the visualizers window: view toggles, the see-through slider, the park visualizers and the guests' stat views
         private static ParkVisualizersWindow sysVisualizersWindow()
         {
-            ParkVisualizersWindow window = EditorAssets.sysWindow<ParkVisualizersWindow>("Visualizers", "ParkVisualizers");
-            sysToggle(window, "undergroundToggle", window.toggleShowUnderground);
-            sysToggle(window, "terrainGridToggle", window.toggleShowGrid);
-            sysToggle(window, "hideSceneryToggle", window.toggleHideScenery);
-            sysToggle(window, "hidePathsToggle", window.toggleHidePaths);
-            sysToggle(window, "hideAttractionsToggle", window.toggleHideAttractions);
+            ParkVisualizersWindow window = EditorAssets.sysFill(EditorAssets.window<ParkVisualizersWindow>("Visualizers", "ParkVisualizers"));
+            EditorAssets.sysToggle(window, "undergroundToggle", window.toggleShowUnderground);
+            EditorAssets.sysToggle(window, "terrainGridToggle", window.toggleShowGrid);
+            EditorAssets.sysToggle(window, "hideSceneryToggle", window.toggleHideScenery);
+            EditorAssets.sysToggle(window, "hidePathsToggle", window.toggleHidePaths);
+            EditorAssets.sysToggle(window, "hideAttractionsToggle", window.toggleHideAttractions);
             UnityEventTools.AddPersistentListener(EditorAssets.sysField<Slider>(window, "seeThoughObjectsAlphaSlider").onValueChanged, window.onChangeSeeThroughObjectsAlpha);
-            UnityEventTools.AddPersistentListener(EditorAssets.sysField<TMP_Dropdown>(window, "peopleVisualizationDropdown").onValueChanged, window.changePeopleVisualization);
+            EditorAssets.sysDropdown(window, "peopleVisualizationDropdown", window.changePeopleVisualization);
             ToggleGroup parkVisualizers = Scene.ui<ToggleGroup>("Park Visualizers", window.transform);
             parkVisualizers.allowSwitchOff = true;
-            sysVisualizerToggle("Decoration", parkVisualizers, window.toggleShowDecoration);
-            sysVisualizerToggle("Rain Protection", parkVisualizers, window.toggleShowRainProtection);
-            sysVisualizerToggle("Trash", parkVisualizers, window.toggleShowTrash);
-            sysVisualizerToggle("Vandalism", parkVisualizers, window.toggleShowVandalism);
+            EditorAssets.toggle("Decoration", parkVisualizers.transform, window.toggleShowDecoration, parkVisualizers);
+            EditorAssets.toggle("Rain Protection", parkVisualizers.transform, window.toggleShowRainProtection, parkVisualizers);
+            EditorAssets.toggle("Trash", parkVisualizers.transform, window.toggleShowTrash, parkVisualizers);
+            EditorAssets.toggle("Vandalism", parkVisualizers.transform, window.toggleShowVandalism, parkVisualizers);
             return window;
-        }
-
-        private static void sysToggle(Component component, string field, UnityEngine.Events.UnityAction<bool> call)
-        {
-            UnityEventTools.AddPersistentListener(EditorAssets.sysField<Toggle>(component, field).onValueChanged, call);
-        }
-
-        private static void sysVisualizerToggle(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> call)
-        {
-            Toggle toggle = Scene.ui<Toggle>(name, group.transform);
-            toggle.group = group;
-            UnityEventTools.AddPersistentListener(toggle.onValueChanged, call);
         }
     }
 }

@@ -59,15 +59,12 @@ namespace Player
             campaignMarkers(map.scenarioTree.transform);
 
             // looking down on the map from in front of the first markers
-            GameObject cameraGO = new GameObject("Main Camera");
-            cameraGO.tag = "MainCamera";
+            GameObject cameraGO = mainCamera();
             cameraGO.transform.position = new Vector3(0f, 12f, -12f);
             cameraGO.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
-            cameraGO.AddComponent<Camera>();
             cameraGO.AddComponent<CameraControllerCampaignMap>();
 
-            AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
-            audio.Config = EditorAssets.audioConfig;
+            audio();
             campaignMapStart(menuCanvas);
             campaignMapSystems(menuCanvas);
         }
@@ -85,13 +82,9 @@ namespace Player
             new GameObject("Event Manager").AddComponent<EventManager>();
             new GameObject("Scenario Editor").AddComponent<ScenarioEditorController>();
 
-            GameObject cameraGO = new GameObject("Main Camera");
-            cameraGO.tag = "MainCamera";
-            cameraGO.AddComponent<Camera>();
-            cameraGO.AddComponent<CameraController>();
+            mainCamera().AddComponent<CameraController>();
 
-            AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
-            audio.Config = EditorAssets.audioConfig;
+            audio();
             parkStart(canvas);
             parkBuilding(canvas);
             parkRides(canvas);
@@ -126,10 +119,21 @@ namespace Player
             creditsController.fadeBackgroundToColor = Color.black;
             creditsLines(scrollRect.content);
 
+            mainCamera();
+            audio();
+        }
+
+        private static GameObject mainCamera()
+        {
             GameObject cameraGO = new GameObject("Main Camera");
             cameraGO.tag = "MainCamera";
             cameraGO.AddComponent<Camera>();
+            return cameraGO;
+        }
 
+        // the game's sounds, played through Caldavo with the audio config
+        private static void audio()
+        {
             AudioController audio = new GameObject("Audio").AddComponent<AudioController>();
             audio.Config = EditorAssets.audioConfig;
         }

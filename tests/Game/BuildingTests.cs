@@ -47,8 +47,6 @@ public class BuildingTests : GameTest
         protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
     }
 
-    private void Clean() => Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
-
     private void ClickAt(Vector3 target)
     {
         Target = target;
@@ -80,10 +78,10 @@ public class BuildingTests : GameTest
 
     private T Open<T>(string menuButton) where T : Component
     {
-        Clean();
+        AssertNoErrors();
         GameObject.Find(menuButton).GetComponent<Toggle>().isOn = true;
         Frames(1);
-        Clean();
+        AssertNoErrors();
         return Object.FindObjectOfType<T>();
     }
 
@@ -117,7 +115,7 @@ public class BuildingTests : GameTest
         for (int i = 1; i < count; i++)
             Click(builder, "Build");
         Frames(2);
-        Clean();
+        AssertNoErrors();
         return builder;
     }
 
@@ -147,7 +145,7 @@ public class BuildingTests : GameTest
         Click(builder, "Build");
         Click(builder, "Build");
         Frames(2);
-        Clean();
+        AssertNoErrors();
         Queue[] queues = Built<Queue>().OrderBy(p => p.transform.position.z).ToArray();
         Assert.Equal(new[] { 53, 54 }, queues.Select(q => q.tilePosition.z));
         Assert.True(queues[0].connection1 == queues[1] || queues[0].connection2 == queues[1]);
@@ -156,7 +154,7 @@ public class BuildingTests : GameTest
         money = Park.parkInfo.money;
         Click(builder, "Remove");
         Frames(2);
-        Clean();
+        AssertNoErrors();
         Assert.Single(Built<Queue>());
         Assert.Null(Park.blockData.getBlock(queues[1].transform.position));
         Assert.True(Park.parkInfo.money > money);
@@ -177,7 +175,7 @@ public class BuildingTests : GameTest
         Frames(1);
         Entry(tabs, prefab).button.onClick.Invoke();
         ClickAt(path.centerPosition + new Vector3(0.3f, 0f, 0f));
-        Clean();
+        AssertNoErrors();
         Seating bench = Built<Seating>().Single();
         Assert.Same(path, bench.path);
         Assert.Contains(bench, path.getPathAttachments());
@@ -193,7 +191,7 @@ public class BuildingTests : GameTest
         // the bench goes with its path
         path.destruct();
         Frames(2);
-        Clean();
+        AssertNoErrors();
         Assert.Empty(Built<Seating>());
     }
 
@@ -215,7 +213,7 @@ public class BuildingTests : GameTest
         picker[1] = Color.blue;
         entry.button.onClick.Invoke();
         ClickAt(Ground(50.5f, 50.5f));
-        Clean();
+        AssertNoErrors();
         Deco built = Built<Deco>().Single();
         Assert.Equal(new Vector3(50.5f, built.transform.position.y, 50.5f), built.transform.position);
         Assert.Equal(new[] { Color.red, Color.blue }, built.GetComponent<CustomColors>().getColors());
@@ -232,7 +230,7 @@ public class BuildingTests : GameTest
         Entry(tab, Prefab<Wall>(Prefabs.FantasyWall0)).button.onClick.Invoke();
         ClickAt(paths[0].centerPosition);
         Frames(2);
-        Clean();
+        AssertNoErrors();
         Wall wall = Built<Wall>().Single();
         Assert.Equal(2, wall.getBuiltOnSide());
         Assert.Contains(wall, Park.walls.getWalls(paths[0].tilePosition.x, paths[0].tilePosition.z));
@@ -259,7 +257,7 @@ public class BuildingTests : GameTest
         Assert.Equal(ScriptableSingleton<AssetManager>.Instance.terrainTypes.Length, paint.terrainTypeContentPanel.childCount);
         Object.Destroy(paint.GetComponentInParent<UIWindowFrame>().gameObject);
         Frames(1);
-        Clean();
+        AssertNoErrors();
 
         // raising a corner lifts the corners of the three tiles meeting there, as the terraformer does it
         LandPatch patch = Park.getTerrain(60, 60);
@@ -272,7 +270,7 @@ public class BuildingTests : GameTest
         Assert.Equal(h, Park.getTerrain(63, 63).h[0]);
         Assert.Equal(0, Park.getTerrain(1, 1).changeHeight(0, step)); // not the park's land
         Frames(2);
-        Clean();
+        AssertNoErrors();
 
         // a pit two steps deep holds the water poured into it at ground level
         LandPatch pit = Park.getTerrain(70, 70);
@@ -282,7 +280,7 @@ public class BuildingTests : GameTest
         Assert.Equal(h - 2 * step, pit.getHighestHeight());
         WaterTools water = Object.Instantiate(Player.EditorAssets.builder<ClickingWaterTools>("Water"));
         ClickAt(new Vector3(70.5f, h, 70.5f));
-        Clean();
+        AssertNoErrors();
         Assert.Equal(h, pit.WaterHeight);
         Assert.True(Park.getTerrain(71, 70).hasWater()); // its corners dip into the water
         Assert.True(Park.getTerrain(72, 70).hasWater());
@@ -296,7 +294,7 @@ public class BuildingTests : GameTest
         Assert.All(Object.FindObjectsOfType<BuoyAnchor>(), anchor => Assert.True(anchor.transform.position.y < h));
         Park.getTerrain(70, 71).Ownership = LandPatch.OwnershipState.OWNED;
         Frames(1);
-        Clean();
+        AssertNoErrors();
         // pouring again at a lower level first drains the pond
         ClickAt(new Vector3(70.5f, h - step, 70.5f));
         Assert.Equal(h - step, pit.WaterHeight);
@@ -304,7 +302,7 @@ public class BuildingTests : GameTest
         Assert.False(Park.getTerrain(72, 70).hasWater());
         Object.Destroy(water.gameObject);
         Frames(1);
-        Clean();
+        AssertNoErrors();
 
         // only the park's land is built on; construction rights allow building clear of the ground
         LandPatch land = Park.getTerrain(80, 80);
@@ -329,7 +327,7 @@ public class BuildingTests : GameTest
                 Park.setTerrainTextureSubRectangle(x + 0.25f, z + 0.25f, 1);
         Assert.Equal(1, Park.getTerrain(55, 55).TerrainType);
         Frames(2);
-        Clean();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -351,7 +349,7 @@ public class BuildingTests : GameTest
         string file = System.IO.Path.Combine(GameController.blueprintsPath, "Walkway.png");
         BlueprintFile blueprint = new BlueprintSerializer(objects, "Walkway").save(file);
         BlueprintManager.Instance.updateCache();
-        Clean();
+        AssertNoErrors();
         Assert.True(File.Exists(file));
         Assert.Contains(blueprint, BlueprintManager.Instance.getAllBlueprints());
         Assert.Equal("Walkway", blueprint.blueprintHeader.name);
@@ -362,7 +360,7 @@ public class BuildingTests : GameTest
         builder.filePath = blueprint.path;
         ClickAt(Ground(60.5f, 60.5f));
         Frames(2);
-        Clean();
+        AssertNoErrors();
         Path[] copies = Built<Path>().Where(p => p.tilePosition.x > 55).OrderBy(p => p.tilePosition.z).ToArray();
         Assert.Equal(3, copies.Length);
         Assert.Equal(new[] { 1, 2, 1 }, copies.Select(p => p.getConnected().Length));
@@ -412,7 +410,7 @@ public class BuildingTests : GameTest
         Assert.NotNull(bubble);
         bubble.confirm();
         Frames(3);
-        Clean();
+        AssertNoErrors();
         Assert.Single(Built<Path>());
         Assert.Null(Park.blockData.getBlock(paths[1].transform.position));
         Assert.Empty(paths[0].getConnected());
@@ -439,7 +437,7 @@ public class BuildingTests : GameTest
         Assert.Same(guest, tool.pickedUpPerson);
         GameController.Instance.removeMouseTool(tool); // what its escape handler does
         Frames(2);
-        Clean();
+        AssertNoErrors();
         Assert.False(GameController.Instance.isActiveMouseTool(tool));
         Assert.True(Vector3.Distance(from, guest.transform.position) < 0.2f);
     }
@@ -491,6 +489,6 @@ public class BuildingTests : GameTest
         GameController.Instance.pushGameInputLock();
         Assert.False(UIUtility.isMouseUsable());
         GameController.Instance.popGameInputLock();
-        Clean();
+        AssertNoErrors();
     }
 }

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using Xunit;
 
 // Base of the game's tests: a fresh engine, the scenes registered as Player/ registers them, the game's data
 // and user folders in a temporary folder, and every error or exception the game logs collected.
@@ -59,6 +61,9 @@ public abstract class GameTest : IDisposable
     }
 
     protected static Park Park => GameController.Instance.park;
+
+    /// <summary>Fails with the first errors logged, if any.</summary>
+    protected void AssertNoErrors() => Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
 
     /// <summary>Loads the park scene as the menus do (Loader) and runs frames until the park plays.</summary>
     protected void StartPark(string savegamePath = null, GameController.GameMode mode = GameController.GameMode.SCENARIO_EDITOR, ParkSettings settings = null)

@@ -11,11 +11,6 @@ using Object = UnityEngine.Object;
 // G24 achievements, G25 random events
 public class ManagementTests : GameTest
 {
-    private void noErrors()
-    {
-        Assert.True(Errors.Count == 0, string.Join("\n----\n", Errors.Select(e => string.Join("\n", e.Split('\n').Take(6)))));
-    }
-
     private static T find<T>(Component root, string name) where T : Component
     {
         Transform found = root.transform.FindRecursive(name);
@@ -99,7 +94,7 @@ public class ManagementTests : GameTest
 
         string path = System.IO.Path.Combine(GameController.scenariosPath, "Test.scenario");
         GameController.Instance.saveGame(path, true);
-        noErrors();
+        AssertNoErrors();
 
         StartPark(path, GameController.GameMode.NORMAL);
         Assert.Equal(60, Park.xSize);
@@ -110,7 +105,7 @@ public class ManagementTests : GameTest
         Assert.Equal("0 of 2 coasters", loaded.progressText);
         Assert.Equal(4, ((TerrainGoalReward)Park.scenario.goals.getGoals().Single().rewards.Single()).terrain.getLandPatches().Count);
         Assert.True(Park.scenario.research.isResearchable("statTotalGuests"));
-        noErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -166,7 +161,7 @@ public class ManagementTests : GameTest
         Assert.Equal(4, feedback.funRating);
         Assert.True(feedback.finished);
         Assert.True(System.IO.File.Exists(CampaignFeedback.campaignFeedbackFilePath));
-        noErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -194,7 +189,7 @@ public class ManagementTests : GameTest
         parkSeconds(20);
         Assert.True(Park.isGameOver);
         Assert.True(GameOverMenu.instance != null);
-        noErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -232,7 +227,7 @@ public class ManagementTests : GameTest
         Assert.False(loan.isActive);
         Assert.Equal(money - 10000f, Park.parkInfo.money, 2);
         Assert.True(find<Button>(entries[2], "Take").interactable);
-        noErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -265,7 +260,7 @@ public class ManagementTests : GameTest
         // the park's rating shows in its own tab
         click(window, "Rating");
         Assert.Equal(TextUtility.formatPercentage(Park.parkInfo.getOverallRating()), find<TextMeshProUGUI>(window, "overall Rating Value").text);
-        noErrors();
+        AssertNoErrors();
 
         // a park in the scenario editor is never opened
         StartPark(null, GameController.GameMode.SCENARIO_EDITOR);
@@ -313,7 +308,7 @@ public class ManagementTests : GameTest
         // nothing is left to research: the team waits
         parkSeconds(130);
         Assert.Equal(ResearchTeam.State.NO_RESEARCH, team.getState());
-        noErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -345,7 +340,7 @@ public class ManagementTests : GameTest
         Frames(5);
         string saved = System.IO.File.ReadAllText(AchievementsTracker.achievementsFilePath);
         Assert.Contains("\"PAYBACK_X_LOANS\":{\"completed\":true,\"paidBackCount\":10", saved.Replace(" ", ""));
-        noErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -401,7 +396,7 @@ public class ManagementTests : GameTest
         Assert.Equal(1f, Park.getExtraCampaignInterestMultiplier(shop));
         Assert.Equal(attractedGuests, Park.maxGuestCount);
         Assert.Equal(2, tab.endedCampaignsHolder.childCount);
-        noErrors();
+        AssertNoErrors();
     }
 
     // guests that come into the open park (they pay the entrance fee as they step on its land)
@@ -446,6 +441,6 @@ public class ManagementTests : GameTest
             Assert.True(ParkInfo.ParkTime > 900);
             Assert.InRange(guests.Count(g => g.isVandal), 1, 2);
         }
-        noErrors();
+        AssertNoErrors();
     }
 }

@@ -65,13 +65,8 @@ public class RidesTests : GameTest
     {
         GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
         Frames(2);
-        NoErrors();
+        AssertNoErrors();
         return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
-    }
-
-    private void NoErrors()
-    {
-        Assert.True(Errors.Count == 0, string.Join("\n---\n", Errors.Distinct().Take(4)));
     }
 
     // a click on a UI control, as the event system sends it
@@ -113,7 +108,7 @@ public class RidesTests : GameTest
 
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
         ClickAt(new Vector3(20f, 0f, 20f));
-        NoErrors();
+        AssertNoErrors();
         Carousel carousel = Park.getAttractions().OfType<Carousel>().Single();
         Assert.True(Park.parkInfo.money < money);
 
@@ -123,7 +118,7 @@ public class RidesTests : GameTest
         Assert.False(carousel.canOpen(out string message));
         ClickAt(new Vector3(20.5f, 0f, 17.5f));
         ClickAt(new Vector3(19.5f, 0f, 17.5f));
-        NoErrors();
+        AssertNoErrors();
         Assert.True(carousel.canOpen(out message), message);
         return carousel;
     }
@@ -149,11 +144,11 @@ public class RidesTests : GameTest
         RunUntil(() => !carousel.statsAreOutdated, 1500);
         Assert.InRange(carousel.duration, 45f, 65f); // two rounds at 15 degrees a second, with speeding up and braking
         Assert.True(Quaternion.Angle(rest, carousel.mainAxis.localRotation) < 1f);
-        NoErrors();
+        AssertNoErrors();
 
         Toggle(window, "Open");
         Assert.Equal(Attraction.State.OPENED, carousel.state);
-        NoErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -169,7 +164,7 @@ public class RidesTests : GameTest
         // the station is placed, then the track builder builds on from it with its own buttons
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
         ClickAt(new Vector3(30f, 0f, 20f));
-        NoErrors();
+        AssertNoErrors();
         TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Single();
         TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
         Assert.True(trackBuilder.stationToggle.isOn);
@@ -182,10 +177,10 @@ public class RidesTests : GameTest
         BuildSegment(trackBuilder.straightToggle);
         BuildSegment(trackBuilder.straightToggle);
         BuildSegment(left.toggle);
-        NoErrors();
+        AssertNoErrors();
         Assert.False(coaster.Track.isClosedTrack);
         BuildSegment(left.toggle);
-        NoErrors();
+        AssertNoErrors();
         Assert.True(coaster.Track.isClosedTrack);
         Assert.Equal(8, coaster.Track.trackSegments.Count);
         Assert.True(Park.parkInfo.money < money - coaster.price);
@@ -195,7 +190,7 @@ public class RidesTests : GameTest
         Assert.NotNull(window);
         ClickAt(new Vector3(30.5f, 0f, 21.5f));
         ClickAt(new Vector3(29.5f, 0f, 21.5f));
-        NoErrors();
+        AssertNoErrors();
         Assert.True(coaster.canOpen(out string message), message);
 
         // testing: the train runs its laps and the ride is rated from what it measured
@@ -212,11 +207,11 @@ public class RidesTests : GameTest
         Assert.InRange(coaster.stats.ratingIntensity, 0.001f, 1f);
         Assert.InRange(coaster.stats.ratingNausea, 0f, 1f);
         Assert.True(coaster.stats.maxVelocity > 0f && coaster.stats.rideLengthDistance > 5f);
-        NoErrors();
+        AssertNoErrors();
 
         Toggle(window, "Open");
         Assert.Equal(Attraction.State.OPENED, coaster.state);
-        NoErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -243,13 +238,13 @@ public class RidesTests : GameTest
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
         ClickAt(new Vector3(43.5f, 0f, 43.5f));
         Seconds(1f); // it lands
-        NoErrors();
+        AssertNoErrors();
         BoatRide ride = Park.getAttractions().OfType<BoatRide>().Single();
         Assert.True(ride.isPlacedOnWater());
         Assert.False(ride.canOpen(out string message));
         ClickAt(new Vector3(42.5f, 0f, 43.5f));
         ClickAt(new Vector3(44.5f, 0f, 43.5f));
-        NoErrors();
+        AssertNoErrors();
         StationController station = ride.getStationControllers()[0];
         Assert.NotNull(station.getEntrance());
         Assert.NotNull(station.getExit());
@@ -300,7 +295,7 @@ public class RidesTests : GameTest
         Toggle(window, "Close");
         Seconds(1f);
         Assert.False(Playing("Carousel Waltz"));
-        NoErrors();
+        AssertNoErrors();
     }
 
     [Fact]
@@ -331,7 +326,7 @@ public class RidesTests : GameTest
         float[] samples = new float[1152];
         Assert.True(clip.GetData(samples, 0));
         Assert.All(samples, v => Assert.Equal(0f, v)); // the frames hold silence
-        NoErrors();
+        AssertNoErrors();
     }
 
     // an MPEG-1 layer III file of silent mono frames (44.1 kHz, 128 kbit/s) behind an ID3v2.3 title tag

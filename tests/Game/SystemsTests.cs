@@ -38,8 +38,6 @@ public class SystemsTests : GameTest
         typeof(ModManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
-    private void AssertNoErrors() => Assert.True(Errors.Count == 0, string.Join("\n-----\n", Errors));
-
     private static Transform Child(Component parent, string path)
     {
         Transform child = parent.transform.Find(path);
