@@ -50,7 +50,17 @@ public abstract class GameTest : IDisposable
     public virtual void Dispose()
     {
         Application.logMessageReceived -= OnLog;
+        object visibilityGrid = GameController.Instance == null || GameController.Instance.park == null ? null : GameController.Instance.park.visibilityGrid;
         PlayerLoopHost.Reset();
+        // the visibility grid's background work ends (it drops what is queued once the park is gone) before the next
+        // test clears the game's singletons
+        if (visibilityGrid != null)
+        {
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            object runner = typeof(VisibilityGrid).GetField("taskRunner", flags).GetValue(visibilityGrid);
+            FieldInfo workers = typeof(ConcurrentTaskRunner).GetField("runningWorkers", flags);
+            System.Threading.SpinWait.SpinUntil(() => (int)workers.GetValue(runner) == 0, 10000);
+        }
         Directory.Delete(Root, true);
     }
 
@@ -71,7 +81,7 @@ public abstract class GameTest : IDisposable
         GameController previous = GameController.Instance;
         Loader.Instance.loadSavegame(savegamePath, mode, settings);
         RunUntil(() => SceneManager.GetActiveScene().name == Loader.parkSceneName && GameController.Instance != null && GameController.Instance != previous && !GameController.Instance.isLoadingGame
-            && GameObject.Find("LoadingScreen") == null);
+            && GameObject.Find("LoadingScreen") == null, realTime: true);
     }
 
     protected static void Frames(int count)
@@ -85,10 +95,16 @@ public abstract class GameTest : IDisposable
         Frames(Mathf.CeilToInt(seconds / PlayerLoopHost.FrameDuration - 0.001f));
     }
 
-    protected static void RunUntil(Func<bool> condition, int maxFrames = 1200)
+    // realTime: each frame also takes a moment of the clock, as a player's frame does, for what the game waits on
+    // from worker threads (the loading of the player's songs)
+    protected static void RunUntil(Func<bool> condition, int maxFrames = 1200, bool realTime = false)
     {
         for (int i = 0; i < maxFrames && !condition(); i++)
+        {
             PlayerLoopHost.RunFrame();
+            if (realTime)
+                System.Threading.Thread.Sleep(1);
+        }
         if (!condition())
             throw new TimeoutException("condition not met after " + maxFrames + " frames");
     }

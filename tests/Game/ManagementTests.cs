@@ -425,6 +425,7 @@ public class ManagementTests : GameTest
 
         Time.timeScale = 30f;
         RunUntil(fired, 3000);
+        int vandals = guests.Count(g => g.isVandal); // a wave of one ends at the next tick
         Frames(3);
         Time.timeScale = 1f;
         if (events.parkBoostEvent.isActive)
@@ -439,7 +440,7 @@ public class ManagementTests : GameTest
         else
         {
             Assert.True(ParkInfo.ParkTime > 900);
-            Assert.InRange(guests.Count(g => g.isVandal), 1, 2);
+            Assert.InRange(vandals, 1, 2);
         }
         AssertNoErrors();
     }

@@ -66,7 +66,7 @@ public class StartTests : GameTest
     {
         SceneManager.LoadScene(Player.Scenes.campaignMap);
         Frames(60);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         Assert.NotNull(CampaignMapController.Instance);
         Assert.True(CampaignMapController.Instance.splashMenu.visible);
         Assert.False(SteamManager.Initialized);
@@ -81,7 +81,7 @@ public class StartTests : GameTest
     public void G2_NewParkLoadsTheParkSceneAndRunsItsTime()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         Assert.NotNull(Park);
         int parkTime = ParkInfo.ParkTime;
         Seconds(2f);
@@ -105,7 +105,7 @@ public class StartTests : GameTest
         Click(window, "Money");
         Click(window, "Start");
         WaitForNewPark(null);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         Assert.Equal(scenario.savegameHeader.scenario.guid, Park.scenario.guid);
         Assert.Equal("An empty meadow to build a park on.", Park.scenario.description);
         Assert.False(Park.settings.moneyEnabled);
@@ -152,7 +152,7 @@ public class StartTests : GameTest
         GameController old = GameController.Instance;
         Click(load, "Load");
         WaitForNewPark(old);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         Assert.Equal("Round Trip Park", Park.parkName);
         Assert.Equal(money, Park.parkInfo.money);
         Assert.True(ParkInfo.ParkTime >= parkTime);
@@ -186,7 +186,7 @@ public class StartTests : GameTest
         Assert.Equal(0, new FileInfo(GameController.savegamesPath + "taken.park").Length);
         Click(confirm, "Confirm");
         Assert.True(new FileInfo(GameController.savegamesPath + "taken.park").Length > 0);
-        Assert.Empty(Errors);
+        AssertNoErrors();
     }
 
     [Fact]
@@ -202,7 +202,7 @@ public class StartTests : GameTest
         Frames(30);
         Assert.Null(OptionsMenu.instance);
         Assert.Equal(1f, Time.timeScale);
-        Assert.Empty(Errors);
+        AssertNoErrors();
     }
 
     [Fact]
@@ -234,7 +234,7 @@ public class StartTests : GameTest
         File.SetLastWriteTimeUtc(mine, written.AddMinutes(-1));
         quicksave.onKeyDown();
         Assert.True(File.GetLastWriteTimeUtc(mine) > written.AddSeconds(-30));
-        Assert.Empty(Errors);
+        AssertNoErrors();
     }
 
     [Fact]
@@ -254,7 +254,7 @@ public class StartTests : GameTest
         Assert.Equal("sandbox", load.savegamePicker.getSelectedSavegameFile().getName());
         Click(load, "Load");
         WaitForNewPark(null);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         Assert.Equal("Sandbox Park", Park.parkName);
         Assert.Equal(GameController.GameMode.SANDBOX, GameController.Instance.gameMode);
     }
@@ -289,7 +289,7 @@ public class StartTests : GameTest
         Assert.False(CampaignMapController.Instance.splashMenu.visible);
         Assert.True(CampaignMapController.Instance.cameraController.locked);
         RunUntil(() => !CampaignProgress.Instance.getTokenCountChanged(meadow));
-        Assert.Empty(Errors);
+        AssertNoErrors();
         Assert.True(Marker("Windy Hills").gameObject.activeSelf);
         Assert.False(CampaignMapController.Instance.cameraController.locked);
         Assert.Equal(1, CampaignProgress.Instance.getTokenCount());
@@ -317,7 +317,7 @@ public class StartTests : GameTest
         Assert.False(Button(window, "Money").gameObject.activeSelf);
         Click(window, "Start");
         WaitForNewPark(null);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         BuildChallengeScenario challenge = Assert.IsType<BuildChallengeScenario>(Park.scenario);
         Assert.Equal(0f, challenge.calculateUsedSceneryBudget());
         string errorMessage;
@@ -338,7 +338,7 @@ public class StartTests : GameTest
         System.Type synchronizer = typeof(GameController).Assembly.GetType("SteamSynchronizer");
         synchronizer.GetMethod("synchronize").Invoke(null, null);
         synchronizer.GetMethod("cleanup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, null);
-        Assert.Empty(Errors);
+        AssertNoErrors();
         // the local saves were gathered to offer to the cloud; none is overwritten or backed up from it; the sync time file is made
         Assert.Contains(SavegameManager.Scenarios.getFiles(), f => f.path == scenario && f.contentSource == AbstractGameContent.ContentSource.USER_CREATED);
         Assert.Equal(File.ReadAllBytes(BuiltIn("Scenarios/Empty Park.scenario")), File.ReadAllBytes(scenario));
@@ -380,6 +380,6 @@ public class StartTests : GameTest
         Click(Find<CampaignUIController>(), "Credits");
         RunUntil(() => SceneManager.GetActiveScene().name == Player.Scenes.credits);
         RunUntil(() => SceneManager.GetActiveScene().name == Player.Scenes.campaignMap, 60 * 200);
-        Assert.Empty(Errors);
+        AssertNoErrors();
     }
 }
