@@ -55,14 +55,11 @@ namespace Player
             rectangle.lengthMarkerX = lengthMarker(rectangle.transform, "Length X");
             rectangle.lengthMarkerZ = lengthMarker(rectangle.transform, "Length Z");
             assets.terrainAreaHighlightRectangleGO = rectangle;
-            // renders the thumbnails of the builders' lists (unless an earlier part made it)
-            if (assets.previewRendererGO == null)
-            {
-                GameObject renderer = blank("Preview Renderer");
-                Camera camera = child("Camera", renderer.transform).gameObject.AddComponent<Camera>();
-                assets.previewRendererGO = renderer.AddComponent<PreviewRenderer>();
-                assets.previewRendererGO.previewRendererCamera = camera;
-            }
+            // renders the thumbnails of the builders' lists
+            GameObject renderer = blank("Preview Renderer");
+            Camera camera = child("Camera", renderer.transform).gameObject.AddComponent<Camera>();
+            assets.previewRendererGO = renderer.AddComponent<PreviewRenderer>();
+            assets.previewRendererGO.previewRendererCamera = camera;
             GameObject screenshotCamera = blank("Blueprint Screenshot Camera");
             child("Camera", screenshotCamera.transform).gameObject.AddComponent<Camera>();
             assets.blueprintScreenshotCameraGO = screenshotCamera.AddComponent<BlueprintScreenshotCamera>();
@@ -103,29 +100,14 @@ namespace Player
 
         static partial void uiAssetsBuilding(UIAssetManager ui)
         {
-            // the labels, texts and hints that builders show (set here unless an earlier part made them)
-            if (ui.moneyLabelGO == null)
-            {
-                ui.moneyLabelGO = moneyLabel();
-            }
-            if (ui.uiWorldSpaceTextGO == null)
-            {
-                ui.uiWorldSpaceTextGO = uiPrefab<UIWorldSpaceText>("World Space Text");
-                ui.uiWorldSpaceTextGO.text = Scene.ui<TextMeshProUGUI>("Text", ui.uiWorldSpaceTextGO.transform);
-            }
-            if (ui.heightLineDrawerGO == null)
-            {
-                ui.heightLineDrawerGO = blank("Height Line").AddComponent<LineRenderer>().gameObject.AddComponent<HeightLineDrawer>();
-            }
-            if (ui.colorPickerButton == null)
-            {
-                ui.colorPickerButton = colorPickerButton("Color Picker Button", null);
-            }
-            if (ui.hintMessageEntryGO == null)
-            {
-                ui.hintMessageEntryGO = uiPrefab<HintMessageEntry>("Hint Message");
-                Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
-            }
+            // the labels, texts and hints that builders show
+            ui.moneyLabelGO = moneyLabel();
+            ui.uiWorldSpaceTextGO = uiPrefab<UIWorldSpaceText>("World Space Text");
+            ui.uiWorldSpaceTextGO.text = Scene.ui<TextMeshProUGUI>("Text", ui.uiWorldSpaceTextGO.transform);
+            ui.heightLineDrawerGO = blank("Height Line").AddComponent<LineRenderer>().gameObject.AddComponent<HeightLineDrawer>();
+            ui.colorPickerButton = colorPickerButton("Color Picker Button", null);
+            ui.hintMessageEntryGO = uiPrefab<HintMessageEntry>("Hint Message");
+            Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
         }
 
         // A path prefab: the block itself on the paths layer with the bounding box that keeps other objects off it.

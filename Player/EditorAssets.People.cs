@@ -107,8 +107,7 @@ namespace Player
 
         private static void registerReferenceables(AssetManager assets)
         {
-            ScriptableObjectContainer container = (ScriptableObjectContainer)typeof(AssetManager)
-                .GetField("scriptableObjectPrefabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(assets);
+            ScriptableObjectContainer container = Scene.get<ScriptableObjectContainer>(assets, "scriptableObjectPrefabs");
             ScriptableObject[] byType = new ScriptableObject[Enum.GetValues(typeof(ScriptableObjectPrefab)).Length];
             Array.Copy(container.scriptableObjects, byType, Math.Min(container.scriptableObjects.Length, byType.Length));
             foreach (ReferenceableScriptableObject referenceable in referenceables)
@@ -384,7 +383,7 @@ namespace Player
             collection.name = name;
             collection.material = material(name);
             collection.materialInstanced = collection.material;
-            foreach (System.Reflection.FieldInfo field in typeof(MeshAnimationCollection).GetFields())
+            foreach (FieldInfo field in typeof(MeshAnimationCollection).GetFields())
             {
                 if (field.FieldType == typeof(MeshAnimation))
                 {

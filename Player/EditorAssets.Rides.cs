@@ -41,13 +41,10 @@ namespace Player
             Boat paddleboat = boat(Prefabs.Paddleboat);
             prefabs[Prefabs.Paddleboat] = paddleboat.gameObject;
             prefabs[Prefabs.Paddleboats] = paddleboats(entrance, exit, boatPlatform, paddleboat).gameObject;
-            if (!prefabs.ContainsKey(Prefabs.AnalogClock))
-            {
-                // the clock over the paddleboats' station
-                Deco clock = prefab<Deco>(Prefabs.AnalogClock.ToString());
-                clock.setDisplayName("Analog Clock");
-                prefabs[Prefabs.AnalogClock] = clock.gameObject;
-            }
+            // the clock over the paddleboats' station
+            Deco clock = prefab<Deco>(Prefabs.AnalogClock.ToString());
+            clock.setDisplayName("Analog Clock");
+            prefabs[Prefabs.AnalogClock] = clock.gameObject;
             prefabs[Prefabs.MiniCoaster] = miniCoaster(entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
         }
 
@@ -174,19 +171,16 @@ namespace Player
             assets.flatRideEntranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
             assets.trackedRideBuilderGO = trackedRideBuilder<TrackedRideBuilder>();
             assets.boatRideBuilderGO = boatRideBuilder<BoatRideBuilder>();
-            if (assets.blueprintCameraGO == null)
-            {
-                BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
-                blueprintRenderer.blueprintQuadGO = blank("Blueprint Quad");
-                blueprintRenderer.blueprintQuadGO.AddComponent<MeshFilter>();
-                blueprintRenderer.blueprintQuadGO.AddComponent<MeshRenderer>().sharedMaterial = material("Blueprint");
-                assets.blueprintCameraGO = blueprintRenderer;
-            }
+            BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
+            blueprintRenderer.blueprintQuadGO = blank("Blueprint Quad");
+            blueprintRenderer.blueprintQuadGO.AddComponent<MeshFilter>();
+            blueprintRenderer.blueprintQuadGO.AddComponent<MeshRenderer>().sharedMaterial = material("Blueprint");
+            assets.blueprintCameraGO = blueprintRenderer;
             assets.buildAreaIndicatorGO = buildAreaIndicator();
             // the pips over objects that need the player's attention (a ride's entrance with no path, a broken ride, ...)
             foreach (System.Reflection.FieldInfo field in typeof(AssetManager).GetFields())
             {
-                if (field.FieldType == typeof(InfoPip) && field.GetValue(assets) as InfoPip == null)
+                if (field.FieldType == typeof(InfoPip))
                 {
                     InfoPip infoPip = uiPrefab<InfoPip>(field.Name);
                     infoPip.ring = Scene.ui<Image>("Ring", infoPip.transform).rectTransform;
@@ -429,7 +423,6 @@ namespace Player
             return setting;
         }
 
-        // a panel that writes its attraction's figures into one text (some of these classes are internal to the game)
         // The slider of an attraction's ride duration, in steps of 15 seconds.
         private static AttractionSettingDurationUI durationSetting()
         {
@@ -451,6 +444,7 @@ namespace Player
             return setting;
         }
 
+        // a panel that writes its attraction's figures into one text (some of these classes are internal to the game)
         private static RectTransform textPanel(string typeName, string name)
         {
             RectTransform root = uiPrefab(name);
@@ -475,7 +469,7 @@ namespace Player
         {
             Jukebox.Song song = new Jukebox.Song(title.Replace(" ", string.Empty));
             song.title = title;
-            song.songEvent = sysEvent(title, sysTone(title, frequency, 8f), true, group);
+            song.songEvent = soundEvent(title, tone(title, frequency, 8f), true, group);
             return song;
         }
 

@@ -26,8 +26,8 @@ namespace Player
             ui.stacktraceErrorWindowGO = errorWindow<StacktraceErrorWindow>("Stacktrace Error Window");
             ui.performanceIssuesWindowGO = errorWindow<PerformanceIssuesWindow>("Performance Issues Window");
             ui.formValidationErrorMessageGO = formValidationMessage();
-            ui.tokenActive = Sprite.Create(new Texture2D(2, 2) { name = "Token Active" }, new Rect(0, 0, 2, 2), Vector2.zero);
-            ui.tokenInactive = Sprite.Create(new Texture2D(2, 2) { name = "Token Inactive" }, new Rect(0, 0, 2, 2), Vector2.zero);
+            ui.tokenActive = sprite("Token Active");
+            ui.tokenInactive = sprite("Token Inactive");
         }
 
         // the list of savegames or scenarios with the details of the selected one, inside the new/load/save windows

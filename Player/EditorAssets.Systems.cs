@@ -21,55 +21,55 @@ namespace Player
     public static partial class EditorAssets
     {
         // made with the audio config, first in each setUp, and shared by the sound assets
-        private static AudioMixer sysMixer;
+        private static AudioMixer mixer;
 
         #region Key mappings
 
         // The keys the game's code asks the InputManager for, with their defaults (fixed keys work besides the
         // player's binding), in the groups of the controls settings.
-        private static void sysKeyMappings()
+        private static void keyMappings()
         {
             List<KeyGroup> groups = new List<KeyGroup>
             {
-                sysKeyGroup("camera", "Camera"),
-                sysKeyGroup("building", "Building"),
-                sysKeyGroup("view", "View"),
-                sysKeyGroup("windows", "Windows"),
-                sysKeyGroup("general", "General"),
+                keyGroup("camera", "Camera"),
+                keyGroup("building", "Building"),
+                keyGroup("view", "View"),
+                keyGroup("windows", "Windows"),
+                keyGroup("general", "General"),
             };
             List<KeyMapping> mappings = new List<KeyMapping>
             {
-                sysKey(InputManager.KeyCameraMoveUp, "camera", "Move camera forward", KeyCode.W, KeyCode.UpArrow),
-                sysKey(InputManager.KeyCameraMoveDown, "camera", "Move camera back", KeyCode.S, KeyCode.DownArrow),
-                sysKey(InputManager.KeyCameraMoveLeft, "camera", "Move camera left", KeyCode.A, KeyCode.LeftArrow),
-                sysKey(InputManager.KeyCameraMoveRight, "camera", "Move camera right", KeyCode.D, KeyCode.RightArrow),
-                sysKey(InputManager.KeyCameraRotateLeft, "camera", "Rotate camera left", KeyCode.Q, KeyCode.None),
-                sysKey(InputManager.KeyCameraRotateRight, "camera", "Rotate camera right", KeyCode.E, KeyCode.None),
-                sysKey(InputManager.KeyCameraZoomIn, "camera", "Zoom in", KeyCode.PageUp, KeyCode.KeypadPlus),
-                sysKey(InputManager.KeyCameraZoomOut, "camera", "Zoom out", KeyCode.PageDown, KeyCode.KeypadMinus),
-                sysKey(InputManager.KeyCameraRotateDrag, "camera", "Rotate camera (hold and drag)", KeyCode.Mouse2, KeyCode.None),
-                sysKey(InputManager.KeyCameraPanDrag, "camera", "Move camera (hold and drag)", KeyCode.Mouse1, KeyCode.None, false),
-                sysKey("CameraMapView", "camera", "Map view", KeyCode.M, KeyCode.None),
-                sysKey(InputManager.KeyBuildingRotateObject, "building", "Rotate object", KeyCode.R, KeyCode.None),
-                sysKey(InputManager.KeyBuildingChangeHeight, "building", "Change height (hold)", KeyCode.LeftShift, KeyCode.None),
-                sysKey(InputManager.KeyBuildingSnapToHeight, "building", "Snap to height of object under cursor (hold)", KeyCode.LeftControl, KeyCode.None),
-                sysKey(InputManager.KeyBuildingIncreaseObjectSize, "building", "Increase size", KeyCode.Period, KeyCode.None),
-                sysKey(InputManager.KeyBuildingDecreaseObjectSize, "building", "Decrease size", KeyCode.Comma, KeyCode.None),
-                sysKey("PipetteTool", "building", "Pick object (pipette)", KeyCode.P, KeyCode.None),
-                sysKey("HotkeyToggleUnderground", "view", "Toggle underground view", KeyCode.U, KeyCode.None),
-                sysKey("HotkeyToggleScenery", "view", "Hide scenery", KeyCode.H, KeyCode.None),
-                sysKey("HotkeyTogglePaths", "view", "Hide paths", KeyCode.J, KeyCode.None),
-                sysKey("HotkeyToggleAttractions", "view", "Hide attractions", KeyCode.K, KeyCode.None),
-                sysKey("BuildPaths", "windows", "Paths", KeyCode.Alpha1, KeyCode.None),
-                sysKey("BuildAttractions", "windows", "Attractions", KeyCode.Alpha2, KeyCode.None),
-                sysKey("BuildShops", "windows", "Shops", KeyCode.Alpha3, KeyCode.None),
-                sysKey("BuildDeco", "windows", "Scenery", KeyCode.Alpha4, KeyCode.None),
-                sysKey("BuildTerraform", "windows", "Terraforming", KeyCode.Alpha5, KeyCode.None),
-                sysKey("BuildBlueprints", "windows", "Blueprints", KeyCode.Alpha6, KeyCode.None),
-                sysKey("NextTab", "windows", "Next tab", KeyCode.Tab, KeyCode.None),
-                sysKey("PreviousTab", "windows", "Previous tab", KeyCode.BackQuote, KeyCode.None),
-                sysKey("Quicksave", "general", "Quicksave", KeyCode.F5, KeyCode.None),
-                sysKey(InputManager.KeyGeneralCancelAction, "general", "Cancel", KeyCode.Escape, KeyCode.None, false),
+                keyMapping(InputManager.KeyCameraMoveUp, "camera", "Move camera forward", KeyCode.W, KeyCode.UpArrow),
+                keyMapping(InputManager.KeyCameraMoveDown, "camera", "Move camera back", KeyCode.S, KeyCode.DownArrow),
+                keyMapping(InputManager.KeyCameraMoveLeft, "camera", "Move camera left", KeyCode.A, KeyCode.LeftArrow),
+                keyMapping(InputManager.KeyCameraMoveRight, "camera", "Move camera right", KeyCode.D, KeyCode.RightArrow),
+                keyMapping(InputManager.KeyCameraRotateLeft, "camera", "Rotate camera left", KeyCode.Q, KeyCode.None),
+                keyMapping(InputManager.KeyCameraRotateRight, "camera", "Rotate camera right", KeyCode.E, KeyCode.None),
+                keyMapping(InputManager.KeyCameraZoomIn, "camera", "Zoom in", KeyCode.PageUp, KeyCode.KeypadPlus),
+                keyMapping(InputManager.KeyCameraZoomOut, "camera", "Zoom out", KeyCode.PageDown, KeyCode.KeypadMinus),
+                keyMapping(InputManager.KeyCameraRotateDrag, "camera", "Rotate camera (hold and drag)", KeyCode.Mouse2, KeyCode.None),
+                keyMapping(InputManager.KeyCameraPanDrag, "camera", "Move camera (hold and drag)", KeyCode.Mouse1, KeyCode.None, false),
+                keyMapping("CameraMapView", "camera", "Map view", KeyCode.M, KeyCode.None),
+                keyMapping(InputManager.KeyBuildingRotateObject, "building", "Rotate object", KeyCode.R, KeyCode.None),
+                keyMapping(InputManager.KeyBuildingChangeHeight, "building", "Change height (hold)", KeyCode.LeftShift, KeyCode.None),
+                keyMapping(InputManager.KeyBuildingSnapToHeight, "building", "Snap to height of object under cursor (hold)", KeyCode.LeftControl, KeyCode.None),
+                keyMapping(InputManager.KeyBuildingIncreaseObjectSize, "building", "Increase size", KeyCode.Period, KeyCode.None),
+                keyMapping(InputManager.KeyBuildingDecreaseObjectSize, "building", "Decrease size", KeyCode.Comma, KeyCode.None),
+                keyMapping("PipetteTool", "building", "Pick object (pipette)", KeyCode.P, KeyCode.None),
+                keyMapping("HotkeyToggleUnderground", "view", "Toggle underground view", KeyCode.U, KeyCode.None),
+                keyMapping("HotkeyToggleScenery", "view", "Hide scenery", KeyCode.H, KeyCode.None),
+                keyMapping("HotkeyTogglePaths", "view", "Hide paths", KeyCode.J, KeyCode.None),
+                keyMapping("HotkeyToggleAttractions", "view", "Hide attractions", KeyCode.K, KeyCode.None),
+                keyMapping("BuildPaths", "windows", "Paths", KeyCode.Alpha1, KeyCode.None),
+                keyMapping("BuildAttractions", "windows", "Attractions", KeyCode.Alpha2, KeyCode.None),
+                keyMapping("BuildShops", "windows", "Shops", KeyCode.Alpha3, KeyCode.None),
+                keyMapping("BuildDeco", "windows", "Scenery", KeyCode.Alpha4, KeyCode.None),
+                keyMapping("BuildTerraform", "windows", "Terraforming", KeyCode.Alpha5, KeyCode.None),
+                keyMapping("BuildBlueprints", "windows", "Blueprints", KeyCode.Alpha6, KeyCode.None),
+                keyMapping("NextTab", "windows", "Next tab", KeyCode.Tab, KeyCode.None),
+                keyMapping("PreviousTab", "windows", "Previous tab", KeyCode.BackQuote, KeyCode.None),
+                keyMapping("Quicksave", "general", "Quicksave", KeyCode.F5, KeyCode.None),
+                keyMapping(InputManager.KeyGeneralCancelAction, "general", "Cancel", KeyCode.Escape, KeyCode.None, false),
             };
             PlayerLoopHost.LoadAsset<InputManager>(input =>
             {
@@ -78,12 +78,12 @@ namespace Player
             });
         }
 
-        private static KeyGroup sysKeyGroup(string identifier, string name)
+        private static KeyGroup keyGroup(string identifier, string name)
         {
             return new KeyGroup(identifier) { keyGroupName = name };
         }
 
-        private static KeyMapping sysKey(string identifier, string group, string name, KeyCode defaultKey, KeyCode fixedKey, bool canRebind = true)
+        private static KeyMapping keyMapping(string identifier, string group, string name, KeyCode defaultKey, KeyCode fixedKey, bool canRebind = true)
         {
             return new KeyMapping(identifier, defaultKey, fixedKey) { keyName = name, keyGroupIdentifier = group, canRebind = canRebind };
         }
@@ -96,8 +96,8 @@ namespace Player
         static partial void fillAudioConfig(MConfig config)
         {
             config.StaticListener = true;
-            sysMixer = new AudioMixer { name = "Master" };
-            config.Mixer = sysMixer;
+            mixer = new AudioMixer { name = "Master" };
+            config.Mixer = mixer;
             config.MASTER = new AudioMixerGroup { name = "Master" };
             config.SFX = new AudioMixerGroup { name = "SFX" };
             config.MX = new AudioMixerGroup { name = "Music" };
@@ -109,18 +109,18 @@ namespace Player
         // ambiences, a short one for the rest, each played through its mixer group.
         static partial void soundAssetsSystems(SoundAssetManager sound)
         {
-            sound.masterMixer = sysMixer;
+            sound.masterMixer = mixer;
             sound.defaultMixSnapshot = new AudioMixerSnapshot { name = "Default" };
             sound.undergroundMixSnapshot = new AudioMixerSnapshot { name = "Underground" };
-            sound.backgroundMusicMixerGroup = sysMixerGroup("Background Music");
-            sound.ambianceMixerGroup = sysMixerGroup("Ambiance");
-            sound.uiSoundsMixerGroup = sysMixerGroup("UI");
-            sound.voicesMixerGroup = sysMixerGroup("Voices");
-            sound.worldSoundEffectsMixerGroup = sysMixerGroup("World SFX");
-            sound.rideMusicMixerGroup = sysMixerGroup("Ride Music");
+            sound.backgroundMusicMixerGroup = mixerGroup("Background Music");
+            sound.ambianceMixerGroup = mixerGroup("Ambiance");
+            sound.uiSoundsMixerGroup = mixerGroup("UI");
+            sound.voicesMixerGroup = mixerGroup("Voices");
+            sound.worldSoundEffectsMixerGroup = mixerGroup("World SFX");
+            sound.rideMusicMixerGroup = mixerGroup("Ride Music");
 
-            AudioClip loop = sysTone("Loop", 220f, 4f);
-            AudioClip shortTone = sysTone("Effect", 880f, 0.25f);
+            AudioClip loop = tone("Loop", 220f, 4f);
+            AudioClip shortTone = tone("Effect", 880f, 0.25f);
             foreach (FieldInfo field in typeof(SoundAssetManager).GetFields(BindingFlags.Instance | BindingFlags.Public))
             {
                 if (field.FieldType != typeof(CaldavoEvent))
@@ -135,11 +135,11 @@ namespace Player
                     : name.StartsWith("ui") || name == "confirmSound" || name == "cancelSound" || name == "buildError" || name.StartsWith("campaign") ? sound.uiSoundsMixerGroup
                     : name.StartsWith("person") || name.StartsWith("security") || name.StartsWith("guest") || name.StartsWith("entertainer") ? sound.voicesMixerGroup
                     : sound.worldSoundEffectsMixerGroup;
-                field.SetValue(sound, sysEvent(name, looping ? loop : shortTone, looping, group));
+                field.SetValue(sound, soundEvent(name, looping ? loop : shortTone, looping, group));
             }
         }
 
-        private static MMixerGroup sysMixerGroup(string name)
+        private static MMixerGroup mixerGroup(string name)
         {
             MMixerGroup group = ScriptableObject.CreateInstance<MMixerGroup>();
             group.name = name;
@@ -148,7 +148,7 @@ namespace Player
         }
 
         /// <summary>A sound event of the game playing a placeholder sound through Caldavo.</summary>
-        public static CaldavoEvent sysEvent(string name, AudioClip clip, bool looping, MMixerGroup group)
+        public static CaldavoEvent soundEvent(string name, AudioClip clip, bool looping, MMixerGroup group)
         {
             MSound sound = ScriptableObject.CreateInstance<MSound>();
             sound.name = name;
@@ -159,7 +159,7 @@ namespace Player
         }
 
         /// <summary>A sine tone as placeholder sound.</summary>
-        public static AudioClip sysTone(string name, float frequency, float seconds)
+        public static AudioClip tone(string name, float frequency, float seconds)
         {
             const int rate = 8000;
             float[] samples = new float[Mathf.CeilToInt(rate * seconds)];
@@ -184,16 +184,16 @@ namespace Player
             clouds.shader = Shader.Find("Hidden/CloudShadow");
             WeatherController weather = weatherGO.AddComponent<WeatherController>();
             weather.cloudShadows = clouds;
-            weather.sunnySprite = sysSprite("Sunny");
-            weather.cloudySprite = sysSprite("Cloudy");
-            weather.rainSprite = sysSprite("Rain");
-            weather.stormySprite = sysSprite("Storm");
+            weather.sunnySprite = sprite("Sunny");
+            weather.cloudySprite = sprite("Cloudy");
+            weather.rainSprite = sprite("Rain");
+            weather.stormySprite = sprite("Storm");
             prefabs[Prefabs.WeatherController] = weatherGO;
         }
 
         static partial void assetsSystems(AssetManager assets)
         {
-            sysKeyMappings();
+            keyMappings();
 
             assets.tutorialGUID = "b7a3e6f0-7c1d-4d2a-9c4e-5f0a1b2c3d4e";
             assets.rainControllerGO = prefab<RainController>("Rain");
@@ -212,26 +212,13 @@ namespace Player
             screenshotCamera.gameObject.AddComponent<Camera>().enabled = false;
             assets.parkScreenshotCameraGO = screenshotGO.AddComponent<ParkScreenshotCamera>();
 
-            if (assets.dataViewMaterial == null)
-            {
-                assets.dataViewMaterial = material("Data View");
-                assets.dataViewMaterialInstanced = material("Data View Instanced");
-            }
-            if (assets.negativeToPositiveColorPalette == null)
-            {
-                assets.negativeToPositiveColorPalette = ScriptableObject.CreateInstance<PaletteGradient>();
-                assets.negativeToPositiveColorPalette.gradient = new Gradient();
-                assets.negativeToPositiveColorPalette.gradient.SetKeys(
-                    new[] { new GradientColorKey(new Color(0.8f, 0f, 0f), 0f), new GradientColorKey(new Color(0.9f, 0.8f, 0f), 0.5f), new GradientColorKey(new Color(0f, 0.8f, 0f), 1f) },
-                    new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
-            }
-        }
-
-        private static Sprite sysSprite(string name)
-        {
-            Sprite sprite = Sprite.Create(new Texture2D(2, 2) { name = name }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-            sprite.name = name;
-            return sprite;
+            assets.dataViewMaterial = material("Data View");
+            assets.dataViewMaterialInstanced = material("Data View Instanced");
+            assets.negativeToPositiveColorPalette = ScriptableObject.CreateInstance<PaletteGradient>();
+            assets.negativeToPositiveColorPalette.gradient = new Gradient();
+            assets.negativeToPositiveColorPalette.gradient.SetKeys(
+                new[] { new GradientColorKey(new Color(0.8f, 0f, 0f), 0f), new GradientColorKey(new Color(0.9f, 0.8f, 0f), 0.5f), new GradientColorKey(new Color(0f, 0.8f, 0f), 1f) },
+                new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
         }
 
         #endregion
@@ -243,43 +230,34 @@ namespace Player
             ui.noImageTexture = new Texture2D(2, 2) { name = "No Image" };
             ui.steamWorkshopProviderIcon = new Texture2D(2, 2) { name = "Steam Workshop" };
             ui.colorMessageBubbleBackgroundError = new Color(0.8f, 0.2f, 0.2f);
-            if (ui.messageBubbleGO == null)
-            {
-                ui.messageBubbleGO = sysMessageBubble();
-            }
-            if (ui.confirmationBubbleGO == null)
-            {
-                ui.confirmationBubbleGO = sysConfirmationBubble();
-            }
+            ui.messageBubbleGO = messageBubble();
+            ui.confirmationBubbleGO = confirmationBubble();
 
-            ui.keyRebindEntryGO = sysKeyRebindEntry();
+            ui.keyRebindEntryGO = keyRebindEntry();
             ui.keyRebindGroupHeaderEntryGO = uiPrefab<TextMeshProUGUI>("Key Group Header").gameObject;
-            ui.settingsWindowGO = sysSettingsWindow();
+            ui.settingsWindowGO = settingsWindow();
 
-            ui.contentManagerItemEntryGO = sysContentManagerItemEntry();
-            ui.contentManagerSharedToEntryGO = sysFill(uiPrefab<Button>("Shared To").gameObject.AddComponent<ContentManagerSharedToEntry>());
-            ui.contentManagerWindowGO = sysContentManagerWindow();
-            ui.shareItemWindowGO = sysShareItemWindow();
+            ui.contentManagerItemEntryGO = contentManagerItemEntry();
+            ui.contentManagerSharedToEntryGO = fillUI(uiPrefab<Button>("Shared To").gameObject.AddComponent<ContentManagerSharedToEntry>());
+            ui.contentManagerWindowGO = contentManagerWindow();
+            ui.shareItemWindowGO = shareItemWindow();
             ui.steamWorkshopProviderSpecificContentGO = uiPrefab<SteamWorkshopProviderSpecificContent>("Steam Workshop Terms");
 
-            ui.notificationBarEntryGO = sysFill(uiPrefab<NotificationBarEntry>("Notification Entry"));
-            SystemNotification systemNotification = sysFill(uiPrefab<CanvasGroup>("System Notification").gameObject.AddComponent<SystemNotification>());
+            ui.notificationBarEntryGO = fillUI(uiPrefab<NotificationBarEntry>("Notification Entry"));
+            SystemNotification systemNotification = fillUI(uiPrefab<CanvasGroup>("System Notification").gameObject.AddComponent<SystemNotification>());
             ((RectTransform)systemNotification.transform).sizeDelta = new Vector2(300f, 60f);
             ui.systemNotificationGO = systemNotification;
 
-            ui.legendGO = sysFill(uiPrefab<Legend>("Legend"));
-            ui.legendEntryGO = sysFill(uiPrefab<LegendEntry>("Legend Entry"));
-            TutorialWindow tutorial = sysFill(window<TutorialWindow>("Tutorial", "Tutorial"));
-            UnityEventTools.AddPersistentListener(sysField<Button>(tutorial, "nextButton").onClick, tutorial.next);
+            ui.legendGO = fillUI(uiPrefab<Legend>("Legend"));
+            ui.legendEntryGO = fillUI(uiPrefab<LegendEntry>("Legend Entry"));
+            TutorialWindow tutorial = fillUI(window<TutorialWindow>("Tutorial", "Tutorial"));
+            UnityEventTools.AddPersistentListener(Scene.get<Button>(tutorial, "nextButton").onClick, tutorial.next);
             ui.tutorialWindowGO = tutorial;
-            if (ui.highlightGO == null)
-            {
-                ui.highlightGO = uiPrefab<Image>("Highlight").rectTransform;
-            }
+            ui.highlightGO = uiPrefab<Image>("Highlight").rectTransform;
         }
 
         // the settings window: its tabs (game, graphics, controls, mods) switched by the toggles of its tab bar
-        private static SettingsWindow sysSettingsWindow()
+        private static SettingsWindow settingsWindow()
         {
             CanvasGroup root = uiPrefab<CanvasGroup>("Settings Window");
             SettingsWindow window = root.gameObject.AddComponent<SettingsWindow>();
@@ -289,87 +267,87 @@ namespace Player
             ToggleGroup tabGroup = tabBar.gameObject.AddComponent<ToggleGroup>();
             button("Close", root.transform, window.close);
 
-            GameSettingsTab game = sysTab<GameSettingsTab>("Game", root.transform, tabGroup, true);
-            sysToggle(game, "showTutorialToggle", game.onShowTutorialChanged);
-            sysToggle(game, "runInBackgroundToggle", game.onRunInBackgroundChanged);
-            sysToggle(game, "sandboxMoney", game.onSandboxMoneyChanged);
-            sysDropdown(game, "unitSystemDropdown", game.onUnitSystemChanged);
-            UnityEventTools.AddPersistentListener(sysField<TMP_Dropdown>(game, "autosaveIntervalDropdown").onValueChanged, game.onAutosaveIntervalChanged);
-            sysSlider(game, "uiScaleSlider", game.onUIScaleChanged, 5f, 20f);
-            sysSlider(game, "gridLineIntensitySlider", game.onGridLineIntensityChanged, 0f, 10f);
-            sysSlider(game, "worldSfxSlider", game.onWorldSfxValueChanged, 0f, 1f);
-            sysSlider(game, "voicesSlider", game.onVoicesValueChanged, 0f, 1f);
-            sysSlider(game, "globalSfxSlider", game.onGlobalSfxValueChanged, 0f, 1f);
-            sysSlider(game, "ambianceSlider", game.onAmbianceValueChanged, 0f, 1f);
-            sysSlider(game, "uiSlider", game.onUIValueChanged, 0f, 1f);
-            sysSlider(game, "backgroundMusicSlider", game.onBackgroundMusicValueChanged, 0f, 1f);
-            sysSlider(game, "rideMusicSlider", game.onRideMusicValueChanged, 0f, 1f);
+            GameSettingsTab game = settingsWindowTab<GameSettingsTab>("Game", root.transform, tabGroup, true);
+            wireToggle(game, "showTutorialToggle", game.onShowTutorialChanged);
+            wireToggle(game, "runInBackgroundToggle", game.onRunInBackgroundChanged);
+            wireToggle(game, "sandboxMoney", game.onSandboxMoneyChanged);
+            wireDropdown(game, "unitSystemDropdown", game.onUnitSystemChanged);
+            UnityEventTools.AddPersistentListener(Scene.get<TMP_Dropdown>(game, "autosaveIntervalDropdown").onValueChanged, game.onAutosaveIntervalChanged);
+            wireSlider(game, "uiScaleSlider", game.onUIScaleChanged, 5f, 20f);
+            wireSlider(game, "gridLineIntensitySlider", game.onGridLineIntensityChanged, 0f, 10f);
+            wireSlider(game, "worldSfxSlider", game.onWorldSfxValueChanged, 0f, 1f);
+            wireSlider(game, "voicesSlider", game.onVoicesValueChanged, 0f, 1f);
+            wireSlider(game, "globalSfxSlider", game.onGlobalSfxValueChanged, 0f, 1f);
+            wireSlider(game, "ambianceSlider", game.onAmbianceValueChanged, 0f, 1f);
+            wireSlider(game, "uiSlider", game.onUIValueChanged, 0f, 1f);
+            wireSlider(game, "backgroundMusicSlider", game.onBackgroundMusicValueChanged, 0f, 1f);
+            wireSlider(game, "rideMusicSlider", game.onRideMusicValueChanged, 0f, 1f);
 
-            GraphicsSettingsTab graphics = sysTab<GraphicsSettingsTab>("Graphics", root.transform, tabGroup, false);
+            GraphicsSettingsTab graphics = settingsWindowTab<GraphicsSettingsTab>("Graphics", root.transform, tabGroup, false);
             ResolutionEntry resolution = uiPrefab<ResolutionEntry>("Resolution");
             resolution.toggle = resolution.gameObject.AddComponent<Toggle>();
             UnityEventTools.AddPersistentListener(resolution.toggle.onValueChanged, resolution.onSelectionChanged);
-            sysFill(resolution);
+            fillUI(resolution);
             graphics.resolutionEntryGO = resolution;
-            sysToggle(graphics, "fullscreenToggle", graphics.onFullscreenChanged);
-            sysToggle(graphics, "vsyncToggle", graphics.onVSyncChanged);
-            sysToggle(graphics, "bloomToggle", graphics.onBloomChanged);
-            sysToggle(graphics, "screenSpaceReflectionsToggle", graphics.onScreenSpaceReflectionsChanged);
-            sysToggle(graphics, "rainEffectToggle", graphics.onRainEffectChanged);
-            sysDropdown(graphics, "monitorSelectionDropdown", graphics.onMonitorChanged);
-            sysDropdown(graphics, "framerateCapDropdown", graphics.onFramerateCapChanged);
-            sysDropdown(graphics, "antiAliasingDropdown", graphics.onAntiAliasingChanged);
-            sysDropdown(graphics, "qualityLevelSelectionDropdown", graphics.onQualityLevelChanged);
-            sysDropdown(graphics, "colorCorrectionFilterDropdown", graphics.onColorCorrectionFilterChanged);
-            sysSlider(graphics, "tiltShiftIntensitySlider", graphics.onTiltShiftIntensityChanged, 0f, 1f);
-            sysSlider(graphics, "shadowFadeoutDistanceSlider", graphics.onShadowFadeoutDistanceChanged, 0f, 1f);
-            sysSlider(graphics, "lodBiasSlider", graphics.onLODBiasChanged, 1f, 16f);
-            sysSlider(graphics, "ambientOcclusionSlider", graphics.onAmbientOcclusionIntensityChanged, 0f, 1f);
+            wireToggle(graphics, "fullscreenToggle", graphics.onFullscreenChanged);
+            wireToggle(graphics, "vsyncToggle", graphics.onVSyncChanged);
+            wireToggle(graphics, "bloomToggle", graphics.onBloomChanged);
+            wireToggle(graphics, "screenSpaceReflectionsToggle", graphics.onScreenSpaceReflectionsChanged);
+            wireToggle(graphics, "rainEffectToggle", graphics.onRainEffectChanged);
+            wireDropdown(graphics, "monitorSelectionDropdown", graphics.onMonitorChanged);
+            wireDropdown(graphics, "framerateCapDropdown", graphics.onFramerateCapChanged);
+            wireDropdown(graphics, "antiAliasingDropdown", graphics.onAntiAliasingChanged);
+            wireDropdown(graphics, "qualityLevelSelectionDropdown", graphics.onQualityLevelChanged);
+            wireDropdown(graphics, "colorCorrectionFilterDropdown", graphics.onColorCorrectionFilterChanged);
+            wireSlider(graphics, "tiltShiftIntensitySlider", graphics.onTiltShiftIntensityChanged, 0f, 1f);
+            wireSlider(graphics, "shadowFadeoutDistanceSlider", graphics.onShadowFadeoutDistanceChanged, 0f, 1f);
+            wireSlider(graphics, "lodBiasSlider", graphics.onLODBiasChanged, 1f, 16f);
+            wireSlider(graphics, "ambientOcclusionSlider", graphics.onAmbientOcclusionIntensityChanged, 0f, 1f);
 
-            ControlSettingsTab controls = sysTab<ControlSettingsTab>("Controls", root.transform, tabGroup, false);
-            sysToggle(controls, "edgeScrollingToggle", controls.onEdgeScrollingChanged);
-            sysToggle(controls, "lockCursorToggle", controls.onCursorLockChanged);
+            ControlSettingsTab controls = settingsWindowTab<ControlSettingsTab>("Controls", root.transform, tabGroup, false);
+            wireToggle(controls, "edgeScrollingToggle", controls.onEdgeScrollingChanged);
+            wireToggle(controls, "lockCursorToggle", controls.onCursorLockChanged);
             ToggleGroup rotationGroup = controls.gameObject.AddComponent<ToggleGroup>();
-            sysToggle(controls, "cameraSnapRotationToggle", controls.onCameraSnapRotationChanged).group = rotationGroup;
-            sysToggle(controls, "cameraFreeRotationToggle", controls.onCameraFreeRotationChanged).group = rotationGroup;
+            wireToggle(controls, "cameraSnapRotationToggle", controls.onCameraSnapRotationChanged).group = rotationGroup;
+            wireToggle(controls, "cameraFreeRotationToggle", controls.onCameraFreeRotationChanged).group = rotationGroup;
             ToggleGroup snapGroup = Scene.ui<ToggleGroup>("Snap Angles", controls.transform);
-            sysToggle(controls, "cameraSnapDefaultToggle", controls.onCameraSnapAngleDefaultChanged).group = snapGroup;
-            sysToggle(controls, "cameraSnapIsoToggle", controls.onCameraSnapAngleIsoChanged).group = snapGroup;
-            sysSlider(controls, "panSpeedSlider", controls.onPanSpeedValueChanged, 0f, 10f);
-            sysSlider(controls, "zoomSpeedSlider", controls.onZoomSpeedValueChanged, 0f, 10f);
-            sysSlider(controls, "cameraRotationSpeedSlider", controls.onRotationSpeedValueChanged, 0f, 10f);
+            wireToggle(controls, "cameraSnapDefaultToggle", controls.onCameraSnapAngleDefaultChanged).group = snapGroup;
+            wireToggle(controls, "cameraSnapIsoToggle", controls.onCameraSnapAngleIsoChanged).group = snapGroup;
+            wireSlider(controls, "panSpeedSlider", controls.onPanSpeedValueChanged, 0f, 10f);
+            wireSlider(controls, "zoomSpeedSlider", controls.onZoomSpeedValueChanged, 0f, 10f);
+            wireSlider(controls, "cameraRotationSpeedSlider", controls.onRotationSpeedValueChanged, 0f, 10f);
 
-            ModsSettingsTab mods = sysTab<ModsSettingsTab>("Mods", root.transform, tabGroup, false);
-            sysToggle(mods, "disableAllMods", mods.onDisableAllModsChanged);
+            ModsSettingsTab mods = settingsWindowTab<ModsSettingsTab>("Mods", root.transform, tabGroup, false);
+            wireToggle(mods, "disableAllMods", mods.onDisableAllModsChanged);
             return window;
         }
 
         // a tab of the settings window and the toggle of the tab bar that shows it
-        private static T sysTab<T>(string name, Transform window, ToggleGroup tabGroup, bool visible) where T : MonoBehaviour
+        private static T settingsWindowTab<T>(string name, Transform window, ToggleGroup tabGroup, bool visible) where T : MonoBehaviour
         {
-            T tab = sysFill(Scene.ui<T>(name, window));
+            T tab = fillUI(Scene.ui<T>(name, window));
             tab.gameObject.SetActive(visible);
             toggle(name, tabGroup.transform, tab.gameObject.SetActive, tabGroup, visible);
             return tab;
         }
 
-        private static KeyRebindEntry sysKeyRebindEntry()
+        private static KeyRebindEntry keyRebindEntry()
         {
             KeyRebindEntry entry = uiPrefab<KeyRebindEntry>("Key Rebind Entry");
-            sysFill(entry);
-            UnityEventTools.AddPersistentListener(sysField<Button>(entry, "rebindButton").onClick, entry.toggleIsListening);
-            Button reset = sysField<Button>(entry, "resetButton");
+            fillUI(entry);
+            UnityEventTools.AddPersistentListener(Scene.get<Button>(entry, "rebindButton").onClick, entry.toggleIsListening);
+            Button reset = Scene.get<Button>(entry, "resetButton");
             reset.gameObject.AddComponent<CanvasGroup>();
             UnityEventTools.AddPersistentListener(reset.onClick, entry.resetKey);
-            Button clear = sysField<Button>(entry, "clearButton");
+            Button clear = Scene.get<Button>(entry, "clearButton");
             clear.gameObject.AddComponent<CanvasGroup>();
             UnityEventTools.AddPersistentListener(clear.onClick, entry.clearKey);
             return entry;
         }
 
-        private static ContentManagerWindow sysContentManagerWindow()
+        private static ContentManagerWindow contentManagerWindow()
         {
-            ContentManagerWindow window = sysFill(window<ContentManagerWindow>("Content Manager", "ContentManager"));
+            ContentManagerWindow window = fillUI(window<ContentManagerWindow>("Content Manager", "ContentManager"));
             RectTransform tabs = Scene.ui<RectTransform>("Tabs", window.transform);
             button("Blueprints", tabs, window.loadBlueprints);
             button("Parks", tabs, window.loadSavegames);
@@ -378,31 +356,31 @@ namespace Player
             return window;
         }
 
-        private static ContentManagerItemEntry sysContentManagerItemEntry()
+        private static ContentManagerItemEntry contentManagerItemEntry()
         {
             ContentManagerItemEntry entry = uiPrefab<ContentManagerItemEntry>("Content Entry");
             Scene.set(entry, "deleteButton", deleteButton("deleteButton", entry.transform));
-            sysFill(entry);
-            UnityEventTools.AddPersistentListener(sysField<Button>(entry, "shareButton").onClick, entry.onShare);
+            fillUI(entry);
+            UnityEventTools.AddPersistentListener(Scene.get<Button>(entry, "shareButton").onClick, entry.onShare);
             return entry;
         }
 
-        private static ShareItemWindow sysShareItemWindow()
+        private static ShareItemWindow shareItemWindow()
         {
-            ShareItemWindow window = sysFill(window<ShareItemWindow>("Share", "ShareItem"));
-            UnityEventTools.AddPersistentListener(sysField<Button>(window, "uploadButton").onClick, window.onShare);
-            sysDropdown(window, "providerSelectionDropdown", window.onChangeSelectedContentProvider);
+            ShareItemWindow window = fillUI(window<ShareItemWindow>("Share", "ShareItem"));
+            UnityEventTools.AddPersistentListener(Scene.get<Button>(window, "uploadButton").onClick, window.onShare);
+            wireDropdown(window, "providerSelectionDropdown", window.onChangeSelectedContentProvider);
             return window;
         }
 
-        private static MessageBubble sysMessageBubble()
+        private static MessageBubble messageBubble()
         {
             MessageBubble bubble = uiPrefab<MessageBubble>("Message Bubble");
             bubble.arrow = Scene.ui<Image>("Arrow", bubble.transform).rectTransform;
-            return sysFill(bubble);
+            return fillUI(bubble);
         }
 
-        private static ConfirmationBubble sysConfirmationBubble()
+        private static ConfirmationBubble confirmationBubble()
         {
             ConfirmationBubble bubble = uiPrefab<ConfirmationBubble>("Confirmation Bubble");
             bubble.arrow = Scene.ui<Image>("Arrow", bubble.transform).rectTransform;
@@ -416,13 +394,13 @@ namespace Player
         /// the field's type, named after the field (the game's components among them filled the same way; buttons and
         /// toggles with a label), as the editor's prefab or scene held them. Prefab references (…GO) are left alone.
         /// </summary>
-        public static T sysFill<T>(T component) where T : Component
+        public static T fillUI<T>(T component) where T : Component
         {
-            sysFill(component, 3);
+            fillUI(component, 3);
             return component;
         }
 
-        private static void sysFill(Component component, int depth)
+        private static void fillUI(Component component, int depth)
         {
             for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
             {
@@ -450,7 +428,7 @@ namespace Player
                     }
                     if (depth > 1 && value.GetType().Assembly == typeof(GameController).Assembly)
                     {
-                        sysFill(value, depth - 1);
+                        fillUI(value, depth - 1);
                     }
                     if (value is ProgressIcon)
                     {
@@ -461,38 +439,25 @@ namespace Player
             }
         }
 
-        /// <summary>The value of a serialized field of the component, as the inspector shows it.</summary>
-        public static T sysField<T>(Component component, string field) where T : class
+        // the component's serialized control (filled by fillUI), wired to call as the inspector wires it
+        public static Toggle wireToggle(Component component, string field, UnityAction<bool> call)
         {
-            for (Type type = component.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info.GetValue(component) as T;
-                }
-            }
-            throw new MissingFieldException(component.GetType().Name, field);
-        }
-
-        public static Toggle sysToggle(Component component, string field, UnityAction<bool> call)
-        {
-            Toggle toggle = sysField<Toggle>(component, field);
+            Toggle toggle = Scene.get<Toggle>(component, field);
             UnityEventTools.AddPersistentListener(toggle.onValueChanged, call);
             return toggle;
         }
 
-        private static void sysSlider(Component component, string field, UnityAction<float> call, float min, float max)
+        private static void wireSlider(Component component, string field, UnityAction<float> call, float min, float max)
         {
-            Slider slider = sysField<Slider>(component, field);
+            Slider slider = Scene.get<Slider>(component, field);
             slider.minValue = min;
             slider.maxValue = max;
             UnityEventTools.AddPersistentListener(slider.onValueChanged, call);
         }
 
-        public static void sysDropdown(Component component, string field, UnityAction<int> call)
+        public static void wireDropdown(Component component, string field, UnityAction<int> call)
         {
-            UnityEventTools.AddPersistentListener(sysField<TMP_Dropdown>(component, field).onValueChanged, call);
+            UnityEventTools.AddPersistentListener(Scene.get<TMP_Dropdown>(component, field).onValueChanged, call);
         }
 
         #endregion

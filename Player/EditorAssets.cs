@@ -140,6 +140,14 @@ namespace Player
             return new Material(Shader.Find("Standard")) { name = name };
         }
 
+        /// <summary>A blank sprite (placeholder art).</summary>
+        public static Sprite sprite(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(2, 2) { name = name }, new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
+            sprite.name = name;
+            return sprite;
+        }
+
         /// <summary>An empty child object of parent (a seat, a bone, a part the code finds or moves).</summary>
         public static Transform child(string name, Transform parent)
         {

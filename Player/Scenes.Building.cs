@@ -12,14 +12,8 @@ namespace Player
     {
         static partial void parkBuilding(Canvas canvas)
         {
-            if (UIWorldOverlayController.Instance == null)
-            {
-                Scene.ui<UIWorldOverlayController>("World Overlay", canvas.transform);
-            }
-            if (HintMessages.Instance == null)
-            {
-                hintMessages(canvas.transform);
-            }
+            Scene.ui<UIWorldOverlayController>("World Overlay", canvas.transform);
+            hintMessages(canvas.transform);
 
             // the park camera looks down onto the middle of a new park at the game's default tilt
             Camera.main.transform.SetPositionAndRotation(new Vector3(50f, 12f, 38f), Quaternion.Euler(45f, 0f, 0f));
@@ -119,15 +113,7 @@ namespace Player
         {
             T tool = windowContent<T>(name, name);
             tool.GetComponent<UIWindowSettings>().mask = UIWindowSettings.WindowMask.GroundTerrainRelated;
-            Builder builder = tool as Builder;
-            if (builder != null)
-            {
-                EditorAssets.ghostMaterials(builder, name);
-            }
-            else
-            {
-                tool.ghostMaterial = EditorAssets.material(name + " Ghost");
-            }
+            EditorAssets.ghostMaterials(tool, name);
             return tool;
         }
 

@@ -14,7 +14,7 @@ namespace Player
     {
         static partial void parkManagement(Canvas canvas)
         {
-            ManagementScene.menuController(canvas);
+            menuController(canvas);
 
             RectTransform menu = Scene.ui<RectTransform>("Management Menu", canvas.transform);
             UIAssetManager ui = ScriptableSingleton<UIAssetManager>.Instance;
@@ -29,31 +29,23 @@ namespace Player
             UnityEventTools.AddPersistentListener(feedback.GetComponent<Button>().onClick, feedback.onClicked);
         }
 
-        // the management part's scene helpers, in a class of their own so that they keep apart from the other parts
-        private static class ManagementScene
+        // the menu with the messages it shows while the park goals are to be held and while the park is in debt
+        private static void menuController(Canvas canvas)
         {
-            // the menu with the messages it shows while the park goals are to be held and while the park is in debt
-            public static void menuController(Canvas canvas)
-            {
-                if (Object.FindObjectOfType<UIMenuController>() != null)
-                {
-                    return;
-                }
-                GameObject menuGO = Scene.inactiveUI("Menu", canvas.transform);
-                UIMenuController menu = menuGO.AddComponent<UIMenuController>();
-                Scene.set(menu, "versionText", Scene.ui<TextMeshProUGUI>("Version", menuGO.transform));
+            GameObject menuGO = Scene.inactiveUI("Menu", canvas.transform);
+            UIMenuController menu = menuGO.AddComponent<UIMenuController>();
+            Scene.set(menu, "versionText", Scene.ui<TextMeshProUGUI>("Version", menuGO.transform));
 
-                menu.holdGoalsMessage = Scene.ui<HoldGoalsMessage>("Hold Goals Message", menuGO.transform);
-                Scene.set(menu.holdGoalsMessage, "messageText", Scene.ui<TextMeshProUGUI>("Message", menu.holdGoalsMessage.transform));
-                Scene.set(menu.holdGoalsMessage, "progressSlider", Scene.ui<Slider>("Progress", menu.holdGoalsMessage.transform));
-                menu.holdGoalsMessage.gameObject.SetActive(false);
+            menu.holdGoalsMessage = Scene.ui<HoldGoalsMessage>("Hold Goals Message", menuGO.transform);
+            Scene.set(menu.holdGoalsMessage, "messageText", Scene.ui<TextMeshProUGUI>("Message", menu.holdGoalsMessage.transform));
+            Scene.set(menu.holdGoalsMessage, "progressSlider", Scene.ui<Slider>("Progress", menu.holdGoalsMessage.transform));
+            menu.holdGoalsMessage.gameObject.SetActive(false);
 
-                menu.bankruptcyWarning = Scene.ui<BankruptcyWarning>("Bankruptcy Warning", menuGO.transform);
-                Scene.set(menu.bankruptcyWarning, "warningText", Scene.ui<TextMeshProUGUI>("Warning", menu.bankruptcyWarning.transform));
-                Scene.set(menu.bankruptcyWarning, "countdownSlider", Scene.ui<Slider>("Countdown", menu.bankruptcyWarning.transform));
-                menu.bankruptcyWarning.gameObject.SetActive(false);
-                menuGO.SetActive(true);
-            }
+            menu.bankruptcyWarning = Scene.ui<BankruptcyWarning>("Bankruptcy Warning", menuGO.transform);
+            Scene.set(menu.bankruptcyWarning, "warningText", Scene.ui<TextMeshProUGUI>("Warning", menu.bankruptcyWarning.transform));
+            Scene.set(menu.bankruptcyWarning, "countdownSlider", Scene.ui<Slider>("Countdown", menu.bankruptcyWarning.transform));
+            menu.bankruptcyWarning.gameObject.SetActive(false);
+            menuGO.SetActive(true);
         }
     }
 }

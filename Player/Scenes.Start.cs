@@ -141,10 +141,7 @@ namespace Player
 
         static partial void parkStart(Canvas canvas)
         {
-            if (Camera.main.GetComponent<BlurOptimized>() == null)
-            {
-                Camera.main.gameObject.AddComponent<BlurOptimized>().enabled = false;
-            }
+            Camera.main.gameObject.AddComponent<BlurOptimized>().enabled = false;
 
             OptionsMenuButton options = Scene.ui<OptionsMenuButton>("Options", canvas.transform);
             UnityEventTools.AddPersistentListener(options.gameObject.AddComponent<Button>().onClick, options.onOpenOptionsMenu);

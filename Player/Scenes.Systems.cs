@@ -19,23 +19,23 @@ namespace Player
     {
         static partial void campaignMapSystems(Canvas menuCanvas)
         {
-            sysScaledOverlay(menuCanvas);
-            sysAudioMix();
+            scaledOverlay(menuCanvas);
+            audioMix();
         }
 
         static partial void parkSystems(Canvas canvas)
         {
-            sysScaledOverlay(canvas);
-            sysAudioMix();
-            sysNotificationBar(canvas);
+            scaledOverlay(canvas);
+            audioMix();
+            notificationBar(canvas);
             RectTransform systemNotifications = Scene.ui<SystemNotificationManager>("System Notifications", canvas.transform).GetComponent<RectTransform>();
             systemNotifications.sizeDelta = new Vector2(320f, 200f);
 
-            sysLightRig();
-            sysCameraEffects(GameObject.FindWithTag("MainCamera").GetComponent<Camera>());
+            lightRig();
+            cameraEffects(Camera.main);
 
             VisualizersButton visualizers = Scene.ui<Button>("Visualizers", canvas.transform).gameObject.AddComponent<VisualizersButton>();
-            visualizers.windowGO = sysVisualizersWindow();
+            visualizers.windowGO = visualizersWindow();
             UnityEventTools.AddPersistentListener(visualizers.GetComponent<Button>().onClick, visualizers.onClick);
 
             new GameObject("Tutorial").AddComponent<TutorialController>();
@@ -51,29 +51,23 @@ namespace Player
         }
 
         // the overlay over everything, scaled with the UI, that the settings window opens in
-        private static void sysScaledOverlay(Canvas canvas)
+        private static void scaledOverlay(Canvas canvas)
         {
-            if (UnityEngine.Object.FindObjectOfType<UIScaledOverlayController>() == null)
-            {
-                RectTransform overlay = Scene.ui<UIScaledOverlayController>("Scaled Overlay", canvas.transform).GetComponent<RectTransform>();
-                overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
-            }
+            RectTransform overlay = Scene.ui<UIScaledOverlayController>("Scaled Overlay", canvas.transform).GetComponent<RectTransform>();
+            overlay.sizeDelta = new Vector2(Screen.width, Screen.height);
         }
 
         // how loud the world's sounds, voices and ambiences are from close up (1) to far out (0)
-        private static void sysAudioMix()
+        private static void audioMix()
         {
             AudioController audio = UnityEngine.Object.FindObjectOfType<AudioController>();
-            if (audio != null)
-            {
-                audio.SfxVolumeOverZoom = AnimationCurve.Linear(0f, 0.25f, 1f, 1f);
-                audio.VoVolumeOverZoom = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-                audio.AmbianceVolumeOverZoom = AnimationCurve.Linear(0f, 0.5f, 1f, 1f);
-            }
+            audio.SfxVolumeOverZoom = AnimationCurve.Linear(0f, 0.25f, 1f, 1f);
+            audio.VoVolumeOverZoom = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            audio.AmbianceVolumeOverZoom = AnimationCurve.Linear(0f, 0.5f, 1f, 1f);
         }
 
         // the notification bar at the right edge with its toggle button, the peeking notification and a style per notification type
-        private static void sysNotificationBar(Canvas canvas)
+        private static void notificationBar(Canvas canvas)
         {
             GameObject barGO = Scene.inactiveUI("Notification Bar", canvas.transform);
             ((RectTransform)barGO.transform).sizeDelta = new Vector2(320f, 600f);
@@ -81,22 +75,22 @@ namespace Player
 
             NotificationPeekEntry peek = Scene.ui<CanvasGroup>("Peek", barGO.transform).gameObject.AddComponent<NotificationPeekEntry>();
             ((RectTransform)peek.transform).sizeDelta = new Vector2(300f, 60f);
-            Scene.set(bar, "peekNotification", EditorAssets.sysFill(peek));
+            Scene.set(bar, "peekNotification", EditorAssets.fillUI(peek));
 
             NotificationBarToggleButton toggleButton = Scene.ui<CanvasGroup>("Toggle", canvas.transform).gameObject.AddComponent<NotificationBarToggleButton>();
-            EditorAssets.sysFill(toggleButton);
+            EditorAssets.fillUI(toggleButton);
             Toggle toggle = toggleButton.gameObject.AddComponent<Toggle>();
             UnityEventTools.AddPersistentListener(toggle.onValueChanged, bar.onToggleVisibility);
-            GameObject counter = EditorAssets.sysField<GameObject>(toggleButton, "alertCounter");
+            GameObject counter = Scene.get<GameObject>(toggleButton, "alertCounter");
             Scene.set(bar, "notificationBarToggleButton", toggleButton);
             Scene.set(bar, "ongoingNotificationsCounter", counter);
             Scene.set(bar, "ongoingNotificationsCounterText", Scene.ui<TextMeshProUGUI>("Count", counter.transform));
 
-            AudioClip slide = EditorAssets.sysTone("Slide", 660f, 0.2f);
-            AudioClip chime = EditorAssets.sysTone("Chime", 990f, 0.3f);
+            AudioClip slide = EditorAssets.tone("Slide", 660f, 0.2f);
+            AudioClip chime = EditorAssets.tone("Chime", 990f, 0.3f);
             Caldavo.MMixerGroup uiGroup = ScriptableSingleton<SoundAssetManager>.Instance.uiSoundsMixerGroup;
-            Scene.set(bar, "soundSlideIn", EditorAssets.sysEvent("Notification Slide In", slide, false, uiGroup));
-            Scene.set(bar, "soundSlideOut", EditorAssets.sysEvent("Notification Slide Out", slide, false, uiGroup));
+            Scene.set(bar, "soundSlideIn", EditorAssets.soundEvent("Notification Slide In", slide, false, uiGroup));
+            Scene.set(bar, "soundSlideOut", EditorAssets.soundEvent("Notification Slide Out", slide, false, uiGroup));
             List<NotificationStyle> styles = new List<NotificationStyle>();
             foreach (Notification.Type type in Enum.GetValues(typeof(Notification.Type)))
             {
@@ -105,16 +99,16 @@ namespace Player
                 {
                     notificationType = type,
                     backgroundColor = alert ? new Color(0.9f, 0.4f, 0.4f) : Color.white,
-                    sound = EditorAssets.sysEvent("Notification " + type, chime, false, uiGroup),
+                    sound = EditorAssets.soundEvent("Notification " + type, chime, false, uiGroup),
                 });
             }
             Scene.set(bar, "notificationStyles", styles.ToArray());
-            EditorAssets.sysFill(bar);
+            EditorAssets.fillUI(bar);
             barGO.SetActive(true);
         }
 
         // the sun (key light) and the sky's fill light, whose mood follows the weather and the time of day
-        private static void sysLightRig()
+        private static void lightRig()
         {
             GameObject rig = new GameObject("Light Rig");
             rig.SetActive(false);
@@ -141,23 +135,17 @@ namespace Player
         }
 
         // the park camera's stats view (for the visualizers), post processing and the listener the video recorder records
-        private static void sysCameraEffects(Camera camera)
+        private static void cameraEffects(Camera camera)
         {
             GameObject cameraGO = camera.gameObject;
-            if (cameraGO.GetComponent<PostProcessLayer>() == null)
-            {
-                cameraGO.AddComponent<PostProcessLayer>();
-            }
-            if (cameraGO.GetComponent<StatsViewImageEffect>() == null)
-            {
-                StatsViewImageEffect statsView = cameraGO.AddComponent<StatsViewImageEffect>();
-                statsView.shader = Shader.Find("Hidden/StatsView");
-                statsView.replacedShaders = new StatsViewImageEffect.ShaderReplacement[0];
-                Caldavo.MMixerGroup uiGroup = ScriptableSingleton<SoundAssetManager>.Instance.uiSoundsMixerGroup;
-                AudioClip whoosh = EditorAssets.sysTone("Stats View", 440f, 0.3f);
-                statsView.turnOnSound = EditorAssets.sysEvent("Stats View On", whoosh, false, uiGroup);
-                statsView.turnOffSound = EditorAssets.sysEvent("Stats View Off", whoosh, false, uiGroup);
-            }
+            cameraGO.AddComponent<PostProcessLayer>();
+            StatsViewImageEffect statsView = cameraGO.AddComponent<StatsViewImageEffect>();
+            statsView.shader = Shader.Find("Hidden/StatsView");
+            statsView.replacedShaders = new StatsViewImageEffect.ShaderReplacement[0];
+            Caldavo.MMixerGroup uiGroup = ScriptableSingleton<SoundAssetManager>.Instance.uiSoundsMixerGroup;
+            AudioClip whoosh = EditorAssets.tone("Stats View", 440f, 0.3f);
+            statsView.turnOnSound = EditorAssets.soundEvent("Stats View On", whoosh, false, uiGroup);
+            statsView.turnOffSound = EditorAssets.soundEvent("Stats View Off", whoosh, false, uiGroup);
             if (cameraGO.GetComponentInChildren<AudioListener>() == null)
             {
                 cameraGO.AddComponent<AudioListener>();
@@ -165,16 +153,16 @@ namespace Player
         }
 
         // the visualizers window: view toggles, the see-through slider, the park visualizers and the guests' stat views
-        private static ParkVisualizersWindow sysVisualizersWindow()
+        private static ParkVisualizersWindow visualizersWindow()
         {
-            ParkVisualizersWindow window = EditorAssets.sysFill(EditorAssets.window<ParkVisualizersWindow>("Visualizers", "ParkVisualizers"));
-            EditorAssets.sysToggle(window, "undergroundToggle", window.toggleShowUnderground);
-            EditorAssets.sysToggle(window, "terrainGridToggle", window.toggleShowGrid);
-            EditorAssets.sysToggle(window, "hideSceneryToggle", window.toggleHideScenery);
-            EditorAssets.sysToggle(window, "hidePathsToggle", window.toggleHidePaths);
-            EditorAssets.sysToggle(window, "hideAttractionsToggle", window.toggleHideAttractions);
-            UnityEventTools.AddPersistentListener(EditorAssets.sysField<Slider>(window, "seeThoughObjectsAlphaSlider").onValueChanged, window.onChangeSeeThroughObjectsAlpha);
-            EditorAssets.sysDropdown(window, "peopleVisualizationDropdown", window.changePeopleVisualization);
+            ParkVisualizersWindow window = EditorAssets.fillUI(EditorAssets.window<ParkVisualizersWindow>("Visualizers", "ParkVisualizers"));
+            EditorAssets.wireToggle(window, "undergroundToggle", window.toggleShowUnderground);
+            EditorAssets.wireToggle(window, "terrainGridToggle", window.toggleShowGrid);
+            EditorAssets.wireToggle(window, "hideSceneryToggle", window.toggleHideScenery);
+            EditorAssets.wireToggle(window, "hidePathsToggle", window.toggleHidePaths);
+            EditorAssets.wireToggle(window, "hideAttractionsToggle", window.toggleHideAttractions);
+            UnityEventTools.AddPersistentListener(Scene.get<Slider>(window, "seeThoughObjectsAlphaSlider").onValueChanged, window.onChangeSeeThroughObjectsAlpha);
+            EditorAssets.wireDropdown(window, "peopleVisualizationDropdown", window.changePeopleVisualization);
             ToggleGroup parkVisualizers = Scene.ui<ToggleGroup>("Park Visualizers", window.transform);
             parkVisualizers.allowSwitchOff = true;
             EditorAssets.toggle("Decoration", parkVisualizers.transform, window.toggleShowDecoration, parkVisualizers);

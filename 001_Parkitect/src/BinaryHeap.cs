@@ -12,7 +12,7 @@ public class BinaryHeap<T>
     public BinaryHeap(int capacity, IComparer<T> comparer)
     {
         items = new List<T>(capacity);
-        this.comparer = comparer ?? Comparer<T>.Default;
+        this.comparer = comparer;
     }
 
     public int Count

@@ -52,27 +52,24 @@ public static class DelayedExecution
         private void LateUpdate()
         {
             float now = Time.unscaledTime;
-            lock (pendingCalls)
+            int kept = 0;
+            for (int i = 0; i < pendingCalls.Count; i++)
             {
-                int kept = 0;
-                for (int i = 0; i < pendingCalls.Count; i++)
+                DelayedCall call = pendingCalls[i];
+                if (call.gameObject == null || call.dueTime <= now)
                 {
-                    DelayedCall call = pendingCalls[i];
-                    if (call.gameObject == null || call.dueTime <= now)
+                    pendingCallsByKey.Remove(new CallKey(call.gameObject, call.method));
+                    if (call.gameObject != null)
                     {
-                        pendingCallsByKey.Remove(new CallKey(call.gameObject, call.method));
-                        if (call.gameObject != null)
-                        {
-                            dueCalls.Add(call);
-                        }
-                    }
-                    else
-                    {
-                        pendingCalls[kept++] = call;
+                        dueCalls.Add(call);
                     }
                 }
-                pendingCalls.RemoveRange(kept, pendingCalls.Count - kept);
+                else
+                {
+                    pendingCalls[kept++] = call;
+                }
             }
+            pendingCalls.RemoveRange(kept, pendingCalls.Count - kept);
 
             // calls asked for while these run wait for the next frame
             for (int i = 0; i < dueCalls.Count; i++)
@@ -115,18 +112,15 @@ public static class DelayedExecution
         }
 
         float dueTime = Time.unscaledTime + Mathf.Max(0f, delay);
-        lock (pendingCalls)
+        CallKey key = new CallKey(gameObject, method);
+        DelayedCall pendingCall;
+        if (pendingCallsByKey.TryGetValue(key, out pendingCall))
         {
-            CallKey key = new CallKey(gameObject, method);
-            DelayedCall pendingCall;
-            if (pendingCallsByKey.TryGetValue(key, out pendingCall))
-            {
-                pendingCall.dueTime = dueTime;
-                return;
-            }
-            pendingCall = new DelayedCall { gameObject = gameObject, method = method, dueTime = dueTime };
-            pendingCalls.Add(pendingCall);
-            pendingCallsByKey.Add(key, pendingCall);
+            pendingCall.dueTime = dueTime;
+            return;
         }
+        pendingCall = new DelayedCall { gameObject = gameObject, method = method, dueTime = dueTime };
+        pendingCalls.Add(pendingCall);
+        pendingCallsByKey.Add(key, pendingCall);
     }
 }

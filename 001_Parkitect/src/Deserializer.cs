@@ -24,7 +24,9 @@ public class Deserializer : IDisposable
         get
         {
             if (instance == null)
+            {
                 instance = new Deserializer();
+            }
 
             return instance;
         }
@@ -50,7 +52,9 @@ public class Deserializer : IDisposable
     {
         ISerialized serializedObject;
         if (id == null || !referenceableObjects.TryGetValue(id, out serializedObject))
+        {
             return null;
+        }
 
         return serializedObject as T;
     }
@@ -77,7 +81,9 @@ public class Deserializer : IDisposable
                 List<ResolveReferenceHandler> handlers = new List<ResolveReferenceHandler>(resolveReferenceHandlers);
                 resolveReferenceHandlers.Clear();
                 foreach (ResolveReferenceHandler handler in handlers)
+                {
                     handler();
+                }
             }
 
             if (afterDeserializationHandlers.Count > 0)
@@ -85,7 +91,9 @@ public class Deserializer : IDisposable
                 List<AfterDeserializationHandler> handlers = new List<AfterDeserializationHandler>(afterDeserializationHandlers);
                 afterDeserializationHandlers.Clear();
                 foreach (AfterDeserializationHandler handler in handlers)
+                {
                     handler();
+                }
             }
         }
     }

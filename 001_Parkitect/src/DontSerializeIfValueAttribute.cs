@@ -17,11 +17,15 @@ public class DontSerializeIfValueAttribute : SerializationConstraintAttribute
     public override bool shouldSerialize(SerializationContext context, object value)
     {
         if (value == null || this.value == null)
+        {
             return value != null || this.value != null;
+        }
 
         // e.g. DontSerializeIfValue(0) on a float
         if (value.GetType() != this.value.GetType() && isNumber(value) && isNumber(this.value))
+        {
             return Convert.ToDouble(value) != Convert.ToDouble(this.value);
+        }
 
         return !value.Equals(this.value);
     }

@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class Entertainer : Employee
 {
-    public static readonly string COOLDOWN_ENTERTAIN = "Entertain";
+    private static readonly string COOLDOWN_ENTERTAIN = "Entertain";
 
     [NonSerialized]
     public static readonly int animationEntertaining = Animator.StringToHash("Base Layer.Entertaining");

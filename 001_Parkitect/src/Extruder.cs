@@ -30,7 +30,7 @@ public class Extruder
 
     protected bool inverted;
 
-    protected Vector2 uvPosition = new Vector2(0.5f / 16f, 0.5f / 16f);
+    private Vector2 uvPosition = new Vector2(0.5f / 16f, 0.5f / 16f);
 
     // distance travelled along the current strip
     protected float stripLength;
@@ -205,7 +205,7 @@ public class Extruder
         return uvPosition;
     }
 
-    protected void addTriangle(int a, int b, int c)
+    private void addTriangle(int a, int b, int c)
     {
         if (inverted)
         {

@@ -5,10 +5,6 @@ using UnityEngine;
 /// </summary>
 public class FenceBuilder : DecoBuilder
 {
-    // as Block.attachmentDirections and Block.attachmentForwards: sides back, right, forward, left
-    private static readonly Vector3[] sideDirections = { Vector3.back, Vector3.right, Vector3.forward, Vector3.left };
-    private static readonly Vector3[] sideForwards = { Vector3.forward, Vector3.left, Vector3.back, Vector3.right };
-
     private static Vector3 getTileCenter(Vector3 position)
     {
         return new Vector3(Mathf.Floor(position.x) + 0.5f, position.y, Mathf.Floor(position.z) + 0.5f);
@@ -21,7 +17,7 @@ public class FenceBuilder : DecoBuilder
         float closestDot = float.MinValue;
         for (int side = 0; side < 4; side++)
         {
-            float dot = Vector3.Dot(offset, sideDirections[side]);
+            float dot = Vector3.Dot(offset, Block.attachmentDirections[side]);
             if (dot > closestDot)
             {
                 closestDot = dot;
@@ -35,7 +31,7 @@ public class FenceBuilder : DecoBuilder
     protected override Vector3 makeValidBuildPosition(Vector3 position)
     {
         position.y = getRoundedHeight(position.y);
-        return getTileCenter(position) + sideDirections[getClosestSide(position)] * 0.5f;
+        return getTileCenter(position) + Block.attachmentDirections[getClosestSide(position)] * 0.5f;
     }
 
     protected override Vector3 makeValidPreviewPosition(Vector3 position)
@@ -45,7 +41,7 @@ public class FenceBuilder : DecoBuilder
 
     protected override Vector3 getAutoRotation()
     {
-        return sideForwards[getClosestSide(ghostPos)];
+        return -Block.attachmentDirections[getClosestSide(ghostPos)];
     }
 
     protected override bool canManuallyRotate()

@@ -383,7 +383,7 @@ public class GameController : MonoBehaviour
         registerHotkey("HotkeyToggleAttractions", delegate { park.userRequestSetHideAttractions(!park.hideAttractionsEnabled); });
     }
 
-    private void registerHotkey(string keyIdentifier, Action onKeyDown)
+    private void registerHotkey(string keyIdentifier, Hotkey.OnKeyDownHandler onKeyDown)
     {
         KeyMapping keyMapping = ScriptableSingleton<InputManager>.Instance.getKeyMapping(keyIdentifier);
         if (keyMapping == null)
@@ -392,7 +392,7 @@ public class GameController : MonoBehaviour
         }
 
         Hotkey hotkey = new Hotkey(keyMapping);
-        hotkey.onKeyDown = delegate { onKeyDown(); };
+        hotkey.onKeyDown = onKeyDown;
         HotkeyManager.Instance.registerHotkey(hotkey);
         hotkeys.Add(hotkey);
     }

@@ -70,10 +70,6 @@ public static class I18N
 
     public static string GetPluralString(string text, string pluralText, long n, params object[] args)
     {
-        if (args == null || args.Length == 0)
-        {
-            return GetPluralString(text, pluralText, n);
-        }
         return GetInstance().GetPluralString(text, pluralText, n, args);
     }
 

@@ -6,8 +6,6 @@ using UnityEngine;
 /// </summary>
 public static class IntersectionTester
 {
-    private const float EPSILON = 1e-7f;
-
     public static bool BoundsBounds(Bounds a, Bounds b)
     {
         return a.Intersects(b);
@@ -103,32 +101,11 @@ public static class IntersectionTester
                || segmentIntersectsTriangle(b2, b0, a0, a1, a2);
     }
 
-    // Moeller-Trumbore with the segment from start to end as the ray
+    // an edge passes through a triangle where the ray along it hits the triangle within the edge's length
     private static bool segmentIntersectsTriangle(Vector3 start, Vector3 end, Vector3 v0, Vector3 v1, Vector3 v2)
     {
-        Vector3 direction = end - start;
-        Vector3 edge1 = v1 - v0;
-        Vector3 edge2 = v2 - v0;
-        Vector3 p = Vector3.Cross(direction, edge2);
-        float determinant = Vector3.Dot(edge1, p);
-        if (determinant > -EPSILON && determinant < EPSILON)
-        {
-            return false;
-        }
-        float inverseDeterminant = 1f / determinant;
-        Vector3 t = start - v0;
-        float u = Vector3.Dot(t, p) * inverseDeterminant;
-        if (u < 0f || u > 1f)
-        {
-            return false;
-        }
-        Vector3 q = Vector3.Cross(t, edge1);
-        float v = Vector3.Dot(direction, q) * inverseDeterminant;
-        if (v < 0f || u + v > 1f)
-        {
-            return false;
-        }
-        float s = Vector3.Dot(edge2, q) * inverseDeterminant;
-        return s >= 0f && s <= 1f;
+        float distance;
+        return TriangleRayIntersectionTest.intersects(v0, v1, v2, new Ray(start, end - start), out distance)
+               && distance <= (end - start).magnitude;
     }
 }

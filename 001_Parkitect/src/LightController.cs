@@ -45,7 +45,7 @@ public class LightController : MonoBehaviour, ILightEffect
         apply();
     }
 
-    public bool isOn()
+    private bool isOn()
     {
         return !isBroken && (isEnabled || isForceEnabled);
     }

@@ -64,14 +64,14 @@ public class LightSequence : MonoBehaviour, ILightEffect
     /// <summary>
     /// Whether the light with the given index is lit at the current point of the sequence.
     /// </summary>
-    public bool isLit(int lightIndex)
+    private bool isLit(int lightIndex)
     {
         int length = Mathf.Max(1, chaseLength);
         int step = Mathf.FloorToInt(Time.time / Mathf.Max(0.01f, stepDuration));
         return (lightIndex + step) % length == 0;
     }
 
-    public Color getLightColor(int lightIndex)
+    private Color getLightColor(int lightIndex)
     {
         if (customColors.Length == 0)
         {

@@ -876,8 +876,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
 
     public float getHeightAt(Vector3 position)
     {
-        LandPatch landPatch = getTerrain(position);
-        return landPatch != null ? landPatch.getPoint(position).y : 0f;
+        return getTerrainPointAt(position).y;
     }
 
     public Vector3 getTerrainPointAt(Vector3 position)

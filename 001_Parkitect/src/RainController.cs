@@ -121,10 +121,10 @@ public class RainController : MonoBehaviour
             waterEffectsDue--;
 
             Vector2 offset = Random.insideUnitCircle * waterEffectsRadius;
-            LandPatch landPatch = park.getTerrain(transform.position + new Vector3(offset.x, 0, offset.y));
+            Vector3 position = transform.position + new Vector3(offset.x, 0, offset.y);
+            LandPatch landPatch = park.getTerrain(position);
             if (landPatch != null && landPatch.hasWater())
             {
-                Vector3 position = transform.position + new Vector3(offset.x, 0, offset.y);
                 position.y = landPatch.WaterHeight;
                 effectGO.Spawn(position);
             }

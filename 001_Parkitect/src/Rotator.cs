@@ -23,14 +23,14 @@ public class Rotator : SerializedRawObject
 
     public Transform axis { get; private set; }
 
-    protected Vector3 rotationAxis = Vector3.up;
+    private Vector3 rotationAxis = Vector3.up;
 
-    protected float accelerationSpeed;
+    private float accelerationSpeed;
 
-    protected float maxSpeed;
+    private float maxSpeed;
 
     // the orientation the rotation angle counts from; stop() comes to rest here
-    protected Quaternion initialRotation = Quaternion.identity;
+    private Quaternion initialRotation = Quaternion.identity;
 
     private float minRotationSpeedPercent = 0.1f;
 
@@ -269,7 +269,6 @@ public class Rotator : SerializedRawObject
             rotate(direction * remaining);
             currentSpeed = 0f;
             changeState(State.STOPPED);
-            currentSpeed = 0f;
         }
     }
 

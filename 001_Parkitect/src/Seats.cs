@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public class Seats : SerializedRawObject, IEnumerable<Seat>
 {
-    protected readonly List<Seat> seats = new List<Seat>();
+    private readonly List<Seat> seats = new List<Seat>();
 
     public int Count
     {

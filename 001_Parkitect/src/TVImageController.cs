@@ -6,8 +6,8 @@ using UnityEngine;
 /// </summary>
 public class TVImageController : MonoBehaviour
 {
-    public int frameCount = 4;
-    public float frameDuration = 6f;
+    private const int frameCount = 4;
+    private const float frameDuration = 6f;
 
     public Material tvImageMaterialInstance { get; private set; }
     public Material tvImageBrokenMaterialInstance { get; private set; }
@@ -48,7 +48,7 @@ public class TVImageController : MonoBehaviour
 
     private void Update()
     {
-        if (tvImageMaterialInstance == null || frameCount <= 1)
+        if (tvImageMaterialInstance == null)
         {
             return;
         }

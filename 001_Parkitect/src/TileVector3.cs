@@ -40,9 +40,4 @@ public struct TileVector3
     {
         return new TileVector3(a.x - b.x, a.y - b.y, a.z - b.z);
     }
-
-    public override string ToString()
-    {
-        return "(" + x + ", " + y + ", " + z + ")";
-    }
 }

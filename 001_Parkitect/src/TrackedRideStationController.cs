@@ -30,7 +30,7 @@ public class TrackedRideStationController : StationController
     /// <summary>
     /// The train being loaded or unloaded here, or null if none is in the station.
     /// </summary>
-    public Train getTrainInStation()
+    private Train getTrainInStation()
     {
         for (int i = trainsInStation.Count - 1; i >= 0; i--)
         {

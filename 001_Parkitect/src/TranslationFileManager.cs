@@ -22,7 +22,7 @@ public class TranslationFileManager
 
     public class TranslationFile
     {
-        public readonly string localeIsoCode;
+        private readonly string localeIsoCode;
 
         public readonly ICatalog catalog;
 
@@ -199,7 +199,7 @@ public class TranslationFileManager
 
     private readonly Dictionary<string, TranslationFile> translationFiles = new Dictionary<string, TranslationFile>();
 
-    public string translationsPath
+    private string translationsPath
     {
         get { return System.IO.Path.Combine(Application.streamingAssetsPath, "Translations"); }
     }

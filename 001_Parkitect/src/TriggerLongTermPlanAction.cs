@@ -4,10 +4,6 @@
 /// </summary>
 public class TriggerLongTermPlanAction : BehaviourTree.Node
 {
-    public TriggerLongTermPlanAction()
-    {
-    }
-
     protected override BehaviourTree.Node.Result run(float deltaTime, BehaviourTree.DataContext dataContext)
     {
         Person person = dataContext.person;

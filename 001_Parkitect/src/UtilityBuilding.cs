@@ -198,7 +198,7 @@ public class UtilityBuilding : BuildableObject, ICustomizableName, IBuildingMain
         updatePipState();
     }
 
-    public bool isEntranceConnectedToPath()
+    private bool isEntranceConnectedToPath()
     {
         if (entrance == null)
         {

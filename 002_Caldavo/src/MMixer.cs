@@ -18,13 +18,9 @@ namespace Caldavo {
 
 		public void AddGroup(MMixerGroup group) {
 			if (group == null || _groups.Contains(group)) return;
+			// Parents go in ahead of their children, so a change reaches the whole tree in one update
 			if (group.OutputGroup != null) AddGroup(group.OutputGroup);
-
-			// Keep parents ahead of their children, so a change reaches the whole tree in one update
-			int depth = Depth(group);
-			int index = _groups.Count;
-			while (index > 0 && Depth(_groups[index - 1]) > depth) index--;
-			_groups.Insert(index, group);
+			_groups.Add(group);
 		}
 
 		public void Update() {
@@ -38,12 +34,6 @@ namespace Caldavo {
 		public void Quit() {
 			_groups.Clear();
 			_mute = false;
-		}
-
-		static int Depth(MMixerGroup group) {
-			int depth = 0;
-			for (MMixerGroup g = group.OutputGroup; g != null && depth < 64; g = g.OutputGroup) depth++;
-			return depth;
 		}
 	}
 }

@@ -8,24 +8,6 @@ namespace UTJ.FrameCapturer
 {
     public static class fcAPI
     {
-        // A bool as the native side passes it.
-        public struct fcBool
-        {
-            private int value;
-
-            public static implicit operator bool(fcBool v)
-            {
-                return v.value != 0;
-            }
-
-            public static implicit operator fcBool(bool v)
-            {
-                fcBool result;
-                result.value = v ? 1 : 0;
-                return result;
-            }
-        }
-
         public enum fcPixelFormat
         {
             Unknown,
@@ -37,8 +19,8 @@ namespace UTJ.FrameCapturer
 
         public struct fcMP4Config
         {
-            public fcBool video;
-            public fcBool audio;
+            public bool video;
+            public bool audio;
             public int videoWidth;
             public int videoHeight;
             public int videoTargetFramerate;
@@ -53,8 +35,6 @@ namespace UTJ.FrameCapturer
                     fcMP4Config config = new fcMP4Config();
                     config.video = true;
                     config.audio = true;
-                    config.videoWidth = 0;
-                    config.videoHeight = 0;
                     config.videoTargetFramerate = 30;
                     config.videoTargetBitrate = 1024 * 1000;
                     config.audioSampleRate = 48000;

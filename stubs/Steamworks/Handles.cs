@@ -56,31 +56,6 @@ namespace Steamworks
         {
             m_UGCQueryHandle = value;
         }
-
-        public override string ToString()
-        {
-            return m_UGCQueryHandle.ToString();
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is UGCQueryHandle_t && this == (UGCQueryHandle_t)other;
-        }
-
-        public override int GetHashCode()
-        {
-            return m_UGCQueryHandle.GetHashCode();
-        }
-
-        public static bool operator ==(UGCQueryHandle_t x, UGCQueryHandle_t y)
-        {
-            return x.m_UGCQueryHandle == y.m_UGCQueryHandle;
-        }
-
-        public static bool operator !=(UGCQueryHandle_t x, UGCQueryHandle_t y)
-        {
-            return !(x == y);
-        }
     }
 
     [Serializable]
@@ -93,31 +68,6 @@ namespace Steamworks
         public UGCUpdateHandle_t(ulong value)
         {
             m_UGCUpdateHandle = value;
-        }
-
-        public override string ToString()
-        {
-            return m_UGCUpdateHandle.ToString();
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is UGCUpdateHandle_t && this == (UGCUpdateHandle_t)other;
-        }
-
-        public override int GetHashCode()
-        {
-            return m_UGCUpdateHandle.GetHashCode();
-        }
-
-        public static bool operator ==(UGCUpdateHandle_t x, UGCUpdateHandle_t y)
-        {
-            return x.m_UGCUpdateHandle == y.m_UGCUpdateHandle;
-        }
-
-        public static bool operator !=(UGCUpdateHandle_t x, UGCUpdateHandle_t y)
-        {
-            return !(x == y);
         }
     }
 
@@ -132,31 +82,6 @@ namespace Steamworks
         {
             m_SteamAPICall = value;
         }
-
-        public override string ToString()
-        {
-            return m_SteamAPICall.ToString();
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is SteamAPICall_t && this == (SteamAPICall_t)other;
-        }
-
-        public override int GetHashCode()
-        {
-            return m_SteamAPICall.GetHashCode();
-        }
-
-        public static bool operator ==(SteamAPICall_t x, SteamAPICall_t y)
-        {
-            return x.m_SteamAPICall == y.m_SteamAPICall;
-        }
-
-        public static bool operator !=(SteamAPICall_t x, SteamAPICall_t y)
-        {
-            return !(x == y);
-        }
     }
 
     [Serializable]
@@ -169,11 +94,6 @@ namespace Steamworks
         public AppId_t(uint value)
         {
             m_AppId = value;
-        }
-
-        public override string ToString()
-        {
-            return m_AppId.ToString();
         }
 
         public override bool Equals(object other)

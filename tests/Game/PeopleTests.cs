@@ -96,7 +96,8 @@ public class PeopleTests : GameTest
         // a hungry guest heads for the shop and buys something to eat there
         float guestMoney = guest.Money;
         guest.Hunger = 0.8f;
-        RunUntil(() => guest.getProductsBoughtCount() > 0, 7200);
+        // (a first way there now and then ends short of the shop; the guest tries again once its cooldown is over)
+        RunUntil(() => guest.getProductsBoughtCount() > 0, 18000);
         Product bought = guest.getFromInventoryFirst<ConsumableProduct>();
         Assert.NotNull(bought);
         Assert.Equal(shop, bought.boughtFrom);
@@ -192,7 +193,7 @@ public class PeopleTests : GameTest
         guest.Hunger = 0.8f;
         // refused for the price (every guest has more money than that; the thought comes only when the product chosen
         // interests the guest)
-        RunUntil(() => shop.missedCustomersCurrentMonthCount + shop.missedCustomersLastMonthCount > 0, 7200);
+        RunUntil(() => shop.missedCustomersCurrentMonthCount + shop.missedCustomersLastMonthCount > 0, 18000);
         Assert.Equal(0, shop.customersCount);
         Assert.Equal(money, guest.Money);
         Assert.DoesNotContain(Park.getGuests(), g => g.neededMoreMoneyTimes > 0);

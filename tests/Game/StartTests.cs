@@ -78,17 +78,6 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void G2_NewParkLoadsTheParkSceneAndRunsItsTime()
-    {
-        StartPark(mode: GameController.GameMode.NORMAL);
-        AssertNoErrors();
-        Assert.NotNull(Park);
-        int parkTime = ParkInfo.ParkTime;
-        Seconds(2f);
-        Assert.True(ParkInfo.ParkTime > parkTime);
-    }
-
-    [Fact]
     public void G2_NewParkFromTheMenuPlaysTheChosenScenarioWithTheChosenSettings()
     {
         Boot();
@@ -112,6 +101,10 @@ public class StartTests : GameTest
         Assert.Equal(GameController.GameMode.SANDBOX, GameController.Instance.gameMode);
         // a built-in scenario is never saved over
         Assert.Null(GameController.Instance.loadedSavegamePath);
+        // the park's time runs
+        int parkTime = ParkInfo.ParkTime;
+        Seconds(2f);
+        Assert.True(ParkInfo.ParkTime > parkTime);
     }
 
     [Fact]

@@ -29,10 +29,9 @@ namespace UnityEngine
 
         private float m_Pitch = 1f;
         private bool m_Playing;
-        private bool m_Paused;
         private double m_AnchorTime;    // clock time at which the clip stands at m_Position (later than now while scheduled)
         private float m_Position;       // seconds into the clip at m_AnchorTime, or where it stands when not playing
-        private readonly List<double> m_OneShots = new List<double>();  // end times, or remaining seconds while paused
+        private readonly List<double> m_OneShots = new List<double>();  // end times
 
         private static double Now
         {
@@ -58,7 +57,7 @@ namespace UnityEngine
         {
             get
             {
-                for (int i = m_OneShots.Count - 1; i >= 0 && !m_Paused; i--)
+                for (int i = m_OneShots.Count - 1; i >= 0; i--)
                 {
                     if (m_OneShots[i] > Now)
                     {
@@ -133,7 +132,6 @@ namespace UnityEngine
         public void Stop()
         {
             m_Playing = false;
-            m_Paused = false;
             m_Position = 0f;
             m_OneShots.Clear();
         }
@@ -170,7 +168,6 @@ namespace UnityEngine
             {
                 m_Position = Length;
             }
-            m_Paused = false;
             m_Playing = true;
             m_AnchorTime = at;
         }

@@ -11,11 +11,6 @@ namespace UnityEngine
         HideAndDontSave = 61
     }
 
-    public enum SendMessageOptions
-    {
-        RequireReceiver = 0
-    }
-
     [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
     public sealed class SerializeField : Attribute
     {

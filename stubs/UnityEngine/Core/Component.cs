@@ -95,7 +95,7 @@ namespace UnityEngine
 
         public void SendMessage(string methodName)
         {
-            m_GameObject.SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+            m_GameObject.SendMessage(methodName);
         }
     }
 }

@@ -339,26 +339,13 @@ namespace UnityEngine
 
         public void SendMessage(string methodName)
         {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+            SendMessage(methodName, null);
         }
 
         public void SendMessage(string methodName, object value)
         {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            if (!Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-            }
-        }
-
-        private static bool Send(GameObject go, string methodName, object value)
-        {
             bool received = false;
-            foreach (Component component in go.m_Components.ToArray())
+            foreach (Component component in m_Components.ToArray())
             {
                 if (!(component is MonoBehaviour))
                 {
@@ -371,7 +358,10 @@ namespace UnityEngine
                     Runtime.Call(component, method, method.GetParameters().Length == 1 ? new[] { value } : new object[0]);
                 }
             }
-            return received;
+            if (!received)
+            {
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            }
         }
 
         // ---- finding ----
@@ -407,11 +397,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindWithTag(string tag)
-        {
-            return FindGameObjectWithTag(tag);
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in Runtime.gameObjects)
             {

@@ -12,7 +12,6 @@ namespace UnityEngine
             internal MonoBehaviour owner;
             internal string methodName;
             internal double time;
-            internal float repeatRate;
         }
 
         private static readonly List<PendingInvoke> invokes = new List<PendingInvoke>();
@@ -88,12 +87,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            InvokeRepeating(methodName, time, 0f);
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            invokes.Add(new PendingInvoke { owner = this, methodName = methodName, time = Time.s_Time + time, repeatRate = repeatRate });
+            invokes.Add(new PendingInvoke { owner = this, methodName = methodName, time = Time.s_Time + time });
         }
 
         public void CancelInvoke()
@@ -109,18 +103,10 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                if (pending.repeatRate > 0f)
-                {
-                    pending.time += pending.repeatRate;
-                }
-                else
-                {
-                    invokes.Remove(pending);
-                }
+                invokes.Remove(pending);
                 MonoBehaviour owner = pending.owner;
                 if (owner.isDestroyed)
                 {
-                    invokes.Remove(pending);
                     continue;
                 }
                 MethodInfo method = Messages.FindByName(owner.GetType(), pending.methodName, null, false);

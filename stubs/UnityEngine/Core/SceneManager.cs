@@ -66,7 +66,6 @@ namespace UnityEngine.SceneManagement
         private sealed class PendingLoad
         {
             internal Registered scene;
-            internal LoadSceneMode mode;
             internal AsyncOperation operation;
         }
 
@@ -77,7 +76,6 @@ namespace UnityEngine.SceneManagement
         private static readonly List<PendingLoad> pendingLoads = new List<PendingLoad>();
         private static int lastHandle;
         private static SceneData active;
-        private static SceneData loading;
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
@@ -93,10 +91,10 @@ namespace UnityEngine.SceneManagement
             return scenes.TryGetValue(handle, out data) ? data : null;
         }
 
-        // new objects belong to the scene being built, else to the active scene
+        // new objects belong to the active scene (the one being built during a load)
         internal static int HandleForNewObjects
         {
-            get { return (loading ?? active).handle; }
+            get { return active.handle; }
         }
 
         public static Scene GetActiveScene()
@@ -106,36 +104,21 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(string sceneName)
         {
-            LoadScene(sceneName, LoadSceneMode.Single);
+            LoadSceneAsync(sceneName);
         }
 
         public static void LoadScene(int sceneBuildIndex)
         {
-            LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        }
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            Queue(registered.Find(r => r.name == sceneName), "'" + sceneName + "'", mode);
-        }
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            Queue(registered.Find(r => r.buildIndex == sceneBuildIndex), "with build index " + sceneBuildIndex, mode);
+            Queue(registered.Find(r => r.buildIndex == sceneBuildIndex), "with build index " + sceneBuildIndex);
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
-            return LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        }
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
-        {
-            return Queue(registered.Find(r => r.name == sceneName), "'" + sceneName + "'", mode);
+            return Queue(registered.Find(r => r.name == sceneName), "'" + sceneName + "'");
         }
 
         // the load happens at the end of the frame
-        private static AsyncOperation Queue(Registered scene, string what, LoadSceneMode mode)
+        private static AsyncOperation Queue(Registered scene, string what)
         {
             if (scene == null)
             {
@@ -143,7 +126,7 @@ namespace UnityEngine.SceneManagement
                 return null;
             }
             AsyncOperation operation = new AsyncOperation();
-            pendingLoads.Add(new PendingLoad { scene = scene, mode = mode, operation = operation });
+            pendingLoads.Add(new PendingLoad { scene = scene, operation = operation });
             return operation;
         }
 
@@ -153,45 +136,39 @@ namespace UnityEngine.SceneManagement
             registered.Add(new Registered { name = name, buildIndex = buildIndex, build = build });
         }
 
-        // end of frame: the queued loads whose activation is allowed
+        // end of frame: the queued loads, one after the other
         internal static void RunPendingLoads()
         {
-            while (pendingLoads.Count > 0 && pendingLoads[0].operation.allowSceneActivation)
+            while (pendingLoads.Count > 0)
             {
                 PendingLoad load = pendingLoads[0];
                 pendingLoads.RemoveAt(0);
-                Load(load.scene, load.mode);
+                Load(load.scene);
                 load.operation.Complete();
             }
         }
 
-        private static void Load(Registered scene, LoadSceneMode mode)
+        // a single load: the old scene's objects go, the new scene becomes the active one
+        private static void Load(Registered scene)
         {
-            if (mode == LoadSceneMode.Single)
+            foreach (GameObject go in Runtime.gameObjects.ToArray())
             {
-                foreach (GameObject go in Runtime.gameObjects.ToArray())
+                if (!go.isDestroyed && (object)go.transform.parent == null && go.m_SceneHandle != DontDestroyOnLoadHandle && !go.m_IsPrefab)
                 {
-                    if (!go.isDestroyed && (object)go.transform.parent == null && go.m_SceneHandle != DontDestroyOnLoadHandle && !go.m_IsPrefab)
-                    {
-                        Runtime.DestroyNow(go);
-                    }
+                    Runtime.DestroyNow(go);
                 }
-                foreach (SceneData old in new List<SceneData>(scenes.Values))
+            }
+            foreach (SceneData old in new List<SceneData>(scenes.Values))
+            {
+                if (old.handle != DontDestroyOnLoadHandle)
                 {
-                    if (old.handle != DontDestroyOnLoadHandle)
-                    {
-                        scenes.Remove(old.handle);
-                    }
+                    scenes.Remove(old.handle);
                 }
             }
             SceneData data = new SceneData { handle = ++lastHandle, name = scene.name, buildIndex = scene.buildIndex };
             scenes[data.handle] = data;
             SceneData previous = active;
-            if (mode == LoadSceneMode.Single)
-            {
-                active = data;
-            }
-            loading = data;
+            active = data;
             Runtime.Suspend();
             try
             {
@@ -203,16 +180,15 @@ namespace UnityEngine.SceneManagement
             }
             finally
             {
-                loading = null;
                 Runtime.Resume();
             }
-            if (active != previous && activeSceneChanged != null)
+            if (activeSceneChanged != null)
             {
                 activeSceneChanged(new Scene(previous.handle), new Scene(active.handle));
             }
             if (sceneLoaded != null)
             {
-                sceneLoaded(new Scene(data.handle), mode);
+                sceneLoaded(new Scene(data.handle), LoadSceneMode.Single);
             }
         }
 
@@ -224,7 +200,6 @@ namespace UnityEngine.SceneManagement
             pendingLoads.Clear();
             sceneLoaded = null;
             activeSceneChanged = null;
-            loading = null;
             scenes[DontDestroyOnLoadHandle] = new SceneData { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", buildIndex = -1 };
             active = new SceneData { handle = ++lastHandle, name = "", buildIndex = -1 };
             scenes[active.handle] = active;

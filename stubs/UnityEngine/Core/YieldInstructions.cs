@@ -103,8 +103,6 @@ namespace UnityEngine
             get { return m_IsDone; }
         }
 
-        public bool allowSceneActivation { get; set; } = true;
-
         internal void Complete()
         {
             m_IsDone = true;

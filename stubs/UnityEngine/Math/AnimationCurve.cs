@@ -1,18 +1,10 @@
-// Part of the stand-in for the Unity engine (UnityEngine.AnimationCurve, Keyframe, WrapMode): Hermite curves.
+// Part of the stand-in for the Unity engine (UnityEngine.AnimationCurve, Keyframe): Hermite curves.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum WrapMode
-    {
-        Default = 0,
-        Loop = 2,
-        PingPong = 4,
-        ClampForever = 8
-    }
-
     [Serializable]
     public struct Keyframe
     {
@@ -31,8 +23,8 @@ namespace UnityEngine
             m_OutTangent = outTangent;
         }
 
-        public float time { get { return m_Time; } set { m_Time = value; } }
-        public float value { get { return m_Value; } set { m_Value = value; } }
+        public float time { get { return m_Time; } }
+        public float value { get { return m_Value; } }
         public float inTangent { get { return m_InTangent; } set { m_InTangent = value; } }
         public float outTangent { get { return m_OutTangent; } set { m_OutTangent = value; } }
     }
@@ -46,9 +38,6 @@ namespace UnityEngine
         public AnimationCurve() { }
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
-
         public Keyframe[] keys
         {
             get { return m_Curve.ToArray(); }
@@ -58,26 +47,19 @@ namespace UnityEngine
 
         public int length { get { return m_Curve.Count; } }
 
-        // the index of the new key, or -1 if a key already stands at that time
-        public int AddKey(Keyframe key)
-        {
-            int index = 0;
-            while (index < m_Curve.Count && m_Curve[index].time < key.time) index++;
-            if (index < m_Curve.Count && m_Curve[index].time == key.time) return -1;
-            m_Curve.Insert(index, key);
-            return index;
-        }
-
-        // a key with smooth tangents worked out from its neighbours
+        // a key with smooth tangents worked out from its neighbours: the index of the new key, or -1 if a key already stands at that time
         public int AddKey(float time, float value)
         {
-            int index = AddKey(new Keyframe(time, value));
-            if (index >= 0) SmoothTangents(index, 0f);
+            int index = 0;
+            while (index < m_Curve.Count && m_Curve[index].time < time) index++;
+            if (index < m_Curve.Count && m_Curve[index].time == time) return -1;
+            m_Curve.Insert(index, new Keyframe(time, value));
+            SmoothTangents(index);
             return index;
         }
 
-        // both tangents of the key set to the blend of the slopes towards its neighbours (weight -1..1 leans left..right)
-        public void SmoothTangents(int index, float weight)
+        // both tangents of the key set to the mean of the slopes towards its neighbours
+        void SmoothTangents(int index)
         {
             int count = m_Curve.Count;
             if (count < 2) return;
@@ -85,7 +67,7 @@ namespace UnityEngine
             float slope;
             if (index == 0) slope = Slope(key, m_Curve[1]);
             else if (index == count - 1) slope = Slope(m_Curve[index - 1], key);
-            else slope = (1f + weight) * 0.5f * Slope(m_Curve[index - 1], key) + (1f - weight) * 0.5f * Slope(key, m_Curve[index + 1]);
+            else slope = 0.5f * (Slope(m_Curve[index - 1], key) + Slope(key, m_Curve[index + 1]));
             key.inTangent = slope;
             key.outTangent = slope;
             m_Curve[index] = key;
@@ -102,22 +84,12 @@ namespace UnityEngine
             int count = m_Curve.Count;
             if (count == 0) return 0f;
             if (count == 1) return m_Curve[0].value;
-            float start = m_Curve[0].time, end = m_Curve[count - 1].time, span = end - start;
-            if (time < start) time = Wrap(preWrapMode, time, start, span);
-            else if (time > end) time = Wrap(postWrapMode, time, start, span);
-            if (time <= start) return m_Curve[0].value;
-            if (time >= end) return m_Curve[count - 1].value;
+            // outside the keys the end key's value holds
+            if (time <= m_Curve[0].time) return m_Curve[0].value;
+            if (time >= m_Curve[count - 1].time) return m_Curve[count - 1].value;
             int i = 1;
             while (m_Curve[i].time < time) i++;
             return Hermite(m_Curve[i - 1], m_Curve[i], time);
-        }
-
-        static float Wrap(WrapMode mode, float time, float start, float span)
-        {
-            if (span <= 0f) return start;
-            if (mode == WrapMode.Loop) return start + Mathf.Repeat(time - start, span);
-            if (mode == WrapMode.PingPong) return start + Mathf.PingPong(time - start, span);
-            return time; // Clamp, ClampForever, Once, Default: the end key's value holds
         }
 
         static float Hermite(Keyframe k0, Keyframe k1, float time)

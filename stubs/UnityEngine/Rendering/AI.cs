@@ -181,7 +181,6 @@ namespace UnityEngine.AI
         public Vector3 destination
         {
             get { return agentDestination; }
-            set { SetDestination(value); }
         }
 
         public bool SetDestination(Vector3 target)

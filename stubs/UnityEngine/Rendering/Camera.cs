@@ -171,11 +171,6 @@ namespace UnityEngine
         public int width;
         public int height;
         public int refreshRate;
-
-        public override string ToString()
-        {
-            return width + " x " + height + " @ " + refreshRate + "Hz";
-        }
     }
 
     // The one screen of the stand-in player: 1920x1080 at 60 Hz until SetResolution asks for another size.

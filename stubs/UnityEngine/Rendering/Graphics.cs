@@ -87,9 +87,9 @@ namespace UnityEngine
 
     public struct CullingGroupEvent
     {
-        public int index { get; internal set; }
-        public bool isVisible { get; internal set; }
-        public int currentDistance { get; internal set; }
+        public int index { get; }
+        public bool isVisible { get; }
+        public int currentDistance { get; }
     }
 
     // Unity's culling runs while a camera renders; the stand-in renders nothing, so no event is ever
@@ -231,15 +231,11 @@ namespace UnityEngine.Rendering
     }
 
     // Commands are accepted and never run: no camera renders.
-    public class CommandBuffer : IDisposable
+    public class CommandBuffer
     {
         public string name = string.Empty;
 
         public void Clear()
-        {
-        }
-
-        public void Dispose()
         {
         }
 

@@ -22,8 +22,6 @@ namespace UnityEngine
     {
         private Vector3[] meshVertices = new Vector3[0];
         private Vector3[] meshNormals = new Vector3[0];
-        private Vector4[] meshTangents = new Vector4[0];
-        private Color[] meshColors = new Color[0];
         private readonly Vector4[][] meshUVs = new Vector4[8][];
         private readonly List<int[]> subMeshIndices = new List<int[]>();
         private readonly List<MeshTopology> subMeshTopology = new List<MeshTopology>();
@@ -36,28 +34,6 @@ namespace UnityEngine
             for (int i = 0; i < meshUVs.Length; i++) meshUVs[i] = new Vector4[0];
             subMeshIndices.Add(new int[0]);
             subMeshTopology.Add(MeshTopology.Triangles);
-        }
-
-        // A copy of every array, as Instantiate and MeshFilter.mesh give.
-        internal Mesh Copy()
-        {
-            Mesh copy = new Mesh();
-            copy.name = name;
-            copy.meshVertices = (Vector3[])meshVertices.Clone();
-            copy.meshNormals = (Vector3[])meshNormals.Clone();
-            copy.meshTangents = (Vector4[])meshTangents.Clone();
-            copy.meshColors = (Color[])meshColors.Clone();
-            for (int i = 0; i < meshUVs.Length; i++) copy.meshUVs[i] = (Vector4[])meshUVs[i].Clone();
-            copy.subMeshIndices.Clear();
-            copy.subMeshTopology.Clear();
-            for (int i = 0; i < subMeshIndices.Count; i++)
-            {
-                copy.subMeshIndices.Add((int[])subMeshIndices[i].Clone());
-                copy.subMeshTopology.Add(subMeshTopology[i]);
-            }
-            copy.bounds = bounds;
-            copy.indexFormat = indexFormat;
-            return copy;
         }
 
         public int vertexCount { get { return meshVertices.Length; } }
@@ -76,8 +52,6 @@ namespace UnityEngine
             meshVertices = value;
             int n = value.Length;
             meshNormals = Fit(meshNormals, n);
-            meshTangents = Fit(meshTangents, n);
-            meshColors = Fit(meshColors, n);
             for (int i = 0; i < meshUVs.Length; i++) meshUVs[i] = Fit(meshUVs[i], n);
         }
 
@@ -144,7 +118,7 @@ namespace UnityEngine
             set
             {
                 subMeshCount = 1;
-                SetIndices(value ?? new int[0], MeshTopology.Triangles, 0, true);
+                SetIndices(value ?? new int[0], MeshTopology.Triangles, 0);
             }
         }
 
@@ -177,26 +151,16 @@ namespace UnityEngine
 
         public void SetTriangles(List<int> triangles, int submesh)
         {
-            SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh, true);
-        }
-
-        public int[] GetTriangles(int submesh)
-        {
-            return subMeshTopology[submesh] == MeshTopology.Triangles ? (int[])subMeshIndices[submesh].Clone() : new int[0];
+            SetIndices(triangles.ToArray(), MeshTopology.Triangles, submesh);
         }
 
         public void GetTriangles(List<int> triangles, int submesh)
         {
             triangles.Clear();
-            triangles.AddRange(GetTriangles(submesh));
+            if (subMeshTopology[submesh] == MeshTopology.Triangles) triangles.AddRange(subMeshIndices[submesh]);
         }
 
         public void SetIndices(int[] indices, MeshTopology topology, int submesh)
-        {
-            SetIndices(indices, topology, submesh, true);
-        }
-
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
             if (submesh < 0 || submesh >= subMeshIndices.Count)
             {
@@ -211,20 +175,13 @@ namespace UnityEngine
             }
             subMeshIndices[submesh] = (int[])indices.Clone();
             subMeshTopology[submesh] = topology;
-            if (calculateBounds) RecalculateBounds();
+            RecalculateBounds();
         }
 
         public void Clear()
         {
-            Clear(true);
-        }
-
-        public void Clear(bool keepVertexLayout)
-        {
             meshVertices = new Vector3[0];
             meshNormals = new Vector3[0];
-            meshTangents = new Vector4[0];
-            meshColors = new Color[0];
             for (int i = 0; i < meshUVs.Length; i++) meshUVs[i] = new Vector4[0];
             for (int i = 0; i < subMeshIndices.Count; i++) subMeshIndices[i] = new int[0];
             bounds = new Bounds(Vector3.zero, Vector3.zero);
@@ -277,25 +234,18 @@ namespace UnityEngine
 
         public void CombineMeshes(CombineInstance[] combine)
         {
-            CombineMeshes(combine, true, true, false);
-        }
-
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
-        {
-            CombineMeshes(combine, mergeSubMeshes, useMatrices, false);
+            CombineMeshes(combine, true, true);
         }
 
         // Appends the chosen sub-mesh of every mesh, moved by its matrix; attributes that only some meshes
         // have are filled with zeros for the others, as Unity does.
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices, bool hasLightmapData)
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
         {
             List<Vector3> outVertices = new List<Vector3>();
             List<Vector3> outNormals = new List<Vector3>();
-            List<Vector4> outTangents = new List<Vector4>();
-            List<Color> outColors = new List<Color>();
             List<Vector4>[] outUVs = new List<Vector4>[meshUVs.Length];
             for (int c = 0; c < outUVs.Length; c++) outUVs[c] = new List<Vector4>();
-            bool anyNormals = false, anyTangents = false, anyColors = false;
+            bool anyNormals = false;
             bool[] anyUVs = new bool[meshUVs.Length];
             foreach (CombineInstance instance in combine)
             {
@@ -303,8 +253,6 @@ namespace UnityEngine
                 Mesh m = instance.mesh;
                 int n = m.meshVertices.Length;
                 anyNormals |= m.meshNormals.Length == n && n > 0;
-                anyTangents |= m.meshTangents.Length == n && n > 0;
-                anyColors |= m.meshColors.Length == n && n > 0;
                 for (int c = 0; c < meshUVs.Length; c++) anyUVs[c] |= m.meshUVs[c].Length == n && n > 0;
             }
             List<List<int>> outSubMeshes = new List<List<int>>();
@@ -326,13 +274,6 @@ namespace UnityEngine
                 {
                     outVertices.Add(matrix.MultiplyPoint3x4(m.meshVertices[i]));
                     if (anyNormals) outNormals.Add(m.meshNormals.Length == n ? normalMatrix.MultiplyVector(m.meshNormals[i]).normalized : Vector3.zero);
-                    if (anyTangents)
-                    {
-                        Vector4 t = m.meshTangents.Length == n ? m.meshTangents[i] : Vector4.zero;
-                        Vector3 moved = matrix.MultiplyVector(new Vector3(t.x, t.y, t.z)).normalized;
-                        outTangents.Add(new Vector4(moved.x, moved.y, moved.z, t.w));
-                    }
-                    if (anyColors) outColors.Add(m.meshColors.Length == n ? m.meshColors[i] : new Color(0f, 0f, 0f, 0f));
                     for (int c = 0; c < meshUVs.Length; c++)
                     {
                         if (anyUVs[c]) outUVs[c].Add(m.meshUVs[c].Length == n ? m.meshUVs[c][i] : Vector4.zero);
@@ -353,8 +294,6 @@ namespace UnityEngine
             }
             meshVertices = outVertices.ToArray();
             meshNormals = outNormals.ToArray();
-            meshTangents = outTangents.ToArray();
-            meshColors = outColors.ToArray();
             for (int c = 0; c < meshUVs.Length; c++) meshUVs[c] = outUVs[c].ToArray();
             subMeshIndices.Clear();
             subMeshTopology.Clear();

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): particle systems are plain. They simulate and draw no particles; the modules hold their values and the play state follows Play/Stop and the system's duration in game time.
+// Part of the stand-in for the Unity engine (see PLAN.md): particle systems are plain. They simulate and draw no particles; the modules hold their values and the play state follows Play/Stop.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -48,10 +48,6 @@ namespace UnityEngine
         // The values behind the module structs: a module is a view onto its particle system, as in Unity.
         private sealed class MainData
         {
-            public float duration = 5f;
-            public bool loop = true;
-            public bool playOnAwake = true;
-            public MinMaxCurve startDelay = new MinMaxCurve(0f);
             public MinMaxCurve startLifetime = new MinMaxCurve(5f);
             public MinMaxCurve startSpeed = new MinMaxCurve(5f);
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
@@ -103,29 +99,16 @@ namespace UnityEngine
 
         // The play state is runtime state: a clone starts stopped and plays on awake, as in Unity.
         [System.NonSerialized] private bool playing;
-        [System.NonSerialized] private bool paused;
-        [System.NonSerialized] private float playStartTime;
 
         public MainModule main { get { return new MainModule(mainData); } }
         public EmissionModule emission { get { return new EmissionModule(emissionData); } }
 
-        // A system that does not loop ends after its duration plus the lifetime of its last particles.
-        public bool isPlaying
-        {
-            get
-            {
-                if (!playing || paused) return false;
-                if (mainData.loop) return true;
-                float end = mainData.startDelay.constantMax + mainData.duration + mainData.startLifetime.constantMax;
-                if (Time.time - playStartTime < end) return true;
-                playing = false;
-                return false;
-            }
-        }
+        // Systems loop, as Unity's default does: one that plays keeps playing until stopped.
+        public bool isPlaying { get { return playing; } }
 
         private void Awake()
         {
-            if (mainData.playOnAwake) Play(false);
+            Play(false);
         }
 
         private IEnumerable<ParticleSystem> Systems(bool withChildren)
@@ -143,14 +126,7 @@ namespace UnityEngine
         {
             foreach (ParticleSystem system in Systems(withChildren))
             {
-                if (system.paused)
-                {
-                    system.paused = false;
-                    continue;
-                }
-                if (system.isPlaying) continue;
                 system.playing = true;
-                system.playStartTime = Time.time;
             }
         }
 
@@ -169,20 +145,14 @@ namespace UnityEngine
             foreach (ParticleSystem system in Systems(withChildren))
             {
                 system.playing = false;
-                system.paused = false;
             }
         }
 
         public bool IsAlive()
         {
-            return IsAlive(true);
-        }
-
-        public bool IsAlive(bool withChildren)
-        {
-            foreach (ParticleSystem system in Systems(withChildren))
+            foreach (ParticleSystem system in Systems(true))
             {
-                if (system.isPlaying || system.paused) return true;
+                if (system.playing) return true;
             }
             return false;
         }

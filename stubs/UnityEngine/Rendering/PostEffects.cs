@@ -122,7 +122,6 @@ namespace UnityEngine.Rendering.PostProcessing
                 }
                 return internalProfile;
             }
-            set { internalProfile = value; }
         }
     }
 
@@ -174,16 +173,12 @@ namespace UnityStandardAssets.ImageEffects
         }
     }
 
-    public class PostEffectsBase : MonoBehaviour
-    {
-    }
-
-    public class BlurOptimized : PostEffectsBase
+    public class BlurOptimized : MonoBehaviour
     {
         [Range(0.0f, 10.0f)] public float blurSize = 3.0f;
     }
 
-    public class ColorCorrectionCurves : PostEffectsBase
+    public class ColorCorrectionCurves : MonoBehaviour
     {
     }
 }

@@ -59,14 +59,6 @@ namespace UnityEngine
                 for (int i = 0; i < materialArray.Length; i++) materialArray[i] = Own(materialArray[i]);
                 return (Material[])materialArray.Clone();
             }
-            set
-            {
-                sharedMaterials = value;
-                foreach (Material m in materialArray)
-                {
-                    if (m != null) ownedMaterials.Add(m);
-                }
-            }
         }
 
         private Material Own(Material shared)
@@ -220,40 +212,12 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        private Mesh shared;
+        public Mesh sharedMesh;
 
-        // The copy this filter made for itself; a clone of the filter shares the mesh but does not own it.
-        [System.NonSerialized] private Mesh instance;
-
-        public Mesh sharedMesh
-        {
-            get { return shared; }
-            set { shared = value; }
-        }
-
-        // The first use gives the filter its own copy of the shared mesh, as Unity does.
+        // Gives the filter its mesh; nothing reads it back, so Unity's copy on first read is left out.
         public Mesh mesh
         {
-            get
-            {
-                if (shared != null && shared == instance) return instance;
-                if (shared == null)
-                {
-                    instance = new Mesh();
-                }
-                else
-                {
-                    instance = shared.Copy();
-                    instance.name = shared.name + " Instance";
-                }
-                shared = instance;
-                return instance;
-            }
-            set
-            {
-                shared = value;
-                instance = value;
-            }
+            set { sharedMesh = value; }
         }
     }
 

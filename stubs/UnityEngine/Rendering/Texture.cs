@@ -208,11 +208,6 @@ namespace UnityEngine
         // and becomes RGBA32 (RGB24 for an image without alpha), as Unity does. False when the data is no PNG.
         public bool LoadImage(byte[] data)
         {
-            return LoadImage(data, false);
-        }
-
-        public bool LoadImage(byte[] data, bool markNonReadable)
-        {
             if (data == null || data.Length < 8 || data[0] != 0x89 || data[1] != (byte)'P' || data[2] != (byte)'N' || data[3] != (byte)'G')
             {
                 return false;
@@ -361,18 +356,14 @@ namespace UnityEngine
             }
         }
 
+        // At Unity's default of 100 pixels a unit.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
-        {
-            return Create(texture, rect, pivot, 100f);
-        }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             Sprite sprite = new Sprite();
             sprite.rect = rect;
             // Unity takes the pivot as a fraction of the rect and keeps it in pixels.
             sprite.pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height);
-            sprite.pixelsPerUnit = pixelsPerUnit;
+            sprite.pixelsPerUnit = 100f;
             return sprite;
         }
     }

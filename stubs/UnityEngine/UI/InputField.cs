@@ -1,5 +1,5 @@
 // Part of the stand-in for Unity's uGUI / TextMeshPro / EventSystems.
-// UGUI's InputField (text with its validation and character limit, focus through the event system, caret
+// UGUI's InputField (text with its character limit, focus through the event system, caret
 // and selection, onEndEdit). There is no keyboard: text comes in through `text`.
 using System;
 using UnityEngine.Events;
@@ -9,8 +9,6 @@ namespace UnityEngine.UI
 {
     public class InputField : Selectable, IPointerClickHandler
     {
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-
         [Serializable]
         public class SubmitEvent : UnityEvent<string>
         {
@@ -29,12 +27,9 @@ namespace UnityEngine.UI
         [NonSerialized] private bool m_AllowInput;
         [NonSerialized] private bool m_ShouldActivateNextUpdate;
 
-        public OnValidateInput onValidateInput { get; set; }
-
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
         }
 
         public bool isFocused
@@ -72,7 +67,7 @@ namespace UnityEngine.UI
 
         private void SetText(string value)
         {
-            string newText = InputText.Apply(m_Text, value, m_CharacterLimit, onValidateInput == null ? (Func<string, int, char, char>)null : (t, i, c) => onValidateInput(t, i, c));
+            string newText = InputText.Apply(value, m_CharacterLimit);
             if (newText == m_Text)
             {
                 return;
@@ -176,36 +171,13 @@ namespace UnityEngine.UI
         }
     }
 
-    // The text rule that InputField and TMP_InputField share: no NUL characters, the validator asked
-    // about each character in turn, the character limit applied.
+    // The text rule that InputField and TMP_InputField share: no NUL characters, the character limit applied.
     internal static class InputText
     {
-        public static string Apply(string current, string value, int characterLimit, Func<string, int, char, char> validate)
+        public static string Apply(string value, int characterLimit)
         {
-            if (value == null)
-            {
-                value = string.Empty;
-            }
-            value = value.Replace("\0", string.Empty);
-            if (value == current)
-            {
-                return current;
-            }
-            if (validate == null)
-            {
-                return characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
-            }
-            string result = string.Empty;
-            int count = characterLimit > 0 ? Math.Min(characterLimit, value.Length) : value.Length;
-            for (int i = 0; i < count; i++)
-            {
-                char c = validate(result, result.Length, value[i]);
-                if (c != 0)
-                {
-                    result += c;
-                }
-            }
-            return result;
+            value = (value ?? string.Empty).Replace("\0", string.Empty);
+            return characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
         }
     }
 }

@@ -8,11 +8,6 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum TextAnchor
-    {
-        UpperLeft = 0
-    }
-
     [Serializable]
     public class RectOffset
     {
@@ -82,14 +77,14 @@ namespace UnityEngine.UI
         [SerializeField] private float m_FlexibleHeight = -1f;
         [SerializeField] private int m_LayoutPriority = 1;
 
-        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
+        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } }
         public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
         public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
         public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
-        public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
-        public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; } }
+        public virtual float flexibleWidth { get { return m_FlexibleWidth; } }
+        public virtual float flexibleHeight { get { return m_FlexibleHeight; } }
+        public virtual int layoutPriority { get { return m_LayoutPriority; } }
 
         public virtual void CalculateLayoutInputHorizontal()
         {
@@ -258,8 +253,8 @@ namespace UnityEngine.UI
         [SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
         [SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
 
-        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
-        public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
+        public FitMode horizontalFit { get { return m_HorizontalFit; } }
+        public FitMode verticalFit { get { return m_VerticalFit; } }
 
         private void HandleSelfFittingAlongAxis(int axis)
         {

@@ -12,7 +12,6 @@ namespace UnityEngine.UI
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
         [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
 
         [NonSerialized] private Vector2 m_TotalMinSize = Vector2.zero;
         [NonSerialized] private Vector2 m_TotalPreferredSize = Vector2.zero;
@@ -22,13 +21,6 @@ namespace UnityEngine.UI
         public RectOffset padding
         {
             get { return m_Padding; }
-            set { m_Padding = value; }
-        }
-
-        public TextAnchor childAlignment
-        {
-            get { return m_ChildAlignment; }
-            set { m_ChildAlignment = value; }
         }
 
         protected RectTransform rectTransform
@@ -91,16 +83,10 @@ namespace UnityEngine.UI
             return m_TotalFlexibleSize[axis];
         }
 
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
+        // Children are aligned to the upper left: they start after the padding.
+        protected float GetStartOffset(int axis)
         {
-            float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
-            float surplusSpace = rectTransform.rect.size[axis] - requiredSpace;
-            return (axis == 0 ? padding.left : padding.top) + surplusSpace * GetAlignmentOnAxis(axis);
-        }
-
-        protected float GetAlignmentOnAxis(int axis)
-        {
-            return axis == 0 ? ((int)childAlignment % 3) * 0.5f : ((int)childAlignment / 3) * 0.5f;
+            return axis == 0 ? padding.left : padding.top;
         }
 
         protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
@@ -135,7 +121,7 @@ namespace UnityEngine.UI
         [SerializeField] protected bool m_ChildControlWidth = true;
         [SerializeField] protected bool m_ChildControlHeight = true;
 
-        public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+        public float spacing { get { return m_Spacing; } }
 
         private void GetChildSizes(RectTransform child, int axis, bool controlSize, bool childForceExpand, out float min, out float preferred, out float flexible)
         {
@@ -200,7 +186,6 @@ namespace UnityEngine.UI
             float size = rectTransform.rect.size[axis];
             bool controlSize = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
             bool childForceExpand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            float alignmentOnAxis = GetAlignmentOnAxis(axis);
             bool alongOtherAxis = isVertical ^ (axis == 1);
             float min, preferred, flexible;
             if (alongOtherAxis)
@@ -210,31 +195,23 @@ namespace UnityEngine.UI
                 {
                     GetChildSizes(child, axis, controlSize, childForceExpand, out min, out preferred, out flexible);
                     float requiredSpace = Mathf.Clamp(innerSize, min, flexible > 0f ? size : preferred);
-                    float startOffset = GetStartOffset(axis, requiredSpace);
                     if (controlSize)
                     {
-                        SetChildAlongAxis(child, axis, startOffset, requiredSpace);
+                        SetChildAlongAxis(child, axis, GetStartOffset(axis), requiredSpace);
                     }
                     else
                     {
-                        SetChildAlongAxis(child, axis, startOffset + (requiredSpace - child.sizeDelta[axis]) * alignmentOnAxis);
+                        SetChildAlongAxis(child, axis, GetStartOffset(axis));
                     }
                 }
                 return;
             }
-            float pos = axis == 0 ? padding.left : padding.top;
+            float pos = GetStartOffset(axis);
             float itemFlexibleMultiplier = 0f;
             float surplusSpace = size - GetTotalPreferredSize(axis);
-            if (surplusSpace > 0f)
+            if (surplusSpace > 0f && GetTotalFlexibleSize(axis) != 0f)
             {
-                if (GetTotalFlexibleSize(axis) == 0f)
-                {
-                    pos = GetStartOffset(axis, GetTotalPreferredSize(axis) - (axis == 0 ? padding.horizontal : padding.vertical));
-                }
-                else
-                {
-                    itemFlexibleMultiplier = surplusSpace / GetTotalFlexibleSize(axis);
-                }
+                itemFlexibleMultiplier = surplusSpace / GetTotalFlexibleSize(axis);
             }
             float minMaxLerp = 0f;
             if (GetTotalMinSize(axis) != GetTotalPreferredSize(axis))
@@ -251,7 +228,7 @@ namespace UnityEngine.UI
                 }
                 else
                 {
-                    SetChildAlongAxis(child, axis, pos + (childSize - child.sizeDelta[axis]) * alignmentOnAxis);
+                    SetChildAlongAxis(child, axis, pos);
                 }
                 pos += childSize + spacing;
             }
@@ -308,16 +285,6 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner
-        {
-            UpperLeft = 0
-        }
-
-        public enum Axis
-        {
-            Horizontal = 0
-        }
-
         public enum Constraint
         {
             Flexible = 0,
@@ -325,17 +292,13 @@ namespace UnityEngine.UI
             FixedRowCount = 2
         }
 
-        [SerializeField] protected Corner m_StartCorner = Corner.UpperLeft;
-        [SerializeField] protected Axis m_StartAxis = Axis.Horizontal;
         [SerializeField] protected Vector2 m_CellSize = new Vector2(100f, 100f);
         [SerializeField] protected Vector2 m_Spacing = Vector2.zero;
         [SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
         [SerializeField] protected int m_ConstraintCount = 2;
 
-        public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
-        public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
-        public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+        public Vector2 spacing { get { return m_Spacing; } }
 
         public override void CalculateLayoutInputHorizontal()
         {
@@ -392,7 +355,7 @@ namespace UnityEngine.UI
             SetCellsAlongAxis(1);
         }
 
-        // Cells fill rows (or columns) from the start corner; the block of cells is placed by the alignment.
+        // Cells fill the rows from the upper left corner, as the default start corner and axis do.
         private void SetCellsAlongAxis(int axis)
         {
             int count = rectChildren.Count;
@@ -406,65 +369,29 @@ namespace UnityEngine.UI
                 }
                 return;
             }
-            Vector2 size = rectTransform.rect.size;
             int cellCountX = 1;
-            int cellCountY = 1;
             if (m_Constraint == Constraint.FixedColumnCount)
             {
                 cellCountX = m_ConstraintCount;
-                if (count > cellCountX)
-                {
-                    cellCountY = count / cellCountX + (count % cellCountX > 0 ? 1 : 0);
-                }
             }
             else if (m_Constraint == Constraint.FixedRowCount)
             {
-                cellCountY = m_ConstraintCount;
-                if (count > cellCountY)
+                if (count > m_ConstraintCount)
                 {
-                    cellCountX = count / cellCountY + (count % cellCountY > 0 ? 1 : 0);
+                    cellCountX = count / m_ConstraintCount + (count % m_ConstraintCount > 0 ? 1 : 0);
                 }
             }
             else
             {
-                cellCountX = cellSize.x + spacing.x <= 0f ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((size.x - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
-                cellCountY = cellSize.y + spacing.y <= 0f ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((size.y - padding.vertical + spacing.y + 0.001f) / (cellSize.y + spacing.y)));
+                float width = rectTransform.rect.size.x;
+                cellCountX = cellSize.x + spacing.x <= 0f ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
             }
-            int cornerX = (int)startCorner % 2;
-            int cornerY = (int)startCorner / 2;
-            int cellsPerMainAxis;
-            int actualCellCountX;
-            int actualCellCountY;
-            if (startAxis == Axis.Horizontal)
-            {
-                cellsPerMainAxis = cellCountX;
-                actualCellCountX = Mathf.Clamp(cellCountX, 1, count);
-                actualCellCountY = Mathf.Clamp(cellCountY, 1, Mathf.CeilToInt(count / (float)cellsPerMainAxis));
-            }
-            else
-            {
-                cellsPerMainAxis = cellCountY;
-                actualCellCountY = Mathf.Clamp(cellCountY, 1, count);
-                actualCellCountX = Mathf.Clamp(cellCountX, 1, Mathf.CeilToInt(count / (float)cellsPerMainAxis));
-            }
-            Vector2 requiredSpace = new Vector2(
-                actualCellCountX * cellSize.x + (actualCellCountX - 1) * spacing.x,
-                actualCellCountY * cellSize.y + (actualCellCountY - 1) * spacing.y);
-            Vector2 startOffset = new Vector2(GetStartOffset(0, requiredSpace.x), GetStartOffset(1, requiredSpace.y));
             for (int i = 0; i < count; i++)
             {
-                int positionX = startAxis == Axis.Horizontal ? i % cellsPerMainAxis : i / cellsPerMainAxis;
-                int positionY = startAxis == Axis.Horizontal ? i / cellsPerMainAxis : i % cellsPerMainAxis;
-                if (cornerX == 1)
-                {
-                    positionX = actualCellCountX - 1 - positionX;
-                }
-                if (cornerY == 1)
-                {
-                    positionY = actualCellCountY - 1 - positionY;
-                }
-                SetChildAlongAxis(rectChildren[i], 0, startOffset.x + (cellSize.x + spacing.x) * positionX, cellSize.x);
-                SetChildAlongAxis(rectChildren[i], 1, startOffset.y + (cellSize.y + spacing.y) * positionY, cellSize.y);
+                int positionX = i % cellCountX;
+                int positionY = i / cellCountX;
+                SetChildAlongAxis(rectChildren[i], 0, GetStartOffset(0) + (cellSize.x + spacing.x) * positionX, cellSize.x);
+                SetChildAlongAxis(rectChildren[i], 1, GetStartOffset(1) + (cellSize.y + spacing.y) * positionY, cellSize.y);
             }
         }
     }

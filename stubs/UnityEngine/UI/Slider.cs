@@ -152,7 +152,6 @@ namespace UnityEngine.UI
         public ScrollEvent onValueChanged
         {
             get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         public virtual void SetValueWithoutNotify(float input)
@@ -205,29 +204,16 @@ namespace UnityEngine.UI
         public Scrollbar horizontalScrollbar
         {
             get { return m_HorizontalScrollbar; }
-            set
-            {
-                SetScrollbarListeners(false);
-                m_HorizontalScrollbar = value;
-                SetScrollbarListeners(isActiveAndEnabled);
-            }
         }
 
         public Scrollbar verticalScrollbar
         {
             get { return m_VerticalScrollbar; }
-            set
-            {
-                SetScrollbarListeners(false);
-                m_VerticalScrollbar = value;
-                SetScrollbarListeners(isActiveAndEnabled);
-            }
         }
 
         public ScrollRectEvent onValueChanged
         {
             get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         public float horizontalNormalizedPosition

@@ -21,7 +21,7 @@ namespace Parkitect.UI
         public static ConfirmationWindow launch(string message, string title, OnConfirmedHandler onConfirmed)
         {
             ConfirmationWindow window = UIWindowsController.Instance.spawnWindowFromPrefab(
-                ScriptableSingleton<UIAssetManager>.Instance.confirmationWindowGO, null);
+                ScriptableSingleton<UIAssetManager>.Instance.confirmationWindowGO);
             window.messageText.text = message;
             window.onConfirmed = onConfirmed;
             if (!string.IsNullOrEmpty(title))

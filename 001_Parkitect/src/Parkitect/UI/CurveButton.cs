@@ -10,13 +10,5 @@ namespace Parkitect.UI
         public TrackBuilderToggle toggle;
 
         public float angle;
-
-        private void Awake()
-        {
-            if (toggle == null)
-            {
-                toggle = GetComponent<TrackBuilderToggle>();
-            }
-        }
     }
 }

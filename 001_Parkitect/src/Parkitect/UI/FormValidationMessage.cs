@@ -14,7 +14,6 @@ namespace Parkitect.UI
 
         private RectTransform rectTransform;
         private RectTransform attachedTo;
-        private bool isClosing;
 
         private void Awake()
         {
@@ -39,14 +38,14 @@ namespace Parkitect.UI
         {
             if (attachedTo == null || !attachedTo.gameObject.activeInHierarchy)
             {
-                close();
+                Destroy(gameObject);
                 return;
             }
 
             if ((Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1)) &&
                 !RectTransformUtility.RectangleContainsScreenPoint(attachedTo, Input.mousePosition))
             {
-                close();
+                Destroy(gameObject);
                 return;
             }
 
@@ -69,17 +68,6 @@ namespace Parkitect.UI
         private IEnumerator hideAfterDelay()
         {
             yield return new WaitForSecondsRealtime(autoHideSeconds);
-            close();
-        }
-
-        private void close()
-        {
-            if (isClosing)
-            {
-                return;
-            }
-
-            isClosing = true;
             Destroy(gameObject);
         }
     }

@@ -11,13 +11,5 @@ namespace Parkitect.UI
 
         [Tooltip("Change of height over the segment (negative: downwards)")]
         public float deltaHeight;
-
-        private void Awake()
-        {
-            if (toggle == null)
-            {
-                toggle = GetComponent<TrackBuilderToggle>();
-            }
-        }
     }
 }

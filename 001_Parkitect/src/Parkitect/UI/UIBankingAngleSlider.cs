@@ -81,11 +81,6 @@ namespace Parkitect.UI
 
         private void Awake()
         {
-            if (slider == null)
-            {
-                slider = GetComponentInChildren<Slider>();
-            }
-
             if (slider != null)
             {
                 slider.wholeNumbers = true;

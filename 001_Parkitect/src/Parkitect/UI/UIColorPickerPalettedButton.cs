@@ -56,7 +56,7 @@ namespace Parkitect.UI
         public void setColorPalette(Palette palette, int[] colorIndizes)
         {
             this.palette = palette;
-            this.colorIndizes = colorIndizes ?? new int[0];
+            this.colorIndizes = colorIndizes;
             selectedColorIndex = Mathf.Clamp(selectedColorIndex, 0, Mathf.Max(0, this.colorIndizes.Length - 1));
 
             Transform content = slotsContent != null ? slotsContent : transform;

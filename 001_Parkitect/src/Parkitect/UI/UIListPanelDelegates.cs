@@ -6,34 +6,24 @@ namespace Parkitect.UI
     // The sort methods and filter word extractors that list panels share.
     public static class UIListPanelDelegates
     {
-        // people by name, alphabetically
         public static int SortPeople(object x, object y)
         {
-            Person a = x as Person;
-            if (a == null)
-            {
-                return 1;
-            }
-
-            Person b = y as Person;
-            if (b == null)
-            {
-                return -1;
-            }
-
-            return string.Compare(a.getName(), b.getName(), StringComparison.CurrentCultureIgnoreCase);
+            return sortByName(x as Person, y as Person);
         }
 
-        // buildable objects by name, alphabetically
         public static int SortBuildableObjects(object x, object y)
         {
-            BuildableObject a = x as BuildableObject;
+            return sortByName(x as BuildableObject, y as BuildableObject);
+        }
+
+        // by name, alphabetically; objects of another kind go last
+        private static int sortByName(SerializedMonoBehaviour a, SerializedMonoBehaviour b)
+        {
             if (a == null)
             {
                 return 1;
             }
 
-            BuildableObject b = y as BuildableObject;
             if (b == null)
             {
                 return -1;

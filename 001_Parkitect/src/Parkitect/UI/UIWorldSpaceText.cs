@@ -24,11 +24,6 @@ namespace Parkitect.UI
                 canvasGroup = gameObject.AddComponent<CanvasGroup>();
             }
 
-            if (text == null)
-            {
-                text = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
             worldSpaceController = UIWorldSpaceController.Instance;
             if (worldSpaceController != null)
             {

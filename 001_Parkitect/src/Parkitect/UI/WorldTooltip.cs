@@ -38,11 +38,6 @@ namespace Parkitect.UI
                 canvasGroup = gameObject.AddComponent<CanvasGroup>();
             }
 
-            if (tooltipText == null)
-            {
-                tooltipText = GetComponentInChildren<TextMeshProUGUI>(true);
-            }
-
             transform.localScale = Vector3.zero;
         }
 

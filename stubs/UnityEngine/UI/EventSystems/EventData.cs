@@ -2,11 +2,7 @@
 // The event data handed to handlers.
 namespace UnityEngine.EventSystems
 {
-    public abstract class AbstractEventData
-    {
-    }
-
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem)
         {

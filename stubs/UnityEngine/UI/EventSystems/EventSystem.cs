@@ -20,15 +20,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current
         {
             get { return s_EventSystems.Count > 0 ? s_EventSystems[0] : null; }
-            set
-            {
-                int index = s_EventSystems.IndexOf(value);
-                if (index >= 0)
-                {
-                    s_EventSystems.RemoveAt(index);
-                    s_EventSystems.Insert(0, value);
-                }
-            }
         }
 
         public GameObject currentSelectedGameObject
@@ -82,12 +73,7 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject()
         {
-            return IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
-        }
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            return m_CurrentInputModule != null && m_CurrentInputModule.IsPointerOverGameObject(pointerId);
+            return m_CurrentInputModule != null && m_CurrentInputModule.IsPointerOverGameObject(PointerInputModule.kMouseLeftId);
         }
 
         protected override void OnEnable()
@@ -205,21 +191,10 @@ namespace UnityEngine.EventSystems
 
         [NonSerialized] protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
 
-        protected bool GetPointerData(int id, out PointerEventData data, bool create)
-        {
-            if (!m_PointerData.TryGetValue(id, out data) && create)
-            {
-                data = new PointerEventData(eventSystem);
-                m_PointerData.Add(id, data);
-                return true;
-            }
-            return false;
-        }
-
         protected PointerEventData GetLastPointerEventData(int id)
         {
             PointerEventData data;
-            GetPointerData(id, out data, false);
+            m_PointerData.TryGetValue(id, out data);
             return data;
         }
 

@@ -43,7 +43,6 @@ namespace UnityEngine.EventSystems
                 }
                 return m_Delegates;
             }
-            set { m_Delegates = value; }
         }
 
         private void Execute(EventTriggerType id, BaseEventData eventData)

@@ -47,7 +47,6 @@ namespace TMPro
             public List<OptionData> options
             {
                 get { return m_Options; }
-                set { m_Options = value; }
             }
         }
 
@@ -65,17 +64,11 @@ namespace TMPro
         public List<OptionData> options
         {
             get { return m_Options.options; }
-            set
-            {
-                m_Options.options = value;
-                RefreshShownValue();
-            }
         }
 
         public DropdownEvent onValueChanged
         {
             get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         public int value
@@ -85,7 +78,7 @@ namespace TMPro
         }
 
         // As in TextMeshPro: a value outside the options is brought inside them; no options, no change.
-        private void SetValue(int value, bool sendCallback = true)
+        private void SetValue(int value)
         {
             if (value == m_Value || options.Count == 0)
             {
@@ -93,10 +86,7 @@ namespace TMPro
             }
             m_Value = Mathf.Clamp(value, 0, options.Count - 1);
             RefreshShownValue();
-            if (sendCallback)
-            {
-                m_OnValueChanged.Invoke(m_Value);
-            }
+            m_OnValueChanged.Invoke(m_Value);
         }
 
         public void RefreshShownValue()

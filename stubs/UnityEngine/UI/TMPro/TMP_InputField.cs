@@ -1,5 +1,5 @@
 // Part of the stand-in for Unity's uGUI / TextMeshPro / EventSystems.
-// TextMeshPro's input field (text with its validation and character limit, focus through the event system,
+// TextMeshPro's input field (text with its character limit, focus through the event system,
 // onValueChanged and onEndEdit). There is no keyboard: text comes in through `text`.
 using System;
 using UnityEngine;
@@ -11,8 +11,6 @@ namespace TMPro
 {
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-
         [Serializable]
         public class SubmitEvent : UnityEvent<string>
         {
@@ -35,18 +33,14 @@ namespace TMPro
         [NonSerialized] private bool m_AllowInput;
         [NonSerialized] private bool m_ShouldActivateNextUpdate;
 
-        public OnValidateInput onValidateInput { get; set; }
-
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
-            set { m_OnEndEdit = value; }
         }
 
         public OnChangeEvent onValueChanged
         {
             get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
         }
 
         public bool isFocused
@@ -62,7 +56,7 @@ namespace TMPro
 
         private void SetText(string value)
         {
-            string newText = InputText.Apply(m_Text, value, m_CharacterLimit, onValidateInput == null ? (Func<string, int, char, char>)null : (t, i, c) => onValidateInput(t, i, c));
+            string newText = InputText.Apply(value, m_CharacterLimit);
             if (newText == m_Text)
             {
                 return;
@@ -113,7 +107,7 @@ namespace TMPro
             UpdateLabel();
         }
 
-        public void DeactivateInputField(bool clearSelection = false)
+        public void DeactivateInputField()
         {
             if (!m_AllowInput)
             {

@@ -68,9 +68,9 @@ namespace TMPro
         }
 
         // No font is laid out: a glyph is taken as half the font size wide and a line as the font size high.
-        public Vector2 GetPreferredValues(string text)
+        private Vector2 GetPreferredValues()
         {
-            string shown = m_isRichText ? AnyTag.Replace(text ?? string.Empty, string.Empty) : text ?? string.Empty;
+            string shown = m_isRichText ? AnyTag.Replace(m_text, string.Empty) : m_text;
             float widest = 0f;
             string[] lines = shown.Split('\n');
             foreach (string line in lines)
@@ -79,11 +79,6 @@ namespace TMPro
             }
             float height = shown.Length == 0 ? 0f : lines.Length * m_fontSize;
             return new Vector2(widest + m_margin.x + m_margin.z, height + m_margin.y + m_margin.w);
-        }
-
-        public Vector2 GetPreferredValues()
-        {
-            return GetPreferredValues(m_text);
         }
 
         public float preferredWidth
