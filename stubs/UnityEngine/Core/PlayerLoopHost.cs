@@ -41,12 +41,57 @@ namespace UnityEngine
             return asset;
         }
 
+        // ---- the devices: whoever drives the loop moves the mouse (screen pixels from the bottom left) and presses and
+        // releases its buttons (0 left, 1 right, 2 middle), the keys, the input settings' virtual buttons and the wheel;
+        // the next frame sees the change (Input's ...Down and ...Up in that frame only) ----
+
+        public static void MoveMouse(Vector2 position)
+        {
+            Input.s_MousePosition = new Vector3(position.x, position.y, 0f);
+        }
+
+        public static void PressMouseButton(int button)
+        {
+            Input.SetHeld(button, true);
+        }
+
+        public static void ReleaseMouseButton(int button)
+        {
+            Input.SetHeld(button, false);
+        }
+
+        public static void PressKey(KeyCode key)
+        {
+            Input.SetHeld(key, true);
+        }
+
+        public static void ReleaseKey(KeyCode key)
+        {
+            Input.SetHeld(key, false);
+        }
+
+        public static void PressButton(string virtualButton)
+        {
+            Input.SetHeld(virtualButton, true);
+        }
+
+        public static void ReleaseButton(string virtualButton)
+        {
+            Input.SetHeld(virtualButton, false);
+        }
+
+        public static void ScrollMouseWheel(float amount)
+        {
+            Input.Scroll(amount);
+        }
+
         // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, end of frame
         public static void RunFrame()
         {
             Runtime.mainThread = System.Threading.Thread.CurrentThread;
             Debug.FlushOtherThreads();
             Time.BeginFrame(FrameDuration);
+            Input.BeginFrame();
             Runtime.RunPendingStarts();
             while (Time.NextFixedStep())
             {
@@ -92,7 +137,7 @@ namespace UnityEngine
             return frames;
         }
 
-        // for tests: every object destroyed at once, no scenes, time back to 0, the quit flag and all callbacks cleared
+        // for tests: every object destroyed at once, no scenes, time back to 0, nothing held, the quit flag and all callbacks cleared
         public static void Reset()
         {
             Runtime.DestroyEverything();
@@ -102,6 +147,7 @@ namespace UnityEngine
             Application.ClearCallbacks();
             PlayerPrefs.Unload();
             Time.Reset();
+            Input.Reset();
         }
     }
 }

@@ -1,5 +1,7 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): input is plain. The stand-in player has no devices, so nothing is ever pressed, the mouse stays at (0, 0, 0) and there are no touches.
+// Part of the stand-in for the Unity engine (see PLAN.md): input. The stand-in player has no devices: whoever drives the
+// loop moves the mouse and presses its buttons and the keys through PlayerLoopHost; there are no touches.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -347,7 +349,15 @@ namespace UnityEngine
 
     public static class Input
     {
-        public static Vector3 mousePosition { get { return Vector3.zero; } }
+        // what is held now, and what was pressed and released since the frame before (a mouse button is its number)
+        private static readonly HashSet<object> held = new HashSet<object>();
+        private static readonly HashSet<object> pressed = new HashSet<object>(), released = new HashSet<object>();
+        private static HashSet<object> down = new HashSet<object>(), up = new HashSet<object>();
+        private static float scrolled, scrollWheel;
+
+        internal static Vector3 s_MousePosition;
+
+        public static Vector3 mousePosition { get { return s_MousePosition; } }
         public static int touchCount { get { return 0; } }
 
         public static Touch GetTouch(int index)
@@ -355,14 +365,51 @@ namespace UnityEngine
             throw new ArgumentException("Index out of bounds: there are no touches.");
         }
 
-        public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetButtonDown(string buttonName) { return false; }
-        public static float GetAxis(string axisName) { return 0f; }
+        internal static void SetHeld(object control, bool isHeld)
+        {
+            if (isHeld ? held.Add(control) : held.Remove(control))
+            {
+                (isHeld ? pressed : released).Add(control);
+            }
+        }
+
+        internal static void Scroll(float amount)
+        {
+            scrolled += amount;
+        }
+
+        // a frame sees as down (up) what was pressed (released) since the frame before, and the wheel's turn since then
+        internal static void BeginFrame()
+        {
+            down = new HashSet<object>(pressed);
+            up = new HashSet<object>(released);
+            pressed.Clear();
+            released.Clear();
+            scrollWheel = scrolled;
+            scrolled = 0f;
+        }
+
+        internal static void Reset()
+        {
+            held.Clear();
+            pressed.Clear();
+            released.Clear();
+            BeginFrame();
+            s_MousePosition = Vector3.zero;
+        }
+
+        public static bool GetKey(KeyCode key) { return held.Contains(key); }
+        public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
+        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
+        public static bool GetMouseButton(int button) { return held.Contains(button); }
+        public static bool GetMouseButtonDown(int button) { return down.Contains(button); }
+        public static bool GetMouseButtonUp(int button) { return up.Contains(button); }
+
+        // virtual buttons (the project's input settings) are pressed by their names
+        public static bool GetButtonDown(string buttonName) { return down.Contains(buttonName); }
+
+        // the one axis the project reads is the mouse wheel's
+        public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? scrollWheel : 0f; }
     }
 
     public enum CursorMode
