@@ -158,10 +158,10 @@ public abstract class EntranceExit : Block
         {
             // an entrance might connect to a new path.
             ConnectivityMapper.Instance.triggerRemapping();
+            EventManager.Instance.OnWeatherChanged += updatePipState;
         }
 
         registerAttractionStateChangedListener();
-        EventManager.Instance.OnWeatherChanged += updatePipState;
     }
 
     private void registerAttractionStateChangedListener()

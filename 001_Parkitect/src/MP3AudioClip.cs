@@ -101,7 +101,7 @@ public class MP3AudioClip {
                 break;
         }
 
-        return result;
+        return result.TrimEnd('\0');
     }
 
     void readName(Stream stream) {

@@ -301,53 +301,37 @@ public class RidesTests : GameTest
     [Fact]
     public void G33_CustomMp3MusicJoinsTheJukeboxAndPlaysAtTheRide()
     {
-        // the park's start loads the player's songs into the jukebox
+        // the park's start loads the player's songs into the jukebox: a second of a 660 Hz tone, 48 kHz stereo, made by
+        // ffmpeg (LAME, with its Info frame) under the ID3v2.4 title "Harbour Polka"
         System.IO.Directory.CreateDirectory(GameController.customMusicPath);
-        System.IO.File.WriteAllBytes(System.IO.Path.Combine(GameController.customMusicPath, "tune.mp3"), Mp3("Test Tune", 40));
+        System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Game", "Data", "harbour-polka.mp3"), System.IO.Path.Combine(GameController.customMusicPath, "polka.mp3"));
         Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
 
-        Jukebox.IPlayableSong song = SoundAssetManager.Instance.rideJukebox.getSongs().Single(s => s.songTitle == "Test Tune"); // the title from its ID3 tag
+        // the ride's window offers it by its title among the songs
+        Toggle(window, "Test");
+        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
+        Assert.Equal(new[] { "None", "Carousel Waltz", "Coaster Rock", "Harbour Polka" }, music.options.Select(o => o.text));
+        music.value = 3;
+        Frames(2);
+        Jukebox.IPlayableSong song = SoundAssetManager.Instance.rideJukebox.getSong(carousel.rideMusicReferenceName);
+        Assert.Equal("Harbour Polka", song.songTitle);
         var cache = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Json.Deserialize(
             System.IO.File.ReadAllText(System.IO.Path.Combine(GameController.customMusicPath, "cache.json")));
         var data = (System.Collections.Generic.Dictionary<string, object>)cache[song.getReferenceName()]; // counted once, kept for later loads
-        Assert.Equal(40L * 1152, System.Convert.ToInt64(data["lengthSamples"]));
-        Assert.Equal(44100L, System.Convert.ToInt64(data["frequency"]));
+        Assert.Equal(48000L, System.Convert.ToInt64(data["frequency"]));
 
-        // the ride's window offers it among the songs; chosen, the ride plays the decoded file
-        Toggle(window, "Test");
-        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
-        music.value = music.options.FindIndex(o => o.text == "Test Tune");
-        Frames(2);
-        Assert.Equal(song.getReferenceName(), carousel.rideMusicReferenceName);
-        // the song's sound holds the file as a clip streamed from the decoder (heard within the listener's range)
+        // the song's sound holds the file as a clip streamed from the decoder: the tone at its own pitch, up to the
+        // clip's end (its length counts no frame of silence for the Info frame)
         AudioClip clip = (AudioClip)((Caldavo.MPlayable)song.songPlayEvent.mObject).PItems[0].Content;
-        Assert.Equal("Test Tune", clip.name);
-        Assert.Equal(40 * 1152, clip.samples);
-        float[] samples = new float[1152];
+        float[] samples = new float[clip.samples * 2];
         Assert.True(clip.GetData(samples, 0));
-        Assert.All(samples, v => Assert.Equal(0f, v)); // the frames hold silence
+        System.Collections.Generic.List<int> crossings = new System.Collections.Generic.List<int>(); // rising, left channel
+        for (int frame = 4800; frame < 43200; frame++)
+            if (samples[2 * frame - 2] < 0f && samples[2 * frame] >= 0f)
+                crossings.Add(frame);
+        Assert.InRange((crossings.Count - 1) * (float)clip.frequency / (crossings.Last() - crossings[0]), 655f, 665f);
+        Assert.InRange(System.Array.FindLastIndex(samples, v => System.Math.Abs(v) > 0.05f), samples.Length - 1152, samples.Length);
         AssertNoErrors();
-    }
-
-    // an MPEG-1 layer III file of silent mono frames (44.1 kHz, 128 kbit/s) behind an ID3v2.3 title tag
-    private static byte[] Mp3(string title, int frames)
-    {
-        var bytes = new System.Collections.Generic.List<byte>();
-        byte[] text = System.Text.Encoding.ASCII.GetBytes(title);
-        int frameSize = text.Length + 1;
-        bytes.AddRange(new byte[] { (byte)'I', (byte)'D', (byte)'3', 3, 0, 0, 0, 0, 0, (byte)(10 + frameSize) });
-        bytes.AddRange(new byte[] { (byte)'T', (byte)'I', (byte)'T', (byte)'2', 0, 0, 0, (byte)frameSize, 0, 0, 0 });
-        bytes.AddRange(text);
-        for (int i = 0; i < frames; i++)
-        {
-            byte[] frame = new byte[417];
-            frame[0] = 0xFF;
-            frame[1] = 0xFB;
-            frame[2] = 0x90;
-            frame[3] = 0xC0;
-            bytes.AddRange(frame);
-        }
-        return bytes.ToArray();
     }
 
     // the player zooms in and lets the camera follow the ride, where the ride's music is heard

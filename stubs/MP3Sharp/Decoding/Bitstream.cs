@@ -1,5 +1,6 @@
 // Stand-in for MP3Sharp's Bitstream: walks an MPEG audio stream frame by frame. readFrame finds and reads the
-// next frame header (skipping an ID3v2 tag and anything that is no frame), CloseFrame skips that frame's data.
+// next frame header (skipping an ID3v2 tag, an encoder's Xing or Info frame and anything that is no frame), CloseFrame
+// skips that frame's data.
 namespace MP3Sharp.Decoding
 {
     public class Bitstream
@@ -33,7 +34,7 @@ namespace MP3Sharp.Decoding
                 if (header != null)
                 {
                     bytesLeftInFrame = header.frameLength() - 4;
-                    return header;
+                    return isInfoFrame(header) ? readFrame() : header;
                 }
                 // Not a header here: move on by one byte.
                 headerBytes[0] = headerBytes[1];
@@ -54,6 +55,22 @@ namespace MP3Sharp.Decoding
                 source.Skip(bytesLeftInFrame);
                 bytesLeftInFrame = 0;
             }
+        }
+
+        // The Xing or Info frame that encoders put first holds the file's length, no audio: the decoder (NLayer) skips
+        // it, so it counts no samples.
+        private bool isInfoFrame(Header header)
+        {
+            int length = header.sideInfoLength() + 4;
+            if (length == 4 || length > bytesLeftInFrame)
+            {
+                return false;
+            }
+            byte[] bytes = new byte[length];
+            int read = source.Read(bytes, 0, length);
+            source.Unread(bytes, 0, read);
+            string tag = System.Text.Encoding.ASCII.GetString(bytes, 0, read);
+            return tag.EndsWith("Xing") || tag.EndsWith("Info");
         }
 
         private void skipID3v2Tag()

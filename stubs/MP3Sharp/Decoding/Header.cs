@@ -93,6 +93,21 @@ namespace MP3Sharp.Decoding
             return 1152;
         }
 
+        // Bytes of layer III side information after the header, where an encoder's Xing or Info tag stands; 0 for
+        // the other layers.
+        internal int sideInfoLength()
+        {
+            if (layer != 3)
+            {
+                return 0;
+            }
+            if (versionBits == 3)
+            {
+                return modeBits == SINGLE_CHANNEL ? 17 : 32;
+            }
+            return modeBits == SINGLE_CHANNEL ? 9 : 17;
+        }
+
         // Length of the whole frame in bytes, header included.
         internal int frameLength()
         {
