@@ -29,6 +29,7 @@ namespace Player
             prefabs[Prefabs.ChangeHeight] = trackSegment<ChangeHeight4>(Prefabs.ChangeHeight, 12f).gameObject;
             prefabs[Prefabs.Curve] = trackSegment<Curve4>(Prefabs.Curve, 12f).gameObject;
             prefabs[Prefabs.LeftCurve] = trackSegment<LeftCurve4>(Prefabs.LeftCurve, 14f).gameObject;
+            prefabs[Prefabs.RightCurve] = trackSegment<RightCurve4>(Prefabs.RightCurve, 14f).gameObject;
             prefabs[Prefabs.Train] = prefab<Train>(Prefabs.Train.ToString()).gameObject;
             StationPlatform platform = prefab<StationPlatform>(Prefabs.MiniCoasterStationPlatform.ToString());
             prefabs[Prefabs.MiniCoasterStationPlatform] = platform.gameObject;
@@ -116,8 +117,18 @@ namespace Player
             coaster.maxBankingAngle = 0;
             coaster.maxDeltaHeightUp = 2f;
             coaster.maxDeltaHeightDown = 2f;
-            coaster.minDeltaHeightUp = 0.25f;
-            coaster.minDeltaHeightDown = 0.25f;
+            // plain rating curves: the excitement grows with the ride's minutes, direction changes a minute, drops,
+            // inversions, seconds of airtime, top speed (m/s), vertical G, acceleration and average lateral G
+            coaster.baseExcitement = 0.1f;
+            coaster.rideLengthTimeContributionExcitement = AnimationCurve.Linear(0f, 0f, 2f, 0.2f);
+            coaster.directionChangesPerMinuteContributionExcitement = AnimationCurve.Linear(0f, 0f, 20f, 0.05f);
+            coaster.dropsContributionExcitement = AnimationCurve.Linear(0f, 0f, 5f, 0.15f);
+            coaster.inversionsContributionExcitement = AnimationCurve.Linear(0f, 0f, 3f, 0.15f);
+            coaster.airtimeContributionExcitement = AnimationCurve.Linear(0f, 0f, 5f, 0.1f);
+            coaster.velocityContributionExcitement = AnimationCurve.Linear(0f, 0f, 20f, 0.25f);
+            coaster.maxPositiveVertGContributionExcitement = AnimationCurve.Linear(1f, 0f, 3f, 0.1f);
+            coaster.accelerationContributionExcitement = AnimationCurve.Linear(0f, 0f, 2f, 0.05f);
+            coaster.averageLatGContributionExcitement = AnimationCurve.Linear(0f, 0f, 1f, 0.1f);
             coaster.meshGenerator = PlayerLoopHost.LoadAsset<MiniCoasterMeshGenerator>(generator =>
             {
                 generator.name = "Mini Coaster Mesh Generator";

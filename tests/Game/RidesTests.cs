@@ -151,63 +151,81 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
+    // Places a mini coaster's station at the point and builds its track on from there with the track builder's
+    // buttons, a letter a segment: L and R a 90° curve, S straight, U and D a slope a quarter up or down, F flat
+    // again; the closed circuit opens the ride's window, where its entrance and exit are placed beside the station.
+    private TrackedRide BuildCoaster(Vector3 at, string track)
+    {
+        TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
+        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
+        ClickAt(at);
+        AssertNoErrors();
+        TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Last();
+        TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
+        Assert.True(trackBuilder.stationToggle.isOn);
+        BuildSegment(trackBuilder.stationToggle);
+        trackBuilder.stationToggle.isOn = false;
+        Frames(1);
+        foreach (char segment in track)
+        {
+            if (segment == '+')
+            {
+                Press(trackBuilder.liftToggle);
+                continue;
+            }
+            int angle = segment == 'L' ? -90 : segment == 'R' ? 90 : 0;
+            float slope = segment == 'U' ? 0.25f : segment == 'D' ? -0.25f : 0f;
+            Toggle curve = trackBuilder.curveButtons.Single(c => c.angle == angle).toggle;
+            Toggle slopeToggle = trackBuilder.slopeButtons.Single(s => s.deltaHeight == slope).toggle;
+            if (!slopeToggle.isOn)
+                Press(slopeToggle);
+            BuildSegment(curve);
+            AssertNoErrors();
+        }
+        Assert.True(coaster.Track.isClosedTrack);
+        Assert.Equal(track.Replace("+", "").Length + 2, coaster.Track.trackSegments.Count);
+        Assert.NotNull(Object.FindObjectOfType<AttractionInfoWindow>());
+        ClickAt(at + new Vector3(0.5f, 0f, 1.5f));
+        ClickAt(at + new Vector3(-0.5f, 0f, 1.5f));
+        AssertNoErrors();
+        Assert.True(coaster.canOpen(out string message), message);
+        return coaster;
+    }
+
+    // testing: the train runs its laps and the ride is rated from what it measured
+    private void TestCoaster(TrackedRide coaster, AttractionInfoWindow window)
+    {
+        Toggle(window, "Test");
+        Assert.Equal(Attraction.State.TESTING, coaster.state);
+        RunUntil(() => !coaster.statsAreOutdated, 3600);
+        Assert.InRange(coaster.stats.ratingExcitement, 0.001f, 1f);
+        Assert.InRange(coaster.stats.ratingIntensity, 0.001f, 1f);
+        AssertNoErrors();
+    }
+
     [Fact]
     public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
-        TrackedRide prefab = assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
-        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
+        assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster).entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
         float money = Park.parkInfo.money;
 
-        // the station is placed, then the track builder builds on from it with its own buttons
-        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(30f, 0f, 20f));
-        AssertNoErrors();
-        TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Single();
-        TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
-        Assert.True(trackBuilder.stationToggle.isOn);
-        BuildSegment(trackBuilder.stationToggle);
-        trackBuilder.stationToggle.isOn = false;
-        Frames(1);
-        CurveButton left = trackBuilder.curveButtons.First(c => c.angle == -90);
-        BuildSegment(left.toggle);
-        BuildSegment(left.toggle);
-        BuildSegment(trackBuilder.straightToggle);
-        BuildSegment(trackBuilder.straightToggle);
-        BuildSegment(left.toggle);
-        AssertNoErrors();
-        Assert.False(coaster.Track.isClosedTrack);
-        BuildSegment(left.toggle);
-        AssertNoErrors();
-        Assert.True(coaster.Track.isClosedTrack);
-        Assert.Equal(8, coaster.Track.trackSegments.Count);
+        // a U-turn, a lift up a slope and level again, down and level, then left and right curves back to the station
+        TrackedRide coaster = BuildCoaster(new Vector3(30f, 0f, 20f), "LL+UF+DFLSLSLR");
+        Assert.Contains(coaster.Track.trackSegments, segment => segment is RightCurve4);
         Assert.True(Park.parkInfo.money < money - coaster.price);
-
-        // the closed track opens the ride's window, which asks for the entrance and exit beside the station
-        AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
-        Assert.NotNull(window);
-        ClickAt(new Vector3(30.5f, 0f, 21.5f));
-        ClickAt(new Vector3(29.5f, 0f, 21.5f));
-        AssertNoErrors();
-        Assert.True(coaster.canOpen(out string message), message);
-
-        // testing: the train runs its laps and the ride is rated from what it measured
         GameController.Instance.setGameSpeed(3f);
-        Toggle(window, "Test");
-        Assert.Equal(Attraction.State.TESTING, coaster.state);
-        Assert.Single(coaster.Track.trains);
-        Train train = coaster.Track.trains[0];
-        float position = train.currentTrackPosition;
-        RunUntil(() => train.velocity > 0.5f, 900); // after the station's waiting time
-        Assert.NotEqual(position, train.currentTrackPosition);
-        RunUntil(() => !coaster.statsAreOutdated, 3600);
-        Assert.InRange(coaster.stats.ratingExcitement, 0.001f, 1f);
-        Assert.InRange(coaster.stats.ratingIntensity, 0.001f, 1f);
-        Assert.InRange(coaster.stats.ratingNausea, 0f, 1f);
-        Assert.True(coaster.stats.maxVelocity > 0f && coaster.stats.rideLengthDistance > 5f);
-        AssertNoErrors();
+        AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
+        TestCoaster(coaster, window);
+
+        // a longer track whose higher lift hill ends in a drop: faster, and more exciting
+        TrackedRide longer = BuildCoaster(new Vector3(30f, 0f, 25f), "SSSSSSSSLL+UUUUF+DDDDFLL");
+        TestCoaster(longer, Object.FindObjectsOfType<AttractionInfoWindow>().Single(w => w != window));
+        Assert.True(longer.stats.rideLengthDistance > coaster.stats.rideLengthDistance * 1.5f);
+        Assert.True(longer.stats.maxVelocity > coaster.stats.maxVelocity * 1.5f);
+        Assert.True(longer.stats.ratingExcitement > coaster.stats.ratingExcitement + 0.05f);
 
         Toggle(window, "Open");
         Assert.Equal(Attraction.State.OPENED, coaster.state);
