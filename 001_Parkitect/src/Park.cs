@@ -725,6 +725,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
             for (int cx = 0; cx < xChunks; cx++)
             {
                 GameObject chunkGO = new GameObject("LandChunk");
+                chunkGO.layer = LayerMasks.ID_TERRAIN;
                 chunkGO.transform.SetParent(landChunksParent.transform, false);
                 chunkGO.AddComponent<MeshFilter>();
                 chunkGO.AddComponent<MeshRenderer>().sharedMaterial = ScriptableSingleton<AssetManager>.Instance.terrainMaterial;

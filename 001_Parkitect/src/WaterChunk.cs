@@ -23,6 +23,7 @@ public class WaterChunk : MonoBehaviour
         mesh = new Mesh();
         mesh.name = "Water";
         gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+        gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
 
         meshRenderer = gameObject.AddComponent<MeshRenderer>();
         meshRenderer.sharedMaterial = ScriptableSingleton<AssetManager>.Instance.waterMaterial;

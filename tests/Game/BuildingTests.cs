@@ -9,73 +9,6 @@ using Xunit;
 // G9 paths and queues, G16 scenery, G17 terrain and water, G26 blueprints, G37 selection and bulldozer, G38 camera and speed
 public class BuildingTests : GameTest
 {
-    // The stand-in engine has no mouse and no physics: these builders stand for the player's click, with the mouse
-    // ray hitting Target. Everything else runs through the game's own builder code.
-    private static Vector3 Target;
-    private static bool Press;
-
-    private static BuilderMousePositionInfo Hit()
-    {
-        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
-    }
-
-    private class ClickingPathBuilder : PathBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private class ClickingDecoBuilder : DecoBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private class ClickingPathAttachmentBuilder : PathAttachmentBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private class ClickingWaterTools : WaterTools
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private void ClickAt(Vector3 target)
-    {
-        Target = target;
-        AimMouseAt(target);
-        Frames(3);
-        Press = true;
-        Frames(2);
-    }
-
-    // The path builder also measures the drag from the mouse ray: the camera moves so that the mouse (at the corner
-    // of the screen) looks at the target.
-    private static void AimMouseAt(Vector3 target)
-    {
-        Settings.Instance.controlsEdgeScrolling = false; // else the mouse in the corner scrolls the view away
-        Camera camera = Camera.main;
-        for (int i = 0; i < 120; i++) // the view eases in to its zoom after the park starts
-        {
-            Ray ray = camera.ScreenPointToRay(Input.mousePosition);
-            float distance;
-            Assert.True(new Plane(Vector3.up, target).Raycast(ray, out distance));
-            Vector3 offset = target - ray.GetPoint(distance);
-            if (offset.sqrMagnitude < 0.0004f)
-                return;
-            camera.transform.position += new Vector3(offset.x, 0f, offset.z);
-            Frames(1);
-        }
-        Assert.Fail("the camera can't look at " + target);
-    }
-
     private T Open<T>(string menuButton) where T : Component
     {
         AssertNoErrors();
@@ -105,12 +38,12 @@ public class BuildingTests : GameTest
         return ScriptableSingleton<AssetManager>.Instance.getPrefab<T>(type);
     }
 
-    // a row of paths: the first tile clicked on the terrain, the others from the path window's build button
+    // a row of paths: the first tile clicked on the terrain nearer its far side, the way the others from the path window's
+    // build button go
     private PathBuilder BuildPaths(int count, Vector3 start)
     {
-        GameObject.Find("Paths").GetComponent<UIMenuWindowButton>().windowContentGO = Player.Scenes.pathsWindow<ClickingPathBuilder>();
         PathBuilder builder = Open<PathBuilder>("Paths");
-        ClickAt(start);
+        ClickAt(start + new Vector3(0f, 0f, 0.2f));
         Assert.Single(Built<Path>());
         for (int i = 1; i < count; i++)
             Click(builder, "Build");
@@ -164,7 +97,6 @@ public class BuildingTests : GameTest
     public void G9_PathAttachmentsSnapToThePathEdge()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
-        ScriptableSingleton<AssetManager>.Instance.pathAttachmentBuilderGO = Player.EditorAssets.builder<ClickingPathAttachmentBuilder>("Bench Builder");
         BuildPaths(1, Ground(50.5f, 50.5f));
         Path path = Built<Path>().Single();
         float money = Park.parkInfo.money;
@@ -200,7 +132,6 @@ public class BuildingTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.decoBuilderGO = Player.EditorAssets.builder<ClickingDecoBuilder>("Deco Builder");
         float money = Park.parkInfo.money;
 
         Deco tree = Prefab<Deco>(Prefabs.TreeMaple);
@@ -215,7 +146,7 @@ public class BuildingTests : GameTest
         ClickAt(Ground(50.5f, 50.5f));
         AssertNoErrors();
         Deco built = Built<Deco>().Single();
-        Assert.Equal(new Vector3(50.5f, built.transform.position.y, 50.5f), built.transform.position);
+        Assert.True(Vector3.Distance(Ground(50.5f, 50.5f), built.transform.position) < 0.01f);
         Assert.Equal(new[] { Color.red, Color.blue }, built.GetComponent<CustomColors>().getColors());
         Assert.Equal(money - tree.price, Park.parkInfo.money, 2);
 
@@ -244,42 +175,72 @@ public class BuildingTests : GameTest
         StartPark(mode: GameController.GameMode.NORMAL);
         float step = LandPatch.TERRAIN_STEP_HEIGHT;
 
-        // the landscape windows of the menu bar hold the tools; one closes the other
+        // the terraform tool: dragging up from near a tile's corner raises the corners of the tiles meeting there, paid for
         Terraformer terraformer = Open<Terraformer>("Terraform");
         Assert.True(GameController.Instance.isActiveMouseTool(terraformer));
-        terraformer.toolTypeToggles[1].isOn = true;
-        Assert.False(terraformer.sizeSlider.gameObject.activeSelf);
-        LandOwnershipTools landTools = Open<LandOwnershipTools>("Land");
-        Frames(1);
-        Assert.True(GameController.Instance.isActiveMouseTool(landTools));
-        Assert.True(terraformer == null);
-        TerrainTypeTool paint = Open<TerrainTypeTool>("Terrain Paint");
-        Assert.Equal(ScriptableSingleton<AssetManager>.Instance.terrainTypes.Length, paint.terrainTypeContentPanel.childCount);
-        Object.Destroy(paint.GetComponentInParent<UIWindowFrame>().gameObject);
-        Frames(1);
-        AssertNoErrors();
-
-        // raising a corner lifts the corners of the three tiles meeting there, as the terraformer does it
         LandPatch patch = Park.getTerrain(60, 60);
         float h = patch.h[2];
-        Assert.True(LandPatch.smoothChangeHeight(Park, patch, 2, step) >= 4);
+        float money = Park.parkInfo.money;
+        Drag(new Vector3(60.9f, h, 60.9f), new Vector3(60.9f, h + 1.5f * step, 60.9f));
+        AssertNoErrors();
         Assert.Equal(h + step, patch.h[2]);
         Assert.Equal(h + step, Park.getTerrain(61, 60).h[3]);
         Assert.Equal(h + step, Park.getTerrain(61, 61).h[0]);
         Assert.Equal(h + step, Park.getTerrain(60, 61).h[1]);
         Assert.Equal(h, Park.getTerrain(63, 63).h[0]);
+        Assert.True(Park.parkInfo.money < money);
         Assert.Equal(0, Park.getTerrain(1, 1).changeHeight(0, step)); // not the park's land
-        Frames(2);
+        terraformer.toolTypeToggles[1].isOn = true;
+        Assert.False(terraformer.sizeSlider.gameObject.activeSelf);
+
+        // the land window's tool buys the tile clicked (one landscape window closes the other)
+        LandPatch land = Park.getTerrain(80, 80);
+        land.Ownership = LandPatch.OwnershipState.FOR_SALE;
+        LandOwnershipTools landTools = Open<LandOwnershipTools>("Land");
+        Frames(1);
+        Assert.True(GameController.Instance.isActiveMouseTool(landTools));
+        Assert.True(terraformer == null);
+        money = Park.parkInfo.money;
+        ClickAt(new Vector3(80.5f, land.getHighestHeight(), 80.5f));
+        Assert.Equal(LandPatch.OwnershipState.OWNED, land.Ownership);
+        Assert.Equal(money - Park.parkInfo.landTilePrice, Park.parkInfo.money, 2);
+
+        // terrain paint: the brush paints the tile under the mouse, the rectangle brush the quarter tiles dragged over
+        TerrainTypeTool paint = Open<TerrainTypeTool>("Terrain Paint");
+        Assert.Equal(ScriptableSingleton<AssetManager>.Instance.terrainTypes.Length, paint.terrainTypeContentPanel.childCount);
+        paint.GetComponentsInChildren<TerrainTypeEntry>().Single(e => e.terrainType == 2).toggle.isOn = true;
+        paint.rectanglePaintToggle.isOn = false;
+        ClickAt(Ground(50.5f, 50.5f));
+        Assert.Equal(2, Park.getTerrain(50, 50).TerrainType);
+        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
+        paint.rectanglePaintToggle.isOn = true;
+        Drag(Ground(55.1f, 55.1f), Ground(55.4f, 55.4f));
+        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
+        Drag(Ground(55.1f, 55.1f), Ground(55.9f, 55.9f));
+        Assert.Equal(2, Park.getTerrain(55, 55).TerrainType);
+        Object.Destroy(paint.GetComponentInParent<UIWindowFrame>().gameObject);
+        Frames(1);
         AssertNoErrors();
 
-        // a pit two steps deep holds the water poured into it at ground level
+        // the water tool: with its height key held the level rises from the pit's floor as the mouse goes up, and a
+        // click there fills the pit to that level
         LandPatch pit = Park.getTerrain(70, 70);
         for (int i = 0; i < 2; i++)
             for (int corner = 0; corner < 4; corner++)
                 LandPatch.smoothChangeHeight(Park, pit, corner, -step);
         Assert.Equal(h - 2 * step, pit.getHighestHeight());
-        WaterTools water = Object.Instantiate(Player.EditorAssets.builder<ClickingWaterTools>("Water"));
-        ClickAt(new Vector3(70.5f, h, 70.5f));
+        WaterTools water = Open<WaterTools>("Water");
+        void pour(float level)
+        {
+            MouseTo(new Vector3(70.5f, h - 2 * step, 70.5f));
+            PlayerLoopHost.PressKey(KeyCode.LeftShift);
+            Frames(1);
+            MouseTo(new Vector3(70.5f, level + 0.1f, 70.5f));
+            Click();
+            PlayerLoopHost.ReleaseKey(KeyCode.LeftShift);
+            Frames(1);
+        }
+        pour(h);
         AssertNoErrors();
         Assert.Equal(h, pit.WaterHeight);
         Assert.True(Park.getTerrain(71, 70).hasWater()); // its corners dip into the water
@@ -296,38 +257,27 @@ public class BuildingTests : GameTest
         Frames(1);
         AssertNoErrors();
         // pouring again at a lower level first drains the pond
-        ClickAt(new Vector3(70.5f, h - step, 70.5f));
+        pour(h - step);
         Assert.Equal(h - step, pit.WaterHeight);
         Assert.True(Park.getTerrain(71, 70).hasWater());
         Assert.False(Park.getTerrain(72, 70).hasWater());
+        // a right click on the water drains it
+        ClickAt(new Vector3(70.5f, h - step, 70.5f), 1);
+        Assert.False(pit.hasWater());
         Object.Destroy(water.gameObject);
         Frames(1);
         AssertNoErrors();
 
         // only the park's land is built on; construction rights allow building clear of the ground
-        LandPatch land = Park.getTerrain(80, 80);
-        Assert.True(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        land = Park.getTerrain(85, 85);
+        Assert.True(Park.isValidBuildPosition(new Vector3(85.5f, h, 85.5f)));
         land.Ownership = LandPatch.OwnershipState.FOR_SALE;
         Assert.True(Park.isAnyLandAvailableForPurchase());
-        Assert.False(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        Assert.False(Park.isValidBuildPosition(new Vector3(85.5f, h, 85.5f)));
         Assert.Equal(0, land.changeHeight(0, step));
         land.Ownership = LandPatch.OwnershipState.SUPPORT_RIGHTS;
-        Assert.False(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
-        Assert.True(Park.isValidBuildPosition(new Vector3(80.5f, h + 2f, 80.5f)));
-
-        // painting the ground gives the tiles under the brush its terrain type
-        Park.setTerrainTexture(50.5f, 50.5f, 2);
-        Assert.Equal(2, Park.getTerrain(50, 50).TerrainType);
-        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
-        // the rectangle brush paints quarter tiles, the way the tool walks its rectangle
-        Park.setTerrainTextureSubRectangle(55.25f, 55.25f, 1);
-        Assert.NotEqual(1, Park.getTerrain(55, 55).TerrainType);
-        for (float x = 55f; x < 56f; x += 0.5f)
-            for (float z = 55f; z < 56f; z += 0.5f)
-                Park.setTerrainTextureSubRectangle(x + 0.25f, z + 0.25f, 1);
-        Assert.Equal(1, Park.getTerrain(55, 55).TerrainType);
-        Frames(2);
-        AssertNoErrors();
+        Assert.False(Park.isValidBuildPosition(new Vector3(85.5f, h, 85.5f)));
+        Assert.True(Park.isValidBuildPosition(new Vector3(85.5f, h + 2f, 85.5f)));
     }
 
     [Fact]
@@ -335,7 +285,6 @@ public class BuildingTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.blueprintBuilderGO = Player.EditorAssets.builder<ClickingBlueprintBuilder>("Blueprint Builder");
         BuildPaths(3, Ground(50.5f, 50.5f));
         Path[] paths = Built<Path>();
 
@@ -373,13 +322,6 @@ public class BuildingTests : GameTest
         Assert.Single(BlueprintManager.Instance.getAllBlueprints());
     }
 
-    private class ClickingBlueprintBuilder : BlueprintBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
     [Fact]
     public void G37_PickingAndBulldozingThroughTheMouseCollisions()
     {
@@ -389,7 +331,7 @@ public class BuildingTests : GameTest
         Path[] paths = Built<Path>().OrderBy(p => p.tilePosition.z).ToArray();
 
         // the object under the mouse is found by the game's own mouse colliders
-        AimMouseAt(paths[1].centerPosition);
+        MouseTo(paths[1].centerPosition);
         Utility.ObjectBelowMouseInfo below = Utility.getObjectBelowMouse<BuildableObject>();
         Assert.Same(paths[1], below.hitObject);
 

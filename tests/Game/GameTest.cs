@@ -84,6 +84,64 @@ public abstract class GameTest : IDisposable
             && GameObject.Find("LoadingScreen") == null, realTime: true);
     }
 
+    /// <summary>The host's mouse over a point of the world; the camera first moves over it (as its pan-to does) when it
+    /// isn't in the middle of the screen, where the view looks down on it.</summary>
+    protected static void MouseTo(Vector3 world)
+    {
+        Vector3 viewport = Camera.main.WorldToViewportPoint(world);
+        if (viewport.z <= 0f || viewport.x < 0.25f || viewport.x > 0.75f || viewport.y < 0.25f || viewport.y > 0.75f)
+        {
+            GameController.Instance.cameraController.focusOn(world);
+            Frames(1);
+        }
+        // while the view still eases (after the park starts, say) the mouse follows the point
+        for (int i = 0; i < 300; i++)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            PlayerLoopHost.MoveMouse(screen);
+            Frames(1);
+            if ((Camera.main.WorldToScreenPoint(world) - screen).sqrMagnitude < 0.01f)
+                return;
+        }
+    }
+
+    /// <summary>A click of the host's mouse button over a point of the world: pressed in one frame, released in the next.</summary>
+    protected static void ClickAt(Vector3 world, int button = 0)
+    {
+        MouseTo(world);
+        Click(button);
+    }
+
+    protected static void Click(int button = 0)
+    {
+        PlayerLoopHost.PressMouseButton(button);
+        Frames(1);
+        PlayerLoopHost.ReleaseMouseButton(button);
+        Frames(1);
+    }
+
+    /// <summary>The left button pressed over one point of the world and released over another, as the view showed them
+    /// when it was pressed.</summary>
+    protected static void Drag(Vector3 from, Vector3 to)
+    {
+        MouseTo(from);
+        PlayerLoopHost.PressMouseButton(0);
+        Frames(1);
+        PlayerLoopHost.MoveMouse(Camera.main.WorldToScreenPoint(to));
+        Frames(1);
+        PlayerLoopHost.ReleaseMouseButton(0);
+        Frames(1);
+    }
+
+    /// <summary>A key pressed in one frame and released in the next.</summary>
+    protected static void PressKey(KeyCode key)
+    {
+        PlayerLoopHost.PressKey(key);
+        Frames(1);
+        PlayerLoopHost.ReleaseKey(key);
+        Frames(1);
+    }
+
     protected static void Frames(int count)
     {
         for (int i = 0; i < count; i++)

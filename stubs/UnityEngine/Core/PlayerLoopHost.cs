@@ -99,6 +99,7 @@ namespace UnityEngine
                 try
                 {
                     Runtime.RunUpdates(Runtime.FixedUpdatePhase);
+                    Physics.SendTriggerMessages();
                     Coroutine.RunAfterFixedUpdate();
                 }
                 finally
@@ -148,6 +149,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Time.Reset();
             Input.Reset();
+            Physics.Reset();
         }
     }
 }

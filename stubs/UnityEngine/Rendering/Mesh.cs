@@ -38,6 +38,17 @@ namespace UnityEngine
 
         public int vertexCount { get { return meshVertices.Length; } }
 
+        // for the physics' queries: the vertices as they are, and the index lists of the triangle sub-meshes
+        internal Vector3[] m_Vertices { get { return meshVertices; } }
+
+        internal IEnumerable<int[]> TriangleLists()
+        {
+            for (int i = 0; i < subMeshIndices.Count; i++)
+            {
+                if (subMeshTopology[i] == MeshTopology.Triangles) yield return subMeshIndices[i];
+            }
+        }
+
         // When the vertex count changes the other attributes follow it, as Unity resizes them.
         private static T[] Fit<T>(T[] array, int count)
         {

@@ -1,4 +1,7 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): physics is plain. There is no physics world, so raycasts hit nothing; colliders and rigidbodies hold their values and nothing is simulated.
+// Part of the stand-in for the Unity engine (see PLAN.md): physics. Rays hit the box, sphere and mesh colliders of active
+// objects, and triggers are told each fixed step which colliders they start and stop overlapping; rigid bodies hold their
+// values and nothing is simulated (no forces, no collisions).
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -31,21 +34,158 @@ namespace UnityEngine
 
     public class Collider : Component
     {
+        // every collider made, for the queries (destroyed ones are dropped as they are met)
+        internal static readonly List<Collider> all = new List<Collider>();
+
+        public bool isTrigger;
+
+        public Collider()
+        {
+            all.Add(this);
+        }
+
+        // the box the collider takes up in the world
+        public Bounds bounds
+        {
+            get
+            {
+                Bounds local = LocalBounds();
+                Matrix4x4 toWorld = transform.localToWorldMatrix;
+                Bounds world = new Bounds(toWorld.MultiplyPoint3x4(local.center), Vector3.zero);
+                for (int corner = 0; corner < 8; corner++)
+                {
+                    Vector3 e = local.extents;
+                    world.Encapsulate(toWorld.MultiplyPoint3x4(local.center + new Vector3((corner & 1) == 0 ? -e.x : e.x, (corner & 2) == 0 ? -e.y : e.y, (corner & 4) == 0 ? -e.z : e.z)));
+                }
+                return world;
+            }
+        }
+
+        internal virtual Bounds LocalBounds()
+        {
+            return new Bounds(Vector3.zero, Vector3.zero);
+        }
+
+        // the distance along the ray (origin and direction in the collider's local space) to where it enters, and the
+        // local normal there
+        internal virtual bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        {
+            return IntersectBox(origin, direction, LocalBounds(), out distance, out normal);
+        }
+
+        // slab test: a ray that starts inside the box does not hit it
+        internal static bool IntersectBox(Vector3 origin, Vector3 direction, Bounds box, out float distance, out Vector3 normal)
+        {
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            Vector3 min = box.min, max = box.max;
+            normal = Vector3.zero;
+            distance = 0f;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Mathf.Abs(direction[i]) < 1E-08f)
+                {
+                    if (origin[i] < min[i] || origin[i] > max[i]) return false;
+                    continue;
+                }
+                float t1 = (min[i] - origin[i]) / direction[i], t2 = (max[i] - origin[i]) / direction[i];
+                float side = -1f;
+                if (t1 > t2)
+                {
+                    float swap = t1;
+                    t1 = t2;
+                    t2 = swap;
+                    side = 1f;
+                }
+                if (t1 > tMin)
+                {
+                    tMin = t1;
+                    normal = i == 0 ? new Vector3(side, 0f, 0f) : i == 1 ? new Vector3(0f, side, 0f) : new Vector3(0f, 0f, side);
+                }
+                if (t2 < tMax) tMax = t2;
+                if (tMin > tMax) return false;
+            }
+            distance = tMin;
+            return tMin >= 0f;
+        }
     }
 
     public class BoxCollider : Collider
     {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+
+        internal override Bounds LocalBounds()
+        {
+            return new Bounds(center, size);
+        }
     }
 
     public class SphereCollider : Collider
     {
+        public Vector3 center;
         public float radius = 0.5f;
+
+        internal override Bounds LocalBounds()
+        {
+            return new Bounds(center, Vector3.one * (2f * radius));
+        }
+
+        internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        {
+            Vector3 offset = origin - center;
+            float a = Vector3.Dot(direction, direction), b = Vector3.Dot(offset, direction), c = Vector3.Dot(offset, offset) - radius * radius;
+            float discriminant = b * b - a * c;
+            distance = (-b - Mathf.Sqrt(Mathf.Max(discriminant, 0f))) / a;
+            normal = offset + direction * distance;
+            return discriminant >= 0f && c > 0f && distance >= 0f;
+        }
     }
 
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh;
         public bool convex;
+
+        internal override Bounds LocalBounds()
+        {
+            return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
+        }
+
+        // the nearest front face of the mesh's triangles that the ray meets
+        internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        {
+            distance = float.PositiveInfinity;
+            normal = Vector3.zero;
+            float boxDistance;
+            Vector3 boxNormal;
+            if (sharedMesh == null || (!IntersectBox(origin, direction, LocalBounds(), out boxDistance, out boxNormal) && !LocalBounds().Contains(origin)))
+            {
+                return false;
+            }
+            Vector3[] vertices = sharedMesh.m_Vertices;
+            foreach (int[] triangles in sharedMesh.TriangleLists())
+            {
+                for (int t = 0; t + 2 < triangles.Length; t += 3)
+                {
+                    Vector3 a = vertices[triangles[t]], edge1 = vertices[triangles[t + 1]] - a, edge2 = vertices[triangles[t + 2]] - a;
+                    // Möller-Trumbore; a positive determinant is a face turned towards the ray (clockwise seen from it)
+                    Vector3 p = Vector3.Cross(direction, edge2);
+                    float determinant = Vector3.Dot(edge1, p);
+                    if (determinant <= 1E-12f)
+                    {
+                        continue;
+                    }
+                    Vector3 toOrigin = origin - a, q = Vector3.Cross(toOrigin, edge1);
+                    float u = Vector3.Dot(toOrigin, p) / determinant, v = Vector3.Dot(direction, q) / determinant, hit = Vector3.Dot(edge2, q) / determinant;
+                    if (hit >= 0f && hit < distance && u >= 0f && v >= 0f && u + v <= 1f)
+                    {
+                        distance = hit;
+                        normal = Vector3.Cross(edge1, edge2);
+                    }
+                }
+            }
+            return distance < float.PositiveInfinity;
+        }
     }
 
     public class Rigidbody : Component
@@ -84,27 +224,135 @@ namespace UnityEngine
         public float maxDistance;
     }
 
-    // No physics world: rays hit nothing and no two colliders ever touch.
     public static class Physics
     {
+        // pairs of a trigger and a collider that overlapped at the last fixed step
+        private static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
+
+        // nothing collides, so there is nothing to ignore
         public static void IgnoreCollision(Collider collider1, Collider collider2)
         {
         }
 
+        // triggers are hit too, as Unity's default has it
         public static bool Raycast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
-            return false;
+            return RaycastAll(ray, maxDistance, layerMask).Length > 0;
         }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
-            hitInfo = default(RaycastHit);
-            return false;
+            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
+            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
+            return hits.Length > 0;
         }
 
+        // every collider the ray enters within maxDistance, of an active object on one of the mask's layers, nearest first
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
         {
-            return new RaycastHit[0];
+            List<RaycastHit> hits = new List<RaycastHit>();
+            foreach (Collider collider in Colliders())
+            {
+                if ((layerMask & (1 << collider.gameObject.layer)) == 0)
+                {
+                    continue;
+                }
+                Matrix4x4 toLocal = collider.transform.worldToLocalMatrix;
+                float distance;
+                Vector3 normal;
+                if (collider.IntersectLocalRay(toLocal.MultiplyPoint3x4(ray.origin), toLocal.MultiplyVector(ray.direction), out distance, out normal) && distance <= maxDistance)
+                {
+                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), normal = toLocal.transpose.MultiplyVector(normal).normalized, distance = distance, collider = collider });
+                }
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits.ToArray();
+        }
+
+        private static List<Collider> Colliders()
+        {
+            Collider.all.RemoveAll(collider => collider == null);
+            return Collider.all.FindAll(collider => collider.gameObject.activeInHierarchy);
+        }
+
+        // one fixed step: a trigger and a collider (one of them on a rigid body) that start to overlap are each sent
+        // OnTriggerEnter with the other, those that stop OnTriggerExit
+        internal static void SendTriggerMessages()
+        {
+            List<Collider> colliders = Colliders();
+            HashSet<KeyValuePair<Collider, Collider>> now = new HashSet<KeyValuePair<Collider, Collider>>();
+            foreach (Collider trigger in colliders)
+            {
+                if (!trigger.isTrigger)
+                {
+                    continue;
+                }
+                foreach (Collider other in colliders)
+                {
+                    if (other != trigger && (!other.isTrigger || trigger.GetInstanceID() < other.GetInstanceID())
+                        && (trigger.GetComponentInParent<Rigidbody>() != null || other.GetComponentInParent<Rigidbody>() != null) && Overlap(trigger, other))
+                    {
+                        now.Add(new KeyValuePair<Collider, Collider>(trigger, other));
+                    }
+                }
+            }
+            foreach (KeyValuePair<Collider, Collider> pair in now)
+            {
+                if (!touching.Contains(pair))
+                {
+                    Send(pair, "OnTriggerEnter");
+                }
+            }
+            foreach (KeyValuePair<Collider, Collider> pair in touching)
+            {
+                if (!now.Contains(pair) && pair.Key != null && pair.Value != null)
+                {
+                    Send(pair, "OnTriggerExit");
+                }
+            }
+            touching.Clear();
+            touching.UnionWith(now);
+        }
+
+        // spheres by their distance, a sphere and a box by the box's point nearest the sphere's centre, anything else by
+        // the boxes the two take up in the world
+        private static bool Overlap(Collider a, Collider b)
+        {
+            SphereCollider sphere = a as SphereCollider ?? b as SphereCollider;
+            Collider other = sphere == a ? b : a;
+            if (sphere == null || other is MeshCollider)
+            {
+                return a.bounds.Intersects(b.bounds);
+            }
+            Vector3 centre = sphere.transform.TransformPoint(sphere.center);
+            Vector3 scale = sphere.transform.lossyScale;
+            float radius = sphere.radius * Mathf.Max(Mathf.Abs(scale.x), Mathf.Max(Mathf.Abs(scale.y), Mathf.Abs(scale.z)));
+            Vector3 nearest = other.transform.TransformPoint(Vector3.Max(other.LocalBounds().min, Vector3.Min(other.LocalBounds().max, other.transform.InverseTransformPoint(centre))));
+            return (other is SphereCollider ? Vector3.Distance(centre, other.transform.TransformPoint(((SphereCollider)other).center)) - other.bounds.extents.x : Vector3.Distance(centre, nearest)) <= radius;
+        }
+
+        private static void Send(KeyValuePair<Collider, Collider> pair, string message)
+        {
+            SendTo(pair.Key, pair.Value, message);
+            SendTo(pair.Value, pair.Key, message);
+        }
+
+        private static void SendTo(Collider receiver, Collider other, string message)
+        {
+            foreach (MonoBehaviour behaviour in receiver.GetComponents<MonoBehaviour>())
+            {
+                System.Reflection.MethodInfo method = Messages.FindByName(behaviour.GetType(), message, other, true);
+                if (method != null)
+                {
+                    Runtime.Call(behaviour, method, method.GetParameters().Length == 1 ? new object[] { other } : new object[0]);
+                }
+            }
+        }
+
+        internal static void Reset()
+        {
+            Collider.all.Clear();
+            touching.Clear();
         }
     }
 }
