@@ -14,7 +14,7 @@ namespace Caldavo
         {
             rawData = data;
 
-            string[] lines = data.Split('\n');
+            string[] lines = data.TrimEnd('\r', '\n').Split('\n');
 
             if (lines.Length > 0)
             {

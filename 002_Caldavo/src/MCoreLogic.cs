@@ -11,6 +11,7 @@ namespace Caldavo
 		private static MInstance _returnInstance;
 		private static MInstanceParameters _parameters;
 		private static bool _2Dplayback = false;
+		private static bool _flatPlayback = false;
 		private static Transform _audioParent = null;
 		private static Vector3 _audioPosition = MUtil.VectorZero;
 		private static bool _forceToPoint = false;
@@ -21,6 +22,7 @@ namespace Caldavo
 			_audioParent = null;
 			_audioPosition = MUtil.VectorZero;
 			_2Dplayback = false;
+			_flatPlayback = false;
 			_forceToPoint = false;
 		}
 
@@ -88,9 +90,10 @@ namespace Caldavo
 			return InternalTrigger(input, parameters);
 		}
 
-		public static MInstance Trigger(MObject input, Transform parent, MInstanceParameters parameters)
+		public static MInstance Trigger(MObject input, Transform parent, MInstanceParameters parameters, bool flat = false)
 		{
 			SetParent(parent);
+			_flatPlayback = flat;
 			return InternalTrigger(input, parameters);
 		}
 
@@ -688,7 +691,7 @@ namespace Caldavo
 					else
 					{
 						//Account for face and flat - 2D modes
-						if (spatialMode == MSpatialMode.face || spatialMode == MSpatialMode.flat)
+						if (_flatPlayback || spatialMode == MSpatialMode.face || spatialMode == MSpatialMode.flat)
 						{
 							source.SpatialBlend = 0f;
 						}

@@ -62,7 +62,9 @@ namespace Caldavo {
 		}
 
 		public static string EnsurePath(string path, string folder = "") {
-			return string.Empty;
+			string directory = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(path)), folder);
+			Directory.CreateDirectory(directory);
+			return directory;
 		}
 
 	}

@@ -18,6 +18,7 @@ public static class MObjectExtension
 		{
 			InputParameter = inputParameter,
 			Volume = volume,
+			Pan = panning,
 			Delay = delayTime
 		};
 
@@ -61,7 +62,7 @@ public static class MObjectExtension
 			return null;
 		}
 
-		var instance = obj.Trigger(parent, parameters);
+		var instance = obj.Trigger(parent, parameters, true);
 
 		if (instance == null)
 		{
@@ -157,7 +158,7 @@ public static class MObjectExtension
 			case Caldavo.MUtil.StopMode.all:
 			{
 				//Stop all cannot stop endless loops and only managed via Stop Node with "all intance of asset"
-				for (int i=0; i<instances.Count; ++i)
+				for (int i=instances.Count-1; i>=0; --i)
 				{
 					if (instances[i] != null)
 					{

@@ -33,11 +33,11 @@ namespace Caldavo {
             return global::HandleExtension.Play(r, -1f, 0d);
         }
 
-        public static MInstance Trigger(this MObject obj, Transform parent, MInstanceParameters parameters)
+        public static MInstance Trigger(this MObject obj, Transform parent, MInstanceParameters parameters, bool flat = false)
         {
 			if (obj == null) {return null;}
 			if (parameters == null) {parameters = new MInstanceParameters(-1f,-1d);}
-			return MCoreLogic.Trigger(obj,parent,parameters);
+			return MCoreLogic.Trigger(obj,parent,parameters,flat);
 		}
 
 		public static MInstance Trigger(this MObject obj, Vector3 position, MInstanceParameters parameters)

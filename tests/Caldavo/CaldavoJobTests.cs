@@ -24,10 +24,10 @@ public class CaldavoJobTests : CaldavoTest {
 	[Fact]
 	public void C2_Plays2DFlatAndOnATransformUntilTheClipEnds() {
 		MSound sound = Sound(0.5f);
-		MHandle twoD = sound.Play2D();
-		GameObject right = new GameObject("Right");
-		right.transform.position = new Vector3(5f, 0f, 0f);
-		MHandle flat = sound.PlayFlat(right.transform);
+		MHandle twoD = sound.Play2D(-0.6f);
+		GameObject left = new GameObject("Left");
+		left.transform.position = new Vector3(-5f, 0f, 0f);
+		MHandle flat = sound.PlayFlat(left.transform);
 		GameObject emitter = new GameObject("Emitter");
 		emitter.transform.position = new Vector3(0f, 0f, 5f);
 		MHandle spatial = sound.Play(emitter.transform);
@@ -35,13 +35,18 @@ public class CaldavoJobTests : CaldavoTest {
 		PlayerLoopHost.RunFrame();
 		Assert.Equal(3, PlayingSources().Length);
 		Assert.Equal(0f, SourceOf(twoD).spatialBlend);
-		Assert.Equal(0f, SourceOf(twoD).panStereo);
-		Assert.Equal(1f, SourceOf(flat).panStereo);
+		Assert.Equal(-0.6f, SourceOf(twoD).panStereo, 3);
+		// flat: 2D, panned to the side the object lies on, quieter farther away
+		Assert.Equal(0f, SourceOf(flat).spatialBlend);
+		Assert.Equal(-1f, SourceOf(flat).panStereo);
 		Assert.Equal(1f, SourceOf(spatial).spatialBlend);
 		Assert.Equal(emitter.transform.position, SourceOf(spatial).transform.position);
 
+		float near = SourceOf(flat).volume;
+		left.transform.position = new Vector3(-20f, 0f, 0f);
 		emitter.transform.position = new Vector3(2f, 0f, 0f);
 		PlayerLoopHost.RunFrame();
+		Assert.InRange(SourceOf(flat).volume, 0.01f, near - 0.1f);
 		Assert.Equal(emitter.transform.position, SourceOf(spatial).transform.position);
 
 		Seconds(0.6f);
@@ -135,12 +140,12 @@ public class CaldavoJobTests : CaldavoTest {
 	[Fact]
 	public void C6_StopMessageStopsItsTargetAndQuadAmbiencePlaysAroundTheListener() {
 		MSound loop = Sound(2f, loop: true);
-		MHandle handle = loop.Play2D();
+		MHandle[] handles = { loop.Play2D(), loop.Play2D(), loop.Play2D() };
 		MStop stop = ScriptableObject.CreateInstance<MStop>();
 		stop.Target = loop;
 		stop.FadeOutTime = 0.5f;
 		Assert.Null(stop.Play2D());
-		Assert.False(handle.HasInstance);
+		Assert.All(handles, h => Assert.False(h.HasInstance));
 		Seconds(0.6f);
 		Assert.Empty(PlayingSources());
 
@@ -194,9 +199,10 @@ public class CaldavoJobTests : CaldavoTest {
 
 	[Fact]
 	public void C8_ExportsAndImportsSoundDataAsCsv() {
-		string csv = "sep=;\nGUID;Name;Volume\n1;Footstep;-3\n2;Splash;0";
-		MFileIO.ExportStringData("sounds", csv, Dir + System.IO.Path.DirectorySeparatorChar);
-		string file = Directory.GetFiles(Dir, "sounds_*.csv").Single();
+		string csv = "sep=;\nGUID;Name;Volume\n1;Footstep;-3\n2;Splash;0\n";
+		string folder = System.IO.Path.Combine(Dir, "export");
+		MFileIO.ExportStringData("sounds", csv, folder + System.IO.Path.DirectorySeparatorChar);
+		string file = Directory.GetFiles(folder, "sounds_*.csv").Single();
 
 		CsvIndex index = new CsvIndex(MFileIO.ImportStringData(file));
 		Assert.Equal(new[] { "GUID", "Name", "Volume" }, index.Header);
