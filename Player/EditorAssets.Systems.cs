@@ -92,10 +92,8 @@ namespace Player
 
         #region Audio
 
-        // The listener lives with the audio manager, so that it outlasts the scenes' cameras.
         static partial void fillAudioConfig(MConfig config)
         {
-            config.StaticListener = true;
             mixer = new AudioMixer { name = "Master" };
             config.Mixer = mixer;
             config.MASTER = new AudioMixerGroup { name = "Master" };
@@ -105,8 +103,9 @@ namespace Player
             config.VO = new AudioMixerGroup { name = "Voices" };
         }
 
-        // The master mixer with its groups, and a placeholder sound for each sound event: a looping tone for music and
-        // ambiences, a short one for the rest, each played through its mixer group.
+        // The master mixer with its groups, and a placeholder sound for each sound event: for each music a looping tone of
+        // its own (each plays its own song), a shared looping one for ambiences, a short one for the rest, each played
+        // through its mixer group.
         static partial void soundAssetsSystems(SoundAssetManager sound)
         {
             sound.masterMixer = mixer;
@@ -135,7 +134,7 @@ namespace Player
                     : name.StartsWith("ui") || name == "confirmSound" || name == "cancelSound" || name == "buildError" || name.StartsWith("campaign") ? sound.uiSoundsMixerGroup
                     : name.StartsWith("person") || name.StartsWith("security") || name.StartsWith("guest") || name.StartsWith("entertainer") ? sound.voicesMixerGroup
                     : sound.worldSoundEffectsMixerGroup;
-                field.SetValue(sound, soundEvent(name, looping ? loop : shortTone, looping, group));
+                field.SetValue(sound, soundEvent(name, music ? tone(name, 220f, 4f) : looping ? loop : shortTone, looping, group));
             }
         }
 

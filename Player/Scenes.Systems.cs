@@ -134,7 +134,7 @@ namespace Player
             UnityEngine.Object.FindObjectOfType<GameController>().lightRig = rig;
         }
 
-        // the park camera's stats view (for the visualizers), post processing and the listener the video recorder records
+        // the park camera's stats view (for the visualizers) and post processing
         private static void cameraEffects(Camera camera)
         {
             GameObject cameraGO = camera.gameObject;
@@ -146,10 +146,6 @@ namespace Player
             AudioClip whoosh = EditorAssets.tone("Stats View", 440f, 0.3f);
             statsView.turnOnSound = EditorAssets.soundEvent("Stats View On", whoosh, false, uiGroup);
             statsView.turnOffSound = EditorAssets.soundEvent("Stats View Off", whoosh, false, uiGroup);
-            if (cameraGO.GetComponentInChildren<AudioListener>() == null)
-            {
-                cameraGO.AddComponent<AudioListener>();
-            }
         }
 
         // the visualizers window: view toggles, the see-through slider, the park visualizers and the guests' stat views

@@ -128,6 +128,7 @@ namespace Player
             GameObject cameraGO = new GameObject("Main Camera");
             cameraGO.tag = "MainCamera";
             cameraGO.AddComponent<Camera>();
+            new GameObject("Audio Listener").AddComponent<AudioListener>().transform.SetParent(cameraGO.transform, false);
             return cameraGO;
         }
 

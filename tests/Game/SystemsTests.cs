@@ -191,6 +191,22 @@ public class SystemsTests : GameTest
         Seconds(5f);
         Assert.True(music.isPlaying);
 
+        // a ride at (60, 60) placed as its builder places it, playing its music while tested: heard flat and aloud with
+        // the camera over it, where the listener is
+        Carousel ride = Object.Instantiate(AssetManager.Instance.getPrefab<Carousel>(Prefabs.Carousel));
+        ride.transform.position = new Vector3(60f, Park.defaultLandHeight, 60f);
+        ride.Initialize();
+        ride.setRideMusic(sound.rideJukebox.getSong(0).getReferenceName());
+        ride.setState(Attraction.State.TESTING);
+        CameraController camera = GameController.Instance.cameraController;
+        camera.setZoomPercentage(0f, true);
+        camera.focusOn(ride.transform.position);
+        Seconds(1f);
+        AudioSource rideMusic = Object.FindObjectsOfType<AudioSource>().Single(source => source.isPlaying && source.clip.name == "Carousel Waltz");
+        Assert.Equal(0f, rideMusic.spatialBlend);
+        Assert.InRange(rideMusic.volume, 0.2f, 1f);
+        Assert.Equal(camera.transform.position, Caldavo.MListener.Position);
+
         // zoomed far out, world sounds get quiet and voices silent
         GameController.Instance.cameraController.setZoomPercentage(1f, true);
         Frames(2);
@@ -210,6 +226,28 @@ public class SystemsTests : GameTest
         GameController.Instance.setGameSpeed(1f);
         Seconds(6f);
         Assert.Equal(1f, sound.rideMusicMixerGroup.RuntimeVolume, 3);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void G32_ANewParkFromTheMenuPlaysItsMusicOnceWhileTheMenuMusicFadesOut()
+    {
+        SceneManager.LoadScene(Player.Scenes.campaignMap);
+        Frames(5);
+        foreach (string button in new[] { "Play", "New Park" })
+        {
+            CampaignMapController.Instance.splashMenu.GetComponentsInChildren<Button>(true).Single(b => b.name == button).onClick.Invoke();
+            Frames(2);
+        }
+        Object.FindObjectOfType<NewGameWindow>().GetComponentsInChildren<Button>(true).Single(b => b.name == "Start").onClick.Invoke();
+        RunUntil(() => GameController.Instance != null && !GameController.Instance.isLoadingGame);
+
+        // the splash menu stops its music with a fade of ten seconds as it goes; the park's music plays in one voice
+        SoundAssetManager sound = SoundAssetManager.Instance;
+        string[] MusicClips() => Object.FindObjectsOfType<AudioSource>().Where(source => source.isPlaying && source.outputAudioMixerGroup == sound.backgroundMusicMixerGroup.UnityBus).Select(source => source.clip.name).OrderBy(name => name).ToArray();
+        Assert.Equal(new[] { "backgroundMusic", "backgroundMusicSplashScreen" }, MusicClips());
+        Seconds(10f);
+        Assert.Equal(new[] { "backgroundMusic" }, MusicClips());
         AssertNoErrors();
     }
 
