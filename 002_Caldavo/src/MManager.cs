@@ -234,6 +234,7 @@ namespace Caldavo
             if( TimerUpdates != null) TimerUpdates();
 
             // Update the listener based on the Attenuation, in case we're using that.
+            if (Listener == null) Listener = MListener.CreateInstance(_listenerObject);
             Listener.UpdatePosition();
             Listener.UpdateOcclusion();
 

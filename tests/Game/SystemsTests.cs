@@ -230,7 +230,7 @@ public class SystemsTests : GameTest
     }
 
     [Fact]
-    public void G32_ANewParkFromTheMenuPlaysItsMusicOnceWhileTheMenuMusicFadesOut()
+    public void G32_ANewParkFromTheMenuHearsFromItsCameraAndPlaysItsMusicOnce()
     {
         SceneManager.LoadScene(Player.Scenes.campaignMap);
         Frames(5);
@@ -246,6 +246,7 @@ public class SystemsTests : GameTest
         SoundAssetManager sound = SoundAssetManager.Instance;
         string[] MusicClips() => Object.FindObjectsOfType<AudioSource>().Where(source => source.isPlaying && source.outputAudioMixerGroup == sound.backgroundMusicMixerGroup.UnityBus).Select(source => source.clip.name).OrderBy(name => name).ToArray();
         Assert.Equal(new[] { "backgroundMusic", "backgroundMusicSplashScreen" }, MusicClips());
+        Assert.Equal(Camera.main.transform.position, Caldavo.MListener.Position); // the listener went with the menu's camera
         Seconds(10f);
         Assert.Equal(new[] { "backgroundMusic" }, MusicClips());
         AssertNoErrors();
