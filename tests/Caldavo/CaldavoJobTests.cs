@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Caldavo;
 using Caldavo.Extended;
 using UnityEngine;
@@ -171,6 +172,7 @@ public class CaldavoJobTests : CaldavoTest {
 		sound.SpatialProp.MaxDistance = 20;
 		sound.AdvancedProp = new MAdvancedProp { Occlusion = true, VirtualizationBehaviour = MUtil.VirtualizationBehaviour.Virtualize };
 		MManager.Listener.OcclusionEnabled = true;
+		MManager.Listener.OcclusionLayer = 1 << 9;
 		MHandle handle = sound.Play(new Vector3(0f, 0f, 10f), new MInstanceParameters());
 		AudioSource source = SourceOf(handle);
 		PlayerLoopHost.RunFrame();
@@ -182,12 +184,33 @@ public class CaldavoJobTests : CaldavoTest {
 		PlayerLoopHost.RunFrame();
 		Assert.Equal(0.75f, source.volume, 3);
 
+		// a wall on the occlusion layer between the listener and the sound raises the sound's occlusion level
+		float OcclusionLevel() => (float)typeof(MOcclusion).GetProperty("OccLvl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(occlusion);
+		Seconds(1f);
+		float open = OcclusionLevel();
+		GameObject wall = new GameObject("Wall") { layer = 9 };
+		wall.transform.position = new Vector3(0f, 0f, 7.5f);
+		wall.AddComponent<BoxCollider>().size = new Vector3(20f, 20f, 0.5f);
+		Seconds(2f);
+		Assert.True(OcclusionLevel() > open + 0.3f, open + " -> " + OcclusionLevel());
+
+		// the listener (a kinematic body) walking into a reverb zone (a trigger) takes on its reverb
 		MReverbPreset cave = new MReverbPreset { room = -200f, decayTime = 7f };
 		GameObject zone = new GameObject("Cave");
+		zone.transform.position = new Vector3(0f, 0f, -20f);
 		zone.AddComponent<MReverbTrigger>().Preset = cave;
+		BoxCollider zoneBox = zone.AddComponent<BoxCollider>();
+		zoneBox.isTrigger = true;
+		zoneBox.size = new Vector3(10f, 10f, 10f);
+		Listener.AddComponent<SphereCollider>();
+		Listener.AddComponent<Rigidbody>().isKinematic = true;
 		Listener.AddComponent<MReverbOnCollision>();
-		Listener.SendMessage("OnTriggerEnter", zone.AddComponent<BoxCollider>());
+		Seconds(0.1f);
 		AudioReverbFilter reverb = Listener.GetComponent<AudioReverbFilter>();
+		Assert.False(reverb != null && reverb.enabled);
+		Listener.transform.position = new Vector3(0f, 0f, -18f);
+		Seconds(0.1f);
+		reverb = Listener.GetComponent<AudioReverbFilter>();
 		Assert.True(reverb.enabled);
 		Assert.Equal(-200f, reverb.room);
 		Assert.Equal(7f, reverb.decayTime);
