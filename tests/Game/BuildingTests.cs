@@ -410,6 +410,20 @@ public class BuildingTests : GameTest
         float distance;
         new Plane(Vector3.up, new Vector3(0f, 1f, 0f)).Raycast(center, out distance);
         Assert.True(Vector3.Distance(center.GetPoint(distance), new Vector3(30f, 1f, 30f)) < 0.1f);
+
+        // held, the move key takes the view forward; the mouse wheel turned forward zooms out
+        Vector3 ahead = Camera.main.transform.forward;
+        ahead = new Vector3(ahead.x, 0f, ahead.z).normalized;
+        Vector3 before = Camera.main.transform.position;
+        PlayerLoopHost.PressKey(KeyCode.W);
+        Seconds(1f);
+        PlayerLoopHost.ReleaseKey(KeyCode.W);
+        Seconds(0.5f);
+        Assert.True(Vector3.Dot(Camera.main.transform.position - before, ahead) > 1f);
+        float height = Camera.main.transform.position.y;
+        PlayerLoopHost.ScrollMouseWheel(1f);
+        Seconds(1f);
+        Assert.True(Camera.main.transform.position.y > height);
         GameController.Instance.pushCameraControlLock();
         cameraController.setZoomPercentage(1f); // takes its first step at once, eases in over the next frames
         Vector3 position = Camera.main.transform.position;

@@ -215,17 +215,14 @@ public class StartTests : GameTest
         Assert.Contains("MANUAL WRITE of file " + autosave, File.ReadAllText(saveLog));
 
         // the quicksave key opens the save window while the park has no file of its own, then saves to it
-        List<Hotkey> hotkeys = (List<Hotkey>)typeof(HotkeyManager).GetField("hotkeys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(HotkeyManager.Instance);
-        Hotkey quicksave = hotkeys.Single(h => h.keyMapping.keyIdentifier == "Quicksave");
-        quicksave.onKeyDown();
-        Frames(2);
+        PressKey(KeyCode.F5);
         SaveGameWindow save = Find<SaveGameWindow>();
         save.GetComponentInChildren<TMP_InputField>().text = "mine";
         Click(save, "Save");
         string mine = GameController.savegamesPath + "mine.park";
         System.DateTime written = File.GetLastWriteTimeUtc(mine);
         File.SetLastWriteTimeUtc(mine, written.AddMinutes(-1));
-        quicksave.onKeyDown();
+        PressKey(KeyCode.F5);
         Assert.True(File.GetLastWriteTimeUtc(mine) > written.AddSeconds(-30));
         AssertNoErrors();
     }

@@ -102,8 +102,12 @@ public class SystemsTests : GameTest
         Assert.Equal(KeyCode.None, Settings.Instance.getKeyMapping(sceneryKey.keyIdentifier));
         Assert.Equal("None", Text(scenery, "rebindButton/Label"));
 
+        // a rebind listens for the next key pressed
         Child<Button>(scenery, "rebindButton").onClick.Invoke();
         Assert.StartsWith("Press key", Text(scenery, "rebindButton/Label"));
+        PressKey(KeyCode.K);
+        Assert.Equal(KeyCode.K, Settings.Instance.getKeyMapping(sceneryKey.keyIdentifier));
+        Assert.Equal("K", Text(scenery, "rebindButton/Label"));
         Child<Button>(scenery, "resetButton").onClick.Invoke();
         Assert.Equal(KeyCode.H, Settings.Instance.getKeyMapping(sceneryKey.keyIdentifier));
         Child<Button>(paths, "clearButton").onClick.Invoke();
