@@ -19,7 +19,7 @@ namespace Player
             Camera.main.transform.SetPositionAndRotation(new Vector3(50f, 12f, 38f), Quaternion.Euler(45f, 0f, 0f));
 
             RectTransform menu = Scene.ui<RectTransform>("Building Menu", canvas.transform);
-            Scene.windowButton(menu, "Paths", "BuildPaths", pathsWindow<PathBuilder>());
+            Scene.windowButton(menu, "Paths", "BuildPaths", pathsWindow());
             Scene.windowButton(menu, "Scenery", "BuildDeco", sceneryWindow());
             Scene.windowButton(menu, "Terraform", "BuildTerraform", terraformWindow());
             Scene.windowButton(menu, "Water", null, landscapeWindow<WaterTools>("Water").GetComponent<UIWindow>());
@@ -165,9 +165,9 @@ namespace Player
         }
 
         // The path window: the path builder with its path type toggles, style list, colour picker and build buttons.
-        public static UIWindow pathsWindow<T>() where T : PathBuilder
+        private static UIWindow pathsWindow()
         {
-            T builder = windowContent<T>("Paths", "PathBuilder");
+            PathBuilder builder = windowContent<PathBuilder>("Paths", "PathBuilder");
             Transform root = builder.transform;
             ToggleGroup typeGroup = Scene.ui<ToggleGroup>("Path Types", root);
             builder.pathTypeToggles = new[]
