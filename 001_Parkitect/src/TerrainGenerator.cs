@@ -174,7 +174,7 @@ public class TerrainGenerator
             }
 
             Vector3 waterPosition = landPatch.BaseCenterPosition;
-            waterPosition.y = landPatch.getLowestHeight() + LandPatch.TERRAIN_STEP_HEIGHT * (1 + Mathf.RoundToInt(filledHoles * 2));
+            waterPosition.y = landPatch.getLowestHeight() + heightStep * (1 + Mathf.RoundToInt(filledHoles * 2));
             int floodedCount = WaterFlooding.getFloodedTiles(waterPosition).count;
             if (floodedCount > 0 && floodedCount <= maxPoolSize)
             {
