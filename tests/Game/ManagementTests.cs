@@ -116,6 +116,8 @@ public class ManagementTests : GameTest
         StartPark(System.IO.Path.Combine(GameController.builtInCampaignPath, "Sunny Meadow.scenario"), GameController.GameMode.NORMAL);
         Assert.False(CampaignProgress.Instance.isScenarioCompleted(Park.scenario.guid));
         GoalsController goals = Park.scenario.goals;
+        // the scenario's own goal set aside: a goal of the test's drives the controller
+        goals.removeGoal(goals.getGoals().Single());
         TestGoal goal = new TestGoal();
         TerrainGoalReward land = new TerrainGoalReward();
         land.setup();

@@ -46,19 +46,25 @@ public class StartTests : GameTest
     private static ScenarioMarker Marker(string name) => CampaignMapController.Instance.scenarioTree.GetComponentsInChildren<ScenarioMarker>(true).Single(m => m.name == "Marker " + name);
 
     // the objects of a savegame file as the game wrote them (gzip), without the header (date, play time, screenshot),
-    // the ids that each run gives anew, and the park's live view state (camera, weather)
+    // the ids that each run gives anew (a reference names the type and place of the object instead), and the park's
+    // live view state (camera, weather)
     private static string[] SavedObjects(string path)
     {
         using (StreamReader reader = new StreamReader(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)))
-            return reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1)
-                .Select(line => (Dictionary<string, object>)MiniJSON.Json.Deserialize(line))
+        {
+            List<Dictionary<string, object>> objects = reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                .Select(line => (Dictionary<string, object>)MiniJSON.Json.Deserialize(line)).ToList();
+            Dictionary<string, string> names = objects.ToDictionary(values => "\"" + values["@id"] + "\"",
+                values => "\"" + values["@type"] + MiniJSON.Json.Serialize(values.GetValueOrDefault("@position")) + "\"");
+            return objects
                 .Where(values => (string)values["@type"] != "WeatherController")
                 .Select(values =>
                 {
                     foreach (string key in new[] { "@id", "camera", "weatherController" })
                         values.Remove(key);
-                    return MiniJSON.Json.Serialize(values);
+                    return System.Text.RegularExpressions.Regex.Replace(MiniJSON.Json.Serialize(values), "\"\\d+\"", id => names.GetValueOrDefault(id.Value, id.Value));
                 }).OrderBy(line => line).ToArray();
+        }
     }
 
     [Fact]
@@ -112,6 +118,7 @@ public class StartTests : GameTest
     {
         StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
         Frames(30);
+        int entrancePaths = Object.FindObjectsOfType<Path>().Length;
         // paths laid as the game lays them in code (see ParkEntranceBuilding)
         for (int i = 0; i < 3; i++)
         {
@@ -122,7 +129,7 @@ public class StartTests : GameTest
         Park.setParkName("Round Trip Park");
         Seconds(2f);
         Vector3[] paths = Object.FindObjectsOfType<Path>().Where(p => !p.isPreview).Select(p => p.transform.position).OrderBy(p => p.z).ToArray();
-        Assert.Equal(3, paths.Length);
+        Assert.Equal(entrancePaths + 3, paths.Length);
 
         // options menu → save window → the player's file name
         Click(Find<OptionsMenuButton>(), "Options");
