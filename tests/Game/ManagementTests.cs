@@ -65,11 +65,13 @@ public class ManagementTests : GameTest
         find<TMP_InputField>(generator, "Width").text = "60";
         find<TMP_InputField>(generator, "Length").text = "50";
         find<Slider>(generator, "Hills").value = 1f;
+        find<Slider>(generator, "Water").value = 0.6f;
         click(generator, "Next");
         RunUntil(() => Object.FindObjectOfType<ConfirmationBubble>() != null);
         Assert.Equal(60, Park.xSize);
         Assert.Equal(50, Park.zSize);
         Assert.Contains(Enumerable.Range(0, 50).Select(z => Park.getTerrain(30, z).h[0]), h => h != Park.getTerrain(0, 0).h[0]);
+        Assert.Contains(Enumerable.Range(0, 60 * 50).Select(i => Park.getTerrain(i % 60, i / 60)), patch => patch.hasWater());
         Object.FindObjectOfType<ConfirmationBubble>().confirm();
         Frames(5);
         Assert.True(generator == null);
@@ -273,39 +275,41 @@ public class ManagementTests : GameTest
     }
 
     [Fact]
-    public void G22_AResearchTeamResearchesTheScenariosItemsOverTimeAndUnlocksThem()
+    public void G22_AResearchTeamInACampaignParkResearchesItsRideOverTimeAndUnlocksIt()
     {
-        StartPark(null, GameController.GameMode.NORMAL);
+        // a campaign scenario, as the campaign map (which lists them at boot) starts it: its carousel is still to be researched
+        SavegameManager.Campaign.updateCache();
+        StartPark(System.IO.Path.Combine(GameController.builtInCampaignPath, "Sunny Meadow.scenario"), GameController.GameMode.NORMAL);
         ResearchController research = Park.scenario.research;
-        research.addRule(new ResearchRule { name = "statTotalGuests", canUnlock = true });
-        Assert.False(research.isUnlocked("statTotalGuests"));
+        Carousel carousel = AssetManager.Instance.getPrefab<Carousel>(Prefabs.Carousel);
+        Assert.True(research.isResearchable(carousel.getResearchReferenceName()));
+        Assert.False(carousel.isAvailable());
 
         ResearchWindow window = openWindow<ResearchWindow>("Research");
         click(window, "Hire");
         Frames(2);
         ResearchTeamEntry entry = window.GetComponentInChildren<ResearchTeamEntry>();
         ResearchTeam team = research.getTeams().Single();
-        find<TMP_Dropdown>(entry, "Aim").value = research.getCategories().IndexOf(research.getCategory(ResearchCategoryType.STATISTICS));
+        find<TMP_Dropdown>(entry, "Aim").value = research.getCategories().IndexOf(research.getCategory(ResearchCategoryType.CALM_RIDE));
         find<Slider>(entry, "Budget").value = 30;
-        Assert.Equal(ResearchCategoryType.STATISTICS, team.categoryType);
+        Assert.Equal(ResearchCategoryType.CALM_RIDE, team.categoryType);
         Assert.Equal(ResearchTeam.BUDGET_MAX, team.getBudget());
 
-        parkSeconds(60);
+        parkSeconds(120);
         Assert.Equal(ResearchTeam.State.IN_RESEARCH, team.getState());
-        Assert.Equal("statTotalGuests", team.researchItem.referenceName);
+        Assert.Equal(carousel.getResearchReferenceName(), team.researchItem.referenceName);
         Assert.InRange(team.getProgress(), 0.1f, 0.9f);
-        parkSeconds(60);
-        Assert.True(research.isUnlocked("statTotalGuests"));
+        parkSeconds(360);
+        Assert.True(research.isUnlocked(carousel.getResearchReferenceName()));
         Assert.Equal(ResearchTeam.State.POST_RESEARCH, team.getState());
-        Assert.Equal("Total guests", team.previousResearchItem.name);
+        Assert.Equal("Carousel", team.previousResearchItem.name);
         // the team's budget is paid week by week
         Assert.True(Park.parkInfo.getMonthlyTransactions().Last().getSum(MonthlyTransactions.Transaction.RESEARCH) < 0f);
 
-        // the statistic shows in the park window now
-        ParkInfoWindow parkWindow = openWindow<ParkInfoWindow>("Park");
-        click(parkWindow, "Statistics");
-        ParkStatsPanel stats = parkWindow.GetComponentsInChildren<ParkStatsPanel>().Single();
-        Assert.Equal("<b>Total guests:</b> 0", stats.text);
+        // the ride is offered in the attraction builder now
+        GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        Assert.Contains(Object.FindObjectOfType<AttractionBuilderTab>().GetComponentsInChildren<AttractionBuilderEntry>(), e => e.item == carousel);
 
         // nothing is left to research: the team waits
         parkSeconds(130);

@@ -61,11 +61,10 @@ public class RidesTests : GameTest
     }
 
     // the menu bar's attractions button opens the attraction builder window
-    private AttractionBuilderTab OpenAttractionBuilder()
+    private static AttractionBuilderTab OpenAttractionBuilder()
     {
         GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
         Frames(2);
-        AssertNoErrors();
         return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
     }
 
@@ -86,7 +85,7 @@ public class RidesTests : GameTest
         Press(toggle);
     }
 
-    private void ClickAt(Vector3 target)
+    private static void ClickAt(Vector3 target)
     {
         LandPatch patch = Park.getTerrain(target);
         target.y = patch.hasWater() ? patch.WaterHeight : patch.getHighestHeight();
@@ -151,46 +150,41 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
-    [Fact]
-    public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
+    // The mini coaster, built as the player builds it: the station placed through the attraction builder, then a loop of
+    // eight segments built on from it with the track builder's own buttons; the closed track opens the ride's window,
+    // which asks for the entrance and exit beside the station.
+    internal static TrackedRide BuildMiniCoaster(Vector3 station)
     {
-        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
         TrackedRide prefab = assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
         prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
-        float money = Park.parkInfo.money;
-
-        // the station is placed, then the track builder builds on from it with its own buttons
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(30f, 0f, 20f));
-        AssertNoErrors();
-        TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Single();
+        ClickAt(station);
         TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
-        Assert.True(trackBuilder.stationToggle.isOn);
         BuildSegment(trackBuilder.stationToggle);
         trackBuilder.stationToggle.isOn = false;
         Frames(1);
-        CurveButton left = trackBuilder.curveButtons.First(c => c.angle == -90);
-        BuildSegment(left.toggle);
-        BuildSegment(left.toggle);
-        BuildSegment(trackBuilder.straightToggle);
-        BuildSegment(trackBuilder.straightToggle);
-        BuildSegment(left.toggle);
-        AssertNoErrors();
-        Assert.False(coaster.Track.isClosedTrack);
-        BuildSegment(left.toggle);
+        Toggle left = trackBuilder.curveButtons.First(c => c.angle == -90).toggle;
+        foreach (Toggle segment in new[] { left, left, trackBuilder.straightToggle, trackBuilder.straightToggle, left, left })
+            BuildSegment(segment);
+        ClickAt(station + new Vector3(0.5f, 0f, 1.5f));
+        ClickAt(station + new Vector3(-0.5f, 0f, 1.5f));
+        return Park.getAttractions().OfType<TrackedRide>().Single();
+    }
+
+    [Fact]
+    public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        float money = Park.parkInfo.money;
+        TrackedRide coaster = BuildMiniCoaster(new Vector3(30f, 0f, 20f));
         AssertNoErrors();
         Assert.True(coaster.Track.isClosedTrack);
         Assert.Equal(8, coaster.Track.trackSegments.Count);
         Assert.True(Park.parkInfo.money < money - coaster.price);
-
-        // the closed track opens the ride's window, which asks for the entrance and exit beside the station
         AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
         Assert.NotNull(window);
-        ClickAt(new Vector3(30.5f, 0f, 21.5f));
-        ClickAt(new Vector3(29.5f, 0f, 21.5f));
-        AssertNoErrors();
         Assert.True(coaster.canOpen(out string message), message);
 
         // testing: the train runs its laps and the ride is rated from what it measured

@@ -114,6 +114,39 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void G2_G21_TheNewEmptyParkIsSeenFromAboveAndGuestsComeInThroughItsEntranceAndPay()
+    {
+        Boot();
+        SplashMenu menu = Find<SplashMenu>();
+        Click(menu, "Play");
+        Click(menu, "New Park");
+        NewGameWindow window = Find<NewGameWindow>();
+        window.GetComponentsInChildren<SavegameEntry>().Single(e => e.savegameFile.getName() == "Empty Park").toggle.isOn = true;
+        Click(window, "Start");
+        WaitForNewPark(null);
+
+        // the camera looks down on the park: the ray from the middle of the screen meets the park's land
+        Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f));
+        Assert.True(ray.direction.y < -0.5f);
+        new Plane(Vector3.up, new Vector3(0f, Park.defaultLandHeight, 0f)).Raycast(ray, out float distance);
+        Assert.True(Park.getTerrain(ray.GetPoint(distance)).BelongsToPark);
+
+        // with a shop built and opened in the park window, the park draws guests: they come from the spawn through the
+        // entrance and pay its fee
+        PeopleTests.BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        GameController.Instance.setGameSpeed(3f);
+        GameObject.Find("Management Menu").transform.Find("Park").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        Find<ParkStateTab>().GetComponentsInChildren<Toggle>().Single(t => t.name == "Opened").isOn = true;
+        Assert.True(Park.isOpen());
+        RunUntil(() => Park.getGuestCount() >= 2, 3600);
+        Assert.All(Park.getGuests(), guest => Assert.True(guest.isInInventory<ParkTicket>()));
+        Assert.Equal(Park.getGuestCount() * Park.parkInfo.parkEntranceFee,
+            Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.PARK_ADMISSION)), 3);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void G4_G3_TheSavedParkLoadsBackWithItsObjectsAndValues()
     {
         StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
@@ -260,7 +293,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void G7_CampaignScenarioIsPlayedFromItsMarkerAndCompletingItUnlocksTheNext()
+    public void G7_CampaignScenarioIsPlayedFromItsMarkerAndWinningItsGoalUnlocksTheNext()
     {
         Boot();
         ScenarioMarker tutorial = Marker("Tutorial"), first = Marker("Sunny Meadow"), next = Marker("Windy Hills");
@@ -280,8 +313,17 @@ public class StartTests : GameTest
         WaitForNewPark(null);
         Assert.Equal(meadow, Park.scenario.guid);
 
-        // won (as the scenario's goals record it), then back to the map: the path to the next scenario opens
-        CampaignProgress.Instance.setScenarioCompleted(Park.scenario.guid, ParkInfo.ParkTime);
+        // its goal met through play: a coaster built and tested, its rating as high as the goal asks, wins the scenario
+        CoastersGoal goal = (CoastersGoal)Park.scenario.goals.getGoals().Single();
+        Assert.False(goal.isCompleted);
+        RidesTests.BuildMiniCoaster(new Vector3(30f, 0f, 20f));
+        GameController.Instance.setGameSpeed(3f);
+        Find<AttractionInfoWindow>().GetComponentsInChildren<Toggle>(true).First(t => t.name == "Test").isOn = true;
+        RunUntil(() => Park.scenario.goals.hasWonScenario, 3600);
+        Assert.True(goal.isCompleted);
+        Assert.True(CampaignProgress.Instance.isScenarioCompleted(meadow));
+
+        // then back to the map: the path to the next scenario opens
         GameController.Instance.saveGame(GameController.savegamesPath + "meadow.park", true);
         GameController.Instance.quitToCampaignMap();
         RunUntil(() => CampaignMapController.Instance != null);
@@ -292,7 +334,8 @@ public class StartTests : GameTest
         AssertNoErrors();
         Assert.True(Marker("Windy Hills").gameObject.activeSelf);
         Assert.False(CampaignMapController.Instance.cameraController.locked);
-        Assert.Equal(1, CampaignProgress.Instance.getTokenCount());
+        // all its goals met: both of its tokens
+        Assert.Equal(2, CampaignProgress.Instance.getTokenCount());
 
         // its savegame can be continued from the marker
         Marker("Sunny Meadow").SendMessage("OnMouseDown");
