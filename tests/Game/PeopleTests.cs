@@ -58,7 +58,7 @@ public class PeopleTests : GameTest
     }
 
     // Opens the shop builder from its menu button, picks the shop and clicks at the position, as the player does.
-    internal static ProductShop BuildShopWithBuilder(Prefabs prefab, Vector3 position)
+    private static ProductShop BuildShopWithBuilder(Prefabs prefab, Vector3 position)
     {
         AssetManager.Instance.blockBuilderGO = Player.EditorAssets.blockBuilder<ClickingBlockBuilder>();
         GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;

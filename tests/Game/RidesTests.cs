@@ -32,20 +32,6 @@ public class RidesTests : GameTest
         protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
     }
 
-    private class ClickingTrackedRideBuilder : TrackedRideBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
-    }
-
-    private class ClickingTrackedEntranceExitBuilder : TrackedRideEntranceExitBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
-    }
-
     private class ClickingBoatRideBuilder : BoatRideBuilder
     {
         protected override bool checkIsMouseDown() { return Click; }
@@ -150,17 +136,14 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
-    // The mini coaster, built as the player builds it: the station placed through the attraction builder, then a loop of
-    // eight segments built on from it with the track builder's own buttons; the closed track opens the ride's window,
-    // which asks for the entrance and exit beside the station.
+    // The mini coaster, built as the player builds it with the mouse: the station placed through the attraction builder
+    // on the ground in the middle of the tile, then a loop of eight segments built on from it with the track builder's own buttons;
+    // the closed track opens the ride's window, which asks for the entrance and exit beside the station.
     internal static TrackedRide BuildMiniCoaster(Vector3 station)
     {
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
-        TrackedRide prefab = assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
-        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
+        TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(station);
+        GameTest.ClickAt(station);
         TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
         BuildSegment(trackBuilder.stationToggle);
         trackBuilder.stationToggle.isOn = false;
@@ -168,8 +151,13 @@ public class RidesTests : GameTest
         Toggle left = trackBuilder.curveButtons.First(c => c.angle == -90).toggle;
         foreach (Toggle segment in new[] { left, left, trackBuilder.straightToggle, trackBuilder.straightToggle, left, left })
             BuildSegment(segment);
-        ClickAt(station + new Vector3(0.5f, 0f, 1.5f));
-        ClickAt(station + new Vector3(-0.5f, 0f, 1.5f));
+        foreach (Vector3 beside in new[] { station + Vector3.forward, station + new Vector3(-1f, 0f, 1f) })
+        {
+            // the ghost eases over to the mouse, turned to the station, before the click
+            MouseTo(beside);
+            Frames(30);
+            GameTest.Click();
+        }
         return Park.getAttractions().OfType<TrackedRide>().Single();
     }
 
@@ -178,7 +166,7 @@ public class RidesTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
         float money = Park.parkInfo.money;
-        TrackedRide coaster = BuildMiniCoaster(new Vector3(30f, 0f, 20f));
+        TrackedRide coaster = BuildMiniCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f));
         AssertNoErrors();
         Assert.True(coaster.Track.isClosedTrack);
         Assert.Equal(8, coaster.Track.trackSegments.Count);

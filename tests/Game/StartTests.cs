@@ -125,15 +125,20 @@ public class StartTests : GameTest
         Click(window, "Start");
         WaitForNewPark(null);
 
-        // the camera looks down on the park: the ray from the middle of the screen meets the park's land
+        // the camera looks down on the park: the mouse's ray from the middle of the screen meets the park's land
         Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f));
         Assert.True(ray.direction.y < -0.5f);
-        new Plane(Vector3.up, new Vector3(0f, Park.defaultLandHeight, 0f)).Raycast(ray, out float distance);
-        Assert.True(Park.getTerrain(ray.GetPoint(distance)).BelongsToPark);
+        Assert.True(Physics.Raycast(ray, out RaycastHit ground, 1000f, LayerMasks.TERRAIN));
+        Assert.True(Park.getTerrain(ground.point).BelongsToPark);
 
         // with a shop built and opened in the park window, the park draws guests: they come from the spawn through the
         // entrance and pay its fee
-        PeopleTests.BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        ProductShop stall = AssetManager.Instance.getPrefab<ProductShop>(Prefabs.BurgerStall);
+        Find<ShopBuilderTab>().GetComponentsInChildren<ShopBuilderEntry>().Single(e => e.item == stall).button.onClick.Invoke();
+        ClickAt(new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        Assert.Single(Park.getShops());
         GameController.Instance.setGameSpeed(3f);
         GameObject.Find("Management Menu").transform.Find("Park").GetComponent<Toggle>().isOn = true;
         Frames(2);
@@ -316,7 +321,7 @@ public class StartTests : GameTest
         // its goal met through play: a coaster built and tested, its rating as high as the goal asks, wins the scenario
         CoastersGoal goal = (CoastersGoal)Park.scenario.goals.getGoals().Single();
         Assert.False(goal.isCompleted);
-        RidesTests.BuildMiniCoaster(new Vector3(30f, 0f, 20f));
+        RidesTests.BuildMiniCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f));
         GameController.Instance.setGameSpeed(3f);
         Find<AttractionInfoWindow>().GetComponentsInChildren<Toggle>(true).First(t => t.name == "Test").isOn = true;
         RunUntil(() => Park.scenario.goals.hasWonScenario, 3600);
