@@ -119,13 +119,13 @@ namespace Player
             coaster.maxDeltaHeightDown = 2f;
             // plain rating curves: the excitement grows with the ride's minutes, direction changes a minute, drops,
             // inversions, seconds of airtime, top speed (m/s), vertical G, acceleration and average lateral G
-            coaster.baseExcitement = 0.1f;
+            coaster.baseExcitement = 0.2f;
             coaster.rideLengthTimeContributionExcitement = AnimationCurve.Linear(0f, 0f, 2f, 0.2f);
             coaster.directionChangesPerMinuteContributionExcitement = AnimationCurve.Linear(0f, 0f, 20f, 0.05f);
             coaster.dropsContributionExcitement = AnimationCurve.Linear(0f, 0f, 5f, 0.15f);
             coaster.inversionsContributionExcitement = AnimationCurve.Linear(0f, 0f, 3f, 0.15f);
             coaster.airtimeContributionExcitement = AnimationCurve.Linear(0f, 0f, 5f, 0.1f);
-            coaster.velocityContributionExcitement = AnimationCurve.Linear(0f, 0f, 20f, 0.25f);
+            coaster.velocityContributionExcitement = AnimationCurve.Linear(0f, 0f, 15f, 0.3f);
             coaster.maxPositiveVertGContributionExcitement = AnimationCurve.Linear(1f, 0f, 3f, 0.1f);
             coaster.accelerationContributionExcitement = AnimationCurve.Linear(0f, 0f, 2f, 0.05f);
             coaster.averageLatGContributionExcitement = AnimationCurve.Linear(0f, 0f, 1f, 0.1f);

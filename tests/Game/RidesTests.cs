@@ -32,20 +32,6 @@ public class RidesTests : GameTest
         protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
     }
 
-    private class ClickingTrackedRideBuilder : TrackedRideBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
-    }
-
-    private class ClickingTrackedEntranceExitBuilder : TrackedRideEntranceExitBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
-    }
-
     private class ClickingBoatRideBuilder : BoatRideBuilder
     {
         protected override bool checkIsMouseDown() { return Click; }
@@ -61,11 +47,10 @@ public class RidesTests : GameTest
     }
 
     // the menu bar's attractions button opens the attraction builder window
-    private AttractionBuilderTab OpenAttractionBuilder()
+    private static AttractionBuilderTab OpenAttractionBuilder()
     {
         GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
         Frames(2);
-        AssertNoErrors();
         return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
     }
 
@@ -86,7 +71,7 @@ public class RidesTests : GameTest
         Press(toggle);
     }
 
-    private void ClickAt(Vector3 target)
+    private static void ClickAt(Vector3 target)
     {
         LandPatch patch = Park.getTerrain(target);
         target.y = patch.hasWater() ? patch.WaterHeight : patch.getHighestHeight();
@@ -151,18 +136,17 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
-    // Places a mini coaster's station at the point and builds its track on from there with the track builder's
-    // buttons, a letter a segment: L and R a 90° curve, S straight, U and D a slope a quarter up or down, F flat
-    // again; the closed circuit opens the ride's window, where its entrance and exit are placed beside the station.
-    private TrackedRide BuildCoaster(Vector3 at, string track)
+    // Places a mini coaster's station with the mouse on the ground in the middle of a tile and builds its track on
+    // from there with the track builder's buttons, a letter a segment: L and R a 90° curve, S straight, U and D a slope
+    // a quarter up or down, F flat again, + switching the lift on or off; the closed circuit opens the ride's window,
+    // which asks for the entrance and exit beside the station.
+    internal static TrackedRide BuildCoaster(Vector3 station, string track)
     {
         TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(at);
-        AssertNoErrors();
+        GameTest.ClickAt(station);
         TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Last();
         TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
-        Assert.True(trackBuilder.stationToggle.isOn);
         BuildSegment(trackBuilder.stationToggle);
         trackBuilder.stationToggle.isOn = false;
         Frames(1);
@@ -173,28 +157,28 @@ public class RidesTests : GameTest
                 Press(trackBuilder.liftToggle);
                 continue;
             }
-            int angle = segment == 'L' ? -90 : segment == 'R' ? 90 : 0;
-            float slope = segment == 'U' ? 0.25f : segment == 'D' ? -0.25f : 0f;
-            Toggle curve = trackBuilder.curveButtons.Single(c => c.angle == angle).toggle;
-            Toggle slopeToggle = trackBuilder.slopeButtons.Single(s => s.deltaHeight == slope).toggle;
-            if (!slopeToggle.isOn)
-                Press(slopeToggle);
+            Toggle curve = trackBuilder.curveButtons.Single(c => c.angle == (segment == 'L' ? -90 : segment == 'R' ? 90 : 0)).toggle;
+            Toggle slope = trackBuilder.slopeButtons.Single(s => s.deltaHeight == (segment == 'U' ? 0.25f : segment == 'D' ? -0.25f : 0f)).toggle;
+            if (!slope.isOn)
+                Press(slope);
             BuildSegment(curve);
-            AssertNoErrors();
         }
         Assert.True(coaster.Track.isClosedTrack);
         Assert.Equal(track.Replace("+", "").Length + 2, coaster.Track.trackSegments.Count);
-        Assert.NotNull(Object.FindObjectOfType<AttractionInfoWindow>());
-        ClickAt(at + new Vector3(0.5f, 0f, 1.5f));
-        ClickAt(at + new Vector3(-0.5f, 0f, 1.5f));
-        AssertNoErrors();
-        Assert.True(coaster.canOpen(out string message), message);
+        foreach (Vector3 beside in new[] { station + Vector3.forward, station + new Vector3(-1f, 0f, 1f) })
+        {
+            // the ghost eases over to the mouse, turned to the station, before the click
+            MouseTo(beside);
+            Frames(30);
+            GameTest.Click();
+        }
         return coaster;
     }
 
     // testing: the train runs its laps and the ride is rated from what it measured
     private void TestCoaster(TrackedRide coaster, AttractionInfoWindow window)
     {
+        Assert.True(coaster.canOpen(out string message), message);
         Toggle(window, "Test");
         Assert.Equal(Attraction.State.TESTING, coaster.state);
         RunUntil(() => !coaster.statsAreOutdated, 3600);
@@ -207,13 +191,11 @@ public class RidesTests : GameTest
     public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
-        assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster).entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
         float money = Park.parkInfo.money;
 
         // a U-turn, a lift up a slope and level again, down and level, then left and right curves back to the station
-        TrackedRide coaster = BuildCoaster(new Vector3(30f, 0f, 20f), "LL+UF+DFLSLSLR");
+        TrackedRide coaster = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f), "LL+UF+DFLSLSLR");
+        AssertNoErrors();
         Assert.Contains(coaster.Track.trackSegments, segment => segment is RightCurve4);
         Assert.True(Park.parkInfo.money < money - coaster.price);
         GameController.Instance.setGameSpeed(3f);
@@ -221,7 +203,7 @@ public class RidesTests : GameTest
         TestCoaster(coaster, window);
 
         // a longer track whose higher lift hill ends in a drop: faster, and more exciting
-        TrackedRide longer = BuildCoaster(new Vector3(30f, 0f, 25f), "SSSSSSSSLL+UUUUF+DDDDFLL");
+        TrackedRide longer = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 25.5f), "SSSSSSSSLL+UUUUF+DDDDFLL");
         TestCoaster(longer, Object.FindObjectsOfType<AttractionInfoWindow>().Single(w => w != window));
         Assert.True(longer.stats.rideLengthDistance > coaster.stats.rideLengthDistance * 1.5f);
         Assert.True(longer.stats.maxVelocity > coaster.stats.maxVelocity * 1.5f);

@@ -46,19 +46,25 @@ public class StartTests : GameTest
     private static ScenarioMarker Marker(string name) => CampaignMapController.Instance.scenarioTree.GetComponentsInChildren<ScenarioMarker>(true).Single(m => m.name == "Marker " + name);
 
     // the objects of a savegame file as the game wrote them (gzip), without the header (date, play time, screenshot),
-    // the ids that each run gives anew, and the park's live view state (camera, weather)
+    // the ids that each run gives anew (a reference names the type and place of the object instead), and the park's
+    // live view state (camera, weather)
     private static string[] SavedObjects(string path)
     {
         using (StreamReader reader = new StreamReader(new GZipStream(File.OpenRead(path), CompressionMode.Decompress)))
-            return reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1)
-                .Select(line => (Dictionary<string, object>)MiniJSON.Json.Deserialize(line))
+        {
+            List<Dictionary<string, object>> objects = reader.ReadToEnd().Split('\n', System.StringSplitOptions.RemoveEmptyEntries).Skip(1)
+                .Select(line => (Dictionary<string, object>)MiniJSON.Json.Deserialize(line)).ToList();
+            Dictionary<string, string> names = objects.ToDictionary(values => "\"" + values["@id"] + "\"",
+                values => "\"" + values["@type"] + MiniJSON.Json.Serialize(values.GetValueOrDefault("@position")) + "\"");
+            return objects
                 .Where(values => (string)values["@type"] != "WeatherController")
                 .Select(values =>
                 {
                     foreach (string key in new[] { "@id", "camera", "weatherController" })
                         values.Remove(key);
-                    return MiniJSON.Json.Serialize(values);
+                    return System.Text.RegularExpressions.Regex.Replace(MiniJSON.Json.Serialize(values), "\"\\d+\"", id => names.GetValueOrDefault(id.Value, id.Value));
                 }).OrderBy(line => line).ToArray();
+        }
     }
 
     [Fact]
@@ -108,10 +114,49 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void G2_G21_TheNewEmptyParkIsSeenFromAboveAndGuestsComeInThroughItsEntranceAndPay()
+    {
+        Boot();
+        SplashMenu menu = Find<SplashMenu>();
+        Click(menu, "Play");
+        Click(menu, "New Park");
+        NewGameWindow window = Find<NewGameWindow>();
+        window.GetComponentsInChildren<SavegameEntry>().Single(e => e.savegameFile.getName() == "Empty Park").toggle.isOn = true;
+        Click(window, "Start");
+        WaitForNewPark(null);
+
+        // the camera looks down on the park: the mouse's ray from the middle of the screen meets the park's land
+        Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2f, Screen.height / 2f));
+        Assert.True(ray.direction.y < -0.5f);
+        Assert.True(Physics.Raycast(ray, out RaycastHit ground, 1000f, LayerMasks.TERRAIN));
+        Assert.True(Park.getTerrain(ground.point).BelongsToPark);
+
+        // with a shop built and opened in the park window, the park draws guests: they come from the spawn through the
+        // entrance and pay its fee
+        GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        ProductShop stall = AssetManager.Instance.getPrefab<ProductShop>(Prefabs.BurgerStall);
+        Find<ShopBuilderTab>().GetComponentsInChildren<ShopBuilderEntry>().Single(e => e.item == stall).button.onClick.Invoke();
+        ClickAt(new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        Assert.Single(Park.getShops());
+        GameController.Instance.setGameSpeed(3f);
+        GameObject.Find("Management Menu").transform.Find("Park").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        Find<ParkStateTab>().GetComponentsInChildren<Toggle>().Single(t => t.name == "Opened").isOn = true;
+        Assert.True(Park.isOpen());
+        RunUntil(() => Park.getGuestCount() >= 2, 3600);
+        Assert.All(Park.getGuests(), guest => Assert.True(guest.isInInventory<ParkTicket>()));
+        Assert.Equal(Park.getGuestCount() * Park.parkInfo.parkEntranceFee,
+            Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(MonthlyTransactions.Transaction.PARK_ADMISSION)), 3);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void G4_G3_TheSavedParkLoadsBackWithItsObjectsAndValues()
     {
         StartPark(BuiltIn("Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL);
         Frames(30);
+        int entrancePaths = Object.FindObjectsOfType<Path>().Length;
         // paths laid as the game lays them in code (see ParkEntranceBuilding)
         for (int i = 0; i < 3; i++)
         {
@@ -122,7 +167,7 @@ public class StartTests : GameTest
         Park.setParkName("Round Trip Park");
         Seconds(2f);
         Vector3[] paths = Object.FindObjectsOfType<Path>().Where(p => !p.isPreview).Select(p => p.transform.position).OrderBy(p => p.z).ToArray();
-        Assert.Equal(3, paths.Length);
+        Assert.Equal(entrancePaths + 3, paths.Length);
 
         // options menu → save window → the player's file name
         Click(Find<OptionsMenuButton>(), "Options");
@@ -215,17 +260,14 @@ public class StartTests : GameTest
         Assert.Contains("MANUAL WRITE of file " + autosave, File.ReadAllText(saveLog));
 
         // the quicksave key opens the save window while the park has no file of its own, then saves to it
-        List<Hotkey> hotkeys = (List<Hotkey>)typeof(HotkeyManager).GetField("hotkeys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(HotkeyManager.Instance);
-        Hotkey quicksave = hotkeys.Single(h => h.keyMapping.keyIdentifier == "Quicksave");
-        quicksave.onKeyDown();
-        Frames(2);
+        PressKey(KeyCode.F5);
         SaveGameWindow save = Find<SaveGameWindow>();
         save.GetComponentInChildren<TMP_InputField>().text = "mine";
         Click(save, "Save");
         string mine = GameController.savegamesPath + "mine.park";
         System.DateTime written = File.GetLastWriteTimeUtc(mine);
         File.SetLastWriteTimeUtc(mine, written.AddMinutes(-1));
-        quicksave.onKeyDown();
+        PressKey(KeyCode.F5);
         Assert.True(File.GetLastWriteTimeUtc(mine) > written.AddSeconds(-30));
         AssertNoErrors();
     }
@@ -253,7 +295,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void G7_CampaignScenarioIsPlayedFromItsMarkerAndCompletingItUnlocksTheNext()
+    public void G7_CampaignScenarioIsPlayedFromItsMarkerAndWinningItsGoalUnlocksTheNext()
     {
         Boot();
         ScenarioMarker tutorial = Marker("Tutorial"), first = Marker("Sunny Meadow"), next = Marker("Windy Hills");
@@ -273,8 +315,17 @@ public class StartTests : GameTest
         WaitForNewPark(null);
         Assert.Equal(meadow, Park.scenario.guid);
 
-        // won (as the scenario's goals record it), then back to the map: the path to the next scenario opens
-        CampaignProgress.Instance.setScenarioCompleted(Park.scenario.guid, ParkInfo.ParkTime);
+        // its goal met through play: a coaster with a lift hill built and tested, its rating as high as the goal asks, wins the scenario
+        CoastersGoal goal = (CoastersGoal)Park.scenario.goals.getGoals().Single();
+        Assert.False(goal.isCompleted);
+        RidesTests.BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f), "SSSSSSSSLL+UUUUF+DDDDFLL"); // a lift hill and its drop
+        GameController.Instance.setGameSpeed(3f);
+        Find<AttractionInfoWindow>().GetComponentsInChildren<Toggle>(true).First(t => t.name == "Test").isOn = true;
+        RunUntil(() => Park.scenario.goals.hasWonScenario, 3600);
+        Assert.True(goal.isCompleted);
+        Assert.True(CampaignProgress.Instance.isScenarioCompleted(meadow));
+
+        // then back to the map: the path to the next scenario opens
         GameController.Instance.saveGame(GameController.savegamesPath + "meadow.park", true);
         GameController.Instance.quitToCampaignMap();
         RunUntil(() => CampaignMapController.Instance != null);
@@ -285,7 +336,8 @@ public class StartTests : GameTest
         AssertNoErrors();
         Assert.True(Marker("Windy Hills").gameObject.activeSelf);
         Assert.False(CampaignMapController.Instance.cameraController.locked);
-        Assert.Equal(1, CampaignProgress.Instance.getTokenCount());
+        // all its goals met: both of its tokens
+        Assert.Equal(2, CampaignProgress.Instance.getTokenCount());
 
         // its savegame can be continued from the marker
         Marker("Sunny Meadow").SendMessage("OnMouseDown");
