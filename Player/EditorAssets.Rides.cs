@@ -178,9 +178,9 @@ namespace Player
 
         static partial void assetsRides(AssetManager assets)
         {
-            assets.flatRideBuilderGO = flatRideBuilder<FlatRideBuilder>();
+            assets.flatRideBuilderGO = flatRideBuilder();
             assets.flatRideEntranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
-            assets.trackedRideBuilderGO = trackedRideBuilder<TrackedRideBuilder>();
+            assets.trackedRideBuilderGO = trackedRideBuilder();
             assets.boatRideBuilderGO = boatRideBuilder<BoatRideBuilder>();
             BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
             blueprintRenderer.blueprintQuadGO = blank("Blueprint Quad");
@@ -569,20 +569,20 @@ namespace Player
             return entranceExit;
         }
 
-        /// <summary>The flat ride builder's prefab, holding the builder T.</summary>
-        public static T flatRideBuilder<T>() where T : FlatRideBuilder
+        // the flat ride builder with its blueprint sprites and no-build indicator
+        private static FlatRideBuilder flatRideBuilder()
         {
-            T builder = builder<T>("Flat Ride Builder");
+            FlatRideBuilder builder = builder<FlatRideBuilder>("Flat Ride Builder");
             builder.blueprintSpriteGO = blank("Blueprint Sprite");
             builder.blueprintNoBuildSpriteGO = blank("Blueprint No Build Sprite");
             builder.noBuildIndicatorGO = blank("No Build Indicator");
             return builder;
         }
 
-        /// <summary>The builder that places a tracked ride's first station, holding the builder T.</summary>
-        public static T trackedRideBuilder<T>() where T : TrackedRideBuilder
+        // the builder that places a tracked ride's first station, with its build indicators
+        private static TrackedRideBuilder trackedRideBuilder()
         {
-            T builder = builder<T>("Tracked Ride Builder");
+            TrackedRideBuilder builder = builder<TrackedRideBuilder>("Tracked Ride Builder");
             builder.buildIndicatorGO = blank("Build Indicator");
             builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
             return builder;

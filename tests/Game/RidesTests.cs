@@ -7,8 +7,8 @@ using Xunit;
 // G10 flat rides, G11 coasters, G12 boat and transport rides, G13 operating attractions, G33 ride music
 public class RidesTests : GameTest
 {
-    // The stand-in engine has no mouse and no physics: these builders stand for the player's click, with the
-    // mouse ray hitting the terrain (or the water on it) at Target. Everything else runs through the game's own builder code.
+    // The boat ride's builders below stand for the player's click, with the mouse ray hitting the terrain (or the water
+    // on it) at Target. Everything else runs through the game's own builder code.
     private static Vector3 Target;
     private static bool Click;
 
@@ -16,20 +16,6 @@ public class RidesTests : GameTest
     {
         bool water = GameController.Instance.park.getTerrain(Target).hasWater();
         return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << (water ? LayerMasks.ID_WATER : LayerMasks.ID_TERRAIN) };
-    }
-
-    private class ClickingFlatRideBuilder : FlatRideBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
-    }
-
-    private class ClickingEntranceExitBuilder : FlatRideEntranceExitBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
     }
 
     private class ClickingBoatRideBuilder : BoatRideBuilder
@@ -81,31 +67,37 @@ public class RidesTests : GameTest
         Frames(2);
     }
 
-    // builds a carousel through the attraction builder, with its entrance and exit, as the player places them
+    // Places a flat ride with the mouse through the attraction builder, the middle of its area at the point, then its
+    // entrance and exit on the tiles before its front edge, as the ride's window asks for them.
+    private T BuildFlatRide<T>(Prefabs type, Vector3 at, out AttractionInfoWindow window) where T : FlatRide
+    {
+        T prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<T>(type);
+        float money = Park.parkInfo.money;
+        AttractionInfoWindow[] windows = Object.FindObjectsOfType<AttractionInfoWindow>();
+        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
+        MouseTo(at);
+        Frames(30); // the ghost eases over to the mouse
+        GameTest.Click();
+        AssertNoErrors();
+        T ride = Park.getAttractions().OfType<T>().Single();
+        Assert.True(Park.parkInfo.money <= money - prefab.price);
+        window = Object.FindObjectsOfType<AttractionInfoWindow>().Single(w => !windows.Contains(w));
+        Assert.False(ride.canOpen(out string message));
+        foreach (Vector3 beside in new[] { at + new Vector3(0.5f, 0f, -ride.zSize / 2f - 0.5f), at + new Vector3(-0.5f, 0f, -ride.zSize / 2f - 0.5f) })
+        {
+            MouseTo(beside);
+            Frames(30);
+            GameTest.Click();
+        }
+        AssertNoErrors();
+        Assert.True(ride.canOpen(out message), message);
+        return ride;
+    }
+
     private Carousel BuildCarousel(out AttractionInfoWindow window)
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.flatRideBuilderGO = Player.EditorAssets.flatRideBuilder<ClickingFlatRideBuilder>();
-        Carousel prefab = assets.getPrefab<Carousel>(Prefabs.Carousel);
-        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingEntranceExitBuilder>();
-        float money = Park.parkInfo.money;
-
-        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(20f, 0f, 20f));
-        AssertNoErrors();
-        Carousel carousel = Park.getAttractions().OfType<Carousel>().Single();
-        Assert.True(Park.parkInfo.money < money);
-
-        // the ride's window opened and asks for the entrance, then the exit, next to the platform
-        window = Object.FindObjectOfType<AttractionInfoWindow>();
-        Assert.NotNull(window);
-        Assert.False(carousel.canOpen(out string message));
-        ClickAt(new Vector3(20.5f, 0f, 17.5f));
-        ClickAt(new Vector3(19.5f, 0f, 17.5f));
-        AssertNoErrors();
-        Assert.True(carousel.canOpen(out message), message);
-        return carousel;
+        return BuildFlatRide<Carousel>(Prefabs.Carousel, new Vector3(20f, Park.defaultLandHeight, 20f), out window);
     }
 
     [Fact]
