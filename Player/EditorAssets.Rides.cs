@@ -1,7 +1,7 @@
-// The rides part's editor assets: a flat ride (the carousel, its turning axis, horses and seats, waypoints and
-// platform tiles), ride entrances and exits with their gates, the builders that place them, and the windows of
-// the attraction builder and the ride's info window, put together from the game's real components as the
-// editor's prefabs held them. Art is blank.
+// The rides part's editor assets: flat rides (the carousel, its turning axis, horses and seats; a launched drop tower,
+// its car, seats and sections; their waypoints and platform tiles), ride entrances and exits with their gates, the
+// builders that place them, and the windows of the attraction builder and the ride's info window, put together from
+// the game's real components as the editor's prefabs held them. Art is blank.
 using System.Collections.Generic;
 using Caldavo;
 using Parkitect.UI;
@@ -22,6 +22,7 @@ namespace Player
             prefabs[Prefabs.AttractionExit] = exit.gameObject;
             prefabs[Prefabs.FlatRidePlatform] = flatRidePlatform().gameObject;
             prefabs[Prefabs.Carousel] = carousel(entrance, exit).gameObject;
+            prefabs[Prefabs.LaunchedDropTower] = launchedDropTower(entrance, exit).gameObject;
 
             prefabs[Prefabs.Track] = prefab<Track4>(Prefabs.Track.ToString()).gameObject;
             prefabs[Prefabs.Station] = trackSegment<Station>(Prefabs.Station, 20f).gameObject;
@@ -228,6 +229,10 @@ namespace Player
             ui.attractionSettingDurationUIGO = durationSetting();
             ui.attractionSettingToggleUIGO = toggleSetting();
             ui.trackBuilderWindowGO = trackBuilderWindow();
+            // the handles in the world over a tower ride's top and a boat ride's station, dragged to raise or lower the
+            // tower and to lengthen or shorten the station
+            ui.towerRideHeightHandleGO = withFields(uiPrefab<TowerRideHeightHandle>("Tower Ride Height Handle"));
+            ui.boatRidestationLengthHandleGO = withFields(uiPrefab<BoatRideStationLengthHandle>("Boat Ride Station Length Handle"));
         }
 
         // The track builder: the shape of the next segment (curve, slope, banking, size), the station and the other
@@ -484,35 +489,52 @@ namespace Player
             return song;
         }
 
-        // The carousel: a turning axis with four horses, each with a seat; a 4x4 platform.
-        private static Carousel carousel(Entrance entrance, Exit exit)
+        // A flat ride of 4x4 tiles holding T: its name, category and price, its entrance and exit and their builder, a
+        // ring of points around its middle that people walk along to and from their seats, its build volume.
+        private static T flatRide<T>(Prefabs type, string displayName, string category, float price, Entrance entrance, Exit exit) where T : FlatRide
         {
-            GameObject root = blank(Prefabs.Carousel.ToString());
+            GameObject root = blank(type.ToString());
             root.layer = LayerMasks.ID_FLAT_RIDES;
             Waypoints waypoints = root.AddComponent<Waypoints>();
-            Carousel carousel = root.AddComponent<Carousel>();
-            carousel.setDisplayName("Carousel");
-            carousel.categoryTag = "Attractions/Calm Rides";
-            carousel.price = 1600f;
-            carousel.isStatic = false;
-            carousel.collidesWith = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Terrain;
-            carousel.xSize = 4;
-            carousel.zSize = 4;
+            for (int i = 0; i < 8; i++)
+            {
+                Waypoint waypoint = new Waypoint();
+                waypoint.localPosition = Quaternion.Euler(0f, i * 45f, 0f) * new Vector3(0f, 0f, 1.7f);
+                waypoint.connectedTo.Add((i + 1) % 8);
+                waypoint.connectedTo.Add((i + 7) % 8);
+                waypoints.waypoints.Add(waypoint);
+            }
+            T ride = root.AddComponent<T>();
+            ride.setDisplayName(displayName);
+            ride.categoryTag = category;
+            ride.price = price;
+            ride.isStatic = false;
+            ride.collidesWith = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Terrain;
+            ride.xSize = 4;
+            ride.zSize = 4;
+            ride.maintenanceCost = 20f;
+            ride.entranceGO = entrance;
+            ride.exitGO = exit;
+            ride.entranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
+            boundingBox(root, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 1f, 0f), new Vector3(3.98f, 2f, 3.98f));
+            return ride;
+        }
+
+        // The carousel: a turning axis with four horses, each with a seat.
+        private static Carousel carousel(Entrance entrance, Exit exit)
+        {
+            Carousel carousel = flatRide<Carousel>(Prefabs.Carousel, "Carousel", "Attractions/Calm Rides", 1600f, entrance, exit);
             carousel.excitementRating = 0.25f;
             carousel.intensityRating = 0.1f;
             carousel.nauseaRating = 0.15f;
             carousel.approximateRideDuration = 25f;
             carousel.defaultEntranceFee = 1.5f;
-            carousel.maintenanceCost = 20f;
-            carousel.entranceGO = entrance;
-            carousel.exitGO = exit;
-            carousel.entranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
 
-            Transform axis = child("Main Axis", root.transform);
+            Transform axis = child("Main Axis", carousel.transform);
             carousel.mainAxis = axis;
             axis.gameObject.AddComponent<MeshFilter>();
             axis.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Parkitect/CustomColorsDiffuse")) { name = "Carousel" };
-            CustomColors colors = root.AddComponent<CustomColors>();
+            CustomColors colors = carousel.gameObject.AddComponent<CustomColors>();
             Scene.set(colors, "customColors", new[] { new Color(0.8f, 0.1f, 0.1f), new Color(0.9f, 0.8f, 0.2f) });
             List<Transform> even = new List<Transform>();
             List<Transform> odd = new List<Transform>();
@@ -526,19 +548,31 @@ namespace Player
             }
             carousel.evenHorses = even.ToArray();
             carousel.oddHorses = odd.ToArray();
-
-            // a ring of points around the axis that people walk along to and from their seats
-            for (int i = 0; i < 8; i++)
-            {
-                Waypoint waypoint = new Waypoint();
-                waypoint.localPosition = Quaternion.Euler(0f, i * 45f, 0f) * new Vector3(0f, 0f, 1.7f);
-                waypoint.connectedTo.Add((i + 1) % 8);
-                waypoint.connectedTo.Add((i + 7) % 8);
-                waypoints.waypoints.Add(waypoint);
-            }
-
-            boundingBox(root, BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Selectable, new Vector3(0f, 1f, 0f), new Vector3(3.98f, 2f, 3.98f));
             return carousel;
+        }
+
+        // A launched drop tower: a car with four seats facing out around the tower, launched up and dropped; the tower
+        // is built of sections, as high as its height handle sets it while the ride is tested.
+        private static LaunchedDropTower launchedDropTower(Entrance entrance, Exit exit)
+        {
+            LaunchedDropTower tower = flatRide<LaunchedDropTower>(Prefabs.LaunchedDropTower, "Launched Drop Tower", "Attractions/Thrill Rides", 2400f, entrance, exit);
+            tower.excitementRating = 0.55f;
+            tower.intensityRating = 0.7f;
+            tower.nauseaRating = 0.3f;
+            tower.approximateRideDuration = 30f;
+            tower.defaultEntranceFee = 2.5f;
+            Transform car = child("Car", tower.transform);
+            for (int i = 0; i < 4; i++)
+            {
+                Transform seat = child("Seat " + i, car);
+                seat.localPosition = Quaternion.Euler(0f, i * 90f, 0f) * new Vector3(0f, 0.3f, 0.8f);
+                seat.localRotation = Quaternion.Euler(0f, i * 90f, 0f);
+            }
+            Scene.set(tower, "car", car);
+            Scene.set(tower, "topSectionGO", blank("Launched Drop Tower Top"));
+            Scene.set(tower, "midSectionsGOs", new[] { blank("Launched Drop Tower Section") });
+            Scene.set(tower, "towerBoundingBox", boundingBox(tower.gameObject, BoundingVolume.Layers.Buildvolume, new Vector3(0f, 1.55f, 0f), new Vector3(0.98f, 2.9f, 0.98f)));
+            return tower;
         }
 
         // A tile of a flat ride's platform: guests stand on it; entrances and exits are placed next to it.

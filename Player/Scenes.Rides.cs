@@ -1,5 +1,5 @@
-// The rides part of the park scene: the menu bar button that opens the attraction builder window, and the
-// control hints that the builders show, put together from the game's components as the editor's scene held them.
+// The rides part of the park scene: the menu bar button that opens the attraction builder window and the world space
+// canvas of the rides' handles, put together from the game's components as the editor's scene held them.
 using Parkitect.UI;
 using UnityEngine;
 
@@ -11,6 +11,8 @@ namespace Player
         {
             RectTransform menu = Scene.ui<RectTransform>("Rides Menu", canvas.transform);
             Scene.windowButton(menu, "Attractions", "BuildAttractions", attractionBuilderWindow());
+            // the canvas in the world for the rides' handles and track segments' settings
+            Scene.canvas("World Space UI").gameObject.AddComponent<UIWorldSpaceController>();
         }
 
         // The attraction builder: a tab listing the attractions by category, one for those of no known category;

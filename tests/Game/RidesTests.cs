@@ -69,7 +69,7 @@ public class RidesTests : GameTest
 
     // Places a flat ride with the mouse through the attraction builder, the middle of its area at the point, then its
     // entrance and exit on the tiles before its front edge, as the ride's window asks for them.
-    private T BuildFlatRide<T>(Prefabs type, Vector3 at, out AttractionInfoWindow window) where T : FlatRide
+    private T BuildFlatRide<T>(Prefabs type, Vector3 at, out AttractionInfoWindow window, System.Action betweenEntranceAndExit = null) where T : FlatRide
     {
         T prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<T>(type);
         float money = Park.parkInfo.money;
@@ -88,25 +88,28 @@ public class RidesTests : GameTest
             MouseTo(beside);
             Frames(30);
             GameTest.Click();
+            if (ride.getStationControllers()[0].getExit() == null)
+                betweenEntranceAndExit?.Invoke();
         }
         AssertNoErrors();
-        Assert.True(ride.canOpen(out message), message);
+        Assert.NotNull(ride.getStationControllers()[0].getEntrance());
+        Assert.NotNull(ride.getStationControllers()[0].getExit());
         return ride;
     }
 
     private Carousel BuildCarousel(out AttractionInfoWindow window)
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        return BuildFlatRide<Carousel>(Prefabs.Carousel, new Vector3(20f, Park.defaultLandHeight, 20f), out window);
+        Carousel carousel = BuildFlatRide<Carousel>(Prefabs.Carousel, new Vector3(20f, Park.defaultLandHeight, 20f), out window);
+        Assert.True(carousel.canOpen(out string message), message);
+        return carousel;
     }
 
     [Fact]
-    public void G10_FlatRideIsBuiltTestedAndOpened()
+    public void G10_FlatRidesAreBuiltTestedAndOpened()
     {
         Carousel carousel = BuildCarousel(out AttractionInfoWindow window);
         StationController station = carousel.getStationControllers()[0];
-        Assert.NotNull(station.getEntrance());
-        Assert.NotNull(station.getExit());
 
         // fewer rounds in the settings tab; testing: happy bots ride, the axis turns over game time, the cycle is timed
         window.GetComponentInChildren<AttractionSettingNumberSliderUI>(true).GetComponentInChildren<Slider>(true).value = 2;
@@ -121,10 +124,35 @@ public class RidesTests : GameTest
         RunUntil(() => !carousel.statsAreOutdated, 1500);
         Assert.InRange(carousel.duration, 45f, 65f); // two rounds at 15 degrees a second, with speeding up and braking
         Assert.True(Quaternion.Angle(rest, carousel.mainAxis.localRotation) < 1f);
-        AssertNoErrors();
-
         Toggle(window, "Open");
         Assert.Equal(Attraction.State.OPENED, carousel.state);
+        AssertNoErrors();
+
+        // a launched drop tower beside it, the weather changing (as it does four times a month) while its entrance is
+        // placed; it can be tested and opened only once its height is set: its handle dragged up raises the tower
+        WeatherController.WeatherType weather = Park.weatherController.Weather;
+        LaunchedDropTower tower = BuildFlatRide<LaunchedDropTower>(Prefabs.LaunchedDropTower, new Vector3(27f, Park.defaultLandHeight, 20f), out AttractionInfoWindow towerWindow,
+            () => RunUntil(() => Park.weatherController.Weather != weather, 3000));
+        Assert.False(tower.canOpen(out string message));
+        TowerRideHeightHandle handle = Object.FindObjectOfType<TowerRideHeightHandle>();
+        float money = Park.parkInfo.money;
+        var pointer = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+        UnityEngine.EventSystems.ExecuteEvents.Execute(handle.gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerDownHandler);
+        PlayerLoopHost.MoveMouse(Camera.main.WorldToScreenPoint(tower.transform.position + Vector3.up * 12f));
+        Frames(2);
+        UnityEngine.EventSystems.ExecuteEvents.Execute(handle.gameObject, pointer, UnityEngine.EventSystems.ExecuteEvents.pointerUpHandler);
+        Assert.Equal(12f, tower.getHeight());
+        Assert.True(Park.parkInfo.money < money); // the sections are paid for
+        Assert.True(tower.canOpen(out message), message);
+
+        // tested, the car is launched up the tower and dropped back
+        Toggle(towerWindow, "Test");
+        float top = 0f;
+        Transform car = tower.transform.Find("Car");
+        RunUntil(() => { top = Mathf.Max(top, car.localPosition.y); return !tower.statsAreOutdated; }, 3000);
+        Assert.InRange(top, 3f, 12f);
+        Toggle(towerWindow, "Open");
+        Assert.Equal(Attraction.State.OPENED, tower.state);
         AssertNoErrors();
     }
 

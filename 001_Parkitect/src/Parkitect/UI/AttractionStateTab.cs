@@ -71,7 +71,7 @@ namespace Parkitect.UI {
 			updateConditionUI();
 			setEntranceExitBuilderButtonState();
 
-			if (getObject().state == Attraction.State.TESTING) {
+			if (getObject().state != Attraction.State.OPENED) {
 				if (!isEditing) {
 					getObject().onStartEditing();
 					isEditing = true;
