@@ -118,6 +118,9 @@ namespace Player
             coaster.maxBankingAngle = 0;
             coaster.maxDeltaHeightUp = 2f;
             coaster.maxDeltaHeightDown = 2f;
+            // laps to set, and trains that wait one behind the other before the station on up to a third of the track
+            coaster.canChangeLaps = true;
+            coaster.trackLengthPercentageUsedForTrainSpawns = 0.3f;
             // plain rating curves: the excitement grows with the ride's minutes, direction changes a minute, drops,
             // inversions, seconds of airtime, top speed (m/s), vertical G, acceleration and average lateral G
             coaster.baseExcitement = 0.2f;
@@ -233,6 +236,8 @@ namespace Player
             // tower and to lengthen or shorten the station
             ui.towerRideHeightHandleGO = withFields(uiPrefab<TowerRideHeightHandle>("Tower Ride Height Handle"));
             ui.boatRidestationLengthHandleGO = withFields(uiPrefab<BoatRideStationLengthHandle>("Boat Ride Station Length Handle"));
+            rideWindowPanels(ui);
+            trackSegmentSettings(ui);
         }
 
         // The track builder: the shape of the next segment (curve, slope, banking, size), the station and the other
@@ -335,15 +340,18 @@ namespace Player
             return button;
         }
 
-        // The window of an attraction: its state (open, test, close, entrance fee, entrance and exit builders),
-        // its settings panels and its stats panels, each a tab the window hands the attraction to.
+        // The window of an attraction with its tabs: its state (open, test, close, entrance fee, entrance and exit
+        // builders), its settings panels and its stats panels, each a tab the window hands the attraction to.
         private static AttractionInfoWindow attractionInfoWindow()
         {
             AttractionInfoWindow window = window<AttractionInfoWindow>("Attraction Info Window", "Attraction", "AttractionInfoWindow");
             Transform root = window.transform;
             Scene.set(window, "trackedRideGraphsButton", Scene.ui<Button>("Graphs", root).gameObject);
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
 
-            AttractionStateTab state = Scene.ui<AttractionStateTab>("State", root);
+            AttractionStateTab state = tab<AttractionStateTab>(tabs, content, "State");
             Scene.set(state, "infoText", Scene.ui<TextMeshProUGUI>("Info", state.transform));
             UIUnitInputField fee = moneyField("Entrance Fee", state.transform, state.onChangeEntranceFee);
             fee.changeAmount = 0.1f;
@@ -366,11 +374,93 @@ namespace Player
             Scene.set(state, "statusText", Scene.ui<TextMeshProUGUI>("Status Text", state.transform));
             Scene.set(state, "statusBackground", Scene.ui<Image>("Status Background", state.transform));
 
-            AttractionSettingsTab settingsTab = Scene.ui<AttractionSettingsTab>("Settings", root);
+            AttractionSettingsTab settingsTab = tab<AttractionSettingsTab>(tabs, content, "Settings");
             Scene.set(settingsTab, "content", Scene.ui<RectTransform>("Content", settingsTab.transform));
-            AttractionStatsTab statsTab = Scene.ui<AttractionStatsTab>("Stats", root);
+            AttractionStatsTab statsTab = tab<AttractionStatsTab>(tabs, content, "Stats");
             Scene.set(statsTab, "content", Scene.ui<RectTransform>("Content", statsTab.transform));
             return window;
+        }
+
+        // The panels that a tracked or boat ride's window adds to its settings and stats tabs (colours, trains or boats
+        // and laps, the coaster's measurements), the entries of the stations a station waits for, their lines in the
+        // world, and the labels of a coaster's measurements along its track. The vehicle panels' sliders get their
+        // listeners from the panels themselves.
+        private static void rideWindowPanels(UIAssetManager ui)
+        {
+            ui.trackedRideColorsSettingsPanelGO = vehicleColorsPanel<TrackedRideColorsPanel>("Tracked Ride Colors Panel", "vehicleColorPickerButton", "trackColorPickerButton");
+            ui.boatRideColorsSettingsPanelGO = vehicleColorsPanel<VehicleRideColorsPanel>("Boat Ride Colors Panel", "vehicleColorPickerButton");
+            ui.trackedRideTrainSettingsPanelGO = vehicleSettingsPanel<TrackedRideTrainSettingsPanel>("Tracked Ride Train Settings Panel");
+            ui.boatRideBoatSettingsPanelGO = vehicleSettingsPanel<VehicleRideVehicleSettingsPanel>("Boat Ride Boat Settings Panel");
+            TrackedRideLapsSettingsPanel laps = withFields(uiPrefab<TrackedRideLapsSettingsPanel>("Tracked Ride Laps Settings Panel"));
+            wireSlider(laps, "lapsCountSlider", laps.onLapsCountChanged, 1f, 10f);
+            ui.trackedRideLapsSettingsPanelGO = (RectTransform)laps.transform;
+            ui.trackedRideStatsPanelGO = (RectTransform)withFields(uiPrefab<TrackedRideStatsPanel>("Tracked Ride Stats Panel")).transform;
+
+            SynchronizedStationEntry entry = uiPrefab<SynchronizedStationEntry>("Synchronized Station Entry");
+            Scene.set(entry, "otherStationSelectButton", button("otherStationSelectButton", entry.transform, entry.onStartSelectingOtherStation));
+            wireDropdown(withFields(entry), "attractionStationSelectDropdown", entry.onChangeAttractionStation);
+            button("Delete", entry.transform, entry.onDelete);
+            ui.synchronizedStationEntryGO = entry;
+            SynchronizedStationsVisualization visualization = prefab<SynchronizedStationsVisualization>("Synchronized Stations Visualization");
+            ConnectionsVisualization connections = visualization.GetComponent<ConnectionsVisualization>();
+            connections.connectionLineMaterial = material("Synchronized Stations Line");
+            connections.positionMarkerGO = blank("Synchronized Station Marker");
+            ui.synchronizedStationsVisualizationGO = visualization;
+            ui.coasterStatLabelGO = withFields(uiPrefab<CoasterStatLabel>("Coaster Stat Label"));
+        }
+
+        // a vehicle ride's colours panel with its colour pickers (the cars', a tracked ride's track's)
+        private static RectTransform vehicleColorsPanel<T>(string name, params string[] pickers) where T : VehicleRideColorsPanel
+        {
+            T panel = uiPrefab<T>(name);
+            foreach (string picker in pickers)
+            {
+                Scene.set(panel, picker, colorPickerButton(picker, panel.transform));
+            }
+            return (RectTransform)withFields(panel).transform;
+        }
+
+        // a vehicle ride's vehicles panel: the car type, how many trains or boats (and a tracked ride's train length),
+        // the note that the ride has to be closed first
+        private static RectTransform vehicleSettingsPanel<T>(string name) where T : VehicleRideVehicleSettingsPanel
+        {
+            T panel = uiPrefab<T>(name);
+            Scene.set(panel, "closeFirstInfoPanel", withFields(Scene.ui<CloseAttractionInfoPanel>("closeFirstInfoPanel", panel.transform)));
+            wireDropdown(withFields(panel), "vehicleTypesDropdown", panel.onCarTypeChanged);
+            return (RectTransform)panel.transform;
+        }
+
+        // The settings in the world at a special track segment's end: a car rotation's angle, a train's target speed, a
+        // launch's speed (and a linear motor launch's acceleration), a holding brake's time.
+        private static void trackSegmentSettings(UIAssetManager ui)
+        {
+            ChangeCarRotationSettingsUI carRotation = uiPrefab<ChangeCarRotationSettingsUI>("Change Car Rotation Settings");
+            Scene.set(carRotation, "angleSlider", withFields(Scene.ui<UIBankingAngleSlider>("angleSlider", carRotation.transform)));
+            ui.changeCarRotationSettingsUIGO = carRotation;
+            ChangeTrainTargetVelocitySettingsUI velocity = uiPrefab<ChangeTrainTargetVelocitySettingsUI>("Change Train Target Velocity Settings");
+            UIUnitInputField speed = unitField<UIUnitInputField>("speedInput", velocity, "inputValidator");
+            UnityEventTools.AddPersistentListener(speed.GetComponent<TMP_InputField>().onValueChanged, velocity.onValueChanged);
+            ui.changeTrainTargetVelocitySettingsUIGO = velocity;
+            LaunchSpeedSettingsUI launch = uiPrefab<LaunchSpeedSettingsUI>("Launch Speed Settings");
+            unitField<UIVelocityInputField>("targetSpeedInput", launch, "inputValidator");
+            ui.launchSpeedSettingsUIGO = launch;
+            LSMLaunchSpeedSettingsUI lsmLaunch = uiPrefab<LSMLaunchSpeedSettingsUI>("LSM Launch Speed Settings");
+            unitField<UIVelocityInputField>("targetSpeedInput", lsmLaunch, "speedInputValidator");
+            unitField<UIVelocityInputField>("targetAccelerationInput", lsmLaunch, "accelerationInputValidator");
+            ui.lsmLaunchSpeedSettingsUIGO = lsmLaunch;
+            HoldingBrakeSettingsUI holdingBrake = uiPrefab<HoldingBrakeSettingsUI>("Holding Brake Settings");
+            holdingBrake.holdingDurationInput = numberField("holdingDurationInput", holdingBrake.transform);
+            ui.holdingBrakeSettingsUIGO = holdingBrake;
+        }
+
+        // a number field T of the settings (its input with the validator that keeps it in range) set to their fields
+        private static T unitField<T>(string field, Component settings, string validatorField) where T : UIUnitInputField
+        {
+            TMP_InputField input = Scene.ui<TMP_InputField>(field, settings.transform);
+            Scene.set(settings, validatorField, input.gameObject.AddComponent<InputFieldValidatorFloat>());
+            T unitField = input.gameObject.AddComponent<T>();
+            Scene.set(settings, field, unitField);
+            return unitField;
         }
 
         // The general settings of an attraction: ride music and its volume, waiting times, maintenance.

@@ -112,8 +112,10 @@ public class RidesTests : GameTest
         StationController station = carousel.getStationControllers()[0];
 
         // fewer rounds in the settings tab; testing: happy bots ride, the axis turns over game time, the cycle is timed
-        window.GetComponentInChildren<AttractionSettingNumberSliderUI>(true).GetComponentInChildren<Slider>(true).value = 2;
+        OpenTab(window, "Settings");
+        window.GetComponentInChildren<AttractionSettingNumberSliderUI>().GetComponentInChildren<Slider>().value = 2;
         GameController.Instance.setGameSpeed(3f);
+        OpenTab(window, "State");
         Toggle(window, "Test");
         Assert.Equal(Attraction.State.TESTING, carousel.state);
         Assert.Equal(4, Object.FindObjectsOfType<HappyBot>().Length); // one on each seat
@@ -220,7 +222,18 @@ public class RidesTests : GameTest
         Assert.True(Park.parkInfo.money < money - coaster.price);
         GameController.Instance.setGameSpeed(3f);
         AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
+
+        // its window's settings: two trains, three laps
+        OpenTab(window, "Settings");
+        Slider trains = window.GetComponentsInChildren<Slider>().Single(s => s.name == "trainCountSlider");
+        Assert.True(trains.maxValue >= 2f);
+        trains.value = 2f;
+        window.GetComponentsInChildren<Slider>().Single(s => s.name == "lapsCountSlider").value = 3f;
+        Assert.Equal(2, coaster.trainCount);
+        Assert.Equal(3, coaster.laps);
+        OpenTab(window, "State");
         TestCoaster(coaster, window);
+        Assert.Equal(2, coaster.Track.trains.Count);
 
         // a longer track whose higher lift hill ends in a drop: faster, and more exciting
         TrackedRide longer = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 25.5f), "SSSSSSSSLL+UUUUF+DDDDFLL");
@@ -290,14 +303,18 @@ public class RidesTests : GameTest
         // the entrance fee and the minimum waiting time are typed into the window's fields
         Type(window, "Entrance Fee", "3.5");
         Assert.Equal(3.5f, carousel.entranceFee);
-        Type(window.GetComponentsInChildren<RectTransform>(true).First(t => t.name == "Minimum Wait Time"), "Input", "0");
+        OpenTab(window, "Settings");
+        Type(window.GetComponentsInChildren<RectTransform>().First(t => t.name == "Minimum Wait Time"), "Input", "0");
         Assert.Equal(0, carousel.minimumWaitTime);
+        OpenTab(window, "State");
         Toggle(window, "Test");
         RunUntil(() => station.getState() == StationController.State.ACTIVE, 120); // at once, not after the default 10 s
+        ListenAtRide(window);
 
         // colours picked for the ride paint its parts
+        OpenTab(window, "Settings");
         Color[] colors = { Color.blue, Color.green };
-        window.GetComponentsInChildren<Parkitect.UI.ColorPickerButton>(true).First(p => p.name == "Ride Colors").updateColors(colors);
+        window.GetComponentsInChildren<Parkitect.UI.ColorPickerButton>().First(p => p.name == "Ride Colors").updateColors(colors);
         Assert.Equal(colors, carousel.GetComponent<CustomColors>().getColors());
         MaterialPropertyBlock block = new MaterialPropertyBlock();
         carousel.mainAxis.GetComponent<Renderer>().GetPropertyBlock(block);
@@ -305,13 +322,13 @@ public class RidesTests : GameTest
 
         // ride music from the jukebox plays at the ride while it runs (heard with the camera following the ride) and
         // stops when it closes
-        ListenAtRide(window);
-        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
+        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>().First(d => d.name == "Ride Music");
         Assert.Equal(new[] { "None", "Carousel Waltz", "Coaster Rock" }, music.options.Select(o => o.text));
         music.value = 1;
         Frames(2);
         Assert.Equal("CarouselWaltz", carousel.rideMusicReferenceName);
         Assert.True(Playing("Carousel Waltz"));
+        OpenTab(window, "State");
         Toggle(window, "Close");
         Seconds(1f);
         Assert.False(Playing("Carousel Waltz"));
@@ -329,7 +346,8 @@ public class RidesTests : GameTest
 
         // the ride's window offers it by its title among the songs
         Toggle(window, "Test");
-        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>(true).First(d => d.name == "Ride Music");
+        OpenTab(window, "Settings");
+        TMPro.TMP_Dropdown music = window.GetComponentsInChildren<TMPro.TMP_Dropdown>().First(d => d.name == "Ride Music");
         Assert.Equal(new[] { "None", "Carousel Waltz", "Coaster Rock", "Harbour Polka" }, music.options.Select(o => o.text));
         music.value = 3;
         Frames(2);
@@ -374,6 +392,12 @@ public class RidesTests : GameTest
         input.text = text;
         input.onEndEdit.Invoke(text);
         Frames(1);
+    }
+
+    // the window's tab opened by its button
+    private static void OpenTab(Component window, string title)
+    {
+        Press(window.GetComponentsInChildren<Button>().First(b => b.name == title && b.transform.parent.name == "Tabs"));
     }
 
     private static void Toggle(Component window, string name)
