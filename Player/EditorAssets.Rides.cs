@@ -48,6 +48,11 @@ namespace Player
             clock.setDisplayName("Analog Clock");
             prefabs[Prefabs.AnalogClock] = clock.gameObject;
             prefabs[Prefabs.MiniCoaster] = miniCoaster(entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
+            Car monorailLeadCar = car(Prefabs.MiniMonorailLeadCar);
+            Car monorailCar = car(Prefabs.MiniMonorailCar);
+            prefabs[Prefabs.MiniMonorailLeadCar] = monorailLeadCar.gameObject;
+            prefabs[Prefabs.MiniMonorailCar] = monorailCar.gameObject;
+            prefabs[Prefabs.MiniMonorail] = miniMonorail(entrance, exit, platform, monorailLeadCar, monorailCar, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
         }
 
         // Paddleboats: boats that guests pedal around the water from the ride's station platform and back.
@@ -100,25 +105,52 @@ namespace Player
             return boat;
         }
 
-        // A small coaster: its track's mesh generator and station platform, its trains of a lead car and cars.
+        // A tracked ride holding T: its name, category and price, its entrance and exit and their builder, its trains of
+        // the given cars (a lead car and cars, two of them by default) and its track's mesh generator with its material
+        // and station platform.
+        private static T trackedRide<T, TGenerator>(Prefabs type, string displayName, string category, float price, Entrance entrance, Exit exit, Train train, StationPlatform platform, Car leadCar, Car car)
+            where T : TrackedRide where TGenerator : MeshGenerator
+        {
+            T ride = blank(type.ToString()).AddComponent<T>();
+            ride.setDisplayName(displayName);
+            ride.categoryTag = category;
+            ride.price = price;
+            ride.isStatic = false;
+            ride.defaultEntranceFee = 2f;
+            ride.maintenanceCost = 30f;
+            ride.entranceGO = entrance;
+            ride.exitGO = exit;
+            ride.entranceExitBuilderGO = entranceExitBuilder<TrackedRideEntranceExitBuilder>();
+            ride.trainGO = train;
+            ride.maxBankingAngle = 0;
+            ride.maxDeltaHeightUp = 2f;
+            ride.maxDeltaHeightDown = 2f;
+            ride.meshGenerator = PlayerLoopHost.LoadAsset<TGenerator>(generator =>
+            {
+                generator.name = displayName + " Mesh Generator";
+                generator.material = material(displayName + " Track");
+                generator.liftMaterial = material(displayName + " Lift");
+                generator.stationPlatformGO = platform;
+                generator.customColors = new[] { Color.red, Color.white };
+            });
+            ride.supportConfiguration = ScriptableObject.CreateInstance<SupportConfiguration>();
+            CoasterCarInstantiator cars = ScriptableObject.CreateInstance<CoasterCarInstantiator>();
+            cars.name = displayName + " Cars";
+            cars.displayName = displayName + " Cars";
+            cars.frontVehicleGO = leadCar;
+            cars.vehicleGO = car;
+            cars.defaultTrainLength = 2;
+            cars.minTrainLength = 1;
+            cars.maxTrainLength = 4;
+            ride.carTypes = new[] { cars };
+            return ride;
+        }
+
+        // A small coaster: laps to set, trains that wait one behind the other before the station on up to a third of the
+        // track, its ratings from what a test measures.
         private static Coaster miniCoaster(Entrance entrance, Exit exit, StationPlatform platform, Car leadCar, Car car, Train train)
         {
-            GameObject root = blank(Prefabs.MiniCoaster.ToString());
-            Coaster coaster = root.AddComponent<Coaster>();
-            coaster.setDisplayName("Mini Coaster");
-            coaster.categoryTag = "Attractions/Coasters";
-            coaster.price = 400f;
-            coaster.isStatic = false;
-            coaster.defaultEntranceFee = 2f;
-            coaster.maintenanceCost = 30f;
-            coaster.entranceGO = entrance;
-            coaster.exitGO = exit;
-            coaster.entranceExitBuilderGO = entranceExitBuilder<TrackedRideEntranceExitBuilder>();
-            coaster.trainGO = train;
-            coaster.maxBankingAngle = 0;
-            coaster.maxDeltaHeightUp = 2f;
-            coaster.maxDeltaHeightDown = 2f;
-            // laps to set, and trains that wait one behind the other before the station on up to a third of the track
+            Coaster coaster = trackedRide<Coaster, MiniCoasterMeshGenerator>(Prefabs.MiniCoaster, "Mini Coaster", "Attractions/Coasters", 400f, entrance, exit, train, platform, leadCar, car);
             coaster.canChangeLaps = true;
             coaster.trackLengthPercentageUsedForTrainSpawns = 0.3f;
             // plain rating curves: the excitement grows with the ride's minutes, direction changes a minute, drops,
@@ -133,25 +165,19 @@ namespace Player
             coaster.maxPositiveVertGContributionExcitement = AnimationCurve.Linear(1f, 0f, 3f, 0.1f);
             coaster.accelerationContributionExcitement = AnimationCurve.Linear(0f, 0f, 2f, 0.05f);
             coaster.averageLatGContributionExcitement = AnimationCurve.Linear(0f, 0f, 1f, 0.1f);
-            coaster.meshGenerator = PlayerLoopHost.LoadAsset<MiniCoasterMeshGenerator>(generator =>
-            {
-                generator.name = "Mini Coaster Mesh Generator";
-                generator.material = material("Mini Coaster Track");
-                generator.liftMaterial = material("Mini Coaster Lift");
-                generator.stationPlatformGO = platform;
-                generator.customColors = new[] { Color.red, Color.white };
-            });
-            coaster.supportConfiguration = ScriptableObject.CreateInstance<SupportConfiguration>();
-            CoasterCarInstantiator cars = ScriptableObject.CreateInstance<CoasterCarInstantiator>();
-            cars.name = "Mini Coaster Cars";
-            cars.displayName = "Mini Coaster Cars";
-            cars.frontVehicleGO = leadCar;
-            cars.vehicleGO = car;
-            cars.defaultTrainLength = 2;
-            cars.minTrainLength = 1;
-            cars.maxTrainLength = 4;
-            coaster.carTypes = new[] { cars };
             return coaster;
+        }
+
+        // A mini monorail: its trains drive themselves between its stations at a steady speed.
+        private static TransportRide miniMonorail(Entrance entrance, Exit exit, StationPlatform platform, Car leadCar, Car car, Train train)
+        {
+            TransportRide monorail = trackedRide<TransportRide, MiniMonorailMeshGenerator>(Prefabs.MiniMonorail, "Mini Monorail", "Attractions/Transport Rides", 500f, entrance, exit, train, platform, leadCar, car);
+            monorail.defaultEntranceFee = 1f;
+            monorail.isPowered = true;
+            monorail.targetVelocity = 3f;
+            monorail.accelerationVelocity = 1f;
+            monorail.canHaveLifts = false;
+            return monorail;
         }
 
         private static T trackSegment<T>(Prefabs type, float price) where T : TrackSegment4

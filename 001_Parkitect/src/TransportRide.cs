@@ -9,4 +9,10 @@ public class TransportRide : TrackedRide
         base.Reset();
         categoryTag = "Attractions/Transport Rides";
     }
+
+    // guests' ways (Pathfinding) lead over it from one of its stations to another
+    public override bool canBeUsedForTransportation()
+    {
+        return getStationControllersCount() > 1;
+    }
 }

@@ -158,13 +158,13 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
-    // Places a mini coaster's station with the mouse on the ground in the middle of a tile and builds its track on
-    // from there with the track builder's buttons, a letter a segment: L and R a 90° curve, S straight, U and D a slope
-    // a quarter up or down, F flat again, + switching the lift on or off; the closed circuit opens the ride's window,
-    // which asks for the entrance and exit beside the station.
-    internal static TrackedRide BuildCoaster(Vector3 station, string track)
+    // Places a tracked ride's station (a mini coaster's if no other is given) with the mouse on the ground in the middle
+    // of a tile and builds its track on from there with the track builder's buttons, a letter a segment: L and R a 90°
+    // curve, S straight, U and D a slope a quarter up or down, F flat again, T another station, + switching the lift
+    // on or off; the closed circuit opens the ride's window, which asks for the entrance and exit beside the station.
+    internal static TrackedRide BuildCoaster(Vector3 station, string track, Prefabs type = Prefabs.MiniCoaster)
     {
-        TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
+        TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(type);
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
         GameTest.ClickAt(station);
         TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Last();
@@ -177,6 +177,12 @@ public class RidesTests : GameTest
             if (segment == '+')
             {
                 Press(trackBuilder.liftToggle);
+                continue;
+            }
+            trackBuilder.stationToggle.isOn = segment == 'T';
+            if (segment == 'T')
+            {
+                BuildSegment(trackBuilder.stationToggle);
                 continue;
             }
             Toggle curve = trackBuilder.curveButtons.Single(c => c.angle == (segment == 'L' ? -90 : segment == 'R' ? 90 : 0)).toggle;
@@ -292,6 +298,77 @@ public class RidesTests : GameTest
         Errors.Clear();
         Assert.False(ride.canOpen(out message));
         Assert.Contains("not enough space on the water", message);
+    }
+
+    [Fact]
+    public void G12_TransportRideCarriesGuestsBetweenItsTwoStations()
+    {
+        StartPark(System.IO.Path.Combine(Application.streamingAssetsPath, "Scenarios/Empty Park.scenario"), GameController.GameMode.NORMAL,
+            new ParkSettings { researchEnabled = false });
+        Park.settings.resourcesEnabled = false;
+        float h = Park.defaultLandHeight;
+
+        // a mini monorail along the park's front: its first station with its entrance beside it, straight on west to the
+        // second station, round and back
+        TrackedRide monorail = BuildCoaster(new Vector3(45.5f, h, 10.5f), "SSSSSSSTTLLSSSSSSSSSSSLL", Prefabs.MiniMonorail);
+        AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
+        StationController first = monorail.getStationControllers().Single(s => s.getEntrance() != null);
+        StationController second = monorail.getStationControllers().Single(s => s != first);
+        Assert.Equal(2, monorail.getStationControllersCount());
+        // the second station's entrance and exit, from the window's buttons
+        foreach (string builder in new[] { "Build Entrance", "Build Exit" })
+        {
+            window.GetComponentsInChildren<Button>().First(b => b.name == builder).onClick.Invoke();
+            MouseTo(new Vector3(builder == "Build Entrance" ? 36.5f : 35.5f, h, 11.5f));
+            Frames(30);
+            GameTest.Click();
+        }
+        Assert.NotNull(second.getExit());
+        Toggle(window, "Open");
+        Assert.Equal(Attraction.State.OPENED, monorail.state);
+
+        // the park entrance's path leads to the first station's entrance; the second station's exit to a burger stall,
+        // which no path leads to from the park entrance
+        LayPath(new Vector3(50.5f, h, 5.7f), 7, 5);
+        LayPath(new Vector3(35.5f, h, 12.7f), 2, 0);
+        GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        ProductShop stall = ScriptableSingleton<AssetManager>.Instance.getPrefab<ProductShop>(Prefabs.BurgerStall);
+        Object.FindObjectOfType<ShopBuilderTab>().GetComponentsInChildren<ShopBuilderEntry>().Single(e => e.item == stall).button.onClick.Invoke();
+        GameTest.ClickAt(new Vector3(36.5f, h, 13.5f));
+        Assert.Single(Park.getShops());
+        AssertNoErrors();
+
+        // a hungry guest rides the monorail from the first station to the second to get to the stall
+        GameController.Instance.setGameSpeed(3f);
+        Park.setState(Park.State.OPENED);
+        RunUntil(() => Park.getGuestCount() > 0, 3600);
+        Guest guest = Park.getGuests()[0];
+        guest.Hunger = 0.9f;
+        RunUntil(() => guest.getProductsBoughtCount() > 0, 18000);
+        var experiences = guest.experienceLog.getExperiences();
+        Assert.Contains(experiences, e => e is EnteredAttractionExperience entered && entered.stationController == first);
+        Assert.Contains(experiences, e => e is LeftAttractionExperience left && left.stationController == second);
+        AssertNoErrors();
+    }
+
+    // paths laid with the path window (opened and closed by its menu button): the first tile clicked, then built on
+    // (turned left before the last ones)
+    private static void LayPath(Vector3 first, int straightOn, int afterTurn)
+    {
+        GameObject.Find("Paths").GetComponent<Toggle>().isOn = true;
+        Frames(1);
+        PathBuilder builder = Object.FindObjectOfType<PathBuilder>();
+        GameTest.ClickAt(first);
+        for (int i = 0; i < straightOn + afterTurn; i++)
+        {
+            if (i == straightOn)
+                builder.GetComponentsInChildren<Button>().First(b => b.name == "Rotate Left").onClick.Invoke();
+            builder.GetComponentsInChildren<Button>().First(b => b.name == "Build").onClick.Invoke();
+        }
+        Frames(2);
+        GameObject.Find("Paths").GetComponent<Toggle>().isOn = false;
+        Frames(1);
     }
 
     [Fact]
