@@ -605,9 +605,10 @@ namespace Player
             return song;
         }
 
-        // A flat ride of 4x4 tiles holding T: its name, category and price, its entrance and exit and their builder, a
-        // ring of points around its middle that people walk along to and from their seats, its build volume.
-        private static T flatRide<T>(Prefabs type, string displayName, string category, float price, Entrance entrance, Exit exit) where T : FlatRide
+        // A flat ride of 4x4 tiles holding T: its name, category, price, entrance fee and ride duration, its entrance and
+        // exit and their builder, a ring of points around its middle that people walk along to and from their seats,
+        // its build volume.
+        private static T flatRide<T>(Prefabs type, string displayName, string category, float price, float entranceFee, float duration, Entrance entrance, Exit exit) where T : FlatRide
         {
             GameObject root = blank(type.ToString());
             root.layer = LayerMasks.ID_FLAT_RIDES;
@@ -628,6 +629,8 @@ namespace Player
             ride.collidesWith = BoundingVolume.Layers.Buildvolume | BoundingVolume.Layers.Terrain;
             ride.xSize = 4;
             ride.zSize = 4;
+            ride.defaultEntranceFee = entranceFee;
+            ride.approximateRideDuration = duration;
             ride.maintenanceCost = 20f;
             ride.entranceGO = entrance;
             ride.exitGO = exit;
@@ -639,12 +642,10 @@ namespace Player
         // The carousel: a turning axis with four horses, each with a seat.
         private static Carousel carousel(Entrance entrance, Exit exit)
         {
-            Carousel carousel = flatRide<Carousel>(Prefabs.Carousel, "Carousel", "Attractions/Calm Rides", 1600f, entrance, exit);
+            Carousel carousel = flatRide<Carousel>(Prefabs.Carousel, "Carousel", "Attractions/Calm Rides", 1600f, 1.5f, 25f, entrance, exit);
             carousel.excitementRating = 0.25f;
             carousel.intensityRating = 0.1f;
             carousel.nauseaRating = 0.15f;
-            carousel.approximateRideDuration = 25f;
-            carousel.defaultEntranceFee = 1.5f;
 
             Transform axis = child("Main Axis", carousel.transform);
             carousel.mainAxis = axis;
@@ -671,12 +672,10 @@ namespace Player
         // is built of sections, as high as its height handle sets it while the ride is tested.
         private static LaunchedDropTower launchedDropTower(Entrance entrance, Exit exit)
         {
-            LaunchedDropTower tower = flatRide<LaunchedDropTower>(Prefabs.LaunchedDropTower, "Launched Drop Tower", "Attractions/Thrill Rides", 2400f, entrance, exit);
+            LaunchedDropTower tower = flatRide<LaunchedDropTower>(Prefabs.LaunchedDropTower, "Launched Drop Tower", "Attractions/Thrill Rides", 2400f, 2.5f, 30f, entrance, exit);
             tower.excitementRating = 0.55f;
             tower.intensityRating = 0.7f;
             tower.nauseaRating = 0.3f;
-            tower.approximateRideDuration = 30f;
-            tower.defaultEntranceFee = 2.5f;
             Transform car = child("Car", tower.transform);
             for (int i = 0; i < 4; i++)
             {
