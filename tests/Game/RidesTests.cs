@@ -75,8 +75,9 @@ public class RidesTests : GameTest
         float money = Park.parkInfo.money;
         AttractionInfoWindow[] windows = Object.FindObjectsOfType<AttractionInfoWindow>();
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
+        // the ghost eases over to the mouse (once the land under it answers the mouse's ray)
         MouseTo(at);
-        Frames(30); // the ghost eases over to the mouse
+        RunUntil(() => Object.FindObjectsOfType<T>().Any(r => r.isPreview && Mathf.Abs(r.transform.position.x - at.x) + Mathf.Abs(r.transform.position.z - at.z) < 0.1f), 300, realTime: true);
         GameTest.Click();
         AssertNoErrors();
         T ride = Park.getAttractions().OfType<T>().Single();
