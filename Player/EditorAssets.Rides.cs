@@ -83,13 +83,15 @@ namespace Player
             return platform;
         }
 
-        // A boat with two seats, the front one the driver's.
+        // A boat 0.8 long with two seats, the front one the driver's.
         private static Boat boat(Prefabs type)
         {
             GameObject root = blank(type.ToString());
             root.AddComponent<MeshFilter>();
             root.AddComponent<MeshRenderer>().sharedMaterial = material(type.ToString());
             Boat boat = root.AddComponent<Boat>();
+            boat.offsetFront = 0.4f;
+            boat.offsetBack = 0.4f;
             boat.drivingSeatName = "Seat Front";
             foreach (string seatName in new[] { "Seat Front", "Seat Back" })
             {

@@ -10,11 +10,11 @@ namespace UnityEngine
     {
         private static readonly Dictionary<Type, Messages> cache = new Dictionary<Type, Messages>();
 
-        internal MethodInfo awake, onEnable, start, update, lateUpdate, fixedUpdate, onDisable, onDestroy, onApplicationQuit, onTransformChildrenChanged;
+        internal MethodInfo awake, onEnable, start, update, lateUpdate, fixedUpdate, onGUI, onDisable, onDestroy, onApplicationQuit, onTransformChildrenChanged;
 
         internal bool HasUpdates
         {
-            get { return update != null || lateUpdate != null || fixedUpdate != null; }
+            get { return update != null || lateUpdate != null || fixedUpdate != null || onGUI != null; }
         }
 
         internal static Messages For(Type type)
@@ -32,6 +32,7 @@ namespace UnityEngine
                         update = Find(type, "Update"),
                         lateUpdate = Find(type, "LateUpdate"),
                         fixedUpdate = Find(type, "FixedUpdate"),
+                        onGUI = Find(type, "OnGUI"),
                         onDisable = Find(type, "OnDisable"),
                         onDestroy = Find(type, "OnDestroy"),
                         onApplicationQuit = Find(type, "OnApplicationQuit"),

@@ -85,7 +85,14 @@ namespace UnityEngine
             Input.Scroll(amount);
         }
 
-        // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, end of frame
+        // clicks the immediate-mode GUI control with this label in the next OnGUI pass: the next Button with it answers
+        // true, the next Toggle with it the flipped value
+        public static void ClickGUI(string label)
+        {
+            GUI.s_Clicks.Add(label);
+        }
+
+        // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, OnGUI, end of frame
         public static void RunFrame()
         {
             Runtime.mainThread = System.Threading.Thread.CurrentThread;
@@ -113,6 +120,8 @@ namespace UnityEngine
             MonoBehaviour.RunInvokes();
             Runtime.RunPendingStarts();
             Runtime.RunUpdates(Runtime.LateUpdatePhase);
+            Runtime.RunUpdates(Runtime.GUIPhase);
+            GUI.s_Clicks.Clear();
             Coroutine.RunEndOfFrame();
             Runtime.RunPendingDestroys();
             SceneManager.RunPendingLoads();
@@ -137,7 +146,7 @@ namespace UnityEngine
             return frames;
         }
 
-        // for tests: every object destroyed at once, no scenes, time back to 0, nothing held, the quit flag and all callbacks cleared
+        // for tests: every object destroyed at once, no scenes, time back to 0, nothing held or clicked, no navigation mesh, the quit flag and all callbacks cleared
         public static void Reset()
         {
             Runtime.DestroyEverything();
@@ -148,6 +157,8 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Time.Reset();
             Input.Reset();
+            GUI.s_Clicks.Clear();
+            AI.NavMesh.s_Added.Clear();
         }
     }
 }

@@ -286,7 +286,7 @@ namespace UnityEngine
             }
         }
 
-        internal const int FixedUpdatePhase = 0, UpdatePhase = 1, LateUpdatePhase = 2;
+        internal const int FixedUpdatePhase = 0, UpdatePhase = 1, LateUpdatePhase = 2, GUIPhase = 3;
 
         internal static void RunUpdates(int phase)
         {
@@ -299,7 +299,8 @@ namespace UnityEngine
                     continue;
                 }
                 Messages messages = component.Messages;
-                MethodInfo method = phase == FixedUpdatePhase ? messages.fixedUpdate : phase == UpdatePhase ? messages.update : messages.lateUpdate;
+                MethodInfo method = phase == FixedUpdatePhase ? messages.fixedUpdate : phase == UpdatePhase ? messages.update
+                    : phase == LateUpdatePhase ? messages.lateUpdate : messages.onGUI;
                 if (method != null && IsActiveAndEnabled(component))
                 {
                     Call(component, method);

@@ -1,4 +1,8 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): the immediate-mode GUI is plain; calls return without drawing, buttons answer false and controls hand back the value they were given.
+// Part of the stand-in for the Unity engine (see PLAN.md): the immediate-mode GUI draws nothing. The host calls OnGUI once a
+// frame; a button answers true, and a toggle the flipped value, when whoever drives the loop clicked its label for that pass
+// (PlayerLoopHost.ClickGUI); other controls hand back the value they were given.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public enum FontStyle
@@ -84,13 +88,21 @@ namespace UnityEngine
         public static Color color = Color.white;
         public static Matrix4x4 matrix = Matrix4x4.identity;
 
+        // the labels clicked for the next OnGUI pass; each answers the first control with that label
+        internal static readonly List<string> s_Clicks = new List<string>();
+
+        internal static bool Clicked(string label)
+        {
+            return s_Clicks.Remove(label);
+        }
+
         public static void Label(Rect position, string text, GUIStyle style)
         {
         }
 
         public static bool Button(Rect position, string text)
         {
-            return false;
+            return Clicked(text);
         }
     }
 
@@ -118,22 +130,22 @@ namespace UnityEngine
 
         public static bool Button(string text, params GUILayoutOption[] options)
         {
-            return false;
+            return GUI.Clicked(text);
         }
 
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options)
         {
-            return false;
+            return GUI.Clicked(text);
         }
 
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options)
         {
-            return value;
+            return GUI.Clicked(text) != value;
         }
 
         public static bool Toggle(bool value, GUIContent content, params GUILayoutOption[] options)
         {
-            return value;
+            return GUI.Clicked(content.text) != value;
         }
 
         public static string TextField(string text, params GUILayoutOption[] options)
