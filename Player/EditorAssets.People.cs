@@ -1,7 +1,8 @@
 // The people part's editor assets: the guest and staff prefabs with their skeleton, body parts and baked
-// animations; the park entrance and the guest spawn; a food shop with its products and ingredients; the utility
-// buildings of the supply chain (depot, deliveries building, trash chute) with their pads. They are put together
-// from the game's real components as the editor's prefabs held them; art (meshes, materials) is blank.
+// animations; the park entrance and the guest spawn; a food shop and a drinks shop with their products and
+// ingredients, and the shop's window; the utility buildings of the supply chain (depot, deliveries building, trash
+// chute) with their pads, their builder and windows. They are put together from the game's real components as the
+// editor's prefabs held them; art (meshes, materials) is blank.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -48,6 +49,13 @@ namespace Player
             delivery.sticker = sticker;
             prefabs[Prefabs.ResourceDelivery] = delivery.gameObject;
             prefabs[Prefabs.BurgerStall] = productShopPrefab(Prefabs.BurgerStall, "Burger Stall", 250f, hamburger, fries).gameObject;
+            ConsumableProduct softDrink = foodPrefab(Prefabs.SoftDrink, "Soft Drink", 2f, null,
+                ingredientOf(resourceAsset("Soft Drink", 0.3f, ConsumableEffect.AffectedStat.THIRST, -0.6f)));
+            ConsumableProduct tea = foodPrefab(Prefabs.Tea, "Iced Tea", 2f, null,
+                ingredientOf(resourceAsset("Tea", 0.25f, ConsumableEffect.AffectedStat.THIRST, -0.5f)));
+            prefabs[Prefabs.SoftDrink] = softDrink.gameObject;
+            prefabs[Prefabs.Tea] = tea.gameObject;
+            prefabs[Prefabs.SoftDrinkStall] = productShopPrefab(Prefabs.SoftDrinkStall, "Soft Drink Stall", 200f, softDrink, tea).gameObject;
 
             prefabs[Prefabs.StaffRoom] = staffRoomPrefab().gameObject;
             prefabs[Prefabs.TrainingRoom] = trainingRoomPrefab().gameObject;
@@ -61,9 +69,11 @@ namespace Player
             prefabs[Prefabs.DeliveriesBuilding] = deliveriesBuildingPrefab().gameObject;
             Depot depot = utilityBuildingPrefab<Depot>(Prefabs.Depot, "Depot", 2, 1, true, 600f);
             depot.transportSystemConnectorLocalPosition = new Vector3(-0.5f, 0f, -1f);
+            depot.transportSystemConnectorPiece = connectorPiece(depot.transform);
             prefabs[Prefabs.Depot] = depot.gameObject;
             TrashChute chute = utilityBuildingPrefab<TrashChute>(Prefabs.TrashChute, "Trash Chute", 1, 1, true, 400f);
             chute.transportSystemConnectorLocalPosition = new Vector3(0f, 0f, -1f);
+            chute.transportSystemConnectorPiece = connectorPiece(chute.transform);
             prefabs[Prefabs.TrashChute] = chute.gameObject;
             TrashBag trashBag = itemPrefab<TrashBag>(Prefabs.TrashBag, "Trash Bag");
             trashBag.carriedState = child("Carried", trashBag.transform);
@@ -90,6 +100,11 @@ namespace Player
             assets.forenamesFemale = nameListAsset("Forenames Female", "Ann", "Beth", "Clara", "Dora");
             assets.surnames = nameListAsset("Surnames", "Miller", "Smith", "Taylor", "Wood");
             assets.blockBuilderGO = blockBuilder<BlockBuilder>();
+            assets.utilityBuildingBuilderGO = utilityBuildingBuilder();
+            // the trash dump and deliveries pad the scenario editor places on their own
+            GameObject[] prefabs = Scene.get<GameObjectContainer>(assets, "serializablePrefabs").gameObjects;
+            assets.trashDumpGO = prefabs[(int)Prefabs.TrashDumpStandalone].GetComponent<TrashDump>();
+            assets.deliveriesPadGo = prefabs[(int)Prefabs.DeliveriesPadStandalone].GetComponent<DeliveriesPad>();
             assets.broomGO = itemPrefab<ToolItem>("Broom", "Broom");
             assets.wrenchGO = itemPrefab<ToolItem>("Wrench", "Wrench");
             registerReferenceables(assets);
@@ -164,7 +179,7 @@ namespace Player
         private static Resource resourceAsset(string name, float costs, ConsumableEffect.AffectedStat stat, float amount)
         {
             Resource resource = ScriptableObject.CreateInstance<Resource>();
-            resource.name = name + "Resource";
+            resource.name = name.Replace(" ", "") + "Resource";
             Scene.set(resource, "displayName", name);
             Scene.set(resource, "costs", costs);
             resource.resourceTexture = new Texture2D(2, 2) { name = name };
@@ -249,6 +264,26 @@ namespace Player
             return room;
         }
 
+        // The piece of a building that the transport system joins, lit up while a transport system is built.
+        private static GameObject connectorPiece(Transform building)
+        {
+            GameObject piece = child("Transport System Connector Piece", building).gameObject;
+            piece.AddComponent<MeshRenderer>().sharedMaterial = material("Transport System Connector");
+            return piece;
+        }
+
+        // The builder of utility buildings: the building's tiles marked out, an arrow at its entrance.
+        private static UtilityBuildingBuilder utilityBuildingBuilder()
+        {
+            UtilityBuildingBuilder builder = builder<UtilityBuildingBuilder>("Utility Building Builder");
+            builder.blueprintSpriteGO = blank("Blueprint Tile");
+            builder.blueprintNoBuildSpriteGO = blank("Blueprint Tile No Build");
+            builder.buildIndicatorGO = blank("Utility Building Build Indicator");
+            builder.buildIndicator4WayGO = blank("Utility Building Build Indicator 4 Way");
+            builder.noBuildIndicatorGO = blank("Utility Building No Build Indicator");
+            return builder;
+        }
+
         // The building at the park's border where delivery trucks bring crates (onto its pad) and take the trash bags
         // (from its dump); its transport system connector links it to the depots and trash chutes in the park.
         private static DeliveriesBuilding deliveriesBuildingPrefab()
@@ -261,6 +296,7 @@ namespace Player
             building.trashSpawnPoint = child("Trash Spawn", building.transform);
             building.trashSpawnPoint.localPosition = new Vector3(0.5f, 1.5f, 0f);
             building.transportSystemConnectorLocalPosition = new Vector3(-2.5f, 0f, 1.5f);
+            building.transportSystemConnectorPiece = connectorPiece(building.transform);
             return building;
         }
 
@@ -285,6 +321,145 @@ namespace Player
         static partial void uiAssetsPeople(UIAssetManager ui)
         {
             ui.employeeEntryGO = employeeEntryPrefab();
+
+            // the shop's window and the panels and entries it is filled with; the tooltip of the shop builder's entries
+            ui.shopInfoWindowGO = shopInfoWindow();
+            ShopInfoPanel infoPanel = uiPrefab<ShopInfoPanel>("Shop Info Panel");
+            Scene.set(infoPanel, "sliderColorPaletteGradient", paletteGradient());
+            Scene.set(infoPanel, "dirtinessSlider", slider("Dirtiness", infoPanel.transform));
+            ui.shopInfoPanelGO = (RectTransform)withFields(infoPanel).transform;
+            ui.shopStatsPanelGO = textPanel("Parkitect.UI.ShopStatsPanel", "Shop Stats Panel");
+            ui.shopFinancePanelGO = textPanel("Parkitect.UI.ShopFinancePanel", "Shop Finance Panel");
+            ui.shopProductInfoEntryGO = productInfoEntry();
+            ProductIngredientEntry ingredient = uiPrefab<ProductIngredientEntry>("Product Ingredient Entry");
+            Scene.set(ingredient, "amountSlider", slider("Amount", ingredient.transform, 0f, 2f, ingredient.onPercentageChanged));
+            ui.productIngredientEntryGO = withFields(ingredient);
+            ui.productProfitPerSaleEntryGO = withFields(uiPrefab<ProductProfitPerSaleEntry>("Product Profit Per Sale Entry"));
+            ui.shopProductsWindow = withFields(window<ProductSelectWindow>("Product Select Window", "Products", null));
+            ProductSelectEntry select = uiPrefab<ProductSelectEntry>("Product Select Entry");
+            Scene.set(select, "toggle", toggle("Toggle", select.transform, select.select));
+            ui.shopProductSelectEntry = withFields(select);
+            ui.shopInfoTooltipGO = withFields(uiPrefab<ShopInfoTooltip>("Shop Info Tooltip"));
+            ui.shopProductEffectsInfoEntryGO = withFields(uiPrefab<ShopProductEffectsInfoEntry>("Shop Product Effects Info Entry"));
+            ui.productEffectEntryGO = withFields(uiPrefab<ProductEffectEntry>("Product Effect Entry"));
+            ui.productEffectEntryMoreGO = uiPrefab<TextMeshProUGUI>("Product Effect Entry More");
+            ui.connectionsVisualizationResourceDeliveriesGO = connectionsVisualization("Resource Deliveries Visualization");
+
+            // the utility buildings' builder and windows
+            ui.utilityBuildingBuilderWindowGO = utilityBuildingBuilderWindow();
+            ui.utilityBuildingStatsPanelGO = textPanel("Parkitect.UI.UtilityBuildingStatsPanel", "Utility Building Stats Panel");
+            ui.utilityBuildingFinancePanelGO = textPanel("Parkitect.UI.UtilityBuildingFinancePanel", "Utility Building Finance Panel");
+            ui.depotInfoWindowGO = utilityBuildingInfoWindow("Depot", typeof(DepotInfoTab));
+            ConnectedShopsPanel connectedShops = ui.depotInfoWindowGO.GetComponentInChildren<ConnectedShopsPanel>(true);
+            connectedShops.shopList = Scene.ui<RectTransform>("Shops", connectedShops.transform);
+            button("Add Shop", connectedShops.transform, connectedShops.onStartSelectingShop);
+            ConnectedShopEntry connectedShop = uiPrefab<ConnectedShopEntry>("Connected Shop Entry");
+            Scene.set(connectedShop, "deleteButton", button("Delete", connectedShop.transform, connectedShop.onDelete));
+            button("Focus", connectedShop.transform, connectedShop.onFocus);
+            ui.connectedShopEntryGO = withFields(connectedShop);
+            ui.connectionsVisualizationGO = connectionsVisualization("Connections Visualization");
+            ui.trashChuteInfoWindowGO = utilityBuildingInfoWindow("Trash Chute", null);
+            ui.staffRoomInfoWindowGO = utilityBuildingInfoWindow("Staff Room", typeof(StaffRoomInfoTab));
+            ui.trainingRoomInfoWindowGO = utilityBuildingInfoWindow("Training Room", typeof(TrainingRoomInfoTab));
+        }
+
+        // The window of a shop: its state, its products with their prices and ingredients, its stats and sales graphs,
+        // each a tab the window hands the shop to (shops without products hide the products and graphs tabs).
+        private static ShopInfoWindow shopInfoWindow()
+        {
+            ShopInfoWindow window = window<ShopInfoWindow>("Shop Info Window", "Shop", "ShopInfoWindow");
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+
+            ShopInfoTab info = tab<ShopInfoTab>(tabs, content, "Shop");
+            Transform panel = info.transform;
+            RectTransform feePanel = Scene.ui<RectTransform>("Entrance Fee", panel);
+            Scene.set(info, "entranceFeePanel", feePanel);
+            Scene.set(info, "entranceFeeInput", moneyField("Entrance Fee Input", feePanel, info.onEntranceFeeChanged));
+            Scene.set(info, "syncedPriceToggle", toggle("Synchronize Price", feePanel, info.onSyncPrice));
+            ShopStatusToggles status = Scene.ui<ShopStatusToggles>("Status", panel);
+            ToggleGroup group = status.gameObject.AddComponent<ToggleGroup>();
+            Scene.set(status, "openedToggle", toggle("Open", status.transform, status.onChangeOpened, group));
+            Scene.set(status, "closedToggle", toggle("Close", status.transform, status.onChangeClosed, group));
+            Scene.set(info, "shopStatusToggles", status);
+            Scene.set(info, "cleanButton", button("Clean", panel, info.clean).gameObject.AddComponent<JobStatusButton>());
+            withFields(info);
+
+            ShopProductsInfo products = tab<ShopProductsInfo>(tabs, content, "Products");
+            Scene.set(products, "mirroredShopSelectionDropdown", dropdown("Mirrored Shop", products.transform, products.onMirroredShopValueChanged));
+            button("Select Products", products.transform, products.selectProducts);
+            withFields(products).gameObject.AddComponent<ResourceDeliveriesVisualization>();
+            window.inventoryTabButton = tabs.Find("Products").GetComponent<Button>();
+
+            withFields(tab<ShopStatsTab>(tabs, content, "Stats"));
+
+            ShopSalesGraphsTab graphs = tab<ShopSalesGraphsTab>(tabs, content, "Graphs");
+            Toggle graphType = uiPrefab<Toggle>("Graph Type Toggle");
+            Scene.ui<TextMeshProUGUI>("Label", graphType.transform);
+            Scene.set(graphs, "graphTypeToggleGO", graphType);
+            Scene.set(graphs, "graphSpacerGO", uiPrefab("Graph Spacer"));
+            Scene.set(graphs, "graphLabelGO", uiPrefab<TextMeshProUGUI>("Graph Label"));
+            withFields(graphs);
+            window.graphsTabButton = tabs.Find("Graphs").GetComponent<Button>();
+            return window;
+        }
+
+        // A product the shop sells: its price (up to $20), ingredients and sales, whether its price is the same in all
+        // shops, its colours.
+        private static ShopProductInfoEntry productInfoEntry()
+        {
+            ShopProductInfoEntry entry = uiPrefab<ShopProductInfoEntry>("Shop Product Info Entry");
+            Transform root = entry.transform;
+            Scene.set(entry, "priceInput", priceField("Price", root, entry.onPriceChanged, 20f));
+            Scene.set(entry, "synchronizedPricesToggle", toggle("Synchronize Prices", root, entry.onSynchronizePriceChanged));
+            Scene.set(entry, "customColorsToggle", toggle("Custom Colors", root, entry.onCustomColorsToggleChanged));
+            Scene.set(entry, "colorPickerButton", colorPickerButton("Colors", root));
+            return withFields(entry);
+        }
+
+        // The lines drawn between a place and what it is connected to (a depot's shops, a shop's crates on their way).
+        private static ConnectionsVisualization connectionsVisualization(string name)
+        {
+            ConnectionsVisualization visualization = prefab<ConnectionsVisualization>(name);
+            visualization.connectionLineMaterial = material(name);
+            visualization.positionMarkerGO = blank(name + " Marker");
+            return visualization;
+        }
+
+        // The utility buildings' builder: the list of buildings, and the transport system builder that joins depots and
+        // trash chutes to the deliveries building (its tab shown once the park has one).
+        private static UtilityBuildingBuilderWindow utilityBuildingBuilderWindow()
+        {
+            UtilityBuildingBuilderWindow window = window<UtilityBuildingBuilderWindow>("Utility Buildings", "UtilityBuildingBuilderWindow", UIWindowSettings.SpawnLocation.BottomMenu);
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+            UtilityBuildingBuilderTab buildings = tab<UtilityBuildingBuilderTab>(tabs, content, "Utility Buildings");
+            Scene.set(buildings, "builderListPanel", categorizedList(buildings.transform));
+            buildings.categoryTag = "Utility Buildings";
+            buildings.builderItemEntryGO = itemEntry<UtilityBuildingBuilderEntry>("Utility Building Entry");
+            TransportSystemBuilder transportSystem = tab<TransportSystemBuilder>(tabs, content, "Transport System", UITabSettings.TabTag.TRANSPORT_SYSTEM_BUILDER);
+            connectedBlockBuilder(transportSystem, transportSystem.transform, "Transport System");
+            transportSystem.transportSystemHighlightMaterial = material("Transport System Highlight");
+            Scene.set(window, "transportSystemBuilderButton", tabs.Find("Transport System"));
+            return window;
+        }
+
+        // The window of a utility building: its own tab if it has one (a depot's connected shops, the staff in a staff
+        // or training room), its stats and costs.
+        private static UtilityBuildingInfoWindow utilityBuildingInfoWindow(string name, Type infoTab)
+        {
+            UtilityBuildingInfoWindow window = window<UtilityBuildingInfoWindow>(name + " Info Window", name, "UtilityBuildingInfoWindow");
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+            if (infoTab != null)
+            {
+                withFields(tab<RectTransform>(tabs, content, name).gameObject.AddComponent(infoTab));
+            }
+            withFields(tab<UtilityBuildingStatsTab>(tabs, content, "Stats"));
+            return window;
         }
 
         // An employee in the staff window's lists: name and status, the zone to work in, experience and training.

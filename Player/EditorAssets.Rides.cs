@@ -329,12 +329,7 @@ namespace Player
 
             AttractionStateTab state = Scene.ui<AttractionStateTab>("State", root);
             Scene.set(state, "infoText", Scene.ui<TextMeshProUGUI>("Info", state.transform));
-            UIUnitInputField fee = moneyField("Entrance Fee", state.transform, state.onChangeEntranceFee);
-            fee.changeAmount = 0.1f;
-            InputFieldValidatorFloat feeValidator = fee.GetComponent<InputFieldValidatorFloat>();
-            feeValidator.minValue = 0f;
-            feeValidator.maxValue = 100f;
-            Scene.set(state, "entranceFeeInput", fee);
+            Scene.set(state, "entranceFeeInput", priceField("Entrance Fee", state.transform, state.onChangeEntranceFee, 100f));
             AttractionStatusToggles toggles = Scene.ui<AttractionStatusToggles>("Status", state.transform);
             ToggleGroup group = toggles.gameObject.AddComponent<ToggleGroup>();
             Scene.set(toggles, "openedToggle", toggle("Open", group.transform, toggles.onChangeOpened, group));

@@ -15,6 +15,17 @@ namespace Player
         private static void fillUIAssets(UIAssetManager ui)
         {
             ui.uiWindowFrameGO = windowFrame();
+            ui.titlebarRenameButtonGO = uiPrefab<Button>("Rename Button");
+            ui.renameWindowGO = renameWindow();
+        }
+
+        // The window in which a shop, a ride or a person is renamed: the name typed, then confirmed or cancelled.
+        private static RenameWindow renameWindow()
+        {
+            RenameWindow window = withFields(window<RenameWindow>("Rename Window", "Rename", null));
+            button("OK", window.transform, window.confirm);
+            button("Cancel", window.transform, window.close);
+            return window;
         }
 
         /// <summary>A prefab root with a RectTransform, for UI prefabs.</summary>
@@ -205,6 +216,17 @@ namespace Player
             return inputField.gameObject.AddComponent<UIUnitInputField>();
         }
 
+        /// <summary>A money field for a price from 0 to maxValue (an entered price beyond is clamped), its spinner changing it by 0.1.</summary>
+        public static UIUnitInputField priceField(string name, Transform parent, UnityAction<float> onValueSet, float maxValue)
+        {
+            UIUnitInputField price = moneyField(name, parent, onValueSet);
+            price.changeAmount = 0.1f;
+            InputFieldValidatorFloat validator = price.GetComponent<InputFieldValidatorFloat>();
+            validator.minValue = 0f;
+            validator.maxValue = maxValue;
+            return price;
+        }
+
         /// <summary>The button that deletes a savegame, blueprint or scenario, with its icon and progress icon.</summary>
         public static DeleteGameContentButton deleteButton(string name, Transform parent)
         {
@@ -229,6 +251,23 @@ namespace Player
                 states[i].SetActive(false);
             }
             Scene.set(icon, "stateObjects", states);
+        }
+
+        /// <summary>A path or transport system builder's ghost, build indicators and build buttons under parent: build down,
+        /// level or up from the cursor, remove, rotate.</summary>
+        public static void connectedBlockBuilder(ConnectedBlockBuilder builder, Transform parent, string name)
+        {
+            ghostMaterials(builder, name + " Builder");
+            builder.buildIndicatorPathGO = blank(name + " Build Indicator");
+            builder.buildPreviewIndicatorPathGO = blank(name + " Build Preview Indicator");
+            builder.buildButtonsGroup = Scene.ui<CanvasGroup>("Build Buttons", parent);
+            Transform buttons = builder.buildButtonsGroup.transform;
+            UnityEventTools.AddFloatPersistentListener(Scene.ui<Button>("Build Down", buttons).onClick, builder.build, -0.5f);
+            UnityEventTools.AddFloatPersistentListener(Scene.ui<Button>("Build", buttons).onClick, builder.build, 0f);
+            UnityEventTools.AddFloatPersistentListener(Scene.ui<Button>("Build Up", buttons).onClick, builder.build, 0.5f);
+            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Remove", buttons).onClick, builder.remove);
+            UnityEventTools.AddIntPersistentListener(Scene.ui<Button>("Rotate Left", buttons).onClick, builder.rotate, -90);
+            UnityEventTools.AddIntPersistentListener(Scene.ui<Button>("Rotate Right", buttons).onClick, builder.rotate, 90);
         }
 
         // ---- colour pickers ----

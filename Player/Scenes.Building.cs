@@ -180,18 +180,8 @@ namespace Player
             builder.pathStyleEntryGO = pathStyleEntry();
             builder.colorPickerButton = EditorAssets.colorPickerButton("Colors", root);
             builder.customColorsMaskedDiffuseUnlitMaterial = EditorAssets.material("Custom Colors Masked");
-            builder.buildButtonsCanvasGroup = Scene.ui<CanvasGroup>("Build Buttons", root);
-            builder.buildButtonsGroup = builder.buildButtonsCanvasGroup;
-            Transform buttons = builder.buildButtonsCanvasGroup.transform;
-            UnityEventTools.AddFloatPersistentListener(Scene.ui<Button>("Build Down", buttons).onClick, builder.build, -0.5f);
-            UnityEventTools.AddFloatPersistentListener(Scene.ui<Button>("Build", buttons).onClick, builder.build, 0f);
-            UnityEventTools.AddFloatPersistentListener(Scene.ui<Button>("Build Up", buttons).onClick, builder.build, 0.5f);
-            UnityEventTools.AddPersistentListener(Scene.ui<Button>("Remove", buttons).onClick, builder.remove);
-            UnityEventTools.AddIntPersistentListener(Scene.ui<Button>("Rotate Left", buttons).onClick, builder.rotate, -90);
-            UnityEventTools.AddIntPersistentListener(Scene.ui<Button>("Rotate Right", buttons).onClick, builder.rotate, 90);
-            EditorAssets.ghostMaterials(builder, "Path Builder");
-            builder.buildIndicatorPathGO = EditorAssets.blank("Path Build Indicator");
-            builder.buildPreviewIndicatorPathGO = EditorAssets.blank("Path Build Preview Indicator");
+            EditorAssets.connectedBlockBuilder(builder, root, "Path");
+            builder.buildButtonsCanvasGroup = builder.buildButtonsGroup;
             return builder.GetComponent<UIWindow>();
         }
 

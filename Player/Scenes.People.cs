@@ -1,6 +1,6 @@
 // The people part of the park scene: the staff button of the main menu bar and the staff window it opens, with a
-// tab listing all employees and one tab for each job to hire (and see) its employees, put together from the game's
-// components as the editor's scene held them.
+// tab listing all employees and one tab for each job to hire (and see) its employees; the buttons of the shop builder
+// and of the utility buildings' builder. Put together from the game's components as the editor's scene held them.
 using Parkitect.UI;
 using TMPro;
 using UnityEngine;
@@ -14,6 +14,7 @@ namespace Player
             RectTransform menu = Scene.ui<RectTransform>("People Menu", canvas.transform);
             Scene.windowButton(menu, "StaffButton", null, staffWindow());
             Scene.windowButton(menu, "Shops", null, shopBuilderWindow());
+            Scene.windowButton(menu, "Utility Buildings", null, ScriptableSingleton<UIAssetManager>.Instance.utilityBuildingBuilderWindowGO);
         }
 
         // The shop builder: the list of shops to build; choosing one starts its builder.
