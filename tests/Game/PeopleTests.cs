@@ -175,6 +175,74 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
+    // Opens the shop's window (as a click on the shop does), keeps only the product in its product selection and types
+    // the price into the product's price field; answers the price field's text after the game checked it.
+    private static string ChooseProductAndPrice(ProductShop shop, string product, string price)
+    {
+        shop.onOpenInfoWindow();
+        Frames(1);
+        Parkitect.UI.ShopInfoWindow window = Object.FindObjectOfType<Parkitect.UI.ShopInfoWindow>();
+        ClickButton(window, "Products");
+        Frames(1);
+        ClickButton(window, "Select Products");
+        Frames(1);
+        Parkitect.UI.ProductSelectWindow select = Object.FindObjectOfType<Parkitect.UI.ProductSelectWindow>();
+        foreach (Parkitect.UI.ProductSelectEntry entry in select.GetComponentsInChildren<Parkitect.UI.ProductSelectEntry>())
+            entry.GetComponentInChildren<Toggle>().isOn = Named(entry, product);
+        Frames(1);
+        TMPro.TMP_InputField priceField = window.GetComponentsInChildren<Parkitect.UI.ShopProductInfoEntry>().Single(e => Named(e, product))
+            .GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Price");
+        priceField.text = price;
+        priceField.onEndEdit.Invoke(priceField.text);
+        Frames(1);
+        select.windowFrame.close();
+        window.windowFrame.close();
+        Frames(1);
+        return priceField.text;
+    }
+
+    private static bool Named(Component entry, string name) => entry.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == name);
+
+    private static void ClickButton(Component window, string button) =>
+        window.GetComponentsInChildren<Button>().First(b => b.name == button).onClick.Invoke();
+
+    private static float Price(ProductShop shop, Product product) => ((ProductShopSettings)shop.getSettings()).getProductSettings(product).price;
+
+    [Fact]
+    public void G14_ShopsOfTwoKindsSellTheChosenProductAtTheTypedPrice()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        GameController.Instance.setGameSpeed(3f);
+        Park.settings.resourcesEnabled = false;
+        BuildEntrance();
+        ProductShop burgers = BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        ProductShop drinks = BuildShopWithBuilder(Prefabs.SoftDrinkStall, new Vector3(49.5f, Park.defaultLandHeight, 10.5f));
+
+        // in each shop's window one product is kept and its price typed
+        Assert.Equal("3.50", ChooseProductAndPrice(burgers, "Hamburger", "3.5"));
+        Assert.Equal("Hamburger", burgers.selectedProducts.Single().getName());
+        Assert.Equal(3.5f, Price(burgers, burgers.selectedProducts[0]));
+        Assert.Equal("1.80", ChooseProductAndPrice(drinks, "Iced Tea", "1.8"));
+        Assert.Equal("Iced Tea", drinks.selectedProducts.Single().getName());
+
+        // the guests buy them at those prices
+        Park.setState(Park.State.OPENED);
+        RunUntil(() => Park.getGuestCount() > 0, 3600);
+        Guest guest = Park.getGuests()[0];
+        float money = guest.Money;
+        guest.Hunger = 0.8f;
+        RunUntil(() => guest.getProductsBoughtCount() > 0, 18000);
+        Assert.Equal(burgers, guest.getFromInventoryFirst<ConsumableProduct>().boughtFrom);
+        Assert.Equal(money - 3.5f, guest.Money, 3);
+        RunUntil(() => guest.FoodConsumed > 0, 7200);
+        money = guest.Money;
+        guest.Thirst = 0.8f;
+        RunUntil(() => guest.getProductsBoughtCount() > 1, 18000);
+        Assert.Equal("Iced Tea", guest.getFromInventoryFirst<ConsumableProduct>().getName());
+        Assert.Equal(money - 1.8f, guest.Money, 3);
+        AssertNoErrors();
+    }
+
     [Fact]
     public void G14_GuestsRefuseOverpricedProducts()
     {
@@ -183,9 +251,9 @@ public class PeopleTests : GameTest
         Park.settings.resourcesEnabled = false;
         BuildEntrance();
         ProductShop shop = BuildShop();
-        // the prices set as the shop window's price fields do
-        foreach (Product product in shop.selectedProducts)
-            ((ProductShopSettings)shop.getSettings()).getProductSettings(product).setPrice(30f);
+        // a price above the highest the price field takes is cut down to it
+        Assert.Equal("20.00", ChooseProductAndPrice(shop, "Hamburger", "45"));
+        Assert.Equal(20f, Price(shop, shop.selectedProducts.Single()));
         Park.setState(Park.State.OPENED);
         RunUntil(() => Park.getGuestCount() > 0, 3600);
         Guest guest = Park.getGuests()[0];
