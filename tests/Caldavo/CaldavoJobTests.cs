@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Caldavo;
 using Caldavo.Extended;
 using UnityEngine;
@@ -24,10 +25,10 @@ public class CaldavoJobTests : CaldavoTest {
 	[Fact]
 	public void C2_Plays2DFlatAndOnATransformUntilTheClipEnds() {
 		MSound sound = Sound(0.5f);
-		MHandle twoD = sound.Play2D();
-		GameObject right = new GameObject("Right");
-		right.transform.position = new Vector3(5f, 0f, 0f);
-		MHandle flat = sound.PlayFlat(right.transform);
+		MHandle twoD = sound.Play2D(-0.6f);
+		GameObject left = new GameObject("Left");
+		left.transform.position = new Vector3(-5f, 0f, 0f);
+		MHandle flat = sound.PlayFlat(left.transform);
 		GameObject emitter = new GameObject("Emitter");
 		emitter.transform.position = new Vector3(0f, 0f, 5f);
 		MHandle spatial = sound.Play(emitter.transform);
@@ -35,13 +36,18 @@ public class CaldavoJobTests : CaldavoTest {
 		PlayerLoopHost.RunFrame();
 		Assert.Equal(3, PlayingSources().Length);
 		Assert.Equal(0f, SourceOf(twoD).spatialBlend);
-		Assert.Equal(0f, SourceOf(twoD).panStereo);
-		Assert.Equal(1f, SourceOf(flat).panStereo);
+		Assert.Equal(-0.6f, SourceOf(twoD).panStereo, 3);
+		// flat: 2D, panned to the side the object lies on, quieter farther away
+		Assert.Equal(0f, SourceOf(flat).spatialBlend);
+		Assert.Equal(-1f, SourceOf(flat).panStereo);
 		Assert.Equal(1f, SourceOf(spatial).spatialBlend);
 		Assert.Equal(emitter.transform.position, SourceOf(spatial).transform.position);
 
+		float near = SourceOf(flat).volume;
+		left.transform.position = new Vector3(-20f, 0f, 0f);
 		emitter.transform.position = new Vector3(2f, 0f, 0f);
 		PlayerLoopHost.RunFrame();
+		Assert.InRange(SourceOf(flat).volume, 0.01f, near - 0.1f);
 		Assert.Equal(emitter.transform.position, SourceOf(spatial).transform.position);
 
 		Seconds(0.6f);
@@ -135,12 +141,12 @@ public class CaldavoJobTests : CaldavoTest {
 	[Fact]
 	public void C6_StopMessageStopsItsTargetAndQuadAmbiencePlaysAroundTheListener() {
 		MSound loop = Sound(2f, loop: true);
-		MHandle handle = loop.Play2D();
+		MHandle[] handles = { loop.Play2D(), loop.Play2D(), loop.Play2D() };
 		MStop stop = ScriptableObject.CreateInstance<MStop>();
 		stop.Target = loop;
 		stop.FadeOutTime = 0.5f;
 		Assert.Null(stop.Play2D());
-		Assert.False(handle.HasInstance);
+		Assert.All(handles, h => Assert.False(h.HasInstance));
 		Seconds(0.6f);
 		Assert.Empty(PlayingSources());
 
@@ -166,6 +172,7 @@ public class CaldavoJobTests : CaldavoTest {
 		sound.SpatialProp.MaxDistance = 20;
 		sound.AdvancedProp = new MAdvancedProp { Occlusion = true, VirtualizationBehaviour = MUtil.VirtualizationBehaviour.Virtualize };
 		MManager.Listener.OcclusionEnabled = true;
+		MManager.Listener.OcclusionLayer = 1 << 9;
 		MHandle handle = sound.Play(new Vector3(0f, 0f, 10f), new MInstanceParameters());
 		AudioSource source = SourceOf(handle);
 		PlayerLoopHost.RunFrame();
@@ -177,12 +184,33 @@ public class CaldavoJobTests : CaldavoTest {
 		PlayerLoopHost.RunFrame();
 		Assert.Equal(0.75f, source.volume, 3);
 
+		// a wall on the occlusion layer between the listener and the sound raises the sound's occlusion level
+		float OcclusionLevel() => (float)typeof(MOcclusion).GetProperty("OccLvl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(occlusion);
+		Seconds(1f);
+		float open = OcclusionLevel();
+		GameObject wall = new GameObject("Wall") { layer = 9 };
+		wall.transform.position = new Vector3(0f, 0f, 7.5f);
+		wall.AddComponent<BoxCollider>().size = new Vector3(20f, 20f, 0.5f);
+		Seconds(2f);
+		Assert.True(OcclusionLevel() > open + 0.3f, open + " -> " + OcclusionLevel());
+
+		// the listener (a kinematic body) walking into a reverb zone (a trigger) takes on its reverb
 		MReverbPreset cave = new MReverbPreset { room = -200f, decayTime = 7f };
 		GameObject zone = new GameObject("Cave");
+		zone.transform.position = new Vector3(0f, 0f, -20f);
 		zone.AddComponent<MReverbTrigger>().Preset = cave;
+		BoxCollider zoneBox = zone.AddComponent<BoxCollider>();
+		zoneBox.isTrigger = true;
+		zoneBox.size = new Vector3(10f, 10f, 10f);
+		Listener.AddComponent<SphereCollider>();
+		Listener.AddComponent<Rigidbody>().isKinematic = true;
 		Listener.AddComponent<MReverbOnCollision>();
-		Listener.SendMessage("OnTriggerEnter", zone.AddComponent<BoxCollider>());
+		Seconds(0.1f);
 		AudioReverbFilter reverb = Listener.GetComponent<AudioReverbFilter>();
+		Assert.False(reverb != null && reverb.enabled);
+		Listener.transform.position = new Vector3(0f, 0f, -18f);
+		Seconds(0.1f);
+		reverb = Listener.GetComponent<AudioReverbFilter>();
 		Assert.True(reverb.enabled);
 		Assert.Equal(-200f, reverb.room);
 		Assert.Equal(7f, reverb.decayTime);
@@ -194,9 +222,10 @@ public class CaldavoJobTests : CaldavoTest {
 
 	[Fact]
 	public void C8_ExportsAndImportsSoundDataAsCsv() {
-		string csv = "sep=;\nGUID;Name;Volume\n1;Footstep;-3\n2;Splash;0";
-		MFileIO.ExportStringData("sounds", csv, Dir + System.IO.Path.DirectorySeparatorChar);
-		string file = Directory.GetFiles(Dir, "sounds_*.csv").Single();
+		string csv = "sep=;\nGUID;Name;Volume\n1;Footstep;-3\n2;Splash;0\n";
+		string folder = System.IO.Path.Combine(Dir, "export");
+		MFileIO.ExportStringData("sounds", csv, folder + System.IO.Path.DirectorySeparatorChar);
+		string file = Directory.GetFiles(folder, "sounds_*.csv").Single();
 
 		CsvIndex index = new CsvIndex(MFileIO.ImportStringData(file));
 		Assert.Equal(new[] { "GUID", "Name", "Volume" }, index.Header);
