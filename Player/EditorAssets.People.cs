@@ -188,10 +188,12 @@ namespace Player
             return resource;
         }
 
-        // A shop selling its products over the counter at its front, which connects to the path there.
+        // A shop selling its products over the counter at its front, which connects to the path there; the mouse picks it by
+        // its box.
         private static ProductShop productShopPrefab(Prefabs type, string displayName, float price, params Product[] products)
         {
             ProductShop shop = blockPrefab<ProductShop>(type, displayName, price, LayerMasks.ID_SHOPS);
+            box(shop.gameObject, new Vector3(0.98f, 2f, 0.98f));
             shop.walkableFlag = Block.WalkableFlagType.FORWARD;
             shop.products = products;
             Scene.set(shop, "maintenanceCost", 20f);
@@ -435,7 +437,7 @@ namespace Player
             RectTransform tabs;
             RectTransform content;
             tabGroup(window, out tabs, out content);
-            UtilityBuildingBuilderTab buildings = tab<UtilityBuildingBuilderTab>(tabs, content, "Utility Buildings");
+            UtilityBuildingBuilderTab buildings = tab<UtilityBuildingBuilderTab>(tabs, content, "Buildings");
             Scene.set(buildings, "builderListPanel", categorizedList(buildings.transform));
             buildings.categoryTag = "Utility Buildings";
             buildings.builderItemEntryGO = itemEntry<UtilityBuildingBuilderEntry>("Utility Building Entry");

@@ -2042,16 +2042,23 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         }
     }
 
-    // the pad crates for the shop are brought to: one its depot is connected to by transport system, else one staff can walk from
+    // the pad crates for the shop are brought to: one its depot is connected to by transport system, else one staff can walk from,
+    // else a deliveries building's, where they wait until the building sends them on to a depot the shop gets connected to
     private DeliveriesPad getDeliveriesPadFor(ProductShop shop)
     {
+        DeliveriesPad deliveriesBuildingPad = null;
         foreach (DeliveriesPad pad in deliveriesPads)
         {
             DeliveriesBuilding building = pad.GetComponentInParent<DeliveriesBuilding>();
-            if (shop.depot != null && building != null && ConnectivityMapper.Instance.canReachEmployees(building.transportSystemConnector, shop.depot.transportSystemConnector))
+            if (building == null)
+            {
+                continue;
+            }
+            if (shop.depot != null && ConnectivityMapper.Instance.canReachEmployees(building.transportSystemConnector, shop.depot.transportSystemConnector))
             {
                 return pad;
             }
+            deliveriesBuildingPad = pad;
         }
         foreach (DeliveriesPad pad in deliveriesPads)
         {
@@ -2060,7 +2067,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
                 return pad;
             }
         }
-        return null;
+        return deliveriesBuildingPad;
     }
 
     // a crate that was put down on its way: it is picked up again for its shop, or waits for another order

@@ -72,6 +72,20 @@ public class UtilityBuilding : BuildableObject, ICustomizableName, IBuildingMain
         updatePipState();
     }
 
+    public override void onPositionedForPreview()
+    {
+        base.onPositionedForPreview();
+
+        // the blocks it carries (a transport system connector, a deliveries pad) follow the preview
+        foreach (BuildableObject child in GetComponentsInChildren<BuildableObject>())
+        {
+            if (child != this)
+            {
+                child.onPositionedForPreview();
+            }
+        }
+    }
+
     #region Tiles
 
     public int getXSizeReal()

@@ -42,33 +42,14 @@ public class PeopleTests : GameTest
         return Build<ProductShop>(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f), Vector3.left);
     }
 
-    // The stand-in engine has no mouse: this builder stands for the player's click, the mouse ray hitting the
-    // terrain at Target. Everything else runs through the game's own builder code.
-    private static Vector3 Target;
-    private static bool Click;
-
-    private class ClickingBlockBuilder : BlockBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask)
-        {
-            return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
-        }
-    }
-
     // Opens the shop builder from its menu button, picks the shop and clicks at the position, as the player does.
     private static ProductShop BuildShopWithBuilder(Prefabs prefab, Vector3 position)
     {
-        AssetManager.Instance.blockBuilderGO = Player.EditorAssets.blockBuilder<ClickingBlockBuilder>();
         GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;
         Frames(2);
         Parkitect.UI.ShopBuilderTab tab = Object.FindObjectOfType<Parkitect.UI.ShopBuilderTab>();
         tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(prefab)).button.onClick.Invoke();
-        Target = position;
-        Frames(5);
-        Click = true;
-        Frames(2);
+        ClickAt(position);
         return Park.getShops().OfType<ProductShop>().Single(s => s.getPrefabType() == prefab);
     }
 
@@ -345,35 +326,83 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
-    // Tiles of transport system (crates and trash bags travel through it) at the land's height.
-    private static void BuildTransportSystem(params (int x, int z)[] tiles)
+    // Opens the utility buildings' window from its menu button (or goes back to its buildings tab), picks the building
+    // and clicks at the position, as the player does.
+    private static T BuildUtilityBuilding<T>(Prefabs prefab, Vector3 position) where T : UtilityBuilding
     {
-        foreach (var tile in tiles)
-            Build<TransportSystem>(Prefabs.TransportSystem, new Vector3(tile.x + 0.5f, Park.defaultLandHeight, tile.z + 0.5f), Vector3.forward);
+        Toggle menuButton = GameObject.Find("Utility Buildings").GetComponent<Toggle>();
+        if (!menuButton.isOn)
+            menuButton.isOn = true;
+        Frames(2);
+        Parkitect.UI.UtilityBuildingBuilderWindow window = Object.FindObjectOfType<Parkitect.UI.UtilityBuildingBuilderWindow>();
+        ClickButton(window, "Buildings");
+        Frames(2);
+        window.GetComponentsInChildren<Parkitect.UI.UtilityBuildingBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(prefab)).button.onClick.Invoke();
+        ClickAt(position);
+        return Park.getUtilityBuildings().OfType<T>().Single();
+    }
+
+    // The text of the stats tab of the building's window, opened as a click on the building does.
+    private static string Stats(UtilityBuilding building)
+    {
+        building.onOpenInfoWindow();
+        Frames(1);
+        Parkitect.UI.UtilityBuildingInfoWindow window = Object.FindObjectsOfType<Parkitect.UI.UtilityBuildingInfoWindow>().Single(w => w.name.StartsWith(building.getName()));
+        ClickButton(window, "Stats");
+        Frames(1);
+        string stats = window.GetComponentInChildren<Parkitect.UI.UtilityBuildingStatsPanel>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        window.windowFrame.close();
+        Frames(1);
+        return stats;
     }
 
     [Fact]
     public void G15_CratesGoThroughTheDepotAndTrashBagsDownTheChute()
     {
-        StartPark(mode: GameController.GameMode.NORMAL);
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
         GameController.Instance.setGameSpeed(3f);
         BuildEntrance();
         BuildPath(51, 6, 58, 6);
-        // the deliveries building on the border (its back two rows outside), a depot and a trash chute on the path,
-        // all joined by a transport system
+        // the deliveries building on the border (its back two rows outside), as the scenario holds it
         DeliveriesBuilding deliveries = Build<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, new Vector3(63f, Park.defaultLandHeight, 4f), Vector3.forward);
-        Depot depot = Build<Depot>(Prefabs.Depot, new Vector3(56f, Park.defaultLandHeight, 7.5f), Vector3.back);
-        TrashChute chute = Build<TrashChute>(Prefabs.TrashChute, new Vector3(53.5f, Park.defaultLandHeight, 7.5f), Vector3.back);
-        BuildTransportSystem((54, 8), (55, 8), (57, 8), (58, 8), (59, 8), (60, 8), (60, 7), (60, 6));
-        ProductShop shop = BuildShop();
-        shop.setDepot(depot);
+
+        // from the utility buildings' menu button a depot and a trash chute are built on the path; each opens the
+        // transport system builder, whose tiles (clicked one by one) join them to the deliveries building
+        float built = Spent(MonthlyTransactions.Transaction.CONSTRUCTION);
+        Depot depot = BuildUtilityBuilding<Depot>(Prefabs.Depot, new Vector3(56f, Park.defaultLandHeight, 7.5f));
+        Assert.Equal(Vector3.back, depot.transform.forward);
+        Assert.Equal(built + depot.price, Spent(MonthlyTransactions.Transaction.CONSTRUCTION), 2);
+        Assert.NotNull(Object.FindObjectOfType<TransportSystemBuilder>());
+        foreach (Vector2 tile in new[] { new Vector2(57, 8), new Vector2(58, 8), new Vector2(59, 8), new Vector2(60, 8), new Vector2(60, 7), new Vector2(60, 6) })
+            ClickAt(new Vector3(tile.x + 0.5f, Park.defaultLandHeight, tile.y + 0.5f));
         Frames(2);
         Assert.True(ConnectivityMapper.Instance.canReachEmployees(deliveries.transportSystemConnector, depot.transportSystemConnector));
+        TrashChute chute = BuildUtilityBuilding<TrashChute>(Prefabs.TrashChute, new Vector3(53.5f, Park.defaultLandHeight, 7.5f));
+        ClickAt(new Vector3(54.5f, Park.defaultLandHeight, 8.5f));
+        ClickAt(new Vector3(55.5f, Park.defaultLandHeight, 8.5f));
+        Frames(2);
+        Assert.Equal(8, Object.FindObjectsOfType<TransportSystem>().Count(t => !t.isPreview && !(t is TransportSystemConnector)));
+        Assert.True(ConnectivityMapper.Instance.canReachEmployees(deliveries.transportSystemConnector, chute.transportSystemConnector));
+        GameObject.Find("Utility Buildings").GetComponent<Toggle>().isOn = false;
+        Frames(2);
+        AssertNoErrors();
 
-        // the shop's orders come to the deliveries building and through the transport system onto the depot's pad
+        // the shop's orders come to the deliveries building; once the shop is picked in the depot's window, they go on
+        // through the transport system onto the depot's pad
+        ProductShop shop = BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        Frames(2);
         Assert.NotEmpty(Park.getResourceDeliveries());
+        Assert.Empty(depot.deliveriesPlatform.getDeliveries());
+        depot.onOpenInfoWindow();
+        Frames(1);
+        ClickButton(Object.FindObjectOfType<Parkitect.UI.DepotInfoTab>(), "Add Shop");
+        ClickAt(shop.transform.position + Vector3.up);
+        Assert.Equal(depot, shop.depot);
+        Object.FindObjectOfType<Parkitect.UI.UtilityBuildingInfoWindow>().windowFrame.close();
+        Seconds(10);
         Assert.Equal(Park.getResourceDeliveries().Count, depot.deliveriesPlatform.getDeliveries().Count);
         Assert.Equal(Park.getResourceDeliveries().Count, depot.cratesDelivered);
+        Assert.Contains("Crates delivered:</b> " + depot.cratesDelivered, Stats(depot));
 
         // from there haulers carry them to the shop
         Handyman hauler = Hire<Handyman>("Handymen");
@@ -388,6 +417,7 @@ public class PeopleTests : GameTest
         RunUntil(() => chute.trashBagsTransported > 0, 7200);
         Frames(2);
         Assert.IsType<TrashDump>(Park.blockData.getBlock(bag.transform.position));
+        Assert.Contains("Trash bags transported:</b> 1", Stats(chute));
         AssertNoErrors();
     }
 
