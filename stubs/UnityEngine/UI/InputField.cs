@@ -1,6 +1,6 @@
 // Part of the stand-in for Unity's uGUI / TextMeshPro / EventSystems.
 // UGUI's InputField (text with its character limit, focus through the event system, caret
-// and selection, onEndEdit). There is no keyboard: text comes in through `text`.
+// and selection, onValueChanged and onEndEdit). There is no keyboard: text comes in through `text`.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -14,11 +14,17 @@ namespace UnityEngine.UI
         {
         }
 
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
         [SerializeField] protected Text m_TextComponent;
         [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
+        [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
         public bool shouldActivateOnSelect = true;
 
@@ -30,6 +36,11 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit
         {
             get { return m_OnEndEdit; }
+        }
+
+        public OnChangeEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
         }
 
         public bool isFocused
@@ -75,6 +86,7 @@ namespace UnityEngine.UI
             m_Text = newText;
             m_CaretPosition = Mathf.Min(m_CaretPosition, m_Text.Length);
             m_CaretSelectPosition = Mathf.Min(m_CaretSelectPosition, m_Text.Length);
+            m_OnValueChanged.Invoke(m_Text);
             UpdateLabel();
         }
 
