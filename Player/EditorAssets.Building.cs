@@ -1,11 +1,16 @@
 // The building part's editor assets: paths, queues and path attachments with their styles and tile mappers,
 // scenery, the builders and tools of the park (deco builder, bulldozer's destruct manager, guest pick-up tool,
-// blueprint builder and camera), put together from the game's real components as the editor's prefabs held them.
-// Art is blank; meshes are plain boxes so that the game's own mouse collisions (MouseCollisions) can hit them.
+// blueprint builder and camera), their windows (blueprints, colours and sizes, bins and signs) and world tooltips,
+// put together from the game's real components as the editor's prefabs held them, controls wired to the game's
+// handlers as the inspector wired them. Art is blank; meshes are plain boxes so that the game's own mouse collisions
+// (MouseCollisions) can hit them.
 using System.Collections.Generic;
 using Parkitect.UI;
 using TMPro;
+using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -20,7 +25,11 @@ namespace Player
             prefabs[Prefabs.TrashBinGeneric1] = pathAttachment<TrashBin>(Prefabs.TrashBinGeneric1, "Trash Bin", 25f).gameObject;
             prefabs[Prefabs.Lamp] = pathAttachment<PathAttachment>(Prefabs.Lamp, "Lamp", 20f).gameObject;
             prefabs[Prefabs.PathTextSign] = pathTextSign(Prefabs.PathTextSign).gameObject;
-            prefabs[Prefabs.TreeMaple] = deco<Deco>(Prefabs.TreeMaple, "Maple Tree", 40f, new Vector3(0.6f, 2f, 0.6f), Vector3.zero).gameObject;
+            Deco tree = deco<Deco>(Prefabs.TreeMaple, "Maple Tree", 40f, new Vector3(0.6f, 2f, 0.6f), Vector3.zero);
+            CustomSize treeSize = tree.gameObject.AddComponent<CustomSize>();
+            treeSize.minSize = 0.5f;
+            treeSize.maxSize = 1.5f;
+            prefabs[Prefabs.TreeMaple] = tree.gameObject;
             prefabs[Prefabs.FantasyWall0] = wall(Prefabs.FantasyWall0, "Fantasy Wall", 35f).gameObject;
         }
 
@@ -108,6 +117,104 @@ namespace Player
             ui.colorPickerButton = colorPickerButton("Color Picker Button", null);
             ui.hintMessageEntryGO = uiPrefab<HintMessageEntry>("Hint Message");
             Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
+            ui.worldTooltipGO = withFields(uiPrefab<WorldTooltip>("World Tooltip"));
+            ui.twoLineWorldTooltipGO = withFields(uiPrefab<TwoLineWorldTooltip>("Two Line World Tooltip"));
+            ui.heightTooltipGO = withFields(uiPrefab<HeightTooltip>("Height Tooltip"));
+            ui.angleTooltipGO = withFields(uiPrefab<AngleTooltip>("Angle Tooltip"));
+            // the handle goes round the angle's dial at its distance from the middle
+            Scene.get<Image>(ui.angleTooltipGO, "handle").transform.localPosition = new Vector3(0f, 20f, 0f);
+
+            // the colour and size windows of the builders' items and the buttons that open them
+            ui.colorPickerWindowGO = colorPickerWindow();
+            ui.sizeChangerWindowGO = withFields(uiPrefab<SizeChangerWindow>("Size Changer"));
+            ui.uiSizeChangerButton = withFields(uiPrefab<Toggle>("Size Changer Button").gameObject.AddComponent<UISizeChangerButton>());
+
+            // blueprints: the window that lists and creates them, the window that saves them, their entries
+            ui.blueprintEntryGO = withFields(uiPrefab<Toggle>("Blueprint Entry").gameObject.AddComponent<BlueprintEntry>());
+            ui.blueprintBuilderEntryGO = blueprintBuilderEntry();
+            ui.blueprintInfoTooltipGO = withFields(uiPrefab<BlueprintInfoTooltip>("Blueprint Info Tooltip"));
+            ui.saveBlueprintWindowGO = saveBlueprintWindow();
+            ui.blueprintWindowGO = blueprintWindow();
+
+            // the windows of path attachments: how full a bin is, what a sign says and whom it keeps out
+            ui.trashBinInfoWindowGO = trashBinInfoWindow();
+            ui.pathTextSignInfoWindowGO = pathTextSignInfoWindow();
+        }
+
+        // The colour window: the colours of the picker it was opened from, the selected one set by hue, saturation and value.
+        private static ColorPickerWindow colorPickerWindow()
+        {
+            ColorPickerWindow window = window<ColorPickerWindow>("Colors", null);
+            window.paletteButton = colorPickerButton("Palette", window.transform);
+            window.paletteButton.launchColorPicker = false;
+            return withFields(window);
+        }
+
+        // The blueprint window: a tab that lists the blueprints to build, and one whose selection tools pick the park's
+        // objects to save as a blueprint.
+        private static BlueprintWindow blueprintWindow()
+        {
+            BlueprintWindow window = window<BlueprintWindow>("Blueprints", "BlueprintWindow", UIWindowSettings.SpawnLocation.BottomMenu);
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+            BlueprintBuildingPanel building = tab<BlueprintBuildingPanel>(tabs, content, "Build");
+            Scene.set(building, "builderListPanel", categorizedList(building.transform));
+            building.skipDecoToggle = toggle("Skip Scenery", building.transform);
+            Scene.set(window, "blueprintBuildingPanel", building);
+
+            BlueprintCreationPanel creation = tab<BlueprintCreationPanel>(tabs, content, "Create");
+            ToggleGroup selectionTools = Scene.ui<ToggleGroup>("Selection Tools", creation.transform);
+            selectionTools.allowSwitchOff = true;
+            creation.individualSelectionToggle = toggle("Select Objects", selectionTools.transform, creation.onChangeIndividualSelection, selectionTools);
+            creation.rectangleSelectionToggle = toggle("Select Area", selectionTools.transform, creation.onChangeRectangleSelection, selectionTools);
+            creation.remainingSpaceSlider = slider("Remaining Space", creation.transform);
+            creation.currentlySelectedSegmentMaterial = material("Blueprint Selection");
+            creation.createButton = button("Create Blueprint", creation.transform, creation.createBlueprint);
+            return window;
+        }
+
+        // The window that saves the selected objects as a blueprint under the name typed in, the blueprints saved before
+        // listed to save over.
+        private static SaveBlueprintWindow saveBlueprintWindow()
+        {
+            SaveBlueprintWindow window = window<SaveBlueprintWindow>("Save Blueprint", "SaveBlueprintWindow");
+            Scene.set(window, "blueprintPicker", withFields(Scene.ui<BlueprintPicker>("Blueprints", window.transform)));
+            withFields(window);
+            UnityEventTools.AddPersistentListener(Scene.get<TMP_InputField>(window, "filenameInput").onValueChanged, (UnityAction)window.onFileNameChanged);
+            UnityEventTools.AddPersistentListener(Scene.get<Button>(window, "saveButton").onClick, window.onSave);
+            return window;
+        }
+
+        // A blueprint of the list to build: its name, price and picture; hovered, its tooltip tells more.
+        private static BlueprintBuilderEntry blueprintBuilderEntry()
+        {
+            BlueprintBuilderEntry entry = withFields(uiPrefab<Button>("Blueprint Builder Entry").gameObject.AddComponent<BlueprintBuilderEntry>());
+            UITooltipComplex tooltip = entry.gameObject.AddComponent<UITooltipComplex>();
+            UnityEventTools.AddPersistentListener(tooltip.triggerTooltipEvent, entry.triggerTooltipComplex);
+            return entry;
+        }
+
+        private static TrashBinInfoWindow trashBinInfoWindow()
+        {
+            TrashBinInfoWindow window = window<TrashBinInfoWindow>("Trash Bin", "TrashBinInfoWindow");
+            Scene.set(window, "sliderColorPaletteGradient", paletteGradient());
+            Scene.set(window, "fillStateSlider", slider("Fill State", window.transform));
+            return withFields(window);
+        }
+
+        private static PathTextSignInfoWindow pathTextSignInfoWindow()
+        {
+            PathTextSignInfoWindow window = withFields(window<PathTextSignInfoWindow>("Sign", "PathTextSignInfoWindow"));
+            UnityEventTools.AddPersistentListener(Scene.get<InputField>(window, "textInput").onValueChanged, window.onTextChanged);
+            wireToggle(window, "noEntryForGuestsToggle", window.onNoEntryForGuestsChanged);
+            wireToggle(window, "noEntryForJanitorsToggle", window.onNoEntryForJanitorsChanged);
+            wireToggle(window, "noEntryForHaulersToggle", window.onNoEntryForHaulersChanged);
+            wireToggle(window, "noEntryForMechanicsToggle", window.onNoEntryForMechanicsChanged);
+            wireToggle(window, "noEntryForSecurityToggle", window.onNoEntryForSecurityChanged);
+            wireToggle(window, "noEntryForEntertainersToggle", window.onNoEntryForEntertainersChanged);
+            button("Symbols", window.transform, window.onToggleSymbolPanel);
+            return window;
         }
 
         // A path prefab: the block itself on the paths layer with the bounding box that keeps other objects off it.

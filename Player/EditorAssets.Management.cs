@@ -1,6 +1,6 @@
 // The prefabs of park management as the editor holds them: the park window (state, rating, statistics, goals),
-// the finance window (overview, loans, marketing), the research window (teams, market research), the stats and
-// scenario feedback windows, the scenario editor with its goals, research and settings tabs, the land generator
+// the finance window (overview, loans, marketing), the research window (teams, market research), the stats,
+// achievements and scenario feedback windows, the scenario editor with its goals, research and settings tabs, the land generator
 // it starts with, the goal panels, the game over menu and the bandana of vandals. Each is put together from the
 // game's components; buttons, toggles, sliders and dropdowns call the game's handlers as the inspector wired them.
 using System.Collections.Generic;
@@ -39,6 +39,7 @@ namespace Player
             ui.campaignEntryGO = campaignEntry();
             ui.campaignFeedbackWindowGO = campaignFeedbackWindow();
             ui.statWindowGO = statWindow();
+            ui.achievementWindowGO = achievementsWindow();
             scenarioEditorWindowGO = scenarioEditorWindow();
         }
 
@@ -216,6 +217,27 @@ namespace Player
             Scene.set(statEntry, "global", label("Global", entry));
             Scene.set(window, "entry", entry.gameObject);
             return window;
+        }
+
+        // The achievements window of the options menu, an entry for each achievement; the achievements' names and icons
+        // come from their data asset (names made from the achievements' identifiers, blank icons).
+        private static AchievementsWindow achievementsWindow()
+        {
+            List<AchievementData> data = new List<AchievementData>();
+            foreach (System.Reflection.FieldInfo field in internalType("Achievements").GetFields())
+            {
+                AbstractAchievement achievement = field.GetValue(null) as AbstractAchievement;
+                if (achievement != null)
+                {
+                    string name = System.Globalization.CultureInfo.InvariantCulture.TextInfo.ToTitleCase(achievement.name.ToLowerInvariant().Replace('_', ' '));
+                    data.Add(new AchievementData { apiName = achievement.name, displayName = name, description = "", achievedIcon = sprite(name), unachievedIcon = sprite(name + " Locked") });
+                }
+            }
+            PlayerLoopHost.LoadAsset<AchievementDataManager>(manager => Scene.set(manager, "achievementData", data.ToArray()));
+
+            AchievementsWindow window = window<AchievementsWindow>("Achievements", "AchievementsWindow");
+            Scene.set(window, "achievementEntryGO", withFields(uiPrefab<AchievementEntry>("Achievement Entry")));
+            return withFields(window);
         }
 
         private static CampaignFeedbackWindow campaignFeedbackWindow()

@@ -233,12 +233,15 @@ namespace Player
 
         // ---- colour pickers ----
 
-        /// <summary>A colour picker button under parent (a prefab root without one), with its colour slot prefab.</summary>
+        /// <summary>A colour picker button under parent (a prefab root without one), with its colour slot prefab; the slot
+        /// clicked opens the colour window on its colour.</summary>
         public static ColorPickerButton colorPickerButton(string name, Transform parent)
         {
             ColorPickerButton picker = parent == null ? uiPrefab<ColorPickerButton>(name) : Scene.ui<ColorPickerButton>(name, parent);
-            picker.gameObject.AddComponent<ToggleGroup>();
+            // no slot is on until one is clicked (else its window would open whenever the picker is shown)
+            picker.gameObject.AddComponent<ToggleGroup>().allowSwitchOff = true;
             Scene.set(picker, "colorEntryGO", colorSlot());
+            picker.launchColorPicker = true;
             return picker;
         }
 

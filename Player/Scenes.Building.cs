@@ -1,6 +1,7 @@
 // The building part of the park scene: the buttons of the main menu bar that open the building tools' windows
-// (paths, scenery and path attachments, terraforming, water, land, terrain paint), the game speed buttons, the
-// park camera's place and the control hints, put together from the game's components as the editor's scene held them.
+// (paths, scenery and path attachments, terraforming, water, land, terrain paint, blueprints) and the bulldozer, the
+// game speed buttons, the park camera's place, the control hints and the tooltip, put together from the game's
+// components as the editor's scene held them.
 using Parkitect.UI;
 using UnityEditor.Events;
 using UnityEngine;
@@ -25,6 +26,9 @@ namespace Player
             Scene.windowButton(menu, "Water", null, landscapeWindow<WaterTools>("Water").GetComponent<UIWindow>());
             Scene.windowButton(menu, "Land", null, landOwnershipWindow());
             Scene.windowButton(menu, "Terrain Paint", null, terrainPaintWindow());
+            Scene.windowButton(menu, "Blueprints", "BuildBlueprints", ScriptableSingleton<UIAssetManager>.Instance.blueprintWindowGO);
+            bulldozerButton(menu);
+            tooltip(canvas.transform);
 
             // the game speed buttons of the clock bar: pause, normal, fast, fastest
             RectTransform speed = Scene.ui<RectTransform>("Game Speed", canvas.transform);
@@ -37,6 +41,28 @@ namespace Player
                 button.image = buttonGO.AddComponent<Image>();
                 buttonGO.SetActive(true);
             }
+        }
+
+        // The bulldozer of the menu: while its toggle is on, the objects clicked are selected for removal. The tutorial
+        // highlights it by its tag.
+        private static void bulldozerButton(Transform menu)
+        {
+            Toggle toggle = Scene.ui<Toggle>("BulldozerButton", menu);
+            BulldozerButton bulldozer = toggle.gameObject.AddComponent<BulldozerButton>();
+            UnityEventTools.AddPersistentListener(toggle.onValueChanged, (UnityEngine.Events.UnityAction)bulldozer.bulldozerButtonClick);
+            toggle.gameObject.AddComponent<UITag>().tagString = "BulldozerButton";
+        }
+
+        // The tooltip at the mouse: the tips of the UI, and the refusals of builders and tools in the error style. Set up
+        // before it wakes (it hides itself then).
+        private static void tooltip(Transform parent)
+        {
+            GameObject tooltipGO = Scene.inactiveUI("Tooltip", parent);
+            tooltipGO.AddComponent<CanvasGroup>();
+            Image background = Scene.ui<Image>("Content", tooltipGO.transform);
+            Scene.ui<TMPro.TextMeshProUGUI>("Text", background.transform);
+            Scene.set(tooltipGO.AddComponent<UITooltipController>(), "background", background);
+            tooltipGO.SetActive(true);
         }
 
         // The hints that builders and tools show, by the identifiers the code asks for.
