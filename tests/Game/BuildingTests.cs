@@ -57,6 +57,30 @@ public class BuildingTests : GameTest
         return new Vector3(x, Park.getHeightAt(new Vector3(x, 0f, z)), z);
     }
 
+    // closed as its close button does (its menu button goes off with it)
+    private static void Close(Component window)
+    {
+        UIWindowFrame frame = window.GetComponentInParent<UIWindowFrame>();
+        frame.close();
+        RunUntil(() => frame == null);
+    }
+
+    private static T Control<T>(Component window, string name) where T : Component
+    {
+        return window.GetComponentsInChildren<T>(true).First(c => c.name == name);
+    }
+
+    // a tree from the scenery window's list clicked onto the ground, the window closed after
+    private Deco BuildTree(Vector3 at)
+    {
+        DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
+        Entry(tab, Prefab<Deco>(Prefabs.TreeMaple)).button.onClick.Invoke();
+        ClickAt(at);
+        Close(tab);
+        AssertNoErrors();
+        return Built<Deco>().Single(d => Vector3.Distance(d.transform.position, at) < 0.01f);
+    }
+
     [Fact]
     public void G9_PathWindowBuildsConnectedPathsAndQueues()
     {
@@ -117,14 +141,42 @@ public class BuildingTests : GameTest
         // off the path there is no edge to stand on: nothing is built, the player is told why
         ClickAt(path.centerPosition + new Vector3(3f, 0f, 3f));
         Assert.Single(Built<Seating>());
-        Object.Destroy(tabs.GetComponentInParent<UIWindowFrame>().gameObject);
+
+        // a bin's window shows how full it is, and follows it as guests fill it
+        Entry(tabs, Prefab<TrashBin>(Prefabs.TrashBinGeneric1)).button.onClick.Invoke();
+        ClickAt(path.centerPosition - new Vector3(0.3f, 0f, 0f));
+        TrashBin bin = Built<TrashBin>().Single();
+        Trash fries = Prefab<Trash>(Prefabs.FriesTrash);
+        bin.addTrash(fries);
+        bin.onOpenInfoWindow(); // what picking it would open
         Frames(1);
+        TrashBinInfoWindow binWindow = Object.FindObjectOfType<TrashBinInfoWindow>();
+        Slider fillState = Control<Slider>(binWindow, "Fill State");
+        Assert.Equal(fries.volume / bin.volume, fillState.normalizedValue, 4);
+        bin.addTrash(fries);
+        Assert.Equal(2 * fries.volume / bin.volume, fillState.normalizedValue, 4);
+        Assert.Equal("0.20", Control<TMPro.TextMeshProUGUI>(binWindow, "totalVolumeText").text);
+
+        // a sign built opens its window: the text typed in is on the sign, keeping guests out names it for staff only
+        Entry(tabs, Prefab<PathTextSign>(Prefabs.PathTextSign)).button.onClick.Invoke();
+        ClickAt(path.centerPosition + new Vector3(0f, 0f, 0.3f));
+        Frames(1);
+        PathTextSign sign = Built<PathTextSign>().Single();
+        PathTextSignInfoWindow signWindow = Object.FindObjectOfType<PathTextSignInfoWindow>();
+        Control<InputField>(signWindow, "textInput").text = "Lake";
+        Assert.Equal("Lake", sign.text);
+        Control<Toggle>(signWindow, "noEntryForGuestsToggle").isOn = true;
+        Assert.True(sign.isNoEntryForGuests);
+        Assert.Equal("✕Staff Only✕", sign.text);
+        AssertNoErrors();
+        Close(tabs);
 
         // the bench goes with its path
         path.destruct();
         Frames(2);
         AssertNoErrors();
         Assert.Empty(Built<Seating>());
+        Assert.True(binWindow == null);
     }
 
     [Fact]
@@ -137,18 +189,39 @@ public class BuildingTests : GameTest
         Deco tree = Prefab<Deco>(Prefabs.TreeMaple);
         DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
         Frames(1);
-        // colours picked in the list's entry are those of the pieces built
+        // a colour slot of the list's entry opens the colour window, where it is picked; the entry's size button opens
+        // the size window: the tree built has that colour and size, and costs as much more as it is bigger
         DecoBuilderEntry entry = Entry(tab, tree);
-        ColorPickerButton picker = entry.GetComponentInChildren<ColorPickerButton>();
-        picker[0] = Color.red;
-        picker[1] = Color.blue;
-        entry.button.onClick.Invoke();
+        Color trunk = tree.GetComponent<CustomColors>().getColors()[1];
+        entry.GetComponentInChildren<ColorPickerButton>().GetComponentsInChildren<Toggle>()[0].isOn = true;
+        Frames(1);
+        ColorPickerWindow colorWindow = Object.FindObjectOfType<ColorPickerWindow>();
+        Control<Slider>(colorWindow, "hueSlider").value = 0f;
+        Control<Slider>(colorWindow, "saturationSlider").value = 1f;
+        Control<Slider>(colorWindow, "valueSlider").value = 1f;
+        entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>().isOn = true;
+        Frames(1);
+        Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 1.25f;
+        Assert.Equal("1.25", Control<TMPro.TextMeshProUGUI>(entry, "currentSizeText").text);
         ClickAt(Ground(50.5f, 50.5f));
         AssertNoErrors();
         Deco built = Built<Deco>().Single();
         Assert.True(Vector3.Distance(Ground(50.5f, 50.5f), built.transform.position) < 0.01f);
-        Assert.Equal(new[] { Color.red, Color.blue }, built.GetComponent<CustomColors>().getColors());
-        Assert.Equal(money - tree.price, Park.parkInfo.money, 2);
+        Color[] colors = built.GetComponent<CustomColors>().getColors();
+        Assert.True(colors[0] == Color.red, colors[0].ToString());
+        Assert.Equal(trunk, colors[1]);
+        Assert.Equal(1.25f, built.GetComponent<CustomSize>().getValue());
+        Assert.Equal(Vector3.one * 1.25f, built.transform.localScale);
+        Assert.Equal(money - 1.25f * tree.price, Park.parkInfo.money, 2);
+
+        // land the park doesn't own is refused, and the tooltip at the mouse tells why in the error style
+        Park.getTerrain(45, 45).Ownership = LandPatch.OwnershipState.FOR_SALE;
+        ClickAt(Ground(45.5f, 45.5f));
+        Assert.Single(Built<Deco>());
+        UITooltipController tooltip = UITooltipController.Instance;
+        Assert.True(tooltip.gameObject.activeInHierarchy);
+        Assert.Equal(GlobalStrings.NO_BUILDING_RIGHTS_FOR_LOCATION, tooltip.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal(UITooltipController.styleError.backgroundColor, tooltip.GetComponentInChildren<Image>().color);
 
         // the same spot is taken now
         ClickAt(built.transform.position);
@@ -281,32 +354,44 @@ public class BuildingTests : GameTest
     }
 
     [Fact]
-    public void G26_BlueprintIsSavedToAFileAndBuiltFromIt()
+    public void G26_BlueprintIsSelectedSavedListedAndBuiltAtItsPrice()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         BuildPaths(3, Ground(50.5f, 50.5f));
+        Close(Object.FindObjectOfType<PathBuilder>());
+        Deco tree = BuildTree(Ground(51.5f, 51.5f));
         Path[] paths = Built<Path>();
 
-        // selected as the blueprint window's selection tool picks them, saved as its save window does
-        ObjectSelectionTool selection = new ObjectSelectionTool { objectFilter = BlueprintCreationUtility.isValidBlueprintObject };
+        // the blueprint window's selection tool selects the objects clicked; the selection is saved under the name typed in
+        BlueprintWindow window = Open<BlueprintWindow>("Blueprints");
+        UITabGroup tabs = window.GetComponent<UITabGroup>();
+        tabs.openTab(1);
+        Frames(1);
+        BlueprintCreationPanel creation = window.GetComponentInChildren<BlueprintCreationPanel>();
+        Assert.False(creation.createButton.interactable);
+        creation.individualSelectionToggle.isOn = true;
         foreach (Path path in paths)
-            selection.addSelectedObject(path);
-        var objects = BlueprintCreationUtility.collectBlueprintedObjects(selection.getSelectedObjects(), true);
-        Assert.Equal(3, objects.Count);
-        Directory.CreateDirectory(GameController.blueprintsPath);
-        string file = System.IO.Path.Combine(GameController.blueprintsPath, "Walkway.png");
-        BlueprintFile blueprint = new BlueprintSerializer(objects, "Walkway").save(file);
-        BlueprintManager.Instance.updateCache();
+            ClickAt(path.centerPosition);
+        ClickAt(tree.transform.position + new Vector3(0f, 1f, 0f));
+        creation.createButton.onClick.Invoke();
+        Frames(1);
+        SaveBlueprintWindow save = Object.FindObjectOfType<SaveBlueprintWindow>();
+        Control<TMPro.TMP_InputField>(save, "filenameInput").text = "Walkway";
+        Click(save, "saveButton");
+        Frames(2);
         AssertNoErrors();
-        Assert.True(File.Exists(file));
-        Assert.Contains(blueprint, BlueprintManager.Instance.getAllBlueprints());
-        Assert.Equal("Walkway", blueprint.blueprintHeader.name);
+        Assert.True(save == null);
+        Assert.True(File.Exists(System.IO.Path.Combine(GameController.blueprintsPath, "Walkway.png")));
 
-        // built from the file somewhere else: the same paths, connected, paid for
+        // listed in the window, built from it somewhere else: the same paths and tree, charged at the blueprint's price
+        tabs.openTab(0);
+        Frames(2);
+        BlueprintBuilderEntry entry = window.GetComponentsInChildren<BlueprintBuilderEntry>().Single();
+        BlueprintHeader header = entry.getObject().blueprintHeader;
+        Assert.Equal("Walkway", header.name);
+        Assert.Equal(paths.Sum(p => p.getRealPrice()) + tree.getRealPrice(), header.approximateCost, 2);
         float money = Park.parkInfo.money;
-        BlueprintBuilder builder = Object.Instantiate(assets.blueprintBuilderGO);
-        builder.filePath = blueprint.path;
+        entry.button.onClick.Invoke();
         ClickAt(Ground(60.5f, 60.5f));
         Frames(2);
         AssertNoErrors();
@@ -314,7 +399,8 @@ public class BuildingTests : GameTest
         Assert.Equal(3, copies.Length);
         Assert.Equal(new[] { 1, 2, 1 }, copies.Select(p => p.getConnected().Length));
         Assert.All(copies, p => Assert.Same(p, Park.blockData.getBlock(p.transform.position)));
-        Assert.True(Park.parkInfo.money < money);
+        Assert.Equal(2, Built<Deco>().Length);
+        Assert.Equal(money - header.approximateCost, Park.parkInfo.money, 2);
 
         // a file that is no blueprint is not listed
         File.WriteAllBytes(System.IO.Path.Combine(GameController.blueprintsPath, "Broken.png"), new byte[] { 1, 2, 3 });
@@ -327,8 +413,9 @@ public class BuildingTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         BuildPaths(2, Ground(50.5f, 50.5f));
-        Object.Destroy(Object.FindObjectOfType<PathBuilder>().GetComponentInParent<UIWindowFrame>().gameObject);
+        Close(Object.FindObjectOfType<PathBuilder>());
         Path[] paths = Built<Path>().OrderBy(p => p.tilePosition.z).ToArray();
+        Deco tree = BuildTree(Ground(52.5f, 52.5f));
 
         // the object under the mouse is found by the game's own mouse colliders
         MouseTo(paths[1].centerPosition);
@@ -341,28 +428,37 @@ public class BuildingTests : GameTest
         Assert.IsType<ObjectPipetteTool>(GameController.Instance.getActiveMouseTool());
         pipette.isOn = false;
         Assert.Null(GameController.Instance.getActiveMouseTool());
+        Close(pipette);
 
-        // the bulldozer selects what the player clicks and removes it when the bubble is confirmed
+        // the bulldozer button's tool selects what the player clicks and removes it, refunded, when its bubble is confirmed
         float money = Park.parkInfo.money;
-        BulldozerTool bulldozer = new BulldozerTool { attachedToRectTransform = (RectTransform)GameObject.Find("Building Menu").transform };
-        GameController.Instance.enableMouseTool(bulldozer);
-        bulldozer.addSelectedObject((SerializedMonoBehaviour)below.hitObject);
-        Frames(1);
+        Toggle bulldozer = GameObject.Find("BulldozerButton").GetComponent<Toggle>();
+        bulldozer.isOn = true;
+        Assert.IsType<BulldozerTool>(GameController.Instance.getActiveMouseTool());
+        ClickAt(tree.transform.position + new Vector3(0f, 1f, 0f));
+        ClickAt(paths[1].centerPosition);
+        float refund = paths[1].getRealPrice() + tree.getRealPrice();
         ConfirmationBubble bubble = Object.FindObjectOfType<ConfirmationBubble>();
-        Assert.NotNull(bubble);
-        bubble.confirm();
+        Assert.Single(Object.FindObjectsOfType<ConfirmationBubble>());
+        Click(bubble, "Confirm");
         Frames(3);
         AssertNoErrors();
+        Assert.Empty(Built<Deco>());
         Assert.Single(Built<Path>());
         Assert.Null(Park.blockData.getBlock(paths[1].transform.position));
         Assert.Empty(paths[0].getConnected());
-        Assert.Equal(money + paths[1].getRealPrice(), Park.parkInfo.money, 2);
-        Assert.Empty(bulldozer.getSelectedObjects());
+        Assert.Equal(money + refund, Park.parkInfo.money, 2);
+        Assert.False(bulldozer.isOn);
+        Assert.Null(GameController.Instance.getActiveMouseTool());
 
         // objects on land that is not the park's are not for the bulldozer
-        Assert.True(bulldozer.objectFilter(paths[0]));
         Park.getTerrain(50, 50).Ownership = LandPatch.OwnershipState.FOR_SALE;
-        Assert.False(bulldozer.objectFilter(paths[0]));
+        bulldozer.isOn = true;
+        ClickAt(paths[0].centerPosition);
+        Assert.Null(Object.FindObjectOfType<ConfirmationBubble>());
+        PressKey(KeyCode.Escape);
+        Assert.False(bulldozer.isOn);
+        AssertNoErrors();
     }
 
     [Fact]

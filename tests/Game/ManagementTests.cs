@@ -324,6 +324,18 @@ public class ManagementTests : GameTest
         Assert.False(earnedMoney.completed);
         Assert.Equal(0.99995f, earnedMoney.getUnlockProgress(), 5);
 
+        // the options menu's achievements window lists every achievement, with the way to it so far
+        Object.FindObjectOfType<OptionsMenuButton>().GetComponent<Button>().onClick.Invoke();
+        click(OptionsMenu.instance, "Achievements");
+        Frames(1);
+        AchievementEntry[] entries = Object.FindObjectOfType<AchievementsWindow>().GetComponentsInChildren<AchievementEntry>(true);
+        Assert.Equal(AchievementsTracker.Instance.achievements.Count, entries.Length);
+        AchievementEntry earnedMoneyEntry = entries.Single(e => find<TextMeshProUGUI>(e, "nameText").text == "Earned X Money");
+        Assert.Equal(0.99995f, find<Slider>(earnedMoneyEntry, "progressSlider").value, 5);
+        Assert.Equal("Earned X Money Locked", find<Image>(earnedMoneyEntry, "icon").sprite.name);
+        Assert.False(find<Slider>(entries.Single(e => find<TextMeshProUGUI>(e, "nameText").text == "Payback X Loans"), "progressSlider").gameObject.activeSelf);
+        AssertNoErrors();
+
         LoanPlan loan = Park.loanController.loanPlans[0];
         loan.take();
         Assert.True(earnedMoney.completed);

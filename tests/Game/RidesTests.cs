@@ -275,13 +275,20 @@ public class RidesTests : GameTest
         Toggle(window, "Test");
         RunUntil(() => station.getState() == StationController.State.ACTIVE, 120); // at once, not after the default 10 s
 
-        // colours picked for the ride paint its parts
-        Color[] colors = { Color.blue, Color.green };
-        window.GetComponentsInChildren<Parkitect.UI.ColorPickerButton>(true).First(p => p.name == "Ride Colors").updateColors(colors);
-        Assert.Equal(colors, carousel.GetComponent<CustomColors>().getColors());
+        // a colour picked for the ride in the colour window (opened from the ride's colour slot clicked) paints its parts
+        ColorPickerButton rideColors = window.GetComponentsInChildren<ColorPickerButton>(true).First(p => p.name == "Ride Colors");
+        Assert.True(rideColors.isActiveAndEnabled);
+        Press(rideColors.GetComponentsInChildren<Toggle>()[0]);
+        ColorPickerWindow colorWindow = Object.FindObjectOfType<ColorPickerWindow>();
+        Slider[] sliders = colorWindow.GetComponentsInChildren<Slider>();
+        sliders.First(s => s.name == "hueSlider").value = 2f / 3f;
+        sliders.First(s => s.name == "saturationSlider").value = 1f;
+        sliders.First(s => s.name == "valueSlider").value = 1f;
+        Color picked = carousel.GetComponent<CustomColors>().getColors()[0];
+        Assert.True(picked == Color.blue, picked.ToString());
         MaterialPropertyBlock block = new MaterialPropertyBlock();
         carousel.mainAxis.GetComponent<Renderer>().GetPropertyBlock(block);
-        Assert.Equal(Color.blue, block.GetColor("_CustomColor1"));
+        Assert.Equal(picked, block.GetColor("_CustomColor1"));
 
         // ride music from the jukebox plays at the ride while it runs (heard with the camera following the ride) and
         // stops when it closes
