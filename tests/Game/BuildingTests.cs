@@ -390,6 +390,15 @@ public class BuildingTests : GameTest
         BlueprintHeader header = entry.getObject().blueprintHeader;
         Assert.Equal("Walkway", header.name);
         Assert.Equal(paths.Sum(p => p.getRealPrice()) + tree.getRealPrice(), header.approximateCost, 2);
+        // hovered (as the event system tells its tooltip), the entry's tooltip tells about the blueprint
+        UITooltipComplex hovered = entry.GetComponent<UITooltipComplex>();
+        hovered.OnPointerEnter(new PointerEventData(EventSystem.current));
+        Seconds(1f);
+        BlueprintInfoTooltip info = UITooltipController.Instance.GetComponentInChildren<BlueprintInfoTooltip>();
+        Assert.Equal("Walkway", Control<TMPro.TextMeshProUGUI>(info, "nameText").text);
+        hovered.OnPointerExit(new PointerEventData(EventSystem.current));
+        Seconds(1f);
+        Assert.False(UITooltipController.Instance.gameObject.activeSelf);
         float money = Park.parkInfo.money;
         entry.button.onClick.Invoke();
         ClickAt(Ground(60.5f, 60.5f));
