@@ -1,8 +1,8 @@
 // The prefabs of park management as the editor holds them: the park window (state, rating, statistics, goals),
 // the finance window (overview, loans, marketing), the research window (teams, market research), the stats,
-// achievements and scenario feedback windows, the scenario editor with its goals, research and settings tabs, the land generator
-// it starts with, the goal panels, the game over menu and the bandana of vandals. Each is put together from the
-// game's components; buttons, toggles, sliders and dropdowns call the game's handlers as the inspector wired them.
+// achievements and scenario feedback windows, the scenario editor with its goals, research and settings tabs, the
+// land generator it starts with, the goal panels, the game over menu and the bandana of vandals. Each is put together
+// from the game's components; buttons, toggles, sliders and dropdowns call the game's handlers as the inspector wired them.
 using System.Collections.Generic;
 using Parkitect.UI;
 using TMPro;
