@@ -9,73 +9,6 @@ using Xunit;
 // G9 paths and queues, G16 scenery, G17 terrain and water, G26 blueprints, G37 selection and bulldozer, G38 camera and speed
 public class BuildingTests : GameTest
 {
-    // The stand-in engine has no mouse and no physics: these builders stand for the player's click, with the mouse
-    // ray hitting Target. Everything else runs through the game's own builder code.
-    private static Vector3 Target;
-    private static bool Press;
-
-    private static BuilderMousePositionInfo Hit()
-    {
-        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
-    }
-
-    private class ClickingPathBuilder : PathBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private class ClickingDecoBuilder : DecoBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private class ClickingPathAttachmentBuilder : PathAttachmentBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private class ClickingWaterTools : WaterTools
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
-    private void ClickAt(Vector3 target)
-    {
-        Target = target;
-        AimMouseAt(target);
-        Frames(3);
-        Press = true;
-        Frames(2);
-    }
-
-    // The path builder also measures the drag from the mouse ray: the camera moves so that the mouse (at the corner
-    // of the screen) looks at the target.
-    private static void AimMouseAt(Vector3 target)
-    {
-        Settings.Instance.controlsEdgeScrolling = false; // else the mouse in the corner scrolls the view away
-        Camera camera = Camera.main;
-        for (int i = 0; i < 120; i++) // the view eases in to its zoom after the park starts
-        {
-            Ray ray = camera.ScreenPointToRay(Input.mousePosition);
-            float distance;
-            Assert.True(new Plane(Vector3.up, target).Raycast(ray, out distance));
-            Vector3 offset = target - ray.GetPoint(distance);
-            if (offset.sqrMagnitude < 0.0004f)
-                return;
-            camera.transform.position += new Vector3(offset.x, 0f, offset.z);
-            Frames(1);
-        }
-        Assert.Fail("the camera can't look at " + target);
-    }
-
     private T Open<T>(string menuButton) where T : Component
     {
         AssertNoErrors();
@@ -105,12 +38,12 @@ public class BuildingTests : GameTest
         return ScriptableSingleton<AssetManager>.Instance.getPrefab<T>(type);
     }
 
-    // a row of paths: the first tile clicked on the terrain, the others from the path window's build button
+    // a row of paths: the first tile clicked on the terrain nearer its far side, the way the others from the path window's
+    // build button go
     private PathBuilder BuildPaths(int count, Vector3 start)
     {
-        GameObject.Find("Paths").GetComponent<UIMenuWindowButton>().windowContentGO = Player.Scenes.pathsWindow<ClickingPathBuilder>();
         PathBuilder builder = Open<PathBuilder>("Paths");
-        ClickAt(start);
+        ClickAt(start + new Vector3(0f, 0f, 0.2f));
         Assert.Single(Built<Path>());
         for (int i = 1; i < count; i++)
             Click(builder, "Build");
@@ -122,6 +55,30 @@ public class BuildingTests : GameTest
     private static Vector3 Ground(float x, float z)
     {
         return new Vector3(x, Park.getHeightAt(new Vector3(x, 0f, z)), z);
+    }
+
+    // closed as its close button does (its menu button goes off with it)
+    private static void Close(Component window)
+    {
+        UIWindowFrame frame = window.GetComponentInParent<UIWindowFrame>();
+        frame.close();
+        RunUntil(() => frame == null);
+    }
+
+    private static T Control<T>(Component window, string name) where T : Component
+    {
+        return window.GetComponentsInChildren<T>(true).First(c => c.name == name);
+    }
+
+    // a tree from the scenery window's list clicked onto the ground, the window closed after
+    private Deco BuildTree(Vector3 at)
+    {
+        DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
+        Entry(tab, Prefab<Deco>(Prefabs.TreeMaple)).button.onClick.Invoke();
+        ClickAt(at);
+        Close(tab);
+        AssertNoErrors();
+        return Built<Deco>().Single(d => Vector3.Distance(d.transform.position, at) < 0.01f);
     }
 
     [Fact]
@@ -164,7 +121,6 @@ public class BuildingTests : GameTest
     public void G9_PathAttachmentsSnapToThePathEdge()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
-        ScriptableSingleton<AssetManager>.Instance.pathAttachmentBuilderGO = Player.EditorAssets.builder<ClickingPathAttachmentBuilder>("Bench Builder");
         BuildPaths(1, Ground(50.5f, 50.5f));
         Path path = Built<Path>().Single();
         float money = Park.parkInfo.money;
@@ -185,14 +141,42 @@ public class BuildingTests : GameTest
         // off the path there is no edge to stand on: nothing is built, the player is told why
         ClickAt(path.centerPosition + new Vector3(3f, 0f, 3f));
         Assert.Single(Built<Seating>());
-        Object.Destroy(tabs.GetComponentInParent<UIWindowFrame>().gameObject);
+
+        // a bin's window shows how full it is, and follows it as guests fill it
+        Entry(tabs, Prefab<TrashBin>(Prefabs.TrashBinGeneric1)).button.onClick.Invoke();
+        ClickAt(path.centerPosition - new Vector3(0.3f, 0f, 0f));
+        TrashBin bin = Built<TrashBin>().Single();
+        Trash fries = Prefab<Trash>(Prefabs.FriesTrash);
+        bin.addTrash(fries);
+        bin.onOpenInfoWindow(); // what picking it would open
         Frames(1);
+        TrashBinInfoWindow binWindow = Object.FindObjectOfType<TrashBinInfoWindow>();
+        Slider fillState = Control<Slider>(binWindow, "Fill State");
+        Assert.Equal(fries.volume / bin.volume, fillState.normalizedValue, 4);
+        bin.addTrash(fries);
+        Assert.Equal(2 * fries.volume / bin.volume, fillState.normalizedValue, 4);
+        Assert.Equal("0.20", Control<TMPro.TextMeshProUGUI>(binWindow, "totalVolumeText").text);
+
+        // a sign built opens its window: the text typed in is on the sign, keeping guests out names it for staff only
+        Entry(tabs, Prefab<PathTextSign>(Prefabs.PathTextSign)).button.onClick.Invoke();
+        ClickAt(path.centerPosition + new Vector3(0f, 0f, 0.3f));
+        Frames(1);
+        PathTextSign sign = Built<PathTextSign>().Single();
+        PathTextSignInfoWindow signWindow = Object.FindObjectOfType<PathTextSignInfoWindow>();
+        Control<InputField>(signWindow, "textInput").text = "Lake";
+        Assert.Equal("Lake", sign.text);
+        Control<Toggle>(signWindow, "noEntryForGuestsToggle").isOn = true;
+        Assert.True(sign.isNoEntryForGuests);
+        Assert.Equal("✕Staff Only✕", sign.text);
+        AssertNoErrors();
+        Close(tabs);
 
         // the bench goes with its path
         path.destruct();
         Frames(2);
         AssertNoErrors();
         Assert.Empty(Built<Seating>());
+        Assert.True(binWindow == null);
     }
 
     [Fact]
@@ -200,24 +184,44 @@ public class BuildingTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.decoBuilderGO = Player.EditorAssets.builder<ClickingDecoBuilder>("Deco Builder");
         float money = Park.parkInfo.money;
 
         Deco tree = Prefab<Deco>(Prefabs.TreeMaple);
         DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
         Frames(1);
-        // colours picked in the list's entry are those of the pieces built
+        // a colour slot of the list's entry opens the colour window, where it is picked; the entry's size button opens
+        // the size window: the tree built has that colour and size, and costs as much more as it is bigger
         DecoBuilderEntry entry = Entry(tab, tree);
-        ColorPickerButton picker = entry.GetComponentInChildren<ColorPickerButton>();
-        picker[0] = Color.red;
-        picker[1] = Color.blue;
-        entry.button.onClick.Invoke();
+        Color trunk = tree.GetComponent<CustomColors>().getColors()[1];
+        entry.GetComponentInChildren<ColorPickerButton>().GetComponentsInChildren<Toggle>()[0].isOn = true;
+        Frames(1);
+        ColorPickerWindow colorWindow = Object.FindObjectOfType<ColorPickerWindow>();
+        Control<Slider>(colorWindow, "hueSlider").value = 0f;
+        Control<Slider>(colorWindow, "saturationSlider").value = 1f;
+        Control<Slider>(colorWindow, "valueSlider").value = 1f;
+        entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>().isOn = true;
+        Frames(1);
+        Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 1.25f;
+        Assert.Equal("1.25", Control<TMPro.TextMeshProUGUI>(entry, "currentSizeText").text);
         ClickAt(Ground(50.5f, 50.5f));
         AssertNoErrors();
         Deco built = Built<Deco>().Single();
-        Assert.Equal(new Vector3(50.5f, built.transform.position.y, 50.5f), built.transform.position);
-        Assert.Equal(new[] { Color.red, Color.blue }, built.GetComponent<CustomColors>().getColors());
-        Assert.Equal(money - tree.price, Park.parkInfo.money, 2);
+        Assert.True(Vector3.Distance(Ground(50.5f, 50.5f), built.transform.position) < 0.01f);
+        Color[] colors = built.GetComponent<CustomColors>().getColors();
+        Assert.True(colors[0] == Color.red, colors[0].ToString());
+        Assert.Equal(trunk, colors[1]);
+        Assert.Equal(1.25f, built.GetComponent<CustomSize>().getValue());
+        Assert.Equal(Vector3.one * 1.25f, built.transform.localScale);
+        Assert.Equal(money - 1.25f * tree.price, Park.parkInfo.money, 2);
+
+        // land the park doesn't own is refused, and the tooltip at the mouse tells why in the error style
+        Park.getTerrain(45, 45).Ownership = LandPatch.OwnershipState.FOR_SALE;
+        ClickAt(Ground(45.5f, 45.5f));
+        Assert.Single(Built<Deco>());
+        UITooltipController tooltip = UITooltipController.Instance;
+        Assert.True(tooltip.gameObject.activeInHierarchy);
+        Assert.Equal(GlobalStrings.NO_BUILDING_RIGHTS_FOR_LOCATION, tooltip.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        Assert.Equal(UITooltipController.styleError.backgroundColor, tooltip.GetComponentInChildren<Image>().color);
 
         // the same spot is taken now
         ClickAt(built.transform.position);
@@ -244,42 +248,72 @@ public class BuildingTests : GameTest
         StartPark(mode: GameController.GameMode.NORMAL);
         float step = LandPatch.TERRAIN_STEP_HEIGHT;
 
-        // the landscape windows of the menu bar hold the tools; one closes the other
+        // the terraform tool: dragging up from near a tile's corner raises the corners of the tiles meeting there, paid for
         Terraformer terraformer = Open<Terraformer>("Terraform");
         Assert.True(GameController.Instance.isActiveMouseTool(terraformer));
-        terraformer.toolTypeToggles[1].isOn = true;
-        Assert.False(terraformer.sizeSlider.gameObject.activeSelf);
-        LandOwnershipTools landTools = Open<LandOwnershipTools>("Land");
-        Frames(1);
-        Assert.True(GameController.Instance.isActiveMouseTool(landTools));
-        Assert.True(terraformer == null);
-        TerrainTypeTool paint = Open<TerrainTypeTool>("Terrain Paint");
-        Assert.Equal(ScriptableSingleton<AssetManager>.Instance.terrainTypes.Length, paint.terrainTypeContentPanel.childCount);
-        Object.Destroy(paint.GetComponentInParent<UIWindowFrame>().gameObject);
-        Frames(1);
-        AssertNoErrors();
-
-        // raising a corner lifts the corners of the three tiles meeting there, as the terraformer does it
         LandPatch patch = Park.getTerrain(60, 60);
         float h = patch.h[2];
-        Assert.True(LandPatch.smoothChangeHeight(Park, patch, 2, step) >= 4);
+        float money = Park.parkInfo.money;
+        Drag(new Vector3(60.9f, h, 60.9f), new Vector3(60.9f, h + 1.5f * step, 60.9f));
+        AssertNoErrors();
         Assert.Equal(h + step, patch.h[2]);
         Assert.Equal(h + step, Park.getTerrain(61, 60).h[3]);
         Assert.Equal(h + step, Park.getTerrain(61, 61).h[0]);
         Assert.Equal(h + step, Park.getTerrain(60, 61).h[1]);
         Assert.Equal(h, Park.getTerrain(63, 63).h[0]);
+        Assert.True(Park.parkInfo.money < money);
         Assert.Equal(0, Park.getTerrain(1, 1).changeHeight(0, step)); // not the park's land
-        Frames(2);
+        terraformer.toolTypeToggles[1].isOn = true;
+        Assert.False(terraformer.sizeSlider.gameObject.activeSelf);
+
+        // the land window's tool buys the tile clicked (one landscape window closes the other)
+        LandPatch land = Park.getTerrain(80, 80);
+        land.Ownership = LandPatch.OwnershipState.FOR_SALE;
+        LandOwnershipTools landTools = Open<LandOwnershipTools>("Land");
+        Frames(1);
+        Assert.True(GameController.Instance.isActiveMouseTool(landTools));
+        Assert.True(terraformer == null);
+        money = Park.parkInfo.money;
+        ClickAt(new Vector3(80.5f, land.getHighestHeight(), 80.5f));
+        Assert.Equal(LandPatch.OwnershipState.OWNED, land.Ownership);
+        Assert.Equal(money - Park.parkInfo.landTilePrice, Park.parkInfo.money, 2);
+
+        // terrain paint: the brush paints the tile under the mouse, the rectangle brush the quarter tiles dragged over
+        TerrainTypeTool paint = Open<TerrainTypeTool>("Terrain Paint");
+        Assert.Equal(ScriptableSingleton<AssetManager>.Instance.terrainTypes.Length, paint.terrainTypeContentPanel.childCount);
+        paint.GetComponentsInChildren<TerrainTypeEntry>().Single(e => e.terrainType == 2).toggle.isOn = true;
+        paint.rectanglePaintToggle.isOn = false;
+        ClickAt(Ground(50.5f, 50.5f));
+        Assert.Equal(2, Park.getTerrain(50, 50).TerrainType);
+        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
+        paint.rectanglePaintToggle.isOn = true;
+        Drag(Ground(55.1f, 55.1f), Ground(55.4f, 55.4f));
+        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
+        Drag(Ground(55.1f, 55.1f), Ground(55.9f, 55.9f));
+        Assert.Equal(2, Park.getTerrain(55, 55).TerrainType);
+        Object.Destroy(paint.GetComponentInParent<UIWindowFrame>().gameObject);
+        Frames(1);
         AssertNoErrors();
 
-        // a pit two steps deep holds the water poured into it at ground level
+        // the water tool: with its height key held the level rises from the pit's floor as the mouse goes up, and a
+        // click there fills the pit to that level
         LandPatch pit = Park.getTerrain(70, 70);
         for (int i = 0; i < 2; i++)
             for (int corner = 0; corner < 4; corner++)
                 LandPatch.smoothChangeHeight(Park, pit, corner, -step);
         Assert.Equal(h - 2 * step, pit.getHighestHeight());
-        WaterTools water = Object.Instantiate(Player.EditorAssets.builder<ClickingWaterTools>("Water"));
-        ClickAt(new Vector3(70.5f, h, 70.5f));
+        WaterTools water = Open<WaterTools>("Water");
+        void pour(float level)
+        {
+            MouseTo(new Vector3(70.5f, h - 2 * step, 70.5f));
+            PlayerLoopHost.PressKey(KeyCode.LeftShift);
+            Frames(1);
+            MouseTo(new Vector3(70.5f, level + 0.1f, 70.5f));
+            Click();
+            PlayerLoopHost.ReleaseKey(KeyCode.LeftShift);
+            Frames(1);
+        }
+        pour(h);
         AssertNoErrors();
         Assert.Equal(h, pit.WaterHeight);
         Assert.True(Park.getTerrain(71, 70).hasWater()); // its corners dip into the water
@@ -296,68 +330,77 @@ public class BuildingTests : GameTest
         Frames(1);
         AssertNoErrors();
         // pouring again at a lower level first drains the pond
-        ClickAt(new Vector3(70.5f, h - step, 70.5f));
+        pour(h - step);
         Assert.Equal(h - step, pit.WaterHeight);
         Assert.True(Park.getTerrain(71, 70).hasWater());
         Assert.False(Park.getTerrain(72, 70).hasWater());
+        // a right click on the water drains it
+        ClickAt(new Vector3(70.5f, h - step, 70.5f), 1);
+        Assert.False(pit.hasWater());
         Object.Destroy(water.gameObject);
         Frames(1);
         AssertNoErrors();
 
         // only the park's land is built on; construction rights allow building clear of the ground
-        LandPatch land = Park.getTerrain(80, 80);
-        Assert.True(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        land = Park.getTerrain(85, 85);
+        Assert.True(Park.isValidBuildPosition(new Vector3(85.5f, h, 85.5f)));
         land.Ownership = LandPatch.OwnershipState.FOR_SALE;
         Assert.True(Park.isAnyLandAvailableForPurchase());
-        Assert.False(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
+        Assert.False(Park.isValidBuildPosition(new Vector3(85.5f, h, 85.5f)));
         Assert.Equal(0, land.changeHeight(0, step));
         land.Ownership = LandPatch.OwnershipState.SUPPORT_RIGHTS;
-        Assert.False(Park.isValidBuildPosition(new Vector3(80.5f, h, 80.5f)));
-        Assert.True(Park.isValidBuildPosition(new Vector3(80.5f, h + 2f, 80.5f)));
-
-        // painting the ground gives the tiles under the brush its terrain type
-        Park.setTerrainTexture(50.5f, 50.5f, 2);
-        Assert.Equal(2, Park.getTerrain(50, 50).TerrainType);
-        Assert.NotEqual(2, Park.getTerrain(55, 55).TerrainType);
-        // the rectangle brush paints quarter tiles, the way the tool walks its rectangle
-        Park.setTerrainTextureSubRectangle(55.25f, 55.25f, 1);
-        Assert.NotEqual(1, Park.getTerrain(55, 55).TerrainType);
-        for (float x = 55f; x < 56f; x += 0.5f)
-            for (float z = 55f; z < 56f; z += 0.5f)
-                Park.setTerrainTextureSubRectangle(x + 0.25f, z + 0.25f, 1);
-        Assert.Equal(1, Park.getTerrain(55, 55).TerrainType);
-        Frames(2);
-        AssertNoErrors();
+        Assert.False(Park.isValidBuildPosition(new Vector3(85.5f, h, 85.5f)));
+        Assert.True(Park.isValidBuildPosition(new Vector3(85.5f, h + 2f, 85.5f)));
     }
 
     [Fact]
-    public void G26_BlueprintIsSavedToAFileAndBuiltFromIt()
+    public void G26_BlueprintIsSelectedSavedListedAndBuiltAtItsPrice()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.blueprintBuilderGO = Player.EditorAssets.builder<ClickingBlueprintBuilder>("Blueprint Builder");
         BuildPaths(3, Ground(50.5f, 50.5f));
+        Close(Object.FindObjectOfType<PathBuilder>());
+        Deco tree = BuildTree(Ground(51.5f, 51.5f));
         Path[] paths = Built<Path>();
 
-        // selected as the blueprint window's selection tool picks them, saved as its save window does
-        ObjectSelectionTool selection = new ObjectSelectionTool { objectFilter = BlueprintCreationUtility.isValidBlueprintObject };
+        // the blueprint window's selection tool selects the objects clicked; the selection is saved under the name typed in
+        BlueprintWindow window = Open<BlueprintWindow>("Blueprints");
+        UITabGroup tabs = window.GetComponent<UITabGroup>();
+        tabs.openTab(1);
+        Frames(1);
+        BlueprintCreationPanel creation = window.GetComponentInChildren<BlueprintCreationPanel>();
+        Assert.False(creation.createButton.interactable);
+        creation.individualSelectionToggle.isOn = true;
         foreach (Path path in paths)
-            selection.addSelectedObject(path);
-        var objects = BlueprintCreationUtility.collectBlueprintedObjects(selection.getSelectedObjects(), true);
-        Assert.Equal(3, objects.Count);
-        Directory.CreateDirectory(GameController.blueprintsPath);
-        string file = System.IO.Path.Combine(GameController.blueprintsPath, "Walkway.png");
-        BlueprintFile blueprint = new BlueprintSerializer(objects, "Walkway").save(file);
-        BlueprintManager.Instance.updateCache();
+            ClickAt(path.centerPosition);
+        ClickAt(tree.transform.position + new Vector3(0f, 1f, 0f));
+        creation.createButton.onClick.Invoke();
+        Frames(1);
+        SaveBlueprintWindow save = Object.FindObjectOfType<SaveBlueprintWindow>();
+        Control<TMPro.TMP_InputField>(save, "filenameInput").text = "Walkway";
+        Click(save, "saveButton");
+        Frames(2);
         AssertNoErrors();
-        Assert.True(File.Exists(file));
-        Assert.Contains(blueprint, BlueprintManager.Instance.getAllBlueprints());
-        Assert.Equal("Walkway", blueprint.blueprintHeader.name);
+        Assert.True(save == null);
+        Assert.True(File.Exists(System.IO.Path.Combine(GameController.blueprintsPath, "Walkway.png")));
 
-        // built from the file somewhere else: the same paths, connected, paid for
+        // listed in the window, built from it somewhere else: the same paths and tree, charged at the blueprint's price
+        tabs.openTab(0);
+        Frames(2);
+        BlueprintBuilderEntry entry = window.GetComponentsInChildren<BlueprintBuilderEntry>().Single();
+        BlueprintHeader header = entry.getObject().blueprintHeader;
+        Assert.Equal("Walkway", header.name);
+        Assert.Equal(paths.Sum(p => p.getRealPrice()) + tree.getRealPrice(), header.approximateCost, 2);
+        // hovered (as the event system tells its tooltip), the entry's tooltip tells about the blueprint
+        UITooltipComplex hovered = entry.GetComponent<UITooltipComplex>();
+        hovered.OnPointerEnter(new PointerEventData(EventSystem.current));
+        Seconds(1f);
+        BlueprintInfoTooltip info = UITooltipController.Instance.GetComponentInChildren<BlueprintInfoTooltip>();
+        Assert.Equal("Walkway", Control<TMPro.TextMeshProUGUI>(info, "nameText").text);
+        hovered.OnPointerExit(new PointerEventData(EventSystem.current));
+        Seconds(1f);
+        Assert.False(UITooltipController.Instance.gameObject.activeSelf);
         float money = Park.parkInfo.money;
-        BlueprintBuilder builder = Object.Instantiate(assets.blueprintBuilderGO);
-        builder.filePath = blueprint.path;
+        entry.button.onClick.Invoke();
         ClickAt(Ground(60.5f, 60.5f));
         Frames(2);
         AssertNoErrors();
@@ -365,7 +408,8 @@ public class BuildingTests : GameTest
         Assert.Equal(3, copies.Length);
         Assert.Equal(new[] { 1, 2, 1 }, copies.Select(p => p.getConnected().Length));
         Assert.All(copies, p => Assert.Same(p, Park.blockData.getBlock(p.transform.position)));
-        Assert.True(Park.parkInfo.money < money);
+        Assert.Equal(2, Built<Deco>().Length);
+        Assert.Equal(money - header.approximateCost, Park.parkInfo.money, 2);
 
         // a file that is no blueprint is not listed
         File.WriteAllBytes(System.IO.Path.Combine(GameController.blueprintsPath, "Broken.png"), new byte[] { 1, 2, 3 });
@@ -373,23 +417,17 @@ public class BuildingTests : GameTest
         Assert.Single(BlueprintManager.Instance.getAllBlueprints());
     }
 
-    private class ClickingBlueprintBuilder : BlueprintBuilder
-    {
-        protected override bool checkIsMouseDown() { return Press; }
-        protected override bool checkIsMouseUp() { bool up = Press; Press = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return Hit(); }
-    }
-
     [Fact]
     public void G37_PickingAndBulldozingThroughTheMouseCollisions()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         BuildPaths(2, Ground(50.5f, 50.5f));
-        Object.Destroy(Object.FindObjectOfType<PathBuilder>().GetComponentInParent<UIWindowFrame>().gameObject);
+        Close(Object.FindObjectOfType<PathBuilder>());
         Path[] paths = Built<Path>().OrderBy(p => p.tilePosition.z).ToArray();
+        Deco tree = BuildTree(Ground(52.5f, 52.5f));
 
         // the object under the mouse is found by the game's own mouse colliders
-        AimMouseAt(paths[1].centerPosition);
+        MouseTo(paths[1].centerPosition);
         Utility.ObjectBelowMouseInfo below = Utility.getObjectBelowMouse<BuildableObject>();
         Assert.Same(paths[1], below.hitObject);
 
@@ -399,28 +437,37 @@ public class BuildingTests : GameTest
         Assert.IsType<ObjectPipetteTool>(GameController.Instance.getActiveMouseTool());
         pipette.isOn = false;
         Assert.Null(GameController.Instance.getActiveMouseTool());
+        Close(pipette);
 
-        // the bulldozer selects what the player clicks and removes it when the bubble is confirmed
+        // the bulldozer button's tool selects what the player clicks and removes it, refunded, when its bubble is confirmed
         float money = Park.parkInfo.money;
-        BulldozerTool bulldozer = new BulldozerTool { attachedToRectTransform = (RectTransform)GameObject.Find("Building Menu").transform };
-        GameController.Instance.enableMouseTool(bulldozer);
-        bulldozer.addSelectedObject((SerializedMonoBehaviour)below.hitObject);
-        Frames(1);
+        Toggle bulldozer = GameObject.Find("BulldozerButton").GetComponent<Toggle>();
+        bulldozer.isOn = true;
+        Assert.IsType<BulldozerTool>(GameController.Instance.getActiveMouseTool());
+        ClickAt(tree.transform.position + new Vector3(0f, 1f, 0f));
+        ClickAt(paths[1].centerPosition);
+        float refund = paths[1].getRealPrice() + tree.getRealPrice();
         ConfirmationBubble bubble = Object.FindObjectOfType<ConfirmationBubble>();
-        Assert.NotNull(bubble);
-        bubble.confirm();
+        Assert.Single(Object.FindObjectsOfType<ConfirmationBubble>());
+        Click(bubble, "Confirm");
         Frames(3);
         AssertNoErrors();
+        Assert.Empty(Built<Deco>());
         Assert.Single(Built<Path>());
         Assert.Null(Park.blockData.getBlock(paths[1].transform.position));
         Assert.Empty(paths[0].getConnected());
-        Assert.Equal(money + paths[1].getRealPrice(), Park.parkInfo.money, 2);
-        Assert.Empty(bulldozer.getSelectedObjects());
+        Assert.Equal(money + refund, Park.parkInfo.money, 2);
+        Assert.False(bulldozer.isOn);
+        Assert.Null(GameController.Instance.getActiveMouseTool());
 
         // objects on land that is not the park's are not for the bulldozer
-        Assert.True(bulldozer.objectFilter(paths[0]));
         Park.getTerrain(50, 50).Ownership = LandPatch.OwnershipState.FOR_SALE;
-        Assert.False(bulldozer.objectFilter(paths[0]));
+        bulldozer.isOn = true;
+        ClickAt(paths[0].centerPosition);
+        Assert.Null(Object.FindObjectOfType<ConfirmationBubble>());
+        PressKey(KeyCode.Escape);
+        Assert.False(bulldozer.isOn);
+        AssertNoErrors();
     }
 
     [Fact]
@@ -468,6 +515,20 @@ public class BuildingTests : GameTest
         float distance;
         new Plane(Vector3.up, new Vector3(0f, 1f, 0f)).Raycast(center, out distance);
         Assert.True(Vector3.Distance(center.GetPoint(distance), new Vector3(30f, 1f, 30f)) < 0.1f);
+
+        // held, the move key takes the view forward; the mouse wheel turned forward zooms out
+        Vector3 ahead = Camera.main.transform.forward;
+        ahead = new Vector3(ahead.x, 0f, ahead.z).normalized;
+        Vector3 before = Camera.main.transform.position;
+        PlayerLoopHost.PressKey(KeyCode.W);
+        Seconds(1f);
+        PlayerLoopHost.ReleaseKey(KeyCode.W);
+        Seconds(0.5f);
+        Assert.True(Vector3.Dot(Camera.main.transform.position - before, ahead) > 1f);
+        float height = Camera.main.transform.position.y;
+        PlayerLoopHost.ScrollMouseWheel(1f);
+        Seconds(1f);
+        Assert.True(Camera.main.transform.position.y > height);
         GameController.Instance.pushCameraControlLock();
         cameraController.setZoomPercentage(1f); // takes its first step at once, eases in over the next frames
         Vector3 position = Camera.main.transform.position;

@@ -32,20 +32,6 @@ public class RidesTests : GameTest
         protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
     }
 
-    private class ClickingTrackedRideBuilder : TrackedRideBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
-    }
-
-    private class ClickingTrackedEntranceExitBuilder : TrackedRideEntranceExitBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition) { return TerrainHit(); }
-    }
-
     private class ClickingBoatRideBuilder : BoatRideBuilder
     {
         protected override bool checkIsMouseDown() { return Click; }
@@ -61,11 +47,10 @@ public class RidesTests : GameTest
     }
 
     // the menu bar's attractions button opens the attraction builder window
-    private AttractionBuilderTab OpenAttractionBuilder()
+    private static AttractionBuilderTab OpenAttractionBuilder()
     {
         GameObject.Find("Attractions").GetComponent<Toggle>().isOn = true;
         Frames(2);
-        AssertNoErrors();
         return Object.FindObjectsOfType<AttractionBuilderTab>().First(t => t.isActiveAndEnabled);
     }
 
@@ -86,7 +71,7 @@ public class RidesTests : GameTest
         Press(toggle);
     }
 
-    private void ClickAt(Vector3 target)
+    private static void ClickAt(Vector3 target)
     {
         LandPatch patch = Park.getTerrain(target);
         target.y = patch.hasWater() ? patch.WaterHeight : patch.getHighestHeight();
@@ -151,46 +136,43 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
+    // The mini coaster, built as the player builds it with the mouse: the station placed through the attraction builder
+    // on the ground in the middle of the tile, then a loop of eight segments built on from it with the track builder's own buttons;
+    // the closed track opens the ride's window, which asks for the entrance and exit beside the station.
+    internal static TrackedRide BuildMiniCoaster(Vector3 station)
+    {
+        TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
+        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
+        GameTest.ClickAt(station);
+        TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
+        BuildSegment(trackBuilder.stationToggle);
+        trackBuilder.stationToggle.isOn = false;
+        Frames(1);
+        Toggle left = trackBuilder.curveButtons.First(c => c.angle == -90).toggle;
+        foreach (Toggle segment in new[] { left, left, trackBuilder.straightToggle, trackBuilder.straightToggle, left, left })
+            BuildSegment(segment);
+        foreach (Vector3 beside in new[] { station + Vector3.forward, station + new Vector3(-1f, 0f, 1f) })
+        {
+            // the ghost eases over to the mouse, turned to the station, before the click
+            MouseTo(beside);
+            Frames(30);
+            GameTest.Click();
+        }
+        return Park.getAttractions().OfType<TrackedRide>().Single();
+    }
+
     [Fact]
     public void G11_CoasterIsBuiltFromSegmentsTestedAndRated()
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.trackedRideBuilderGO = Player.EditorAssets.trackedRideBuilder<ClickingTrackedRideBuilder>();
-        TrackedRide prefab = assets.getPrefab<TrackedRide>(Prefabs.MiniCoaster);
-        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingTrackedEntranceExitBuilder>();
         float money = Park.parkInfo.money;
-
-        // the station is placed, then the track builder builds on from it with its own buttons
-        OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(30f, 0f, 20f));
-        AssertNoErrors();
-        TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Single();
-        TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
-        Assert.True(trackBuilder.stationToggle.isOn);
-        BuildSegment(trackBuilder.stationToggle);
-        trackBuilder.stationToggle.isOn = false;
-        Frames(1);
-        CurveButton left = trackBuilder.curveButtons.First(c => c.angle == -90);
-        BuildSegment(left.toggle);
-        BuildSegment(left.toggle);
-        BuildSegment(trackBuilder.straightToggle);
-        BuildSegment(trackBuilder.straightToggle);
-        BuildSegment(left.toggle);
-        AssertNoErrors();
-        Assert.False(coaster.Track.isClosedTrack);
-        BuildSegment(left.toggle);
+        TrackedRide coaster = BuildMiniCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f));
         AssertNoErrors();
         Assert.True(coaster.Track.isClosedTrack);
         Assert.Equal(8, coaster.Track.trackSegments.Count);
         Assert.True(Park.parkInfo.money < money - coaster.price);
-
-        // the closed track opens the ride's window, which asks for the entrance and exit beside the station
         AttractionInfoWindow window = Object.FindObjectOfType<AttractionInfoWindow>();
         Assert.NotNull(window);
-        ClickAt(new Vector3(30.5f, 0f, 21.5f));
-        ClickAt(new Vector3(29.5f, 0f, 21.5f));
-        AssertNoErrors();
         Assert.True(coaster.canOpen(out string message), message);
 
         // testing: the train runs its laps and the ride is rated from what it measured
@@ -275,13 +257,20 @@ public class RidesTests : GameTest
         Toggle(window, "Test");
         RunUntil(() => station.getState() == StationController.State.ACTIVE, 120); // at once, not after the default 10 s
 
-        // colours picked for the ride paint its parts
-        Color[] colors = { Color.blue, Color.green };
-        window.GetComponentsInChildren<Parkitect.UI.ColorPickerButton>(true).First(p => p.name == "Ride Colors").updateColors(colors);
-        Assert.Equal(colors, carousel.GetComponent<CustomColors>().getColors());
+        // a colour picked for the ride in the colour window (opened from the ride's colour slot clicked) paints its parts
+        ColorPickerButton rideColors = window.GetComponentsInChildren<ColorPickerButton>(true).First(p => p.name == "Ride Colors");
+        Assert.True(rideColors.isActiveAndEnabled);
+        Press(rideColors.GetComponentsInChildren<Toggle>()[0]);
+        ColorPickerWindow colorWindow = Object.FindObjectOfType<ColorPickerWindow>();
+        Slider[] sliders = colorWindow.GetComponentsInChildren<Slider>();
+        sliders.First(s => s.name == "hueSlider").value = 2f / 3f;
+        sliders.First(s => s.name == "saturationSlider").value = 1f;
+        sliders.First(s => s.name == "valueSlider").value = 1f;
+        Color picked = carousel.GetComponent<CustomColors>().getColors()[0];
+        Assert.True(picked == Color.blue, picked.ToString());
         MaterialPropertyBlock block = new MaterialPropertyBlock();
         carousel.mainAxis.GetComponent<Renderer>().GetPropertyBlock(block);
-        Assert.Equal(Color.blue, block.GetColor("_CustomColor1"));
+        Assert.Equal(picked, block.GetColor("_CustomColor1"));
 
         // ride music from the jukebox plays at the ride while it runs (heard with the camera following the ride) and
         // stops when it closes

@@ -106,6 +106,7 @@ namespace UnityEngine
                 try
                 {
                     Runtime.RunUpdates(Runtime.FixedUpdatePhase);
+                    Physics.SendTriggerMessages();
                     Coroutine.RunAfterFixedUpdate();
                 }
                 finally
@@ -157,6 +158,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Time.Reset();
             Input.Reset();
+            Physics.Reset();
             GUI.s_Clicks.Clear();
             AI.NavMesh.s_Added.Clear();
         }
