@@ -142,6 +142,36 @@ public abstract class GameTest : IDisposable
         Frames(1);
     }
 
+    // Places a buildable object as the game's builders do: the prefab instantiated, positioned, turned and initialized.
+    protected static T Build<T>(Prefabs prefab, Vector3 position, Vector3 forward) where T : BuildableObject
+    {
+        T built = UnityEngine.Object.Instantiate(AssetManager.Instance.getPrefab<T>(prefab));
+        built.transform.position = position;
+        built.transform.forward = forward;
+        built.Initialize();
+        return built;
+    }
+
+    // A straight path of tiles from one tile to another (inclusive) at the land's height.
+    protected static void BuildPath(int x0, int z0, int x1, int z1, Prefabs type = Prefabs.Path)
+    {
+        int dx = System.Math.Sign(x1 - x0), dz = System.Math.Sign(z1 - z0);
+        for (int x = x0, z = z0; ; x += dx, z += dz)
+        {
+            Build<global::Path>(type, new Vector3(x + 0.5f, Park.defaultLandHeight, z + 0.5f), Vector3.forward);
+            if (x == x1 && z == z1) break;
+        }
+    }
+
+    // A park entrance on the border at x = 50 (outside z < 4), a spawn on the path outside, a path into the park.
+    protected static void BuildEntrance(Prefabs entrance = Prefabs.ParkEntranceSmall)
+    {
+        BuildPath(50, 1, 50, 2);
+        Build<ParkEntranceBuilding>(entrance, new Vector3(50.5f, Park.defaultLandHeight, 4f), Vector3.back);
+        Build<Spawn>(Prefabs.Spawn, new Vector3(50.5f, Park.defaultLandHeight, 1.5f), Vector3.forward);
+        BuildPath(50, 5, 50, 12);
+    }
+
     protected static void Frames(int count)
     {
         for (int i = 0; i < count; i++)

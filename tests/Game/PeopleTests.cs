@@ -6,36 +6,6 @@ using Xunit;
 // G18 guests, G19 staff, G14 shops and products, G15 supply logistics
 public class PeopleTests : GameTest
 {
-    // Places a buildable object as the game's builders do: the prefab instantiated, positioned, turned and initialized.
-    private static T Build<T>(Prefabs prefab, Vector3 position, Vector3 forward) where T : BuildableObject
-    {
-        T built = Object.Instantiate(AssetManager.Instance.getPrefab<T>(prefab));
-        built.transform.position = position;
-        built.transform.forward = forward;
-        built.Initialize();
-        return built;
-    }
-
-    // A straight path of tiles from one tile to another (inclusive) at the land's height.
-    private static void BuildPath(int x0, int z0, int x1, int z1, Prefabs type = Prefabs.Path)
-    {
-        int dx = System.Math.Sign(x1 - x0), dz = System.Math.Sign(z1 - z0);
-        for (int x = x0, z = z0; ; x += dx, z += dz)
-        {
-            Build<Path>(type, new Vector3(x + 0.5f, Park.defaultLandHeight, z + 0.5f), Vector3.forward);
-            if (x == x1 && z == z1) break;
-        }
-    }
-
-    // A park entrance on the border at x = 50 (outside z < 4), a spawn on the path outside, a path into the park.
-    private void BuildEntrance(Prefabs entrance = Prefabs.ParkEntranceSmall)
-    {
-        BuildPath(50, 1, 50, 2);
-        Build<ParkEntranceBuilding>(entrance, new Vector3(50.5f, Park.defaultLandHeight, 4f), Vector3.back);
-        Build<Spawn>(Prefabs.Spawn, new Vector3(50.5f, Park.defaultLandHeight, 1.5f), Vector3.forward);
-        BuildPath(50, 5, 50, 12);
-    }
-
     // The burger stall beside the path in the park, its counter facing the path.
     private ProductShop BuildShop()
     {

@@ -197,20 +197,21 @@ public class RidesTests : GameTest
     }
 
     [Fact]
-    public void G12_BoatRideIsPlacedOnWaterAndChecksItsWaterForTheBoats()
+    public void G12_PaddleboatsOnAPondOpenAndCarryGuests()
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        // a pond with sloping banks dug into the land, filled up to half a unit
-        System.Func<int, int, float> ground = (cx, cz) => cx > 40 && cx < 48 && cz > 40 && cz < 48 ? 0f : 1f;
+        GameController.Instance.setGameSpeed(3f);
+        // a pond with sloping banks dug into the land beside the park's entrance path, filled up to the brim
+        System.Func<int, int, float> ground = (cx, cz) => cx > 40 && cx < 48 && cz > 6 && cz < 14 ? 0f : 1f;
         for (int x = 40; x < 48; x++)
-            for (int z = 40; z < 48; z++)
+            for (int z = 6; z < 14; z++)
             {
                 Park.getTerrain(x, z).h = new[] { ground(x, z), ground(x + 1, z), ground(x + 1, z + 1), ground(x, z + 1) };
                 Park.getTerrain(x, z).HeightDirty = true;
             }
         Frames(1);
-        WaterFlooding.flood(new Vector3(43.5f, 0.5f, 43.5f));
-        Assert.Equal(0.5f, Park.getTerrain(41, 46).WaterHeight);
+        WaterFlooding.flood(new Vector3(43.5f, 1f, 9.5f));
+        Assert.Equal(1f, Park.getTerrain(41, 12).WaterHeight);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         assets.boatRideBuilderGO = Player.EditorAssets.boatRideBuilder<ClickingBoatRideBuilder>();
         BoatRide prefab = assets.getPrefab<BoatRide>(Prefabs.Paddleboats);
@@ -218,29 +219,38 @@ public class RidesTests : GameTest
 
         // the station goes on the water; the entrance and exit beside its platform
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(43.5f, 0f, 43.5f));
+        ClickAt(new Vector3(43.5f, 0f, 9.5f));
         Seconds(1f); // it lands
         AssertNoErrors();
         BoatRide ride = Park.getAttractions().OfType<BoatRide>().Single();
         Assert.True(ride.isPlacedOnWater());
         Assert.False(ride.canOpen(out string message));
-        ClickAt(new Vector3(42.5f, 0f, 43.5f));
-        ClickAt(new Vector3(44.5f, 0f, 43.5f));
+        ClickAt(new Vector3(44.5f, 0f, 9.5f));
+        ClickAt(new Vector3(42.5f, 0f, 9.5f));
         AssertNoErrors();
         StationController station = ride.getStationControllers()[0];
         Assert.NotNull(station.getEntrance());
         Assert.NotNull(station.getExit());
 
-        // before opening, the ride builds the boats' navigation mesh and looks for a way over the water from one end
-        // of the station to the other; the stand-in engine has no navigation meshes, so the ride finds no place on one,
-        // says so, and stays closed
+        // opening, the ride builds the boats' navigation mesh over the water and finds the way from one end of the
+        // station to the other on it
         Toggle(Object.FindObjectOfType<AttractionInfoWindow>(), "Open");
-        Assert.Equal(Attraction.State.CLOSED, ride.state);
-        Assert.False(ride.isUsable);
-        Assert.StartsWith("No valid leavePosition on navmesh", Errors.Single());
-        Errors.Clear();
-        Assert.False(ride.canOpen(out message));
-        Assert.Contains("not enough space on the water", message);
+        Assert.Equal(Attraction.State.OPENED, ride.state);
+        Assert.True(ride.isUsable);
+        Boat boat = ride.boats.Single();
+
+        // a queue over the water leads from the entrance path to the ride's entrance; a guest comes, boards and the
+        // boat pedals off over the pond
+        BuildEntrance();
+        BuildPath(49, 9, 46, 9);
+        BuildPath(45, 9, 45, 9, Prefabs.Queue);
+        Park.setState(Park.State.OPENED);
+        RunUntil(() => ride.getGuestsOnRideCount() > 0 && !boat.isWaitingForPassengers(), 60 * 300);
+        Vector3 docked = boat.transform.position;
+        Seconds(10f);
+        Assert.True(Vector3.Distance(boat.transform.position, docked) > 1f);
+        Assert.True(Park.getTerrain(boat.transform.position).hasWater());
+        AssertNoErrors();
     }
 
     [Fact]

@@ -1,7 +1,8 @@
 // Part of the stand-in for the Unity engine (see PLAN.md): navigation in its plainest working form. A navigation mesh is
 // the top faces of the Box sources it is built from, within its bounds (across the ground), less the not-walkable
-// modifier boxes; CollectSources finds no geometry. Paths are straight lines on it; agents move along them at their
-// speed in the loop's time and turn towards where they go.
+// modifier boxes and less where a not-walkable collider that CollectSources found (render meshes are not read) reaches
+// up through them within the agent's height. Paths are straight lines on it; agents move along them at their speed in
+// the loop's time and turn towards where they go.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -46,6 +47,9 @@ namespace UnityEngine.AI
         public Vector3 size;
         public NavMeshBuildSourceShape shape;
         public int area;
+
+        // the collider a collected source stands for
+        internal Collider collider;
     }
 
     public struct NavMeshBuildMarkup
@@ -71,6 +75,7 @@ namespace UnityEngine.AI
         private Vector3 position;
         private Quaternion rotation;
         private Bounds localBounds;
+        private float agentHeight;
         private readonly List<NavMeshBuildSource> walkable = new List<NavMeshBuildSource>();
         private readonly List<NavMeshBuildSource> notWalkable = new List<NavMeshBuildSource>();
 
@@ -80,25 +85,27 @@ namespace UnityEngine.AI
             this.rotation = rotation;
         }
 
-        internal void Build(List<NavMeshBuildSource> sources, Bounds bounds)
+        internal void Build(NavMeshBuildSettings settings, List<NavMeshBuildSource> sources, Bounds bounds)
         {
+            agentHeight = settings.agentHeight;
             localBounds = bounds;
             walkable.Clear();
             notWalkable.Clear();
             foreach (NavMeshBuildSource source in sources)
             {
-                if (source.shape == NavMeshBuildSourceShape.Box && source.area != NavMesh.NotWalkable)
+                if (source.shape == NavMeshBuildSourceShape.Box && source.collider == null && source.area != NavMesh.NotWalkable)
                 {
                     walkable.Add(source);
                 }
-                else if (source.shape == NavMeshBuildSourceShape.ModifierBox && source.area == NavMesh.NotWalkable)
+                else if ((source.shape == NavMeshBuildSourceShape.ModifierBox || source.collider != null) && source.area == NavMesh.NotWalkable)
                 {
                     notWalkable.Add(source);
                 }
             }
         }
 
-        // the point of this mesh nearest to point, out of each walkable face (pushed out of a not-walkable box it falls in)
+        // the point of this mesh nearest to point, out of each walkable face (pushed out of a not-walkable box it falls in;
+        // none where a collider covers it)
         internal bool Nearest(Vector3 point, ref Vector3 nearest, ref float nearestDistance)
         {
             bool found = false;
@@ -107,13 +114,13 @@ namespace UnityEngine.AI
                 Vector3 candidate = OntoFace(source, point);
                 foreach (NavMeshBuildSource box in notWalkable)
                 {
-                    if (Inside(box, candidate))
+                    if (box.collider == null && Excludes(box, candidate))
                     {
                         candidate = OntoFace(source, OutOf(box, candidate));
                     }
                 }
                 float distance = Vector3.Distance(point, candidate);
-                if (distance <= nearestDistance && !notWalkable.Exists(box => Inside(box, candidate)))
+                if (distance <= nearestDistance && !notWalkable.Exists(box => Excludes(box, candidate)))
                 {
                     nearest = candidate;
                     nearestDistance = distance;
@@ -135,8 +142,14 @@ namespace UnityEngine.AI
             return position + rotation * inBounds;
         }
 
-        private static bool Inside(NavMeshBuildSource box, Vector3 point)
+        // in a not-walkable box, or under a not-walkable collider that reaches above the point within the agent's height
+        private bool Excludes(NavMeshBuildSource box, Vector3 point)
         {
+            RaycastHit hit;
+            if (box.collider != null)
+            {
+                return box.collider.Raycast(new Ray(point + Vector3.up * agentHeight, Vector3.down), agentHeight, out hit);
+            }
             Vector3 local = box.transform.inverse.MultiplyPoint3x4(point);
             Vector3 half = box.size * 0.5f;
             return Mathf.Abs(local.x) < half.x && Mathf.Abs(local.y) < half.y && Mathf.Abs(local.z) < half.z;
@@ -270,29 +283,50 @@ namespace UnityEngine.AI
 
     public static class NavMeshBuilder
     {
-        // There is no geometry to read: the colliders and render meshes of the scene give no sources.
+        // the colliders of active objects on the mask's layers that reach into the bounds, each with the area of the
+        // overriding markup whose root holds it, else the default area
         public static void CollectSources(Bounds includedWorldBounds, int includedLayerMask, NavMeshCollectGeometry geometry, int defaultArea, List<NavMeshBuildMarkup> markups, List<NavMeshBuildSource> results)
         {
             results.Clear();
+            if (geometry != NavMeshCollectGeometry.PhysicsColliders)
+            {
+                return;
+            }
+            foreach (Collider collider in Physics.Colliders())
+            {
+                if ((includedLayerMask & (1 << collider.gameObject.layer)) == 0 || !collider.bounds.Intersects(includedWorldBounds))
+                {
+                    continue;
+                }
+                NavMeshBuildSource source = new NavMeshBuildSource { transform = collider.transform.localToWorldMatrix, size = collider.bounds.size, shape = NavMeshBuildSourceShape.Mesh, area = defaultArea, collider = collider };
+                foreach (NavMeshBuildMarkup markup in markups)
+                {
+                    if (markup.overrideArea && collider.transform.IsChildOf(markup.root))
+                    {
+                        source.area = markup.area;
+                    }
+                }
+                results.Add(source);
+            }
         }
 
         public static NavMeshData BuildNavMeshData(NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds, Vector3 position, Quaternion rotation)
         {
             NavMeshData data = new NavMeshData(position, rotation);
-            data.Build(sources, localBounds);
+            data.Build(buildSettings, sources, localBounds);
             return data;
         }
 
         public static bool UpdateNavMeshData(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
         {
-            data.Build(sources, localBounds);
+            data.Build(buildSettings, sources, localBounds);
             return true;
         }
 
         // built at once
         public static AsyncOperation UpdateNavMeshDataAsync(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds)
         {
-            data.Build(sources, localBounds);
+            data.Build(buildSettings, sources, localBounds);
             return AsyncOperation.Done();
         }
     }

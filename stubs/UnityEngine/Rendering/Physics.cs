@@ -66,6 +66,17 @@ namespace UnityEngine
             return new Bounds(Vector3.zero, Vector3.zero);
         }
 
+        // where the ray enters this collider within maxDistance
+        internal bool Raycast(Ray ray, float maxDistance, out RaycastHit hit)
+        {
+            Matrix4x4 toLocal = transform.worldToLocalMatrix;
+            float distance;
+            Vector3 normal;
+            bool entered = IntersectLocalRay(toLocal.MultiplyPoint3x4(ray.origin), toLocal.MultiplyVector(ray.direction), out distance, out normal) && distance <= maxDistance;
+            hit = entered ? new RaycastHit { point = ray.GetPoint(distance), normal = toLocal.transpose.MultiplyVector(normal).normalized, distance = distance, collider = this } : default(RaycastHit);
+            return entered;
+        }
+
         // the distance along the ray (origin and direction in the collider's local space) to where it enters, and the
         // local normal there
         internal virtual bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
@@ -257,19 +268,17 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Matrix4x4 toLocal = collider.transform.worldToLocalMatrix;
-                float distance;
-                Vector3 normal;
-                if (collider.IntersectLocalRay(toLocal.MultiplyPoint3x4(ray.origin), toLocal.MultiplyVector(ray.direction), out distance, out normal) && distance <= maxDistance)
+                RaycastHit hit;
+                if (collider.Raycast(ray, maxDistance, out hit))
                 {
-                    hits.Add(new RaycastHit { point = ray.GetPoint(distance), normal = toLocal.transpose.MultiplyVector(normal).normalized, distance = distance, collider = collider });
+                    hits.Add(hit);
                 }
             }
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
         }
 
-        private static List<Collider> Colliders()
+        internal static List<Collider> Colliders()
         {
             Collider.all.RemoveAll(collider => collider == null);
             return Collider.all.FindAll(collider => collider.gameObject.activeInHierarchy);
