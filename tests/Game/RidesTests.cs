@@ -196,28 +196,25 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
-    [Fact]
-    public void G12_PaddleboatsOnAPondOpenAndCarryGuests()
+    // Paddleboats on a pond dug a unit deep into the land, the tiles within reach of the tile (43, 9), filled up to the
+    // brim: the station goes on the water there, the entrance and exit beside its platform.
+    private BoatRide BuildPaddleboats(int reach)
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        GameController.Instance.setGameSpeed(3f);
-        // a pond with sloping banks dug into the land beside the park's entrance path, filled up to the brim
-        System.Func<int, int, float> ground = (cx, cz) => cx > 40 && cx < 48 && cz > 6 && cz < 14 ? 0f : 1f;
-        for (int x = 40; x < 48; x++)
-            for (int z = 6; z < 14; z++)
+        for (int x = 43 - reach; x <= 43 + reach; x++)
+            for (int z = 9 - reach; z <= 9 + reach; z++)
             {
-                Park.getTerrain(x, z).h = new[] { ground(x, z), ground(x + 1, z), ground(x + 1, z + 1), ground(x, z + 1) };
+                Park.getTerrain(x, z).h = new[] { 0f, 0f, 0f, 0f };
                 Park.getTerrain(x, z).HeightDirty = true;
             }
         Frames(1);
         WaterFlooding.flood(new Vector3(43.5f, 1f, 9.5f));
-        Assert.Equal(1f, Park.getTerrain(41, 12).WaterHeight);
+        Assert.Equal(1f, Park.getTerrain(43 - reach, 9 + reach).WaterHeight);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         assets.boatRideBuilderGO = Player.EditorAssets.boatRideBuilder<ClickingBoatRideBuilder>();
         BoatRide prefab = assets.getPrefab<BoatRide>(Prefabs.Paddleboats);
         prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingBoatEntranceExitBuilder>();
 
-        // the station goes on the water; the entrance and exit beside its platform
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
         ClickAt(new Vector3(43.5f, 0f, 9.5f));
         Seconds(1f); // it lands
@@ -231,6 +228,14 @@ public class RidesTests : GameTest
         StationController station = ride.getStationControllers()[0];
         Assert.NotNull(station.getEntrance());
         Assert.NotNull(station.getExit());
+        return ride;
+    }
+
+    [Fact]
+    public void G12_PaddleboatsOnAPondOpenAndCarryGuests()
+    {
+        BoatRide ride = BuildPaddleboats(3);
+        GameController.Instance.setGameSpeed(3f);
 
         // opening, the ride builds the boats' navigation mesh over the water and finds the way from one end of the
         // station to the other on it
@@ -239,8 +244,8 @@ public class RidesTests : GameTest
         Assert.True(ride.isUsable);
         Boat boat = ride.boats.Single();
 
-        // a queue over the water leads from the entrance path to the ride's entrance; a guest comes, boards and the
-        // boat pedals off over the pond
+        // a queue over the water leads from the park entrance's path to the ride's entrance; a guest comes, boards and
+        // the boat pedals off over the pond
         BuildEntrance();
         BuildPath(49, 9, 46, 9);
         BuildPath(45, 9, 45, 9, Prefabs.Queue);
@@ -251,6 +256,22 @@ public class RidesTests : GameTest
         Assert.True(Vector3.Distance(boat.transform.position, docked) > 1f);
         Assert.True(Park.getTerrain(boat.transform.position).hasWater());
         AssertNoErrors();
+    }
+
+    [Fact]
+    public void G12_PaddleboatsInAPuddleStayClosed()
+    {
+        BoatRide ride = BuildPaddleboats(0);
+
+        // the land around the station's tile leaves the boats no water to leave the station on: the ride says so and
+        // stays closed
+        Toggle(Object.FindObjectOfType<AttractionInfoWindow>(), "Open");
+        Assert.Equal(Attraction.State.CLOSED, ride.state);
+        Assert.False(ride.isUsable);
+        Assert.StartsWith("No valid leavePosition on navmesh", Errors.Single());
+        Errors.Clear();
+        Assert.False(ride.canOpen(out string message));
+        Assert.Contains("not enough space on the water", message);
     }
 
     [Fact]

@@ -9,8 +9,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // A mod as a mod's assembly holds it: the test copies its own assembly into the mods folder. While it is on it adds a
-// key of its own to the InputManager, in the key group the ModManager makes for it.
-public class SystemsTestMod : IMod
+// key of its own to the InputManager, in the key group the ModManager makes for it; its settings say whether the key
+// may be rebound.
+public class SystemsTestMod : IMod, IModSettings
 {
     public const string KeyIdentifier = "SystemsTestModKey";
     private readonly KeyMapping keyMapping = new KeyMapping(KeyIdentifier, KeyCode.F12, KeyCode.None);
@@ -20,6 +21,9 @@ public class SystemsTestMod : IMod
     public string Identifier => "SystemsTestMod";
     public void onEnabled() => InputManager.Instance.registerKeyMapping(keyMapping);
     public void onDisabled() => InputManager.Instance.unregisterKeyMapping(keyMapping);
+    public void onSettingsOpened() { }
+    public void onDrawSettingsUI() => keyMapping.canRebind = GUILayout.Toggle(keyMapping.canRebind, "Key can be rebound");
+    public void onSettingsClosed() { }
 }
 
 // G27 Steam Workshop, G29 mods, G30 weather and light, G31 tutorial, G32 game audio, G34 settings and keys,
@@ -158,8 +162,17 @@ public class SystemsTests : GameTest
         disableAll.isOn = false;
         Assert.True(entry.isEnabled);
 
-        // the player turns the mod off: it stays off in the next run of the game
-        entry.setActive(false);
+        // the mod's settings button opens the settings the mod draws, where the player clicks its toggle
+        PlayerLoopHost.ClickGUI("Settings");
+        Frames(1);
+        Assert.True(Child(window, "Mods/openedSettingsPanel").gameObject.activeSelf);
+        PlayerLoopHost.ClickGUI("Key can be rebound");
+        Frames(1);
+        Assert.False(modKey.canRebind);
+
+        // the player turns the mod off with its toggle (it has no label): it stays off in the next run of the game
+        PlayerLoopHost.ClickGUI(string.Empty);
+        Frames(1);
         Assert.False(entry.isEnabled);
         NewGameRun();
         ModManager.Instance.loadMods();
@@ -516,28 +529,29 @@ public class SystemsTests : GameTest
     public void G39_G40_DebugWindowsDrawAndVideoRecordingAndScreenshotsWork()
     {
         StartNormalPark();
-        // the debug windows of the park scene draw their controls in the GUI pass while debug drawing is on
-        GameObject debug = GameObject.Find("Debug");
+        // the debug windows of the park scene draw their controls once debug drawing is on in the debug preferences (the
+        // editor's); the debug tools' Toggle Rain brings rain
         DebugPreferences.Instance.drawDebugUI = true;
-        debug.SendMessage("OnGUI");
+        PlayerLoopHost.ClickGUI("Toggle Rain");
+        Frames(1);
+        Assert.True(Park.weatherController.IsRaining);
         AssertNoErrors();
 
-        // the camera panning debug window put the video recorder on the camera; recording uses the encoder stand-in
+        // the camera panning debug window put the video recorder on the camera; its record button records at the
+        // window's frame rate with the audio it was asked for, through the encoder stand-in
         VideoRecorder recorder = Camera.main.GetComponent<VideoRecorder>();
-        var config = UTJ.FrameCapturer.fcAPI.fcMP4Config.default_value;
-        config.video = true;
-        config.audio = true;
-        config.videoTargetFramerate = 30;
-        recorder.start(config);
+        PlayerLoopHost.ClickGUI("Record audio");
+        PlayerLoopHost.ClickGUI("Record (\"R\")");
+        Frames(1);
         Assert.Equal("MP4 capture not supported!", Errors.Single().Split('\n')[0]);
         Errors.Clear();
         Assert.True(recorder.recording);
         Assert.True(Directory.Exists(FilePaths.getFolderPath("Recording")));
-        Assert.Equal(30, Time.captureFramerate);
+        Assert.Equal(60, Time.captureFramerate);
         Assert.NotNull(Camera.main.GetComponentInChildren<AudioRecorder>());
         Frames(30);
-        Assert.True(recorder.getCaptureDuration() > 0.5);
-        recorder.stop();
+        Assert.True(recorder.getCaptureDuration() > 0.4);
+        PlayerLoopHost.ClickGUI("Stop (\"R\")");
         Frames(1);
         Assert.False(recorder.recording);
         Assert.Equal(0, Time.captureFramerate);

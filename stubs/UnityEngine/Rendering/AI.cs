@@ -104,21 +104,14 @@ namespace UnityEngine.AI
             }
         }
 
-        // the point of this mesh nearest to point, out of each walkable face (pushed out of a not-walkable box it falls in;
-        // none where a collider covers it)
+        // the point of this mesh nearest to point, out of each walkable face's point nearest to it (none from a face where
+        // that point is taken away)
         internal bool Nearest(Vector3 point, ref Vector3 nearest, ref float nearestDistance)
         {
             bool found = false;
             foreach (NavMeshBuildSource source in walkable)
             {
                 Vector3 candidate = OntoFace(source, point);
-                foreach (NavMeshBuildSource box in notWalkable)
-                {
-                    if (box.collider == null && Excludes(box, candidate))
-                    {
-                        candidate = OntoFace(source, OutOf(box, candidate));
-                    }
-                }
                 float distance = Vector3.Distance(point, candidate);
                 if (distance <= nearestDistance && !notWalkable.Exists(box => Excludes(box, candidate)))
                 {
@@ -153,22 +146,6 @@ namespace UnityEngine.AI
             Vector3 local = box.transform.inverse.MultiplyPoint3x4(point);
             Vector3 half = box.size * 0.5f;
             return Mathf.Abs(local.x) < half.x && Mathf.Abs(local.y) < half.y && Mathf.Abs(local.z) < half.z;
-        }
-
-        // the point moved across the nearest side of the box, just outside it
-        private static Vector3 OutOf(NavMeshBuildSource box, Vector3 point)
-        {
-            Vector3 local = box.transform.inverse.MultiplyPoint3x4(point);
-            Vector3 half = box.size * 0.5f + Vector3.one * 0.001f;
-            if (half.x - Mathf.Abs(local.x) < half.z - Mathf.Abs(local.z))
-            {
-                local.x = local.x < 0f ? -half.x : half.x;
-            }
-            else
-            {
-                local.z = local.z < 0f ? -half.z : half.z;
-            }
-            return box.transform.MultiplyPoint3x4(local);
         }
     }
 
