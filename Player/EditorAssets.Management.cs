@@ -127,6 +127,11 @@ namespace Player
             TMP_InputField description = Scene.ui<TMP_InputField>("Description", panel);
             UnityEventTools.AddPersistentListener(description.onEndEdit, settings.onScenarioDescriptionChanged);
             Scene.set(settings, "descriptionInputField", description);
+
+            // places the spawns where guests arrive while it is open
+            SpawnBuilderTab spawns = tab<SpawnBuilderTab>(tabs, content, "Spawns");
+            spawns.spawnBuilderGO = spawnBuilderGO;
+            spawns.gameObject.SetActive(false);
             return window;
         }
 

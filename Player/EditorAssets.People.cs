@@ -1,7 +1,8 @@
 // The people part's editor assets: the guest and staff prefabs with their skeleton, body parts and baked
 // animations; the park entrance and the guest spawn; a food shop with its products and ingredients; the utility
-// buildings of the supply chain (depot, deliveries building, trash chute) with their pads. They are put together
-// from the game's real components as the editor's prefabs held them; art (meshes, materials) is blank.
+// buildings of the supply chain (depot, deliveries building, trash chute) with their pads; the builders of the park
+// entrance and the guests' spawn; the windows of guests, employees and zones with their tabs and entries. They are put
+// together from the game's real components as the editor's prefabs held them; art (meshes, materials) is blank.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -9,6 +10,7 @@ using Parkitect.UI;
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Player
@@ -28,6 +30,8 @@ namespace Player
             Scene.set(spawn, "spawnIndicatorGO", blank("Spawn Indicator"));
             Scene.set(spawn, "spawnIndicatorOffset", new Vector3(0f, 0.5f, 0f));
             prefabs[Prefabs.Spawn] = spawn.gameObject;
+            spawnBuilderGO = builder<SpawnBuilder>("Spawn Builder");
+            spawnBuilderGO.spawnGO = spawn;
 
             prefabs[Prefabs.ParkTicket] = itemPrefab<ParkTicket>(Prefabs.ParkTicket, "Park Ticket").gameObject;
             prefabs[Prefabs.BackpackHome] = wearablePrefab<Backpack>(Prefabs.BackpackHome, "Backpack", WearableProduct.BodyLocation.BACK).gameObject;
@@ -92,6 +96,12 @@ namespace Player
             assets.blockBuilderGO = blockBuilder<BlockBuilder>();
             assets.broomGO = itemPrefab<ToolItem>("Broom", "Broom");
             assets.wrenchGO = itemPrefab<ToolItem>("Wrench", "Wrench");
+            assets.parkEntranceBuilderGO = utilityBuildingBuilder<ParkEntranceBuilder>("Park Entrance Builder");
+            TerrainAreaHighlightRectangleDecal zoneRectangle = blank("Terrain Area Highlight Rectangle Decal").AddComponent<TerrainAreaHighlightRectangleDecal>();
+            child("Projection", zoneRectangle.transform).gameObject.AddComponent<LlockhamIndustries.Decals.ProjectionRenderer>();
+            zoneRectangle.lengthMarkerX = lengthMarker(zoneRectangle.transform, "Length X");
+            zoneRectangle.lengthMarkerZ = lengthMarker(zoneRectangle.transform, "Length Z");
+            assets.terrainAreaHighlightRectangleDecalGO = zoneRectangle;
             registerReferenceables(assets);
             PlayerLoopHost.LoadAsset<VOAssetManager>(vo =>
             {
@@ -272,6 +282,21 @@ namespace Player
             return prefab;
         }
 
+        /// <summary>The builder of a guest spawn, which the scenario editor's spawn tab starts.</summary>
+        public static SpawnBuilder spawnBuilderGO { get; private set; }
+
+        // The builder of utility buildings (T): the building's tiles marked out, an arrow at its entrance.
+        private static T utilityBuildingBuilder<T>(string name) where T : UtilityBuildingBuilder
+        {
+            T builder = builder<T>(name);
+            builder.blueprintSpriteGO = blank("Blueprint Tile");
+            builder.blueprintNoBuildSpriteGO = blank("Blueprint Tile No Build");
+            builder.buildIndicatorGO = blank(name + " Build Indicator");
+            builder.buildIndicator4WayGO = blank(name + " Build Indicator 4 Way");
+            builder.noBuildIndicatorGO = blank(name + " No Build Indicator");
+            return builder;
+        }
+
         /// <summary>The builder of single-tile blocks (shops, a ride's entrances and exits and the like), holding the builder T.</summary>
         public static T blockBuilder<T>(string name = "Block Builder") where T : BlockBuilder
         {
@@ -285,6 +310,47 @@ namespace Player
         static partial void uiAssetsPeople(UIAssetManager ui)
         {
             ui.employeeEntryGO = employeeEntryPrefab();
+            ui.titlebarFavoriteToggleGO = uiPrefab<Toggle>("Titlebar Favorite Toggle");
+            ui.titlebarFavoriteToggleGO.graphic = Scene.ui<Image>("Star", ui.titlebarFavoriteToggleGO.transform);
+            ui.statusbarPanToButtonGO = uiPrefab<Button>("Statusbar Pan To Button");
+            Scene.ui<Image>("Icon", ui.statusbarPanToButtonGO.transform);
+            ui.personHighlighterGO = blank("Person Highlighter");
+            child("Ring", ui.personHighlighterGO.transform).gameObject.AddComponent<SpriteRenderer>();
+            ui.emotiFloatGO = uiPrefab<CanvasGroup>("EmotiFloat").gameObject.AddComponent<Image>().gameObject.AddComponent<EmotiFloat>();
+            Thought.Emotion[] emotions = (Thought.Emotion[])Enum.GetValues(typeof(Thought.Emotion));
+            ui.thoughtEmotionIcons = Array.ConvertAll(emotions, emotion => sprite(emotion.ToString()));
+            ui.personPathDrawerGO = prefab<BezierPath>("Person Path Drawer");
+            ui.personPathDrawerGO.material = material("Person Path");
+            ui.personPathDrawerGO.arrowSpriteGO = blank("Person Path Arrow");
+            child("Sprite", ui.personPathDrawerGO.arrowSpriteGO.transform).gameObject.AddComponent<SpriteRenderer>();
+
+            // the marker of a thought where it was thought, which opens the thinker's window when clicked
+            Button marker = uiPrefab<Button>("Person Thought Marker");
+            ui.personThoughtMarkerGO = withFields(marker.gameObject.AddComponent<PersonThoughtMarker>());
+            UnityEventTools.AddPersistentListener(marker.onClick, ui.personThoughtMarkerGO.onClick);
+            ui.personThoughtTooltipGO = withFields(uiPrefab<PersonThoughtTooltip>("Person Thought Tooltip"));
+            ui.personExperienceTooltipGO = withFields(uiPrefab<PersonExperienceTooltip>("Person Experience Tooltip"));
+            ui.personExperienceLogEntryGO = withFields(uiPrefab<PersonExperienceLogEntry>("Person Experience Log Entry"));
+            PersonInventoryItemMoneyEntry money = withFields(uiPrefab<PersonInventoryItemMoneyEntry>("Person Inventory Item Money Entry"));
+            money.moneyLittle = sprite("Money Little");
+            money.moneyMedium = sprite("Money Medium");
+            money.moneyLots = sprite("Money Lots");
+            ui.personInventoryItemMoneyEntryGO = money;
+            PersonRenameWindow rename = withFields(window<PersonRenameWindow>("Person Rename Window", "Rename", "PersonRenameWindow"));
+            button("Confirm", rename.transform, rename.confirm);
+            button("Cancel", rename.transform, rename.close);
+            ui.personRenameWindowGO = rename;
+
+            ui.guestInfoWindowGO = guestInfoWindow();
+            ui.employeeInfoWindowGO = employeeInfoWindow();
+            ui.tasksJanitorPanelGO = tasksPanel<TasksJanitorPanel>("Tasks Janitor Panel", panel => new UnityAction<bool>[] { panel.onSweepPathsChanged, panel.onEmptyTrashBinsChanged, panel.onCleanShopsChanged });
+            ui.tasksMechanicPanelGO = tasksPanel<TasksMechanicPanel>("Tasks Mechanic Panel", panel => new UnityAction<bool>[] { panel.onMaintainRidesChanged, panel.onRepairRidesChanged, panel.onRepairVandalismChanged });
+            JobEntry job = uiPrefab<JobEntry>("Job Entry");
+            Scene.set(job, "jobEntryButton", button("Job State", job.transform, job.onClickJobState));
+            ui.jobEntryGO = withFields(job);
+
+            ui.zoneEntryGO = withFields(uiPrefab<ZoneEntry>("Zone Entry"));
+            ui.zoneInfoWindowGO = zoneInfoWindow();
         }
 
         // An employee in the staff window's lists: name and status, the zone to work in, experience and training.
@@ -294,33 +360,157 @@ namespace Player
             EmployeeEntry entry = root.gameObject.AddComponent<EmployeeEntry>();
             Scene.set(entry, "nameText", Scene.ui<TextMeshProUGUI>("Name", root));
             Scene.set(entry, "statusText", Scene.ui<TextMeshProUGUI>("Status", root));
-
-            TMP_Dropdown zones = Scene.ui<TMP_Dropdown>("Zone", root);
-            ZoneSelectionDropdown zoneSelection = zones.gameObject.AddComponent<ZoneSelectionDropdown>();
-            UnityEventTools.AddPersistentListener(zones.onValueChanged, zoneSelection.onValueChanged);
-            OnSelectedZoneChanged onZoneChanged = new OnSelectedZoneChanged();
-            UnityEventTools.AddPersistentListener(onZoneChanged, entry.setAssignedZone);
-            Scene.set(zoneSelection, "onSelectedZoneChanged", onZoneChanged);
-            Scene.set(entry, "zoneSelectionDropdown", zoneSelection);
-
-            EmployeeExperienceLevelBar experience = Scene.ui<EmployeeExperienceLevelBar>("Experience", root);
-            Scene.set(experience, "experienceSlider", Scene.ui<Slider>("Level", experience.transform));
-            Scene.set(experience, "experienceLevelText", Scene.ui<TextMeshProUGUI>("Level Text", experience.transform));
-            Scene.set(entry, "employeeExperienceLevelBar", experience);
-
-            Toggle training = Scene.ui<Toggle>("Training", root);
-            EmployeeTrainingToggle trainingToggle = training.gameObject.AddComponent<EmployeeTrainingToggle>();
-            UnityEventTools.AddPersistentListener(training.onValueChanged, trainingToggle.onTrainingChanged);
-            Scene.set(entry, "employeeTrainingToggle", trainingToggle);
+            Scene.set(entry, "zoneSelectionDropdown", zoneSelection(root, entry.setAssignedZone));
+            Scene.set(entry, "employeeExperienceLevelBar", experienceLevelBar(root));
+            Scene.set(entry, "employeeTrainingToggle", trainingToggle(root));
             return entry;
         }
 
-        // A person: the animated body with the bones the code reaches (head, hands, butt, spine), its renderer and
-        // the visual interest other people take in it.
+        // The dropdown of the park's zones an employee works in; a choice calls onZoneChanged.
+        private static ZoneSelectionDropdown zoneSelection(Transform parent, UnityAction<Zone> onZoneChanged)
+        {
+            TMP_Dropdown zones = Scene.ui<TMP_Dropdown>("Zone", parent);
+            ZoneSelectionDropdown zoneSelection = zones.gameObject.AddComponent<ZoneSelectionDropdown>();
+            UnityEventTools.AddPersistentListener(zones.onValueChanged, zoneSelection.onValueChanged);
+            OnSelectedZoneChanged onSelectedZoneChanged = new OnSelectedZoneChanged();
+            UnityEventTools.AddPersistentListener(onSelectedZoneChanged, onZoneChanged);
+            Scene.set(zoneSelection, "onSelectedZoneChanged", onSelectedZoneChanged);
+            return zoneSelection;
+        }
+
+        private static EmployeeExperienceLevelBar experienceLevelBar(Transform parent)
+        {
+            EmployeeExperienceLevelBar experience = Scene.ui<EmployeeExperienceLevelBar>("Experience", parent);
+            Scene.set(experience, "experienceSlider", Scene.ui<Slider>("Level", experience.transform));
+            Scene.set(experience, "experienceLevelText", Scene.ui<TextMeshProUGUI>("Level Text", experience.transform));
+            return experience;
+        }
+
+        private static EmployeeTrainingToggle trainingToggle(Transform parent)
+        {
+            Toggle training = Scene.ui<Toggle>("Training", parent);
+            EmployeeTrainingToggle trainingToggle = training.gameObject.AddComponent<EmployeeTrainingToggle>();
+            UnityEventTools.AddPersistentListener(training.onValueChanged, trainingToggle.onTrainingChanged);
+            return trainingToggle;
+        }
+
+        // The window of a guest: what the guest does (with the buttons to follow it or pick it up), its thoughts, what it
+        // carries, its needs and traits, and the way it went through the park; each a tab the window hands the guest to.
+        private static GuestInfoWindow guestInfoWindow()
+        {
+            GuestInfoWindow window = window<GuestInfoWindow>("Guest Info Window", "Guest", "GuestInfoWindow");
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+            GuestInfoTab info = personInfoTab<GuestInfoTab, Guest>(tabs, content);
+            Scene.set(info, "triggerExperienceNotificationsToggle", toggle("Notify Experiences", info.transform, info.onChangeTriggerExperienceNotifications));
+            Scene.set(info, "isBannedToggle", toggle("Banned", info.transform, info.onChangeIsBanned));
+            withFields(info);
+
+            PersonThoughtsTab thoughts = tab<PersonThoughtsTab>(tabs, content, "Thoughts");
+            thoughts.personThoughtEntryGO = withFields(uiPrefab<PersonThoughtEntry>("Person Thought Entry"));
+            thoughts.thoughtsContentPanel = Scene.ui<RectTransform>("Thoughts", thoughts.transform);
+
+            PersonInventoryTab inventory = tab<PersonInventoryTab>(tabs, content, "Inventory");
+            inventory.personInventoryItemEntryGO = itemEntry<PersonInventoryItemEntry>("Person Inventory Item Entry");
+            Scene.ui<RawImage>("Preview", inventory.personInventoryItemEntryGO.transform);
+            inventory.inventoryContentPanel = Scene.ui<RectTransform>("Items", inventory.transform);
+
+            PersonStatsTab stats = tab<PersonStatsTab>(tabs, content, "Stats");
+            PaletteGradient gradient = ScriptableObject.CreateInstance<PaletteGradient>();
+            gradient.gradient = new Gradient();
+            foreach (string need in new[] { "happiness", "tiredness", "hunger", "thirst", "toilet", "nausea", "immersion" })
+            {
+                PersonStatusBar bar = Scene.ui<PersonStatusBar>(need, stats.transform);
+                Scene.set(bar, "sliderColorPaletteGradient", gradient);
+                Scene.set(bar, "slider", slider("Slider", bar.transform));
+                Scene.set(bar, "negativeToPositive", need == "happiness" || need == "immersion");
+                Scene.set(stats, need + "StatusBar", withFields(bar));
+            }
+            withFields(stats);
+            withFields(tab<GuestExperiencesTab>(tabs, content, "Experiences"));
+            hideLaterTabs(content);
+            return window;
+        }
+
+        // The window of an employee: what the employee does, its zone, experience and training, with the buttons to
+        // follow it or pick it up; and the tasks of its job, if the job has any.
+        private static EmployeeInfoWindow employeeInfoWindow()
+        {
+            EmployeeInfoWindow window = window<EmployeeInfoWindow>("Employee Info Window", "Employee", "EmployeeInfoWindow");
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+            EmployeeInfoTab info = personInfoTab<EmployeeInfoTab, Employee>(tabs, content);
+            Scene.set(info, "costumeSelectionDropdown", dropdown("Costume", info.transform, info.onCostumeChanged));
+            Scene.set(info, "zoneSelectionDropdown", zoneSelection(info.transform, info.setAssignedZone));
+            Scene.set(info, "employeeExperienceLevelBar", experienceLevelBar(info.transform));
+            Scene.set(info, "trainingToggle", trainingToggle(info.transform));
+            withFields(info);
+            EmployeeTasksPanel tasks = tab<EmployeeTasksPanel>(tabs, content, "Tasks");
+            Scene.set(tasks, "tasksTabButton", tabs.Find("Tasks").GetComponent<Button>());
+            withFields(tasks);
+            hideLaterTabs(content);
+            return window;
+        }
+
+        // The info tab of a person's window (T for the person P) with its follow and pick up buttons.
+        private static T personInfoTab<T, P>(Transform tabs, Transform content) where T : PersonInfoTab<P> where P : Person
+        {
+            T info = tab<T>(tabs, content, "Info");
+            button("Follow", info.transform, info.follow);
+            button("Pick Up", info.transform, info.pickUp);
+            return info;
+        }
+
+        // The tabs after the first wake only when they are opened, after the window handed them their object.
+        private static void hideLaterTabs(Transform content)
+        {
+            for (int i = 1; i < content.childCount; i++)
+            {
+                content.GetChild(i).gameObject.SetActive(false);
+            }
+        }
+
+        // The tasks of a job (T) to switch on and off, a toggle for each of the panel's handlers.
+        private static RectTransform tasksPanel<T>(string name, Func<T, UnityAction<bool>[]> handlers) where T : ObjectInfoTab<Employee>
+        {
+            T panel = uiPrefab<T>(name);
+            foreach (UnityAction<bool> handler in handlers(panel))
+            {
+                string task = handler.Method.Name.Substring(2, handler.Method.Name.Length - "onChanged".Length);
+                Scene.set(panel, char.ToLower(task[0]) + task.Substring(1) + "Toggle", toggle(task, panel.transform, handler));
+            }
+            return (RectTransform)panel.transform;
+        }
+
+        // The window of a zone: its area and colour, and the staff assigned to it.
+        private static ZoneInfoWindow zoneInfoWindow()
+        {
+            ZoneInfoWindow window = window<ZoneInfoWindow>("Zone Info Window", "Zone", "ZoneInfoWindow");
+            RectTransform tabs;
+            RectTransform content;
+            tabGroup(window, out tabs, out content);
+            ZoneInfoTab info = tab<ZoneInfoTab>(tabs, content, "Info");
+            Scene.set(info, "colorPickerButton", colorPickerButton("Color", info.transform));
+            button("Focus", info.transform, info.focusCamera);
+            withFields(info);
+            ZoneStaffListTab staff = tab<ZoneStaffListTab>(tabs, content, "Staff");
+            Scene.set(staff, "employeeListPanel", Scene.ui<UIListPanel>("Employees", staff.transform));
+            hideLaterTabs(content);
+            return window;
+        }
+
+        // A person: the animated body with the bones the code reaches (head, hands, butt, spine), its renderer, the
+        // visual interest other people take in it and the moving box the mouse picks it by.
         private static T personPrefab<T>(Prefabs type) where T : Person
         {
             GameObject prefab = blank(type.ToString());
             prefab.layer = LayerMasks.ID_PEOPLE;
+            BoundingBox selection = prefab.AddComponent<BoundingBox>();
+            selection.isStatic = false;
+            selection.layers = BoundingVolume.Layers.Selectable;
+            selection.bounds = new Bounds(new Vector3(0f, 0.3f, 0f), new Vector3(0.3f, 0.6f, 0.3f));
             prefab.AddComponent<Animator>();
             prefab.AddComponent<SkinnedMeshRenderer>();
             prefab.AddComponent<VisuallyInterestingObject>();

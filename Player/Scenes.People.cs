@@ -1,6 +1,6 @@
 // The people part of the park scene: the staff button of the main menu bar and the staff window it opens, with a
-// tab listing all employees and one tab for each job to hire (and see) its employees, put together from the game's
-// components as the editor's scene held them.
+// tab listing all employees, one tab for each job to hire (and see) its employees, the jobs and the zones, put
+// together from the game's components as the editor's scene held them.
 using Parkitect.UI;
 using TMPro;
 using UnityEngine;
@@ -43,6 +43,15 @@ namespace Player
             hiringTab<HandymanManagementTab>("Handymen", tabs, content);
             hiringTab<SecurityManagementTab>("Security Guards", tabs, content);
             hiringTab<EntertainerManagementTab>("Entertainers", tabs, content);
+
+            // the jobs waiting for staff and being done
+            Scene.set(EditorAssets.tab<JobsTab>(tabs, content, "Jobs"), "jobsContentPanel", Scene.ui<RectTransform>("Jobs", content.Find("Jobs")));
+            // the zones staff keep to, drawn on the land while the tab is open; it takes the mouse only once opened
+            ZoningTools zoning = EditorAssets.tab<ZoningTools>(tabs, content, "Zones");
+            EditorAssets.ghostMaterials(zoning, "Zoning Tools");
+            zoning.zoneTileMaterial = EditorAssets.material("Zone Tile");
+            zoning.zoneListContent = Scene.ui<RectTransform>("Zone List", zoning.transform);
+            zoning.gameObject.SetActive(false);
             return window;
         }
 

@@ -75,7 +75,7 @@ public class Collisions
     private List<BoundingVolume> getCandidates(Bounds bounds, BoundingVolume.Layers layers)
     {
         staticVolumes.getColliding(bounds, candidates);
-        candidates.AddRange(dynamicVolumes);
+        addDynamicCandidates();
         candidates.RemoveAll(volume => volume == null || !volume.hasMask(layers));
         return candidates;
     }
@@ -83,9 +83,22 @@ public class Collisions
     private List<BoundingVolume> getCandidates(Ray ray, float maxDistance, BoundingVolume.Layers layers)
     {
         staticVolumes.getColliding(ray, maxDistance, candidates);
-        candidates.AddRange(dynamicVolumes);
+        addDynamicCandidates();
         candidates.RemoveAll(volume => volume == null || !volume.hasMask(layers));
         return candidates;
+    }
+
+    // the moving volumes, where their objects are now; a person is where it walks, also while it isn't drawn (its
+    // transform then waits far away)
+    private void addDynamicCandidates()
+    {
+        foreach (BoundingVolume volume in dynamicVolumes)
+        {
+            Person person = volume.GetComponentInParent<Person>();
+            volume.setPosition(person != null ? person.currentPosition : volume.transform.position, volume.transform.rotation);
+        }
+
+        candidates.AddRange(dynamicVolumes);
     }
 
     // the object a volume belongs to

@@ -137,6 +137,23 @@ public class GameController : MonoBehaviour
     private void Update()
     {
         ThreadTime.update();
+        pickObjectBelowMouse();
+    }
+
+    // a click on an object of the park (a guest, a ride, a shop) opens its window, unless the active mouse tool takes
+    // the clicks for itself
+    private void pickObjectBelowMouse()
+    {
+        if (isLoadingGame || !Input.GetMouseButtonDown(0) || !UIUtility.isMouseUsable(GameFeature.Picking))
+        {
+            return;
+        }
+
+        SerializedMonoBehaviour picked = Utility.getObjectBelowMouse<SerializedMonoBehaviour>().hitObject as SerializedMonoBehaviour;
+        if (picked != null)
+        {
+            picked.onOpenInfoWindow();
+        }
     }
 
     private void OnApplicationQuit()

@@ -366,22 +366,36 @@ public class BuildingTests : GameTest
     }
 
     [Fact]
-    public void G37_PickedUpGuestIsDroppedBackWhenTheToolIsLeft()
+    public void G37_GuestPickedUpFromItsWindowIsSetDownWhereClickedOrBackWhenTheToolIsLeft()
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         Guest guest = Park.spawnGuest();
+        guest.setPosition(Ground(50.5f, 50.5f));
         Frames(2);
-        Vector3 from = guest.transform.position;
-        PersonPickUpTool tool = PersonPickUpTool.Instance;
-        tool.pickUpPerson(guest);
-        Frames(2);
+        GameController.Instance.setGameSpeed(0f); // the guest stands still to be clicked
+
+        // the guest clicked, its window's pick-up button lifts it; a click on the land sets it down there
+        ClickAt(guest.currentPosition + Vector3.up * 0.3f);
+        Click(Object.FindObjectOfType<GuestInfoWindow>(), "Pick Up");
+        PersonPickUpTool tool = Object.FindObjectOfType<PersonPickUpTool>();
         Assert.True(GameController.Instance.isActiveMouseTool(tool));
         Assert.Same(guest, tool.pickedUpPerson);
-        GameController.Instance.removeMouseTool(tool); // what its escape handler does
+        Vector3 target = Ground(53.5f, 52.5f);
+        ClickAt(target);
+        AssertNoErrors();
+        Assert.True(tool == null);
+        Assert.True(Vector3.Distance(target, guest.currentPosition) < 0.3f, "set down at " + guest.currentPosition);
+
+        // lifted again and the tool left (what its escape handler does), the guest is put back where it was
+        Vector3 from = guest.currentPosition;
+        Click(Object.FindObjectOfType<GuestInfoWindow>(), "Pick Up");
+        tool = Object.FindObjectOfType<PersonPickUpTool>();
+        MouseTo(Ground(56.5f, 56.5f));
+        GameController.Instance.removeMouseTool(tool);
         Frames(2);
         AssertNoErrors();
         Assert.False(GameController.Instance.isActiveMouseTool(tool));
-        Assert.True(Vector3.Distance(from, guest.transform.position) < 0.2f);
+        Assert.True(Vector3.Distance(from, guest.currentPosition) < 0.2f);
     }
 
     [Fact]
