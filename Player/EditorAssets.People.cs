@@ -412,8 +412,8 @@ namespace Player
             thoughts.thoughtsContentPanel = Scene.ui<RectTransform>("Thoughts", thoughts.transform);
 
             PersonInventoryTab inventory = tab<PersonInventoryTab>(tabs, content, "Inventory");
+            // an entry shows the item's name (no preview picture: the carried items are hidden, the renderer finds none)
             inventory.personInventoryItemEntryGO = itemEntry<PersonInventoryItemEntry>("Person Inventory Item Entry");
-            Scene.ui<RawImage>("Preview", inventory.personInventoryItemEntryGO.transform);
             inventory.inventoryContentPanel = Scene.ui<RectTransform>("Items", inventory.transform);
 
             PersonStatsTab stats = tab<PersonStatsTab>(tabs, content, "Stats");

@@ -88,14 +88,12 @@ public class Collisions
         return candidates;
     }
 
-    // the moving volumes, where their objects are now; a person is where it walks, also while it isn't drawn (its
-    // transform then waits far away)
+    // the moving volumes, where their objects are now
     private void addDynamicCandidates()
     {
         foreach (BoundingVolume volume in dynamicVolumes)
         {
-            Person person = volume.GetComponentInParent<Person>();
-            volume.setPosition(person != null ? person.currentPosition : volume.transform.position, volume.transform.rotation);
+            volume.setPosition(volume.transform.position, volume.transform.rotation);
         }
 
         candidates.AddRange(dynamicVolumes);

@@ -74,6 +74,25 @@ public class PeopleTests : GameTest
 
     private static bool Thought(Person person, string text) => person.thoughts.Any(t => t.text.Contains(text));
 
+    // Opens a tab of a window by its tab button, as the player clicks it.
+    private static void OpenTab(Component window, string tab)
+    {
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == tab && b.transform.parent.name == "Tabs").onClick.Invoke();
+        Frames(1);
+    }
+
+    // Clicks a person (the game stands still meanwhile) and answers the window that opened.
+    private static T ClickPerson<T>(Person person) where T : Component
+    {
+        float speed = Time.timeScale;
+        GameController.Instance.setGameSpeed(0f);
+        ClickAt(person.currentPosition + Vector3.up * 0.3f);
+        GameController.Instance.setGameSpeed(speed);
+        return Object.FindObjectOfType<T>();
+    }
+
+    private static bool Shows(Component window, string text) => window.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text.Contains(text));
+
     [Fact]
     public void G18_GuestsArriveEnterPayBuyThinkAndGoHome()
     {
@@ -105,6 +124,14 @@ public class PeopleTests : GameTest
         Assert.Equal(guestMoney - price, guest.Money, 3);
         Assert.True(guest.experienceLog.getExperiences().Any(e => e is BoughtProductExperience));
 
+        // clicked, the guest's window shows what it thought and what it carries
+        Parkitect.UI.GuestInfoWindow window = ClickPerson<Parkitect.UI.GuestInfoWindow>(guest);
+        OpenTab(window, "Thoughts");
+        Assert.True(Shows(window, "I'm the first guest!"));
+        OpenTab(window, "Inventory");
+        Assert.Contains(window.GetComponentsInChildren<Parkitect.UI.PersonInventoryItemEntry>(), e => e.item == bought);
+        Assert.True(Shows(window, TextUtility.formatMoney(guest.Money)));
+
         // eating it stills the hunger
         float hunger = guest.Hunger;
         RunUntil(() => guest.FoodConsumed > 0, 7200);
@@ -120,16 +147,22 @@ public class PeopleTests : GameTest
     private static float Spent(MonthlyTransactions.Transaction type) =>
         -Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(type));
 
-    // Opens the staff window from its menu button and hires one employee on the tab of the job, as the player clicks.
-    private static T Hire<T>(string tab) where T : Employee
+    // Opens the staff window from its menu button (unless it is open) on one of its tabs, as the player clicks.
+    private static Parkitect.UI.StaffManagementWindow StaffWindow(string tab)
     {
         Toggle staffButton = GameObject.Find("StaffButton").GetComponent<Toggle>();
         if (!staffButton.isOn)
             staffButton.isOn = true;
         Frames(1);
         Parkitect.UI.StaffManagementWindow window = Object.FindObjectOfType<Parkitect.UI.StaffManagementWindow>();
-        window.GetComponentsInChildren<Button>(true).First(b => b.name == tab && b.transform.parent.name == "Tabs").onClick.Invoke();
-        Frames(1);
+        OpenTab(window, tab);
+        return window;
+    }
+
+    // Hires one employee on the staff window's tab of the job, as the player clicks.
+    private static T Hire<T>(string tab) where T : Employee
+    {
+        Parkitect.UI.StaffManagementWindow window = StaffWindow(tab);
         int count = Park.getEmployees().OfType<T>().Count();
         window.GetComponentsInChildren<Button>().First(b => b.name == "Hire").onClick.Invoke();
         Frames(1);
@@ -208,6 +241,16 @@ public class PeopleTests : GameTest
         BuildEntrance();
         Janitor janitor = Hire<Janitor>("Janitors");
         Assert.True(Vector3.Distance(Park.getSpawns()[0].centerPosition, janitor.currentPosition) < 1.5f);
+
+        // clicked, the janitor's window shows his tasks; one switched off there is off for him
+        Parkitect.UI.EmployeeInfoWindow window = ClickPerson<Parkitect.UI.EmployeeInfoWindow>(janitor);
+        OpenTab(window, "Tasks");
+        Toggle[] tasks = window.GetComponentInChildren<Parkitect.UI.TasksJanitorPanel>().GetComponentsInChildren<Toggle>();
+        Assert.Equal(new[] { "SweepPaths", "EmptyTrashBins", "CleanShops" }, tasks.Select(t => t.name));
+        Assert.All(tasks, t => Assert.True(t.isOn));
+        tasks[2].isOn = false;
+        Assert.False(janitor.taskCleanShops);
+        Assert.True(janitor.taskSweepPaths);
 
         Path path = (Path)Park.blockData.getBlock(new Vector3(50.5f, 1f, 10.5f));
         Trash trash = DropTrash(path.centerPosition + new Vector3(0.2f, 0f, 0.1f));
@@ -323,25 +366,9 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
-    // A zone over the given tiles, drawn as the zoning tool does.
-    private static Zone DrawZone(int x0, int z0, int x1, int z1)
-    {
-        Zone zone = new Zone { Name = "Zone #1" };
-        for (int x = x0; x <= x1; x++)
-            for (int z = z0; z <= z1; z++)
-                Park.getTerrain(x, z).Zone = zone;
-        Park.addZone(zone);
-        return zone;
-    }
-
-    // The entry of the employee in the open staff window's overview tab.
-    private static Parkitect.UI.EmployeeEntry Entry(Employee employee)
-    {
-        Parkitect.UI.StaffManagementWindow window = Object.FindObjectOfType<Parkitect.UI.StaffManagementWindow>();
-        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Staff" && b.transform.parent.name == "Tabs").onClick.Invoke();
-        Frames(1);
-        return window.GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().First(e => e.getObject() == employee);
-    }
+    // The entry of the employee in the staff window's overview tab.
+    private static Parkitect.UI.EmployeeEntry Entry(Employee employee) =>
+        StaffWindow("Staff").GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().First(e => e.getObject() == employee);
 
     [Fact]
     public void G19_StaffKeepToTheirZoneTrainAndTakeBreaks()
@@ -352,7 +379,18 @@ public class PeopleTests : GameTest
         BuildPath(51, 6, 58, 6);
         StaffRoom staffRoom = Build<StaffRoom>(Prefabs.StaffRoom, new Vector3(55f, Park.defaultLandHeight, 8f), Vector3.back);
         TrainingRoom trainingRoom = Build<TrainingRoom>(Prefabs.TrainingRoom, new Vector3(57.5f, Park.defaultLandHeight, 8.5f), Vector3.back);
-        Zone zone = DrawZone(50, 9, 50, 12);
+        // a zone drawn with the mouse over the end of the path in the staff window's zones tab; its entry there opens
+        // its window
+        Parkitect.UI.StaffManagementWindow staff = StaffWindow("Zones");
+        Drag(new Vector3(50.5f, Park.defaultLandHeight, 9.5f), new Vector3(50.5f, Park.defaultLandHeight, 12.5f));
+        Zone zone = Park.getZones().Single();
+        Assert.Equal("Zone #1", zone.Name);
+        Assert.Equal(4, zone.getLandPatches().Count);
+        Assert.True(zone.contains(new Vector3(50.5f, Park.defaultLandHeight, 9.5f)) && zone.contains(new Vector3(50.5f, Park.defaultLandHeight, 12.5f)));
+        UnityEngine.EventSystems.ExecuteEvents.Execute(staff.GetComponentInChildren<Parkitect.UI.ZoneEntry>().gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Frames(1);
+        Assert.StartsWith("Zone #1", Object.FindObjectOfType<Parkitect.UI.ZoneInfoWindow>().windowFrame.titleText.text);
         Janitor janitor = Hire<Janitor>("Janitors");
 
         // assigned to a zone in the staff window, the janitor walks there and stays there
@@ -429,6 +467,8 @@ public class PeopleTests : GameTest
         carousel.setBroken(Attraction.BreakReason.RESTRAINTS_STUCK_OPEN);
         Assert.True(carousel.isBroken());
         Assert.NotNull(carousel.getRepairAttractionJob());
+        // the staff window's jobs tab lists the repair
+        Assert.True(Shows(StaffWindow("Jobs").GetComponentInChildren<Parkitect.UI.JobEntry>(), carousel.getRepairAttractionJob().getDescription()));
         RunUntil(() => mechanic.currentBehaviour is RepairAttractionBehaviour, 3600);
         RunUntil(() => !carousel.isBroken(), 7200);
         Assert.Equal(1, mechanic.ridesRepaired);

@@ -114,6 +114,7 @@ namespace UnityEngine
             MonoBehaviour.RunInvokes();
             Runtime.RunPendingStarts();
             Runtime.RunUpdates(Runtime.LateUpdatePhase);
+            CullingGroup.CullAll();
             Coroutine.RunEndOfFrame();
             Runtime.RunPendingDestroys();
             SceneManager.RunPendingLoads();
@@ -149,6 +150,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Time.Reset();
             Input.Reset();
+            CullingGroup.Clear();
             Physics.Reset();
         }
     }

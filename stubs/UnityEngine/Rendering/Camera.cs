@@ -99,6 +99,17 @@ namespace UnityEngine
             return new Vector2(halfHeight * aspect, halfHeight);
         }
 
+        // whether a sphere lies (partly) within the view: between the clip planes and inside the side planes
+        internal bool Sees(Vector3 center, float radius)
+        {
+            Vector3 local = ToLocal(center);
+            if (local.z + radius < nearClipPlane || local.z - radius > farClipPlane) return false;
+            Vector2 half = HalfExtents(local.z);
+            Vector2 slope = HalfExtents(1f);
+            return Mathf.Abs(local.x) <= half.x + radius * Mathf.Sqrt(1f + slope.x * slope.x)
+                && Mathf.Abs(local.y) <= half.y + radius * Mathf.Sqrt(1f + slope.y * slope.y);
+        }
+
         public Vector3 WorldToViewportPoint(Vector3 position)
         {
             Vector3 local = ToLocal(position);

@@ -1,5 +1,6 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): Graphics, GL, Gizmos, command buffers and culling groups are plain (nothing is drawn); QualitySettings store their values and SystemInfo answers from the host.
+// Part of the stand-in for the Unity engine (see PLAN.md): Graphics, GL, Gizmos and command buffers are plain (nothing is drawn); culling groups tell what the camera's view holds; QualitySettings store their values and SystemInfo answers from the host.
 using System;
+using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine
@@ -80,33 +81,54 @@ namespace UnityEngine
 
     public struct BoundingSphere
     {
+        public Vector3 position;
+        public float radius;
+
         public BoundingSphere(Vector3 pos, float rad)
         {
+            position = pos;
+            radius = rad;
         }
     }
 
     public struct CullingGroupEvent
     {
-        public int index { get; }
-        public bool isVisible { get; }
-        public int currentDistance { get; }
+        public int index { get; internal set; }
+        public bool isVisible { get; internal set; }
+        public int currentDistance { get; internal set; }
     }
 
-    // Unity's culling runs while a camera renders; the stand-in renders nothing, so no event is ever
-    // raised and no sphere is visible.
+    // Unity culls the spheres while the target camera renders, after LateUpdate; the stand-in does it at that point of
+    // each frame (PlayerLoopHost): a sphere is visible while it lies (partly) within the camera's view, its distance
+    // band is the first of the bounding distances beyond its nearest point to the reference point, and onStateChanged
+    // hears of the spheres whose visibility or band changed.
     public class CullingGroup : IDisposable
     {
-        public delegate void StateChanged(CullingGroupEvent sphere);
+        private static readonly List<CullingGroup> groups = new List<CullingGroup>();
 
         private BoundingSphere[] spheres = new BoundingSphere[0];
         private int sphereCount;
+        private bool[] visible = new bool[0];
+        private int[] bands = new int[0];
+        private float[] distances = new float[0];
+        private Transform distanceReference;
 
         public Camera targetCamera;
         public StateChanged onStateChanged;
 
+        public delegate void StateChanged(CullingGroupEvent sphere);
+
+        public CullingGroup()
+        {
+            groups.Add(this);
+        }
+
+        // the states stay with the spheres that the new array holds at the same places
         public void SetBoundingSpheres(BoundingSphere[] array)
         {
             spheres = array;
+            Array.Resize(ref visible, array.Length);
+            Array.Resize(ref bands, array.Length);
         }
 
         public void SetBoundingSphereCount(int count)
@@ -118,33 +140,94 @@ namespace UnityEngine
             sphereCount = count;
         }
 
-        // Moves the last sphere into the erased place, as Unity does.
+        // Moves the last sphere (and its state) into the erased place, as Unity does.
         public void EraseSwapBack(int index)
         {
             if (index < 0 || index >= sphereCount) return;
-            spheres[index] = spheres[sphereCount - 1];
             sphereCount--;
+            spheres[index] = spheres[sphereCount];
+            visible[index] = visible[sphereCount];
+            bands[index] = bands[sphereCount];
+            visible[sphereCount] = false;
+            bands[sphereCount] = 0;
         }
 
         public void SetBoundingDistances(float[] distances)
         {
+            this.distances = distances;
         }
 
         public void SetDistanceReferencePoint(Transform transform)
         {
+            distanceReference = transform;
         }
 
         public bool IsVisible(int index)
         {
-            return false;
+            return visible[index];
         }
 
         public void Dispose()
         {
+            groups.Remove(this);
             spheres = new BoundingSphere[0];
+            visible = new bool[0];
+            bands = new int[0];
             sphereCount = 0;
             onStateChanged = null;
             targetCamera = null;
+        }
+
+        // the cameras render: each group learns what its camera sees
+        internal static void CullAll()
+        {
+            foreach (CullingGroup group in groups.ToArray())
+            {
+                group.Cull();
+            }
+        }
+
+        internal static void Clear()
+        {
+            groups.Clear();
+        }
+
+        private void Cull()
+        {
+            if (targetCamera == null || !targetCamera.isActiveAndEnabled)
+            {
+                return;
+            }
+            for (int i = 0; i < sphereCount; i++)
+            {
+                bool isVisible = targetCamera.Sees(spheres[i].position, spheres[i].radius);
+                int band = DistanceBand(spheres[i]);
+                if (isVisible == visible[i] && band == bands[i])
+                {
+                    continue;
+                }
+                visible[i] = isVisible;
+                bands[i] = band;
+                if (onStateChanged != null)
+                {
+                    onStateChanged(new CullingGroupEvent { index = i, isVisible = isVisible, currentDistance = band });
+                }
+            }
+        }
+
+        private int DistanceBand(BoundingSphere sphere)
+        {
+            if (distanceReference == null)
+            {
+                return 0;
+            }
+            float distance = Vector3.Distance(distanceReference.position, sphere.position) - sphere.radius;
+            int band = 0;
+            while (band < distances.Length && distance >= distances[band])
+            {
+                band++;
+            }
+            return band;
         }
     }
 
