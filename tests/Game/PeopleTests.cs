@@ -144,6 +144,53 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
+    [Fact]
+    public void G18_ScenarioEditorPlacesTheEntranceAndTheGuestsSpawnAndSaves()
+    {
+        StartPark(mode: GameController.GameMode.SCENARIO_EDITOR);
+        Frames(2);
+        Object.FindObjectOfType<Parkitect.UI.LandGeneratorWindow>().windowFrame.close();
+        Frames(2);
+
+        // the park entrance (the utility buildings' list offers it in the scenario editor only) turns by itself to
+        // stand across the border, its path outside; escape ends its builder
+        ParkEntranceBuilding entrancePrefab = AssetManager.Instance.getPrefab<ParkEntranceBuilding>(Prefabs.ParkEntranceSmall);
+        Assert.True(entrancePrefab.isAvailable());
+        Builder entranceBuilder = entrancePrefab.instantiateBuilder();
+        ClickAt(new Vector3(50.5f, Park.defaultLandHeight, 4f));
+        PressKey(KeyCode.Escape);
+        Assert.True(entranceBuilder == null);
+        ParkEntranceBuilding entrance = Park.parkEntrances.Single();
+        Assert.Equal(Vector3.back, entrance.transform.forward);
+        Path outside = (Path)Park.blockData.getBlock(new Vector3(50.5f, Park.defaultLandHeight, 3.5f));
+
+        // the scenario editor window's spawn tab places a spawn on that path, not one beside it
+        GameObject.Find("Management Menu").transform.Find("Scenario Editor").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        OpenTab(Object.FindObjectOfType<Parkitect.UI.ScenarioEditorWindow>(), "Spawns");
+        ClickAt(new Vector3(51.5f, Park.defaultLandHeight, 3.5f));
+        Assert.Empty(Park.getSpawns());
+        ClickAt(outside.centerPosition);
+        Assert.Equal(outside.tilePosition, Park.getSpawns().Single().tilePosition);
+
+        // the options menu saves the scenario now; loaded, the park has them
+        Object.FindObjectOfType<Parkitect.UI.OptionsMenuButton>().GetComponentsInChildren<Button>().Single(b => b.name == "Options").onClick.Invoke();
+        Frames(2);
+        Button save = Parkitect.UI.OptionsMenu.instance.saveButton;
+        Assert.True(save.interactable);
+        save.onClick.Invoke();
+        Frames(2);
+        Parkitect.UI.SaveGameWindow window = Object.FindObjectOfType<Parkitect.UI.SaveGameWindow>();
+        window.GetComponentInChildren<TMPro.TMP_InputField>().text = "Entrance";
+        window.GetComponentsInChildren<Button>().Single(b => b.name == "Save").onClick.Invoke();
+        Frames(2);
+        AssertNoErrors();
+        StartPark(GameController.scenariosPath + "Entrance.scenario", GameController.GameMode.NORMAL);
+        Assert.Single(Park.parkEntrances);
+        Assert.Equal(outside.tilePosition, Park.getSpawns().Single().tilePosition);
+        AssertNoErrors();
+    }
+
     private static float Spent(MonthlyTransactions.Transaction type) =>
         -Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(type));
 
