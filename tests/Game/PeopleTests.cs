@@ -131,6 +131,12 @@ public class PeopleTests : GameTest
         OpenTab(window, "Inventory");
         Assert.Contains(window.GetComponentsInChildren<Parkitect.UI.PersonInventoryItemEntry>(), e => e.item == bought);
         Assert.True(Shows(window, TextUtility.formatMoney(guest.Money)));
+        // renamed from its title bar
+        window.windowFrame.leftButtonsContentHolderTransform.GetComponentInChildren<Button>().onClick.Invoke();
+        Parkitect.UI.PersonRenameWindow rename = Object.FindObjectOfType<Parkitect.UI.PersonRenameWindow>();
+        rename.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "nicknameInput").text = "Speedy";
+        rename.GetComponentsInChildren<Button>().Single(b => b.name == "Confirm").onClick.Invoke();
+        Assert.Equal("Speedy", guest.nickname);
 
         // eating it stills the hunger
         float hunger = guest.Hunger;
