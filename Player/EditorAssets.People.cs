@@ -102,6 +102,8 @@ namespace Player
             zoneRectangle.lengthMarkerX = lengthMarker(zoneRectangle.transform, "Length X");
             zoneRectangle.lengthMarkerZ = lengthMarker(zoneRectangle.transform, "Length Z");
             assets.terrainAreaHighlightRectangleDecalGO = zoneRectangle;
+            assets.zoneMarkerGO = prefab<LlockhamIndustries.Decals.ProjectionRenderer>("Zone Marker");
+            assets.zoneMarkerBorderGO = prefab<LlockhamIndustries.Decals.ProjectionRenderer>("Zone Marker Border");
             registerReferenceables(assets);
             PlayerLoopHost.LoadAsset<VOAssetManager>(vo =>
             {
@@ -446,6 +448,8 @@ namespace Player
             Scene.set(info, "zoneSelectionDropdown", zoneSelection(info.transform, info.setAssignedZone));
             Scene.set(info, "employeeExperienceLevelBar", experienceLevelBar(info.transform));
             Scene.set(info, "trainingToggle", trainingToggle(info.transform));
+            Button fire = button("Fire", info.transform);
+            UnityEventTools.AddObjectPersistentListener<RectTransform>(fire.onClick, info.fire, (RectTransform)fire.transform);
             withFields(info);
             EmployeeTasksPanel tasks = tab<EmployeeTasksPanel>(tabs, content, "Tasks");
             Scene.set(tasks, "tasksTabButton", tabs.Find("Tasks").GetComponent<Button>());
@@ -494,6 +498,8 @@ namespace Player
             ZoneInfoTab info = tab<ZoneInfoTab>(tabs, content, "Info");
             Scene.set(info, "colorPickerButton", colorPickerButton("Color", info.transform));
             button("Focus", info.transform, info.focusCamera);
+            Button remove = button("Remove", info.transform);
+            UnityEventTools.AddObjectPersistentListener<RectTransform>(remove.onClick, info.remove, (RectTransform)remove.transform);
             withFields(info);
             ZoneStaffListTab staff = tab<ZoneStaffListTab>(tabs, content, "Staff");
             Scene.set(staff, "employeeListPanel", Scene.ui<UIListPanel>("Employees", staff.transform));

@@ -440,6 +440,10 @@ public class PeopleTests : GameTest
         Assert.Equal("Zone #1", zone.Name);
         Assert.Equal(4, zone.getLandPatches().Count);
         Assert.True(zone.contains(new Vector3(50.5f, Park.defaultLandHeight, 9.5f)) && zone.contains(new Vector3(50.5f, Park.defaultLandHeight, 12.5f)));
+        // marked on the land while the tab is open: each tile, and the border on the ten sides that leave the zone
+        string[] markers = Object.FindObjectsOfType<LlockhamIndustries.Decals.ProjectionRenderer>().Select(m => m.name).ToArray();
+        Assert.Equal(4, markers.Count(m => m.StartsWith("Zone Marker(")));
+        Assert.Equal(10, markers.Count(m => m.StartsWith("Zone Marker Border")));
         UnityEngine.EventSystems.ExecuteEvents.Execute(staff.GetComponentInChildren<Parkitect.UI.ZoneEntry>().gameObject,
             new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
         Frames(1);

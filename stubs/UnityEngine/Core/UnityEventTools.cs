@@ -27,5 +27,10 @@ namespace UnityEditor.Events
         {
             unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
         }
+
+        public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : Object
+        {
+            unityEvent.AddPersistentCall((Object)call.Target, call.Method.Name, argument);
+        }
     }
 }
