@@ -148,8 +148,9 @@ public class BuildingTests : GameTest
         TrashBin bin = Built<TrashBin>().Single();
         Trash fries = Prefab<Trash>(Prefabs.FriesTrash);
         bin.addTrash(fries);
-        bin.onOpenInfoWindow(); // what picking it would open
-        Frames(1);
+        while (GameController.Instance.getActiveMouseTool() != null) // escape from the builders: then a click picks the bin
+            PressKey(KeyCode.Escape);
+        ClickAt(bin.transform.position + new Vector3(0f, 0.3f, 0f));
         TrashBinInfoWindow binWindow = Object.FindObjectOfType<TrashBinInfoWindow>();
         Slider fillState = Control<Slider>(binWindow, "Fill State");
         Assert.Equal(fries.volume / bin.volume, fillState.normalizedValue, 4);

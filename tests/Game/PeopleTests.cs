@@ -141,13 +141,10 @@ public class PeopleTests : GameTest
 
         // the park entrance (the utility buildings' list offers it in the scenario editor only) turns by itself to
         // stand across the border, its path outside; escape ends its builder
-        ParkEntranceBuilding entrancePrefab = AssetManager.Instance.getPrefab<ParkEntranceBuilding>(Prefabs.ParkEntranceSmall);
-        Assert.True(entrancePrefab.isAvailable());
-        Builder entranceBuilder = entrancePrefab.instantiateBuilder();
-        ClickAt(new Vector3(50.5f, Park.defaultLandHeight, 4f));
+        ParkEntranceBuilding entrance = BuildUtilityBuilding<ParkEntranceBuilding>(Prefabs.ParkEntranceSmall, new Vector3(50.5f, Park.defaultLandHeight, 4f));
         PressKey(KeyCode.Escape);
-        Assert.True(entranceBuilder == null);
-        ParkEntranceBuilding entrance = Park.parkEntrances.Single();
+        Assert.Null(GameController.Instance.getActiveMouseTool());
+        Assert.Same(entrance, Park.parkEntrances.Single());
         Assert.Equal(Vector3.back, entrance.transform.forward);
         Path outside = (Path)Park.blockData.getBlock(new Vector3(50.5f, Park.defaultLandHeight, 3.5f));
 
@@ -242,12 +239,11 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
-    // Opens the shop's window (as a click on the shop does), keeps only the product in its product selection and types
+    // Opens the shop's window with a click on the shop, keeps only the product in its product selection and types
     // the price into the product's price field; answers the price field's text after the game checked it.
     private static string ChooseProductAndPrice(ProductShop shop, string product, string price)
     {
-        shop.onOpenInfoWindow();
-        Frames(1);
+        ClickAt(shop.transform.position + Vector3.up);
         Parkitect.UI.ShopInfoWindow window = Object.FindObjectOfType<Parkitect.UI.ShopInfoWindow>();
         ClickButton(window, "Products");
         Frames(1);
@@ -438,11 +434,10 @@ public class PeopleTests : GameTest
         return Park.getUtilityBuildings().OfType<T>().Single();
     }
 
-    // The text of the stats tab of the building's window, opened as a click on the building does.
+    // The text of the stats tab of the building's window, opened with a click on the building.
     private static string Stats(UtilityBuilding building)
     {
-        building.onOpenInfoWindow();
-        Frames(1);
+        ClickAt(building.transform.position + Vector3.up);
         Parkitect.UI.UtilityBuildingInfoWindow window = Object.FindObjectsOfType<Parkitect.UI.UtilityBuildingInfoWindow>().Single(w => w.name.StartsWith(building.getName()));
         ClickButton(window, "Stats");
         Frames(1);
@@ -489,8 +484,7 @@ public class PeopleTests : GameTest
         Frames(2);
         Assert.NotEmpty(Park.getResourceDeliveries());
         Assert.Empty(depot.deliveriesPlatform.getDeliveries());
-        depot.onOpenInfoWindow();
-        Frames(1);
+        ClickAt(depot.transform.position + Vector3.up);
         ClickButton(Object.FindObjectOfType<Parkitect.UI.DepotInfoTab>(), "Add Shop");
         ClickAt(shop.transform.position + Vector3.up);
         Assert.Equal(depot, shop.depot);
