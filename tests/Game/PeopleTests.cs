@@ -539,7 +539,14 @@ public class PeopleTests : GameTest
         UnityEngine.EventSystems.ExecuteEvents.Execute(staff.GetComponentInChildren<Parkitect.UI.ZoneEntry>().gameObject,
             new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
         Frames(1);
-        Assert.StartsWith("Zone #1", Object.FindObjectOfType<Parkitect.UI.ZoneInfoWindow>().windowFrame.titleText.text);
+        Parkitect.UI.ZoneInfoWindow zoneWindow = Object.FindObjectOfType<Parkitect.UI.ZoneInfoWindow>();
+        Assert.StartsWith("Zone #1", zoneWindow.windowFrame.titleText.text);
+        // named in the rename window its title bar opens
+        zoneWindow.windowFrame.leftButtonsContentHolderTransform.GetComponentInChildren<Button>().onClick.Invoke();
+        Parkitect.UI.RenameWindow rename = Object.FindObjectOfType<Parkitect.UI.RenameWindow>();
+        rename.GetComponentInChildren<TMPro.TMP_InputField>().text = "Lakeside";
+        rename.GetComponentsInChildren<Button>().Single(b => b.name == "OK").onClick.Invoke();
+        Assert.Equal("Lakeside", zone.Name);
         Janitor janitor = Hire<Janitor>("Janitors");
 
         // assigned to a zone in the staff window, the janitor walks there and stays there
