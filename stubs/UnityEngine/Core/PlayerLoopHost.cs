@@ -121,6 +121,7 @@ namespace UnityEngine
             MonoBehaviour.RunInvokes();
             Runtime.RunPendingStarts();
             Runtime.RunUpdates(Runtime.LateUpdatePhase);
+            CullingGroup.CullAll();
             Runtime.RunUpdates(Runtime.GUIPhase);
             GUI.s_Clicks.Clear();
             Coroutine.RunEndOfFrame();
@@ -158,6 +159,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Time.Reset();
             Input.Reset();
+            CullingGroup.Clear();
             Physics.Reset();
             GUI.s_Clicks.Clear();
             AI.NavMesh.s_Added.Clear();
