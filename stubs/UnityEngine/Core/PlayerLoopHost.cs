@@ -92,7 +92,7 @@ namespace UnityEngine
             GUI.s_Clicks.Add(label);
         }
 
-        // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, OnGUI, end of frame
+        // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, culling, OnGUI, end of frame
         public static void RunFrame()
         {
             Runtime.mainThread = System.Threading.Thread.CurrentThread;
