@@ -2,12 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Walks the person to a position from the data context, one tick at a time, until the person is within goalRange
-/// of it (measured flat) on its tile, so that a walk to a spot just across a block's border (a queue's guest to the
-/// entrance's gate) ends on that block. The speed is the person's walking speed, capped by "WalkToPositionAction_speedLimit" when a
-/// node sets it (queues slow down behind the person in front). On paths the person stays on the surface of the block
-/// they are on; with walkOnTerrain they follow the terrain; elsewhere (inside rides) the height changes evenly
-/// towards the target. Unless switched off, the person steers around visible people right in front of them.
+/// Walks the person to a position from the data context, one tick at a time, until the person is within goalRange of it
+/// (measured flat) on its tile, so that a walk to a spot just across a block's border (a queue's guest to the
+/// entrance's gate) ends on that block. The speed is the person's walking speed, capped by
+/// "WalkToPositionAction_speedLimit" when a node sets it (queues slow down behind the person in front). On paths the
+/// person stays on the surface of the block they are on; with walkOnTerrain they follow the terrain; elsewhere (inside
+/// rides) the height changes evenly towards the target. Unless switched off, the person steers around visible people
+/// right in front of them.
 /// </summary>
 public class WalkToPositionAction : BehaviourTree.Node
 {
