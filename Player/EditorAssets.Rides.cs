@@ -90,13 +90,15 @@ namespace Player
             return platform;
         }
 
-        // A boat with two seats, the front one the driver's.
+        // A boat 0.8 long with two seats, the front one the driver's.
         private static Boat boat(Prefabs type)
         {
             GameObject root = blank(type.ToString());
             root.AddComponent<MeshFilter>();
             root.AddComponent<MeshRenderer>().sharedMaterial = material(type.ToString());
             Boat boat = root.AddComponent<Boat>();
+            boat.offsetFront = 0.4f;
+            boat.offsetBack = 0.4f;
             boat.drivingSeatName = "Seat Front";
             foreach (string seatName in new[] { "Seat Front", "Seat Back" })
             {
@@ -379,12 +381,7 @@ namespace Player
 
             AttractionStateTab state = tab<AttractionStateTab>(tabs, content, "State");
             Scene.set(state, "infoText", Scene.ui<TextMeshProUGUI>("Info", state.transform));
-            UIUnitInputField fee = moneyField("Entrance Fee", state.transform, state.onChangeEntranceFee);
-            fee.changeAmount = 0.1f;
-            InputFieldValidatorFloat feeValidator = fee.GetComponent<InputFieldValidatorFloat>();
-            feeValidator.minValue = 0f;
-            feeValidator.maxValue = 100f;
-            Scene.set(state, "entranceFeeInput", fee);
+            Scene.set(state, "entranceFeeInput", priceField("Entrance Fee", state.transform, state.onChangeEntranceFee, 100f));
             AttractionStatusToggles toggles = Scene.ui<AttractionStatusToggles>("Status", state.transform);
             ToggleGroup group = toggles.gameObject.AddComponent<ToggleGroup>();
             Scene.set(toggles, "openedToggle", toggle("Open", group.transform, toggles.onChangeOpened, group));

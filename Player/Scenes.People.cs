@@ -1,6 +1,7 @@
 // The people part of the park scene: the staff button of the main menu bar and the staff window it opens, with a
-// tab listing all employees and one tab for each job to hire (and see) its employees, put together from the game's
-// components as the editor's scene held them.
+// tab listing all employees, one tab for each job to hire (and see) its employees, the jobs and the zones; the buttons
+// of the shop builder and of the utility buildings' builder. Put together from the game's components as the editor's
+// scene held them.
 using Parkitect.UI;
 using TMPro;
 using UnityEngine;
@@ -14,6 +15,7 @@ namespace Player
             RectTransform menu = Scene.ui<RectTransform>("People Menu", canvas.transform);
             Scene.windowButton(menu, "StaffButton", null, staffWindow());
             Scene.windowButton(menu, "Shops", null, shopBuilderWindow());
+            Scene.windowButton(menu, "Utility Buildings", null, ScriptableSingleton<UIAssetManager>.Instance.utilityBuildingBuilderWindowGO);
         }
 
         // The shop builder: the list of shops to build; choosing one starts its builder.
@@ -43,6 +45,15 @@ namespace Player
             hiringTab<HandymanManagementTab>("Handymen", tabs, content);
             hiringTab<SecurityManagementTab>("Security Guards", tabs, content);
             hiringTab<EntertainerManagementTab>("Entertainers", tabs, content);
+
+            // the jobs waiting for staff and being done
+            Scene.set(EditorAssets.tab<JobsTab>(tabs, content, "Jobs"), "jobsContentPanel", Scene.ui<RectTransform>("Jobs", content.Find("Jobs")));
+            // the zones staff keep to, drawn on the land while the tab is open; it takes the mouse only once opened
+            ZoningTools zoning = EditorAssets.tab<ZoningTools>(tabs, content, "Zones");
+            EditorAssets.ghostMaterials(zoning, "Zoning Tools");
+            zoning.zoneTileMaterial = EditorAssets.material("Zone Tile");
+            zoning.zoneListContent = Scene.ui<RectTransform>("Zone List", zoning.transform);
+            zoning.gameObject.SetActive(false);
             return window;
         }
 

@@ -6,73 +6,43 @@ using Xunit;
 // G18 guests, G19 staff, G14 shops and products, G15 supply logistics
 public class PeopleTests : GameTest
 {
-    // Places a buildable object as the game's builders do: the prefab instantiated, positioned, turned and initialized.
-    private static T Build<T>(Prefabs prefab, Vector3 position, Vector3 forward) where T : BuildableObject
-    {
-        T built = Object.Instantiate(AssetManager.Instance.getPrefab<T>(prefab));
-        built.transform.position = position;
-        built.transform.forward = forward;
-        built.Initialize();
-        return built;
-    }
-
-    // A straight path of tiles from one tile to another (inclusive) at the land's height.
-    private static void BuildPath(int x0, int z0, int x1, int z1, Prefabs type = Prefabs.Path)
-    {
-        int dx = System.Math.Sign(x1 - x0), dz = System.Math.Sign(z1 - z0);
-        for (int x = x0, z = z0; ; x += dx, z += dz)
-        {
-            Build<Path>(type, new Vector3(x + 0.5f, Park.defaultLandHeight, z + 0.5f), Vector3.forward);
-            if (x == x1 && z == z1) break;
-        }
-    }
-
-    // A park entrance on the border at x = 50 (outside z < 4), a spawn on the path outside, a path into the park.
-    private void BuildEntrance(Prefabs entrance = Prefabs.ParkEntranceSmall)
-    {
-        BuildPath(50, 1, 50, 2);
-        Build<ParkEntranceBuilding>(entrance, new Vector3(50.5f, Park.defaultLandHeight, 4f), Vector3.back);
-        Build<Spawn>(Prefabs.Spawn, new Vector3(50.5f, Park.defaultLandHeight, 1.5f), Vector3.forward);
-        BuildPath(50, 5, 50, 12);
-    }
-
     // The burger stall beside the path in the park, its counter facing the path.
     private ProductShop BuildShop()
     {
         return Build<ProductShop>(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f), Vector3.left);
     }
 
-    // The stand-in engine has no mouse: this builder stands for the player's click, the mouse ray hitting the
-    // terrain at Target. Everything else runs through the game's own builder code.
-    private static Vector3 Target;
-    private static bool Click;
-
-    private class ClickingBlockBuilder : BlockBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask)
-        {
-            return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << LayerMasks.ID_TERRAIN };
-        }
-    }
-
     // Opens the shop builder from its menu button, picks the shop and clicks at the position, as the player does.
     private static ProductShop BuildShopWithBuilder(Prefabs prefab, Vector3 position)
     {
-        AssetManager.Instance.blockBuilderGO = Player.EditorAssets.blockBuilder<ClickingBlockBuilder>();
         GameObject.Find("Shops").GetComponent<Toggle>().isOn = true;
         Frames(2);
         Parkitect.UI.ShopBuilderTab tab = Object.FindObjectOfType<Parkitect.UI.ShopBuilderTab>();
         tab.GetComponentsInChildren<Parkitect.UI.ShopBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(prefab)).button.onClick.Invoke();
-        Target = position;
-        Frames(5);
-        Click = true;
-        Frames(2);
+        ClickAt(position);
         return Park.getShops().OfType<ProductShop>().Single(s => s.getPrefabType() == prefab);
     }
 
     private static bool Thought(Person person, string text) => person.thoughts.Any(t => t.text.Contains(text));
+
+    // Opens a tab of a window by its tab button, as the player clicks it.
+    private static void OpenTab(Component window, string tab)
+    {
+        window.GetComponentsInChildren<Button>(true).First(b => b.name == tab && b.transform.parent.name == "Tabs").onClick.Invoke();
+        Frames(1);
+    }
+
+    // Clicks a person (the game stands still meanwhile) and answers the window that opened.
+    private static T ClickPerson<T>(Person person) where T : Component
+    {
+        float speed = Time.timeScale;
+        GameController.Instance.setGameSpeed(0f);
+        ClickAt(person.currentPosition + Vector3.up * 0.3f);
+        GameController.Instance.setGameSpeed(speed);
+        return Object.FindObjectOfType<T>();
+    }
+
+    private static bool Shows(Component window, string text) => window.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text.Contains(text));
 
     [Fact]
     public void G18_GuestsArriveEnterPayBuyThinkAndGoHome()
@@ -105,6 +75,20 @@ public class PeopleTests : GameTest
         Assert.Equal(guestMoney - price, guest.Money, 3);
         Assert.True(guest.experienceLog.getExperiences().Any(e => e is BoughtProductExperience));
 
+        // clicked, the guest's window shows what it thought and what it carries
+        Parkitect.UI.GuestInfoWindow window = ClickPerson<Parkitect.UI.GuestInfoWindow>(guest);
+        OpenTab(window, "Thoughts");
+        Assert.True(Shows(window, "I'm the first guest!"));
+        OpenTab(window, "Inventory");
+        Assert.Contains(window.GetComponentsInChildren<Parkitect.UI.PersonInventoryItemEntry>(), e => e.item == bought);
+        Assert.True(Shows(window, TextUtility.formatMoney(guest.Money)));
+        // renamed from its title bar
+        window.windowFrame.leftButtonsContentHolderTransform.GetComponentInChildren<Button>().onClick.Invoke();
+        Parkitect.UI.PersonRenameWindow rename = Object.FindObjectOfType<Parkitect.UI.PersonRenameWindow>();
+        rename.GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "nicknameInput").text = "Speedy";
+        rename.GetComponentsInChildren<Button>().Single(b => b.name == "Confirm").onClick.Invoke();
+        Assert.Equal("Speedy", guest.nickname);
+
         // eating it stills the hunger
         float hunger = guest.Hunger;
         RunUntil(() => guest.FoodConsumed > 0, 7200);
@@ -117,19 +101,69 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
+    [Fact]
+    public void G18_ScenarioEditorPlacesTheEntranceAndTheGuestsSpawnAndSaves()
+    {
+        StartPark(mode: GameController.GameMode.SCENARIO_EDITOR);
+        Frames(2);
+        Object.FindObjectOfType<Parkitect.UI.LandGeneratorWindow>().windowFrame.close();
+        Frames(2);
+
+        // the park entrance (the utility buildings' list offers it in the scenario editor only) turns by itself to
+        // stand across the border, its path outside; escape ends its builder
+        ParkEntranceBuilding entrance = BuildUtilityBuilding<ParkEntranceBuilding>(Prefabs.ParkEntranceSmall, new Vector3(50.5f, Park.defaultLandHeight, 4f));
+        PressKey(KeyCode.Escape);
+        Assert.Null(GameController.Instance.getActiveMouseTool());
+        Assert.Same(entrance, Park.parkEntrances.Single());
+        Assert.Equal(Vector3.back, entrance.transform.forward);
+        Path outside = (Path)Park.blockData.getBlock(new Vector3(50.5f, Park.defaultLandHeight, 3.5f));
+
+        // the scenario editor window's spawn tab places a spawn on that path, not one beside it
+        GameObject.Find("Management Menu").transform.Find("Scenario Editor").GetComponent<Toggle>().isOn = true;
+        Frames(2);
+        OpenTab(Object.FindObjectOfType<Parkitect.UI.ScenarioEditorWindow>(), "Spawns");
+        ClickAt(new Vector3(51.5f, Park.defaultLandHeight, 3.5f));
+        Assert.Empty(Park.getSpawns());
+        ClickAt(outside.centerPosition);
+        Assert.Equal(outside.tilePosition, Park.getSpawns().Single().tilePosition);
+
+        // the options menu saves the scenario now; loaded, the park has them
+        Object.FindObjectOfType<Parkitect.UI.OptionsMenuButton>().GetComponentsInChildren<Button>().Single(b => b.name == "Options").onClick.Invoke();
+        Frames(2);
+        Button save = Parkitect.UI.OptionsMenu.instance.saveButton;
+        Assert.True(save.interactable);
+        save.onClick.Invoke();
+        Frames(2);
+        Parkitect.UI.SaveGameWindow window = Object.FindObjectOfType<Parkitect.UI.SaveGameWindow>();
+        window.GetComponentInChildren<TMPro.TMP_InputField>().text = "Entrance";
+        window.GetComponentsInChildren<Button>().Single(b => b.name == "Save").onClick.Invoke();
+        Frames(2);
+        AssertNoErrors();
+        StartPark(GameController.scenariosPath + "Entrance.scenario", GameController.GameMode.NORMAL);
+        Assert.Single(Park.parkEntrances);
+        Assert.Equal(outside.tilePosition, Park.getSpawns().Single().tilePosition);
+        AssertNoErrors();
+    }
+
     private static float Spent(MonthlyTransactions.Transaction type) =>
         -Park.parkInfo.getMonthlyTransactions().Sum(m => m.getSum(type));
 
-    // Opens the staff window from its menu button and hires one employee on the tab of the job, as the player clicks.
-    private static T Hire<T>(string tab) where T : Employee
+    // Opens the staff window from its menu button (unless it is open) on one of its tabs, as the player clicks.
+    private static Parkitect.UI.StaffManagementWindow StaffWindow(string tab)
     {
         Toggle staffButton = GameObject.Find("StaffButton").GetComponent<Toggle>();
         if (!staffButton.isOn)
             staffButton.isOn = true;
         Frames(1);
         Parkitect.UI.StaffManagementWindow window = Object.FindObjectOfType<Parkitect.UI.StaffManagementWindow>();
-        window.GetComponentsInChildren<Button>(true).First(b => b.name == tab && b.transform.parent.name == "Tabs").onClick.Invoke();
-        Frames(1);
+        OpenTab(window, tab);
+        return window;
+    }
+
+    // Hires one employee on the staff window's tab of the job, as the player clicks.
+    private static T Hire<T>(string tab) where T : Employee
+    {
+        Parkitect.UI.StaffManagementWindow window = StaffWindow(tab);
         int count = Park.getEmployees().OfType<T>().Count();
         window.GetComponentsInChildren<Button>().First(b => b.name == "Hire").onClick.Invoke();
         Frames(1);
@@ -175,6 +209,73 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
+    // Opens the shop's window with a click on the shop, keeps only the product in its product selection and types
+    // the price into the product's price field; answers the price field's text after the game checked it.
+    private static string ChooseProductAndPrice(ProductShop shop, string product, string price)
+    {
+        ClickAt(shop.transform.position + Vector3.up);
+        Parkitect.UI.ShopInfoWindow window = Object.FindObjectOfType<Parkitect.UI.ShopInfoWindow>();
+        ClickButton(window, "Products");
+        Frames(1);
+        ClickButton(window, "Select Products");
+        Frames(1);
+        Parkitect.UI.ProductSelectWindow select = Object.FindObjectOfType<Parkitect.UI.ProductSelectWindow>();
+        foreach (Parkitect.UI.ProductSelectEntry entry in select.GetComponentsInChildren<Parkitect.UI.ProductSelectEntry>())
+            entry.GetComponentInChildren<Toggle>().isOn = Named(entry, product);
+        Frames(1);
+        TMPro.TMP_InputField priceField = window.GetComponentsInChildren<Parkitect.UI.ShopProductInfoEntry>().Single(e => Named(e, product))
+            .GetComponentsInChildren<TMPro.TMP_InputField>().Single(f => f.name == "Price");
+        priceField.text = price;
+        priceField.onEndEdit.Invoke(priceField.text);
+        Frames(1);
+        select.windowFrame.close();
+        window.windowFrame.close();
+        Frames(1);
+        return priceField.text;
+    }
+
+    private static bool Named(Component entry, string name) => entry.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Any(t => t.text == name);
+
+    private static void ClickButton(Component window, string button) =>
+        window.GetComponentsInChildren<Button>().First(b => b.name == button).onClick.Invoke();
+
+    private static float Price(ProductShop shop, Product product) => ((ProductShopSettings)shop.getSettings()).getProductSettings(product).price;
+
+    [Fact]
+    public void G14_ShopsOfTwoKindsSellTheChosenProductAtTheTypedPrice()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        GameController.Instance.setGameSpeed(3f);
+        Park.settings.resourcesEnabled = false;
+        BuildEntrance();
+        ProductShop burgers = BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        ProductShop drinks = BuildShopWithBuilder(Prefabs.SoftDrinkStall, new Vector3(49.5f, Park.defaultLandHeight, 10.5f));
+
+        // in each shop's window one product is kept and its price typed
+        Assert.Equal("3.50", ChooseProductAndPrice(burgers, "Hamburger", "3.5"));
+        Assert.Equal("Hamburger", burgers.selectedProducts.Single().getName());
+        Assert.Equal(3.5f, Price(burgers, burgers.selectedProducts[0]));
+        Assert.Equal("1.80", ChooseProductAndPrice(drinks, "Iced Tea", "1.8"));
+        Assert.Equal("Iced Tea", drinks.selectedProducts.Single().getName());
+
+        // the guests buy them at those prices
+        Park.setState(Park.State.OPENED);
+        RunUntil(() => Park.getGuestCount() > 0, 3600);
+        Guest guest = Park.getGuests()[0];
+        float money = guest.Money;
+        guest.Hunger = 0.8f;
+        RunUntil(() => guest.getProductsBoughtCount() > 0, 18000);
+        Assert.Equal(burgers, guest.getFromInventoryFirst<ConsumableProduct>().boughtFrom);
+        Assert.Equal(money - 3.5f, guest.Money, 3);
+        RunUntil(() => guest.FoodConsumed > 0, 7200);
+        money = guest.Money;
+        guest.Thirst = 0.8f;
+        RunUntil(() => guest.getProductsBoughtCount() > 1, 18000);
+        Assert.Equal("Iced Tea", guest.getFromInventoryFirst<ConsumableProduct>().getName());
+        Assert.Equal(money - 1.8f, guest.Money, 3);
+        AssertNoErrors();
+    }
+
     [Fact]
     public void G14_GuestsRefuseOverpricedProducts()
     {
@@ -183,9 +284,9 @@ public class PeopleTests : GameTest
         Park.settings.resourcesEnabled = false;
         BuildEntrance();
         ProductShop shop = BuildShop();
-        // the prices set as the shop window's price fields do
-        foreach (Product product in shop.selectedProducts)
-            ((ProductShopSettings)shop.getSettings()).getProductSettings(product).setPrice(30f);
+        // a price above the highest the price field takes is cut down to it
+        Assert.Equal("20.00", ChooseProductAndPrice(shop, "Hamburger", "45"));
+        Assert.Equal(20f, Price(shop, shop.selectedProducts.Single()));
         Park.setState(Park.State.OPENED);
         RunUntil(() => Park.getGuestCount() > 0, 3600);
         Guest guest = Park.getGuests()[0];
@@ -208,6 +309,16 @@ public class PeopleTests : GameTest
         BuildEntrance();
         Janitor janitor = Hire<Janitor>("Janitors");
         Assert.True(Vector3.Distance(Park.getSpawns()[0].centerPosition, janitor.currentPosition) < 1.5f);
+
+        // clicked, the janitor's window shows his tasks; one switched off there is off for him
+        Parkitect.UI.EmployeeInfoWindow window = ClickPerson<Parkitect.UI.EmployeeInfoWindow>(janitor);
+        OpenTab(window, "Tasks");
+        Toggle[] tasks = window.GetComponentInChildren<Parkitect.UI.TasksJanitorPanel>().GetComponentsInChildren<Toggle>();
+        Assert.Equal(new[] { "SweepPaths", "EmptyTrashBins", "CleanShops" }, tasks.Select(t => t.name));
+        Assert.All(tasks, t => Assert.True(t.isOn));
+        tasks[2].isOn = false;
+        Assert.False(janitor.taskCleanShops);
+        Assert.True(janitor.taskSweepPaths);
 
         Path path = (Path)Park.blockData.getBlock(new Vector3(50.5f, 1f, 10.5f));
         Trash trash = DropTrash(path.centerPosition + new Vector3(0.2f, 0f, 0.1f));
@@ -277,35 +388,81 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
-    // Tiles of transport system (crates and trash bags travel through it) at the land's height.
-    private static void BuildTransportSystem(params (int x, int z)[] tiles)
+    // Opens the utility buildings' window from its menu button (or goes back to its buildings tab), picks the building
+    // and clicks at the position, as the player does.
+    private static T BuildUtilityBuilding<T>(Prefabs prefab, Vector3 position) where T : UtilityBuilding
     {
-        foreach (var tile in tiles)
-            Build<TransportSystem>(Prefabs.TransportSystem, new Vector3(tile.x + 0.5f, Park.defaultLandHeight, tile.z + 0.5f), Vector3.forward);
+        Toggle menuButton = GameObject.Find("Utility Buildings").GetComponent<Toggle>();
+        if (!menuButton.isOn)
+            menuButton.isOn = true;
+        Frames(2);
+        Parkitect.UI.UtilityBuildingBuilderWindow window = Object.FindObjectOfType<Parkitect.UI.UtilityBuildingBuilderWindow>();
+        ClickButton(window, "Buildings");
+        Frames(2);
+        window.GetComponentsInChildren<Parkitect.UI.UtilityBuildingBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(prefab)).button.onClick.Invoke();
+        ClickAt(position);
+        return Park.getUtilityBuildings().OfType<T>().Single();
+    }
+
+    // The text of the stats tab of the building's window, opened with a click on the building.
+    private static string Stats(UtilityBuilding building)
+    {
+        ClickAt(building.transform.position + Vector3.up);
+        Parkitect.UI.UtilityBuildingInfoWindow window = Object.FindObjectsOfType<Parkitect.UI.UtilityBuildingInfoWindow>().Single(w => w.name.StartsWith(building.getName()));
+        ClickButton(window, "Stats");
+        Frames(1);
+        string stats = window.GetComponentInChildren<Parkitect.UI.UtilityBuildingStatsPanel>().GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        window.windowFrame.close();
+        Frames(1);
+        return stats;
     }
 
     [Fact]
     public void G15_CratesGoThroughTheDepotAndTrashBagsDownTheChute()
     {
-        StartPark(mode: GameController.GameMode.NORMAL);
+        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
         GameController.Instance.setGameSpeed(3f);
         BuildEntrance();
         BuildPath(51, 6, 58, 6);
-        // the deliveries building on the border (its back two rows outside), a depot and a trash chute on the path,
-        // all joined by a transport system
+        // the deliveries building on the border (its back two rows outside), as the scenario holds it
         DeliveriesBuilding deliveries = Build<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, new Vector3(63f, Park.defaultLandHeight, 4f), Vector3.forward);
-        Depot depot = Build<Depot>(Prefabs.Depot, new Vector3(56f, Park.defaultLandHeight, 7.5f), Vector3.back);
-        TrashChute chute = Build<TrashChute>(Prefabs.TrashChute, new Vector3(53.5f, Park.defaultLandHeight, 7.5f), Vector3.back);
-        BuildTransportSystem((54, 8), (55, 8), (57, 8), (58, 8), (59, 8), (60, 8), (60, 7), (60, 6));
-        ProductShop shop = BuildShop();
-        shop.setDepot(depot);
+
+        // from the utility buildings' menu button a depot and a trash chute are built on the path; each opens the
+        // transport system builder, whose tiles (clicked one by one) join them to the deliveries building
+        float built = Spent(MonthlyTransactions.Transaction.CONSTRUCTION);
+        Depot depot = BuildUtilityBuilding<Depot>(Prefabs.Depot, new Vector3(56f, Park.defaultLandHeight, 7.5f));
+        Assert.Equal(Vector3.back, depot.transform.forward);
+        Assert.Equal(built + depot.price, Spent(MonthlyTransactions.Transaction.CONSTRUCTION), 2);
+        Assert.NotNull(Object.FindObjectOfType<TransportSystemBuilder>());
+        foreach (Vector2 tile in new[] { new Vector2(57, 8), new Vector2(58, 8), new Vector2(59, 8), new Vector2(60, 8), new Vector2(60, 7), new Vector2(60, 6) })
+            ClickAt(new Vector3(tile.x + 0.5f, Park.defaultLandHeight, tile.y + 0.5f));
         Frames(2);
         Assert.True(ConnectivityMapper.Instance.canReachEmployees(deliveries.transportSystemConnector, depot.transportSystemConnector));
+        TrashChute chute = BuildUtilityBuilding<TrashChute>(Prefabs.TrashChute, new Vector3(53.5f, Park.defaultLandHeight, 7.5f));
+        ClickAt(new Vector3(54.5f, Park.defaultLandHeight, 8.5f));
+        ClickAt(new Vector3(55.5f, Park.defaultLandHeight, 8.5f));
+        Frames(2);
+        Assert.Equal(8, Object.FindObjectsOfType<TransportSystem>().Count(t => !t.isPreview && !(t is TransportSystemConnector)));
+        Assert.True(ConnectivityMapper.Instance.canReachEmployees(deliveries.transportSystemConnector, chute.transportSystemConnector));
+        GameObject.Find("Utility Buildings").GetComponent<Toggle>().isOn = false;
+        Frames(2);
+        AssertNoErrors();
 
-        // the shop's orders come to the deliveries building and through the transport system onto the depot's pad
+        // the shop's orders come to the deliveries building; once the shop is picked in the depot's window, they go on
+        // through the transport system onto the depot's pad
+        ProductShop shop = BuildShopWithBuilder(Prefabs.BurgerStall, new Vector3(51.5f, Park.defaultLandHeight, 9.5f));
+        Frames(2);
         Assert.NotEmpty(Park.getResourceDeliveries());
+        Assert.Empty(depot.deliveriesPlatform.getDeliveries());
+        ClickAt(depot.transform.position + Vector3.up);
+        ClickButton(Object.FindObjectOfType<Parkitect.UI.DepotInfoTab>(), "Add Shop");
+        ClickAt(shop.transform.position + Vector3.up);
+        Assert.Equal(depot, shop.depot);
+        Object.FindObjectOfType<Parkitect.UI.UtilityBuildingInfoWindow>().windowFrame.close();
+        Seconds(10);
         Assert.Equal(Park.getResourceDeliveries().Count, depot.deliveriesPlatform.getDeliveries().Count);
         Assert.Equal(Park.getResourceDeliveries().Count, depot.cratesDelivered);
+        Assert.Contains("Crates delivered:</b> " + depot.cratesDelivered, Stats(depot));
 
         // from there haulers carry them to the shop
         Handyman hauler = Hire<Handyman>("Handymen");
@@ -320,28 +477,13 @@ public class PeopleTests : GameTest
         RunUntil(() => chute.trashBagsTransported > 0, 7200);
         Frames(2);
         Assert.IsType<TrashDump>(Park.blockData.getBlock(bag.transform.position));
+        Assert.Contains("Trash bags transported:</b> 1", Stats(chute));
         AssertNoErrors();
     }
 
-    // A zone over the given tiles, drawn as the zoning tool does.
-    private static Zone DrawZone(int x0, int z0, int x1, int z1)
-    {
-        Zone zone = new Zone { Name = "Zone #1" };
-        for (int x = x0; x <= x1; x++)
-            for (int z = z0; z <= z1; z++)
-                Park.getTerrain(x, z).Zone = zone;
-        Park.addZone(zone);
-        return zone;
-    }
-
-    // The entry of the employee in the open staff window's overview tab.
-    private static Parkitect.UI.EmployeeEntry Entry(Employee employee)
-    {
-        Parkitect.UI.StaffManagementWindow window = Object.FindObjectOfType<Parkitect.UI.StaffManagementWindow>();
-        window.GetComponentsInChildren<Button>(true).First(b => b.name == "Staff" && b.transform.parent.name == "Tabs").onClick.Invoke();
-        Frames(1);
-        return window.GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().First(e => e.getObject() == employee);
-    }
+    // The entry of the employee in the staff window's overview tab.
+    private static Parkitect.UI.EmployeeEntry Entry(Employee employee) =>
+        StaffWindow("Staff").GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().First(e => e.getObject() == employee);
 
     [Fact]
     public void G19_StaffKeepToTheirZoneTrainAndTakeBreaks()
@@ -352,7 +494,29 @@ public class PeopleTests : GameTest
         BuildPath(51, 6, 58, 6);
         StaffRoom staffRoom = Build<StaffRoom>(Prefabs.StaffRoom, new Vector3(55f, Park.defaultLandHeight, 8f), Vector3.back);
         TrainingRoom trainingRoom = Build<TrainingRoom>(Prefabs.TrainingRoom, new Vector3(57.5f, Park.defaultLandHeight, 8.5f), Vector3.back);
-        Zone zone = DrawZone(50, 9, 50, 12);
+        // a zone drawn with the mouse over the end of the path in the staff window's zones tab; its entry there opens
+        // its window
+        Parkitect.UI.StaffManagementWindow staff = StaffWindow("Zones");
+        Drag(new Vector3(50.5f, Park.defaultLandHeight, 9.5f), new Vector3(50.5f, Park.defaultLandHeight, 12.5f));
+        Zone zone = Park.getZones().Single();
+        Assert.Equal("Zone #1", zone.Name);
+        Assert.Equal(4, zone.getLandPatches().Count);
+        Assert.True(zone.contains(new Vector3(50.5f, Park.defaultLandHeight, 9.5f)) && zone.contains(new Vector3(50.5f, Park.defaultLandHeight, 12.5f)));
+        // marked on the land while the tab is open: each tile, and the border on the ten sides that leave the zone
+        string[] markers = Object.FindObjectsOfType<LlockhamIndustries.Decals.ProjectionRenderer>().Select(m => m.name).ToArray();
+        Assert.Equal(4, markers.Count(m => m.StartsWith("Zone Marker(")));
+        Assert.Equal(10, markers.Count(m => m.StartsWith("Zone Marker Border")));
+        UnityEngine.EventSystems.ExecuteEvents.Execute(staff.GetComponentInChildren<Parkitect.UI.ZoneEntry>().gameObject,
+            new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+        Frames(1);
+        Parkitect.UI.ZoneInfoWindow zoneWindow = Object.FindObjectOfType<Parkitect.UI.ZoneInfoWindow>();
+        Assert.StartsWith("Zone #1", zoneWindow.windowFrame.titleText.text);
+        // named in the rename window its title bar opens
+        zoneWindow.windowFrame.leftButtonsContentHolderTransform.GetComponentInChildren<Button>().onClick.Invoke();
+        Parkitect.UI.RenameWindow rename = Object.FindObjectOfType<Parkitect.UI.RenameWindow>();
+        rename.GetComponentInChildren<TMPro.TMP_InputField>().text = "Lakeside";
+        rename.GetComponentsInChildren<Button>().Single(b => b.name == "OK").onClick.Invoke();
+        Assert.Equal("Lakeside", zone.Name);
         Janitor janitor = Hire<Janitor>("Janitors");
 
         // assigned to a zone in the staff window, the janitor walks there and stays there
@@ -429,6 +593,8 @@ public class PeopleTests : GameTest
         carousel.setBroken(Attraction.BreakReason.RESTRAINTS_STUCK_OPEN);
         Assert.True(carousel.isBroken());
         Assert.NotNull(carousel.getRepairAttractionJob());
+        // the staff window's jobs tab lists the repair
+        Assert.True(Shows(StaffWindow("Jobs").GetComponentInChildren<Parkitect.UI.JobEntry>(), carousel.getRepairAttractionJob().getDescription()));
         RunUntil(() => mechanic.currentBehaviour is RepairAttractionBehaviour, 3600);
         RunUntil(() => !carousel.isBroken(), 7200);
         Assert.Equal(1, mechanic.ridesRepaired);

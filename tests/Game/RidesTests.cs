@@ -254,50 +254,81 @@ public class RidesTests : GameTest
         AssertNoErrors();
     }
 
-    [Fact]
-    public void G12_BoatRideIsPlacedOnWaterAndChecksItsWaterForTheBoats()
+    // Paddleboats on a pond dug a unit deep into the land, the tiles within reach of the tile (43, 9), filled up to the
+    // brim: the station goes on the water there, the entrance and exit beside its platform.
+    private BoatRide BuildPaddleboats(int reach)
     {
         StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
-        // a pond with sloping banks dug into the land, filled up to half a unit
-        System.Func<int, int, float> ground = (cx, cz) => cx > 40 && cx < 48 && cz > 40 && cz < 48 ? 0f : 1f;
-        for (int x = 40; x < 48; x++)
-            for (int z = 40; z < 48; z++)
+        for (int x = 43 - reach; x <= 43 + reach; x++)
+            for (int z = 9 - reach; z <= 9 + reach; z++)
             {
-                Park.getTerrain(x, z).h = new[] { ground(x, z), ground(x + 1, z), ground(x + 1, z + 1), ground(x, z + 1) };
+                Park.getTerrain(x, z).h = new[] { 0f, 0f, 0f, 0f };
                 Park.getTerrain(x, z).HeightDirty = true;
             }
         Frames(1);
-        WaterFlooding.flood(new Vector3(43.5f, 0.5f, 43.5f));
-        Assert.Equal(0.5f, Park.getTerrain(41, 46).WaterHeight);
+        WaterFlooding.flood(new Vector3(43.5f, 1f, 9.5f));
+        Assert.Equal(1f, Park.getTerrain(43 - reach, 9 + reach).WaterHeight);
         AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
         assets.boatRideBuilderGO = Player.EditorAssets.boatRideBuilder<ClickingBoatRideBuilder>();
         BoatRide prefab = assets.getPrefab<BoatRide>(Prefabs.Paddleboats);
         prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingBoatEntranceExitBuilder>();
 
-        // the station goes on the water; the entrance and exit beside its platform
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(43.5f, 0f, 43.5f));
+        ClickAt(new Vector3(43.5f, 0f, 9.5f));
         Seconds(1f); // it lands
         AssertNoErrors();
         BoatRide ride = Park.getAttractions().OfType<BoatRide>().Single();
         Assert.True(ride.isPlacedOnWater());
         Assert.False(ride.canOpen(out string message));
-        ClickAt(new Vector3(42.5f, 0f, 43.5f));
-        ClickAt(new Vector3(44.5f, 0f, 43.5f));
+        ClickAt(new Vector3(44.5f, 0f, 9.5f));
+        ClickAt(new Vector3(42.5f, 0f, 9.5f));
         AssertNoErrors();
         StationController station = ride.getStationControllers()[0];
         Assert.NotNull(station.getEntrance());
         Assert.NotNull(station.getExit());
+        return ride;
+    }
 
-        // before opening, the ride builds the boats' navigation mesh and looks for a way over the water from one end
-        // of the station to the other; the stand-in engine has no navigation meshes, so the ride finds no place on one,
-        // says so, and stays closed
+    [Fact]
+    public void G12_PaddleboatsOnAPondOpenAndCarryGuests()
+    {
+        BoatRide ride = BuildPaddleboats(3);
+        GameController.Instance.setGameSpeed(3f);
+
+        // opening, the ride builds the boats' navigation mesh over the water and finds the way from one end of the
+        // station to the other on it
+        Toggle(Object.FindObjectOfType<AttractionInfoWindow>(), "Open");
+        Assert.Equal(Attraction.State.OPENED, ride.state);
+        Assert.True(ride.isUsable);
+        Boat boat = ride.boats.Single();
+
+        // a queue over the water leads from the park entrance's path to the ride's entrance; a guest comes, boards and
+        // the boat pedals off over the pond
+        BuildEntrance();
+        BuildPath(49, 9, 46, 9);
+        BuildPath(45, 9, 45, 9, Prefabs.Queue);
+        Park.setState(Park.State.OPENED);
+        RunUntil(() => ride.getGuestsOnRideCount() > 0 && !boat.isWaitingForPassengers(), 60 * 300);
+        Vector3 docked = boat.transform.position;
+        Seconds(10f);
+        Assert.True(Vector3.Distance(boat.transform.position, docked) > 1f);
+        Assert.True(Park.getTerrain(boat.transform.position).hasWater());
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void G12_PaddleboatsInAPuddleStayClosed()
+    {
+        BoatRide ride = BuildPaddleboats(0);
+
+        // the land around the station's tile leaves the boats no water to leave the station on: the ride says so and
+        // stays closed
         Toggle(Object.FindObjectOfType<AttractionInfoWindow>(), "Open");
         Assert.Equal(Attraction.State.CLOSED, ride.state);
         Assert.False(ride.isUsable);
         Assert.StartsWith("No valid leavePosition on navmesh", Errors.Single());
         Errors.Clear();
-        Assert.False(ride.canOpen(out message));
+        Assert.False(ride.canOpen(out string message));
         Assert.Contains("not enough space on the water", message);
     }
 
@@ -389,14 +420,20 @@ public class RidesTests : GameTest
         RunUntil(() => station.getState() == StationController.State.ACTIVE, 120); // at once, not after the default 10 s
         ListenAtRide(window);
 
-        // colours picked for the ride paint its parts
+        // a colour picked for the ride in the colour window (opened from the ride's colour slot clicked) paints its parts
         OpenTab(window, "Settings");
-        Color[] colors = { Color.blue, Color.green };
-        window.GetComponentsInChildren<Parkitect.UI.ColorPickerButton>().First(p => p.name == "Ride Colors").updateColors(colors);
-        Assert.Equal(colors, carousel.GetComponent<CustomColors>().getColors());
+        ColorPickerButton rideColors = window.GetComponentsInChildren<ColorPickerButton>().First(p => p.name == "Ride Colors");
+        Press(rideColors.GetComponentsInChildren<Toggle>()[0]);
+        ColorPickerWindow colorWindow = Object.FindObjectOfType<ColorPickerWindow>();
+        Slider[] sliders = colorWindow.GetComponentsInChildren<Slider>();
+        sliders.First(s => s.name == "hueSlider").value = 2f / 3f;
+        sliders.First(s => s.name == "saturationSlider").value = 1f;
+        sliders.First(s => s.name == "valueSlider").value = 1f;
+        Color picked = carousel.GetComponent<CustomColors>().getColors()[0];
+        Assert.True(picked == Color.blue, picked.ToString());
         MaterialPropertyBlock block = new MaterialPropertyBlock();
         carousel.mainAxis.GetComponent<Renderer>().GetPropertyBlock(block);
-        Assert.Equal(Color.blue, block.GetColor("_CustomColor1"));
+        Assert.Equal(picked, block.GetColor("_CustomColor1"));
 
         // ride music from the jukebox plays at the ride while it runs (heard with the camera following the ride) and
         // stops when it closes
