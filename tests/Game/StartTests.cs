@@ -315,7 +315,8 @@ public class StartTests : GameTest
         WaitForNewPark(null);
         Assert.Equal(meadow, Park.scenario.guid);
 
-        // its goal met through play: a coaster with a lift hill built and tested, its rating as high as the goal asks, wins the scenario
+        // its goal met through play: a coaster with a lift hill built and tested, its rating as high as the goal asks,
+        // wins the scenario
         CoastersGoal goal = (CoastersGoal)Park.scenario.goals.getGoals().Single();
         Assert.False(goal.isCompleted);
         RidesTests.BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f), "SSSSSSSSLL+UUUUF+DDDDFLL"); // a lift hill and its drop
