@@ -585,8 +585,7 @@ namespace Player
             inventory.inventoryContentPanel = Scene.ui<RectTransform>("Items", inventory.transform);
 
             PersonStatsTab stats = tab<PersonStatsTab>(tabs, content, "Stats");
-            PaletteGradient gradient = ScriptableObject.CreateInstance<PaletteGradient>();
-            gradient.gradient = new Gradient();
+            PaletteGradient gradient = paletteGradient();
             foreach (string need in new[] { "happiness", "tiredness", "hunger", "thirst", "toilet", "nausea", "immersion" })
             {
                 PersonStatusBar bar = Scene.ui<PersonStatusBar>(need, stats.transform);
