@@ -326,7 +326,7 @@ namespace Player
         }
 
         /// <summary>The builder of single-tile blocks (shops, a ride's entrances and exits and the like), holding the builder T.</summary>
-        public static T blockBuilder<T>(string name = "Block Builder") where T : BlockBuilder
+        private static T blockBuilder<T>(string name = "Block Builder") where T : BlockBuilder
         {
             T builder = builder<T>(name);
             builder.buildIndicatorGO = blank(name + " Build Indicator");

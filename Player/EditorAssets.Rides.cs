@@ -213,7 +213,7 @@ namespace Player
             assets.flatRideBuilderGO = flatRideBuilder();
             assets.flatRideEntranceExitBuilderGO = entranceExitBuilder<FlatRideEntranceExitBuilder>();
             assets.trackedRideBuilderGO = trackedRideBuilder();
-            assets.boatRideBuilderGO = boatRideBuilder<BoatRideBuilder>();
+            assets.boatRideBuilderGO = boatRideBuilder();
             BlueprintRenderer blueprintRenderer = blank("Blueprint Camera").AddComponent<Camera>().gameObject.AddComponent<BlueprintRenderer>();
             blueprintRenderer.blueprintQuadGO = blank("Blueprint Quad");
             blueprintRenderer.blueprintQuadGO.AddComponent<MeshFilter>();
@@ -734,17 +734,17 @@ namespace Player
             return builder;
         }
 
-        /// <summary>The builder that places a boat ride's station on the water, holding the builder T.</summary>
-        public static T boatRideBuilder<T>() where T : BoatRideBuilder
+        /// <summary>The builder that places a boat ride's station on the water.</summary>
+        private static BoatRideBuilder boatRideBuilder()
         {
-            T builder = builder<T>("Boat Ride Builder");
+            BoatRideBuilder builder = builder<BoatRideBuilder>("Boat Ride Builder");
             builder.buildIndicatorGO = blank("Build Indicator");
             builder.buildIndicatorNoBuildGO = blank("Build Indicator No Build");
             return builder;
         }
 
         /// <summary>The builder of a ride's entrances and exits, holding the builder T.</summary>
-        public static T entranceExitBuilder<T>() where T : BlockBuilder
+        private static T entranceExitBuilder<T>() where T : BlockBuilder
         {
             return blockBuilder<T>("Entrance Exit Builder");
         }

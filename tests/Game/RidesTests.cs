@@ -7,31 +7,6 @@ using Xunit;
 // G10 flat rides, G11 coasters, G12 boat and transport rides, G13 operating attractions, G33 ride music
 public class RidesTests : GameTest
 {
-    // The boat ride's builders below stand for the player's click, with the mouse ray hitting the terrain (or the water
-    // on it) at Target. Everything else runs through the game's own builder code.
-    private static Vector3 Target;
-    private static bool Click;
-
-    private static BuilderMousePositionInfo TerrainHit()
-    {
-        bool water = GameController.Instance.park.getTerrain(Target).hasWater();
-        return new BuilderMousePositionInfo { hitSomething = true, hitPosition = Target, hitNormal = Vector3.up, hitLayerMask = 1 << (water ? LayerMasks.ID_WATER : LayerMasks.ID_TERRAIN) };
-    }
-
-    private class ClickingBoatRideBuilder : BoatRideBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
-    }
-
-    private class ClickingBoatEntranceExitBuilder : BoatRideEntranceExitBuilder
-    {
-        protected override bool checkIsMouseDown() { return Click; }
-        protected override bool checkIsMouseUp() { bool up = Click; Click = false; return up; }
-        protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) { return TerrainHit(); }
-    }
-
     // the menu bar's attractions button opens the attraction builder window
     private static AttractionBuilderTab OpenAttractionBuilder()
     {
@@ -57,16 +32,6 @@ public class RidesTests : GameTest
         Press(toggle);
     }
 
-    private static void ClickAt(Vector3 target)
-    {
-        LandPatch patch = Park.getTerrain(target);
-        target.y = patch.hasWater() ? patch.WaterHeight : patch.getHighestHeight();
-        Target = target;
-        Frames(5);
-        Click = true;
-        Frames(2);
-    }
-
     // Places a flat ride with the mouse through the attraction builder, the middle of its area at the point, then its
     // entrance and exit on the tiles before its front edge, as the ride's window asks for them.
     private T BuildFlatRide<T>(Prefabs type, Vector3 at, out AttractionInfoWindow window, System.Action betweenEntranceAndExit = null) where T : FlatRide
@@ -78,7 +43,7 @@ public class RidesTests : GameTest
         // the ghost eases over to the mouse (once the land under it answers the mouse's ray)
         MouseTo(at);
         RunUntil(() => Object.FindObjectsOfType<T>().Any(r => r.isPreview && Mathf.Abs(r.transform.position.x - at.x) + Mathf.Abs(r.transform.position.z - at.z) < 0.1f), 300, realTime: true);
-        GameTest.Click();
+        Click();
         AssertNoErrors();
         T ride = Park.getAttractions().OfType<T>().Single();
         Assert.True(Park.parkInfo.money <= money - prefab.price);
@@ -88,7 +53,7 @@ public class RidesTests : GameTest
         {
             MouseTo(beside);
             Frames(30);
-            GameTest.Click();
+            Click();
             if (ride.getStationControllers()[0].getExit() == null)
                 betweenEntranceAndExit?.Invoke();
         }
@@ -167,7 +132,7 @@ public class RidesTests : GameTest
     {
         TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(type);
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        GameTest.ClickAt(station);
+        ClickAt(station);
         TrackedRide coaster = Park.getAttractions().OfType<TrackedRide>().Last();
         TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
         BuildSegment(trackBuilder.stationToggle);
@@ -199,7 +164,7 @@ public class RidesTests : GameTest
             // the ghost eases over to the mouse, turned to the station, before the click
             MouseTo(beside);
             Frames(30);
-            GameTest.Click();
+            Click();
         }
         return coaster;
     }
@@ -268,20 +233,21 @@ public class RidesTests : GameTest
         Frames(1);
         WaterFlooding.flood(new Vector3(43.5f, 1f, 9.5f));
         Assert.Equal(1f, Park.getTerrain(43 - reach, 9 + reach).WaterHeight);
-        AssetManager assets = ScriptableSingleton<AssetManager>.Instance;
-        assets.boatRideBuilderGO = Player.EditorAssets.boatRideBuilder<ClickingBoatRideBuilder>();
-        BoatRide prefab = assets.getPrefab<BoatRide>(Prefabs.Paddleboats);
-        prefab.entranceExitBuilderGO = Player.EditorAssets.entranceExitBuilder<ClickingBoatEntranceExitBuilder>();
+        BoatRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<BoatRide>(Prefabs.Paddleboats);
 
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
-        ClickAt(new Vector3(43.5f, 0f, 9.5f));
+        ClickAt(new Vector3(43.5f, 1f, 9.5f));
         Seconds(1f); // it lands
         AssertNoErrors();
         BoatRide ride = Park.getAttractions().OfType<BoatRide>().Single();
         Assert.True(ride.isPlacedOnWater());
         Assert.False(ride.canOpen(out string message));
-        ClickAt(new Vector3(44.5f, 0f, 9.5f));
-        ClickAt(new Vector3(42.5f, 0f, 9.5f));
+        foreach (float x in new[] { 44.5f, 42.5f }) // the entrance's and exit's ghosts ease over to the mouse
+        {
+            MouseTo(new Vector3(x, 1f, 9.5f));
+            Frames(30);
+            Click();
+        }
         AssertNoErrors();
         StationController station = ride.getStationControllers()[0];
         Assert.NotNull(station.getEntrance());
@@ -353,7 +319,7 @@ public class RidesTests : GameTest
             window.GetComponentsInChildren<Button>().First(b => b.name == builder).onClick.Invoke();
             MouseTo(new Vector3(builder == "Build Entrance" ? 36.5f : 35.5f, h, 11.5f));
             Frames(30);
-            GameTest.Click();
+            Click();
         }
         Assert.NotNull(second.getExit());
         Toggle(window, "Open");
@@ -367,7 +333,7 @@ public class RidesTests : GameTest
         Frames(2);
         ProductShop stall = ScriptableSingleton<AssetManager>.Instance.getPrefab<ProductShop>(Prefabs.BurgerStall);
         Object.FindObjectOfType<ShopBuilderTab>().GetComponentsInChildren<ShopBuilderEntry>().Single(e => e.item == stall).button.onClick.Invoke();
-        GameTest.ClickAt(new Vector3(36.5f, h, 13.5f));
+        ClickAt(new Vector3(36.5f, h, 13.5f));
         Assert.Single(Park.getShops());
         AssertNoErrors();
 
@@ -391,7 +357,7 @@ public class RidesTests : GameTest
         GameObject.Find("Paths").GetComponent<Toggle>().isOn = true;
         Frames(1);
         PathBuilder builder = Object.FindObjectOfType<PathBuilder>();
-        GameTest.ClickAt(first);
+        ClickAt(first);
         for (int i = 0; i < straightOn + afterTurn; i++)
         {
             if (i == straightOn)

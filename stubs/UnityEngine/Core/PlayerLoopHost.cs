@@ -148,7 +148,7 @@ namespace UnityEngine
             return frames;
         }
 
-        // for tests: every object destroyed at once, no scenes, time back to 0, nothing held or clicked, no navigation mesh, the quit flag and all callbacks cleared
+        // for tests: every object destroyed at once, no scenes, time and random numbers back to their start, nothing held or clicked, no navigation mesh, the quit flag and all callbacks cleared
         public static void Reset()
         {
             Runtime.DestroyEverything();

@@ -36,6 +36,9 @@ namespace UnityEngine
 
         public static void InitState(int seed) { current = Seeded(seed); }
 
+        // back to the fixed start, as a new run begins
+        internal static void Reset() { current = Seeded(0); }
+
         static uint NextUInt()
         {
             uint t = (uint)current.s0;
