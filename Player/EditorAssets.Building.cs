@@ -117,22 +117,22 @@ namespace Player
             ui.colorPickerButton = colorPickerButton("Color Picker Button", null);
             ui.hintMessageEntryGO = uiPrefab<HintMessageEntry>("Hint Message");
             Scene.set(ui.hintMessageEntryGO, "messageText", Scene.ui<TextMeshProUGUI>("Text", ui.hintMessageEntryGO.transform));
-            ui.worldTooltipGO = withFields(uiPrefab<WorldTooltip>("World Tooltip"));
-            ui.twoLineWorldTooltipGO = withFields(uiPrefab<TwoLineWorldTooltip>("Two Line World Tooltip"));
-            ui.heightTooltipGO = withFields(uiPrefab<HeightTooltip>("Height Tooltip"));
-            ui.angleTooltipGO = withFields(uiPrefab<AngleTooltip>("Angle Tooltip"));
+            ui.worldTooltipGO = fillUI(uiPrefab<WorldTooltip>("World Tooltip"));
+            ui.twoLineWorldTooltipGO = fillUI(uiPrefab<TwoLineWorldTooltip>("Two Line World Tooltip"));
+            ui.heightTooltipGO = fillUI(uiPrefab<HeightTooltip>("Height Tooltip"));
+            ui.angleTooltipGO = fillUI(uiPrefab<AngleTooltip>("Angle Tooltip"));
             // the handle goes round the angle's dial at its distance from the middle
             Scene.get<Image>(ui.angleTooltipGO, "handle").transform.localPosition = new Vector3(0f, 20f, 0f);
 
             // the colour and size windows of the builders' items and the buttons that open them
             ui.colorPickerWindowGO = colorPickerWindow();
-            ui.sizeChangerWindowGO = withFields(uiPrefab<SizeChangerWindow>("Size Changer"));
-            ui.uiSizeChangerButton = withFields(uiPrefab<Toggle>("Size Changer Button").gameObject.AddComponent<UISizeChangerButton>());
+            ui.sizeChangerWindowGO = fillUI(uiPrefab<SizeChangerWindow>("Size Changer"));
+            ui.uiSizeChangerButton = fillUI(uiPrefab<Toggle>("Size Changer Button").gameObject.AddComponent<UISizeChangerButton>());
 
             // blueprints: the window that lists and creates them, the window that saves them, their entries
-            ui.blueprintEntryGO = withFields(uiPrefab<Toggle>("Blueprint Entry").gameObject.AddComponent<BlueprintEntry>());
+            ui.blueprintEntryGO = fillUI(uiPrefab<Toggle>("Blueprint Entry").gameObject.AddComponent<BlueprintEntry>());
             ui.blueprintBuilderEntryGO = blueprintBuilderEntry();
-            ui.blueprintInfoTooltipGO = withFields(uiPrefab<BlueprintInfoTooltip>("Blueprint Info Tooltip"));
+            ui.blueprintInfoTooltipGO = fillUI(uiPrefab<BlueprintInfoTooltip>("Blueprint Info Tooltip"));
             ui.saveBlueprintWindowGO = saveBlueprintWindow();
             ui.blueprintWindowGO = blueprintWindow();
 
@@ -147,7 +147,7 @@ namespace Player
             ColorPickerWindow window = window<ColorPickerWindow>("Colors", null);
             window.paletteButton = colorPickerButton("Palette", window.transform);
             window.paletteButton.launchColorPicker = false;
-            return withFields(window);
+            return fillUI(window);
         }
 
         // The blueprint window: a tab that lists the blueprints to build, and one whose selection tools pick the park's
@@ -179,8 +179,8 @@ namespace Player
         private static SaveBlueprintWindow saveBlueprintWindow()
         {
             SaveBlueprintWindow window = window<SaveBlueprintWindow>("Save Blueprint", "SaveBlueprintWindow");
-            Scene.set(window, "blueprintPicker", withFields(Scene.ui<BlueprintPicker>("Blueprints", window.transform)));
-            withFields(window);
+            Scene.set(window, "blueprintPicker", fillUI(Scene.ui<BlueprintPicker>("Blueprints", window.transform)));
+            fillUI(window);
             UnityEventTools.AddPersistentListener(Scene.get<TMP_InputField>(window, "filenameInput").onValueChanged, (UnityAction)window.onFileNameChanged);
             UnityEventTools.AddPersistentListener(Scene.get<Button>(window, "saveButton").onClick, window.onSave);
             return window;
@@ -189,7 +189,7 @@ namespace Player
         // A blueprint of the list to build: its name, price and picture; hovered, its tooltip tells more.
         private static BlueprintBuilderEntry blueprintBuilderEntry()
         {
-            BlueprintBuilderEntry entry = withFields(uiPrefab<Button>("Blueprint Builder Entry").gameObject.AddComponent<BlueprintBuilderEntry>());
+            BlueprintBuilderEntry entry = fillUI(uiPrefab<Button>("Blueprint Builder Entry").gameObject.AddComponent<BlueprintBuilderEntry>());
             UITooltipComplex tooltip = entry.gameObject.AddComponent<UITooltipComplex>();
             UnityEventTools.AddPersistentListener(tooltip.triggerTooltipEvent, entry.triggerTooltipComplex);
             return entry;
@@ -200,12 +200,12 @@ namespace Player
             TrashBinInfoWindow window = window<TrashBinInfoWindow>("Trash Bin", "TrashBinInfoWindow");
             Scene.set(window, "sliderColorPaletteGradient", paletteGradient());
             Scene.set(window, "fillStateSlider", slider("Fill State", window.transform));
-            return withFields(window);
+            return fillUI(window);
         }
 
         private static PathTextSignInfoWindow pathTextSignInfoWindow()
         {
-            PathTextSignInfoWindow window = withFields(window<PathTextSignInfoWindow>("Sign", "PathTextSignInfoWindow"));
+            PathTextSignInfoWindow window = fillUI(window<PathTextSignInfoWindow>("Sign", "PathTextSignInfoWindow"));
             UnityEventTools.AddPersistentListener(Scene.get<InputField>(window, "textInput").onValueChanged, window.onTextChanged);
             wireToggle(window, "noEntryForGuestsToggle", window.onNoEntryForGuestsChanged);
             wireToggle(window, "noEntryForJanitorsToggle", window.onNoEntryForJanitorsChanged);

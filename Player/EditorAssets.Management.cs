@@ -241,8 +241,8 @@ namespace Player
             PlayerLoopHost.LoadAsset<AchievementDataManager>(manager => Scene.set(manager, "achievementData", data.ToArray()));
 
             AchievementsWindow window = window<AchievementsWindow>("Achievements", "AchievementsWindow");
-            Scene.set(window, "achievementEntryGO", withFields(uiPrefab<AchievementEntry>("Achievement Entry")));
-            return withFields(window);
+            Scene.set(window, "achievementEntryGO", fillUI(uiPrefab<AchievementEntry>("Achievement Entry")));
+            return fillUI(window);
         }
 
         private static CampaignFeedbackWindow campaignFeedbackWindow()

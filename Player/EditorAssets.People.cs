@@ -344,21 +344,21 @@ namespace Player
             ShopInfoPanel infoPanel = uiPrefab<ShopInfoPanel>("Shop Info Panel");
             Scene.set(infoPanel, "sliderColorPaletteGradient", paletteGradient());
             Scene.set(infoPanel, "dirtinessSlider", slider("Dirtiness", infoPanel.transform));
-            ui.shopInfoPanelGO = (RectTransform)withFields(infoPanel).transform;
+            ui.shopInfoPanelGO = (RectTransform)fillUI(infoPanel).transform;
             ui.shopStatsPanelGO = textPanel("Parkitect.UI.ShopStatsPanel", "Shop Stats Panel");
             ui.shopFinancePanelGO = textPanel("Parkitect.UI.ShopFinancePanel", "Shop Finance Panel");
             ui.shopProductInfoEntryGO = productInfoEntry();
             ProductIngredientEntry ingredient = uiPrefab<ProductIngredientEntry>("Product Ingredient Entry");
             Scene.set(ingredient, "amountSlider", slider("Amount", ingredient.transform, 0f, 2f, ingredient.onPercentageChanged));
-            ui.productIngredientEntryGO = withFields(ingredient);
-            ui.productProfitPerSaleEntryGO = withFields(uiPrefab<ProductProfitPerSaleEntry>("Product Profit Per Sale Entry"));
-            ui.shopProductsWindow = withFields(window<ProductSelectWindow>("Product Select Window", "Products", null));
+            ui.productIngredientEntryGO = fillUI(ingredient);
+            ui.productProfitPerSaleEntryGO = fillUI(uiPrefab<ProductProfitPerSaleEntry>("Product Profit Per Sale Entry"));
+            ui.shopProductsWindow = fillUI(window<ProductSelectWindow>("Product Select Window", "Products", null));
             ProductSelectEntry select = uiPrefab<ProductSelectEntry>("Product Select Entry");
             Scene.set(select, "toggle", toggle("Toggle", select.transform, select.select));
-            ui.shopProductSelectEntry = withFields(select);
-            ui.shopInfoTooltipGO = withFields(uiPrefab<ShopInfoTooltip>("Shop Info Tooltip"));
-            ui.shopProductEffectsInfoEntryGO = withFields(uiPrefab<ShopProductEffectsInfoEntry>("Shop Product Effects Info Entry"));
-            ui.productEffectEntryGO = withFields(uiPrefab<ProductEffectEntry>("Product Effect Entry"));
+            ui.shopProductSelectEntry = fillUI(select);
+            ui.shopInfoTooltipGO = fillUI(uiPrefab<ShopInfoTooltip>("Shop Info Tooltip"));
+            ui.shopProductEffectsInfoEntryGO = fillUI(uiPrefab<ShopProductEffectsInfoEntry>("Shop Product Effects Info Entry"));
+            ui.productEffectEntryGO = fillUI(uiPrefab<ProductEffectEntry>("Product Effect Entry"));
             ui.productEffectEntryMoreGO = uiPrefab<TextMeshProUGUI>("Product Effect Entry More");
             ui.connectionsVisualizationResourceDeliveriesGO = connectionsVisualization("Resource Deliveries Visualization");
 
@@ -373,7 +373,7 @@ namespace Player
             ConnectedShopEntry connectedShop = uiPrefab<ConnectedShopEntry>("Connected Shop Entry");
             Scene.set(connectedShop, "deleteButton", button("Delete", connectedShop.transform, connectedShop.onDelete));
             button("Focus", connectedShop.transform, connectedShop.onFocus);
-            ui.connectedShopEntryGO = withFields(connectedShop);
+            ui.connectedShopEntryGO = fillUI(connectedShop);
             ui.connectionsVisualizationGO = connectionsVisualization("Connections Visualization");
             ui.trashChuteInfoWindowGO = utilityBuildingInfoWindow("Trash Chute", null);
             ui.staffRoomInfoWindowGO = utilityBuildingInfoWindow("Staff Room", typeof(StaffRoomInfoTab));
@@ -395,17 +395,17 @@ namespace Player
 
             // the marker of a thought where it was thought, which opens the thinker's window when clicked
             Button marker = uiPrefab<Button>("Person Thought Marker");
-            ui.personThoughtMarkerGO = withFields(marker.gameObject.AddComponent<PersonThoughtMarker>());
+            ui.personThoughtMarkerGO = fillUI(marker.gameObject.AddComponent<PersonThoughtMarker>());
             UnityEventTools.AddPersistentListener(marker.onClick, ui.personThoughtMarkerGO.onClick);
-            ui.personThoughtTooltipGO = withFields(uiPrefab<PersonThoughtTooltip>("Person Thought Tooltip"));
-            ui.personExperienceTooltipGO = withFields(uiPrefab<PersonExperienceTooltip>("Person Experience Tooltip"));
-            ui.personExperienceLogEntryGO = withFields(uiPrefab<PersonExperienceLogEntry>("Person Experience Log Entry"));
-            PersonInventoryItemMoneyEntry money = withFields(uiPrefab<PersonInventoryItemMoneyEntry>("Person Inventory Item Money Entry"));
+            ui.personThoughtTooltipGO = fillUI(uiPrefab<PersonThoughtTooltip>("Person Thought Tooltip"));
+            ui.personExperienceTooltipGO = fillUI(uiPrefab<PersonExperienceTooltip>("Person Experience Tooltip"));
+            ui.personExperienceLogEntryGO = fillUI(uiPrefab<PersonExperienceLogEntry>("Person Experience Log Entry"));
+            PersonInventoryItemMoneyEntry money = fillUI(uiPrefab<PersonInventoryItemMoneyEntry>("Person Inventory Item Money Entry"));
             money.moneyLittle = sprite("Money Little");
             money.moneyMedium = sprite("Money Medium");
             money.moneyLots = sprite("Money Lots");
             ui.personInventoryItemMoneyEntryGO = money;
-            PersonRenameWindow rename = withFields(window<PersonRenameWindow>("Person Rename Window", "Rename", "PersonRenameWindow"));
+            PersonRenameWindow rename = fillUI(window<PersonRenameWindow>("Person Rename Window", "Rename", "PersonRenameWindow"));
             button("Confirm", rename.transform, rename.confirm);
             button("Cancel", rename.transform, rename.close);
             ui.personRenameWindowGO = rename;
@@ -416,9 +416,9 @@ namespace Player
             ui.tasksMechanicPanelGO = tasksPanel<TasksMechanicPanel>("Tasks Mechanic Panel", panel => new UnityAction<bool>[] { panel.onMaintainRidesChanged, panel.onRepairRidesChanged, panel.onRepairVandalismChanged });
             JobEntry job = uiPrefab<JobEntry>("Job Entry");
             Scene.set(job, "jobEntryButton", button("Job State", job.transform, job.onClickJobState));
-            ui.jobEntryGO = withFields(job);
+            ui.jobEntryGO = fillUI(job);
 
-            ui.zoneEntryGO = withFields(uiPrefab<ZoneEntry>("Zone Entry"));
+            ui.zoneEntryGO = fillUI(uiPrefab<ZoneEntry>("Zone Entry"));
             ui.zoneInfoWindowGO = zoneInfoWindow();
         }
 
@@ -443,15 +443,15 @@ namespace Player
             Scene.set(status, "closedToggle", toggle("Close", status.transform, status.onChangeClosed, group));
             Scene.set(info, "shopStatusToggles", status);
             Scene.set(info, "cleanButton", button("Clean", panel, info.clean).gameObject.AddComponent<JobStatusButton>());
-            withFields(info);
+            fillUI(info);
 
             ShopProductsInfo products = tab<ShopProductsInfo>(tabs, content, "Products");
             Scene.set(products, "mirroredShopSelectionDropdown", dropdown("Mirrored Shop", products.transform, products.onMirroredShopValueChanged));
             button("Select Products", products.transform, products.selectProducts);
-            withFields(products).gameObject.AddComponent<ResourceDeliveriesVisualization>();
+            fillUI(products).gameObject.AddComponent<ResourceDeliveriesVisualization>();
             window.inventoryTabButton = tabs.Find("Products").GetComponent<Button>();
 
-            withFields(tab<ShopStatsTab>(tabs, content, "Stats"));
+            fillUI(tab<ShopStatsTab>(tabs, content, "Stats"));
 
             ShopSalesGraphsTab graphs = tab<ShopSalesGraphsTab>(tabs, content, "Graphs");
             Toggle graphType = uiPrefab<Toggle>("Graph Type Toggle");
@@ -459,7 +459,7 @@ namespace Player
             Scene.set(graphs, "graphTypeToggleGO", graphType);
             Scene.set(graphs, "graphSpacerGO", uiPrefab("Graph Spacer"));
             Scene.set(graphs, "graphLabelGO", uiPrefab<TextMeshProUGUI>("Graph Label"));
-            withFields(graphs);
+            fillUI(graphs);
             window.graphsTabButton = tabs.Find("Graphs").GetComponent<Button>();
             return window;
         }
@@ -474,7 +474,7 @@ namespace Player
             Scene.set(entry, "synchronizedPricesToggle", toggle("Synchronize Prices", root, entry.onSynchronizePriceChanged));
             Scene.set(entry, "customColorsToggle", toggle("Custom Colors", root, entry.onCustomColorsToggleChanged));
             Scene.set(entry, "colorPickerButton", colorPickerButton("Colors", root));
-            return withFields(entry);
+            return fillUI(entry);
         }
 
         // The lines drawn between a place and what it is connected to (a depot's shops, a shop's crates on their way).
@@ -515,9 +515,9 @@ namespace Player
             tabGroup(window, out tabs, out content);
             if (infoTab != null)
             {
-                withFields(tab<RectTransform>(tabs, content, name).gameObject.AddComponent(infoTab));
+                fillUI(tab<RectTransform>(tabs, content, name).gameObject.AddComponent(infoTab));
             }
-            withFields(tab<UtilityBuildingStatsTab>(tabs, content, "Stats"));
+            fillUI(tab<UtilityBuildingStatsTab>(tabs, content, "Stats"));
             return window;
         }
 
@@ -573,10 +573,10 @@ namespace Player
             GuestInfoTab info = personInfoTab<GuestInfoTab, Guest>(tabs, content);
             Scene.set(info, "triggerExperienceNotificationsToggle", toggle("Notify Experiences", info.transform, info.onChangeTriggerExperienceNotifications));
             Scene.set(info, "isBannedToggle", toggle("Banned", info.transform, info.onChangeIsBanned));
-            withFields(info);
+            fillUI(info);
 
             PersonThoughtsTab thoughts = tab<PersonThoughtsTab>(tabs, content, "Thoughts");
-            thoughts.personThoughtEntryGO = withFields(uiPrefab<PersonThoughtEntry>("Person Thought Entry"));
+            thoughts.personThoughtEntryGO = fillUI(uiPrefab<PersonThoughtEntry>("Person Thought Entry"));
             thoughts.thoughtsContentPanel = Scene.ui<RectTransform>("Thoughts", thoughts.transform);
 
             PersonInventoryTab inventory = tab<PersonInventoryTab>(tabs, content, "Inventory");
@@ -592,10 +592,10 @@ namespace Player
                 Scene.set(bar, "sliderColorPaletteGradient", gradient);
                 Scene.set(bar, "slider", slider("Slider", bar.transform));
                 Scene.set(bar, "negativeToPositive", need == "happiness" || need == "immersion");
-                Scene.set(stats, need + "StatusBar", withFields(bar));
+                Scene.set(stats, need + "StatusBar", fillUI(bar));
             }
-            withFields(stats);
-            withFields(tab<GuestExperiencesTab>(tabs, content, "Experiences"));
+            fillUI(stats);
+            fillUI(tab<GuestExperiencesTab>(tabs, content, "Experiences"));
             hideLaterTabs(content);
             return window;
         }
@@ -615,10 +615,10 @@ namespace Player
             Scene.set(info, "trainingToggle", trainingToggle(info.transform));
             Button fire = button("Fire", info.transform);
             UnityEventTools.AddObjectPersistentListener<RectTransform>(fire.onClick, info.fire, (RectTransform)fire.transform);
-            withFields(info);
+            fillUI(info);
             EmployeeTasksPanel tasks = tab<EmployeeTasksPanel>(tabs, content, "Tasks");
             Scene.set(tasks, "tasksTabButton", tabs.Find("Tasks").GetComponent<Button>());
-            withFields(tasks);
+            fillUI(tasks);
             hideLaterTabs(content);
             return window;
         }
@@ -665,7 +665,7 @@ namespace Player
             button("Focus", info.transform, info.focusCamera);
             Button remove = button("Remove", info.transform);
             UnityEventTools.AddObjectPersistentListener<RectTransform>(remove.onClick, info.remove, (RectTransform)remove.transform);
-            withFields(info);
+            fillUI(info);
             ZoneStaffListTab staff = tab<ZoneStaffListTab>(tabs, content, "Staff");
             Scene.set(staff, "employeeListPanel", Scene.ui<UIListPanel>("Employees", staff.transform));
             hideLaterTabs(content);

@@ -262,8 +262,8 @@ namespace Player
             ui.trackBuilderWindowGO = trackBuilderWindow();
             // the handles in the world over a tower ride's top and a boat ride's station, dragged to raise or lower the
             // tower and to lengthen or shorten the station
-            ui.towerRideHeightHandleGO = withFields(uiPrefab<TowerRideHeightHandle>("Tower Ride Height Handle"));
-            ui.boatRidestationLengthHandleGO = withFields(uiPrefab<BoatRideStationLengthHandle>("Boat Ride Station Length Handle"));
+            ui.towerRideHeightHandleGO = fillUI(uiPrefab<TowerRideHeightHandle>("Tower Ride Height Handle"));
+            ui.boatRidestationLengthHandleGO = fillUI(uiPrefab<BoatRideStationLengthHandle>("Boat Ride Station Length Handle"));
             rideWindowPanels(ui);
             trackSegmentSettings(ui);
         }
@@ -414,14 +414,14 @@ namespace Player
             ui.boatRideColorsSettingsPanelGO = vehicleColorsPanel<VehicleRideColorsPanel>("Boat Ride Colors Panel", "vehicleColorPickerButton");
             ui.trackedRideTrainSettingsPanelGO = vehicleSettingsPanel<TrackedRideTrainSettingsPanel>("Tracked Ride Train Settings Panel");
             ui.boatRideBoatSettingsPanelGO = vehicleSettingsPanel<VehicleRideVehicleSettingsPanel>("Boat Ride Boat Settings Panel");
-            TrackedRideLapsSettingsPanel laps = withFields(uiPrefab<TrackedRideLapsSettingsPanel>("Tracked Ride Laps Settings Panel"));
+            TrackedRideLapsSettingsPanel laps = fillUI(uiPrefab<TrackedRideLapsSettingsPanel>("Tracked Ride Laps Settings Panel"));
             wireSlider(laps, "lapsCountSlider", laps.onLapsCountChanged, 1f, 10f);
             ui.trackedRideLapsSettingsPanelGO = (RectTransform)laps.transform;
-            ui.trackedRideStatsPanelGO = (RectTransform)withFields(uiPrefab<TrackedRideStatsPanel>("Tracked Ride Stats Panel")).transform;
+            ui.trackedRideStatsPanelGO = (RectTransform)fillUI(uiPrefab<TrackedRideStatsPanel>("Tracked Ride Stats Panel")).transform;
 
             SynchronizedStationEntry entry = uiPrefab<SynchronizedStationEntry>("Synchronized Station Entry");
             Scene.set(entry, "otherStationSelectButton", button("otherStationSelectButton", entry.transform, entry.onStartSelectingOtherStation));
-            wireDropdown(withFields(entry), "attractionStationSelectDropdown", entry.onChangeAttractionStation);
+            wireDropdown(fillUI(entry), "attractionStationSelectDropdown", entry.onChangeAttractionStation);
             button("Delete", entry.transform, entry.onDelete);
             ui.synchronizedStationEntryGO = entry;
             SynchronizedStationsVisualization visualization = prefab<SynchronizedStationsVisualization>("Synchronized Stations Visualization");
@@ -429,7 +429,7 @@ namespace Player
             connections.connectionLineMaterial = material("Synchronized Stations Line");
             connections.positionMarkerGO = blank("Synchronized Station Marker");
             ui.synchronizedStationsVisualizationGO = visualization;
-            ui.coasterStatLabelGO = withFields(uiPrefab<CoasterStatLabel>("Coaster Stat Label"));
+            ui.coasterStatLabelGO = fillUI(uiPrefab<CoasterStatLabel>("Coaster Stat Label"));
         }
 
         // a vehicle ride's colours panel with its colour pickers (the cars', a tracked ride's track's)
@@ -440,7 +440,7 @@ namespace Player
             {
                 Scene.set(panel, picker, colorPickerButton(picker, panel.transform));
             }
-            return (RectTransform)withFields(panel).transform;
+            return (RectTransform)fillUI(panel).transform;
         }
 
         // a vehicle ride's vehicles panel: the car type, how many trains or boats (and a tracked ride's train length),
@@ -448,8 +448,8 @@ namespace Player
         private static RectTransform vehicleSettingsPanel<T>(string name) where T : VehicleRideVehicleSettingsPanel
         {
             T panel = uiPrefab<T>(name);
-            Scene.set(panel, "closeFirstInfoPanel", withFields(Scene.ui<CloseAttractionInfoPanel>("closeFirstInfoPanel", panel.transform)));
-            wireDropdown(withFields(panel), "vehicleTypesDropdown", panel.onCarTypeChanged);
+            Scene.set(panel, "closeFirstInfoPanel", fillUI(Scene.ui<CloseAttractionInfoPanel>("closeFirstInfoPanel", panel.transform)));
+            wireDropdown(fillUI(panel), "vehicleTypesDropdown", panel.onCarTypeChanged);
             return (RectTransform)panel.transform;
         }
 
@@ -458,7 +458,7 @@ namespace Player
         private static void trackSegmentSettings(UIAssetManager ui)
         {
             ChangeCarRotationSettingsUI carRotation = uiPrefab<ChangeCarRotationSettingsUI>("Change Car Rotation Settings");
-            Scene.set(carRotation, "angleSlider", withFields(Scene.ui<UIBankingAngleSlider>("angleSlider", carRotation.transform)));
+            Scene.set(carRotation, "angleSlider", fillUI(Scene.ui<UIBankingAngleSlider>("angleSlider", carRotation.transform)));
             ui.changeCarRotationSettingsUIGO = carRotation;
             ChangeTrainTargetVelocitySettingsUI velocity = uiPrefab<ChangeTrainTargetVelocitySettingsUI>("Change Train Target Velocity Settings");
             UIUnitInputField speed = unitField<UIUnitInputField>("speedInput", velocity, "inputValidator");

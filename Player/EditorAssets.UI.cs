@@ -22,7 +22,7 @@ namespace Player
         // The window in which a shop, a ride or a person is renamed: the name typed, then confirmed or cancelled.
         private static RenameWindow renameWindow()
         {
-            RenameWindow window = withFields(window<RenameWindow>("Rename Window", "Rename", null));
+            RenameWindow window = fillUI(window<RenameWindow>("Rename Window", "Rename", null));
             button("OK", window.transform, window.confirm);
             button("Cancel", window.transform, window.close);
             return window;
@@ -83,37 +83,6 @@ namespace Player
             settings.uniqueTagString = uniqueTag;
             settings.spawnLocation = spawnLocation;
             return root.gameObject.AddComponent<T>();
-        }
-
-        /// <summary>Gives each serialized reference of the component that no code set a child holding the field's type,
-        /// named after the field, as the editor's prefab holds the controls its code reads (text for an abstract text
-        /// or graphic field, a RectTransform for a Transform or GameObject). Fields the code instantiates from are set
-        /// to prefabs before this.</summary>
-        public static T withFields<T>(T component) where T : Component
-        {
-            for (System.Type type = component.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
-            {
-                foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
-                {
-                    if (!isSerialized(field) || field.GetValue(component) as Object != null)
-                    {
-                        continue;
-                    }
-                    System.Type fieldType = field.FieldType == typeof(TMP_Text) || field.FieldType == typeof(Graphic) || field.FieldType == typeof(MaskableGraphic) ? typeof(TextMeshProUGUI) : field.FieldType;
-                    if (fieldType == typeof(GameObject) || fieldType == typeof(Transform))
-                    {
-                        fieldType = typeof(RectTransform);
-                    }
-                    if (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract)
-                    {
-                        continue;
-                    }
-                    Component child = Scene.ui<RectTransform>(field.Name, component.transform);
-                    child = fieldType == typeof(RectTransform) ? child : child.gameObject.AddComponent(fieldType);
-                    field.SetValue(component, field.FieldType == typeof(GameObject) ? (object)child.gameObject : child);
-                }
-            }
-            return component;
         }
 
         /// <summary>A window with tabs: the tab buttons under "Tabs", one panel for each under "Content" (UITabGroup finds both).</summary>

@@ -34,9 +34,11 @@ public abstract class GameTest : IDisposable
 
     private static readonly string Home = Directory.CreateTempSubdirectory("parkitect-home").FullName;
 
-    // The game's singletons (a static field holding an object of its own class) start anew, as in a new run.
+    // The game's singletons (a static field holding an object of its own class) start anew, as in a new run, and so
+    // does the building height that builders hand on to the next one.
     private static void ResetGameSingletons()
     {
+        typeof(Builder).GetField("hasFixedGhostHeight", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
         foreach (Type type in typeof(GameController).Assembly.GetTypes())
         {
             if (type.ContainsGenericParameters)

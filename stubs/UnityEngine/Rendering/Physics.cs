@@ -71,17 +71,19 @@ namespace UnityEngine
         {
             Matrix4x4 toLocal = transform.worldToLocalMatrix;
             float distance;
-            Vector3 normal;
-            bool entered = IntersectLocalRay(toLocal.MultiplyPoint3x4(ray.origin), toLocal.MultiplyVector(ray.direction), out distance, out normal) && distance <= maxDistance;
-            hit = entered ? new RaycastHit { point = ray.GetPoint(distance), normal = toLocal.transpose.MultiplyVector(normal).normalized, distance = distance, collider = this } : default(RaycastHit);
+            Vector3 point, normal;
+            bool entered = IntersectLocalRay(toLocal.MultiplyPoint3x4(ray.origin), toLocal.MultiplyVector(ray.direction), out distance, out point, out normal) && distance <= maxDistance;
+            hit = entered ? new RaycastHit { point = transform.localToWorldMatrix.MultiplyPoint3x4(point), normal = toLocal.transpose.MultiplyVector(normal).normalized, distance = distance, collider = this } : default(RaycastHit);
             return entered;
         }
 
         // the distance along the ray (origin and direction in the collider's local space) to where it enters, and the
-        // local normal there
-        internal virtual bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        // local point and normal there
+        internal virtual bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 point, out Vector3 normal)
         {
-            return IntersectBox(origin, direction, LocalBounds(), out distance, out normal);
+            bool entered = IntersectBox(origin, direction, LocalBounds(), out distance, out normal);
+            point = origin + direction * distance;
+            return entered;
         }
 
         // slab test: a ray that starts inside the box does not hit it
@@ -141,13 +143,14 @@ namespace UnityEngine
             return new Bounds(center, Vector3.one * (2f * radius));
         }
 
-        internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 point, out Vector3 normal)
         {
             Vector3 offset = origin - center;
             float a = Vector3.Dot(direction, direction), b = Vector3.Dot(offset, direction), c = Vector3.Dot(offset, offset) - radius * radius;
             float discriminant = b * b - a * c;
             distance = (-b - Mathf.Sqrt(Mathf.Max(discriminant, 0f))) / a;
             normal = offset + direction * distance;
+            point = center + normal;
             return discriminant >= 0f && c > 0f && distance >= 0f;
         }
     }
@@ -162,11 +165,11 @@ namespace UnityEngine
             return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
         }
 
-        // the nearest front face of the mesh's triangles that the ray meets
-        internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 normal)
+        // the nearest front face of the mesh's triangles that the ray meets; the point is on the face itself
+        internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 point, out Vector3 normal)
         {
             distance = float.PositiveInfinity;
-            normal = Vector3.zero;
+            point = normal = Vector3.zero;
             float boxDistance;
             Vector3 boxNormal;
             if (sharedMesh == null || (!IntersectBox(origin, direction, LocalBounds(), out boxDistance, out boxNormal) && !LocalBounds().Contains(origin)))
@@ -191,6 +194,7 @@ namespace UnityEngine
                     if (hit >= 0f && hit < distance && u >= 0f && v >= 0f && u + v <= 1f)
                     {
                         distance = hit;
+                        point = a + edge1 * u + edge2 * v;
                         normal = Vector3.Cross(edge1, edge2);
                     }
                 }
