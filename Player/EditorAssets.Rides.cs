@@ -734,7 +734,7 @@ namespace Player
             return builder;
         }
 
-        /// <summary>The builder that places a boat ride's station on the water.</summary>
+        // the builder that places a boat ride's station on the water, with its build indicators
         private static BoatRideBuilder boatRideBuilder()
         {
             BoatRideBuilder builder = builder<BoatRideBuilder>("Boat Ride Builder");

@@ -47,18 +47,7 @@ namespace UnityEngine
         // the box the collider takes up in the world
         public Bounds bounds
         {
-            get
-            {
-                Bounds local = LocalBounds();
-                Matrix4x4 toWorld = transform.localToWorldMatrix;
-                Bounds world = new Bounds(toWorld.MultiplyPoint3x4(local.center), Vector3.zero);
-                for (int corner = 0; corner < 8; corner++)
-                {
-                    Vector3 e = local.extents;
-                    world.Encapsulate(toWorld.MultiplyPoint3x4(local.center + new Vector3((corner & 1) == 0 ? -e.x : e.x, (corner & 2) == 0 ? -e.y : e.y, (corner & 4) == 0 ? -e.z : e.z)));
-                }
-                return world;
-            }
+            get { return Renderer.TransformBounds(transform.localToWorldMatrix, LocalBounds()); }
         }
 
         internal virtual Bounds LocalBounds()
@@ -77,48 +66,26 @@ namespace UnityEngine
             return entered;
         }
 
-        // the distance along the ray (origin and direction in the collider's local space) to where it enters, and the
-        // local point and normal there
+        // the distance along the ray (origin and direction in the collider's local space) to where it enters its box (a ray
+        // that starts inside does not enter it), and the local point and the normal of the face there
         internal virtual bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 point, out Vector3 normal)
         {
-            bool entered = IntersectBox(origin, direction, LocalBounds(), out distance, out normal);
+            Bounds box = LocalBounds();
+            bool entered = box.IntersectRay(new Ray(origin, direction), out distance) && distance >= 0f;
+            distance /= direction.magnitude;
             point = origin + direction * distance;
-            return entered;
-        }
-
-        // slab test: a ray that starts inside the box does not hit it
-        internal static bool IntersectBox(Vector3 origin, Vector3 direction, Bounds box, out float distance, out Vector3 normal)
-        {
-            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
-            Vector3 min = box.min, max = box.max;
             normal = Vector3.zero;
-            distance = 0f;
+            float nearest = float.PositiveInfinity;
             for (int i = 0; i < 3; i++)
             {
-                if (Mathf.Abs(direction[i]) < 1E-08f)
+                float offFace = Mathf.Abs(point[i] - (direction[i] > 0f ? box.min[i] : box.max[i]));
+                if (direction[i] != 0f && offFace < nearest)
                 {
-                    if (origin[i] < min[i] || origin[i] > max[i]) return false;
-                    continue;
+                    nearest = offFace;
+                    normal = (i == 0 ? Vector3.right : i == 1 ? Vector3.up : Vector3.forward) * -Mathf.Sign(direction[i]);
                 }
-                float t1 = (min[i] - origin[i]) / direction[i], t2 = (max[i] - origin[i]) / direction[i];
-                float side = -1f;
-                if (t1 > t2)
-                {
-                    float swap = t1;
-                    t1 = t2;
-                    t2 = swap;
-                    side = 1f;
-                }
-                if (t1 > tMin)
-                {
-                    tMin = t1;
-                    normal = i == 0 ? new Vector3(side, 0f, 0f) : i == 1 ? new Vector3(0f, side, 0f) : new Vector3(0f, 0f, side);
-                }
-                if (t2 < tMax) tMax = t2;
-                if (tMin > tMax) return false;
             }
-            distance = tMin;
-            return tMin >= 0f;
+            return entered;
         }
     }
 
@@ -171,8 +138,7 @@ namespace UnityEngine
             distance = float.PositiveInfinity;
             point = normal = Vector3.zero;
             float boxDistance;
-            Vector3 boxNormal;
-            if (sharedMesh == null || (!IntersectBox(origin, direction, LocalBounds(), out boxDistance, out boxNormal) && !LocalBounds().Contains(origin)))
+            if (sharedMesh == null || !LocalBounds().IntersectRay(new Ray(origin, direction), out boxDistance))
             {
                 return false;
             }
