@@ -415,6 +415,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         isPlaying = false;
         StopAllCoroutines();
         PathfindingScheduler.Instance.cleanup();
+        Pathfinding.cleanup();
         ConnectivityMapper.Instance.cleanup();
         randomEventManager.stop();
         if (statTracker != null)

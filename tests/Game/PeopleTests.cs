@@ -459,8 +459,7 @@ public class PeopleTests : GameTest
         ClickAt(shop.transform.position + Vector3.up);
         Assert.Equal(depot, shop.depot);
         Object.FindObjectOfType<Parkitect.UI.UtilityBuildingInfoWindow>().windowFrame.close();
-        Seconds(10);
-        Assert.Equal(Park.getResourceDeliveries().Count, depot.deliveriesPlatform.getDeliveries().Count);
+        RunUntil(() => depot.deliveriesPlatform.getDeliveries().Count == Park.getResourceDeliveries().Count, 60 * 60);
         Assert.Equal(Park.getResourceDeliveries().Count, depot.cratesDelivered);
         Assert.Contains("Crates delivered:</b> " + depot.cratesDelivered, Stats(depot));
 

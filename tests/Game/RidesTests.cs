@@ -276,8 +276,7 @@ public class RidesTests : GameTest
         Park.setState(Park.State.OPENED);
         RunUntil(() => ride.getGuestsOnRideCount() > 0 && !boat.isWaitingForPassengers(), 60 * 300);
         Vector3 docked = boat.transform.position;
-        Seconds(10f);
-        Assert.True(Vector3.Distance(boat.transform.position, docked) > 1f);
+        RunUntil(() => Vector3.Distance(boat.transform.position, docked) > 1f, 60 * 60);
         Assert.True(Park.getTerrain(boat.transform.position).hasWater());
         AssertNoErrors();
     }

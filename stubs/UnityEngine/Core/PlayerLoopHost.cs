@@ -158,6 +158,7 @@ namespace UnityEngine
             Application.ClearCallbacks();
             PlayerPrefs.Unload();
             Time.Reset();
+            Random.Reset();
             Input.Reset();
             CullingGroup.Clear();
             Physics.Reset();

@@ -132,6 +132,8 @@ namespace UnityEngine
             return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
         }
 
+        const float EdgeTolerance = 1E-5f;
+
         // the nearest front face of the mesh's triangles that the ray meets; the point is on the face itself
         internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 point, out Vector3 normal)
         {
@@ -157,7 +159,8 @@ namespace UnityEngine
                     }
                     Vector3 toOrigin = origin - a, q = Vector3.Cross(toOrigin, edge1);
                     float u = Vector3.Dot(toOrigin, p) / determinant, v = Vector3.Dot(direction, q) / determinant, hit = Vector3.Dot(edge2, q) / determinant;
-                    if (hit >= 0f && hit < distance && u >= 0f && v >= 0f && u + v <= 1f)
+                    // a ray through an edge or corner that triangles share hits one of them, whatever the rounding
+                    if (hit >= 0f && hit < distance && u >= -EdgeTolerance && v >= -EdgeTolerance && u + v <= 1f + EdgeTolerance)
                     {
                         distance = hit;
                         point = a + edge1 * u + edge2 * v;
