@@ -151,9 +151,9 @@ namespace Caldavo {
             if (_volumeFactor == 0)
                 Vol = 1;
             else if (_volumeFactor == 1)
-                Vol = Mathf.Lerp(Vol, _avg, _lerpSpeed * Time.smoothDeltaTime);
+                Vol = Mathf.Lerp(Vol, 1 - _avg, _lerpSpeed * Time.smoothDeltaTime);
             else
-                Vol = 1 - ((1 - Mathf.Lerp(Vol, _avg, _lerpSpeed * Time.smoothDeltaTime)) * _volumeFactor);
+                Vol = 1 - ((1 - Mathf.Lerp(Vol, 1 - _avg, _lerpSpeed * Time.smoothDeltaTime)) * _volumeFactor);
 
 
 

@@ -170,7 +170,7 @@ public class CaldavoJobTests : CaldavoTest {
 		sound.SpatialProp.RollOff = MAttenuation.Rolloff.Linear;
 		sound.SpatialProp.MinDistance = 0;
 		sound.SpatialProp.MaxDistance = 20;
-		sound.AdvancedProp = new MAdvancedProp { Occlusion = true, VirtualizationBehaviour = MUtil.VirtualizationBehaviour.Virtualize };
+		sound.AdvancedProp = new MAdvancedProp { Occlusion = true, AffectVolume = 0.8f, VirtualizationBehaviour = MUtil.VirtualizationBehaviour.Virtualize };
 		MManager.Listener.OcclusionEnabled = true;
 		MManager.Listener.OcclusionLayer = 1 << 9;
 		MHandle handle = sound.Play(new Vector3(0f, 0f, 10f), new MInstanceParameters());
@@ -184,15 +184,17 @@ public class CaldavoJobTests : CaldavoTest {
 		PlayerLoopHost.RunFrame();
 		Assert.Equal(0.75f, source.volume, 3);
 
-		// a wall on the occlusion layer between the listener and the sound raises the sound's occlusion level
-		float OcclusionLevel() => (float)typeof(MOcclusion).GetProperty("OccLvl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(occlusion);
+		// a wall on the occlusion layer between the listener and the sound raises the sound's occlusion level and lowers
+		// its volume
+		float Occlusion(string property) => (float)typeof(MOcclusion).GetProperty(property, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(occlusion);
 		Seconds(1f);
-		float open = OcclusionLevel();
+		float open = Occlusion("OccLvl"), openVolume = Occlusion("Vol");
 		GameObject wall = new GameObject("Wall") { layer = 9 };
 		wall.transform.position = new Vector3(0f, 0f, 7.5f);
 		wall.AddComponent<BoxCollider>().size = new Vector3(20f, 20f, 0.5f);
 		Seconds(2f);
-		Assert.True(OcclusionLevel() > open + 0.3f, open + " -> " + OcclusionLevel());
+		Assert.True(Occlusion("OccLvl") > open + 0.3f, open + " -> " + Occlusion("OccLvl"));
+		Assert.True(Occlusion("Vol") < openVolume - 0.02f, openVolume + " -> " + Occlusion("Vol"));
 
 		// the listener (a kinematic body) walking into a reverb zone (a trigger) takes on its reverb
 		MReverbPreset cave = new MReverbPreset { room = -200f, decayTime = 7f };
