@@ -148,8 +148,8 @@ namespace Player
             return ride;
         }
 
-        // A small coaster: laps to set, trains that wait one behind the other before the station on up to a third of the
-        // track, its ratings from what a test measures.
+        // A small coaster: laps to set, trains that wait one behind the other in its station (on up to a third of the
+        // track), its ratings from what a test measures.
         private static Coaster miniCoaster(Entrance entrance, Exit exit, StationPlatform platform, Car leadCar, Car car, Train train)
         {
             Coaster coaster = trackedRide<Coaster, MiniCoasterMeshGenerator>(Prefabs.MiniCoaster, "Mini Coaster", "Attractions/Coasters", 400f, entrance, exit, train, platform, leadCar, car);

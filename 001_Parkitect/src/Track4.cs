@@ -650,6 +650,12 @@ public class Track4 : SerializedMonoBehaviour
         for (int i = 0; i < extraTrains; i++)
         {
             position = getTForDistance(position, -trainLength);
+            // a train that doesn't drive itself moves up from its place only where the station's tyres push it
+            if (!TrackedRide.isPowered && !(trackSegments[(int)position] is Station))
+            {
+                break;
+            }
+
             behind.Insert(0, new TrainSpawnLocation((int)position, position));
         }
 

@@ -207,15 +207,29 @@ public class RidesTests : GameTest
         TestCoaster(coaster, window);
         Assert.Equal(2, coaster.Track.trains.Count);
 
-        // a longer track whose higher lift hill ends in a drop: faster, and more exciting
-        TrackedRide longer = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 25.5f), "SSSSSSSSLL+UUUUF+DDDDFLL");
-        TestCoaster(longer, Object.FindObjectsOfType<AttractionInfoWindow>().Single(w => w != window));
+        // a longer track of 44 segments whose higher lift hill ends in a drop, with the trains the builder gives it:
+        // faster, and more exciting
+        TrackedRide longer = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 25.5f), "SSSSSSSSSSSSSSSSSSLL+UUUUUF+DDDDDFSSSSSSSSLL");
+        AttractionInfoWindow longerWindow = Object.FindObjectsOfType<AttractionInfoWindow>().Single(w => w != window);
+        Assert.Equal(longer.calculateMaxTrainCount(), longer.trainCount);
+        TestCoaster(longer, longerWindow);
         Assert.True(longer.stats.rideLengthDistance > coaster.stats.rideLengthDistance * 1.5f);
         Assert.True(longer.stats.maxVelocity > coaster.stats.maxVelocity * 1.5f);
         Assert.True(longer.stats.ratingExcitement > coaster.stats.ratingExcitement + 0.05f);
 
         Toggle(window, "Open");
         Assert.Equal(Attraction.State.OPENED, coaster.state);
+
+        // opened, with a queue from the park entrance's path to its entrance: guests board and the trains carry them
+        Toggle(longerWindow, "Open");
+        Assert.Equal(Attraction.State.OPENED, longer.state);
+        BuildEntrance();
+        BuildPath(50, 13, 50, 27);
+        BuildPath(49, 27, 31, 27);
+        BuildPath(30, 27, 30, 27, Prefabs.Queue);
+        Park.setState(Park.State.OPENED);
+        var carried = new System.Collections.Generic.HashSet<Train>();
+        RunUntil(() => { carried.UnionWith(longer.Track.trains.Where(t => t.guestCount > 0 && t.velocity > 1f)); return carried.Count == longer.trainCount; }, 60 * 900);
         AssertNoErrors();
     }
 
