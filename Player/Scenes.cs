@@ -82,7 +82,12 @@ namespace Player
             new GameObject("Event Manager").AddComponent<EventManager>();
             new GameObject("Scenario Editor").AddComponent<ScenarioEditorController>();
 
-            mainCamera().AddComponent<CameraController>();
+            // the listener hears the park from near what the zoomed-in camera looks at: ahead of the camera by its
+            // nearest zoom (the controller's minZoom for the screen and field of view, at least 25) less 10
+            CameraController cameraController = mainCamera().AddComponent<CameraController>();
+            float fovMultiplier = Mathf.Tan(Mathf.Deg2Rad) / Mathf.Tan(cameraController.GetComponent<Camera>().fieldOfView * 0.5f * Mathf.Deg2Rad);
+            float nearestZoom = Mathf.Max(25f, cameraController.minZoom * Screen.height / 768f * fovMultiplier);
+            cameraController.GetComponentInChildren<AudioListener>().transform.localPosition = Vector3.forward * (nearestZoom - 10f);
 
             audio();
             parkStart(canvas);

@@ -464,10 +464,14 @@ public class RidesTests : GameTest
                 crossings.Add(frame);
         Assert.InRange((crossings.Count - 1) * (float)clip.frequency / (crossings.Last() - crossings[0]), 655f, 665f);
         Assert.InRange(System.Array.FindLastIndex(samples, v => System.Math.Abs(v) > 0.05f), samples.Length - 1152, samples.Length);
+
+        // heard at the nearest zoom over the ride, as the built-in songs are
+        ListenAtRide(window);
+        Assert.True(Playing(clip.name));
         AssertNoErrors();
     }
 
-    // the player zooms in and lets the camera follow the ride, where the ride's music is heard
+    // the player zooms in and lets the camera follow the ride, where the ride's music is heard (a voice plays it audibly)
     private static void ListenAtRide(Component window)
     {
         GameController.Instance.cameraController.setZoomPercentage(0f, true);
@@ -477,7 +481,7 @@ public class RidesTests : GameTest
 
     private static bool Playing(string clipName)
     {
-        return Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip != null && a.clip.name == clipName);
+        return Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip != null && a.clip.name == clipName && a.volume > 0.01f);
     }
 
     // text typed into an input field of the window, ended as the player leaves the field

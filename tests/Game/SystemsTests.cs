@@ -209,7 +209,7 @@ public class SystemsTests : GameTest
         Assert.True(music.isPlaying);
 
         // a ride at (60, 60) placed as its builder places it, playing its music while tested: heard flat and aloud with
-        // the camera over it, where the listener is
+        // the camera over it, whose listener hears it
         Carousel ride = Object.Instantiate(AssetManager.Instance.getPrefab<Carousel>(Prefabs.Carousel));
         ride.transform.position = new Vector3(60f, Park.defaultLandHeight, 60f);
         ride.Initialize();
@@ -222,7 +222,7 @@ public class SystemsTests : GameTest
         AudioSource rideMusic = Object.FindObjectsOfType<AudioSource>().Single(source => source.isPlaying && source.clip.name == "Carousel Waltz");
         Assert.Equal(0f, rideMusic.spatialBlend);
         Assert.InRange(rideMusic.volume, 0.2f, 1f);
-        Assert.Equal(camera.transform.position, Caldavo.MListener.Position);
+        Assert.Equal(camera.GetComponentInChildren<AudioListener>().transform.position, Caldavo.MListener.Position);
 
         // zoomed far out, world sounds get quiet and voices silent
         GameController.Instance.cameraController.setZoomPercentage(1f, true);
@@ -263,7 +263,7 @@ public class SystemsTests : GameTest
         SoundAssetManager sound = SoundAssetManager.Instance;
         string[] MusicClips() => Object.FindObjectsOfType<AudioSource>().Where(source => source.isPlaying && source.outputAudioMixerGroup == sound.backgroundMusicMixerGroup.UnityBus).Select(source => source.clip.name).OrderBy(name => name).ToArray();
         Assert.Equal(new[] { "backgroundMusic", "backgroundMusicSplashScreen" }, MusicClips());
-        Assert.Equal(Camera.main.transform.position, Caldavo.MListener.Position); // the listener went with the menu's camera
+        Assert.Equal(Camera.main.GetComponentInChildren<AudioListener>().transform.position, Caldavo.MListener.Position); // the listener went with the menu's camera
         Seconds(10f);
         Assert.Equal(new[] { "backgroundMusic" }, MusicClips());
         AssertNoErrors();
