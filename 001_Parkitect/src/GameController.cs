@@ -653,7 +653,12 @@ public class GameController : MonoBehaviour
             mouseTool.onMouseToolDisable();
         }
 
-        mouseTools.RemoveAt(index);
+        // its disabling may have removed it already (a toggle that goes off with the tool removes it)
+        if (!mouseTools.Remove(mouseTool))
+        {
+            return;
+        }
+
         mouseTool.onMouseToolRemove();
 
         if (wasActive)
