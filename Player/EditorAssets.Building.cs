@@ -182,7 +182,9 @@ namespace Player
             Scene.set(window, "blueprintPicker", fillUI(Scene.ui<BlueprintPicker>("Blueprints", window.transform)));
             fillUI(window);
             UnityEventTools.AddPersistentListener(Scene.get<TMP_InputField>(window, "filenameInput").onValueChanged, (UnityAction)window.onFileNameChanged);
-            UnityEventTools.AddPersistentListener(Scene.get<Button>(window, "saveButton").onClick, window.onSave);
+            Button saveButton = Scene.get<Button>(window, "saveButton");
+            UnityEventTools.AddPersistentListener(saveButton.onClick, window.onSave);
+            saveButton.interactable = false; // as the empty name gives
             return window;
         }
 

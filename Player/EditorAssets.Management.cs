@@ -285,7 +285,9 @@ namespace Player
             TMP_InputField nameInput = Scene.ui<TMP_InputField>("Name", panel);
             UnityEventTools.AddPersistentListener(nameInput.onEndEdit, state.onNameChanged);
             Scene.set(state, "nameInput", nameInput);
-            Scene.set(state, "entranceFeeInput", moneyField("Entrance Fee", panel, state.onParkEntranceFeeChanged));
+            UIUnitInputField entranceFee = moneyField("Entrance Fee", panel, state.onParkEntranceFeeChanged);
+            entranceFee.GetComponent<InputFieldValidatorFloat>().minValue = 0f;
+            Scene.set(state, "entranceFeeInput", entranceFee);
             ToggleGroup stateGroup = Scene.ui<ToggleGroup>("State", panel);
             Scene.set(state, "openedToggle", toggle("Opened", stateGroup.transform, state.onChangeOpened, stateGroup));
             Scene.set(state, "closedToggle", toggle("Closed", stateGroup.transform, state.onChangeClosed, stateGroup));

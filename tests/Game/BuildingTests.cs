@@ -70,7 +70,7 @@ public class BuildingTests : GameTest
         return window.GetComponentsInChildren<T>(true).First(c => c.name == name);
     }
 
-    // a tree from the scenery window's list clicked onto the ground, the window closed after
+    // a tree from the scenery window's list clicked onto the ground, the window closed after, grown to its size
     private Deco BuildTree(Vector3 at)
     {
         DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
@@ -78,7 +78,9 @@ public class BuildingTests : GameTest
         ClickAt(at);
         Close(tab);
         AssertNoErrors();
-        return Built<Deco>().Single(d => Vector3.Distance(d.transform.position, at) < 0.01f);
+        Deco tree = Built<Deco>().Single(d => Vector3.Distance(d.transform.position, at) < 0.01f);
+        RunUntil(() => tree.GetComponent<ObjectAnimator>() == null);
+        return tree;
     }
 
     [Fact]
@@ -202,8 +204,8 @@ public class BuildingTests : GameTest
         Control<Slider>(colorWindow, "valueSlider").value = 1f;
         entry.GetComponentInChildren<UISizeChangerButton>().GetComponent<Toggle>().isOn = true;
         Frames(1);
-        Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 1.25f;
-        Assert.Equal("1.25", Control<TMPro.TextMeshProUGUI>(entry, "currentSizeText").text);
+        Object.FindObjectOfType<SizeChangerWindow>().sizeSlider.value = 0.8f;
+        Assert.Equal("0.80", Control<TMPro.TextMeshProUGUI>(entry, "currentSizeText").text);
         ClickAt(Ground(50.5f, 50.5f));
         AssertNoErrors();
         Deco built = Built<Deco>().Single();
@@ -211,9 +213,10 @@ public class BuildingTests : GameTest
         Color[] colors = built.GetComponent<CustomColors>().getColors();
         Assert.True(colors[0] == Color.red, colors[0].ToString());
         Assert.Equal(trunk, colors[1]);
-        Assert.Equal(1.25f, built.GetComponent<CustomSize>().getValue());
-        Assert.Equal(Vector3.one * 1.25f, built.transform.localScale);
-        Assert.Equal(money - 1.25f * tree.price, Park.parkInfo.money, 2);
+        Assert.Equal(0.8f, built.GetComponent<CustomSize>().getValue());
+        RunUntil(() => built.GetComponent<ObjectAnimator>() == null); // it grows in
+        Assert.Equal(Vector3.one * 0.8f, built.transform.localScale);
+        Assert.Equal(money - 0.8f * tree.price, Park.parkInfo.money, 2);
 
         // land the park doesn't own is refused, and the tooltip at the mouse tells why in the error style
         Park.getTerrain(45, 45).Ownership = LandPatch.OwnershipState.FOR_SALE;
@@ -246,7 +249,7 @@ public class BuildingTests : GameTest
     [Fact]
     public void G17_TerraformingFloodingOwnershipAndPaint()
     {
-        StartPark(mode: GameController.GameMode.NORMAL);
+        StartPark(System.IO.Path.Combine(GameController.builtInCampaignPath, "Sunny Meadow.scenario"), GameController.GameMode.NORMAL);
         float step = LandPatch.TERRAIN_STEP_HEIGHT;
 
         // the terraform tool: dragging up from near a tile's corner raises the corners of the tiles meeting there, paid for
@@ -267,16 +270,20 @@ public class BuildingTests : GameTest
         terraformer.toolTypeToggles[1].isOn = true;
         Assert.False(terraformer.sizeSlider.gameObject.activeSelf);
 
-        // the land window's tool buys the tile clicked (one landscape window closes the other)
-        LandPatch land = Park.getTerrain(80, 80);
-        land.Ownership = LandPatch.OwnershipState.FOR_SALE;
+        // the land window's tool buys a tile the scenario put up for sale beside the park, charged its price, and not
+        // one that isn't for sale (one landscape window closes the other)
+        LandPatch land = Park.getTerrain(97, 50);
+        Assert.Equal(LandPatch.OwnershipState.FOR_SALE, land.Ownership);
         LandOwnershipTools landTools = Open<LandOwnershipTools>("Land");
         Frames(1);
         Assert.True(GameController.Instance.isActiveMouseTool(landTools));
         Assert.True(terraformer == null);
         money = Park.parkInfo.money;
-        ClickAt(new Vector3(80.5f, land.getHighestHeight(), 80.5f));
+        ClickAt(new Vector3(97.5f, land.getHighestHeight(), 50.5f));
         Assert.Equal(LandPatch.OwnershipState.OWNED, land.Ownership);
+        Assert.Equal(money - Park.parkInfo.landTilePrice, Park.parkInfo.money, 2);
+        ClickAt(new Vector3(97.5f, land.getHighestHeight(), 10.5f));
+        Assert.Equal(LandPatch.OwnershipState.NONE, Park.getTerrain(97, 10).Ownership);
         Assert.Equal(money - Park.parkInfo.landTilePrice, Park.parkInfo.money, 2);
 
         // terrain paint: the brush paints the tile under the mouse, the rectangle brush the quarter tiles dragged over
@@ -376,9 +383,14 @@ public class BuildingTests : GameTest
         ClickAt(tree.transform.position + new Vector3(0f, 1f, 0f));
         creation.createButton.onClick.Invoke();
         Frames(1);
+        // not saved under an empty name
         SaveBlueprintWindow save = Object.FindObjectOfType<SaveBlueprintWindow>();
+        Button saveButton = Control<Button>(save, "saveButton");
+        ExecuteEvents.Execute(saveButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
+        Frames(2);
+        Assert.False(saveButton.interactable);
         Control<TMPro.TMP_InputField>(save, "filenameInput").text = "Walkway";
-        Click(save, "saveButton");
+        ExecuteEvents.Execute(saveButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         Frames(2);
         AssertNoErrors();
         Assert.True(save == null);
@@ -432,12 +444,14 @@ public class BuildingTests : GameTest
         Utility.ObjectBelowMouseInfo below = Utility.getObjectBelowMouse<BuildableObject>();
         Assert.Same(paths[1], below.hitObject);
 
-        // the scenery window's pipette takes over the mouse while it is on
+        // the scenery window's pipette takes over the mouse while it is on; the tree it clicks is built next
         Toggle pipette = Open<ObjectPipetteButton>("Scenery").GetComponent<Toggle>();
         pipette.isOn = true;
         Assert.IsType<ObjectPipetteTool>(GameController.Instance.getActiveMouseTool());
-        pipette.isOn = false;
-        Assert.Null(GameController.Instance.getActiveMouseTool());
+        ClickAt(tree.transform.position + new Vector3(0f, 1f, 0f));
+        AssertNoErrors();
+        Assert.False(pipette.isOn);
+        Assert.Equal(tree.getReferenceName(), ((DecoBuilder)GameController.Instance.getActiveMouseTool()).builtObjectGO.getReferenceName());
         Close(pipette);
 
         // the bulldozer button's tool selects what the player clicks and removes it, refunded, when its bubble is confirmed

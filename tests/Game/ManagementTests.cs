@@ -246,6 +246,9 @@ public class ManagementTests : GameTest
         Assert.Equal("Coaster Kingdom", Park.parkName);
         Assert.StartsWith("Coaster Kingdom", window.windowFrame.titleText.text);
         TMP_InputField fee = find<TMP_InputField>(tab, "Entrance Fee");
+        fee.text = "-3";
+        fee.onEndEdit.Invoke(fee.text);
+        Assert.Equal(0f, Park.parkInfo.parkEntranceFee);
         fee.text = "12.5";
         fee.onEndEdit.Invoke(fee.text);
         Assert.Equal(12.5f, Park.parkInfo.parkEntranceFee);

@@ -420,12 +420,12 @@ public class PeopleTests : GameTest
     [Fact]
     public void G15_CratesGoThroughTheDepotAndTrashBagsDownTheChute()
     {
-        StartPark(mode: GameController.GameMode.NORMAL, settings: new ParkSettings { researchEnabled = false });
+        // a campaign park: its scenario holds the deliveries building on the border beside its entrance
+        StartPark(System.IO.Path.Combine(GameController.builtInCampaignPath, "Sunny Meadow.scenario"), GameController.GameMode.NORMAL);
         GameController.Instance.setGameSpeed(3f);
-        BuildEntrance();
+        BuildPath(50, 5, 50, 12);
         BuildPath(51, 6, 58, 6);
-        // the deliveries building on the border (its back two rows outside), as the scenario holds it
-        DeliveriesBuilding deliveries = Build<DeliveriesBuilding>(Prefabs.DeliveriesBuilding, new Vector3(63f, Park.defaultLandHeight, 4f), Vector3.forward);
+        DeliveriesBuilding deliveries = Park.deliveriesBuildings.Single();
 
         // from the utility buildings' menu button a depot and a trash chute are built on the path; each opens the
         // transport system builder, whose tiles (clicked one by one) join them to the deliveries building
