@@ -31,6 +31,10 @@ namespace Player
             treeSize.maxSize = 1.5f;
             prefabs[Prefabs.TreeMaple] = tree.gameObject;
             prefabs[Prefabs.FantasyWall0] = wall(Prefabs.FantasyWall0, "Fantasy Wall", 35f).gameObject;
+            // the tutorial's cube to build on, its trees and fences
+            prefabs[Prefabs.ScenicCube] = deco<Deco>(Prefabs.ScenicCube, "Scenic Cube", 10f, Vector3.one, Vector3.zero).gameObject;
+            prefabs[Prefabs.PinetreeLarge02v2] = deco<TreeEntity>(Prefabs.PinetreeLarge02v2, "Large Pine Tree", 60f, new Vector3(0.8f, 4f, 0.8f), Vector3.zero).gameObject;
+            prefabs[Prefabs.FenceWoodHigh] = deco<Fence>(Prefabs.FenceWoodHigh, "High Wooden Fence", 15f, new Vector3(1f, 1.5f, 0.1f), Vector3.zero).gameObject;
         }
 
         static partial void assetsBuilding(AssetManager assets)

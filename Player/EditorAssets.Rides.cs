@@ -47,7 +47,9 @@ namespace Player
             Deco clock = prefab<Deco>(Prefabs.AnalogClock.ToString());
             clock.setDisplayName("Analog Clock");
             prefabs[Prefabs.AnalogClock] = clock.gameObject;
-            prefabs[Prefabs.MiniCoaster] = miniCoaster(entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
+            prefabs[Prefabs.MiniCoaster] = miniCoaster(Prefabs.MiniCoaster, "Mini Coaster", entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
+            // the coaster whose station the tutorial puts down
+            prefabs[Prefabs.JuniorCoaster] = miniCoaster(Prefabs.JuniorCoaster, "Junior Coaster", entrance, exit, platform, leadCar, car2, prefabs[Prefabs.Train].GetComponent<Train>()).gameObject;
             Car monorailLeadCar = car(Prefabs.MiniMonorailLeadCar);
             Car monorailCar = car(Prefabs.MiniMonorailCar);
             prefabs[Prefabs.MiniMonorailLeadCar] = monorailLeadCar.gameObject;
@@ -150,9 +152,9 @@ namespace Player
 
         // A small coaster: laps to set, trains that wait one behind the other before the station on up to a third of the
         // track, its ratings from what a test measures.
-        private static Coaster miniCoaster(Entrance entrance, Exit exit, StationPlatform platform, Car leadCar, Car car, Train train)
+        private static Coaster miniCoaster(Prefabs type, string displayName, Entrance entrance, Exit exit, StationPlatform platform, Car leadCar, Car car, Train train)
         {
-            Coaster coaster = trackedRide<Coaster, MiniCoasterMeshGenerator>(Prefabs.MiniCoaster, "Mini Coaster", "Attractions/Coasters", 400f, entrance, exit, train, platform, leadCar, car);
+            Coaster coaster = trackedRide<Coaster, MiniCoasterMeshGenerator>(type, displayName, "Attractions/Coasters", 400f, entrance, exit, train, platform, leadCar, car);
             coaster.canChangeLaps = true;
             coaster.trackLengthPercentageUsedForTrainSpawns = 0.3f;
             // plain rating curves: the excitement grows with the ride's minutes, direction changes a minute, drops,

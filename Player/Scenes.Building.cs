@@ -20,8 +20,8 @@ namespace Player
             Camera.main.transform.SetPositionAndRotation(new Vector3(50f, 12f, 38f), Quaternion.Euler(45f, 0f, 0f));
 
             RectTransform menu = Scene.ui<RectTransform>("Building Menu", canvas.transform);
-            Scene.windowButton(menu, "Paths", "BuildPaths", pathsWindow());
-            Scene.windowButton(menu, "Scenery", "BuildDeco", sceneryWindow());
+            Scene.windowButton(menu, "Paths", "BuildPaths", pathsWindow()).gameObject.AddComponent<UITag>().tagString = "PathsButton";
+            Scene.windowButton(menu, "Scenery", "BuildDeco", sceneryWindow()).gameObject.AddComponent<UITag>().tagString = "DecoButton";
             Scene.windowButton(menu, "Terraform", "BuildTerraform", terraformWindow());
             Scene.windowButton(menu, "Water", null, landscapeWindow<WaterTools>("Water").GetComponent<UIWindow>());
             Scene.windowButton(menu, "Land", null, landOwnershipWindow());

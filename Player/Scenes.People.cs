@@ -13,9 +13,10 @@ namespace Player
         static partial void parkPeople(Canvas canvas)
         {
             RectTransform menu = Scene.ui<RectTransform>("People Menu", canvas.transform);
-            Scene.windowButton(menu, "StaffButton", null, staffWindow());
+            Scene.windowButton(menu, "StaffButton", null, staffWindow()).gameObject.AddComponent<UITag>().tagString = "StaffButton";
             Scene.windowButton(menu, "Shops", null, shopBuilderWindow());
-            Scene.windowButton(menu, "Utility Buildings", null, ScriptableSingleton<UIAssetManager>.Instance.utilityBuildingBuilderWindowGO);
+            Scene.windowButton(menu, "Utility Buildings", null, ScriptableSingleton<UIAssetManager>.Instance.utilityBuildingBuilderWindowGO)
+                .gameObject.AddComponent<UITag>().tagString = "UtilityBuildingsButton";
         }
 
         // The shop builder: the list of shops to build; choosing one starts its builder.

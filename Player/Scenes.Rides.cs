@@ -10,7 +10,7 @@ namespace Player
         static partial void parkRides(Canvas canvas)
         {
             RectTransform menu = Scene.ui<RectTransform>("Rides Menu", canvas.transform);
-            Scene.windowButton(menu, "Attractions", "BuildAttractions", attractionBuilderWindow());
+            Scene.windowButton(menu, "Attractions", "BuildAttractions", attractionBuilderWindow()).gameObject.AddComponent<UITag>().tagString = "AttractionsButton";
             // the canvas in the world for the rides' handles and track segments' settings
             Scene.canvas("World Space UI").gameObject.AddComponent<UIWorldSpaceController>();
         }

@@ -36,6 +36,7 @@ namespace Player
 
             VisualizersButton visualizers = Scene.ui<Button>("Visualizers", canvas.transform).gameObject.AddComponent<VisualizersButton>();
             visualizers.windowGO = visualizersWindow();
+            visualizers.gameObject.AddComponent<UITag>().tagString = "VisualizersButton";
             UnityEventTools.AddPersistentListener(visualizers.GetComponent<Button>().onClick, visualizers.onClick);
 
             new GameObject("Tutorial").AddComponent<TutorialController>();

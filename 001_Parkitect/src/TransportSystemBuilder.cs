@@ -27,10 +27,14 @@ public class TransportSystemBuilder : ConnectedBlockBuilder
         base.OnEnable();
         blockDrawer.useTilePositions = false;   // always snap to actual position - don't interpolate
 
-        undergroundModeViewOptionToken = gameController.park.gameRequestEnableUndergroundMode();
-        hidePathsViewOptionToken = gameController.park.gameRequestHidePaths();
-        hideSceneryViewOptionToken = gameController.park.gameRequestHideScenery();
-        hideAttractionsViewOptionToken = gameController.park.gameRequestHideAttractions();
+        // enabled a second time as the mouse tool it makes itself (Builder.onMouseToolEnable), it keeps the view it asked for
+        if (undergroundModeViewOptionToken == null)
+        {
+            undergroundModeViewOptionToken = gameController.park.gameRequestEnableUndergroundMode();
+            hidePathsViewOptionToken = gameController.park.gameRequestHidePaths();
+            hideSceneryViewOptionToken = gameController.park.gameRequestHideScenery();
+            hideAttractionsViewOptionToken = gameController.park.gameRequestHideAttractions();
+        }
 
         highlightConnectors();
     }
@@ -44,6 +48,7 @@ public class TransportSystemBuilder : ConnectedBlockBuilder
         gameController.park.gameReturnRequestHidePaths(hidePathsViewOptionToken);
         gameController.park.gameReturnRequestHideScenery(hideSceneryViewOptionToken);
         gameController.park.gameReturnRequestHideAttractions(hideAttractionsViewOptionToken);
+        undergroundModeViewOptionToken = null;
 
         if (commandBufferStencil != null)
         {

@@ -465,9 +465,98 @@ public class SystemsTests : GameTest
         Assert.Equal(new[] { LandPatch.getLandPatchID(64, 96) }, Park.limitedBuildPositionsTileIDs);
         Assert.False(Park.isValidBuildPosition(new Vector3(10.5f, 1f, 10.5f)));
 
-        // leaving the tutorial lifts the limits its step set up
-        window.windowFrame.close();
+        // the player does what each step asks, with the menu buttons and the mouse; a step that names a menu button
+        // highlights it
+        void menu(string button, bool on = true) { GameObject.Find(button).GetComponent<Toggle>().isOn = on; Frames(2); }
+        void shows(string description, bool highlight = false)
+        {
+            RunUntil(() => text.text.StartsWith(description));
+            Frames(1);
+            AssertNoErrors();
+            Assert.Equal(highlight ? 1 : 0, Object.FindObjectsOfType<RectTransform>().Count(r => r.name == "Highlight(Clone)" && r.gameObject.activeInHierarchy));
+        }
+        shows("Guests need paths", true);
+        menu("Paths");
+        for (int z = 96; z <= 100; z++)
+            ClickAt(new Vector3(64.5f, 3f, z + 0.5f));
+        shows("Open the attractions window", true);
+        menu("Paths", false);
+        menu("Attractions");
+        Object.FindObjectsOfType<AttractionBuilderEntry>().Single(e => e.item.name == "Carousel").button.onClick.Invoke();
+        MouseTo(new Vector3(62.3f, 3f, 94.3f)); // its ghost eases over to the middle of the marked area
+        RunUntil(() => Object.FindObjectsOfType<Carousel>().Any(r => Vector3.Distance(r.transform.position, new Vector3(62f, 3.2f, 94f)) < 0.1f), 300, realTime: true);
+        Click();
+        shows("Guests wait for a ride in its queue");
+        PressKey(KeyCode.Escape); // its entrance later
+        Object.FindObjectOfType<AttractionInfoWindow>().windowFrame.close();
+        menu("Attractions", false);
+        menu("Paths");
+        Object.FindObjectOfType<PathBuilder>().GetComponentsInChildren<Toggle>().First(t => t.name == "Queue").isOn = true;
+        for (int x = 65; x <= 67; x++)
+            ClickAt(new Vector3(x + 0.5f, 3f, 96.5f));
+        shows("Scenery makes guests happy", true);
+        menu("Paths", false);
+        menu("Scenery");
+        Object.FindObjectsOfType<DecoBuilderEntry>().Single(e => e.item.name == "TreeMaple").button.onClick.Invoke();
+        ClickAt(new Vector3(60.5f, 3f, 80.5f));
+        shows("Hold Shift");
+        // with Shift held the tree's height follows the mouse up onto the cube
+        MouseTo(new Vector3(66.5f, 3f, 84.5f));
+        PlayerLoopHost.PressKey(KeyCode.LeftShift);
+        Frames(1);
+        MouseTo(new Vector3(66.5f, 4.1f, 84.5f));
+        Click();
+        PlayerLoopHost.ReleaseKey(KeyCode.LeftShift);
+        shows("Remove a scenery object", true);
+        menu("Scenery", false);
+        menu("BulldozerButton");
+        ClickAt(new Vector3(60.5f, 4f, 80.5f));
+        Object.FindObjectOfType<ConfirmationBubble>().GetComponentsInChildren<Button>().First(b => b.name == "Confirm").onClick.Invoke();
+        shows("Trees grow");
+        foreach (string description in new[] { "Fences", "The terrain tools" })
+        {
+            next.onClick.Invoke();
+            shows(description);
+        }
+        next.onClick.Invoke();
+        shows("Guests drop trash", true);
+        menu("StaffButton");
+        Object.FindObjectsOfType<Button>().First(b => b.name == "Janitors").onClick.Invoke();
+        Frames(1);
+        Object.FindObjectsOfType<Button>().First(b => b.name == "Hire").onClick.Invoke();
+        Frames(1);
+        PressKey(KeyCode.Escape); // set down where he came in
+        shows("Shops need supplies", true);
+        menu("StaffButton", false);
+        // the depot needs the scenario's deliveries building
+        menu("Utility Buildings");
+        Object.FindObjectsOfType<UtilityBuildingBuilderEntry>().Single(e => e.item.name == "Depot").button.onClick.Invoke();
+        ClickAt(new Vector3(63f, 3f, 98.5f));
+        shows("Open the visualizers", true);
+        PressKey(KeyCode.Escape); // its transport system later
+        menu("Utility Buildings", false);
+        Object.FindObjectOfType<VisualizersButton>().GetComponent<Button>().onClick.Invoke();
+        Frames(1);
+        ParkVisualizersWindow visualizers = Object.FindObjectOfType<ParkVisualizersWindow>();
+        Child<TMP_Dropdown>(visualizers, "peopleVisualizationDropdown").value = 1;
+        shows("Now for a roller coaster!");
+        visualizers.windowFrame.close();
+        // the station clicked opens its ride's window, whose edit button opens the track builder
+        ClickAt(new Vector3(56.5f, 3f, 88.5f));
+        Object.FindObjectOfType<AttractionInfoWindow>().GetComponentsInChildren<Button>(true).First(b => b.name == "Edit Ride").onClick.Invoke();
+        shows("Build a straight piece");
+        TrackBuilder trackBuilder = Object.FindObjectOfType<TrackBuilder>();
+        foreach (int angle in new[] { 0, -90 })
+        {
+            // the builder's toggle selected, then clicked again to build
+            Toggle curve = trackBuilder.curveButtons.Single(c => c.angle == angle).toggle;
+            for (int i = curve.isOn ? 1 : 0; i < 2; i++)
+                UnityEngine.EventSystems.ExecuteEvents.Execute(curve.gameObject, new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current), UnityEngine.EventSystems.ExecuteEvents.pointerClickHandler);
+            shows(angle == 0 ? "Turn the track to the left" : "That's it!");
+        }
+        next.onClick.Invoke();
         Frames(30);
+        Assert.True(window == null);
         Assert.Empty(Park.limitedBuildPositionsTileIDs);
 
         // with the tutorial turned off in the settings it does not start

@@ -76,7 +76,7 @@ namespace Parkitect.Tutorial
 					.setDescription("Shops need supplies. Build a depot: haulers bring the goods from there to the shops."),
 				new StepEnableVisualization<PersonStatVisualizerHappiness>().setPreconditions(new PreconditionHighlightUI("VisualizersButton"))
 					.setDescription("Open the visualizers and show how happy your guests are."),
-				new StepBuildCoaster(62, y, 90).setPreconditions(new PreconditionPanCamera(new Vector3(62.5f, y, 90.5f)))
+				new StepBuildCoaster(56, y, 88).setPreconditions(new PreconditionPanCamera(new Vector3(56.5f, y, 88.5f)))
 					.setDescription("Now for a roller coaster! Its station is already there: click it and open the track builder."),
 				new StepBuildTrackSegment(true).allowBuildStraight().setRequireStraight()
 					.setDescription("Build a straight piece of track after the station."),

@@ -62,6 +62,7 @@ namespace Parkitect.UI
             windows.Add(windowFrame);
             windowFrame.open();
             requestBringWindowToFront(windowFrame);
+            InternalEventManager.Instance.RaiseOnWindowOpened(windowFrame);
 
             return windowContent;
         }
@@ -105,6 +106,7 @@ namespace Parkitect.UI
             {
                 windows.Add(window);
                 window.open();
+                InternalEventManager.Instance.RaiseOnWindowOpened(window);
             }
             else
             {
