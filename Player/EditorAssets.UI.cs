@@ -55,8 +55,10 @@ namespace Player
             frame.titleText = Scene.ui<TextMeshProUGUI>("Title", titlebar);
             frame.leftButtonsContentHolderTransform = Scene.ui<RectTransform>("Left Buttons", titlebar);
             frame.rightButtonsContentHolderTransform = Scene.ui<RectTransform>("Right Buttons", titlebar);
-            frame.pinButton = Scene.ui<Button>("Pin", titlebar);
+            frame.pinButton = Scene.ui<Image>("Pin", titlebar).gameObject.AddComponent<Button>(); // its image shows whether it is pinned
+            UnityEventTools.AddPersistentListener(frame.pinButton.onClick, frame.pin);
             frame.closeButton = Scene.ui<Button>("Close", titlebar);
+            UnityEventTools.AddPersistentListener(frame.closeButton.onClick, frame.close);
             frame.contentHolderTransform = Scene.ui<RectTransform>("Content", root);
             frame.minimizer = Scene.ui<RectTransform>("Minimizer", root);
             frame.minimizerLayoutElement = frame.minimizer.gameObject.AddComponent<LayoutElement>();

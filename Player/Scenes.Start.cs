@@ -1,8 +1,8 @@
 // What the start adds to the scenes, put together from the game's components as the editor's scenes held them:
 // the splash menu's buttons and sub menus, the campaign map's scenario markers (one for each built-in campaign
-// scenario, the tutorial first, joined by the paths that unlock them) and its main menu, devlog and credits
-// buttons; in the park scene the button that opens the options menu and the build challenge's panel; the lines
-// of the credits.
+// scenario, the tutorial first, joined by the paths that unlock them, clicked through their colliders), its main
+// menu, devlog and credits buttons and the tooltip its refusals show in; in the park scene the button that opens the
+// options menu and the build challenge's panel with its submit button; the lines of the credits.
 using System.Collections.Generic;
 using System.Linq;
 using Parkitect.UI;
@@ -53,6 +53,7 @@ namespace Player
                 marker.transform.SetParent(scenarioTree, false);
                 marker.transform.localPosition = new Vector3(i * markerSpacing, 0f, 0f);
                 marker.scenarioGUID = scenarios[i].savegameHeader.scenario.guid;
+                marker.gameObject.AddComponent<SphereCollider>();
                 marker.dot = new GameObject("Dot");
                 marker.dot.AddComponent<MeshFilter>();
                 marker.dot.AddComponent<MeshRenderer>().sharedMaterial = ScriptableSingleton<AssetManager>.Instance.scenarioMarkerUncompletedMaterial;
@@ -107,6 +108,7 @@ namespace Player
 
             CreditsButton credits = Scene.ui<CreditsButton>("Credits", campaignUI.transform);
             UnityEventTools.AddPersistentListener(credits.gameObject.AddComponent<Button>().onClick, credits.onClick);
+            tooltip(menuCanvas.transform);
         }
 
         // The devlog: an entry for each campaign scenario after the tutorial, shown once its marker is unlocked and
@@ -148,6 +150,8 @@ namespace Player
 
             BuildChallengeController buildChallenge = Scene.ui<BuildChallengeController>("Build Challenge", canvas.transform);
             Scene.set(buildChallenge, "sceneryBudgetLimitText", Scene.ui<TextMeshProUGUI>("Scenery Budget Limit", buildChallenge.transform));
+            BuildChallengeSubmitButton submit = Scene.ui<BuildChallengeSubmitButton>("Submit", buildChallenge.transform);
+            UnityEventTools.AddPersistentListener(submit.gameObject.AddComponent<Button>().onClick, submit.onSubmit);
         }
 
         private static void creditsLines(RectTransform content)

@@ -40,8 +40,9 @@ namespace Player
 
             new GameObject("Tutorial").AddComponent<TutorialController>();
 
-            // the debug windows draw while the debug preferences say so
+            // the debug windows, in a park started with the debug preferences' debug drawing on; they draw while it is on
             GameObject debug = new GameObject("Debug");
+            debug.SetActive(ScriptableSingleton<DebugPreferences>.Instance.drawDebugUI);
             foreach (Type window in new[] { typeof(DebugSettingsMenu), typeof(DebugInformation), typeof(DebugObjectToolsMenu), typeof(DebugParkSettings),
                 typeof(DebugRideInterests), typeof(DebugShopInterests), typeof(DebugInformationGuests), typeof(CameraPanning),
                 EditorAssets.internalType("AchievementsDebugWindow") })

@@ -1,6 +1,7 @@
 // The scenes that the game's code loads. Unity scenes are editor-made assets; here each scene is the
 // code that puts its objects together with the game's real components and the references the editor
 // would have set, as the Unity player would load them.
+using System.Linq;
 using Caldavo;
 using Parkitect.UI;
 using TMPro;
@@ -58,11 +59,11 @@ namespace Player
             map.snowTexture = new Texture2D(2, 2);
             campaignMarkers(map.scenarioTree.transform);
 
-            // looking down on the map from in front of the first markers
+            // looking down on the map from in front of the first markers, panned as far as the last one
             GameObject cameraGO = mainCamera();
             cameraGO.transform.position = new Vector3(0f, 12f, -12f);
             cameraGO.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
-            cameraGO.AddComponent<CameraControllerCampaignMap>();
+            cameraGO.AddComponent<CameraControllerCampaignMap>().maxPos = map.scenarioTree.GetComponentsInChildren<ScenarioMarker>().Max(marker => marker.transform.position.x);
 
             audio();
             campaignMapStart(menuCanvas);
@@ -82,7 +83,10 @@ namespace Player
             new GameObject("Event Manager").AddComponent<EventManager>();
             new GameObject("Scenario Editor").AddComponent<ScenarioEditorController>();
 
-            mainCamera().AddComponent<CameraController>();
+            // the narrow view of the game's camera, which the controller's zoom numbers are made for (as the campaign map's)
+            GameObject parkCamera = mainCamera();
+            parkCamera.GetComponent<Camera>().fieldOfView = 14f;
+            parkCamera.AddComponent<CameraController>();
 
             audio();
             parkStart(canvas);

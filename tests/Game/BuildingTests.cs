@@ -531,7 +531,7 @@ public class BuildingTests : GameTest
         new Plane(Vector3.up, new Vector3(0f, 1f, 0f)).Raycast(center, out distance);
         Assert.True(Vector3.Distance(center.GetPoint(distance), new Vector3(30f, 1f, 30f)) < 0.1f);
 
-        // held, the move key takes the view forward; the mouse wheel turned forward zooms out
+        // held, the move key takes the view forward
         Vector3 ahead = Camera.main.transform.forward;
         ahead = new Vector3(ahead.x, 0f, ahead.z).normalized;
         Vector3 before = Camera.main.transform.position;
@@ -540,10 +540,15 @@ public class BuildingTests : GameTest
         PlayerLoopHost.ReleaseKey(KeyCode.W);
         Seconds(0.5f);
         Assert.True(Vector3.Dot(Camera.main.transform.position - before, ahead) > 1f);
+        // five notches of the wheel zoom out visibly (the park camera's narrow view, which the controller's numbers fit)
         float height = Camera.main.transform.position.y;
-        PlayerLoopHost.ScrollMouseWheel(1f);
+        for (int i = 0; i < 5; i++)
+        {
+            PlayerLoopHost.ScrollMouseWheel(1f);
+            Frames(1);
+        }
         Seconds(1f);
-        Assert.True(Camera.main.transform.position.y > height);
+        Assert.True(Camera.main.transform.position.y - height > 0.25f);
         GameController.Instance.pushCameraControlLock();
         cameraController.setZoomPercentage(1f); // takes its first step at once, eases in over the next frames
         Vector3 position = Camera.main.transform.position;
@@ -552,6 +557,23 @@ public class BuildingTests : GameTest
         GameController.Instance.popCameraControlLock();
         Seconds(1f);
         Assert.NotEqual(position, Camera.main.transform.position);
+        // the zoom runs between the controller's limits: 700/300 of the base zoom the park started at, and the floor of 25
+        cameraController.setZoomPercentage(1f, true);
+        Assert.Equal(700f / 300f, Camera.main.transform.position.y / height, 3);
+        cameraController.setZoomPercentage(0f, true);
+        Assert.Equal(25f, Camera.main.transform.position.y / Mathf.Sin(Camera.main.transform.eulerAngles.x * Mathf.Deg2Rad), 3);
+
+        // R turns the ghost of the scenery being placed; it starts no video recording (a key of the debug windows, which a
+        // park started without the debug preferences doesn't have)
+        DecoBuilderTab tab = Open<DecoBuilderTab>("Scenery");
+        Entry(tab, Prefab<Deco>(Prefabs.TreeMaple)).button.onClick.Invoke();
+        MouseTo(Ground(44.5f, 44.5f));
+        Transform ghost = Object.FindObjectsOfType<Deco>().Single(d => d.isPreview).transform;
+        Vector3 facing = ghost.forward;
+        PressKey(KeyCode.R);
+        Assert.True(Vector3.Angle(facing, ghost.forward) > 45f);
+        Assert.Null(Camera.main.GetComponent<VideoRecorder>());
+        Close(tab);
 
         // hiding the scenery keeps it from being picked
         Deco tree = Object.Instantiate(Prefab<Deco>(Prefabs.TreeMaple), Ground(40.5f, 40.5f), Quaternion.identity);

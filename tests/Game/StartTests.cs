@@ -15,8 +15,10 @@ public class StartTests : GameTest
 {
     private static string Parkitect => System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("HOME"), "Documents", "Parkitect");
 
+    // the campaign map with the host's mouse in the middle of the screen (at its edge the map scrolls)
     private static void Boot()
     {
+        PlayerLoopHost.MoveMouse(new Vector2(Screen.width / 2, Screen.height / 2));
         SceneManager.LoadScene(Player.Scenes.campaignMap);
         Frames(5);
     }
@@ -44,6 +46,14 @@ public class StartTests : GameTest
     private static string BuiltIn(string file) => System.IO.Path.Combine(Application.streamingAssetsPath, file);
 
     private static ScenarioMarker Marker(string name) => CampaignMapController.Instance.scenarioTree.GetComponentsInChildren<ScenarioMarker>(true).Single(m => m.name == "Marker " + name);
+
+    // the host's mouse over a marker where the map's camera shows it, then clicked
+    private static void ClickMarker(string name)
+    {
+        PlayerLoopHost.MoveMouse(Camera.main.WorldToScreenPoint(Marker(name).transform.position));
+        Frames(1);
+        Click();
+    }
 
     // the objects of a savegame file as the game wrote them (gzip), without the header (date, play time, screenshot),
     // the ids that each run gives anew (a reference names the type and place of the object instead), and the park's
@@ -307,7 +317,7 @@ public class StartTests : GameTest
         Click(Find<SplashMenu>(), "Play");
         Click(Find<SplashMenu>(), "Campaign");
         Seconds(5f);
-        first.SendMessage("OnMouseDown");
+        ClickMarker("Sunny Meadow");
         ScenarioMarkerTooltip tooltip = Object.FindObjectsOfType<ScenarioMarkerTooltip>().Single(t => t.scenarioMarker == first);
         Assert.Equal("Sunny Meadow", tooltip.GetComponentsInChildren<TextMeshProUGUI>().First(t => t.name == "Name").text);
         Assert.False(Button(tooltip, "Continue").gameObject.activeSelf);
@@ -341,7 +351,7 @@ public class StartTests : GameTest
         Assert.Equal(2, CampaignProgress.Instance.getTokenCount());
 
         // its savegame can be continued from the marker
-        Marker("Sunny Meadow").SendMessage("OnMouseDown");
+        ClickMarker("Sunny Meadow");
         tooltip = Find<ScenarioMarkerTooltip>();
         Click(tooltip, "Continue");
         WaitForNewPark(null);
@@ -349,7 +359,7 @@ public class StartTests : GameTest
     }
 
     [Fact]
-    public void G8_BuildChallengeShowsItsSceneryBudget()
+    public void G8_BuildChallengeShowsItsSceneryBudgetAndIsSubmittedOnlyWithinIt()
     {
         Boot();
         SplashMenu menu = Find<SplashMenu>();
@@ -370,6 +380,26 @@ public class StartTests : GameTest
         Assert.True(challenge.canSubmit(out errorMessage));
         BuildChallengeController controller = Find<BuildChallengeController>();
         Assert.Contains("Remaining scenery budget", controller.GetComponentInChildren<TextMeshProUGUI>().text);
+
+        // within its budget the challenge is submitted: the blueprint save window opens
+        Deco tree = Build<Deco>(Prefabs.TreeMaple, new Vector3(30.5f, Park.defaultLandHeight, 30.5f), Vector3.forward);
+        Click(controller, "Submit");
+        SaveBlueprintWindow save = Find<SaveBlueprintWindow>();
+        Assert.Contains(tree, save.serializedObjects);
+        UIWindowFrame frame = save.windowFrame;
+        // its title bar's buttons pin it and close it
+        Click(frame, "Pin");
+        Assert.True(frame.pinned);
+        Click(frame, "Close");
+        // past it the panel turns red and the submit is refused with the reason
+        for (int i = 1; challenge.calculateUsedSceneryBudget() <= challenge.sceneryBudgetLimit; i++)
+            Build<Deco>(Prefabs.TreeMaple, new Vector3(30.5f + i % 10, Park.defaultLandHeight, 30.5f + i / 10), Vector3.forward);
+        Frames(2);
+        Assert.Contains("<color=red>", controller.GetComponentInChildren<TextMeshProUGUI>().text);
+        Click(controller, "Submit");
+        Assert.Empty(Object.FindObjectsOfType<SaveBlueprintWindow>());
+        Assert.Equal("You're above the scenery budget limit! Remove some scenery.", UITooltipController.Instance.GetComponentInChildren<TextMeshProUGUI>().text);
+        AssertNoErrors();
     }
 
     [Fact]

@@ -109,6 +109,10 @@ public class SystemsTests : GameTest
         // a rebind listens for the next key pressed
         Child<Button>(scenery, "rebindButton").onClick.Invoke();
         Assert.StartsWith("Press key", Text(scenery, "rebindButton/Label"));
+        // a mouse button is refused, and the menu's tooltip shows why
+        Click(1);
+        Assert.True(UITooltipController.Instance.gameObject.activeInHierarchy);
+        Assert.Equal("This key is reserved and can not be used for anything else.", UITooltipController.Instance.GetComponentInChildren<TextMeshProUGUI>().text);
         PressKey(KeyCode.K);
         Assert.Equal(KeyCode.K, Settings.Instance.getKeyMapping(sceneryKey.keyIdentifier));
         Assert.Equal("K", Text(scenery, "rebindButton/Label"));
@@ -528,10 +532,10 @@ public class SystemsTests : GameTest
     [Fact]
     public void G39_G40_DebugWindowsDrawAndVideoRecordingAndScreenshotsWork()
     {
-        StartNormalPark();
-        // the debug windows of the park scene draw their controls once debug drawing is on in the debug preferences (the
-        // editor's); the debug tools' Toggle Rain brings rain
+        // a park started with debug drawing on in the debug preferences (the editor's) has the debug windows, which draw
+        // their controls; the debug tools' Toggle Rain brings rain
         DebugPreferences.Instance.drawDebugUI = true;
+        StartNormalPark();
         PlayerLoopHost.ClickGUI("Toggle Rain");
         Frames(1);
         Assert.True(Park.weatherController.IsRaining);

@@ -92,7 +92,7 @@ namespace UnityEngine
             GUI.s_Clicks.Add(label);
         }
 
-        // one frame: fixed steps, Update, coroutines, Invoke timers, LateUpdate, culling, OnGUI, end of frame
+        // one frame: fixed steps, mouse messages, Update, coroutines, Invoke timers, LateUpdate, culling, OnGUI, end of frame
         public static void RunFrame()
         {
             Runtime.mainThread = System.Threading.Thread.CurrentThread;
@@ -115,6 +115,7 @@ namespace UnityEngine
                 }
                 Runtime.RunPendingStarts();
             }
+            Physics.SendMouseMessages();
             Runtime.RunUpdates(Runtime.UpdatePhase);
             Runtime.RunPendingStarts();
             Coroutine.RunAfterUpdate();

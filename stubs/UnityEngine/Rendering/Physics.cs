@@ -1,6 +1,7 @@
 // Part of the stand-in for the Unity engine (see PLAN.md): physics. Rays hit the box, sphere and mesh colliders of active
-// objects, and triggers are told each fixed step which colliders they start and stop overlapping; rigid bodies hold their
-// values and nothing is simulated (no forces, no collisions).
+// objects, triggers are told each fixed step which colliders they start and stop overlapping, and the object under the
+// mouse gets the mouse messages before Update; rigid bodies hold their values and nothing is simulated (no forces, no
+// collisions).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -210,6 +211,9 @@ namespace UnityEngine
         // pairs of a trigger and a collider that overlapped at the last fixed step
         private static readonly HashSet<KeyValuePair<Collider, Collider>> touching = new HashSet<KeyValuePair<Collider, Collider>>();
 
+        // the object that was under the mouse in the frame before
+        private static GameObject mouseOver;
+
         // nothing collides, so there is nothing to ignore
         public static void IgnoreCollision(Collider collider1, Collider collider2)
         {
@@ -310,14 +314,39 @@ namespace UnityEngine
             return (other is SphereCollider ? Vector3.Distance(centre, other.transform.TransformPoint(((SphereCollider)other).center)) - other.bounds.extents.x : Vector3.Distance(centre, nearest)) <= radius;
         }
 
-        private static void Send(KeyValuePair<Collider, Collider> pair, string message)
+        // each frame before Update, as Unity does: the object of the nearest collider under the mouse along the main camera's
+        // ray (not on the Ignore Raycast layer) is sent OnMouseDown when the left button is pressed over it and OnMouseEnter
+        // when the mouse comes over it, and the one before it OnMouseExit when the mouse leaves it (the messages the game defines)
+        internal static void SendMouseMessages()
         {
-            SendTo(pair.Key, pair.Value, message);
-            SendTo(pair.Value, pair.Key, message);
+            Camera camera = Camera.main;
+            RaycastHit hit;
+            GameObject over = camera != null && Raycast(camera.ScreenPointToRay(Input.mousePosition), out hit, camera.farClipPlane, camera.cullingMask & ~(1 << 2)) ? hit.collider.gameObject : null;
+            if (Input.GetMouseButtonDown(0))
+            {
+                SendTo(over, null, "OnMouseDown");
+            }
+            if (over != mouseOver)
+            {
+                SendTo(mouseOver, null, "OnMouseExit");
+                SendTo(over, null, "OnMouseEnter");
+                mouseOver = over;
+            }
         }
 
-        private static void SendTo(Collider receiver, Collider other, string message)
+        private static void Send(KeyValuePair<Collider, Collider> pair, string message)
         {
+            SendTo(pair.Key.gameObject, pair.Value, message);
+            SendTo(pair.Value.gameObject, pair.Key, message);
+        }
+
+        // a message to the scripts of an object (none when it is gone), with the other collider if the method takes it
+        private static void SendTo(GameObject receiver, Collider other, string message)
+        {
+            if (receiver == null)
+            {
+                return;
+            }
             foreach (MonoBehaviour behaviour in receiver.GetComponents<MonoBehaviour>())
             {
                 System.Reflection.MethodInfo method = Messages.FindByName(behaviour.GetType(), message, other, true);
