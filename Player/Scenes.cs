@@ -1,6 +1,7 @@
 // The scenes that the game's code loads. Unity scenes are editor-made assets; here each scene is the
 // code that puts its objects together with the game's real components and the references the editor
 // would have set, as the Unity player would load them.
+using System.Linq;
 using Caldavo;
 using Parkitect.UI;
 using TMPro;
@@ -58,11 +59,11 @@ namespace Player
             map.snowTexture = new Texture2D(2, 2);
             campaignMarkers(map.scenarioTree.transform);
 
-            // looking down on the map from in front of the first markers
+            // looking down on the map from in front of the first markers, panned as far as the last one
             GameObject cameraGO = mainCamera();
             cameraGO.transform.position = new Vector3(0f, 12f, -12f);
             cameraGO.transform.rotation = Quaternion.Euler(45f, 0f, 0f);
-            cameraGO.AddComponent<CameraControllerCampaignMap>();
+            cameraGO.AddComponent<CameraControllerCampaignMap>().maxPos = map.scenarioTree.GetComponentsInChildren<ScenarioMarker>().Max(marker => marker.transform.position.x);
 
             audio();
             campaignMapStart(menuCanvas);
@@ -82,12 +83,12 @@ namespace Player
             new GameObject("Event Manager").AddComponent<EventManager>();
             new GameObject("Scenario Editor").AddComponent<ScenarioEditorController>();
 
-            // the listener hears the park from near what the zoomed-in camera looks at: ahead of the camera by its
-            // nearest zoom (the controller's minZoom for the screen and field of view, at least 25) less 10
-            CameraController cameraController = mainCamera().AddComponent<CameraController>();
-            float fovMultiplier = Mathf.Tan(Mathf.Deg2Rad) / Mathf.Tan(cameraController.GetComponent<Camera>().fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float nearestZoom = Mathf.Max(25f, cameraController.minZoom * Screen.height / 768f * fovMultiplier);
-            cameraController.GetComponentInChildren<AudioListener>().transform.localPosition = Vector3.forward * (nearestZoom - 10f);
+            // the narrow view of the game's camera, which the controller's zoom numbers are made for (as the campaign map's);
+            // its listener hears the park from near what the zoomed-in camera looks at: 15 ahead, the nearest zoom (25) less 10
+            GameObject parkCamera = mainCamera();
+            parkCamera.GetComponent<Camera>().fieldOfView = 14f;
+            parkCamera.AddComponent<CameraController>();
+            parkCamera.GetComponentInChildren<AudioListener>().transform.localPosition = Vector3.forward * 15f;
 
             audio();
             parkStart(canvas);
