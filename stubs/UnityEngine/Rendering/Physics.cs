@@ -133,7 +133,7 @@ namespace UnityEngine
             return sharedMesh != null ? sharedMesh.bounds : base.LocalBounds();
         }
 
-        const float EdgeTolerance = 1E-5f;
+        private const float EdgeTolerance = 1E-5f;
 
         // the nearest front face of the mesh's triangles that the ray meets; the point is on the face itself
         internal override bool IntersectLocalRay(Vector3 origin, Vector3 direction, out float distance, out Vector3 point, out Vector3 normal)
