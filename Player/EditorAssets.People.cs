@@ -682,7 +682,7 @@ namespace Player
             selection.isStatic = false;
             selection.layers = BoundingVolume.Layers.Selectable;
             selection.bounds = new Bounds(new Vector3(0f, 0.3f, 0f), new Vector3(0.3f, 0.6f, 0.3f));
-            prefab.AddComponent<Animator>();
+            prefab.AddComponent<Animator>().runtimeAnimatorController = peopleAnimatorController();
             prefab.AddComponent<SkinnedMeshRenderer>();
             prefab.AddComponent<VisuallyInterestingObject>();
             CustomColors customColors = prefab.AddComponent<CustomColors>();
@@ -707,6 +707,23 @@ namespace Player
                 handyman.crateAttachment = child("Crate", spine);
             }
             return person;
+        }
+
+        // The people's animator controller: of its states, those the code plays once and waits on to end, with their
+        // lengths in seconds and the animation events their clips send (the functions of Guest, Janitor and Mechanic).
+        private static RuntimeAnimatorController peopleAnimatorController()
+        {
+            RuntimeAnimatorController controller = new RuntimeAnimatorController { name = "People" };
+            controller.AddOneOffState("Base Layer.TakePhoto", 3f);
+            controller.AddOneOffState("Base Layer.Smash", 2f, null, "OnSmashEvent", 1f);
+            controller.AddOneOffState("Base Layer.Vomit", 2.5f, "Vomitting", "OnVomit", 1.2f);
+            controller.AddOneOffState("Base Layer.VomitViolent", 4f, "Vomitting", "OnVomit", 1.5f);
+            controller.AddOneOffState("Base Layer.SweepPath", 1.5f, null, "OnBroomDownEvent", 0.6f);
+            controller.AddOneOffState("One-Off Animations Layer.RepairingPathAttachment", 3f, null, "OnFixEvent", 2f);
+            controller.AddOneOffState("Base Layer.Entertaining", 4f);
+            controller.AddOneOffState("Base Layer.BanVandal", 2f);
+            controller.AddOneOffState("Base Layer.LookForVandal", 2f);
+            return controller;
         }
 
         // One head, torso and legs, each a skinned blank mesh on the personSkeleton's bones, and one hairstyle.

@@ -327,6 +327,10 @@ public class PeopleTests : GameTest
         Frames(60);
         Assert.False(path.isDirty());
         Assert.True(trash == null);
+        // his sweep ends, and he goes on to the next dirty path
+        Path other = (Path)Park.blockData.getBlock(new Vector3(50.5f, 1f, 6.5f));
+        DropTrash(other.centerPosition);
+        RunUntil(() => janitor.footpathsSwept > 1 && !other.isDirty(), 7200);
 
         // wages are paid at the end of the week
         RunUntil(() => Spent(MonthlyTransactions.Transaction.WAGES) > 0, 75 * 60);

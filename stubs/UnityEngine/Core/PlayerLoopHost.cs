@@ -121,6 +121,7 @@ namespace UnityEngine
             Coroutine.RunAfterUpdate();
             MonoBehaviour.RunInvokes();
             Runtime.RunPendingStarts();
+            Animator.UpdateAll();
             Runtime.RunUpdates(Runtime.LateUpdatePhase);
             CullingGroup.CullAll();
             Runtime.RunUpdates(Runtime.GUIPhase);

@@ -1,4 +1,5 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): the Animator keeps its parameters and the state it was told to play; it has no controller, so states never change by themselves and nothing moves.
+// Part of the stand-in for the Unity engine (see PLAN.md): the Animator keeps its parameters and the state it was told to play; nothing moves.
+// Of the controller it knows only the states that play once: such a state lasts its length, sends its animation event, and then the layer goes back to its default state; any other state plays until another is played.
 using System.Collections.Generic;
 using System.Text;
 
@@ -18,6 +19,10 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        private static readonly List<Animator> animators = new List<Animator>();
+
+        public RuntimeAnimatorController runtimeAnimatorController;
+
         // Runtime state, which Instantiate does not copy: a clone starts from the defaults, as in Unity.
         [System.NonSerialized] private readonly Dictionary<int, float> floats = new Dictionary<int, float>();
         [System.NonSerialized] private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
@@ -25,6 +30,11 @@ namespace UnityEngine
         [System.NonSerialized] private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 
         // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
+        public Animator()
+        {
+            animators.Add(this);
+        }
+
         public static int StringToHash(string name)
         {
             uint crc = 0xFFFFFFFFu;
@@ -100,7 +110,8 @@ namespace UnityEngine
             AnimatorStateInfo info = GetCurrentAnimatorStateInfo(key);
             bool sameState = info.m_FullPath == fullPath;
             info.m_FullPath = fullPath;
-            info.m_Tag = 0;
+            RuntimeAnimatorController.OneOffState oneOff;
+            info.m_Tag = runtimeAnimatorController != null && runtimeAnimatorController.oneOffStates.TryGetValue(fullPath, out oneOff) ? oneOff.tag : 0;
             // A negative infinity keeps the time of a state that is playing already, else starts it at 0.
             info.m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? (sameState ? info.m_NormalizedTime : 0f) : normalizedTime;
             states[key] = info;
@@ -112,8 +123,71 @@ namespace UnityEngine
             states.Clear();
         }
 
+        // A state that plays once moves on by the time given, sends its event when it passes the event's time, and
+        // at its end leaves the layer to its default state.
         public void Update(float deltaTime)
         {
+            if (runtimeAnimatorController == null)
+            {
+                return;
+            }
+            foreach (int layer in new List<int>(states.Keys))
+            {
+                AnimatorStateInfo info = states[layer];
+                RuntimeAnimatorController.OneOffState oneOff;
+                if (!runtimeAnimatorController.oneOffStates.TryGetValue(info.m_FullPath, out oneOff))
+                {
+                    continue;
+                }
+                float before = info.m_NormalizedTime * oneOff.length;
+                info.m_NormalizedTime += deltaTime / oneOff.length;
+                if (info.m_NormalizedTime >= 1f)
+                {
+                    states.Remove(layer);
+                }
+                else
+                {
+                    states[layer] = info;
+                }
+                if (oneOff.eventFunction != null && before < oneOff.eventTime && info.m_NormalizedTime * oneOff.length >= oneOff.eventTime)
+                {
+                    gameObject.SendMessage(oneOff.eventFunction);
+                }
+            }
+        }
+
+        // the engine's animation update, between Update and LateUpdate: every enabled animator moves on by the frame's time
+        internal static void UpdateAll()
+        {
+            animators.RemoveAll(a => a == null);
+            foreach (Animator animator in animators.ToArray())
+            {
+                if (animator.isActiveAndEnabled)
+                {
+                    animator.Update(Time.deltaTime);
+                }
+            }
+        }
+    }
+
+    // What the stand-in knows of an animator controller, which the editor makes: the states that play once, each
+    // with its length in seconds, its tag and the animation event its clip sends (a function of the animator's
+    // object, called at a time in seconds).
+    public class RuntimeAnimatorController : Object
+    {
+        internal struct OneOffState
+        {
+            public float length;
+            public int tag;
+            public string eventFunction;
+            public float eventTime;
+        }
+
+        internal readonly Dictionary<int, OneOffState> oneOffStates = new Dictionary<int, OneOffState>();
+
+        public void AddOneOffState(string fullPath, float length, string tag = null, string eventFunction = null, float eventTime = 0f)
+        {
+            oneOffStates[Animator.StringToHash(fullPath)] = new OneOffState { length = length, tag = tag == null ? 0 : Animator.StringToHash(tag), eventFunction = eventFunction, eventTime = eventTime };
         }
     }
 
