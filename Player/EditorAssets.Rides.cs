@@ -321,16 +321,16 @@ namespace Player
             builder.segmentModifiersToggleGroup = modifiers.gameObject.AddComponent<ToggleGroup>();
             builder.segmentModifiersToggleGroup.allowSwitchOff = true;
             ToggleGroup group = builder.segmentModifiersToggleGroup;
-            builder.stationToggle = toggle<TrackBuilderToggle>("Station", modifiers, builder.changeUseStation);
+            builder.stationToggle = trackBuilderToggle("Station", modifiers, builder.changeUseStation);
             UnityEventTools.AddPersistentListener(builder.stationToggle.onValueChanged, builder.generateNewGhost);
-            builder.liftToggle = toggle<TrackBuilderToggle>("Lift", modifiers, builder.changeUseLift, group);
-            builder.brakeToggle = toggle<TrackBuilderToggle>("Brake", modifiers, builder.changeUseBrake, group);
-            builder.blockBrakeToggle = toggle<TrackBuilderToggle>("Block Brake", modifiers, builder.changeUseBlockBrake, group);
-            builder.holdingBrakeToggle = toggle<TrackBuilderToggle>("Holding Brake", modifiers, null, group);
-            builder.launchToggle = toggle<TrackBuilderToggle>("Launch", modifiers, builder.changeUseLaunch, group);
-            builder.changeCarRotationToggle = toggle<TrackBuilderToggle>("Car Rotation", modifiers, builder.changeUseChangeCarRotation);
-            builder.changeTrainTargetVelocityToggle = toggle<TrackBuilderToggle>("Train Velocity", modifiers, builder.changeUseChangeTrainTargetVelocity);
-            builder.changeCannonAimLockToggle = toggle<TrackBuilderToggle>("Cannon Aim Lock", modifiers, builder.changeUseChangeCannonAimLock);
+            builder.liftToggle = trackBuilderToggle("Lift", modifiers, builder.changeUseLift, group);
+            builder.brakeToggle = trackBuilderToggle("Brake", modifiers, builder.changeUseBrake, group);
+            builder.blockBrakeToggle = trackBuilderToggle("Block Brake", modifiers, builder.changeUseBlockBrake, group);
+            builder.holdingBrakeToggle = trackBuilderToggle("Holding Brake", modifiers, null, group);
+            builder.launchToggle = trackBuilderToggle("Launch", modifiers, builder.changeUseLaunch, group);
+            builder.changeCarRotationToggle = trackBuilderToggle("Car Rotation", modifiers, builder.changeUseChangeCarRotation);
+            builder.changeTrainTargetVelocityToggle = trackBuilderToggle("Train Velocity", modifiers, builder.changeUseChangeTrainTargetVelocity);
+            builder.changeCannonAimLockToggle = trackBuilderToggle("Cannon Aim Lock", modifiers, builder.changeUseChangeCannonAimLock);
             builder.buildSplashBattleTargetButton = button("Splash Battle Target", modifiers, builder.startBuildingSplashBattleTarget);
 
             Transform special = Scene.ui<RectTransform>("Special Segments", root);
@@ -362,9 +362,17 @@ namespace Player
             return window;
         }
 
+        // A toggle of the track builder with its tooltip (titled by its name), which tells why it is greyed out.
+        private static TrackBuilderToggle trackBuilderToggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onChanged, ToggleGroup group = null, bool isOn = false)
+        {
+            TrackBuilderToggle toggle = toggle<TrackBuilderToggle>(name, parent, onChanged, group, isOn);
+            toggle.gameObject.AddComponent<TrackBuilderTooltip>().title = name;
+            return toggle;
+        }
+
         private static T shapeToggle<T>(string name, ToggleGroup group, UnityEngine.Events.UnityAction<bool> onChanged, bool isOn) where T : Component
         {
-            TrackBuilderToggle toggle = toggle<TrackBuilderToggle>(name, group.transform, onChanged, group, isOn);
+            TrackBuilderToggle toggle = trackBuilderToggle(name, group.transform, onChanged, group, isOn);
             T button = toggle.gameObject.AddComponent<T>();
             Scene.set(button, "toggle", toggle);
             return button;

@@ -242,6 +242,7 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
     public GameObject landChunksParent { get; private set; }
     public GameObject fencesParent { get; private set; }
     public GameObject unclassifiedParent { get; private set; }
+    // none: people stand at the scene's root, where their CachedTransform writes the world position they walk to
     public Transform guestsParent { get; private set; }
 
     private LandPatch[] terrain;
@@ -329,7 +330,6 @@ public class Park : SerializedMonoBehaviour, IOpinionableObject, IAdvertisable
         landChunksParent = createChild("LandChunks");
         fencesParent = createChild("Fences");
         unclassifiedParent = createChild("Unclassified");
-        guestsParent = createChild("People").transform;
     }
 
     private GameObject createChild(string childName)

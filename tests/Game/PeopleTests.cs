@@ -549,6 +549,12 @@ public class PeopleTests : GameTest
         Assert.Equal(1, staffRoom.staffServedCount);
         RunUntil(() => !(janitor.currentBehaviour is TakeBreakBehaviour), 3600);
         Assert.True(janitor.Tiredness < 0.7f);
+
+        // rested, he walks out through the staff room's entrance and sweeps the paths again
+        RunUntil(() => janitor.currentBlock is Path, 3600);
+        int swept = janitor.footpathsSwept;
+        DropTrash(janitor.currentBlock.centerPosition);
+        RunUntil(() => janitor.footpathsSwept > swept, 3600);
         AssertNoErrors();
     }
 

@@ -190,6 +190,11 @@ public class RidesTests : GameTest
         // a U-turn, a lift up a slope and level again, down and level, then left and right curves back to the station
         TrackedRide coaster = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f), "LL+UF+DFLSLSLR");
         AssertNoErrors();
+        // hovered (as the event system tells its tooltip), the greyed launch button tells why: the last segment is curved
+        Toggle launch = Object.FindObjectOfType<TrackBuilder>().launchToggle;
+        Assert.False(launch.interactable);
+        launch.GetComponent<TrackBuilderTooltip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        Assert.Contains(GlobalStrings.TRACKBUILDER_CANT_BUILD_CURVED, UITooltipController.Instance.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
         Assert.Contains(coaster.Track.trackSegments, segment => segment is RightCurve4);
         Assert.True(Park.parkInfo.money < money - coaster.price);
         GameController.Instance.setGameSpeed(3f);
@@ -360,6 +365,8 @@ public class RidesTests : GameTest
         var experiences = guest.experienceLog.getExperiences();
         Assert.Contains(experiences, e => e is EnteredAttractionExperience entered && entered.stationController == first);
         Assert.Contains(experiences, e => e is LeftAttractionExperience left && left.stationController == second);
+        // off the train, he is drawn where he walks
+        Assert.True(Vector3.Distance(guest.transform.position, guest.currentPosition) < 0.5f, guest.transform.position + " drawn, at " + guest.currentPosition);
         AssertNoErrors();
     }
 
