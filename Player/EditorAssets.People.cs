@@ -40,6 +40,9 @@ namespace Player
             prefabs[Prefabs.BackpackPuglie] = wearablePrefab<Backpack>(Prefabs.BackpackPuglie, "Puglie Backpack", WearableProduct.BodyLocation.BACK).gameObject;
             Trash friesTrash = itemPrefab<Trash>(Prefabs.FriesTrash, "Fries Box");
             prefabs[Prefabs.FriesTrash] = friesTrash.gameObject;
+            Vomit vomit = itemPrefab<Vomit>(Prefabs.Vomit1, "Vomit");
+            vomit.gameObject.AddComponent<LlockhamIndustries.Decals.ProjectionRenderer>();
+            prefabs[Prefabs.Vomit1] = vomit.gameObject;
             ConsumableProduct hamburger = foodPrefab(Prefabs.Hamburger, "Hamburger", 4f, null,
                 ingredientOf(resourceAsset("Bun", 0.3f, ConsumableEffect.AffectedStat.HUNGER, -0.4f)),
                 ingredientOf(resourceAsset("Meat", 0.8f, ConsumableEffect.AffectedStat.HUNGER, -0.5f)));
@@ -109,6 +112,10 @@ namespace Player
             GameObject[] prefabs = Scene.get<GameObjectContainer>(assets, "serializablePrefabs").gameObjects;
             assets.trashDumpGO = prefabs[(int)Prefabs.TrashDumpStandalone].GetComponent<TrashDump>();
             assets.deliveriesPadGo = prefabs[(int)Prefabs.DeliveriesPadStandalone].GetComponent<DeliveriesPad>();
+            // what a sick guest leaves: vomit on the path, the particles at his mouth, the footprints of those who step in it
+            assets.vomit = new[] { prefabs[(int)Prefabs.Vomit1].GetComponent<Vomit>() };
+            assets.vomitParticlesGO = blank("Vomit Particles");
+            assets.vomitFootprintGO = prefab<LlockhamIndustries.Decals.ProjectionRenderer>("Vomit Footprint").gameObject.AddComponent<VomitFootprint>();
             assets.broomGO = itemPrefab<ToolItem>("Broom", "Broom");
             assets.wrenchGO = itemPrefab<ToolItem>("Wrench", "Wrench");
             assets.parkEntranceBuilderGO = utilityBuildingBuilder<ParkEntranceBuilder>("Park Entrance Builder");
