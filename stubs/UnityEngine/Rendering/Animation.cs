@@ -29,12 +29,12 @@ namespace UnityEngine
         [System.NonSerialized] private readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
         [System.NonSerialized] private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
 
-        // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
         public Animator()
         {
             animators.Add(this);
         }
 
+        // Unity's hash of a state or parameter name: the CRC-32 of its UTF-8 bytes.
         public static int StringToHash(string name)
         {
             uint crc = 0xFFFFFFFFu;
