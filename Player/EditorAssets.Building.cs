@@ -24,6 +24,7 @@ namespace Player
             prefabs[Prefabs.BenchGeneric1] = bench(Prefabs.BenchGeneric1, "Bench", 30f).gameObject;
             prefabs[Prefabs.TrashBinGeneric1] = pathAttachment<TrashBin>(Prefabs.TrashBinGeneric1, "Trash Bin", 25f).gameObject;
             prefabs[Prefabs.Lamp] = pathAttachment<PathAttachment>(Prefabs.Lamp, "Lamp", 20f).gameObject;
+            prefabs[Prefabs.PhotoSpotGeneric] = pathAttachment<PhotoSpot>(Prefabs.PhotoSpotGeneric, "Photo Spot", 30f).gameObject;
             prefabs[Prefabs.PathTextSign] = pathTextSign(Prefabs.PathTextSign).gameObject;
             Deco tree = deco<Deco>(Prefabs.TreeMaple, "Maple Tree", 40f, new Vector3(0.6f, 2f, 0.6f), Vector3.zero);
             CustomSize treeSize = tree.gameObject.AddComponent<CustomSize>();

@@ -716,11 +716,15 @@ namespace Player
             return person;
         }
 
-        // The people's animator controller: of its states, those the code plays once and waits on to end, with their
+        // The people's animator controller: its layers, and of its states those the code plays once, with their
         // lengths in seconds and the animation events their clips send (the functions of Guest, Janitor and Mechanic).
         private static RuntimeAnimatorController peopleAnimatorController()
         {
             RuntimeAnimatorController controller = new RuntimeAnimatorController { name = "People" };
+            foreach (string layer in new[] { "Base Layer", "Head Layer", "Right Arm Layer", "One-Off Animations Layer" })
+            {
+                controller.AddLayer(layer);
+            }
             controller.AddOneOffState("Base Layer.TakePhoto", 3f);
             controller.AddOneOffState("Base Layer.Smash", 2f, null, "OnSmashEvent", 1f);
             controller.AddOneOffState("Base Layer.Vomit", 2.5f, "Vomitting", "OnVomit", 1.2f);
@@ -730,6 +734,9 @@ namespace Player
             controller.AddOneOffState("Base Layer.Entertaining", 4f);
             controller.AddOneOffState("Base Layer.BanVandal", 2f);
             controller.AddOneOffState("Base Layer.LookForVandal", 2f);
+            controller.AddOneOffState("Right Arm Layer.ConsumeGeneric", 1f);
+            controller.AddOneOffState("Right Arm Layer.ConsumeDrinkStraw", 1f);
+            controller.AddOneOffState("Right Arm Layer.ConsumeLick", 1f);
             return controller;
         }
 

@@ -301,6 +301,43 @@ public class PeopleTests : GameTest
         AssertNoErrors();
     }
 
+    // A vandal who takes a bite of his fries while he smashes a lamp still smashes it and goes on; a mechanic repairs it.
+    [Fact]
+    public void G18_AVandalBitingHisFriesMidSmashGoesOnAndTheMechanicRepairsTheLamp()
+    {
+        StartPark(mode: GameController.GameMode.NORMAL);
+        BuildEntrance();
+        Path path = (Path)Park.blockData.getBlock(new Vector3(50.5f, 1f, 9.5f));
+        GameObject.Find("Scenery").GetComponent<Toggle>().isOn = true;
+        Frames(1);
+        Parkitect.UI.UITabGroup tabs = Object.FindObjectOfType<Parkitect.UI.UITabGroup>();
+        tabs.openTab(1);
+        Frames(1);
+        tabs.GetComponentsInChildren<Parkitect.UI.DecoBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(Prefabs.Lamp)).button.onClick.Invoke();
+        ClickAt(path.centerPosition + new Vector3(0.3f, 0f, 0f));
+        PathAttachment lamp = Assert.Single(path.getPathAttachments(), a => a != null);
+        while (GameController.Instance.getActiveMouseTool() != null)
+            PressKey(KeyCode.Escape);
+
+        Park.setState(Park.State.OPENED);
+        Guest guest = Park.spawnGuest();
+        guest.setPosition(new Vector3(50.5f, Park.defaultLandHeight, 11.5f));
+        ConsumableProduct fries = AssetManager.Instance.instantiatePrefab<ConsumableProduct>(Prefabs.Fries);
+        fries.Initialize();
+        guest.addToInventory(fries);
+        Assert.Same(fries, guest.ConsumedItem);
+        guest.setIsVandal(true);
+        RunUntil(() => guest.animator.IsInState(Person.animationLayerIndexBase, Guest.animationSmash), 7200);
+        fries.tick(guest, 10f); // his bite comes due: he eats as he swings
+        RunUntil(() => lamp.hasBeenVandalized, 600);
+        RunUntil(() => !(guest.currentBehaviour is VandalizePathAttachmentBehaviour), 3600);
+
+        Mechanic mechanic = Hire<Mechanic>("Mechanics");
+        RunUntil(() => !lamp.hasBeenVandalized, 7200);
+        Assert.Equal(1, mechanic.pathAttachmentsRepaired);
+        AssertNoErrors();
+    }
+
     [Fact]
     public void G19_HiredJanitorSweepsTheTrashAndIsPaid()
     {

@@ -128,7 +128,8 @@ public class RidesTests : GameTest
     // of a tile and builds its track on from there with the track builder's buttons, a letter a segment: L and R a 90°
     // curve, S straight, U and D a slope a quarter up or down, F flat again, T another station, + switching the lift
     // on or off; the closed circuit opens the ride's window, which asks for the entrance and exit beside the station.
-    internal static TrackedRide BuildCoaster(Vector3 station, string track, Prefabs type = Prefabs.MiniCoaster)
+    // Each segment built is handed to afterSegment, if given.
+    internal static TrackedRide BuildCoaster(Vector3 station, string track, Prefabs type = Prefabs.MiniCoaster, System.Action<TrackBuilder, char> afterSegment = null)
     {
         TrackedRide prefab = ScriptableSingleton<AssetManager>.Instance.getPrefab<TrackedRide>(type);
         OpenAttractionBuilder().GetComponentsInChildren<AttractionBuilderEntry>().Single(e => e.item == prefab).button.onClick.Invoke();
@@ -156,6 +157,7 @@ public class RidesTests : GameTest
             if (!slope.isOn)
                 Press(slope);
             BuildSegment(curve);
+            afterSegment?.Invoke(trackBuilder, segment);
         }
         Assert.True(coaster.Track.isClosedTrack);
         Assert.Equal(track.Replace("+", "").Length + 2, coaster.Track.trackSegments.Count);
@@ -188,13 +190,18 @@ public class RidesTests : GameTest
         float money = Park.parkInfo.money;
 
         // a U-turn, a lift up a slope and level again, down and level, then left and right curves back to the station
-        TrackedRide coaster = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f), "LL+UF+DFLSLSLR");
+        // on the slope up, the station button is greyed; hovered (as the event system tells its tooltip), it tells why
+        string stationTooltip = null;
+        TrackedRide coaster = BuildCoaster(new Vector3(30.5f, Park.defaultLandHeight, 20.5f), "LL+UF+DFLSLSLR", afterSegment: (trackBuilder, segment) =>
+        {
+            if (segment != 'U')
+                return;
+            Assert.False(trackBuilder.stationToggle.interactable);
+            trackBuilder.stationToggle.GetComponent<TrackBuilderTooltip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            stationTooltip = UITooltipController.Instance.GetComponentInChildren<TMPro.TextMeshProUGUI>().text;
+        });
         AssertNoErrors();
-        // hovered (as the event system tells its tooltip), the greyed launch button tells why: the last segment is curved
-        Toggle launch = Object.FindObjectOfType<TrackBuilder>().launchToggle;
-        Assert.False(launch.interactable);
-        launch.GetComponent<TrackBuilderTooltip>().OnPointerEnter(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
-        Assert.Contains(GlobalStrings.TRACKBUILDER_CANT_BUILD_CURVED, UITooltipController.Instance.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+        Assert.Contains(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES, stationTooltip);
         Assert.Contains(coaster.Track.trackSegments, segment => segment is RightCurve4);
         Assert.True(Park.parkInfo.money < money - coaster.price);
         GameController.Instance.setGameSpeed(3f);

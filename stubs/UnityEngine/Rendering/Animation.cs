@@ -1,5 +1,5 @@
 // Part of the stand-in for the Unity engine (see PLAN.md): the Animator keeps its parameters and the state it was told to play; nothing moves.
-// Of the controller it knows only the states that play once: such a state lasts its length, sends its animation event, and then the layer goes back to its default state; any other state plays until another is played.
+// Of the controller it knows only its layers and the states that play once: such a state plays on its own layer, lasts its length, sends its animation event, and then the layer goes back to its default state; any other state plays on the base layer until another is played.
 using System.Collections.Generic;
 using System.Text;
 
@@ -61,7 +61,7 @@ namespace UnityEngine
 
         public int GetLayerIndex(string layerName)
         {
-            return -1;
+            return runtimeAnimatorController == null ? -1 : runtimeAnimatorController.layers.IndexOf(layerName);
         }
 
         public float GetLayerWeight(int layerIndex)
@@ -104,14 +104,16 @@ namespace UnityEngine
         // A cross-fade needs the controller to advance it; the stand-in goes to the target state at once.
         public void CrossFade(int stateHashName, float normalizedTransitionDuration) { Play(stateHashName); }
 
+        // A layer of -1 plays the state on the layer it belongs to.
         private void SetState(int fullPath, int layer, float normalizedTime)
         {
-            int key = LayerKey(layer);
+            RuntimeAnimatorController.OneOffState oneOff = default(RuntimeAnimatorController.OneOffState);
+            bool isOneOff = runtimeAnimatorController != null && runtimeAnimatorController.oneOffStates.TryGetValue(fullPath, out oneOff);
+            int key = layer < 0 && isOneOff ? oneOff.layer : LayerKey(layer);
             AnimatorStateInfo info = GetCurrentAnimatorStateInfo(key);
             bool sameState = info.m_FullPath == fullPath;
             info.m_FullPath = fullPath;
-            RuntimeAnimatorController.OneOffState oneOff;
-            info.m_Tag = runtimeAnimatorController != null && runtimeAnimatorController.oneOffStates.TryGetValue(fullPath, out oneOff) ? oneOff.tag : 0;
+            info.m_Tag = isOneOff ? oneOff.tag : 0;
             // A negative infinity keeps the time of a state that is playing already, else starts it at 0.
             info.m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? (sameState ? info.m_NormalizedTime : 0f) : normalizedTime;
             states[key] = info;
@@ -170,24 +172,29 @@ namespace UnityEngine
         }
     }
 
-    // What the stand-in knows of an animator controller, which the editor makes: the states that play once, each
-    // with its length in seconds, its tag and the animation event its clip sends (a function of the animator's
-    // object, called at a time in seconds).
+    // What the stand-in knows of an animator controller, which the editor makes: its layers in order, and the states
+    // that play once, each on the layer its full path begins with, with its length in seconds, its tag and the
+    // animation event its clip sends (a function of the animator's object, called at a time in seconds).
     public class RuntimeAnimatorController : Object
     {
         internal struct OneOffState
         {
+            public int layer;
             public float length;
             public int tag;
             public string eventFunction;
             public float eventTime;
         }
 
+        internal readonly List<string> layers = new List<string>();
         internal readonly Dictionary<int, OneOffState> oneOffStates = new Dictionary<int, OneOffState>();
+
+        public void AddLayer(string name) { layers.Add(name); }
 
         public void AddOneOffState(string fullPath, float length, string tag = null, string eventFunction = null, float eventTime = 0f)
         {
-            oneOffStates[Animator.StringToHash(fullPath)] = new OneOffState { length = length, tag = tag == null ? 0 : Animator.StringToHash(tag), eventFunction = eventFunction, eventTime = eventTime };
+            int layer = Mathf.Max(0, layers.IndexOf(fullPath.Substring(0, fullPath.IndexOf('.'))));
+            oneOffStates[Animator.StringToHash(fullPath)] = new OneOffState { layer = layer, length = length, tag = tag == null ? 0 : Animator.StringToHash(tag), eventFunction = eventFunction, eventTime = eventTime };
         }
     }
 
