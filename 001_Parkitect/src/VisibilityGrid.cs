@@ -740,7 +740,8 @@ public class VisibilityGrid
     /* Calculates the visual score of every sub-cell, clamped between -1 and 1. */
 	private void calculateScore(IntVector3 position, VisibilityGridUnitCell unitCell)
 	{
-		if(unitCell.trackInfo == null) return;
+		VisibilityGridCellTrackingInfo[] trackInfos = unitCell.trackInfo; // the main thread drops it when its last listener goes
+		if(trackInfos == null) return;
 		var visualInfo = new Dictionary<string, VisualScoreInfo>();
 
         // Tracking Visual Score
@@ -834,7 +835,7 @@ public class VisibilityGrid
                 sum += decoration.score / 2;
             }
 
-            unitCell.trackInfo[i].score = Mathf.Clamp(sum, -1, 1);
+            trackInfos[i].score = Mathf.Clamp(sum, -1, 1);
         }
 	}
 

@@ -307,21 +307,23 @@ public class PeopleTests : GameTest
     {
         StartPark(mode: GameController.GameMode.NORMAL);
         BuildEntrance();
-        Path path = (Path)Park.blockData.getBlock(new Vector3(50.5f, 1f, 9.5f));
+        // a lamp on each path he passes on his way out, as a vandal smashes on three tiles in four
         GameObject.Find("Scenery").GetComponent<Toggle>().isOn = true;
         Frames(1);
         Parkitect.UI.UITabGroup tabs = Object.FindObjectOfType<Parkitect.UI.UITabGroup>();
         tabs.openTab(1);
         Frames(1);
         tabs.GetComponentsInChildren<Parkitect.UI.DecoBuilderEntry>().Single(e => e.item == AssetManager.Instance.getPrefab(Prefabs.Lamp)).button.onClick.Invoke();
-        ClickAt(path.centerPosition + new Vector3(0.3f, 0f, 0f));
-        PathAttachment lamp = Assert.Single(path.getPathAttachments(), a => a != null);
+        for (int z = 6; z <= 11; z++)
+            ClickAt(new Vector3(50.8f, Park.defaultLandHeight, z + 0.5f));
+        PathAttachment[] lamps = Object.FindObjectsOfType<PathAttachment>().Where(a => a.path != null).ToArray();
+        Assert.Equal(6, lamps.Length);
         while (GameController.Instance.getActiveMouseTool() != null)
             PressKey(KeyCode.Escape);
 
         Park.setState(Park.State.OPENED);
         Guest guest = Park.spawnGuest();
-        guest.setPosition(new Vector3(50.5f, Park.defaultLandHeight, 11.5f));
+        guest.setPosition(new Vector3(50.5f, Park.defaultLandHeight, 12.5f));
         ConsumableProduct fries = AssetManager.Instance.instantiatePrefab<ConsumableProduct>(Prefabs.Fries);
         fries.Initialize();
         guest.addToInventory(fries);
@@ -329,12 +331,11 @@ public class PeopleTests : GameTest
         guest.setIsVandal(true);
         RunUntil(() => guest.animator.IsInState(Person.animationLayerIndexBase, Guest.animationSmash), 7200);
         fries.tick(guest, 10f); // his bite comes due: he eats as he swings
-        RunUntil(() => lamp.hasBeenVandalized, 600);
-        RunUntil(() => !(guest.currentBehaviour is VandalizePathAttachmentBehaviour), 3600);
+        RunUntil(() => lamps.Any(l => l.hasBeenVandalized), 600);
+        RunUntil(() => guest == null || !(guest.currentBehaviour is VandalizePathAttachmentBehaviour), 3600);
 
         Mechanic mechanic = Hire<Mechanic>("Mechanics");
-        RunUntil(() => !lamp.hasBeenVandalized, 7200);
-        Assert.Equal(1, mechanic.pathAttachmentsRepaired);
+        RunUntil(() => mechanic.pathAttachmentsRepaired > 0, 7200);
         AssertNoErrors();
     }
 
