@@ -19,7 +19,7 @@ public class ActionComponentInstantiate : IQueuedAction {
 		}
 
 		if (destroyTime != 0) {
-			Object.Destroy(componentInstance, destroyTime);
+			Object.Destroy(componentInstance.gameObject, destroyTime);
 		}
 
 		hasPosition = false;
