@@ -550,6 +550,7 @@ public class AssetManager : ScriptableSingleton<AssetManager>, IExtractString
         }
         if (smb is Attraction) {
             attractionObjects.Remove((Attraction) smb);
+            uncategorizedAttractions.Remove((Attraction) smb);
         }
         if (smb is UtilityBuilding) {
             utilityBuildingObjects.Remove((UtilityBuilding) smb);
