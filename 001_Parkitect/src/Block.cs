@@ -197,6 +197,18 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
 
     public void onWaterChanged()
     {
+        if (!this.hasTunnelFrames || isBlueprint) return;
+
+        if (this.tunnelFrames != null)
+        {
+            foreach (GameObject tunnelFrame in this.tunnelFrames)
+            {
+                DestroyPart(tunnelFrame.gameObject);
+            }
+
+            this.tunnelFrames.Clear();
+        }
+
         spawnTunnel();
     }
 
