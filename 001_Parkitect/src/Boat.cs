@@ -324,8 +324,13 @@ public class Boat : Vehicle, IUpdateEvent
 			ExecuteOnMainThread.add<ActionSetAnimatorFloat>().set(seat.occupiedByPerson.animator, Person.animationParamDrivingSpeed, 0.0f);
 		
 			seat.occupiedByPerson.cullOffscreenAnimation = false;
+		}
 
-			drivingPeople.Add(seat.occupiedByPerson);
+		drivingPeople.Clear();
+		foreach(Seat drivingSeat in seats.getSeats(drivingSeatName)) {
+			if(drivingSeat.occupiedByPerson != null) {
+				drivingPeople.Add(drivingSeat.occupiedByPerson);
+			}
 		}
 	}
 
@@ -469,6 +474,9 @@ public class Boat : Vehicle, IUpdateEvent
 			destinationBack = tmp;
 		}
 
+		if(boatRide.transform.forward[axis] < 0.0f) {
+			return boatFrontPos < destinationBack;
+		}
 		return boatFrontPos > destinationFront;
 	}
 
