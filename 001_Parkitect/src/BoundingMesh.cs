@@ -85,14 +85,22 @@ public class BoundingMesh : BoundingVolume
 		{
 			return false;
 		}
+		bool hit = false;
+		float nearest = maxDistance;
+		float triangleDistance;
 		for (int i = 0; i < triangles.Length; i += 3)
 		{
-			if (TriangleRayIntersectionTest.intersects(vertices[triangles[i]], vertices[triangles[i + 1]], vertices[triangles[i + 2]], ray, out distance))
+			if (TriangleRayIntersectionTest.intersects(vertices[triangles[i]], vertices[triangles[i + 1]], vertices[triangles[i + 2]], ray, out triangleDistance) && triangleDistance <= nearest)
 			{
-				return true;
+				nearest = triangleDistance;
+				hit = true;
 			}
 		}
-		return false;
+		if (hit)
+		{
+			distance = nearest;
+		}
+		return hit;
 	}
 
 	public override Bounds getBounds()
