@@ -136,7 +136,7 @@ public class BumperCars : FlatRide
 
 	public Vector3 getFootballPosition()
 	{
-		return bumperCarBall.transform.position;
+		return transform.InverseTransformPoint(bumperCarBall.transform.position);
 	}
 
 	private void spawnDespawnFootball()
