@@ -182,11 +182,12 @@ public class Buoy : Deco
         splashes.transform.position = transform.position;
         Destroy(splashes.gameObject, 2);
 
+        var startPosition = transform.position;
         float t = 0;
         while (t < 1)
         {
             t = Mathf.Clamp01(t + Time.unscaledDeltaTime * 0.75f);
-            transform.position += Vector3.down * Mathfx.Berp(0.25f, 0, t);
+            transform.position = startPosition + Vector3.down * Mathfx.Berp(0.25f, 0, t);
 
             updateAnchorString();
 
