@@ -47,6 +47,7 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
     private PostFX.TiltShift tiltShift;
 
     private Coroutine animatePanToCoroutine;
+    private bool animatePanToHoldsLock;
     private Vector2 panButtonAcceleration;
     private Vector2 edgeScrollAcceleration;
 
@@ -993,6 +994,11 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
         {
             StopCoroutine(animatePanToCoroutine);
             animatePanToCoroutine = null;
+            if (animatePanToHoldsLock)
+            {
+                animatePanToHoldsLock = false;
+                GameController.Instance.popCameraControlLock();
+            }
         }
     }
 
@@ -1011,6 +1017,7 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
         if (lockCamera)
         {
             GameController.Instance.pushCameraControlLock();
+            animatePanToHoldsLock = true;
         }
         
         float t = 0;
@@ -1038,6 +1045,7 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
         
         if (lockCamera)
         {
+            animatePanToHoldsLock = false;
             GameController.Instance.popCameraControlLock();
         }
         animatePanToCoroutine = null;
