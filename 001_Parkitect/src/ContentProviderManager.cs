@@ -200,6 +200,8 @@ public class ContentProviderManager : MonoBehaviour
 			{
 				ModManager.Instance.removeMod( gameContent as ModManager.ModEntry );
 			}
+
+			addedGameContent.Remove( gameContent );
 		}
 	}
 }
