@@ -83,7 +83,7 @@ public class CustomColors : CustomColorsAbstract
 
 	public void setColorsAndFade(Color[] customColors)
 	{
-		Color[] oldColors = this.customColors;
+		Color[] oldColors = (this.customColors != null) ? (Color[])this.customColors.Clone() : null;
 		setColorsArray(customColors);
 		if (fadeCoroutine != null)
 		{
