@@ -22,7 +22,7 @@ public class EarnXInYearAchievement : AbstractAchievement
 
         if (monthlyTransactionsList.Count >= 13)
         {
-            for (int i = monthlyTransactionsList.Count - 13; i < monthlyTransactionsList.Count - 2; i++)
+            for (int i = monthlyTransactionsList.Count - 13; i < monthlyTransactionsList.Count - 1; i++)
             {
                 MonthlyTransactions transaction = monthlyTransactionsList[i];
                 lastYear += transaction.getRevenue(MonthlyTransactions.Group.OVERALL);
