@@ -80,6 +80,7 @@ public class Entrance : EntranceExit, PathToAttraction
         {
             activeInfoPip.Kill();
             activeInfoPip = null;
+            brokenInfoPip = null;
         }
         else if (isBroken && brokenInfoPip == null)
         {
@@ -106,6 +107,7 @@ public class Entrance : EntranceExit, PathToAttraction
             {
                 thunderstormPip?.Kill();
                 thunderstormPip = null;
+                activeInfoPip = null;
             }
             else if (needsToStop && thunderstormPip == null)
             {
