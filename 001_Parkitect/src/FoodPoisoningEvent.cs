@@ -148,7 +148,7 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 
 	public bool canTrigger()
 	{
-		return this.poisonedShops == null && this.getEligibleShops().Count > 0;
+		return (this.poisonedShops == null || this.poisonedShops.Count == 0) && this.getEligibleShops().Count > 0;
 	}
 
 	public float triggerChance()
