@@ -713,6 +713,7 @@ public class Guest : Person
                                                      && !hasCooldownOn(COOLDOWN_TOO_MUCH_DIRT_LEAVE_PARK))
             {
                 leaveReason = LeaveReason.TRASH;
+                wantsToLeave = true;
                 think(new Thought(I18N.GetString("I don't want to stay any longer in this filthy park!"), Thought.Emotion.ANGRY, gameController.park));
 
                 setCooldownOn(COOLDOWN_TOO_MUCH_DIRT_LEAVE_PARK, 300);
