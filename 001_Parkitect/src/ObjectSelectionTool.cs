@@ -338,6 +338,9 @@ public class ObjectSelectionTool : AbstractMouseTool, IMouseToolTicked
 
         foreach (RaycastHit hit in Physics.RaycastAll(mouseRay, Single.PositiveInfinity, 1 << terrainLayer))
         {
+            if (hit.distance >= info.hitDistance)
+                continue;
+
             int layerMask = 1 << hit.collider.gameObject.layer;
             info.hitSomething = true;
             info.hitObject = hit.collider.gameObject;
