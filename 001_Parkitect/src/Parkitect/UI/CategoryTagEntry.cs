@@ -79,7 +79,7 @@ namespace Parkitect.UI
             isExpanded = toggle;
             if (!isAddingSubEntry)
             {
-                this.toggle.isOn = true;
+                expandToggle.isOn = toggle;
             }
 
 
