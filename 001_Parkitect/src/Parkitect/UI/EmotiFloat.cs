@@ -29,7 +29,7 @@ namespace Parkitect.UI
             float num = Time.unscaledDeltaTime / 5f;
             this.canvasGroup.alpha -= num;
             this.position.y += num;
-            if (this.canvasGroup.alpha < 0f)
+            if (this.canvasGroup.alpha <= 0f)
             {
                 UnityEngine.Object.Destroy(base.gameObject);
             }
