@@ -21,6 +21,7 @@ namespace Parkitect.UI
 			this.inputFieldValidator.onValueSet.RemoveAllListeners();
 			this.monthDropdown.onValueChanged.RemoveAllListeners();
 
+			this.monthDropdown.ClearOptions();
 			for (int i = 1; i <= 12; i++)
 			{
 				this.monthDropdown.options.Add(new TMP_Dropdown.OptionData(Calendar.getMonthName(i)));
