@@ -127,7 +127,8 @@ namespace Parkitect.UI
                     }
 
                     gameController.park.parkInfo.moneyTransaction(-price, MonthlyTransactions.Transaction.LAND);
-                    priceTag.floatAwayFast();
+                    if (priceTag != null)
+                        priceTag.floatAwayFast();
                     priceTag = null;
                 }
                 else
