@@ -42,6 +42,7 @@ namespace Parkitect.UI
 
 		void OnEnable()
 		{
+			runningResearch = gameController.park.campaignRunner.runningCampaigns.OfType<MarketResearchCampaign>().FirstOrDefault();
 			runtimeDropdown.ClearOptions();
 			runtimeDropdown.AddOptions(research.getRuntimes().Select(r => TextUtility.formatTimespan(r, true)).ToList());
 			runtimeDropdown.value = 0;
