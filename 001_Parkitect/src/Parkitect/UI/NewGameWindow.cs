@@ -18,6 +18,7 @@ namespace Parkitect.UI
 
         private bool researchEnabled = false;
         private bool goalsEnabled = true;
+        private bool canPlayInSandboxMode = true;
 
         public Button moneyEnabledButton;
         public Button researchEnabledButton;
@@ -78,6 +79,7 @@ namespace Parkitect.UI
 
         public void setCanPlayInSandboxMode(bool value)
         {
+            canPlayInSandboxMode = value;
             moneyEnabledButton.gameObject.SetActive(value);
             researchEnabledButton.gameObject.SetActive(value);
             goalsEnabledButton.gameObject.SetActive(value);
@@ -92,10 +94,13 @@ namespace Parkitect.UI
                     newGameButton.interactable = false;
                     
                     //Change park settings based on selected checkboxes
-                    savegameFile.savegameHeader.parkSettings.isSandboxMode = true;
-                    savegameFile.savegameHeader.parkSettings.moneyEnabled = moneyEnabled;
-                    savegameFile.savegameHeader.parkSettings.researchEnabled = researchEnabled;
-                    savegameFile.savegameHeader.parkSettings.goalsEnabled = goalsEnabled;
+                    if (canPlayInSandboxMode)
+                    {
+                        savegameFile.savegameHeader.parkSettings.isSandboxMode = true;
+                        savegameFile.savegameHeader.parkSettings.moneyEnabled = moneyEnabled;
+                        savegameFile.savegameHeader.parkSettings.researchEnabled = researchEnabled;
+                        savegameFile.savegameHeader.parkSettings.goalsEnabled = goalsEnabled;
+                    }
                     
                     OnStart(savegameFile, savegameFile.savegameHeader.parkSettings);
                 }
