@@ -150,6 +150,7 @@ namespace Parkitect.UI
 
         public void insertSymbol(string symbol)
         {
+            caretPosition = Mathf.Clamp(caretPosition, 0, textInput.text.Length);
             textInput.text = textInput.text.Insert(caretPosition, symbol);
             caretPosition += symbol.Length;
             setCaretPosition();
