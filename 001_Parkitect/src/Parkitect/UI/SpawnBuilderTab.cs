@@ -17,7 +17,8 @@ namespace Parkitect.UI{
 
 		protected override void OnDisable(){
 			base.OnDisable ();
-			Destroy (spawnBuilder);
+			if (spawnBuilder != null)
+				Destroy (spawnBuilder.gameObject);
 			spawnBuilder = null;
 		}
 	}
