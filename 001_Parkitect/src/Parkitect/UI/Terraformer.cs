@@ -450,7 +450,7 @@ namespace Parkitect.UI
 						{
 							var heightDifference = destHeight - landPatch.h[c];
 							var dir = Mathf.Sign(heightDifference) * slopeHeight;
-							dir = Mathf.Min(heightDifference * Mathf.Sign(dir), dir);
+							dir = Mathf.Sign(dir) * Mathf.Min(Mathf.Abs(heightDifference), slopeHeight);
 
 							if (smoothen)
 								changedCorners += LandPatch.smoothChangeHeight(gameController.park, landPatch, c, dir);
