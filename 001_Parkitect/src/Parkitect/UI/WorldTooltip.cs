@@ -98,7 +98,7 @@ namespace Parkitect.UI
             }
             else
             {
-                animateTo(Vector3.zero, false);
+                animateTo(Vector3.zero, isKilled);
             }
         }
 
