@@ -93,11 +93,13 @@ namespace Parkitect.UI
         {
             if (zone == this.zone)
             {
+                this.markEmployee(employee);
                 employeeListPanel.addEntry(employee);
             }
             else
             {
                 this.unmarkEmployee(employee);
+                this.employeeListPanel.removeEntry(employee);
             }
         }
 
