@@ -356,7 +356,7 @@ public class Pathfinding {
     /// <param name="stepThrough"></param>
     /// <returns></returns>
     public IEnumerator runDebug(bool stepThrough) {
-        while (pathfindingData.openNodes.Count > 0) {
+        while (pathfindingData != null && pathfindingData.openNodes.Count > 0) {
 
             if (pathFindingDebugger != null) {
                 pathFindingDebugger.openNodes = pathfindingData.openNodes.List;
