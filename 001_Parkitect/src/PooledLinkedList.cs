@@ -20,6 +20,10 @@ public class PooledLinkedList<T> : IEnumerable<T>, IEnumerable
 
 		public Enumerator(PooledLinkedListNode<T> startNode)
 		{
+			while (startNode != null && startNode.disabled)
+			{
+				startNode = startNode.next;
+			}
 			this.startNode = startNode;
 			nextNode = startNode;
 		}
