@@ -20,7 +20,7 @@ public static class PostFX
             material.SetFloat("_Area", Area);
             material.SetFloat("_BlurSize", maxBlurSize);
             material.mainTexture = source;
-            Graphics.Blit(source, destination);
+            Graphics.Blit(source, destination, material);
         }
     }
 }

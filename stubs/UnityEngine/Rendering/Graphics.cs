@@ -12,6 +12,10 @@ namespace UnityEngine
         {
         }
 
+        public static void Blit(Texture source, RenderTexture dest, Material mat)
+        {
+        }
+
         public static void SetRenderTarget(RenderBuffer colorBuffer, RenderBuffer depthBuffer)
         {
         }
