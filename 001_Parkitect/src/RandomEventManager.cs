@@ -60,6 +60,7 @@ public class RandomEventManager : SerializedRawObject
 		this.randomEvents.Add(this.attractionBoostEvent);
 		this.randomEvents.Add(this.ridePartShortageEvent);
 		this.randomEvents.Add(this.vandalismWaveEvent);
+		this.randomEvents.Add(this.sicknessSpreadEvent);
 		foreach (IRandomEvent randomEvent in this.randomEvents)
 		{
 			randomEvent.init();
