@@ -131,6 +131,7 @@ public abstract class RestraintController : MonoBehaviour {
 			} else {
 				setToClosedPosition();
 				currentState = State.CLOSED;
+				transitionToState = State.CLOSED;
 			}
 		}
 
@@ -153,6 +154,7 @@ public abstract class RestraintController : MonoBehaviour {
 			} else {
 				setToOpenedPosition();
 				currentState = State.OPEN;
+				transitionToState = State.OPEN;
 			}
 		}
 
