@@ -263,7 +263,7 @@ public class Rotator : SerializedRawObject
         }
 
         float brakingSpeed = Mathf.Sqrt(2f * accelerationSpeed * remaining);
-        currentSpeed = Mathf.Min(currentSpeed, Mathf.Max(brakingSpeed, minSpeed));
+        currentSpeed = Mathf.Max(Mathf.Min(currentSpeed, brakingSpeed), minSpeed);
         if (currentSpeed * deltaTime >= remaining)
         {
             rotate(direction * remaining);
