@@ -27,6 +27,6 @@ public class ScreenSpaceCloudShadow : ImageEffectBase
         material.SetFloat("_Cloudiness", cloudiness);
         material.SetVector("_CloudOffset", new Vector4(cloudOffset.x, cloudOffset.y, 0, 0));
         material.mainTexture = source;
-        Graphics.Blit(source, destination);
+        Graphics.Blit(source, destination, material);
     }
 }
