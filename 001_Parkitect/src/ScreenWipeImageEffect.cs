@@ -15,6 +15,8 @@ public class ScreenWipeImageEffect : ImageEffectBase
         {
             material.SetFloat("_Weight", weight);
             material.mainTexture = source;
+            Graphics.Blit(source, destination, material);
+            return;
         }
 
         Graphics.Blit(source, destination);
