@@ -110,6 +110,7 @@ public class Stats
 			{TOTAL_MECHANICS, new TotalMechanicsStat()},
 			{TOTAL_SECURITY, new TotalSecurityStat()},
 			{TOTAL_ENTERTAINERS, new TotalEntertainersStat()},
+			{TOTAL_SHOPKEEPERS, new TotalShopkeeperStat()},
 			{HIGHEST_GUESTS, new HighestGuestStat()},
 			{HIGHEST_MONEY, new HighestMoneyStat()},
 			{AVERAGE_GUESTS, new AverageGuestStat()},
