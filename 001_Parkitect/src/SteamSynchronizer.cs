@@ -297,6 +297,7 @@ class SteamSynchronizer
                     writeToLocal(localFolder + file, steamData);
                     writeToLocal(localFolder + "backup-" + file, localData);
                     writeToSteam("backup-" + file, localData);
+                    continue;
                 }
 
                 //Create headers
