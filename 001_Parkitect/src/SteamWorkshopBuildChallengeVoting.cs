@@ -152,6 +152,8 @@ public class SteamWorkshopBuildChallengeVoting : MonoBehaviour, IPointerEnterHan
 
     private void progressQueue()
     {
+        stopAutoSkip();
+        
         if ( votingQueue.Count <= 0 )
         {
             queryEntries();
