@@ -23,7 +23,7 @@ public class TerrainAreaHighlightRectangle : TerrainAreaHighlight {
   }
 
   public void setRectangle(int newStartX, int newStartZ, int newEndX, int newEndZ) {
-    if (newStartX == startX && newStartZ == startZ && newEndX == endX && newEndZ == endZ) {
+    if (!cleared && newStartX == startX && newStartZ == startZ && newEndX == endX && newEndZ == endZ) {
       return;
     }
     GameController.Instance.park.clampToValidPosition(ref newStartX, ref newStartZ);
