@@ -25,6 +25,7 @@ public class TerrainGridBuilderProjector : MonoBehaviour
 
         projector.orthographicSize = size;
         materialInstance = material != null ? new Material(material) : new Material(Shader.Find("Projector/Light"));
+        projector.material = materialInstance;
         setGridTexture(gridTextureSquares);
         setCurrentlyEnabled(false);
     }

@@ -240,6 +240,7 @@ namespace UnityEngine
         public float farClipPlane = 100f;
         public float aspectRatio = 1f;
         public float orthographicSize = 10f;
+        public Material material;
     }
 
     public static class RenderSettings
