@@ -286,7 +286,12 @@ public class Track4 : SerializedMonoBehaviour
             int firstStation = 0;
             for (int i = 0; i < spawnLocations.Count; i++)
             {
-                if (trackSegments[spawnLocations[i].trackSegmentIndex] is Station)
+                int segmentIndex = spawnLocations[i].trackSegmentIndex;
+                TrackSegment4 segment = trackSegments[segmentIndex];
+                bool stationEnd = segment is Station
+                    && !(segment.isConnectedToNextSegment && trackSegments[getNextSegmentIndex(segmentIndex)] is Station)
+                    && (i == spawnLocations.Count - 1 || spawnLocations[i + 1].trackSegmentIndex != segmentIndex);
+                if (stationEnd)
                 {
                     firstStation = i;
                     break;
