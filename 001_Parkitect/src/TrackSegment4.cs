@@ -220,7 +220,8 @@ public abstract class TrackSegment4 : BuildableObject, IExtractDebugInfo, ITerra
     {
         if (lane == 0)
         {
-            var p = this.curves[curveIndex(ref t)].getPoint(t);
+            float curveT = t;
+            var p = this.curves[curveIndex(ref curveT)].getPoint(curveT);
             if(meshGenerator.heartlineOffset > 0f)
             {
                 p += getNormal(t) * meshGenerator.heartlineOffset;
