@@ -1775,7 +1775,9 @@ public class Train : SerializedMonoBehaviour, IFixedUpdateEvent, IEventedObject
 			if (track.TrackedRide.airSoundVolume > 0)
 			{
 				airSound = SoundAssetManager.Instance.trackedRideAir.playFlat(transform, true);
-				airSound.SetVolume(volume * track.TrackedRide.airSoundVolume);
+
+				if (airSound != null)
+					airSound.SetVolume(volume * track.TrackedRide.airSoundVolume);
 			}
 		}
 	}
