@@ -263,10 +263,11 @@ public class VisibilityGrid
         {
             from.x = Mathf.Min( dirtyPatch.x, from.x );
             to.x = Mathf.Max( dirtyPatch.x, to.x );
-            from.y = Mathf.Min( dirtyPatch.x, from.y );
-            to.y = Mathf.Max( dirtyPatch.x, to.y );
-            from.z = Mathf.Min( dirtyPatch.x, from.z );
-            to.z = Mathf.Max( dirtyPatch.x, to.z );
+            IntVector3 center = (IntVector3)dirtyPatch.CenterPosition;
+            from.y = Mathf.Min( center.y, from.y );
+            to.y = Mathf.Max( center.y, to.y );
+            from.z = Mathf.Min( center.z, from.z );
+            to.z = Mathf.Max( center.z, to.z );
         }
 
 		markAreaDirty(from, to);
@@ -398,7 +399,7 @@ public class VisibilityGrid
 			var unitCell = getCell( cube.position );
             if( unitCell == null ) continue;
 			
-			unitCell.add( new VisibilityGridCellEntry( data.handle, data.flags, cube.cell ) );
+			unitCell.add( new VisibilityGridCellEntry( data.handle, instruction.flags, cube.cell ) );
 
             octree.Add(obj, new Bounds(cube.origin, new Vector3( CELL_SIZE, CELL_SIZE, CELL_SIZE)) );
             if( !dirty.Contains(cube.position) )
@@ -703,7 +704,7 @@ public class VisibilityGrid
             var cell = getCell(pos.position);
             if(cell == null) continue;
             count++;
-            value += cell.trackInfo[pos.cellIndex].score;
+            value += cell.trackInfo?[pos.cellIndex]?.score ?? 0;
         }
 
         return count == 0 ? 0 : value / count;
