@@ -104,6 +104,9 @@ public class WaterChunk : MonoBehaviour
         mesh.triangles = triangles;
         mesh.RecalculateNormals();
         mesh.RecalculateBounds();
+        MeshCollider meshCollider = GetComponent<MeshCollider>();
+        meshCollider.sharedMesh = null;
+        meshCollider.sharedMesh = mesh;
 
         meshRenderer.enabled = drawnLandPatches.Count > 0;
     }
