@@ -34,7 +34,11 @@ namespace Caldavo
             set
             {
                 if (i < Count)
+                {
+                    _set.Remove(_list[i]);
                     _list[i] = value;
+                    _set.Add(value);
+                }
             }
         }
 
