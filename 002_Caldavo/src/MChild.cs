@@ -89,13 +89,13 @@ namespace Caldavo
 		 	set 
 			{
 				if (value)
-					Controller.Pitch = Pitch * -1f;
+					Controller.Pitch = -Mathf.Abs(Pitch);
 				else
-					Controller.Pitch = Pitch;
+					Controller.Pitch = Mathf.Abs(Pitch);
 			}
 			get
 			{
-				return Reverse;
+				return Controller.Pitch < 0f;
 			}
 		}
 		#endregion
