@@ -513,6 +513,7 @@ namespace Caldavo
 						if (EnsureReturnInstance(clip) == false)
 						{
 							Debug.LogError("MCore Logic - could not ensure a return Instance! " + pItem.Name);
+							MManager.Pool.PutVoiceAvailable(voice);
 							return false;
 						}
 					}
@@ -528,6 +529,7 @@ namespace Caldavo
 							Debug.LogWarning(_soundHierarchy[_hierarchyLevel].name + " can seek up to " + (sourceData.PlayOffsetTime + sourceData.PlayOffsetRange) + " past it's clip length" + clip.length);
 						}
 
+						MManager.Pool.PutVoiceAvailable(voice);
 						return false;
 					}
 
