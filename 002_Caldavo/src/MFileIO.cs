@@ -41,7 +41,7 @@ namespace Caldavo {
 		}
 		public static string ReadStream(string path) {
 
-			using (FileStream stream = new FileStream(path, FileMode.Open)) {
+			using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read)) {
 				using (StreamReader reader = new StreamReader(stream)) {
 					return reader.ReadToEnd();
 				}
