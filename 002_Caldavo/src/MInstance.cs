@@ -386,6 +386,7 @@ namespace Caldavo
             PositioningOverride = null;
             _leadinActive = false;
             _leadinWait = 0;
+            _hrtfUpdateNeeded = FunctionResult.NoActionNeeded;
 
             if (_context.Rtpcs == null)
                 _context.Rtpcs = new Dictionary<MVoice, List<MModulationItem>>();
@@ -455,6 +456,7 @@ namespace Caldavo
             }
 
             _requestedSeekPosition = -1f;
+            _hrtfUpdateNeeded = FunctionResult.NoActionNeeded;
 
             // No more voices left, we can now destroy this MInstance
             if (_context.Voices.Count == 0)
