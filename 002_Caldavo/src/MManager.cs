@@ -172,6 +172,7 @@ namespace Caldavo
         void EnsureCaldavoSystems()
         {
             // AudioConfig cleanups
+            if (Config == null) Config = MConfig.GetConfig();
             _audioConfig = AudioSettings.GetConfiguration();
             _audioConfig.numVirtualVoices = 32;
             _audioConfig.numRealVoices = Config.MaxVoiceCount;
