@@ -170,7 +170,7 @@ namespace Caldavo
             MVoice oldestNonLoop = null;
             MVoice oldestLoop = null;
 
-            for (int c = GetVoiceCount() - 1; c >= 0; c--)
+            for (int c = _voices.Count - 1; c >= 0; c--)
             {
                 var current = _voices[c];
 
