@@ -124,6 +124,8 @@ namespace Caldavo
             for (int i = 0; i < childDif; ++i)
             {
                 var child = _cActive.StealObject(2, false);
+                var stolenChild = child as MChild;
+                if (stolenChild != null && stolenChild.VoiceUnsubscription != null) stolenChild.VoiceUnsubscription(); // the robbed voice lets go of it
                 _cAvailable.PutObject(child);
             }
 
