@@ -153,6 +153,7 @@ namespace Caldavo
                 Clip = null,
                 Loop = false,
                 Reverse = false,
+                Priority = 128,
 
                 SpatialBlend = 1f,
                 Hrtf = false,
