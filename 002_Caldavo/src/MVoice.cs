@@ -87,7 +87,7 @@ namespace Caldavo
                 return false;
             }
             child.Volume = _voiceData.CachedVolume;
-            if (_voiceData.CachedVolume <= MManager.Config.CullingVolumeLinear || _voiceData.CachedPitch <= MManager.Config.CullingPitch)
+            if (_voiceData.CachedVolume <= MManager.Config.CullingVolumeLinear || Mathf.Abs(_voiceData.CachedPitch) <= MManager.Config.CullingPitch)
             {
                 // Do not error here, early out
                 SetState(MPoolableState.Virtualizing);
@@ -286,7 +286,7 @@ namespace Caldavo
 
         protected override bool PutPoolInactive()
         {
-            if (MManager.Config.EnableCulling)
+            if (MManager.Config.EnableCulling && ParentObject != null)
             {
                 if (!ParentObject.inActiveVoices.Contains(this))
                     ParentObject.inActiveVoices.Add(this);
