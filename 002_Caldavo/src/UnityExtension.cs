@@ -11,8 +11,8 @@ namespace Caldavo {
  			for(int kf = 0; kf < input.keys.Length; kf++){
 				Keyframe inKey = input.keys[kf];
  				Keyframe k = new Keyframe(inKey.time * timeScale, inKey.value){
- 					inTangent = inKey.inTangent / 100f,
- 					outTangent = inKey.outTangent / 100f
+ 					inTangent = inKey.inTangent / timeScale,
+ 					outTangent = inKey.outTangent / timeScale
  				};
  				keyFrames[kf] = k;
  			}
