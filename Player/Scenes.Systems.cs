@@ -115,11 +115,13 @@ namespace Player
             GameObject rig = new GameObject("Light Rig");
             rig.SetActive(false);
             Light keyLight = new GameObject("Key Light").AddComponent<Light>();
+            keyLight.type = LightType.Directional;
             keyLight.intensity = 1f;
             keyLight.shadowStrength = 0.6f;
             keyLight.transform.SetParent(rig.transform, false);
             keyLight.transform.rotation = Quaternion.Euler(35f, 315f, 0f);
             Light fillLight = new GameObject("Fill Light").AddComponent<Light>();
+            fillLight.type = LightType.Directional;
             fillLight.intensity = 0.5f;
             fillLight.transform.SetParent(rig.transform, false);
             LightMoodController mood = rig.AddComponent<LightMoodController>();

@@ -227,8 +227,15 @@ namespace UnityEngine
         Soft = 2
     }
 
+    public enum LightType
+    {
+        Directional = 1,
+        Point = 2
+    }
+
     public sealed class Light : Behaviour
     {
+        public LightType type = LightType.Point;
         public float intensity = 1f;
         public LightShadows shadows = LightShadows.None;
         public float shadowStrength = 1f;
