@@ -18,12 +18,12 @@ public class ProfitForXMonthsAchievement : AbstractAchievement
     {
         List<MonthlyTransactions> monthlyTransactionsList = GameController.Instance.park.parkInfo.getMonthlyTransactions();
 
-        if (monthlyTransactionsList.Count < unlockValue)
+        if (monthlyTransactionsList.Count <= unlockValue)
         {
             return;
         }
         
-        for (int i = monthlyTransactionsList.Count - 1; i >= monthlyTransactionsList.Count - unlockValue; i--)
+        for (int i = monthlyTransactionsList.Count - 2; i >= monthlyTransactionsList.Count - 1 - unlockValue; i--)
         {
             MonthlyTransactions transaction = monthlyTransactionsList[i];
             if (transaction.getOperatingProfit() <= 0f)
