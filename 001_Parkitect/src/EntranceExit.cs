@@ -186,6 +186,7 @@ public abstract class EntranceExit : Block
         {
             activeInfoPip.Kill();
             activeInfoPip = null;
+            notConnectedPip = null;
         }
         else if (needsPip && notConnectedPip == null)
         {
