@@ -554,6 +554,14 @@ public class BuildingTests : GameTest
         PlayerLoopHost.ReleaseKey(KeyCode.W);
         Seconds(0.5f);
         Assert.True(Vector3.Dot(Camera.main.transform.position - before, ahead) > 1f);
+        // two locked pans in a row (as the tutorial makes them) take the view back; once over, the key moves it again
+        cameraController.panTo(new Vector3(20f, 1f, 20f), true);
+        cameraController.panTo(new Vector3(30f, 1f, 30f), true);
+        RunUntil(() => Vector3.Distance(Camera.main.transform.position, before) < 0.1f);
+        PlayerLoopHost.PressKey(KeyCode.W);
+        RunUntil(() => Vector3.Dot(Camera.main.transform.position - before, ahead) > 1f);
+        PlayerLoopHost.ReleaseKey(KeyCode.W);
+        Seconds(0.5f);
         // five notches of the wheel zoom out visibly (the park camera's narrow view, which the controller's numbers fit)
         float height = Camera.main.transform.position.y;
         for (int i = 0; i < 5; i++)
