@@ -83,6 +83,12 @@ public class CaldavoJobTests : CaldavoTest {
 		Assert.InRange(source.volume, 0.2f, 0.3f);
 		Seconds(0.6f);
 		Assert.False(source.isPlaying);
+
+		// played reversed: it plays at a negative pitch and keeps playing
+		AudioSource reversed = SourceOf(Sound(2f, loop: true, new MAdvancedProp { Reverse = true }).Play2D());
+		Seconds(0.5f);
+		Assert.True(reversed.isPlaying);
+		Assert.Equal(-1f, reversed.pitch, 3);
 	}
 
 	[Fact]
