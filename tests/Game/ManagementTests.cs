@@ -357,6 +357,20 @@ public class ManagementTests : GameTest
         StatEntry loanStat = stats.GetComponentsInChildren<StatEntry>().Single(e => find<TextMeshProUGUI>(e, "Key").text == "Loan taken");
         Assert.Equal("$0.00", find<TextMeshProUGUI>(loanStat, "Yours").text);
 
+        // a guest pays the entrance fee each month: six months in profit unlock the profit achievement
+        AbstractAchievement profitMonths = (AbstractAchievement)AchievementsTracker.Instance.getAchievement("PROFIT_FOR_X_MONTHS");
+        Park.setState(Park.State.OPENED);
+        Time.timeScale = 30f;
+        for (int month = 0; month < 6; month++)
+        {
+            Assert.False(profitMonths.completed);
+            int now = Calendar.getMonth();
+            guestsInPark(1);
+            RunUntil(() => Calendar.getMonth() != now, 3000);
+        }
+        Time.timeScale = 1f;
+        Assert.True(profitMonths.completed);
+
         GameController.Instance.quitToCampaignMap();
         Frames(5);
         string saved = System.IO.File.ReadAllText(AchievementsTracker.achievementsFilePath);
@@ -442,6 +456,7 @@ public class ManagementTests : GameTest
         List<Guest> guests = guestsInPark(9);
         Assert.Equal(9, Park.getGuestCount());
         RandomEventManager events = Park.randomEventManager;
+        Assert.Contains(events.sicknessSpreadEvent, events.getRandomEvents());
         System.Func<bool> fired = () => events.isParkEventActive() || guests.Any(g => g.isVandal);
 
         Time.timeScale = 30f;
