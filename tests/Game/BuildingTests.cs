@@ -282,6 +282,12 @@ public class BuildingTests : GameTest
         ClickAt(new Vector3(97.5f, land.getHighestHeight(), 50.5f));
         Assert.Equal(LandPatch.OwnershipState.OWNED, land.Ownership);
         Assert.Equal(money - Park.parkInfo.landTilePrice, Park.parkInfo.money, 2);
+        // pressed on the same tile again, the selection highlights it again
+        MouseTo(new Vector3(97.5f, land.getHighestHeight(), 50.5f));
+        PlayerLoopHost.PressMouseButton(0);
+        RunUntil(() => Object.FindObjectsOfType<TerrainAreaHighlightRectangle>().Any(r => r.containsLandPatch(land)));
+        PlayerLoopHost.ReleaseMouseButton(0);
+        Frames(1);
         ClickAt(new Vector3(97.5f, land.getHighestHeight(), 10.5f));
         Assert.Equal(LandPatch.OwnershipState.NONE, Park.getTerrain(97, 10).Ownership);
         Assert.Equal(money - Park.parkInfo.landTilePrice, Park.parkInfo.money, 2);

@@ -76,6 +76,15 @@ public class ManagementTests : GameTest
         Frames(5);
         Assert.True(generator == null);
 
+        // the land window's tool buys a tile put up for sale, with no price tag in the editor
+        LandPatch land = Park.getTerrain(30, 25);
+        land.Ownership = LandPatch.OwnershipState.FOR_SALE;
+        GameObject.Find("Building Menu").transform.Find("Land").GetComponent<Toggle>().isOn = true;
+        RunUntil(() => GameController.Instance.isActiveMouseTool(Object.FindObjectOfType<LandOwnershipTools>()));
+        ClickAt(Park.getTerrainPointAt(new Vector3(30.5f, 0f, 25.5f)));
+        Assert.Equal(LandPatch.OwnershipState.OWNED, land.Ownership);
+        AssertNoErrors();
+
         ScenarioEditorWindow editor = openWindow<ScenarioEditorWindow>("Scenario Editor");
         Assert.NotNull(editor);
         GoalsEditorTab goalsTab = editor.GetComponentInChildren<GoalsEditorTab>(true);
