@@ -171,6 +171,13 @@ public class BuildingTests : GameTest
         Control<Toggle>(signWindow, "noEntryForGuestsToggle").isOn = true;
         Assert.True(sign.isNoEntryForGuests);
         Assert.Equal("✕Staff Only✕", sign.text);
+        // a symbol goes in at the caret, after each one inserted: also when a further no-entry option put a shorter text in
+        for (int i = 0; i < 13; i++)
+            signWindow.insertSymbol("★");
+        Control<Toggle>(signWindow, "noEntryForJanitorsToggle").isOn = true;
+        Assert.Equal("✕Staff Only✕", sign.text);
+        signWindow.insertSymbol("★");
+        Assert.Equal("✕Staff Only✕★", sign.text);
         AssertNoErrors();
         Close(tabs);
 

@@ -94,6 +94,14 @@ public class PeopleTests : GameTest
         RunUntil(() => guest.FoodConsumed > 0, 7200);
         Assert.True(guest.Hunger < hunger - 0.2f);
 
+        // on paths strewn with trash the guest won't stay any longer, and heads out of the park
+        for (int z = 5; z <= 12; z++)
+            for (int i = 0; i < 4; i++)
+                DropTrash(new Vector3(50.5f, Park.defaultLandHeight, z + 0.5f));
+        RunUntil(() => Thought(guest, "I don't want to stay any longer in this filthy park!"), 7200);
+        RunUntil(() => guest.longTermPlan is LeaveParkPlan, 7200);
+        RunUntil(() => guest.visitingState == Guest.VisitingState.LEFT_PARK, 7200);
+
         // sent home, the guests walk back to the spawn and are gone
         Park.setState(Park.State.CLOSED_SEND_GUESTS_HOME);
         RunUntil(() => Park.getGuestCount() == 0 && guest == null, 7200);
