@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): navigation in its plainest working form. A navigation mesh is
+// Part of the stand-in for the Unity engine (see README.md): navigation in its plainest working form. A navigation mesh is
 // the top faces of the Box sources it is built from, within its bounds (across the ground), less the not-walkable
 // modifier boxes and less where a not-walkable collider that CollectSources found (render meshes are not read) reaches
 // up through them within the agent's height. Paths are straight lines on it; agents move along them at their speed in

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): the Animator keeps its parameters and the state it was told to play; nothing moves.
+// Part of the stand-in for the Unity engine (see README.md): the Animator keeps its parameters and the state it was told to play; nothing moves.
 // Of the controller it knows only its layers and the states that play once: such a state plays on its own layer, lasts its length, sends its animation event, and then the layer goes back to its default state; any other state plays on the base layer until another is played.
 using System.Collections.Generic;
 using System.Text;

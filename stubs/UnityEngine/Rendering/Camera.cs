@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): cameras render nothing, but their projections (WorldToScreenPoint, ScreenPointToRay and kin) are computed for real from the transform; the screen is a fixed 1920x1080.
+// Part of the stand-in for the Unity engine (see README.md): cameras render nothing, but their projections (WorldToScreenPoint, ScreenPointToRay and kin) are computed for real from the transform; the screen is a fixed 1920x1080.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 

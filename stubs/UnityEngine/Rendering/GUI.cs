@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): the immediate-mode GUI draws nothing. The host calls OnGUI once a
+// Part of the stand-in for the Unity engine (see README.md): the immediate-mode GUI draws nothing. The host calls OnGUI once a
 // frame; a button answers true, and a toggle the flipped value, when whoever drives the loop clicked its label for that pass
 // (PlayerLoopHost.ClickGUI); other controls hand back the value they were given.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): Graphics, GL, Gizmos and command buffers are plain (nothing is drawn); culling groups tell what the camera's view holds; QualitySettings store their values and SystemInfo answers from the host.
+// Part of the stand-in for the Unity engine (see README.md): Graphics, GL, Gizmos and command buffers are plain (nothing is drawn); culling groups tell what the camera's view holds; QualitySettings store their values and SystemInfo answers from the host.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): input. The stand-in player has no devices: whoever drives the
+// Part of the stand-in for the Unity engine (see README.md): input. The stand-in player has no devices: whoever drives the
 // loop moves the mouse and presses its buttons and the keys through PlayerLoopHost; there are no touches.
 using System;
 using System.Collections.Generic;

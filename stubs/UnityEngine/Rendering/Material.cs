@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): Material, MaterialPropertyBlock and Shader keep their properties for real; nothing is drawn.
+// Part of the stand-in for the Unity engine (see README.md): Material, MaterialPropertyBlock and Shader keep their properties for real; nothing is drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): Mesh keeps its arrays for real; bounds, normals and CombineMeshes are computed; nothing is drawn.
+// Part of the stand-in for the Unity engine (see README.md): Mesh keeps its arrays for real; bounds, normals and CombineMeshes are computed; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;

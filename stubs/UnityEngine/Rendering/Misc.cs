@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): profiler, analytics, asset bundles, the network (offline), video and timeline players are plain; players keep their time in game time and show nothing.
+// Part of the stand-in for the Unity engine (see README.md): profiler, analytics, asset bundles, the network (offline), video and timeline players are plain; players keep their time in game time and show nothing.
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): particle systems are plain. They simulate and draw no particles; the modules hold their values and the play state follows Play/Stop.
+// Part of the stand-in for the Unity engine (see README.md): particle systems are plain. They simulate and draw no particles; the modules hold their values and the play state follows Play/Stop.
 using System.Collections.Generic;
 
 namespace UnityEngine

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): physics. Rays hit the box, sphere and mesh colliders of active
+// Part of the stand-in for the Unity engine (see README.md): physics. Rays hit the box, sphere and mesh colliders of active
 // objects, triggers are told each fixed step which colliders they start and stop overlapping, and the object under the
 // mouse gets the mouse messages before Update; rigid bodies hold their values and nothing is simulated (no forces, no
 // collisions).

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): the Post-processing Stack v2 and the Standard Assets image effects are plain; they hold their settings and change no image, as nothing is drawn.
+// Part of the stand-in for the Unity engine (see README.md): the Post-processing Stack v2 and the Standard Assets image effects are plain; they hold their settings and change no image, as nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): renderers, lights and projectors hold their values and draw nothing; materials, property blocks and bounds behave as in Unity.
+// Part of the stand-in for the Unity engine (see README.md): renderers, lights and projectors hold their values and draw nothing; materials, property blocks and bounds behave as in Unity.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 

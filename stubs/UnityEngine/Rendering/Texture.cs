@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine (see PLAN.md): Texture2D keeps its pixels for real (PNG work by Hjg.Pngcs); render textures and sprites hold their sizes, nothing is drawn.
+// Part of the stand-in for the Unity engine (see README.md): Texture2D keeps its pixels for real (PNG work by Hjg.Pngcs); render textures and sprites hold their sizes, nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.IO;
