@@ -88,11 +88,11 @@ namespace Parkitect.UI
             if(canQuit)
             {
                 // Update save message
-                int minutes = Mathf.RoundToInt(MathUtility.floorToNearest(Time.realtimeSinceStartup - GameController.Instance.lastSaveTime, 60));
-                if (minutes >= 300)
+                int secondsSinceSave = Mathf.RoundToInt(MathUtility.floorToNearest(Time.realtimeSinceStartup - GameController.Instance.lastSaveTime, 60));
+                if (secondsSinceSave >= 300)
                 {
                     saveWarningMessageContent.gameObject.SetActive(true);
-                    saveWarningMessage.text = I18N.GetString("The last time this park has been saved is {0} ago", TextUtility.formatTimeMinutes(minutes));
+                    saveWarningMessage.text = I18N.GetString("The last time this park has been saved is {0} ago", TextUtility.formatTimeMinutes(secondsSinceSave));
                 }
                 else
                     saveWarningMessageContent.gameObject.SetActive(false);
