@@ -44,28 +44,28 @@ namespace Caldavo
 
         public int Count { get { return _list.Count; } }
 
-        public bool Contains(T obj)
+        public bool Contains(T element)
         {
-            return _set.Contains(obj);
+            return _set.Contains(element);
         }
 
-        public bool Add(T obj)
+        public bool Add(T element)
         {
-            if (!_set.Add(obj))
+            if (!_set.Add(element))
             {
                 return false;
             }
-            _list.Add(obj);
+            _list.Add(element);
             return true;
         }
 
-        public bool Remove(T obj)
+        public bool Remove(T element)
         {
-            if (!_set.Remove(obj))
+            if (!_set.Remove(element))
             {
                 return false;
             }
-            return _list.Remove(obj);
+            return _list.Remove(element);
         }
 
         public bool RemoveAt(int index)
@@ -81,9 +81,9 @@ namespace Caldavo
             return false;
         }
 
-        public void CopyTo(ref T[] array)
+        public void CopyTo(ref T[] destination)
         {
-            _list.CopyTo(array);
+            _list.CopyTo(destination);
         }
     }
 }
