@@ -33,10 +33,10 @@ public class BusDropoffAttractionEvent : BusDropoffEvent
 		{
 			Guest guest = GameController.Instance.park.spawnGuest();
 			guest.setFavoriteAttraction(this.attraction, UnityEngine.Random.Range(0.7f, 1f));
-			float num = Mathf.Clamp01(this.attraction.getIntensityRating() - UnityEngine.Random.Range(0.2f, 0.4f));
-			float num2 = Mathf.Clamp01(this.attraction.getIntensityRating() + UnityEngine.Random.Range(0.2f, 0.4f));
-			guest.MinIntensity = num;
-			guest.MaxIntensity = num2;
+			float minIntensity = Mathf.Clamp01(this.attraction.getIntensityRating() - UnityEngine.Random.Range(0.2f, 0.4f));
+			float maxIntensity = Mathf.Clamp01(this.attraction.getIntensityRating() + UnityEngine.Random.Range(0.2f, 0.4f));
+			guest.MinIntensity = minIntensity;
+			guest.MaxIntensity = maxIntensity;
 		}
 		this.once = true;
 	}
@@ -44,10 +44,10 @@ public class BusDropoffAttractionEvent : BusDropoffEvent
 	private Attraction getRandomOpenAttraction()
 	{
 		ReadOnlyCollection<Attraction> attractions = GameController.Instance.park.getAttractions();
-		int num = UnityEngine.Random.Range(0, attractions.Count);
+		int startIndex = UnityEngine.Random.Range(0, attractions.Count);
 		for (int i = 0; i < attractions.Count; i++)
 		{
-			Attraction attraction = attractions[(i + num) % attractions.Count];
+			Attraction attraction = attractions[(i + startIndex) % attractions.Count];
 			if (attraction.isOpened() && attraction.isOperational() && attraction.getIntensityRating() < 1f)
 			{
 				return attraction;
