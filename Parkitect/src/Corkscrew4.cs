@@ -6,30 +6,30 @@ public class Corkscrew4 : TrackSegment4
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
 		CubicBezier cubicBezier = new CubicBezier();
-		Vector3 vector = Vector3.Cross(Vector3.up, previousSegment.getDirection()).normalized;
-		float num = 180f;
+		Vector3 sideDirection = Vector3.Cross(Vector3.up, previousSegment.getDirection()).normalized;
+		float rotationChange = 180f;
 		if (this.angle > 0f)
 		{
-			vector *= -1f;
-			num *= -1f;
+			sideDirection *= -1f;
+			rotationChange *= -1f;
 		}
-		float num2 = (float)(this.track.TrackedRide.minCorkscrewSize - 1) + (float)this.size;
+		float corkscrewSize = (float)(this.track.TrackedRide.minCorkscrewSize - 1) + (float)this.size;
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
-		cubicBezier.p3 = cubicBezier.p0 + previousSegment.getHorizontalDirection() * lengthMultiplicatorHorizontal * (0.5f + num2) - vector * lengthMultiplicatorHorizontal * (0.5f + num2);
+		cubicBezier.p3 = cubicBezier.p0 + previousSegment.getHorizontalDirection() * lengthMultiplicatorHorizontal * (0.5f + corkscrewSize) - sideDirection * lengthMultiplicatorHorizontal * (0.5f + corkscrewSize);
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
 		if (Vector3.Dot(previousSegment.getNormal(1f), Vector3.down) < 0f)
 		{
-			cubicBezier.p3.y = cubicBezier.p3.y - num2;
-			this.deltaRotation += -num;
+			cubicBezier.p3.y = cubicBezier.p3.y - corkscrewSize;
+			this.deltaRotation += -rotationChange;
 		}
 		else
 		{
-			cubicBezier.p3.y = cubicBezier.p3.y + num2;
-			this.deltaRotation += num;
+			cubicBezier.p3.y = cubicBezier.p3.y + corkscrewSize;
+			this.deltaRotation += rotationChange;
 		}
-		cubicBezier.p1 = cubicBezier.p0 + previousSegment.getDirection() * num2;
-		cubicBezier.p2 = cubicBezier.p3 + vector * num2;
+		cubicBezier.p1 = cubicBezier.p0 + previousSegment.getDirection() * corkscrewSize;
+		cubicBezier.p2 = cubicBezier.p3 + sideDirection * corkscrewSize;
 		this.addCurve(cubicBezier);
 	}
 
