@@ -34,57 +34,57 @@ public class DebugInformationGuests : DebugWindow
 
 	private void debuggerIntensityDistribution()
 	{
-		int num = 11;
-		int[] array = new int[num];
+		int bucketCount = 11;
+		int[] guestsPerBucket = new int[bucketCount];
 		IList<Guest> guests = this.gameController.park.getGuests();
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int totalCount = 0;
+		for (int i = 0; i < bucketCount; i++)
 		{
-			float num3 = (float)i / ((float)num - 1f);
+			float intensity = (float)i / ((float)bucketCount - 1f);
 			for (int j = 0; j < guests.Count; j++)
 			{
-				if (guests[j].MinIntensity <= num3 && guests[j].MaxIntensity >= num3)
+				if (guests[j].MinIntensity <= intensity && guests[j].MaxIntensity >= intensity)
 				{
-					array[i]++;
-					num2++;
+					guestsPerBucket[i]++;
+					totalCount++;
 				}
 			}
 		}
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < bucketCount; k++)
 		{
-			GUILayout.Box((k / 10f).ToString() + ": " + array[k], GUILayout.Width((float)array[k] / (float)num2 * 1000f));
+			GUILayout.Box((k / 10f).ToString() + ": " + guestsPerBucket[k], GUILayout.Width((float)guestsPerBucket[k] / (float)totalCount * 1000f));
 		}
 	}
 
 	private void debuggerLongestTimeSinceRide()
 	{
-		List<LastExperience> list = new List<LastExperience>();
+		List<LastExperience> lastExperiences = new List<LastExperience>();
 		foreach (Guest guest in this.gameController.park.getGuests())
 		{
 			List<Experience> experiences = guest.experienceLog.getExperiences();
-			int num = guest.getTimeSpentInPark();
-			for (int num2 = experiences.Count - 1; num2 >= 0; num2--)
+			int timeSinceRide = guest.getTimeSpentInPark();
+			for (int experienceIndex = experiences.Count - 1; experienceIndex >= 0; experienceIndex--)
 			{
-				if (experiences[num2] is LeftAttractionExperience)
+				if (experiences[experienceIndex] is LeftAttractionExperience)
 				{
-					num = ParkInfo.ParkTime - experiences[num2].timeStamp;
+					timeSinceRide = ParkInfo.ParkTime - experiences[experienceIndex].timeStamp;
 					break;
 				}
 			}
 			LastExperience lastExperience = default(LastExperience);
 			lastExperience.guest = guest;
-			lastExperience.timeSince = num;
-			LastExperience item = lastExperience;
-			list.Add(item);
+			lastExperience.timeSince = timeSinceRide;
+			LastExperience newEntry = lastExperience;
+			lastExperiences.Add(newEntry);
 		}
-		list.Sort((LastExperience x, LastExperience y) => y.timeSince.CompareTo(x.timeSince));
+		lastExperiences.Sort((LastExperience x, LastExperience y) => y.timeSince.CompareTo(x.timeSince));
 		GUILayout.BeginVertical(GUILayout.Width(40f));
 		{
-			foreach (LastExperience item2 in list)
+			foreach (LastExperience entry in lastExperiences)
 			{
-				if (GUILayout.Button(TextUtility.formatTime(item2.timeSince) + " - " + item2.guest.getName()))
+				if (GUILayout.Button(TextUtility.formatTime(entry.timeSince) + " - " + entry.guest.getName()))
 				{
-					item2.guest.onOpenInfoWindow();
+					entry.guest.onOpenInfoWindow();
 				}
 			}
 			GUILayout.EndVertical();
