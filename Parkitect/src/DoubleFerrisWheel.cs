@@ -111,10 +111,10 @@ public class DoubleFerrisWheel : FlatRide
 	public override void tick(StationController stationController)
 	{
 		this.updateGondolas();
-		Rotator[] array = this.wheelRotators;
-		for (int i = 0; i < array.Length; i++)
+		Rotator[] rotators = this.wheelRotators;
+		for (int i = 0; i < rotators.Length; i++)
 		{
-			Rotator rotator = array[i];
+			Rotator rotator = rotators[i];
 			rotator.tick(Time.deltaTime);
 		}
 		if (stationController != null && stationController.getState() != StationController.State.ACTIVE)
@@ -123,10 +123,10 @@ public class DoubleFerrisWheel : FlatRide
 		}
 		if (loading)
 		{
-			float num = 360f / (float)gondolasPerWheel * (float)(nextGondola - 1) + (float)(180 * nextUnloadedWheel);
-			float num2 = 360f / (float)gondolasPerWheel * (float)nextGondola + (float)(180 * nextUnloadedWheel);
-			Quaternion from = Quaternion.Euler(0f, 0f, -num);
-			Quaternion to = Quaternion.Euler(0f, 0f, -num2);
+			float fromAngle = 360f / (float)gondolasPerWheel * (float)(nextGondola - 1) + (float)(180 * nextUnloadedWheel);
+			float toAngle = 360f / (float)gondolasPerWheel * (float)nextGondola + (float)(180 * nextUnloadedWheel);
+			Quaternion from = Quaternion.Euler(0f, 0f, -fromAngle);
+			Quaternion to = Quaternion.Euler(0f, 0f, -toAngle);
 			loadingProgress += Time.deltaTime / lerpTimeBetweenGondolas;
 			wheels[nextUnloadedWheel].localRotation = Quaternion.Lerp(from, to, Mathfx.Hermite(0f, 1f, loadingProgress));
 			return;
@@ -158,19 +158,19 @@ public class DoubleFerrisWheel : FlatRide
 	{
 		if (this.loading)
 		{
-			bool flag = this.loadingProgress >= 1f;
-			if (flag)
+			bool loadingFinished = this.loadingProgress >= 1f;
+			if (loadingFinished)
 			{
 				this.loadingProgress = 0f;
 			}
-			return flag;
+			return loadingFinished;
 		}
-		bool flag2 = this.currentState == DoubleFerrisWheel.State.STOPPING_WHEEL && this.wheelRotators[this.nextUnloadedWheel].isStopped();
-		if (flag2)
+		bool wheelStopped = this.currentState == DoubleFerrisWheel.State.STOPPING_WHEEL && this.wheelRotators[this.nextUnloadedWheel].isStopped();
+		if (wheelStopped)
 		{
 			this.loading = true;
 		}
-		return flag2;
+		return wheelStopped;
 	}
 
 	public override bool isCycleFinished()
@@ -180,9 +180,9 @@ public class DoubleFerrisWheel : FlatRide
 
 	private void updateGondolas()
 	{
-		foreach (Transform obj in this.gondolas)
+		foreach (Transform gondola in this.gondolas)
 		{
-			obj.forward = base.transform.forward;
+			gondola.forward = base.transform.forward;
 		}
 	}
 
