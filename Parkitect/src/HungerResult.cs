@@ -9,24 +9,24 @@ public class HungerResult : GraphResult
 
 	public override void calculate(float reach)
 	{
-		Dictionary<int, float> dictionary = new Dictionary<int, float>();
+		Dictionary<int, float> guestPercentPerBucket = new Dictionary<int, float>();
 		for (int i = 0; i < 10; i++)
 		{
-			dictionary.Add(i, 0f);
+			guestPercentPerBucket.Add(i, 0f);
 		}
 		List<Guest> population = getPopulation(reach);
 		int count = population.Count;
-		foreach (Guest item in population)
+		foreach (Guest guest in population)
 		{
-			float num = item.Hunger;
-			int num2 = Mathf.Clamp(Mathf.FloorToInt((num * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
-			int num3 = Mathf.Clamp(Mathf.FloorToInt((num * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
-			for (int j = num2; j <= num3; j++)
+			float hunger = guest.Hunger;
+			int minBucket = Mathf.Clamp(Mathf.FloorToInt((hunger * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
+			int maxBucket = Mathf.Clamp(Mathf.FloorToInt((hunger * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
+			for (int j = minBucket; j <= maxBucket; j++)
 			{
-				dictionary[j] += 1f / (float)(num3 - num2 + 1) / (float)count * 100f;
+				guestPercentPerBucket[j] += 1f / (float)(maxBucket - minBucket + 1) / (float)count * 100f;
 			}
 		}
-		guestsHunger = dictionary.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
+		guestsHunger = guestPercentPerBucket.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
 	}
 
 	public override string getGraphTitle()
