@@ -21,9 +21,9 @@ public class LoopIn4 : TrackSegment4
 			return base.getNormalPoint(t);
 		}
 		Vector3 tangentPoint = getTangentPoint(t);
-		Vector3 vector = -getTangentPoint(t - 0.01f);
-		Vector3 vector2 = Vector3.Cross(tangentPoint, vector);
-		return Vector3.Cross(tangentPoint, vector2);
+		Vector3 reversedPreviousTangent = -getTangentPoint(t - 0.01f);
+		Vector3 sideAxis = Vector3.Cross(tangentPoint, reversedPreviousTangent);
+		return Vector3.Cross(tangentPoint, sideAxis);
 	}
 
 	public override bool allowMultipleSupports()
