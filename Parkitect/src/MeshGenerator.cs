@@ -175,8 +175,8 @@ public abstract class MeshGenerator : ScriptableObject
 	{
 		if (modelExtruders != null)
 		{
-			Extruder[] array = modelExtruders;
-			foreach (Extruder extruder in array)
+			Extruder[] extruders = modelExtruders;
+			foreach (Extruder extruder in extruders)
 			{
 				addExtruderUV2(extruder, t);
 			}
@@ -195,8 +195,8 @@ public abstract class MeshGenerator : ScriptableObject
 	{
 		if (modelExtruders != null)
 		{
-			Extruder[] array = modelExtruders;
-			foreach (Extruder extruder in array)
+			Extruder[] extruders = modelExtruders;
+			foreach (Extruder extruder in extruders)
 			{
 				extruder.end();
 			}
@@ -230,33 +230,33 @@ public abstract class MeshGenerator : ScriptableObject
 		{
 			if (trackSegment is BlockBrake || trackSegment is Station)
 			{
-				float num = 0f;
-				int num2 = (int)trackSegment.getLength();
-				float num3 = trackSegment.getLength() / (float)num2 - frictionWheelSpacing;
-				while (num < trackSegment.getLength() - num3)
+				float brakeDistance = 0f;
+				int brakeCount = (int)trackSegment.getLength();
+				float brakeLength = trackSegment.getLength() / (float)brakeCount - frictionWheelSpacing;
+				while (brakeDistance < trackSegment.getLength() - brakeLength)
 				{
-					num += frictionWheelSpacing / 2f;
-					float tForDistance = trackSegment.getTForDistance(num);
+					brakeDistance += frictionWheelSpacing / 2f;
+					float tForDistance = trackSegment.getTForDistance(brakeDistance);
 					Vector3 normal = trackSegment.getNormal(tForDistance);
-					Vector3 vector = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
+					Vector3 samplePosition = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
 					Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
 					if ((UnityEngine.Object)frictionWheelsGO != (UnityEngine.Object)null)
 					{
-						GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(frictionWheelsGO, vector, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
-						gameObject2.transform.parent = putMeshOnGO.transform;
+						GameObject frictionWheel = (GameObject)UnityEngine.Object.Instantiate(frictionWheelsGO, samplePosition, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
+						frictionWheel.transform.parent = putMeshOnGO.transform;
 					}
-					num += frictionWheelSpacing / 2f;
-					tForDistance = trackSegment.getTForDistance(num);
+					brakeDistance += frictionWheelSpacing / 2f;
+					tForDistance = trackSegment.getTForDistance(brakeDistance);
 					normal = trackSegment.getNormal(tForDistance);
-					vector = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
+					samplePosition = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
 					tangentPoint = trackSegment.getTangentPoint(tForDistance);
-					brakeExtruder.sampleAt(vector, tangentPoint, normal);
-					num += num3;
-					tForDistance = trackSegment.getTForDistance(num);
+					brakeExtruder.sampleAt(samplePosition, tangentPoint, normal);
+					brakeDistance += brakeLength;
+					tForDistance = trackSegment.getTForDistance(brakeDistance);
 					normal = trackSegment.getNormal(tForDistance);
-					vector = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
+					samplePosition = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
 					tangentPoint = trackSegment.getTangentPoint(tForDistance);
-					brakeExtruder.sampleAt(vector, tangentPoint, normal);
+					brakeExtruder.sampleAt(samplePosition, tangentPoint, normal);
 					brakeExtruder.end();
 				}
 			}
@@ -269,49 +269,49 @@ public abstract class MeshGenerator : ScriptableObject
 		}
 		float tForDistance2 = trackSegment.getTForDistance(0.04f);
 		float tForDistance3 = trackSegment.getTForDistance(trackSegment.getLength() - 0.04f);
-		int num4 = 0;
+		int iterations = 0;
 		while (tForDistance2 < tForDistance3)
 		{
 			Vector3 normal2 = trackSegment.getNormal(tForDistance2);
-			Vector3 vector2 = getTrackPivot(trackSegment.getPoint(tForDistance2), normal2);
+			Vector3 pivot = getTrackPivot(trackSegment.getPoint(tForDistance2), normal2);
 			Vector3 tangentPoint2 = trackSegment.getTangentPoint(tForDistance2);
-			buildVolumeMeshExtruder.extrude(vector2 - normal2 * (buildVolumeMeshExtruder.height / 2f + getBuildVolumeOffsetY()), tangentPoint2, -normal2);
-			float num5 = tForDistance3 - tForDistance2;
-			if (Vector3.Angle(trackSegment.getDirection(), trackSegment.getPoint(tForDistance2 + num5) - trackSegment.getPoint(tForDistance2)) > 5f || Mathf.Abs(trackSegment.deltaRotation) >= 360f)
+			buildVolumeMeshExtruder.extrude(pivot - normal2 * (buildVolumeMeshExtruder.height / 2f + getBuildVolumeOffsetY()), tangentPoint2, -normal2);
+			float stepWidth = tForDistance3 - tForDistance2;
+			if (Vector3.Angle(trackSegment.getDirection(), trackSegment.getPoint(tForDistance2 + stepWidth) - trackSegment.getPoint(tForDistance2)) > 5f || Mathf.Abs(trackSegment.deltaRotation) >= 360f)
 			{
-				num5 /= 2f;
+				stepWidth /= 2f;
 			}
-			float num6 = 0f;
-			num6 = Vector3.Angle(trackSegment.getTangentPoint(tForDistance2), trackSegment.getTangentPoint(tForDistance2 + num5));
-			num6 = Mathf.Max(num6, Vector3.Angle(trackSegment.getNormal(tForDistance2), trackSegment.getNormal(tForDistance2 + num5)));
-			while (num5 > 0.01f && num6 > 20f)
+			float angleChange = 0f;
+			angleChange = Vector3.Angle(trackSegment.getTangentPoint(tForDistance2), trackSegment.getTangentPoint(tForDistance2 + stepWidth));
+			angleChange = Mathf.Max(angleChange, Vector3.Angle(trackSegment.getNormal(tForDistance2), trackSegment.getNormal(tForDistance2 + stepWidth)));
+			while (stepWidth > 0.01f && angleChange > 20f)
 			{
-				num5 /= 2f;
-				num6 = Vector3.Angle(trackSegment.getTangentPoint(tForDistance2), trackSegment.getTangentPoint(tForDistance2 + num5));
-				num6 = Mathf.Max(num6, Vector3.Angle(trackSegment.getNormal(tForDistance2), trackSegment.getNormal(tForDistance2 + num5)));
-				num4++;
-				if (num4 > 500)
+				stepWidth /= 2f;
+				angleChange = Vector3.Angle(trackSegment.getTangentPoint(tForDistance2), trackSegment.getTangentPoint(tForDistance2 + stepWidth));
+				angleChange = Mathf.Max(angleChange, Vector3.Angle(trackSegment.getNormal(tForDistance2), trackSegment.getNormal(tForDistance2 + stepWidth)));
+				iterations++;
+				if (iterations > 500)
 				{
 					break;
 				}
 			}
-			float num7 = tForDistance2;
-			tForDistance2 += num5;
-			if (Mathf.Approximately(num7, tForDistance2))
+			float previousT = tForDistance2;
+			tForDistance2 += stepWidth;
+			if (Mathf.Approximately(previousT, tForDistance2))
 			{
 				break;
 			}
-			num4++;
-			if (num4 > 500)
+			iterations++;
+			if (iterations > 500)
 			{
-				Debug.LogError("Too many iterations! End: " + tForDistance3 + " / Current: " + tForDistance2 + " / step width " + num5);
+				Debug.LogError("Too many iterations! End: " + tForDistance3 + " / Current: " + tForDistance2 + " / step width " + stepWidth);
 				break;
 			}
 		}
 		Vector3 normal3 = trackSegment.getNormal(tForDistance3);
-		Vector3 vector3 = getTrackPivot(trackSegment.getPoint(tForDistance3), normal3);
+		Vector3 endPivot = getTrackPivot(trackSegment.getPoint(tForDistance3), normal3);
 		Vector3 tangentPoint3 = trackSegment.getTangentPoint(tForDistance3);
-		buildVolumeMeshExtruder.extrude(vector3 - normal3 * (buildVolumeMeshExtruder.height / 2f + getBuildVolumeOffsetY()), tangentPoint3, -normal3);
+		buildVolumeMeshExtruder.extrude(endPivot - normal3 * (buildVolumeMeshExtruder.height / 2f + getBuildVolumeOffsetY()), tangentPoint3, -normal3);
 		if (trackSegment.canHaveSupports() && (UnityEngine.Object)supportInstantiator != (UnityEngine.Object)null)
 		{
 			supportInstantiator.instantiateSupports(this, trackSegment, putMeshOnGO);
@@ -319,23 +319,23 @@ public abstract class MeshGenerator : ScriptableObject
 		if (trackSegment.isChangeCarRotation && (UnityEngine.Object)rotationIndicatorGO != (UnityEngine.Object)null)
 		{
 			Vector3 normal4 = trackSegment.getNormal(0f);
-			Vector3 vector4 = getTrackPivot(trackSegment.getPoint(0f), normal4);
+			Vector3 rotationIndicatorPivot = getTrackPivot(trackSegment.getPoint(0f), normal4);
 			Vector3 tangentPoint4 = trackSegment.getTangentPoint(0f);
 			TrackSegmentRotationIndicator trackSegmentRotationIndicator = (TrackSegmentRotationIndicator)UnityEngine.Object.Instantiate(rotationIndicatorGO);
 			trackSegmentRotationIndicator.transform.parent = putMeshOnGO.transform;
-			trackSegmentRotationIndicator.transform.position = vector4 + normal4 * getRotationIndicatorOffsetY();
+			trackSegmentRotationIndicator.transform.position = rotationIndicatorPivot + normal4 * getRotationIndicatorOffsetY();
 			trackSegmentRotationIndicator.transform.rotation = Quaternion.LookRotation(tangentPoint4, -normal4);
 			trackSegmentRotationIndicator.setTrackSegment(trackSegment);
 		}
 		if (trackSegment.isChangeTrainTargetVelocity && (UnityEngine.Object)targetVelocityIndicatorGO != (UnityEngine.Object)null)
 		{
 			Vector3 normal5 = trackSegment.getNormal(0f);
-			Vector3 vector5 = getTrackPivot(trackSegment.getPoint(0f), normal5);
+			Vector3 velocityIndicatorPivot = getTrackPivot(trackSegment.getPoint(0f), normal5);
 			Vector3 tangentPoint5 = trackSegment.getTangentPoint(0f);
-			GameObject gameObject3 = (GameObject)UnityEngine.Object.Instantiate(targetVelocityIndicatorGO);
-			gameObject3.transform.parent = putMeshOnGO.transform;
-			gameObject3.transform.position = vector5 + normal5 * getRotationIndicatorOffsetY();
-			gameObject3.transform.rotation = Quaternion.LookRotation(tangentPoint5, -normal5);
+			GameObject velocityIndicator = (GameObject)UnityEngine.Object.Instantiate(targetVelocityIndicatorGO);
+			velocityIndicator.transform.parent = putMeshOnGO.transform;
+			velocityIndicator.transform.position = velocityIndicatorPivot + normal5 * getRotationIndicatorOffsetY();
+			velocityIndicator.transform.rotation = Quaternion.LookRotation(tangentPoint5, -normal5);
 		}
 	}
 
@@ -358,38 +358,38 @@ public abstract class MeshGenerator : ScriptableObject
 	{
 		if (!trackSegment.isPreview)
 		{
-			int num = Mathf.RoundToInt(trackSegment.getLength() / decoScoreTrackerSpacing);
-			decoScoreTrackerSpacing = trackSegment.getLength() / (float)num;
-			float num2 = decoScoreTrackerSpacing / 2f;
-			while (num2 < trackSegment.getLength())
+			int trackerCount = Mathf.RoundToInt(trackSegment.getLength() / decoScoreTrackerSpacing);
+			decoScoreTrackerSpacing = trackSegment.getLength() / (float)trackerCount;
+			float distance = decoScoreTrackerSpacing / 2f;
+			while (distance < trackSegment.getLength())
 			{
-				float tForDistance = trackSegment.getTForDistance(num2);
-				num2 += decoScoreTrackerSpacing;
+				float tForDistance = trackSegment.getTForDistance(distance);
+				distance += decoScoreTrackerSpacing;
 				Vector3 normal = trackSegment.getNormal(tForDistance);
-				Vector3 vector = getTrackPivot(trackSegment.getPoint(tForDistance), normal);
-				trackSegment.addDecoScoreTracker(new VisibilityGridCell(vector));
+				Vector3 pivot = getTrackPivot(trackSegment.getPoint(tForDistance), normal);
+				trackSegment.addDecoScoreTracker(new VisibilityGridCell(pivot));
 			}
 		}
 	}
 
 	protected virtual void addLiftFrictionWheels(TrackSegment4 trackSegment, GameObject putMeshOnGO)
 	{
-		float num = trackSegment.getLength() - liftFrictionWheelSpacing;
-		int num2 = Mathf.RoundToInt(num / liftFrictionWheelSpacing);
-		float num3 = trackSegment.getLength() / (float)num2;
-		float num4 = liftFrictionWheelSpacing / 2f;
-		int num5 = 0;
-		while (num4 < trackSegment.getLength())
+		float usableLength = trackSegment.getLength() - liftFrictionWheelSpacing;
+		int wheelCount = Mathf.RoundToInt(usableLength / liftFrictionWheelSpacing);
+		float wheelSpacing = trackSegment.getLength() / (float)wheelCount;
+		float distance = liftFrictionWheelSpacing / 2f;
+		int iterations = 0;
+		while (distance < trackSegment.getLength())
 		{
-			float tForDistance = trackSegment.getTForDistance(num4);
+			float tForDistance = trackSegment.getTForDistance(distance);
 			Vector3 normal = trackSegment.getNormal(tForDistance);
-			Vector3 vector = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
+			Vector3 wheelPosition = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
 			Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(frictionWheelsGO, vector, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
+			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(frictionWheelsGO, wheelPosition, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
 			gameObject.transform.parent = putMeshOnGO.transform;
-			num4 += num3;
-			num5++;
-			if (num5 > 500)
+			distance += wheelSpacing;
+			iterations++;
+			if (iterations > 500)
 			{
 				Debug.LogError("Too many iterations!");
 				break;
@@ -408,42 +408,42 @@ public abstract class MeshGenerator : ScriptableObject
 		{
 			return;
 		}
-		CombineInstance[] array;
-		MeshFilter component = putMeshOnGO.GetComponent<MeshFilter>();
-		bool flag = component.sharedMesh.subMeshCount == 1;
-		List<Vector2> list2 = new List<Vector2>();
-		int num = 0;
-		if (flag)
+		CombineInstance[] combineInstances;
+		MeshFilter trackMeshFilter = putMeshOnGO.GetComponent<MeshFilter>();
+		bool hasSingleSubMesh = trackMeshFilter.sharedMesh.subMeshCount == 1;
+		List<Vector2> combinedUV2 = new List<Vector2>();
+		int instanceIndex = 0;
+		if (hasSingleSubMesh)
 		{
-			array = new CombineInstance[crossbeamData.crossbeamInstances.Count + 1];
-			array[0].mesh = component.sharedMesh;
-			array[0].transform = Matrix4x4.identity;
-			component.sharedMesh.GetUVs(1, list2);
-			for (int i = list2.Count; i < component.sharedMesh.vertexCount; i++)
+			combineInstances = new CombineInstance[crossbeamData.crossbeamInstances.Count + 1];
+			combineInstances[0].mesh = trackMeshFilter.sharedMesh;
+			combineInstances[0].transform = Matrix4x4.identity;
+			trackMeshFilter.sharedMesh.GetUVs(1, combinedUV2);
+			for (int i = combinedUV2.Count; i < trackMeshFilter.sharedMesh.vertexCount; i++)
 			{
-				list2.Add(Vector2.zero);
+				combinedUV2.Add(Vector2.zero);
 			}
-			num++;
+			instanceIndex++;
 		}
 		else
 		{
-			array = new CombineInstance[crossbeamData.crossbeamInstances.Count];
+			combineInstances = new CombineInstance[crossbeamData.crossbeamInstances.Count];
 		}
 		for (int j = 0; j < crossbeamData.crossbeamInstances.Count; j++)
 		{
 			CrossbeamInstance current = crossbeamData.crossbeamInstances[j];
-			array[num].mesh = current.mesh;
-			array[num].transform = putMeshOnGO.transform.worldToLocalMatrix * current.transform;
-			num++;
+			combineInstances[instanceIndex].mesh = current.mesh;
+			combineInstances[instanceIndex].transform = putMeshOnGO.transform.worldToLocalMatrix * current.transform;
+			instanceIndex++;
 		}
-		list2.AddRange(crossbeamData.uv2);
+		combinedUV2.AddRange(crossbeamData.uv2);
 		Mesh mesh = new Mesh();
-		mesh.CombineMeshes(array);
-		mesh.SetUVs(1, list2);
-		if (flag)
+		mesh.CombineMeshes(combineInstances);
+		mesh.SetUVs(1, combinedUV2);
+		if (hasSingleSubMesh)
 		{
-			component.sharedMesh = mesh;
-			cleanedUpMeshes.Add(array[0].mesh);
+			trackMeshFilter.sharedMesh = mesh;
+			cleanedUpMeshes.Add(combineInstances[0].mesh);
 		}
 		else
 		{
@@ -476,71 +476,71 @@ public abstract class MeshGenerator : ScriptableObject
 
 	protected virtual void instantiatePositionedCrossbeams(TrackSegment4 trackSegment, CrossbeamData crossbeamData, CrossbeamVariation getCrossbeamVariation, float crossBeamSpacing)
 	{
-		int num = Mathf.RoundToInt(trackSegment.getLength() / crossBeamSpacing);
-		float num2 = trackSegment.getLength() / (float)num;
-		float num3 = num2;
-		for (int i = 0; i < num; i++)
+		int beamCount = Mathf.RoundToInt(trackSegment.getLength() / crossBeamSpacing);
+		float beamSpacing = trackSegment.getLength() / (float)beamCount;
+		float distance = beamSpacing;
+		for (int i = 0; i < beamCount; i++)
 		{
-			float tForDistance = trackSegment.getTForDistance(num3);
-			num3 += num2;
+			float tForDistance = trackSegment.getTForDistance(distance);
+			distance += beamSpacing;
 			Vector3 normal = trackSegment.getNormal(tForDistance);
-			Vector3 vector = getTrackPivot(trackSegment.getPoint(tForDistance), normal);
+			Vector3 pivot = getTrackPivot(trackSegment.getPoint(tForDistance), normal);
 			Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
-			Vector3 pos = vector + normal * getCrossBeamOffsetY();
+			Vector3 pos = pivot + normal * getCrossBeamOffsetY();
 			Mesh sharedMesh = getCrossbeamVariation(trackSegment, i).GetComponent<MeshFilter>().sharedMesh;
 			crossbeamData.addInstance(sharedMesh, Matrix4x4.TRS(pos, Quaternion.LookRotation(tangentPoint, -normal), Vector3.one));
-			Vector2 vector2 = new Vector2(tForDistance, 0f);
+			Vector2 beamUV2 = new Vector2(tForDistance, 0f);
 			for (int j = 0; j < sharedMesh.vertexCount; j++)
 			{
-				crossbeamData.uv2.Add(vector2);
+				crossbeamData.uv2.Add(beamUV2);
 			}
 		}
 	}
 
 	protected void instantiateBentCrossbeams(TrackSegment4 trackSegment, CrossbeamData crossbeamData, CrossbeamVariation getCrossBeamVariation, float crossBeamSpacing)
 	{
-		int num = Mathf.RoundToInt(trackSegment.getLength() / crossBeamSpacing);
-		float num2 = trackSegment.getLength() / (float)num;
-		float num3 = num2;
+		int beamCount = Mathf.RoundToInt(trackSegment.getLength() / crossBeamSpacing);
+		float beamSpacing = trackSegment.getLength() / (float)beamCount;
+		float distance = beamSpacing;
 		Vector3 normal = trackSegment.getNormal(0f);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(0f);
-		Vector3 vector = getTrackPivot(trackSegment.getStartpoint(), normal) + normal * getCrossBeamOffsetY();
-		List<Vector3> list = new List<Vector3>();
-		for (int i = 0; i < num; i++)
+		Vector3 previousBeamPosition = getTrackPivot(trackSegment.getStartpoint(), normal) + normal * getCrossBeamOffsetY();
+		List<Vector3> vertices = new List<Vector3>();
+		for (int i = 0; i < beamCount; i++)
 		{
-			float tForDistance = trackSegment.getTForDistance(num3);
-			num3 += num2;
+			float tForDistance = trackSegment.getTForDistance(distance);
+			distance += beamSpacing;
 			Vector3 normal2 = trackSegment.getNormal(tForDistance);
-			Vector3 vector2 = getTrackPivot(trackSegment.getPoint(tForDistance), normal2);
+			Vector3 pivot = getTrackPivot(trackSegment.getPoint(tForDistance), normal2);
 			Vector3 tangentPoint2 = trackSegment.getTangentPoint(tForDistance);
-			Vector3 normalized = Vector3.Cross(normal2, tangentPoint2).normalized;
-			Vector3 vector3 = vector2 + normal2 * getCrossBeamOffsetY();
+			Vector3 side = Vector3.Cross(normal2, tangentPoint2).normalized;
+			Vector3 beamPosition = pivot + normal2 * getCrossBeamOffsetY();
 			Mesh sharedMesh = getCrossBeamVariation(trackSegment, i).GetComponent<MeshFilter>().sharedMesh;
-			Matrix4x4 matrix4x = Matrix4x4.TRS(vector3, Quaternion.LookRotation(tangentPoint2, -normal2), Vector3.one);
-			Matrix4x4 inverse = matrix4x.inverse;
-			Vector3 normalized2 = Vector3.Cross(normal, tangentPoint).normalized;
-			Matrix4x4 matrix4x2 = Matrix4x4.TRS(Vector3.zero, Quaternion.FromToRotation(inverse.MultiplyVector(normalized), inverse.MultiplyVector(normalized2)), Vector3.one);
+			Matrix4x4 beamMatrix = Matrix4x4.TRS(beamPosition, Quaternion.LookRotation(tangentPoint2, -normal2), Vector3.one);
+			Matrix4x4 inverse = beamMatrix.inverse;
+			Vector3 previousSide = Vector3.Cross(normal, tangentPoint).normalized;
+			Matrix4x4 bendRotation = Matrix4x4.TRS(Vector3.zero, Quaternion.FromToRotation(inverse.MultiplyVector(side), inverse.MultiplyVector(previousSide)), Vector3.one);
 			Vector3 v = -Vector3.forward * crossBeamSpacing;
-			Vector3 rhs = matrix4x2.MultiplyPoint3x4(v);
-			Vector3 point = matrix4x.MultiplyPoint3x4(rhs);
-			Matrix4x4 matrix4x3 = Matrix4x4.TRS(inverse.MultiplyVector(vector - point), Quaternion.identity, Vector3.one);
+			Vector3 rhs = bendRotation.MultiplyPoint3x4(v);
+			Vector3 point = beamMatrix.MultiplyPoint3x4(rhs);
+			Matrix4x4 bendTranslation = Matrix4x4.TRS(inverse.MultiplyVector(previousBeamPosition - point), Quaternion.identity, Vector3.one);
 			Mesh mesh = (Mesh)UnityEngine.Object.Instantiate(sharedMesh);
 			cleanedUpMeshes.Add(mesh);
-			mesh.GetVertices(list);
-			Vector2 vector4 = new Vector2(tForDistance, 0f);
-			for (int j = 0; j < list.Count; j++)
+			mesh.GetVertices(vertices);
+			Vector2 beamUV2 = new Vector2(tForDistance, 0f);
+			for (int j = 0; j < vertices.Count; j++)
 			{
-				Vector3 vector5 = list[j];
-				if ((vector5 - v).sqrMagnitude < vector5.sqrMagnitude)
+				Vector3 vertex = vertices[j];
+				if ((vertex - v).sqrMagnitude < vertex.sqrMagnitude)
 				{
-					vector5 = (matrix4x3 * matrix4x2).MultiplyPoint3x4(vector5);
-					list[j] = vector5;
+					vertex = (bendTranslation * bendRotation).MultiplyPoint3x4(vertex);
+					vertices[j] = vertex;
 				}
-				crossbeamData.uv2.Add(vector4);
+				crossbeamData.uv2.Add(beamUV2);
 			}
-			mesh.SetVertices(list);
-			crossbeamData.addInstance(mesh, matrix4x);
-			vector = vector3;
+			mesh.SetVertices(vertices);
+			crossbeamData.addInstance(mesh, beamMatrix);
+			previousBeamPosition = beamPosition;
 			normal = normal2;
 			tangentPoint = tangentPoint2;
 		}
@@ -579,10 +579,10 @@ public abstract class MeshGenerator : ScriptableObject
 	public virtual Vector3 getRailEdge(TrackSegment4 trackSegment, float t, int dir)
 	{
 		Vector3 normal = trackSegment.getNormal(t);
-		Vector3 vector = getTrackPivot(trackSegment.getPoint(t), normal);
+		Vector3 pivot = getTrackPivot(trackSegment.getPoint(t), normal);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
-		return vector + normalized * ((float)dir * getRailWidth() / 2f);
+		Vector3 side = Vector3.Cross(normal, tangentPoint).normalized;
+		return pivot + side * ((float)dir * getRailWidth() / 2f);
 	}
 
 	public virtual float getCenterPointOffsetY()
