@@ -71,10 +71,10 @@ public class MiniatureRailwayMeshGenerator : MeshGenerator
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 trackPivot = getTrackPivot(trackSegment.getPoint(t), normal);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
+		Vector3 side = Vector3.Cross(normal, tangentPoint).normalized;
 		Vector3 position = trackPivot + normal * getCenterPointOffsetY();
-		leftBeamExtruder.extrude(trackPivot + normalized * trackWidth / 2f, tangentPoint, normal);
-		rightBeamExtruder.extrude(trackPivot - normalized * trackWidth / 2f, tangentPoint, normal);
+		leftBeamExtruder.extrude(trackPivot + side * trackWidth / 2f, tangentPoint, normal);
+		rightBeamExtruder.extrude(trackPivot - side * trackWidth / 2f, tangentPoint, normal);
 		collisionMeshExtruder.extrude(trackPivot, tangentPoint, normal);
 		boardMeshExtruder.extrude(trackPivot + normal * 0.03662f, tangentPoint, normal);
 		foreach (Extruder liftExtruder in liftExtruders)
@@ -87,70 +87,70 @@ public class MiniatureRailwayMeshGenerator : MeshGenerator
 	{
 		base.afterExtrusion(trackSegment, putMeshOnGO);
 		CrossedTiles crossedTiles = trackSegment.getCrossedTiles();
-		int num = Mathf.RoundToInt(trackSegment.getLength() / 0.5f);
-		float num2 = trackSegment.getLength() / (float)num;
-		float num3 = num2;
-		while (num3 < trackSegment.getLength())
+		int connectorCount = Mathf.RoundToInt(trackSegment.getLength() / 0.5f);
+		float connectorSpacing = trackSegment.getLength() / (float)connectorCount;
+		float distance = connectorSpacing;
+		while (distance < trackSegment.getLength())
 		{
-			float tForDistance = trackSegment.getTForDistance(num3);
-			num3 += num2;
+			float tForDistance = trackSegment.getTForDistance(distance);
+			distance += connectorSpacing;
 			Vector3 normal = trackSegment.getNormal(tForDistance);
 			Vector3 trackPivot = getTrackPivot(trackSegment.getPoint(tForDistance), normal);
 			Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
-			Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
-			float num4 = trackPivot.y;
-			Vector3 vector = trackPivot + normalized * (getRailWidth() / 2f);
-			Vector3 vector2 = trackPivot - normalized * (getRailWidth() / 2f);
-			float num5 = Mathf.Min(vector.y, vector2.y);
-			int x = Mathf.FloorToInt(vector.x);
-			int z = Mathf.FloorToInt(vector.z);
+			Vector3 side = Vector3.Cross(normal, tangentPoint).normalized;
+			float crossedTileY = trackPivot.y;
+			Vector3 leftRailPoint = trackPivot + side * (getRailWidth() / 2f);
+			Vector3 rightRailPoint = trackPivot - side * (getRailWidth() / 2f);
+			float lowestRailY = Mathf.Min(leftRailPoint.y, rightRailPoint.y);
+			int x = Mathf.FloorToInt(leftRailPoint.x);
+			int z = Mathf.FloorToInt(leftRailPoint.z);
 			if (crossedTiles.isCrossed(x, z))
 			{
-				num4 = crossedTiles.getCrossedTile(x, z).getMinYOnRails();
+				crossedTileY = crossedTiles.getCrossedTile(x, z).getMinYOnRails();
 			}
-			x = Mathf.FloorToInt(vector2.x);
-			z = Mathf.FloorToInt(vector2.z);
+			x = Mathf.FloorToInt(rightRailPoint.x);
+			z = Mathf.FloorToInt(rightRailPoint.z);
 			if (crossedTiles.isCrossed(x, z))
 			{
-				num4 = Mathf.Max(num4, crossedTiles.getCrossedTile(x, z).getMinYOnRails());
+				crossedTileY = Mathf.Max(crossedTileY, crossedTiles.getCrossedTile(x, z).getMinYOnRails());
 			}
-			float num6 = MathUtility.floorToNearest(num4, 0.5f);
-			if (num5 - num6 > 0.2f && num6 >= GameController.Instance.park.getHeightAt(trackPivot))
+			float supportBaseY = MathUtility.floorToNearest(crossedTileY, 0.5f);
+			if (lowestRailY - supportBaseY > 0.2f && supportBaseY >= GameController.Instance.park.getHeightAt(trackPivot))
 			{
 				supportConnectorExtruder.closeEnds = true;
 				supportConnectorExtruder.setWidth(0.0943f);
 				supportConnectorExtruder.setHeight(0.09284f);
-				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f - normalized * 0.4f, normalized, normal);
-				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f + normalized * 0.4f, normalized, normal);
+				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f - side * 0.4f, side, normal);
+				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f + side * 0.4f, side, normal);
 				supportConnectorExtruder.end();
 				supportConnectorExtruder.setWidth(0.085f);
 				supportConnectorExtruder.setHeight(0.08294f);
 				Vector3 p = trackPivot + normal * 0.08744f;
-				p.y = num6 + 0.04147f;
-				Vector3 a = normalized;
+				p.y = supportBaseY + 0.04147f;
+				Vector3 a = side;
 				a.y = 0f;
 				a.Normalize();
 				supportConnectorExtruder.extrude(p - a * 0.525f, a, Vector3.down);
 				supportConnectorExtruder.extrude(p + a * 0.525f, a, Vector3.down);
 				supportConnectorExtruder.end();
 				supportConnectorExtruder.closeEnds = false;
-				Vector3 normal2 = tangentPoint;
-				normal2.y = 0f;
+				Vector3 poleNormal = tangentPoint;
+				poleNormal.y = 0f;
 				supportConnectorExtruder.setWidth(0.05645f);
 				supportConnectorExtruder.setHeight(0.05645f);
-				Vector3 vector3 = trackPivot + normal * 0.08744f - normalized * 0.30893f;
-				Vector3 position = vector3;
+				Vector3 poleTop = trackPivot + normal * 0.08744f - side * 0.30893f;
+				Vector3 position = poleTop;
 				position = p - a * 0.47249997f;
-				position.y = num6;
-				supportConnectorExtruder.extrude(vector3, Vector3.down, normal2);
-				supportConnectorExtruder.extrude(position, Vector3.down, normal2);
+				position.y = supportBaseY;
+				supportConnectorExtruder.extrude(poleTop, Vector3.down, poleNormal);
+				supportConnectorExtruder.extrude(position, Vector3.down, poleNormal);
 				supportConnectorExtruder.end();
-				vector3 = trackPivot + normal * 0.08744f + normalized * 0.30893f;
-				position = vector3;
+				poleTop = trackPivot + normal * 0.08744f + side * 0.30893f;
+				position = poleTop;
 				position = p + a * 0.47249997f;
-				position.y = num6;
-				supportConnectorExtruder.extrude(vector3, Vector3.down, normal2);
-				supportConnectorExtruder.extrude(position, Vector3.down, normal2);
+				position.y = supportBaseY;
+				supportConnectorExtruder.extrude(poleTop, Vector3.down, poleNormal);
+				supportConnectorExtruder.extrude(position, Vector3.down, poleNormal);
 				supportConnectorExtruder.end();
 			}
 			addExtruderUV2(supportConnectorExtruder, tForDistance);
