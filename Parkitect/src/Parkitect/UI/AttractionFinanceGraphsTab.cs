@@ -71,17 +71,17 @@ namespace Parkitect.UI
 			graph.xAxis.axisLabels.Clear();
 
 			ReadOnlyCollection<AttractionTransactionHistories.HistoryEntry> histories = getObject().transactionHistories.getHistories();
-			int num = 0;
+			int monthIndex = 0;
 			for (int i = Mathf.Max(0, histories.Count - 1 - rangeMonths); i < histories.Count - 1; i++)
 			{
 				AttractionTransactionHistories.HistoryEntry historyEntry = histories[i];
 
-				pointValues.Add(new Vector2(num, historyEntry.totalRevenue));
-				pointValues2.Add(new Vector2(num, -historyEntry.totalExpenses));
+				pointValues.Add(new Vector2(monthIndex, historyEntry.totalRevenue));
+				pointValues2.Add(new Vector2(monthIndex, -historyEntry.totalExpenses));
 
 				graph.xAxis.axisLabels.Add(TextUtility.formatDateShort(historyEntry.month, historyEntry.year));
 
-				num++;
+				monthIndex++;
 			}
 
 			series.pointValues.SetList(pointValues2);
