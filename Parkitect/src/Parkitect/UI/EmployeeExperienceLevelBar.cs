@@ -52,8 +52,8 @@ namespace Parkitect.UI
 			}
 			else
 			{
-				float num = this.employee.calculateExperienceLevel();
-				this.experienceSlider.value = num - (float)Mathf.FloorToInt(num);
+				float exactExperienceLevel = this.employee.calculateExperienceLevel();
+				this.experienceSlider.value = exactExperienceLevel - (float)Mathf.FloorToInt(exactExperienceLevel);
 			}
 			this.experienceLevelText.text = I18N.GetString("Level {0}", new object[]
 			{
