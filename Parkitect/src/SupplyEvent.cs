@@ -76,13 +76,13 @@ public abstract class SupplyEvent : SerializedRawObject, IRandomEvent
 		if (availableResources.Count > 0)
 		{
 			Resource key = null;
-			float num = float.MaxValue;
+			float lowestAmount = float.MaxValue;
 			foreach (KeyValuePair<Resource, float> keyValuePair in this.__resources)
 			{
-				if (keyValuePair.Value < num && !GameController.Instance.park.randomEventManager.supplyShortageEvent.isResource(keyValuePair.Key) && !GameController.Instance.park.randomEventManager.supplySurplusEvent.isResource(keyValuePair.Key))
+				if (keyValuePair.Value < lowestAmount && !GameController.Instance.park.randomEventManager.supplyShortageEvent.isResource(keyValuePair.Key) && !GameController.Instance.park.randomEventManager.supplySurplusEvent.isResource(keyValuePair.Key))
 				{
 					key = keyValuePair.Key;
-					num = keyValuePair.Value;
+					lowestAmount = keyValuePair.Value;
 				}
 			}
 			this.resource = key;
