@@ -38,29 +38,29 @@ public class SuspendedCar : Car
 		{
 			warmedUp = true;
 		}
-		Vector3 rhs = track.getTangentPoint((!(train.velocity > 0f)) ? currentBackTrackPosition : currentTrackPosition);
-		Vector3 vector = base.transform.position + currentFrontNormal * armLength;
-		float num = angularFriction;
+		Vector3 trackTangent = track.getTangentPoint((!(train.velocity > 0f)) ? currentBackTrackPosition : currentTrackPosition);
+		Vector3 swingPointPosition = base.transform.position + currentFrontNormal * armLength;
+		float friction = angularFriction;
 		if (track.trackSegments[(int)currentTrackPosition] is Station)
 		{
-			num = 0.99f;
+			friction = 0.99f;
 		}
-		Vector3 vector2 = (vector - previousSwingPointPosition) / deltaTime * 3f;
-		float num2 = 0f;
+		Vector3 carVelocityVector = (swingPointPosition - previousSwingPointPosition) / deltaTime * 3f;
+		float angleForce = 0f;
 		if (warmedUp)
 		{
-			Vector3 vector3 = (previousCarVelocityVector - vector2) / deltaTime;
-			Vector3 vector4 = vector3;
-			vector4.y -= 9.8f;
-			num2 = Vector3.Dot(vector4, Vector3.Cross(currentFrontNormal, rhs)) / 9.8f * swingStrength;
+			Vector3 lastFrameCarAccelerationVector = (previousCarVelocityVector - carVelocityVector) / deltaTime;
+			Vector3 accelerationWithGravity = lastFrameCarAccelerationVector;
+			accelerationWithGravity.y -= 9.8f;
+			angleForce = Vector3.Dot(accelerationWithGravity, Vector3.Cross(currentFrontNormal, trackTangent)) / 9.8f * swingStrength;
 		}
-		float num3 = -9.8f * Mathf.Sin(currentAngleInRad) / armLength;
+		float angularAcceleration = -9.8f * Mathf.Sin(currentAngleInRad) / armLength;
 		if (warmedUp)
 		{
-			num3 -= num2;
+			angularAcceleration -= angleForce;
 		}
-		angularVelocity -= angularVelocity * num * deltaTime;
-		angularVelocity += num3 * deltaTime;
+		angularVelocity -= angularVelocity * friction * deltaTime;
+		angularVelocity += angularAcceleration * deltaTime;
 		currentAngleInRad += angularVelocity * deltaTime;
 		if (Mathf.Abs(currentAngleInRad) > maxSwingAngle * ((float)Math.PI / 180f))
 		{
@@ -71,8 +71,8 @@ public class SuspendedCar : Car
 		eulerAngles.z = currentAngleInRad * 57.29578f;
 		swingAxis.eulerAngles = eulerAngles;
 		onRepositionAxis(deltaTime, currentTrackPosition, currentBackTrackPosition);
-		previousSwingPointPosition = vector;
-		previousCarVelocityVector = vector2;
+		previousSwingPointPosition = swingPointPosition;
+		previousCarVelocityVector = carVelocityVector;
 		warmUpFrames++;
 	}
 
