@@ -91,27 +91,27 @@ public class LandChunk : MonoBehaviour
 			this.clearGeneratedObjects();
 			foreach (KeyValuePair<Material, List<SideDecoratorEntry>> keyValuePair in this.materialEntriesAssoc)
 			{
-				int num = 0;
+				int activeEntryCount = 0;
 				for (int i = 0; i < keyValuePair.Value.Count; i++)
 				{
 					SideDecoratorEntry sideDecoratorEntry = keyValuePair.Value[i];
 					if (sideDecoratorEntry.active)
 					{
-						num++;
+						activeEntryCount++;
 					}
 				}
-				if (num > 0)
+				if (activeEntryCount > 0)
 				{
-					CombineInstance[] array = new CombineInstance[num];
-					int num2 = 0;
+					CombineInstance[] combineInstances = new CombineInstance[activeEntryCount];
+					int combineIndex = 0;
 					for (int j = 0; j < keyValuePair.Value.Count; j++)
 					{
-						SideDecoratorEntry sideDecoratorEntry2 = keyValuePair.Value[j];
-						if (sideDecoratorEntry2.active)
+						SideDecoratorEntry entryToCombine = keyValuePair.Value[j];
+						if (entryToCombine.active)
 						{
-							array[num2].mesh = sideDecoratorEntry2.mesh;
-							array[num2].transform = sideDecoratorEntry2.transform;
-							num2++;
+							combineInstances[combineIndex].mesh = entryToCombine.mesh;
+							combineInstances[combineIndex].transform = entryToCombine.transform;
+							combineIndex++;
 						}
 					}
 					GameObject gameObject = new GameObject("SideDecorators");
@@ -121,7 +121,7 @@ public class LandChunk : MonoBehaviour
 					gameObject.transform.localRotation = Quaternion.identity;
 					MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
 					Mesh mesh = new Mesh();
-					mesh.CombineMeshes(array);
+					mesh.CombineMeshes(combineInstances);
 					this.generatedMeshes.Add(mesh);
 					meshFilter.mesh = mesh;
 					MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
@@ -172,10 +172,10 @@ public class LandChunk : MonoBehaviour
 				}
 				else
 				{
-					Matrix4x4[] array = this.combinedTransformsArray;
-					foreach (Matrix4x4 matrix4x in array)
+					Matrix4x4[] transformsArray = this.combinedTransformsArray;
+					foreach (Matrix4x4 decoratorTransform in transformsArray)
 					{
-						Graphics.DrawMesh(this.mesh, matrix4x, this.material, 0, null, 0, null, ShadowCastingMode.Off);
+						Graphics.DrawMesh(this.mesh, decoratorTransform, this.material, 0, null, 0, null, ShadowCastingMode.Off);
 					}
 				}
 			}
@@ -209,18 +209,18 @@ public class LandChunk : MonoBehaviour
 
 		public void addMesh(LandPatch landPatch, Mesh mesh, Material material, Matrix4x4 matrix)
 		{
-			int num;
+			int entryIndex;
 			GroundDecoratorsEntry groundDecoratorsEntry;
-			if (!this.meshIndexMapping.TryGetValue(mesh, out num))
+			if (!this.meshIndexMapping.TryGetValue(mesh, out entryIndex))
 			{
-				num = this.decoratorsEntries.Count;
+				entryIndex = this.decoratorsEntries.Count;
 				groundDecoratorsEntry = new GroundDecoratorsEntry();
 				this.decoratorsEntries.Add(groundDecoratorsEntry);
 				groundDecoratorsEntry.mesh = mesh;
 				groundDecoratorsEntry.material = material;
-				this.meshIndexMapping.Add(mesh, num);
+				this.meshIndexMapping.Add(mesh, entryIndex);
 			}
-			groundDecoratorsEntry = this.decoratorsEntries[num];
+			groundDecoratorsEntry = this.decoratorsEntries[entryIndex];
 			groundDecoratorsEntry.addTransform(landPatch, matrix);
 		}
 
@@ -404,9 +404,9 @@ public class LandChunk : MonoBehaviour
 
 	private void renderPatch(LandPatch patch)
 	{
-		float num = 0.0078125f;
-		float num2 = 0.0078125f;
-		Vector2 b = new Vector2((float)(patch.x % tilesPerTexture) * num, (float)(patch.z % tilesPerTexture) * num2);
+		float uvTileSizeX = 0.0078125f;
+		float uvTileSizeZ = 0.0078125f;
+		Vector2 uvTileOffset = new Vector2((float)(patch.x % tilesPerTexture) * uvTileSizeX, (float)(patch.z % tilesPerTexture) * uvTileSizeZ);
 
 
 		Vector3[] cornerPoints = patch.CornerPoints;
@@ -417,13 +417,13 @@ public class LandChunk : MonoBehaviour
 		this.vertices.Add(patch.Triangles [1].vertex1);
 		this.vertices.Add(patch.Triangles [1].vertex2);
 
-		Vector2 vector2 = new Vector2(num, num2);
-		this.uv.Add(Vector2.Scale(patch.Triangles [0].uv0, vector2) + b);
-		this.uv.Add(Vector2.Scale(patch.Triangles [0].uv1, vector2) + b);
-		this.uv.Add(Vector2.Scale(patch.Triangles [0].uv2, vector2) + b);
-		this.uv.Add(Vector2.Scale(patch.Triangles [1].uv0, vector2) + b);
-		this.uv.Add(Vector2.Scale(patch.Triangles [1].uv1, vector2) + b);
-		this.uv.Add(Vector2.Scale(patch.Triangles [1].uv2, vector2) + b);
+		Vector2 uvTileSize = new Vector2(uvTileSizeX, uvTileSizeZ);
+		this.uv.Add(Vector2.Scale(patch.Triangles [0].uv0, uvTileSize) + uvTileOffset);
+		this.uv.Add(Vector2.Scale(patch.Triangles [0].uv1, uvTileSize) + uvTileOffset);
+		this.uv.Add(Vector2.Scale(patch.Triangles [0].uv2, uvTileSize) + uvTileOffset);
+		this.uv.Add(Vector2.Scale(patch.Triangles [1].uv0, uvTileSize) + uvTileOffset);
+		this.uv.Add(Vector2.Scale(patch.Triangles [1].uv1, uvTileSize) + uvTileOffset);
+		this.uv.Add(Vector2.Scale(patch.Triangles [1].uv2, uvTileSize) + uvTileOffset);
 
 		this.normals.Add(-patch.Triangles[0].normal);
 		this.normals.Add(-patch.Triangles[0].normal);
@@ -441,92 +441,92 @@ public class LandChunk : MonoBehaviour
 		this.materialManager.addIndex(this.vertices.Count - 1, terrainMaterial);
 
 		patch.removeTileSideDecorators();
-		bool flag = false;
-		bool flag2 = false;
+		bool previousSideHasCliff = false;
+		bool firstSideHasCliff = false;
 
 		for (int i = 0; i < 4; i++)
 		{
-			int num5 = (i + 1) % 4;
-			Vector3 normalized = Vector3.Cross(cornerPoints[i] - cornerPoints[num5], Vector3.up).normalized;
-			float num6 = -1f;
-			float num7 = -1f;
-			bool flag3 = false;
-			bool flag4 = false;
+			int nextCorner = (i + 1) % 4;
+			Vector3 sideNormal = Vector3.Cross(cornerPoints[i] - cornerPoints[nextCorner], Vector3.up).normalized;
+			float neighbourHeightAtCorner = -1f;
+			float neighbourHeightAtNextCorner = -1f;
+			bool skipNeighbourCheck = false;
+			bool isParkBorderSide = false;
 			if ((i == 0 && patch.z == 0)
 				|| ((i == 1 && patch.x == this.gameController.park.xSize - 1) || ((i == 2 && patch.z == this.gameController.park.zSize - 1) || (i == 3 && patch.x == 0))))
 			{
-				flag4 = true;
+				isParkBorderSide = true;
 			}
-			if (!flag3)
+			if (!skipNeighbourCheck)
 			{
-				LandPatch terrain = this.gameController.park.getTerrain(patch.x + Mathf.RoundToInt(normalized.x), patch.z + Mathf.RoundToInt(normalized.z));
-				int num8 = (i + 2) % 4;
-				int num9 = (num8 + 1) % 4;
-				if (terrain != null)
+				LandPatch neighbourPatch = this.gameController.park.getTerrain(patch.x + Mathf.RoundToInt(sideNormal.x), patch.z + Mathf.RoundToInt(sideNormal.z));
+				int neighbourNextCorner = (i + 2) % 4;
+				int neighbourCorner = (neighbourNextCorner + 1) % 4;
+				if (neighbourPatch != null)
 				{
-					num6 = terrain.h[num9];
-					num7 = terrain.h[num8];
-					if (patch.h[i] <= num6 && patch.h[num5] <= num7)
+					neighbourHeightAtCorner = neighbourPatch.h[neighbourCorner];
+					neighbourHeightAtNextCorner = neighbourPatch.h[neighbourNextCorner];
+					if (patch.h[i] <= neighbourHeightAtCorner && patch.h[nextCorner] <= neighbourHeightAtNextCorner)
 					{
 						continue;
 					}
 				}
 			}
 			this.vertices.Add(cornerPoints[i]);
-			this.vertices.Add(cornerPoints[num5]);
+			this.vertices.Add(cornerPoints[nextCorner]);
 			this.uv.Add(new Vector2(0f, 0f));
 			this.uv.Add(new Vector2(1f, 0f));
-			this.normals.Add(normalized);
-			this.normals.Add(normalized);
-			int num10 = 0;
-			int num11 = 2;
-			bool flag5 = false;
-			Vector3 vector3 = cornerPoints[i];
-			Vector3 vector4 = cornerPoints[num5];
-			if (patch.h[i] > num6)
+			this.normals.Add(sideNormal);
+			this.normals.Add(sideNormal);
+			int loweredCornerCount = 0;
+			int sideVertexCount = 2;
+			bool hasCliff = false;
+			Vector3 cliffBottomAtCorner = cornerPoints[i];
+			Vector3 cliffBottomAtNextCorner = cornerPoints[nextCorner];
+			if (patch.h[i] > neighbourHeightAtCorner)
 			{
-				Vector3 vector5 = cornerPoints[i];
-				vector5.y = num6;
-				this.vertices.Add(vector5);
-				this.uv.Add(new Vector2(0f, cornerPoints[i].y - vector5.y));
-				this.normals.Add(normalized);
-				num10++;
-				num11++;
-				flag5 = true;
-				vector3 = vector5;
+				Vector3 loweredCorner = cornerPoints[i];
+				loweredCorner.y = neighbourHeightAtCorner;
+				this.vertices.Add(loweredCorner);
+				this.uv.Add(new Vector2(0f, cornerPoints[i].y - loweredCorner.y));
+				this.normals.Add(sideNormal);
+				loweredCornerCount++;
+				sideVertexCount++;
+				hasCliff = true;
+				cliffBottomAtCorner = loweredCorner;
 			}
-			if (patch.h[num5] > num7)
+			if (patch.h[nextCorner] > neighbourHeightAtNextCorner)
 			{
-				Vector3 vector6 = cornerPoints[num5];
-				vector6.y = num7;
-				this.vertices.Add(vector6);
-				this.uv.Add(new Vector2(1f, cornerPoints[num5].y - vector6.y));
-				this.normals.Add(normalized);
-				num10++;
-				num11++;
-				flag5 = true;
-				vector4 = vector6;
+				Vector3 loweredNextCorner = cornerPoints[nextCorner];
+				loweredNextCorner.y = neighbourHeightAtNextCorner;
+				this.vertices.Add(loweredNextCorner);
+				this.uv.Add(new Vector2(1f, cornerPoints[nextCorner].y - loweredNextCorner.y));
+				this.normals.Add(sideNormal);
+				loweredCornerCount++;
+				sideVertexCount++;
+				hasCliff = true;
+				cliffBottomAtNextCorner = loweredNextCorner;
 			}
-			if (flag5 && !flag4)
+			if (hasCliff && !isParkBorderSide)
 			{
-				bool needToAppendAContinousPiece = (i == 3) && flag2;
+				bool needToAppendAContinousPiece = (i == 3) && firstSideHasCliff;
 
-				patch.addTileSideDecorator(i, cornerPoints[i], cornerPoints[num5], vector3, vector4, this, flag, needToAppendAContinousPiece);
+				patch.addTileSideDecorator(i, cornerPoints[i], cornerPoints[nextCorner], cliffBottomAtCorner, cliffBottomAtNextCorner, this, previousSideHasCliff, needToAppendAContinousPiece);
 			}
-			flag = flag5;
+			previousSideHasCliff = hasCliff;
 			if (i == 0)
 			{
-				flag2 = flag5;
+				firstSideHasCliff = hasCliff;
 			}
 			Material cliffMaterial = ScriptableSingleton<AssetManager>.Instance.terrainTypes[patch.TerrainType].cliffMaterial;
-			this.materialManager.addIndex(this.vertices.Count - num11, cliffMaterial);
-			this.materialManager.addIndex(this.vertices.Count - num11 + 1, cliffMaterial);
-			this.materialManager.addIndex(this.vertices.Count - num11 + 2, cliffMaterial);
-			if (num10 > 1)
+			this.materialManager.addIndex(this.vertices.Count - sideVertexCount, cliffMaterial);
+			this.materialManager.addIndex(this.vertices.Count - sideVertexCount + 1, cliffMaterial);
+			this.materialManager.addIndex(this.vertices.Count - sideVertexCount + 2, cliffMaterial);
+			if (loweredCornerCount > 1)
 			{
-				this.materialManager.addIndex(this.vertices.Count - num11 + 3, cliffMaterial);
-				this.materialManager.addIndex(this.vertices.Count - num11 + 2, cliffMaterial);
-				this.materialManager.addIndex(this.vertices.Count - num11 + 1, cliffMaterial);
+				this.materialManager.addIndex(this.vertices.Count - sideVertexCount + 3, cliffMaterial);
+				this.materialManager.addIndex(this.vertices.Count - sideVertexCount + 2, cliffMaterial);
+				this.materialManager.addIndex(this.vertices.Count - sideVertexCount + 1, cliffMaterial);
 			}
 		}
 	}
