@@ -26,40 +26,40 @@ public abstract class TextUtility
 
 	public static string formatHeightmark(float height)
 	{
-		float num = Mathf.FloorToInt(height);
-		float num2 = height - num;
-		num2 -= 0.0625f;
+		float wholeHeight = Mathf.FloorToInt(height);
+		float fraction = height - wholeHeight;
+		fraction -= 0.0625f;
 
 		char c = '?' ;
-		if (num2 < 0f)
+		if (fraction < 0f)
 		{
-			return num.ToString();
+			return wholeHeight.ToString();
 		}
-		else if (num2 < 0.125f)
+		else if (fraction < 0.125f)
 		{
 			c = '⅛';
 		}
-		else if (num2 < 0.25f)
+		else if (fraction < 0.25f)
 		{
 			c = '¼';
 		}
-		else if (num2 < 0.375f)
+		else if (fraction < 0.375f)
 		{
 			c = '⅜';
 		}
-		else if (num2 < 0.5f)
+		else if (fraction < 0.5f)
 		{
 			c = '½';
 		}
-		else if (num2 < 0.625f)
+		else if (fraction < 0.625f)
 		{
 			c = '⅝';
 		}
-		else if (num2 < 0.75f)
+		else if (fraction < 0.75f)
 		{
 			c = '¾';
 		}
-		else if (num2 < 0.875f)
+		else if (fraction < 0.875f)
 		{
 			c = '⅞';
 		}
@@ -68,7 +68,7 @@ public abstract class TextUtility
 			return Mathf.RoundToInt(height).ToString();
 		}
 
-		return num + " " + c;
+		return wholeHeight + " " + c;
 	}
 
 	public static string formatPrice(float money)
@@ -155,13 +155,13 @@ public abstract class TextUtility
 	{
 		if (time >= 3600)
 		{
-			int num = Mathf.RoundToInt((float)time / 3600f);
-			time -= num * 300 * 12;
+			int years = Mathf.RoundToInt((float)time / 3600f);
+			time -= years * 300 * 12;
 			if (time > 300)
 			{
-				return I18N.GetPluralString("{0} year", "{0} years", num) + ", " + I18N.GetPluralString("{0} month", "{0} months", Mathf.RoundToInt((float)time / 300f));
+				return I18N.GetPluralString("{0} year", "{0} years", years) + ", " + I18N.GetPluralString("{0} month", "{0} months", Mathf.RoundToInt((float)time / 300f));
 			}
-			return I18N.GetPluralString("{0} year", "{0} years", num);
+			return I18N.GetPluralString("{0} year", "{0} years", years);
 		}
 		else if (time >= 300)
 		{
@@ -302,29 +302,29 @@ public abstract class TextUtility
 
 	public static string formatIntensityRating(float ratingValue, bool colorized = false)
 	{
-		string text = getIntensityRatingTier(ratingValue);
+		string ratingTier = getIntensityRatingTier(ratingValue);
 		if (colorized && ratingValue > 1f)
 		{
-			text = "<color=#ff0000><b>" + text + "</b></color>";
+			ratingTier = "<color=#ff0000><b>" + ratingTier + "</b></color>";
 		}
 		return I18N.GetString("{0} ({1})", new object[]
 		{
 			formatNumber(ratingValue * 100f, 1),
-			text
+			ratingTier
 		});
 	}
 
 	public static string formatNauseaRating(float ratingValue, bool colorized = false)
 	{
-		string text = getNauseaRatingTier(ratingValue);
+		string ratingTier = getNauseaRatingTier(ratingValue);
 		if (colorized && ratingValue > 0.75f)
 		{
-			text = "<color=#ff0000><b>" + text + "</b></color>";
+			ratingTier = "<color=#ff0000><b>" + ratingTier + "</b></color>";
 		}
 		return I18N.GetString("{0} ({1})", new object[]
 		{
 			formatNumber(ratingValue * 100f, 1),
-			text
+			ratingTier
 		});
 	}
 
@@ -432,30 +432,30 @@ public abstract class TextUtility
 
 	public static string replaceKeyTokens(string str)
 	{
-		int num = 0;
+		int tokenEnd = 0;
 		while (true)
 		{
-			int num2 = str.IndexOf("[[", num, StringComparison.Ordinal);
-			if (num2 < 0)
+			int tokenStart = str.IndexOf("[[", tokenEnd, StringComparison.Ordinal);
+			if (tokenStart < 0)
 			{
 				break;
 			}
-			int num3 = str.IndexOf(' ', num2);
-			num = str.IndexOf("]]", num2, StringComparison.Ordinal);
-			if (num < 0)
+			int spaceIndex = str.IndexOf(' ', tokenStart);
+			tokenEnd = str.IndexOf("]]", tokenStart, StringComparison.Ordinal);
+			if (tokenEnd < 0)
 			{
 				break;
 			}
-			if (num3 <= num2 || num3 >= num)
+			if (spaceIndex <= tokenStart || spaceIndex >= tokenEnd)
 			{
-				string text = str.Substring(num2 + 2, num - num2 - 2);
-				KeyMapping keyMapping = InputManager.Instance.getKeyMapping(text);
+				string keyIdentifier = str.Substring(tokenStart + 2, tokenEnd - tokenStart - 2);
+				KeyMapping keyMapping = InputManager.Instance.getKeyMapping(keyIdentifier);
 				if (keyMapping != null)
 				{
-					string text2 = InputManager.getKeyCodeName(keyMapping.defaultKeyCode);
-					text2 = "<b>" + text2 + "</b>";
-					str = str.Replace("[[" + text + "]]", text2);
-					num = 0;
+					string keyName = InputManager.getKeyCodeName(keyMapping.defaultKeyCode);
+					keyName = "<b>" + keyName + "</b>";
+					str = str.Replace("[[" + keyIdentifier + "]]", keyName);
+					tokenEnd = 0;
 				}
 			}
 		}
