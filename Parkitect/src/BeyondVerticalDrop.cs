@@ -6,10 +6,10 @@ public class BeyondVerticalDrop : TrackSegment4
 	{
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		float num = 1.5f * lengthMultiplicatorHorizontal;
+		float horizontalLength = 1.5f * lengthMultiplicatorHorizontal;
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * num + Vector3.down * (float)this.getRealSize();
+		cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * horizontalLength + Vector3.down * (float)this.getRealSize();
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
 		cubicBezier.p1 = cubicBezier.p0 + horizontalDirection * 3f * lengthMultiplicatorHorizontal;
 		cubicBezier.p2 = cubicBezier.p3 + Vector3.up * 1.5f;
@@ -28,8 +28,8 @@ public class BeyondVerticalDrop : TrackSegment4
 		{
 			trackOptionAvailability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
 		}
-		float num = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
-		if (Mathf.Abs(Mathf.DeltaAngle(num, 0f)) > 1f)
+		float normalAngleToDown = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
+		if (Mathf.Abs(Mathf.DeltaAngle(normalAngleToDown, 0f)) > 1f)
 		{
 			trackOptionAvailability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
 		}

@@ -10,33 +10,33 @@ public class HalfHelix : TrackSegment4
 		{
 			this.deltaHeight = -this.track.TrackedRide.halfHelixDeltaHeightChange;
 		}
-		float num = (float)(1 + (this.track.TrackedRide.minHalfHelixSize - 1)) + (float)this.size / 2f;
+		float radius = (float)(1 + (this.track.TrackedRide.minHalfHelixSize - 1)) + (float)this.size / 2f;
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		Vector3 vector = Vector3.Cross(Vector3.up, horizontalDirection).normalized * Mathf.Sign(this.angle);
-		float d = num * lengthMultiplicatorHorizontal;
-		CubicBezier quarterCircle = this.getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * d, vector * d);
-		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle.p2.y += this.deltaHeight / 2f;
-		quarterCircle.p3.y += this.deltaHeight;
-		CubicBezier quarterCircle2 = this.getQuarterCircle(quarterCircle.p3, vector * d, -horizontalDirection * d);
-		quarterCircle2.p1.y += this.deltaHeight / 2f;
-		quarterCircle2.p2.y += this.deltaHeight;
-		quarterCircle2.p3.y += this.deltaHeight;
-		quarterCircle2.p3 = quarterCircle2.p3.RoundToValidTracksegmentEndpointPosition();
-		this.addCurve(quarterCircle);
-		this.addCurve(quarterCircle2);
+		Vector3 turnDirection = Vector3.Cross(Vector3.up, horizontalDirection).normalized * Mathf.Sign(this.angle);
+		float scaledRadius = radius * lengthMultiplicatorHorizontal;
+		CubicBezier firstQuarterCircle = this.getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * scaledRadius, turnDirection * scaledRadius);
+		firstQuarterCircle.p0 = firstQuarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
+		firstQuarterCircle.p2.y += this.deltaHeight / 2f;
+		firstQuarterCircle.p3.y += this.deltaHeight;
+		CubicBezier secondQuarterCircle = this.getQuarterCircle(firstQuarterCircle.p3, turnDirection * scaledRadius, -horizontalDirection * scaledRadius);
+		secondQuarterCircle.p1.y += this.deltaHeight / 2f;
+		secondQuarterCircle.p2.y += this.deltaHeight;
+		secondQuarterCircle.p3.y += this.deltaHeight;
+		secondQuarterCircle.p3 = secondQuarterCircle.p3.RoundToValidTracksegmentEndpointPosition();
+		this.addCurve(firstQuarterCircle);
+		this.addCurve(secondQuarterCircle);
 	}
 
 	private CubicBezier getQuarterCircle(Vector3 start, Vector3 horizontalDirection, Vector3 orthogonalDirection)
 	{
-		float d = 0.55191505f;
+		float circleHandleFactor = 0.55191505f;
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = start;
-		Vector3 vector = cubicBezier.p0 + horizontalDirection;
-		cubicBezier.p1 = cubicBezier.p0 + (vector - cubicBezier.p0) * d;
-		cubicBezier.p3 = vector + orthogonalDirection;
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - vector) * d;
+		Vector3 corner = cubicBezier.p0 + horizontalDirection;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * circleHandleFactor;
+		cubicBezier.p3 = corner + orthogonalDirection;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * circleHandleFactor;
 		return cubicBezier;
 	}
 
