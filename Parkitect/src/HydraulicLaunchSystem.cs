@@ -87,19 +87,19 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 	{
 		if (train == caughtTrain)
 		{
-			float num = train.currentTrackPosition - (float)trackSegmentIndex;
+			float trainPositionT = train.currentTrackPosition - (float)trackSegmentIndex;
 			if (state == State.PREPARING)
 			{
-				float num2 = Mathf.InverseLerp((enterVelocity > 0f) ? 0f : 1f, brakePositionT, num);
-				float num3 = (1f - num2) * 0.5f * Mathf.Sign(enterVelocity);
-				float num4 = (1f - num2) * enterVelocity;
-				if (Mathf.Abs(num3) > Mathf.Abs(num4))
+				float brakeApproachProgress = Mathf.InverseLerp((enterVelocity > 0f) ? 0f : 1f, brakePositionT, trainPositionT);
+				float minApproachSpeed = (1f - brakeApproachProgress) * 0.5f * Mathf.Sign(enterVelocity);
+				float approachSpeed = (1f - brakeApproachProgress) * enterVelocity;
+				if (Mathf.Abs(minApproachSpeed) > Mathf.Abs(approachSpeed))
 				{
-					num4 = num3;
+					approachSpeed = minApproachSpeed;
 				}
-				if (num2 > 0.9f && Mathf.Abs(num4) < 0.1f)
+				if (brakeApproachProgress > 0.9f && Mathf.Abs(approachSpeed) < 0.1f)
 				{
-					num4 = 0f;
+					approachSpeed = 0f;
 					if (catchCarPosition <= brakePositionT)
 					{
 						state = State.LOWERING_BRAKES;
@@ -107,7 +107,7 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 						StartCoroutine(animateDistance(-0.04f));
 					}
 				}
-				return num4;
+				return approachSpeed;
 			}
 			if (state == State.WAITING_FOR_CLEAR_BLOCK)
 			{
@@ -121,15 +121,15 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 			}
 			if (state == State.LAUNCHING)
 			{
-				catchCarPosition = Mathf.Max(num, brakePositionT);
-				float f = Mathf.Sqrt(Mathf.InverseLerp(brakePositionT, 0.8f, num));
-				float num5 = targetVelocity;
+				catchCarPosition = Mathf.Max(trainPositionT, brakePositionT);
+				float launchProgress = Mathf.Sqrt(Mathf.InverseLerp(brakePositionT, 0.8f, trainPositionT));
+				float launchTargetVelocity = targetVelocity;
 				if (track.TrackedRide.isBroken(Attraction.BreakReason.HYDRAULIC_LAUNCH_FAILURE))
 				{
-					num5 *= 0.7f;
+					launchTargetVelocity *= 0.7f;
 				}
-				float num6 = Mathf.Clamp01(0.5f * f * f + 0.5f * f) * num5;
-				return Mathf.Max(0.2777778f, num6);
+				float launchSpeed = Mathf.Clamp01(0.5f * launchProgress * launchProgress + 0.5f * launchProgress) * launchTargetVelocity;
+				return Mathf.Max(0.2777778f, launchSpeed);
 			}
 		}
 		return base.getOverrideSpeed(train, trackSegmentIndex);
@@ -200,9 +200,9 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 
 	private float getMaxLaunchSpeed()
 	{
-		float f = 20f;
-		float f2 = Mathf.Sqrt(2f * f * getLength(0) * 3f);
-		return Mathf.Round(f2 * 3.6f) * 0.2777778f;
+		float acceleration = 20f;
+		float maxSpeed = Mathf.Sqrt(2f * acceleration * getLength(0) * 3f);
+		return Mathf.Round(maxSpeed * 3.6f) * 0.2777778f;
 	}
 
 	public override bool canBeBanked()
@@ -212,16 +212,16 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 
 	public override TrackOptionAvailability checkValidBuildOption(TrackSegment4 previousSegment)
 	{
-		TrackOptionAvailability obj = new TrackOptionAvailability();
+		TrackOptionAvailability trackOptionAvailability = new TrackOptionAvailability();
 		if (Mathf.Abs(previousSegment.getDeltaHeight()) > 0.75f)
 		{
-			obj.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_STEEP_SLOPES);
+			trackOptionAvailability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_STEEP_SLOPES);
 		}
 		if (Mathf.Abs(Mathf.DeltaAngle(previousSegment.totalRotation, 0f)) > 1f)
 		{
-			obj.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
+			trackOptionAvailability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
 		}
-		return base.checkValidBuildOption(previousSegment).merge(obj);
+		return base.checkValidBuildOption(previousSegment).merge(trackOptionAvailability);
 	}
 
 	protected override int getMinimumSize()
