@@ -11,8 +11,8 @@ public class DebugSettingsMenu : DebugWindow
 
 	protected override void drawUI()
 	{
-		GUIStyle gUIStyle = new GUIStyle(GUI.skin.label);
-		gUIStyle.fontStyle = FontStyle.Bold;
+		GUIStyle headerStyle = new GUIStyle(GUI.skin.label);
+		headerStyle.fontStyle = FontStyle.Bold;
 		GameController.Instance.park.settings.resourcesEnabled = GUILayout.Toggle(GameController.Instance.park.settings.resourcesEnabled, "Resource System");
 		Global.CAN_BUILD_OUTSIDE_PARKBOUNDS = GUILayout.Toggle(Global.CAN_BUILD_OUTSIDE_PARKBOUNDS, "Build outside Park");
 		bool on = GUILayout.Toggle(Global.DRAW_COORDS_AT_MOUSE, "Draw Coordinates (Mouse)");
@@ -20,7 +20,7 @@ public class DebugSettingsMenu : DebugWindow
 		Global.USE_RUNTIME_BATCHER = GUILayout.Toggle(Global.USE_RUNTIME_BATCHER, "Auto-batch meshes");
 		Global.CULL_ONSCREEN = GUILayout.Toggle(Global.CULL_ONSCREEN, "Cull on-screen");
 		GUILayout.Space(20f);
-		GUILayout.Label("Peeps", gUIStyle);
+		GUILayout.Label("Peeps", headerStyle);
 		Global.PERSON_SPAWN = GUILayout.Toggle(Global.PERSON_SPAWN, "Spawn Guests");
 		Global.PERSON_FOOTPRINTS_ENABLED = GUILayout.Toggle(Global.PERSON_FOOTPRINTS_ENABLED, "Leave Footprints");
 		Global.PERSON_HEADLOOK_ENABLED = GUILayout.Toggle(Global.PERSON_HEADLOOK_ENABLED, "People look around");
@@ -30,25 +30,25 @@ public class DebugSettingsMenu : DebugWindow
 		if (GUILayout.Button("Despawn all Guests"))
 		{
 			IList<Guest> guests = this.gameController.park.getGuests();
-			for (int num = guests.Count - 1; num >= 0; num--)
+			for (int guestIndex = guests.Count - 1; guestIndex >= 0; guestIndex--)
 			{
-				guests[num].Kill();
+				guests[guestIndex].Kill();
 			}
 		}
 		if (GUILayout.Button("Despawn all People"))
 		{
 			IList<Person> people = this.gameController.park.getPeople();
-			for (int num2 = people.Count - 1; num2 >= 0; num2--)
+			for (int personIndex = people.Count - 1; personIndex >= 0; personIndex--)
 			{
-				people[num2].Kill();
+				people[personIndex].Kill();
 			}
 		}
 		GUILayout.Space(20f);
-		GUILayout.Label("Rides", gUIStyle);
+		GUILayout.Label("Rides", headerStyle);
 		Global.NO_TRACKBUILDER_RESTRICTIONS = GUILayout.Toggle(Global.NO_TRACKBUILDER_RESTRICTIONS, "No trackbuilder restrictions");
 		Global.RIDE_LIGHTS_ENABLED = GUILayout.Toggle(Global.RIDE_LIGHTS_ENABLED, "Ride lights");
 		GUILayout.Space(20f);
-		GUILayout.Label("Controls", gUIStyle);
+		GUILayout.Label("Controls", headerStyle);
 		GUILayout.Label("Camera Pan Speed " + Settings.Instance.cameraPanSpeed.ToString("F2"));
 		Settings.Instance.cameraPanSpeed = (float)Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraPanSpeed, 0f, 1f) * 100f) / 100f;
 		GUILayout.Label("Camera Rotation Speed " + Settings.Instance.cameraRotationSpeed.ToString("F2"));
@@ -57,16 +57,16 @@ public class DebugSettingsMenu : DebugWindow
 		Settings.Instance.cameraZoomSpeed = (float)Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraZoomSpeed, 0f, 1f) * 100f) / 100f;
 		Global.CONTROL_ZOOM_UNLOCKED = GUILayout.Toggle(Global.CONTROL_ZOOM_UNLOCKED, "Unlocked zoom range");
 		GUILayout.Space(20f);
-		GUILayout.Label("Globals", gUIStyle);
+		GUILayout.Label("Globals", headerStyle);
 		GUILayout.Label("Time Scale x" + Time.timeScale.ToString("F2"));
 		Time.timeScale = GUILayout.HorizontalSlider(Time.timeScale, 0f, 3f);
 		GUILayout.Label("Spawn delay " + Global.PERSON_SPAWN_DELAY.ToString("F2"));
 		Global.PERSON_SPAWN_DELAY = GUILayout.HorizontalSlider(Global.PERSON_SPAWN_DELAY, 0.001f, 3f);
-		GUILayout.Label("Money", gUIStyle);
+		GUILayout.Label("Money", headerStyle);
 		int result;
-		int num3 = Mathf.RoundToInt(GameController.Instance.park.parkInfo.money);
-		int.TryParse(GUILayout.TextField(num3.ToString()), out result);
-		if (result != num3)
+		int currentMoney = Mathf.RoundToInt(GameController.Instance.park.parkInfo.money);
+		int.TryParse(GUILayout.TextField(currentMoney.ToString()), out result);
+		if (result != currentMoney)
 		{
 			GameController.Instance.park.parkInfo.setMoney(result);
 		}
@@ -92,10 +92,10 @@ public class DebugSettingsMenu : DebugWindow
 			GameController.Instance.park.weatherController.debugToggleStorm();
 		}
 		GUILayout.Label("Temperature");
-		float num4 = GUILayout.HorizontalSlider(GameController.Instance.park.weatherController.Temperature, -15f, 30f);
-		if (num4 != GameController.Instance.park.weatherController.Temperature)
+		float temperature = GUILayout.HorizontalSlider(GameController.Instance.park.weatherController.Temperature, -15f, 30f);
+		if (temperature != GameController.Instance.park.weatherController.Temperature)
 		{
-			GameController.Instance.park.weatherController.Temperature = num4;
+			GameController.Instance.park.weatherController.Temperature = temperature;
 		}
 		GUILayout.BeginHorizontal();
 		{

@@ -42,22 +42,22 @@ public class WaterCoasterCar : Car
 			return;
 		}
 		float targetVelocity = track.TrackedRide.targetVelocity;
-		float num = Mathf.Abs(train.velocity);
-		bool flag = splashing;
-		setSplashParticlesEnabled(num > targetVelocity * 1.1f);
+		float speed = Mathf.Abs(train.velocity);
+		bool wasSplashing = splashing;
+		setSplashParticlesEnabled(speed > targetVelocity * 1.1f);
 		if (splashing)
 		{
-			float num2 = Mathf.Min(1f, num / (targetVelocity * 6f));
+			float splashIntensity = Mathf.Min(1f, speed / (targetVelocity * 6f));
 			for (int i = 0; i < splashParticles.Length; i++)
 			{
 				ParticleSystem.MainModule main = splashParticles[i].main;
-				main.startLifetimeMultiplier = num2 * particleSystemDefaults[i].maxStartLifetimeMultiplier;
+				main.startLifetimeMultiplier = splashIntensity * particleSystemDefaults[i].maxStartLifetimeMultiplier;
 				ParticleSystem.MinMaxCurve startSpeed = main.startSpeed;
-				startSpeed.constantMin = num2 * particleSystemDefaults[i].maxStartSpeedMin;
-				startSpeed.constantMax = num2 * particleSystemDefaults[i].maxStartSpeedMax;
+				startSpeed.constantMin = splashIntensity * particleSystemDefaults[i].maxStartSpeedMin;
+				startSpeed.constantMax = splashIntensity * particleSystemDefaults[i].maxStartSpeedMax;
 				main.startSpeed = startSpeed;
 			}
-			if (!flag)
+			if (!wasSplashing)
 			{
 				splashLargeSound.playFlat(base.transform);
 			}
@@ -69,10 +69,10 @@ public class WaterCoasterCar : Car
 		if (splashing != enabled && splashParticles != null)
 		{
 			splashing = enabled;
-			ParticleSystem[] array = splashParticles;
-			foreach (ParticleSystem obj in array)
+			ParticleSystem[] particleSystems = splashParticles;
+			foreach (ParticleSystem splashParticle in particleSystems)
 			{
-				ParticleSystem.EmissionModule emission = obj.emission;
+				ParticleSystem.EmissionModule emission = splashParticle.emission;
 				emission.enabled = enabled;
 			}
 		}
