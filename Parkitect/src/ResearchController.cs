@@ -263,17 +263,17 @@ public class ResearchController : SerializedRawObject
 
 	private int getNextTeamNumber()
 	{
-		List<int> list = new List<int>();
-		int num = 1;
+		List<int> usedTeamNumbers = new List<int>();
+		int nextTeamNumber = 1;
 		foreach (ResearchTeam team in teams)
 		{
-			list.Add(team.teamNumber);
+			usedTeamNumbers.Add(team.teamNumber);
 		}
-		while (list.Contains(num))
+		while (usedTeamNumbers.Contains(nextTeamNumber))
 		{
-			num++;
+			nextTeamNumber++;
 		}
-		return num;
+		return nextTeamNumber;
 	}
 
 	private void addItemsToDictionary<T>(Dictionary<string, ResearchItem> items, IEnumerable<T> researchables) where T : IResearchable
@@ -294,9 +294,9 @@ public class ResearchController : SerializedRawObject
 		if (__itemNames == null)
 		{
 			__itemNames = new List<string>();
-			List<ResearchItem> list = new List<ResearchItem>(items.Values);
-			list.Sort((ResearchItem l, ResearchItem r) => string.Compare(l.name, r.name, StringComparison.InvariantCultureIgnoreCase));
-			foreach (ResearchItem item in list)
+			List<ResearchItem> sortedItems = new List<ResearchItem>(items.Values);
+			sortedItems.Sort((ResearchItem l, ResearchItem r) => string.Compare(l.name, r.name, StringComparison.InvariantCultureIgnoreCase));
+			foreach (ResearchItem item in sortedItems)
 			{
 				__itemNames.Add(item.name);
 			}
@@ -310,9 +310,9 @@ public class ResearchController : SerializedRawObject
 		if (__itemReferenceNames == null)
 		{
 			__itemReferenceNames = new List<string>();
-			List<ResearchItem> list = new List<ResearchItem>(items.Values);
-			list.Sort((ResearchItem l, ResearchItem r) => string.Compare(l.name, r.name, StringComparison.InvariantCultureIgnoreCase));
-			foreach (ResearchItem item in list)
+			List<ResearchItem> sortedItems = new List<ResearchItem>(items.Values);
+			sortedItems.Sort((ResearchItem l, ResearchItem r) => string.Compare(l.name, r.name, StringComparison.InvariantCultureIgnoreCase));
+			foreach (ResearchItem item in sortedItems)
 			{
 				__itemReferenceNames.Add(item.referenceName);
 			}
@@ -322,11 +322,11 @@ public class ResearchController : SerializedRawObject
 
 	public Dictionary<string, ResearchItem> getItems()
 	{
-		int num = 487;
-		num += ScriptableSingleton<AssetManager>.Instance.getAttractionObjects().Count * 31;
-		num += ScriptableSingleton<AssetManager>.Instance.getShopObjects().Count * 31;
-		num += ScriptableSingleton<AssetManager>.Instance.getDecoObjects().Count * 31;
-		if (__items != null && __itemsHash == num)
+		int itemsHash = 487;
+		itemsHash += ScriptableSingleton<AssetManager>.Instance.getAttractionObjects().Count * 31;
+		itemsHash += ScriptableSingleton<AssetManager>.Instance.getShopObjects().Count * 31;
+		itemsHash += ScriptableSingleton<AssetManager>.Instance.getDecoObjects().Count * 31;
+		if (__items != null && __itemsHash == itemsHash)
 		{
 			return __items;
 		}
@@ -365,7 +365,7 @@ public class ResearchController : SerializedRawObject
 			new ResearchableStatistic("statMostProfitableShop", I18N.GetString("Most profitable shop")),
 			new ResearchableStatistic("statTotalAttractionBreakdowns", I18N.GetString("Total attraction breakdowns"))
 		});
-		__itemsHash = num;
+		__itemsHash = itemsHash;
 		return __items;
 	}
 
@@ -381,15 +381,15 @@ public class ResearchController : SerializedRawObject
 
 	public List<ResearchItem> getResearchableItems(ResearchCategoryType category)
 	{
-		List<ResearchItem> list = new List<ResearchItem>();
+		List<ResearchItem> researchableItems = new List<ResearchItem>();
 		foreach (ResearchItem value in getItems().Values)
 		{
 			if (value.category == category && isResearchable(value.referenceName) && !teams.Any((ResearchTeam t) => t.researchItem?.researchable == value.researchable))
 			{
-				list.Add(value);
+				researchableItems.Add(value);
 			}
 		}
-		return list;
+		return researchableItems;
 	}
 
 	private void addCategory(ResearchCategoryType categoryType, string categoryName, float duration, string[] stages)
