@@ -96,9 +96,9 @@ public class VisibilityGrid
 
     public event ScoreChangedHandler scoreChanged;
 	
-	public void add(IVisibilityGridEntry obj)
+	public void add(IVisibilityGridEntry gridEntry)
 	{
-		var data = obj.visibilityGridData;
+		var data = gridEntry.visibilityGridData;
 		if(data.status != VisibilityGridStatus.NONE)
 		{
 			Debug.LogWarning("Not adding object to visibility grid; object is in invalid state: " + data.status);
@@ -106,27 +106,27 @@ public class VisibilityGrid
 		}
 		
 		// Bookkeeping
-		data.handle = retain(obj);
+		data.handle = retain(gridEntry);
 		data.status = VisibilityGridStatus.UPDATING;
-		obj.visibilityGridData = data;
+		gridEntry.visibilityGridData = data;
 
         // Only calculate voxels when needed
         var voxelizeInstruction = new VoxelizeInstruction();
         var transformMeta = new Voxelizer.TransformMeta();
         if(data.cells == null)
         {
-            voxelizeInstruction = obj.getVoxelizeInstruction();
+            voxelizeInstruction = gridEntry.getVoxelizeInstruction();
             if(voxelizeInstruction.precalculated == null)
                 transformMeta = Voxelizer.prepare( voxelizeInstruction.obj );
         }
 
         // Add the object to the grid
-        taskRunner.enqueue<IVisibilityGridEntry, VoxelizeInstruction, Voxelizer.TransformMeta>("add", obj, voxelizeInstruction, transformMeta);
+        taskRunner.enqueue<IVisibilityGridEntry, VoxelizeInstruction, Voxelizer.TransformMeta>("add", gridEntry, voxelizeInstruction, transformMeta);
     }
 	
-	public void update(IVisibilityGridEntry obj)
+	public void update(IVisibilityGridEntry gridEntry)
 	{
-		var data = obj.visibilityGridData;
+		var data = gridEntry.visibilityGridData;
 		
 		if(data.status != VisibilityGridStatus.UP_TO_DATE)
 		{
@@ -135,26 +135,26 @@ public class VisibilityGrid
 		}
 		
 		data.status = VisibilityGridStatus.UPDATING;
-		obj.visibilityGridData = data;
+		gridEntry.visibilityGridData = data;
 
-        var voxelizeInstruction = obj.getVoxelizeInstruction();
+        var voxelizeInstruction = gridEntry.getVoxelizeInstruction();
         var transformMeta = Voxelizer.prepare(voxelizeInstruction.obj);
 
-        taskRunner.enqueue<IVisibilityGridEntry, VoxelizeInstruction, Voxelizer.TransformMeta>("update", obj, voxelizeInstruction, transformMeta);
+        taskRunner.enqueue<IVisibilityGridEntry, VoxelizeInstruction, Voxelizer.TransformMeta>("update", gridEntry, voxelizeInstruction, transformMeta);
     }
 	
-	public void remove(IVisibilityGridEntry obj)
+	public void remove(IVisibilityGridEntry gridEntry)
 	{
-		var data = obj.visibilityGridData;
+		var data = gridEntry.visibilityGridData;
 		
 		if(data.status != VisibilityGridStatus.UP_TO_DATE && data.status != VisibilityGridStatus.UPDATING) return;
 		
 		data.status = VisibilityGridStatus.REMOVING;
-		obj.visibilityGridData = data;
+		gridEntry.visibilityGridData = data;
 		
 		release(data.handle);
 
-        taskRunner.enqueue<IVisibilityGridEntry>("remove", obj);
+        taskRunner.enqueue<IVisibilityGridEntry>("remove", gridEntry);
     }
 
     public void addScoreChangedListener(VisibilityGridCell cell, ScoreChangedHandler handler)
@@ -273,9 +273,9 @@ public class VisibilityGrid
 		markAreaDirty(from, to);
     }
 
-	private void handleRemove(IVisibilityGridEntry obj)
+	private void handleRemove(IVisibilityGridEntry gridEntry)
 	{
-        VisibilityGridEntryData data = obj.visibilityGridData;
+        VisibilityGridEntryData data = gridEntry.visibilityGridData;
 		var cubes = data.cells;
 		
 		// Remove cells from grid
@@ -292,7 +292,7 @@ public class VisibilityGrid
 			// Remove entity from octree
 			for( int i = 0; i < cubes.Length; i++ )
             {
-				octree.Remove(obj);
+				octree.Remove(gridEntry);
             }
 			
 			// Mark dirty areas
@@ -310,12 +310,12 @@ public class VisibilityGrid
 			}
 		}
 		
-		obj.visibilityGridData = new VisibilityGridEntryData();
+		gridEntry.visibilityGridData = new VisibilityGridEntryData();
 	}
 	
-	private void handleAdd(IVisibilityGridEntry obj, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
+	private void handleAdd(IVisibilityGridEntry gridEntry, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
 	{
-		var data = obj.visibilityGridData;
+		var data = gridEntry.visibilityGridData;
 		
 		if(data.status != VisibilityGridStatus.UPDATING) return;
 		
@@ -336,7 +336,7 @@ public class VisibilityGrid
             
             unitCell.add(new VisibilityGridCellEntry(data.handle, instruction.flags, cube.cell) );
 
-            octree.Add(obj, new Bounds(cube.origin, new Vector3( CELL_SIZE, CELL_SIZE, CELL_SIZE)) );
+            octree.Add(gridEntry, new Bounds(cube.origin, new Vector3( CELL_SIZE, CELL_SIZE, CELL_SIZE)) );
 
             // Mark as dirty
             if( !dirtyGrids.Contains(cube.position) )
@@ -348,12 +348,12 @@ public class VisibilityGrid
 
         data.flags = instruction.flags;
 		data.status = VisibilityGridStatus.UP_TO_DATE;
-		obj.visibilityGridData = data;
+		gridEntry.visibilityGridData = data;
 	}
 	
-	private void handleUpdate(IVisibilityGridEntry obj, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
+	private void handleUpdate(IVisibilityGridEntry gridEntry, VoxelizeInstruction instruction, Voxelizer.TransformMeta meta)
 	{
-		var data = obj.visibilityGridData;
+		var data = gridEntry.visibilityGridData;
 		
 		// Don't try to handle updates on stale objects, or handle the same object twice (queue breach?)
 		if(data.status != VisibilityGridStatus.UPDATING) return;
@@ -371,7 +371,7 @@ public class VisibilityGrid
 		
 			// Remove entity from octree
 			for( int i = 0; i < data.cells.Length; i++ )
-				octree.Remove(obj);
+				octree.Remove(gridEntry);
 			
 			// Mark as dirty
 			var grids = new HashSet<IntVector3>();
@@ -401,7 +401,7 @@ public class VisibilityGrid
 			
 			unitCell.add( new VisibilityGridCellEntry( data.handle, instruction.flags, cube.cell ) );
 
-            octree.Add(obj, new Bounds(cube.origin, new Vector3( CELL_SIZE, CELL_SIZE, CELL_SIZE)) );
+            octree.Add(gridEntry, new Bounds(cube.origin, new Vector3( CELL_SIZE, CELL_SIZE, CELL_SIZE)) );
             if( !dirty.Contains(cube.position) )
 			{
 				markAreaDirty( cube.position );
@@ -411,7 +411,7 @@ public class VisibilityGrid
 
 		data.flags = instruction.flags;
 		data.status = VisibilityGridStatus.UP_TO_DATE;
-		obj.visibilityGridData = data;
+		gridEntry.visibilityGridData = data;
 	}
 
     /**
@@ -460,20 +460,20 @@ public class VisibilityGrid
                     if (trackInfos[origin.cellIndex]?.listeners > 0)
                     {
                         var position = origin.origin;
-                        var obj = collidingObjects[c];
-                        for (int i = 0; i < obj.visibilityGridData.cells.Length; i++)
+                        var collidingObject = collidingObjects[c];
+                        for (int i = 0; i < collidingObject.visibilityGridData.cells.Length; i++)
                         {
-                            if (isVisible(origin, position, obj.visibilityGridData.cells[i])) {
+                            if (isVisible(origin, position, collidingObject.visibilityGridData.cells[i])) {
 
-                                if (obj.getVisualScore().score < 0) { // We're dealing with an object that reduces visibiliy (like a tree)
-                                    var collOtherObjCell = getCell(obj.visibilityGridData.cells[i].position);
+                                if (collidingObject.getVisualScore().score < 0) { // We're dealing with an object that reduces visibiliy (like a tree)
+                                    var collOtherObjCell = getCell(collidingObject.visibilityGridData.cells[i].position);
                                     if (collOtherObjCell != null) {
                                         var visObjs = collOtherObjCell.contents;
                                         var foundVisibleObject = false;
                                         for (var j = 0; j < visObjs.Count; j++)
                                         {
                                             var visObj = visObjs[j];
-                                            if ((visObj.cells & obj.visibilityGridData.cells[i].cell) == 0) continue;
+                                            if ((visObj.cells & collidingObject.visibilityGridData.cells[i].cell) == 0) continue;
                                             var others = getObject(visObj);
                                             if (others != null)
                                             {
@@ -516,26 +516,26 @@ public class VisibilityGrid
 		voxels.Clear();
 		Voxelizer.voxelize(meta, instruction.localToWorldMatrix, voxels);
 		
-		var array = new VisibilityGridCell[voxels.Count];
+		var cellsInPark = new VisibilityGridCell[voxels.Count];
 		int outOfPark = 0;
 		int index = 0;
 		foreach(var voxel in voxels)
 		{
 			// Some objects can have meshes that fall outside the park. Or we've encountered a floating point
 			// rounding error (e.g. 5.99999 is floored to 5). Just ignore those.
-			if(park.isValidPosition(voxel)) array[index++] = new VisibilityGridCell(voxel);
+			if(park.isValidPosition(voxel)) cellsInPark[index++] = new VisibilityGridCell(voxel);
 			else outOfPark += 1;
 		}
 		
 		// Trim the out of park volumes from the list.
 		if(outOfPark > 0)
 		{
-			VisibilityGridCell[] trimmed = array;
-			array = new VisibilityGridCell[trimmed.Length - outOfPark];
+			VisibilityGridCell[] trimmed = cellsInPark;
+			cellsInPark = new VisibilityGridCell[trimmed.Length - outOfPark];
 			if(outOfPark < trimmed.Length)
-				Array.Copy(trimmed, array, trimmed.Length - outOfPark);
+				Array.Copy(trimmed, cellsInPark, trimmed.Length - outOfPark);
 		}
-		return array;
+		return cellsInPark;
 	}
 	
 	public VisibilityGridHitInfo castRay(Vector3 from, Vector3 to)
@@ -608,7 +608,7 @@ public class VisibilityGrid
 		entries.Remove(handle);
 	}
 	
-	private uint retain(IVisibilityGridEntry obj)
+	private uint retain(IVisibilityGridEntry gridEntry)
 	{
 		var i = nextHandle++;
 		
@@ -631,10 +631,10 @@ public class VisibilityGrid
 		else if(nextHandle >= OBJECTS_LIMIT)
 		{
 			reusingIds = true; // next time round, try replacing higher numbered object handles with lower ones
-			return retain(obj);
+			return retain(gridEntry);
 		}
 		
-		entries[i] = obj;
+		entries[i] = gridEntry;
 		
 		return i;
 	}
@@ -646,9 +646,9 @@ public class VisibilityGrid
 	
 	public IVisibilityGridEntry getObject(VisibilityGridCellEntry entry)
 	{
-		IVisibilityGridEntry obj;
-		entries.TryGetValue( entry.objectId, out obj );
-		return obj;
+		IVisibilityGridEntry gridEntry;
+		entries.TryGetValue( entry.objectId, out gridEntry );
+		return gridEntry;
 	}
 	
 	public List<IVisibilityGridEntry> getVisibleObjects(VisibilityGridCell position)
@@ -674,11 +674,11 @@ public class VisibilityGrid
 			// Check if this particular sub-cell overlaps, if not, ignore the object
 			if((unitCell.visibleObjects[i].cells & position.cell) != position.cell) continue;
 			
-			var obj = getObject(unitCell.visibleObjects[i]);
+			var visibleObject = getObject(unitCell.visibleObjects[i]);
 			
 			// This object has been destroyed, but the entry in the cells list hasn't been synced yet; drop it here.
-			if(obj != null)
-                result.Add(obj);
+			if(visibleObject != null)
+                result.Add(visibleObject);
             else
                 unitCell.visibleObjects.RemoveAt(i--);
 		}
@@ -759,9 +759,9 @@ public class VisibilityGrid
 			// calculate whether the cell can be seen at all
 			// calculate how the cell can be seen
 			visualInfo.Clear();
-            foreach (var obj in visibleObjects)
+            foreach (var visibleObject in visibleObjects)
             {
-                var vScore = obj.getVisualScore();
+                var vScore = visibleObject.getVisualScore();
                 if (vScore.type == null)
                     sum += vScore.score;
                 else
