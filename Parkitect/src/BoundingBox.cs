@@ -20,16 +20,16 @@ public class BoundingBox : BoundingVolume
 
 	private void recalculateBounds()
 	{
-		Vector3 vector = rotation * bounds.min;
-		vector.x *= base.scale.x;
-		vector.y *= base.scale.y;
-		vector.z *= base.scale.z;
-		Vector3 vector2 = rotation * bounds.max;
-		vector2.x *= base.scale.x;
-		vector2.y *= base.scale.y;
-		vector2.z *= base.scale.z;
-		liveBounds.min = Vector3.Min(vector, vector2) + position;
-		liveBounds.max = Vector3.Max(vector, vector2) + position;
+		Vector3 rotatedMin = rotation * bounds.min;
+		rotatedMin.x *= base.scale.x;
+		rotatedMin.y *= base.scale.y;
+		rotatedMin.z *= base.scale.z;
+		Vector3 rotatedMax = rotation * bounds.max;
+		rotatedMax.x *= base.scale.x;
+		rotatedMax.y *= base.scale.y;
+		rotatedMax.z *= base.scale.z;
+		liveBounds.min = Vector3.Min(rotatedMin, rotatedMax) + position;
+		liveBounds.max = Vector3.Max(rotatedMin, rotatedMax) + position;
 		if (hasMask(Layers.Buildvolume))
 		{
 			liveBounds.size -= new Vector3(0.01f, 0.01f, 0.01f);

@@ -9,24 +9,24 @@ public class SatisfactionResult : GraphResult
 
 	public override void calculate(float reach)
 	{
-		Dictionary<int, float> dictionary = new Dictionary<int, float>();
+		Dictionary<int, float> guestPercentageByRating = new Dictionary<int, float>();
 		for (int i = 0; i < 10; i++)
 		{
-			dictionary.Add(i, 0f);
+			guestPercentageByRating.Add(i, 0f);
 		}
 		List<Guest> population = getPopulation(reach);
 		int count = population.Count;
-		foreach (Guest item in population)
+		foreach (Guest guest in population)
 		{
-			float f = (item.getPriceSatisfactionRating() + item.getCleanlinessRating() + item.getExperiencesRating()) / 3f;
-			int num = Mathf.Clamp(Mathf.FloorToInt((f * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
-			int num2 = Mathf.Clamp(Mathf.FloorToInt((f * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
-			for (int j = num; j <= num2; j++)
+			float satisfaction = (guest.getPriceSatisfactionRating() + guest.getCleanlinessRating() + guest.getExperiencesRating()) / 3f;
+			int lowestBucket = Mathf.Clamp(Mathf.FloorToInt((satisfaction * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
+			int highestBucket = Mathf.Clamp(Mathf.FloorToInt((satisfaction * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
+			for (int j = lowestBucket; j <= highestBucket; j++)
 			{
-				dictionary[j] += 1f / (float)(num2 - num + 1) / (float)count * 100f;
+				guestPercentageByRating[j] += 1f / (float)(highestBucket - lowestBucket + 1) / (float)count * 100f;
 			}
 		}
-		satisfactionRatings = dictionary.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
+		satisfactionRatings = guestPercentageByRating.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
 	}
 
 	public override string getGraphTitle()

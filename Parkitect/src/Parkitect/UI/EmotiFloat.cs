@@ -26,9 +26,9 @@ namespace Parkitect.UI
         private void LateUpdate()
         {
             this.updatePosition();
-            float num = Time.unscaledDeltaTime / 5f;
-            this.canvasGroup.alpha -= num;
-            this.position.y += num;
+            float fadeStep = Time.unscaledDeltaTime / 5f;
+            this.canvasGroup.alpha -= fadeStep;
+            this.position.y += fadeStep;
             if (this.canvasGroup.alpha <= 0f)
             {
                 UnityEngine.Object.Destroy(base.gameObject);
