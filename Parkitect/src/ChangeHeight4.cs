@@ -8,77 +8,77 @@ public class ChangeHeight4 : TrackSegment4
 		CubicBezier cubicBezier = new CubicBezier();
 		Vector3 direction = previousSegment.getDirection();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		float num = previousSegment.getDeltaHeight();
+		float previousDeltaHeight = previousSegment.getDeltaHeight();
 		float lengthMultiplicator = previousSegment.getLengthMultiplicator();
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
-		float num2 = this.deltaHeight;
+		float clampedDeltaHeight = this.deltaHeight;
 		if (Mathf.Abs(this.deltaHeight) > 4f)
 		{
-			num2 = 4f * Mathf.Sign(this.deltaHeight);
+			clampedDeltaHeight = 4f * Mathf.Sign(this.deltaHeight);
 		}
-		float num3 = num;
-		if (Mathf.Abs(num) > 4f)
+		float clampedPreviousDeltaHeight = previousDeltaHeight;
+		if (Mathf.Abs(previousDeltaHeight) > 4f)
 		{
-			num3 = 4f * Mathf.Sign(num);
+			clampedPreviousDeltaHeight = 4f * Mathf.Sign(previousDeltaHeight);
 		}
-		int a = Mathf.Max(1, Mathf.RoundToInt(Mathf.Abs(num2 - num3) / this.track.TrackedRide.maxDeltaHeightPerUnit));
-		if (Mathf.Sign(num3) != Mathf.Sign(num2) && Mathf.Abs(num3) > 0.1f && Mathf.Abs(num2) > 0.1f)
+		int heightSteps = Mathf.Max(1, Mathf.RoundToInt(Mathf.Abs(clampedDeltaHeight - clampedPreviousDeltaHeight) / this.track.TrackedRide.maxDeltaHeightPerUnit));
+		if (Mathf.Sign(clampedPreviousDeltaHeight) != Mathf.Sign(clampedDeltaHeight) && Mathf.Abs(clampedPreviousDeltaHeight) > 0.1f && Mathf.Abs(clampedDeltaHeight) > 0.1f)
 		{
-			a = Mathf.Max(2, a);
+			heightSteps = Mathf.Max(2, heightSteps);
 		}
-		float num4 = (float)Mathf.Max(1, Mathf.RoundToInt(Mathf.Abs(num2 - num3) / 2f));
-		float num5 = (float)(this.size + (a - 1)) + num4 - 1f;
-		float num6 = num5 / num4;
+		float minTiles = (float)Mathf.Max(1, Mathf.RoundToInt(Mathf.Abs(clampedDeltaHeight - clampedPreviousDeltaHeight) / 2f));
+		float tilesCount = (float)(this.size + (heightSteps - 1)) + minTiles - 1f;
+		float sizeMultiplier = tilesCount / minTiles;
 		Debug.Log(string.Concat(new object[]
 		{
-			a,
+			heightSteps,
 			" / tilesCount ",
-			num5,
+			tilesCount,
 			" / minTiles ",
-			num4,
+			minTiles,
 			" / sizeMult ",
-			num6
+			sizeMultiplier
 		}));
-		Debug.Log("prevHeight " + num + " / height " + this.deltaHeight);
-		Vector3 vector = horizontalDirection * (lengthMultiplicatorHorizontal / 2f) + Vector3.up * num3 / 2f;
-		Vector3 vector2 = -(horizontalDirection * (lengthMultiplicatorHorizontal / 2f) + Vector3.up * num2 / 2f);
+		Debug.Log("prevHeight " + previousDeltaHeight + " / height " + this.deltaHeight);
+		Vector3 startHandle = horizontalDirection * (lengthMultiplicatorHorizontal / 2f) + Vector3.up * clampedPreviousDeltaHeight / 2f;
+		Vector3 endHandle = -(horizontalDirection * (lengthMultiplicatorHorizontal / 2f) + Vector3.up * clampedDeltaHeight / 2f);
 		if (Mathf.Abs(this.deltaHeight) > 4f)
 		{
-			vector2 = -Vector3.up * (num2 / 2f);
-			num5 -= 0.5f;
+			endHandle = -Vector3.up * (clampedDeltaHeight / 2f);
+			tilesCount -= 0.5f;
 		}
-		if (Mathf.Abs(num) > 4f)
+		if (Mathf.Abs(previousDeltaHeight) > 4f)
 		{
-			vector = Vector3.up * (num3 / 2f);
-			num5 -= 0.5f;
+			startHandle = Vector3.up * (clampedPreviousDeltaHeight / 2f);
+			tilesCount -= 0.5f;
 		}
-		int num7 = Math.Sign(Mathf.Abs(num2) - Mathf.Abs(num3));
-		if (num7 > 0)
+		int steepnessChangeSign = Math.Sign(Mathf.Abs(clampedDeltaHeight) - Mathf.Abs(clampedPreviousDeltaHeight));
+		if (steepnessChangeSign > 0)
 		{
-			cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * (lengthMultiplicatorHorizontal * num5) + Vector3.up * ((num3 * (num4 - 0.5f) + num2 / 2f) * num6);
+			cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * (lengthMultiplicatorHorizontal * tilesCount) + Vector3.up * ((clampedPreviousDeltaHeight * (minTiles - 0.5f) + clampedDeltaHeight / 2f) * sizeMultiplier);
 		}
-		else if (num7 < 0)
+		else if (steepnessChangeSign < 0)
 		{
-			cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * (lengthMultiplicatorHorizontal * num5) + Vector3.up * ((num3 / 2f + num2 * (num4 - 0.5f)) * num6);
+			cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * (lengthMultiplicatorHorizontal * tilesCount) + Vector3.up * ((clampedPreviousDeltaHeight / 2f + clampedDeltaHeight * (minTiles - 0.5f)) * sizeMultiplier);
 		}
 		else
 		{
-			cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * (lengthMultiplicatorHorizontal * num5) + Vector3.up * ((num3 / 2f + num2 / 2f) * num6);
+			cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * (lengthMultiplicatorHorizontal * tilesCount) + Vector3.up * ((clampedPreviousDeltaHeight / 2f + clampedDeltaHeight / 2f) * sizeMultiplier);
 		}
-		Vector3 b = vector * num6;
-		Vector3 b2 = vector2 * num6;
-		if (num7 > 0)
+		Vector3 startHandleOffset = startHandle * sizeMultiplier;
+		Vector3 endHandleOffset = endHandle * sizeMultiplier;
+		if (steepnessChangeSign > 0)
 		{
-			b = vector.normalized * (0.1f * lengthMultiplicatorHorizontal * num5);
+			startHandleOffset = startHandle.normalized * (0.1f * lengthMultiplicatorHorizontal * tilesCount);
 		}
-		else if (num7 < 0 || (num7 == 0 && num4 <= 1f))
+		else if (steepnessChangeSign < 0 || (steepnessChangeSign == 0 && minTiles <= 1f))
 		{
-			b2 = vector2.normalized * (0.1f * lengthMultiplicatorHorizontal * num5);
+			endHandleOffset = endHandle.normalized * (0.1f * lengthMultiplicatorHorizontal * tilesCount);
 		}
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p1 = cubicBezier.p0 + b;
-		cubicBezier.p2 = cubicBezier.p3 + b2;
+		cubicBezier.p1 = cubicBezier.p0 + startHandleOffset;
+		cubicBezier.p2 = cubicBezier.p3 + endHandleOffset;
 		Debug.Log(cubicBezier.p3.ToString("R"));
 		this.addCurve(cubicBezier);
 	}
