@@ -56,62 +56,62 @@ public class SplashBattleCannon : MonoBehaviour
 		cooldownTimer -= Time.deltaTime;
 		wobbleTimer -= Time.deltaTime;
 		targetLockTimer -= Time.deltaTime;
-		Vector3 vector = car.transform.TransformDirection(sideForward);
+		Vector3 worldSideForward = car.transform.TransformDirection(sideForward);
 		if (usable && cooldownTimer < 0f && targetLockTimer < 0f)
 		{
-			bool flag = false;
+			bool foundTarget = false;
 			if (Random.Range(0, 4) != 0)
 			{
 				IList<SplashBattleTarget> targets = ((SplashBattle)car.track.TrackedRide).getTargets();
-				int num = Random.Range(0, targets.Count);
+				int targetStartIndex = Random.Range(0, targets.Count);
 				for (int i = 0; i < targets.Count; i++)
 				{
-					SplashBattleTarget splashBattleTarget = targets[(i + num) % targets.Count];
-					if (splashBattleTarget.transform != target && Vector3.Dot(splashBattleTarget.transform.forward, gun.transform.position - splashBattleTarget.transform.position) > 0.75f && isValidAimPosition(splashBattleTarget.transform.position, vector))
+					SplashBattleTarget splashBattleTarget = targets[(i + targetStartIndex) % targets.Count];
+					if (splashBattleTarget.transform != target && Vector3.Dot(splashBattleTarget.transform.forward, gun.transform.position - splashBattleTarget.transform.position) > 0.75f && isValidAimPosition(splashBattleTarget.transform.position, worldSideForward))
 					{
 						target = splashBattleTarget.transform;
-						flag = true;
+						foundTarget = true;
 						break;
 					}
 				}
 			}
-			if (!flag && Random.Range(0, 3) == 0)
+			if (!foundTarget && Random.Range(0, 3) == 0)
 			{
 				IList<Guest> guestsOnRide = car.track.TrackedRide.getGuestsOnRide();
-				int num2 = Random.Range(0, guestsOnRide.Count);
+				int guestStartIndex = Random.Range(0, guestsOnRide.Count);
 				for (int j = 0; j < guestsOnRide.Count; j++)
 				{
-					Guest guest = guestsOnRide[(j + num2) % guestsOnRide.Count];
-					if (guest.currentBehaviour is OnAttractionBehaviour && isValidAimPosition(guest.transform.position, vector))
+					Guest guest = guestsOnRide[(j + guestStartIndex) % guestsOnRide.Count];
+					if (guest.currentBehaviour is OnAttractionBehaviour && isValidAimPosition(guest.transform.position, worldSideForward))
 					{
 						target = guest.transform;
-						flag = true;
+						foundTarget = true;
 						break;
 					}
 				}
 			}
-			if (!flag && Random.Range(0, 3) == 0)
+			if (!foundTarget && Random.Range(0, 3) == 0)
 			{
 				List<List<Person>> nearbyPeopleLists = (car.train as SplashBattleTrain).getNearbyPeopleLists();
-				int num3 = Random.Range(0, nearbyPeopleLists.Count);
-				for (int k = 0; k < nearbyPeopleLists.Count && !flag; k++)
+				int listStartIndex = Random.Range(0, nearbyPeopleLists.Count);
+				for (int k = 0; k < nearbyPeopleLists.Count && !foundTarget; k++)
 				{
-					List<Person> list = nearbyPeopleLists[(k + num3) % nearbyPeopleLists.Count];
-					int num4 = Random.Range(0, list.Count);
-					for (int l = 0; l < list.Count; l++)
+					List<Person> nearbyPeople = nearbyPeopleLists[(k + listStartIndex) % nearbyPeopleLists.Count];
+					int personStartIndex = Random.Range(0, nearbyPeople.Count);
+					for (int l = 0; l < nearbyPeople.Count; l++)
 					{
-						Person person = list[(l + num4) % list.Count];
-						if (isValidAimPosition(person.transform.position, vector))
+						Person person = nearbyPeople[(l + personStartIndex) % nearbyPeople.Count];
+						if (isValidAimPosition(person.transform.position, worldSideForward))
 						{
 							person.setIncreasedWalkingSpeedTimer(5f);
 							target = person.transform;
-							flag = true;
+							foundTarget = true;
 							break;
 						}
 					}
 				}
 			}
-			if (flag)
+			if (foundTarget)
 			{
 				setActive(true);
 				targetLockTimer = Random.Range(3f, 8f);
@@ -119,11 +119,11 @@ public class SplashBattleCannon : MonoBehaviour
 				{
 					aimAtPosition = target.position;
 					targetAimAtPosition = target.position;
-					Vector3 vector2 = gun.transform.position + gun.transform.forward * 0.1f;
+					Vector3 muzzlePosition = gun.transform.position + gun.transform.forward * 0.1f;
 					for (int m = 0; m < targetPositions.Length; m++)
 					{
-						targetPositions[m] = vector2;
-						positions[m] = vector2;
+						targetPositions[m] = muzzlePosition;
+						positions[m] = muzzlePosition;
 					}
 				}
 			}
@@ -136,54 +136,54 @@ public class SplashBattleCannon : MonoBehaviour
 		{
 			setActive(false);
 		}
-		Vector3 vector3 = Vector3.zero;
-		bool flag2 = false;
+		Vector3 aimPosition = Vector3.zero;
+		bool hasAimPosition = false;
 		if (active)
 		{
 			activeProgress = Mathf.Clamp01(activeProgress + Time.deltaTime * 8f);
 			if (target != null)
 			{
-				vector3 = target.position;
-				flag2 = true;
+				aimPosition = target.position;
+				hasAimPosition = true;
 			}
 		}
 		else
 		{
 			activeProgress = Mathf.Clamp01(activeProgress - Time.deltaTime * 8f);
-			vector3 = base.transform.position + base.transform.forward;
-			flag2 = true;
+			aimPosition = base.transform.position + base.transform.forward;
+			hasAimPosition = true;
 		}
 		if (wobbleTimer < 0f)
 		{
-			targetAimAtPosition = vector3;
-			wobbledTargetAimAtPosition = vector3;
+			targetAimAtPosition = aimPosition;
+			wobbledTargetAimAtPosition = aimPosition;
 			wobbledTargetAimAtPosition += Random.insideUnitSphere * 0.35f;
 			wobbleTimer = Random.Range(0.1f, 0.3f);
 		}
 		aimAtPosition = Vector3.Lerp(aimAtPosition, targetAimAtPosition, Time.deltaTime * 4f);
 		aimAtPosition = Vector3.Lerp(aimAtPosition, wobbledTargetAimAtPosition, Time.deltaTime / 2f);
-		Vector3 vector4 = aimAtPosition - base.transform.position;
+		Vector3 aimOffset = aimAtPosition - base.transform.position;
 		for (int n = 0; n < targetPositions.Length; n++)
 		{
-			float num5 = (float)n / (float)(targetPositions.Length - 1);
-			Vector3 vector5 = base.transform.position + vector4 * num5;
-			float magnitude = vector4.magnitude;
-			float num6 = Mathf.Lerp(0f - magnitude, magnitude, num5);
-			vector5.y = Mathf.Lerp(base.transform.position.y, aimAtPosition.y, num5) + (0f - Mathf.Pow(num6, 2f) + Mathf.Pow(magnitude, 2f)) * 0.1f * activeProgress;
-			targetPositions[n] = vector5;
-			float num7 = Vector3.Distance(positions[n], targetPositions[n]);
-			positions[n] = Vector3.MoveTowards(positions[n], targetPositions[n], Time.deltaTime * 16f * Mathf.Min(0.2f, num7));
+			float t = (float)n / (float)(targetPositions.Length - 1);
+			Vector3 arcPoint = base.transform.position + aimOffset * t;
+			float magnitude = aimOffset.magnitude;
+			float offsetFromMiddle = Mathf.Lerp(0f - magnitude, magnitude, t);
+			arcPoint.y = Mathf.Lerp(base.transform.position.y, aimAtPosition.y, t) + (0f - Mathf.Pow(offsetFromMiddle, 2f) + Mathf.Pow(magnitude, 2f)) * 0.1f * activeProgress;
+			targetPositions[n] = arcPoint;
+			float distanceToTarget = Vector3.Distance(positions[n], targetPositions[n]);
+			positions[n] = Vector3.MoveTowards(positions[n], targetPositions[n], Time.deltaTime * 16f * Mathf.Min(0.2f, distanceToTarget));
 		}
 		lineRenderer.SetPositions(positions);
 		lineRenderer.positionCount = positions.Length;
 		lineRenderer.widthMultiplier = 0.05f * activeProgress * activeProgress;
 		if (active)
 		{
-			if (flag2)
+			if (hasAimPosition)
 			{
 				gun.transform.rotation = Quaternion.Lerp(gun.transform.rotation, Quaternion.LookRotation(positions[1] - positions[0], Vector3.up), Time.deltaTime * 5f * activeProgress * activeProgress);
 			}
-			if (!flag2 || !isValidAimPosition(target.transform.position, vector))
+			if (!hasAimPosition || !isValidAimPosition(target.transform.position, worldSideForward))
 			{
 				setActive(false);
 				cooldownTimer = Random.Range(2f, 8f);
