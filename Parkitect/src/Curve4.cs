@@ -6,28 +6,28 @@ public class Curve4 : TrackSegment4
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
 		CubicBezier cubicBezier = new CubicBezier();
-		float num = this.angle / 2f;
-		Vector3 vector = previousSegment.getDirection();
+		float halfAngle = this.angle / 2f;
+		Vector3 direction = previousSegment.getDirection();
 		Vector3 axisDirection = previousSegment.getAxisDirection();
-		float num2 = Mathf.Sign(this.angle);
-		float num3 = (float)this.size;
-		float num4 = 1f * num3;
-		float num5 = 2.5f * num3;
-		num5 = 2f * num3 + 0.5f;
-		float num6 = Mathf.Sqrt(num5 * num5 + num4 * num4 - 2f * num4 * num5 * Mathf.Cos(1.5707964f));
-		float num7 = Mathf.Asin(num4 * Mathf.Sin(1.5707964f) / num6) * 57.29578f;
-		if (Vector3.Dot(vector, axisDirection) < 0.8f)
+		float angleSign = Mathf.Sign(this.angle);
+		float segmentSize = (float)this.size;
+		float sideLeg = 1f * segmentSize;
+		float forwardLeg = 2.5f * segmentSize;
+		forwardLeg = 2f * segmentSize + 0.5f;
+		float chordLength = Mathf.Sqrt(forwardLeg * forwardLeg + sideLeg * sideLeg - 2f * sideLeg * forwardLeg * Mathf.Cos(1.5707964f));
+		float chordAngle = Mathf.Asin(sideLeg * Mathf.Sin(1.5707964f) / chordLength) * 57.29578f;
+		if (Vector3.Dot(direction, axisDirection) < 0.8f)
 		{
-			num7 = 45f - num7;
+			chordAngle = 45f - chordAngle;
 		}
-		num7 *= num2;
-		float d = num4 + num5;
-		float d2 = 4f * Mathf.Tan(Mathf.Abs(this.angle) * 0.017453292f / 4f) / 3f;
+		chordAngle *= angleSign;
+		float radius = sideLeg + forwardLeg;
+		float handleFactor = 4f * Mathf.Tan(Mathf.Abs(this.angle) * 0.017453292f / 4f) / 3f;
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p1 = cubicBezier.p0 + vector * d * d2;
-		cubicBezier.p3 = cubicBezier.p0 + Quaternion.AngleAxis(num7, Vector3.up) * vector * num6;
+		cubicBezier.p1 = cubicBezier.p0 + direction * radius * handleFactor;
+		cubicBezier.p3 = cubicBezier.p0 + Quaternion.AngleAxis(chordAngle, Vector3.up) * direction * chordLength;
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p2 = cubicBezier.p3 - Quaternion.AngleAxis(this.angle, Vector3.up) * vector * d * d2;
+		cubicBezier.p2 = cubicBezier.p3 - Quaternion.AngleAxis(this.angle, Vector3.up) * direction * radius * handleFactor;
 		this.addCurve(cubicBezier);
 	}
 
