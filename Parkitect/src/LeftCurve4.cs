@@ -14,20 +14,20 @@ public class LeftCurve4 : TrackSegment4
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
 		CubicBezier cubicBezier = new CubicBezier();
-		int num = size + (track.TrackedRide.min90CurveSize - 1);
+		int curveSize = size + (track.TrackedRide.min90CurveSize - 1);
 		if (Mathf.Abs(deltaHeight) > 2f)
 		{
-			num = size;
+			curveSize = size;
 		}
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
 		Vector3 direction = previousSegment.getDirection();
-		direction *= previousSegment.getLengthMultiplicator() * ((float)num - 0.5f);
-		Vector3 vector = cubicBezier.p0 + direction;
-		cubicBezier.p1 = cubicBezier.p0 + (vector - cubicBezier.p0) * 0.55191505f;
-		cubicBezier.p3 = vector - Vector3.Cross(Vector3.up, cubicBezier.p1 - cubicBezier.p0).normalized * ((float)num - 0.5f);
-		cubicBezier.p3.y += deltaHeight * ((float)num - 0.5f);
+		direction *= previousSegment.getLengthMultiplicator() * ((float)curveSize - 0.5f);
+		Vector3 corner = cubicBezier.p0 + direction;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * 0.55191505f;
+		cubicBezier.p3 = corner - Vector3.Cross(Vector3.up, cubicBezier.p1 - cubicBezier.p0).normalized * ((float)curveSize - 0.5f);
+		cubicBezier.p3.y += deltaHeight * ((float)curveSize - 0.5f);
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - vector) * 0.55191505f;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * 0.55191505f;
 		if (deltaHeight == 0f)
 		{
 			cubicBezier.p2.y = cubicBezier.p3.y;
