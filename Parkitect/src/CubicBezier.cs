@@ -16,19 +16,19 @@ public class CubicBezier : SerializedRawObject
 
 	public Vector3 getPoint(float t)
 	{
-		float num = 1f - t;
-		float num2 = num * num;
-		float num3 = t * t;
-		return num2 * num * this.p0 + 3f * num2 * t * this.p1 + 3f * num * num3 * this.p2 + num3 * t * this.p3;
+		float oneMinusT = 1f - t;
+		float oneMinusTSquared = oneMinusT * oneMinusT;
+		float tSquared = t * t;
+		return oneMinusTSquared * oneMinusT * this.p0 + 3f * oneMinusTSquared * t * this.p1 + 3f * oneMinusT * tSquared * this.p2 + tSquared * t * this.p3;
 	}
 
 	public Vector3 getTangentPoint(float t)
 	{
-		Vector3 vector = this.p1 - this.p0;
-		Vector3 vector2 = this.p2 - this.p1;
-		Vector3 vector3 = this.p3 - this.p2;
-		float num = 1f - t;
-		return (num * num * 3f * vector + 2f * num * t * 3f * vector2 + t * t * 3f * vector3).normalized;
+		Vector3 delta01 = this.p1 - this.p0;
+		Vector3 delta12 = this.p2 - this.p1;
+		Vector3 delta23 = this.p3 - this.p2;
+		float oneMinusT = 1f - t;
+		return (oneMinusT * oneMinusT * 3f * delta01 + 2f * oneMinusT * t * 3f * delta12 + t * t * 3f * delta23).normalized;
 	}
 
 	public void inverseTransform(Transform transform)
