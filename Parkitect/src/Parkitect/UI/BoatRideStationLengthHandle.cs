@@ -102,44 +102,44 @@ namespace Parkitect.UI
             }
             if (this.dragAmount > 0f)
             {
-                int num = 0;
-                int num2 = 0;
-                while ((float)num2 < Mathf.CeilToInt(this.dragAmount))
+                int waterTiles = 0;
+                int tileOffset = 0;
+                while ((float)tileOffset < Mathf.CeilToInt(this.dragAmount))
                 {
-                    LandPatch terrain = GameController.Instance.park.getTerrain(stationEnd - this.boatRide.transform.forward * (float)(num2 + 2));
+                    LandPatch terrain = GameController.Instance.park.getTerrain(stationEnd - this.boatRide.transform.forward * (float)(tileOffset + 2));
                     if (terrain != null && !(terrain.hasWater() && terrain.getHighestHeight() <= this.boatRide.transform.position.y + 0.1f))
                     {
                         break;
                     }
-                    num++;
-                    num2++;
+                    waterTiles++;
+                    tileOffset++;
                 }
-                this.dragAmount = Mathf.Min(this.dragAmount, (float)num);
+                this.dragAmount = Mathf.Min(this.dragAmount, (float)waterTiles);
             }
-            int num3 = Mathf.RoundToInt(this.dragAmount);
-            if (this.boatRide.stationLength + num3 < 1)
+            int lengthChange = Mathf.RoundToInt(this.dragAmount);
+            if (this.boatRide.stationLength + lengthChange < 1)
             {
-                num3 = -this.boatRide.stationLength + 1;
+                lengthChange = -this.boatRide.stationLength + 1;
             }
-            if (this.boatRide.stationLength + num3 > this.boatRide.navigationRadius)
+            if (this.boatRide.stationLength + lengthChange > this.boatRide.navigationRadius)
             {
-                num3 = Mathf.RoundToInt(this.boatRide.navigationRadius - this.boatRide.stationLength);
+                lengthChange = Mathf.RoundToInt(this.boatRide.navigationRadius - this.boatRide.stationLength);
             }
-            if (num3 == 0)
+            if (lengthChange == 0)
             {
                 this.dragAmount = 0f;
                 return;
             }
             int stationLength = this.boatRide.stationLength;
-            this.boatRide.setStationLength(this.boatRide.stationLength + num3);
+            this.boatRide.setStationLength(this.boatRide.stationLength + lengthChange);
             this.dragAmount = 0f;
-            int num4 = this.boatRide.stationLength - stationLength;
-            if (num4 > 0)
+            int appliedLengthChange = this.boatRide.stationLength - stationLength;
+            if (appliedLengthChange > 0)
             {
                 this.boatRide.buildSection.play2D(-1f);
                 return;
             }
-            if (num4 < 0)
+            if (appliedLengthChange < 0)
             {
                 this.boatRide.destroySection.play2D(-1f);
                 return;
