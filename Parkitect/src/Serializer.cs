@@ -431,40 +431,40 @@ public abstract class Serializer
 			
 			if (fieldOrPropertyType.IsArray)
 			{
-				var list = (List<object>)value;
+				var serializedList = (List<object>)value;
 				
 				var elementType = fieldOrPropertyType.GetElementType();
-				var array = Array.CreateInstance(elementType, list.Count);
-				for (int i = 0; i < array.Length; i++)
+				var deserializedArray = Array.CreateInstance(elementType, serializedList.Count);
+				for (int i = 0; i < deserializedArray.Length; i++)
 				{
-					array.SetValue(deserializeSimpleType(context, list[i], elementType), i);
+					deserializedArray.SetValue(deserializeSimpleType(context, serializedList[i], elementType), i);
 				}
 				
-				value = array;
+				value = deserializedArray;
 			} else {
 				Type listElementType = fieldOrPropertyType.GetGenericArguments()[0];
-				IList list = null;
+				IList deserializedList = null;
 
 				// Reuse the existing list instead of creating a new one
 				if (Attribute.IsDefined(memberInfo, typeof(DontInstantiateNewWhenDeserializing)))
 				{
 					if (memberInfo is PropertyInfo) {
-						list = (IList)(memberInfo as PropertyInfo).GetValue(serializedObject, null);
+						deserializedList = (IList)(memberInfo as PropertyInfo).GetValue(serializedObject, null);
 					} else if (memberInfo is FieldInfo) {
-						list = (IList)(memberInfo as FieldInfo).GetValue(serializedObject);
+						deserializedList = (IList)(memberInfo as FieldInfo).GetValue(serializedObject);
 					}
 				}
 				else
 				{
-					list = createGenericList(listElementType);
+					deserializedList = createGenericList(listElementType);
 				}
 				
 				foreach(var v in (List<object>)value)
 				{
-					list.Add(deserializeSimpleType(context, v, listElementType));
+					deserializedList.Add(deserializeSimpleType(context, v, listElementType));
 				}
 				
-				value = list;
+				value = deserializedList;
 			}
 
 		} else if (typeof(IDictionary).IsAssignableFrom(fieldOrPropertyType)) 
