@@ -42,8 +42,8 @@ public class FerrisWheel : FlatRide
 	public override void eventStart()
 	{
 		base.eventStart();
-		int num = (this.nextGondola + 1) % this.gondolas.Length;
-		this.mainAxis.Rotate(Vector3.forward, (float)(this.gondolas.Length - num) * 360f / (float)this.gondolas.Length + this.spinSoFar);
+		int gondolaAfterNext = (this.nextGondola + 1) % this.gondolas.Length;
+		this.mainAxis.Rotate(Vector3.forward, (float)(this.gondolas.Length - gondolaAfterNext) * 360f / (float)this.gondolas.Length + this.spinSoFar);
 		this.updateGondolas();
 	}
 
@@ -66,14 +66,14 @@ public class FerrisWheel : FlatRide
 		{
 			return;
 		}
-		float num = this.speed * Time.deltaTime;
+		float deltaSpin = this.speed * Time.deltaTime;
 		if (this.currentState == FerrisWheel.State.SPEED_UP)
 		{
 			if (this.speed < this.maxSpeed)
 			{
 				this.speed += Time.deltaTime * (float)this.accelerationSpeed;
 			}
-			this.spinSoFar += num;
+			this.spinSoFar += deltaSpin;
 			if (this.spinSoFar >= (float)(this.roundSettings.value * 360))
 			{
 				this.currentState = FerrisWheel.State.SLOW_DOWN;
@@ -82,29 +82,29 @@ public class FerrisWheel : FlatRide
 		}
 		else if (this.currentState == FerrisWheel.State.SLOW_DOWN)
 		{
-			Quaternion to = Quaternion.Euler(0f, 0f, 360f / (float)this.gondolas.Length * (float)(this.gondolas.Length - this.nextGondola));
-			float num2 = Quaternion.Angle(to, this.mainAxis.localRotation);
-			this.speed = Mathf.Max(1f, Mathf.Min(this.speed, num2));
-			num = this.speed * Time.deltaTime;
-			this.spin(this.mainAxis, num);
-			if (Quaternion.Angle(to, this.mainAxis.localRotation) > num2)
+			Quaternion stopRotation = Quaternion.Euler(0f, 0f, 360f / (float)this.gondolas.Length * (float)(this.gondolas.Length - this.nextGondola));
+			float remainingAngle = Quaternion.Angle(stopRotation, this.mainAxis.localRotation);
+			this.speed = Mathf.Max(1f, Mathf.Min(this.speed, remainingAngle));
+			deltaSpin = this.speed * Time.deltaTime;
+			this.spin(this.mainAxis, deltaSpin);
+			if (Quaternion.Angle(stopRotation, this.mainAxis.localRotation) > remainingAngle)
 			{
-				this.mainAxis.localRotation = to;
+				this.mainAxis.localRotation = stopRotation;
 				this.speed = 0f;
 			}
 		}
 		if (this.currentState != FerrisWheel.State.SLOW_DOWN)
 		{
-			this.spin(this.mainAxis, num);
+			this.spin(this.mainAxis, deltaSpin);
 		}
 		this.updateGondolas();
 	}
 
 	private void updateGondolas()
 	{
-		foreach (Transform transform in this.gondolas)
+		foreach (Transform gondola in this.gondolas)
 		{
-			transform.forward = base.transform.forward;
+			gondola.forward = base.transform.forward;
 		}
 	}
 
