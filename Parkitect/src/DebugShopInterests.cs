@@ -45,34 +45,34 @@ public class DebugShopInterests : DebugWindow
 		{
 		case 0:
 		{
-			foreach (Guest guest2 in this.gameController.park.getGuests())
+			foreach (Guest guest in this.gameController.park.getGuests())
 			{
-				GUILayout.Label(TextUtility.formatNumber(shop.gaugeInterest(guest2), 2));
+				GUILayout.Label(TextUtility.formatNumber(shop.gaugeInterest(guest), 2));
 			}
 			break;
 		}
 		case 1:
 		{
-			int num = 0;
-			foreach (Guest guest3 in this.gameController.park.getGuests())
+			int highestInterestCount = 0;
+			foreach (Guest guest in this.gameController.park.getGuests())
 			{
-				Shop shop2 = shop;
-				float num2 = shop.gaugeInterest(guest3);
-				foreach (Shop shop3 in this.gameController.park.getShops())
+				Shop bestShop = shop;
+				float interest = shop.gaugeInterest(guest);
+				foreach (Shop otherShop in this.gameController.park.getShops())
 				{
-					float num3 = shop3.gaugeInterest(guest3);
-					if (num3 > num2)
+					float otherInterest = otherShop.gaugeInterest(guest);
+					if (otherInterest > interest)
 					{
-						shop2 = null;
+						bestShop = null;
 						break;
 					}
 				}
-				if (shop2 == shop)
+				if (bestShop == shop)
 				{
-					num++;
+					highestInterestCount++;
 				}
 			}
-			GUILayout.Label(TextUtility.formatNumber(num));
+			GUILayout.Label(TextUtility.formatNumber(highestInterestCount));
 			break;
 		}
 		}
