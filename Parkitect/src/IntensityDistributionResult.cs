@@ -22,13 +22,13 @@ public class IntensityDistributionResult : GraphResult
 		}
 		List<Guest> population = getPopulation(reach);
 		int count = population.Count;
-		foreach (Guest item in population)
+		foreach (Guest guest in population)
 		{
-			int num = Mathf.Clamp(Mathf.RoundToInt((item.MinIntensity * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
-			int num2 = Mathf.Clamp(Mathf.RoundToInt((item.MaxIntensity * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
-			for (int j = num; j <= num2; j++)
+			int minBucket = Mathf.Clamp(Mathf.RoundToInt((guest.MinIntensity * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
+			int maxBucket = Mathf.Clamp(Mathf.RoundToInt((guest.MaxIntensity * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
+			for (int j = minBucket; j <= maxBucket; j++)
 			{
-				dictionary[j] += 1f / (float)(num2 - num + 1) / (float)count * 100f;
+				dictionary[j] += 1f / (float)(maxBucket - minBucket + 1) / (float)count * 100f;
 			}
 		}
 		intensityPreference = dictionary.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
