@@ -66,8 +66,8 @@ public class RestingBehaviour : PersonBehaviour, OnReachNewBlockListener
 				ExecuteOnMainThread.add(new ExecuteOnMainThread.ExecuteOnMainThreadMethod(this.startHeadLook));
 			}
 			this.person.Nausea += deltaTime * -0.0025641026f;
-			float num = this.person.calculateRestingInterest();
-			if (num < 1f && this.person.Tiredness <= 0f)
+			float restingInterest = this.person.calculateRestingInterest();
+			if (restingInterest < 1f && this.person.Tiredness <= 0f)
 			{
 				this.remainingSitTimer -= deltaTime;
 			}
@@ -96,7 +96,7 @@ public class RestingBehaviour : PersonBehaviour, OnReachNewBlockListener
 					}
 				}
 			}
-			if (this.remainingSitTimer < 0f || num <= 0f)
+			if (this.remainingSitTimer < 0f || restingInterest <= 0f)
 			{
 				this.person.instantlyChangeBehaviour<RoamingBehaviour>();
 			}
