@@ -20,8 +20,8 @@ public class SoundCollection : SoundContainer
 	public override void play(GameObject source)
 	{
 		this.lastPlayedIndex = this.getRandomClipIndex();
-		float num = 1f;
-		AudioSource.PlayClipAtPoint(this.soundEffects[this.lastPlayedIndex], source.transform.position, num);
+		float volume = 1f;
+		AudioSource.PlayClipAtPoint(this.soundEffects[this.lastPlayedIndex], source.transform.position, volume);
 	}
 
 	public override void play(AudioSource source)
