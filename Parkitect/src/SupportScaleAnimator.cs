@@ -21,16 +21,16 @@ public class SupportScaleAnimator : ObjectAnimator
 		}
 		if (plopParticlesGO != null)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate(plopParticlesGO);
-			gameObject.transform.position = bottom;
+			GameObject plopParticles = UnityEngine.Object.Instantiate(plopParticlesGO);
+			plopParticles.transform.position = bottom;
 		}
 		float t = 0f;
 		float duration = 0.3f;
 		while (t < duration)
 		{
-			float num = (float)Mathfx.BackEaseOut(t, 0.0, 1.0, duration);
-			localScale.x = num;
-			localScale.z = num;
+			float easedScale = (float)Mathfx.BackEaseOut(t, 0.0, 1.0, duration);
+			localScale.x = easedScale;
+			localScale.z = easedScale;
 			base.transform.localScale = localScale;
 			t = Mathf.Clamp01(t + Time.unscaledDeltaTime);
 			yield return null;
