@@ -89,27 +89,27 @@ public class DebugObjectToolsMenu : DebugWindow
 				{
 					Vector3 point = hitInfo.point;
 					point.y += 0.5f;
-					List<Trash> list = new List<Trash>();
+					List<Trash> trashPrefabs = new List<Trash>();
 					IList<Item> itemObjects = ScriptableSingleton<AssetManager>.Instance.getItemObjects();
 					foreach (Item item in itemObjects)
 					{
 						if (item is Trash)
 						{
-							list.Add((Trash)item);
+							trashPrefabs.Add((Trash)item);
 						}
 					}
-					Item item2 = null;
-					int num = UnityEngine.Random.Range(0, list.Count);
-					for (int j = 0; j < list.Count; j++)
+					Item chosenTrash = null;
+					int startIndex = UnityEngine.Random.Range(0, trashPrefabs.Count);
+					for (int j = 0; j < trashPrefabs.Count; j++)
 					{
-						int index = (j + num) % list.Count;
-						if (list[index] != null)
+						int index = (j + startIndex) % trashPrefabs.Count;
+						if (trashPrefabs[index] != null)
 						{
-							item2 = list[index];
+							chosenTrash = trashPrefabs[index];
 							break;
 						}
 					}
-					SerializedMonoBehaviour serializedMonoBehaviour = UnityEngine.Object.Instantiate(item2);
+					SerializedMonoBehaviour serializedMonoBehaviour = UnityEngine.Object.Instantiate(chosenTrash);
 					serializedMonoBehaviour.transform.position = point;
 					serializedMonoBehaviour.Initialize();
 					Trash trash = serializedMonoBehaviour as Trash;
