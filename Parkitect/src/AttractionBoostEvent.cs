@@ -109,10 +109,10 @@ public class AttractionBoostEvent : SerializedRawObject, IRandomEvent
 	private Attraction getRandomOpenAttraction()
 	{
 		ReadOnlyCollection<Attraction> attractions = GameController.Instance.park.getAttractions();
-		int num = UnityEngine.Random.Range(0, attractions.Count);
+		int startOffset = UnityEngine.Random.Range(0, attractions.Count);
 		for (int i = 0; i < attractions.Count; i++)
 		{
-			Attraction attraction = attractions[(i + num) % attractions.Count];
+			Attraction attraction = attractions[(i + startOffset) % attractions.Count];
 			if (attraction.isOpened() && attraction.isOperational())
 			{
 				return attraction;

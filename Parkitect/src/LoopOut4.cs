@@ -22,9 +22,9 @@ public class LoopOut4 : TrackSegment4
 			return base.getNormalPoint(t);
 		}
 		Vector3 tangentPoint = getTangentPoint(t);
-		Vector3 vector = -getTangentPoint(t - 0.01f);
-		Vector3 vector2 = Vector3.Cross(tangentPoint, vector);
-		return Vector3.Cross(tangentPoint, vector2);
+		Vector3 backwardTangent = -getTangentPoint(t - 0.01f);
+		Vector3 binormal = Vector3.Cross(tangentPoint, backwardTangent);
+		return Vector3.Cross(tangentPoint, binormal);
 	}
 
 	public override bool allowMultipleSupports()
