@@ -77,18 +77,18 @@ namespace Parkitect.UI
 				UITooltipController.Instance.showTooltip("Training", false, 4f);
 				return;
 			}
-			float num = this.employee.calculateTrainingUnitsRequiredForNextLevel();
-			int num2 = Mathf.RoundToInt(num * 300f);
-			float num3 = num * 75f;
+			float trainingUnits = this.employee.calculateTrainingUnitsRequiredForNextLevel();
+			int trainingSeconds = Mathf.RoundToInt(trainingUnits * 300f);
+			float trainingCost = trainingUnits * 75f;
 			string coloredText = I18N.GetString("Train to level {0}", new object[]
 			{
 				this.employee.experienceLevel + 1
 			}) + "\n\n" + I18N.GetString("Duration: {0}", new object[]
 			{
-				TextUtility.formatTime(num2)
+				TextUtility.formatTime(trainingSeconds)
 			}) + "\n" + I18N.GetString("Costs: {0}", new object[]
 			{
-				TextUtility.formatMoney(num3)
+				TextUtility.formatMoney(trainingCost)
 			});
 			UITooltipController.Instance.showTooltip(coloredText, false, 4f);
 		}
