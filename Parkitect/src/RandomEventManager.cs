@@ -73,9 +73,9 @@ public class RandomEventManager : SerializedRawObject
 
 	private int getNextEventTime()
 	{
-		int num = UnityEngine.Random.Range(150, 1200);
-		num *= Mathf.Max(this.activeEventCount, 1);
-		return ParkInfo.ParkTime + num;
+		int delay = UnityEngine.Random.Range(150, 1200);
+		delay *= Mathf.Max(this.activeEventCount, 1);
+		return ParkInfo.ParkTime + delay;
 	}
 
 	public void stop()
@@ -109,24 +109,24 @@ public class RandomEventManager : SerializedRawObject
 		{
 			return;
 		}
-		float num = 0f;
+		float chanceSum = 0f;
 		foreach (IRandomEvent randomEvent in this.randomEvents)
 		{
 			if (randomEvent.canTrigger())
 			{
-				num += randomEvent.triggerChance();
+				chanceSum += randomEvent.triggerChance();
 			}
 		}
-		float num2 = UnityEngine.Random.Range(0f, num);
-		num = 0f;
-		foreach (IRandomEvent randomEvent2 in this.randomEvents)
+		float roll = UnityEngine.Random.Range(0f, chanceSum);
+		chanceSum = 0f;
+		foreach (IRandomEvent candidateEvent in this.randomEvents)
 		{
-			if (randomEvent2.canTrigger())
+			if (candidateEvent.canTrigger())
 			{
-				num += randomEvent2.triggerChance();
-				if (num > num2)
+				chanceSum += candidateEvent.triggerChance();
+				if (chanceSum > roll)
 				{
-					this.trigger(randomEvent2);
+					this.trigger(candidateEvent);
 					break;
 				}
 			}

@@ -31,38 +31,38 @@ namespace Parkitect.UI
 		protected override void Update()
 		{
 			base.Update();
-			string text = I18N.GetString("Guest #{0}", new object[]
+			string infoString = I18N.GetString("Guest #{0}", new object[]
 			{
 				TextUtility.formatNumber((long)base.getObject().guestNumber)
 			});
-			text = text + "\n" + I18N.GetString("Time in park: {0}", new object[]
+			infoString = infoString + "\n" + I18N.GetString("Time in park: {0}", new object[]
 			{
 				TextUtility.formatTime(base.getObject().getTimeSpentInPark())
 			});
-			text = text + "\n" + I18N.GetString("Money spent: {0}", new object[]
+			infoString = infoString + "\n" + I18N.GetString("Money spent: {0}", new object[]
 			{
 				TextUtility.formatMoney(base.getObject().moneySpent)
 			});
-			text = text + "\n" + I18N.GetString("Attractions visited: {0}", new object[]
+			infoString = infoString + "\n" + I18N.GetString("Attractions visited: {0}", new object[]
 			{
 				TextUtility.formatNumber((long)base.getObject().getAttractionsVisitedCount())
 			});
 			if (base.getObject().favoriteAttraction != null)
 			{
-				int num;
-				int num2;
-				base.getObject().getPreviousVisitsInfo(base.getObject().favoriteAttraction, out num, out num2);
-				text = text + "\n" + I18N.GetString("Favorite attraction: {0} (Visits: {1})", new object[]
+				int previousVisitsCount;
+				int lastVisitTime;
+				base.getObject().getPreviousVisitsInfo(base.getObject().favoriteAttraction, out previousVisitsCount, out lastVisitTime);
+				infoString = infoString + "\n" + I18N.GetString("Favorite attraction: {0} (Visits: {1})", new object[]
 				{
 					base.getObject().favoriteAttraction.getCustomizedColorizedName(),
-					num
+					previousVisitsCount
 				});
 			}
-			text = text + "\n" + I18N.GetString("Products bought: {0}", new object[]
+			infoString = infoString + "\n" + I18N.GetString("Products bought: {0}", new object[]
 			{
 				TextUtility.formatNumber((long)base.getObject().getProductsBoughtCount())
 			});
-			this.infoText.text = text;
+			this.infoText.text = infoString;
 		}
 
 		// Token: 0x04001C52 RID: 7250
