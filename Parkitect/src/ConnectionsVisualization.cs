@@ -55,9 +55,9 @@ public class ConnectionsVisualization : MonoBehaviour
 
     private void cleanup()
     {
-        foreach (GameObject obj in this.objectsNeedingCleanup)
+        foreach (GameObject cleanupObject in this.objectsNeedingCleanup)
         {
-            obj.Recycle();
+            cleanupObject.Recycle();
         }
         this.objectsNeedingCleanup.Clear();
     }
@@ -98,18 +98,18 @@ public class ConnectionsVisualization : MonoBehaviour
         this.lineExtruder.clear();
         foreach (Connection c in this.connections)
         {
-            Vector3 vector = c.point1;
-            Vector3 vector2 = c.point2;
-            Vector3 normalized = (vector - vector2).normalized;
-            this.lineExtruder.extrude(vector, normalized, Vector3.up);
-            this.lineExtruder.extrude(vector2, normalized, Vector3.up);
+            Vector3 startPoint = c.point1;
+            Vector3 endPoint = c.point2;
+            Vector3 direction = (startPoint - endPoint).normalized;
+            this.lineExtruder.extrude(startPoint, direction, Vector3.up);
+            this.lineExtruder.extrude(endPoint, direction, Vector3.up);
             this.lineExtruder.end();
-            GameObject gameObject = this.positionMarkerGO.Spawn(base.transform, vector);
-            gameObject.transform.up = Vector3.up;
-            this.objectsNeedingCleanup.Add(gameObject);
-            gameObject = this.positionMarkerGO.Spawn(base.transform, vector2);
-            gameObject.transform.up = Vector3.up;
-            this.objectsNeedingCleanup.Add(gameObject);
+            GameObject positionMarker = this.positionMarkerGO.Spawn(base.transform, startPoint);
+            positionMarker.transform.up = Vector3.up;
+            this.objectsNeedingCleanup.Add(positionMarker);
+            positionMarker = this.positionMarkerGO.Spawn(base.transform, endPoint);
+            positionMarker.transform.up = Vector3.up;
+            this.objectsNeedingCleanup.Add(positionMarker);
         }
 
         this.meshFilter.sharedMesh = this.lineExtruder.getMesh(this.mesh, base.transform.worldToLocalMatrix);

@@ -53,20 +53,20 @@ namespace Parkitect.UI
 					PointerEventData pointerEventData = arg as PointerEventData;
 					if (pointerEventData.button == PointerEventData.InputButton.Right && themeFilterToggle.toggle.interactable)
 					{
-						bool flag = true;
-						foreach (ThemeFilterToggle themeFilterToggle2 in this.themeFilterToggles)
+						bool allOthersOn = true;
+						foreach (ThemeFilterToggle otherToggle in this.themeFilterToggles)
 						{
-							if (themeFilterToggle2 != themeFilterToggle && !themeFilterToggle2.toggle.isOn && themeFilterToggle2.toggle.interactable)
+							if (otherToggle != themeFilterToggle && !otherToggle.toggle.isOn && otherToggle.toggle.interactable)
 							{
-								flag = false;
+								allOthersOn = false;
 								break;
 							}
 						}
-						foreach (ThemeFilterToggle themeFilterToggle3 in this.themeFilterToggles)
+						foreach (ThemeFilterToggle otherToggle in this.themeFilterToggles)
 						{
-							if (themeFilterToggle3 != themeFilterToggle && themeFilterToggle3.toggle.interactable)
+							if (otherToggle != themeFilterToggle && otherToggle.toggle.interactable)
 							{
-								themeFilterToggle3.toggle.isOn = !flag;
+								otherToggle.toggle.isOn = !allOthersOn;
 							}
 						}
 						themeFilterToggle.toggle.isOn = false;
@@ -98,12 +98,12 @@ namespace Parkitect.UI
 		// Token: 0x060024B0 RID: 9392 RVA: 0x0016D394 File Offset: 0x0016B594
 		private void updateAvailableToggles()
 		{
-			HashSet<string> hashSet = new HashSet<string>();
+			HashSet<string> researchedThemeTags = new HashSet<string>();
 			foreach (Deco deco in ScriptableSingleton<AssetManager>.Instance.getDecoObjects())
 			{
-				if (!hashSet.Contains(deco.themeTag) && deco.isAvailable())
+				if (!researchedThemeTags.Contains(deco.themeTag) && deco.isAvailable())
 				{
-					hashSet.Add(deco.themeTag);
+					researchedThemeTags.Add(deco.themeTag);
 				}
 			}
 			foreach (ThemeContainer themeContainer in ScriptableSingleton<AssetManager>.Instance.getThemes())
@@ -111,7 +111,7 @@ namespace Parkitect.UI
 				ThemeFilterToggle themeFilterToggle;
 				if (this.themeFilterTogglesAssoc.TryGetValue(themeContainer.themeTag, out themeFilterToggle))
 				{
-					themeFilterToggle.setResearched(hashSet.Contains(themeContainer.themeTag));
+					themeFilterToggle.setResearched(researchedThemeTags.Contains(themeContainer.themeTag));
 				}
 			}
 		}
@@ -140,13 +140,13 @@ namespace Parkitect.UI
 		// Token: 0x060024B3 RID: 9395 RVA: 0x0016D4A4 File Offset: 0x0016B6A4
 		public bool isFilteredOut(BuildableObject buildableObject)
 		{
-			string text = buildableObject.themeTag;
-			if (string.IsNullOrEmpty(text))
+			string themeTag = buildableObject.themeTag;
+			if (string.IsNullOrEmpty(themeTag))
 			{
-				text = "Generic";
+				themeTag = "Generic";
 			}
 			ThemeFilterToggle themeFilterToggle;
-			return this.themeFilterTogglesAssoc.TryGetValue(text, out themeFilterToggle) && themeFilterToggle.toggle.isOn;
+			return this.themeFilterTogglesAssoc.TryGetValue(themeTag, out themeFilterToggle) && themeFilterToggle.toggle.isOn;
 		}
 	}
 }
