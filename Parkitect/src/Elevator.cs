@@ -51,17 +51,17 @@ public class Elevator : TowerRide, ITerraformListener
 			return;
 		}
 		this.currentSpeed += 1.388889f * Time.deltaTime;
-		float num=0f;
+		float remainingDistance=0f;
 		if (currentDirection > 0)
 		{
-			num=getHeight() - 1f - currentHeight;
+			remainingDistance=getHeight() - 1f - currentHeight;
 		}
 		else
 		{
-			num=currentHeight;
+			remainingDistance=currentHeight;
 		}
-		float num2 = Mathf.Min(5.555556f, num * 2f + 0.34722224f);
-		this.currentSpeed = Mathf.Clamp(this.currentSpeed, -num2, num2);
+		float maxSpeed = Mathf.Min(5.555556f, remainingDistance * 2f + 0.34722224f);
+		this.currentSpeed = Mathf.Clamp(this.currentSpeed, -maxSpeed, maxSpeed);
 		this.currentHeight += this.currentSpeed * (float)this.currentDirection * 0.33333334f * Time.deltaTime;
 		if (currentHeight < 0f)
 		{
@@ -80,14 +80,14 @@ public class Elevator : TowerRide, ITerraformListener
 
 	public override bool shouldLetGuestsOut(StationController stationController)
 	{
-		int num = (this.currentDirection <= 0) ? 1 : 0;
-		return currentSpeed <= 0f && stationController != stationControllers[num] && ((this.currentDirection < 0 && this.currentHeight <= 0f) || (this.currentDirection > 0 && this.currentHeight>= this.getHeight() - 1f));
+		int previousStationIndex = (this.currentDirection <= 0) ? 1 : 0;
+		return currentSpeed <= 0f && stationController != stationControllers[previousStationIndex] && ((this.currentDirection < 0 && this.currentHeight <= 0f) || (this.currentDirection > 0 && this.currentHeight>= this.getHeight() - 1f));
 	}
 
 	public override bool shouldLetGuestsIn(StationController stationController)
 	{
-		int num = (this.currentDirection > 0) ? 0 : 1;
-		return stationController != this.stationControllers[num] && base.shouldLetGuestsIn(stationController);
+		int previousStationIndex = (this.currentDirection > 0) ? 0 : 1;
+		return stationController != this.stationControllers[previousStationIndex] && base.shouldLetGuestsIn(stationController);
 	}
 
 	public override bool requiresEntrance()
@@ -171,7 +171,7 @@ public class Elevator : TowerRide, ITerraformListener
 
 	public void onTerraformed()
 	{
-		float num = 0f;
+		float highestTerrainHeight = 0f;
 		int xSizeReal = this.getXSizeReal();
 		int zSizeReal = this.getZSizeReal();
 		for (int i = 0; i < xSizeReal; i++)
@@ -182,11 +182,11 @@ public class Elevator : TowerRide, ITerraformListener
 				LandPatch terrain = this.gameController.park.getTerrain(tilePos);
 				if (!(terrain == null))
 				{
-					num = Mathf.Max(num, terrain.getHighestHeight());
+					highestTerrainHeight = Mathf.Max(highestTerrainHeight, terrain.getHighestHeight());
 				}
 			}
 		}
-		if (num > transform.position.y && num < transform.position.y + getHeight())
+		if (highestTerrainHeight > transform.position.y && highestTerrainHeight < transform.position.y + getHeight())
 		{
 			this.spawnSections();
 		}
