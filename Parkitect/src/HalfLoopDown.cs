@@ -6,23 +6,23 @@ public class HalfLoopDown : TrackSegment4
 {
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
-		float num = (float)(1 + this.size);
+		float loopSize = (float)(1 + this.size);
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		Vector3 vector = Vector3.Cross(Vector3.up, horizontalDirection).normalized * (float)this.offset;
-		float num2 = (float)Mathf.CeilToInt(num / 2f) * lengthMultiplicatorHorizontal;
-		float num3 = (float)Mathf.RoundToInt(num2 * 4f) / 4f;
-		float num4 = num * lengthMultiplicatorHorizontal;
-		float num5 = (float)Mathf.RoundToInt(num4 * 4f) / 4f;
-		float num6 = num3 + num5;
-		CubicBezier quarterCircle = this.getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * num2, Vector3.down * num3);
+		Vector3 sideOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * (float)this.offset;
+		float firstQuarterLength = (float)Mathf.CeilToInt(loopSize / 2f) * lengthMultiplicatorHorizontal;
+		float firstQuarterDrop = (float)Mathf.RoundToInt(firstQuarterLength * 4f) / 4f;
+		float secondQuarterLength = loopSize * lengthMultiplicatorHorizontal;
+		float secondQuarterDrop = (float)Mathf.RoundToInt(secondQuarterLength * 4f) / 4f;
+		float totalDrop = firstQuarterDrop + secondQuarterDrop;
+		CubicBezier quarterCircle = this.getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * firstQuarterLength, Vector3.down * firstQuarterDrop);
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();
-		quarterCircle.p3 += vector * lengthMultiplicatorHorizontal * (num3 / num6);
-		quarterCircle.p2 += vector * lengthMultiplicatorHorizontal * (num3 / num6) / 2f;
-		CubicBezier quarterCircle2 = this.getQuarterCircle(quarterCircle.p3, Vector3.down * num5, -horizontalDirection * num4);
-		quarterCircle2.p1 += vector * lengthMultiplicatorHorizontal * (num5 / num6) / 2f;
-		quarterCircle2.p3 += vector * lengthMultiplicatorHorizontal * (num5 / num6);
-		quarterCircle2.p2 += vector * lengthMultiplicatorHorizontal * (num5 / num6);
+		quarterCircle.p3 += sideOffset * lengthMultiplicatorHorizontal * (firstQuarterDrop / totalDrop);
+		quarterCircle.p2 += sideOffset * lengthMultiplicatorHorizontal * (firstQuarterDrop / totalDrop) / 2f;
+		CubicBezier quarterCircle2 = this.getQuarterCircle(quarterCircle.p3, Vector3.down * secondQuarterDrop, -horizontalDirection * secondQuarterLength);
+		quarterCircle2.p1 += sideOffset * lengthMultiplicatorHorizontal * (secondQuarterDrop / totalDrop) / 2f;
+		quarterCircle2.p3 += sideOffset * lengthMultiplicatorHorizontal * (secondQuarterDrop / totalDrop);
+		quarterCircle2.p2 += sideOffset * lengthMultiplicatorHorizontal * (secondQuarterDrop / totalDrop);
 		quarterCircle2.p3 = quarterCircle2.p3.RoundToValidTracksegmentEndpointPosition();
 		this.addCurve(quarterCircle);
 		this.addCurve(quarterCircle2);
@@ -53,10 +53,10 @@ public class HalfLoopDown : TrackSegment4
 		float d = 0.55191505f;
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = start;
-		Vector3 vector = cubicBezier.p0 + firstDirection;
-		cubicBezier.p1 = cubicBezier.p0 + (vector - cubicBezier.p0) * d;
-		cubicBezier.p3 = vector + secondDirection;
-		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - vector) * d;
+		Vector3 corner = cubicBezier.p0 + firstDirection;
+		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * d;
+		cubicBezier.p3 = corner + secondDirection;
+		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * d;
 		return cubicBezier;
 	}
 
@@ -72,8 +72,8 @@ public class HalfLoopDown : TrackSegment4
 			normalPoint = Vector3.up;
 		}
 		Vector3 tangentPoint = this.getTangentPoint(t);
-		Vector3 vector = Vector3.Cross(this.getHorizontalDirection(), normalPoint).normalized;
-		return Vector3.Cross(tangentPoint, vector).normalized;
+		Vector3 sideDirection = Vector3.Cross(this.getHorizontalDirection(), normalPoint).normalized;
+		return Vector3.Cross(tangentPoint, sideDirection).normalized;
 	}
 
 	public override TrackOptionAvailability checkValidBuildOption(TrackSegment4 previousSegment)
@@ -83,10 +83,10 @@ public class HalfLoopDown : TrackSegment4
 		{
 			trackOptionAvailability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_ON_SLOPES);
 		}
-		float num = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
-		if (!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(num, 0f)) > 1f)
+		float angleToDown = Vector3.Angle(previousSegment.getNormal(1f), Vector3.down);
+		if (!previousSegment.track.TrackedRide.canPretzelLoop || Mathf.Abs(Mathf.DeltaAngle(angleToDown, 0f)) > 1f)
 		{
-			if (Mathf.Abs(Mathf.DeltaAngle(num, 180f)) > 1f)
+			if (Mathf.Abs(Mathf.DeltaAngle(angleToDown, 180f)) > 1f)
 			{
 				trackOptionAvailability.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CANT_BUILD_BANKED);
 			}
