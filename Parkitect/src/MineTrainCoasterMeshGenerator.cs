@@ -83,16 +83,16 @@ public class MineTrainCoasterMeshGenerator : MeshGenerator
 		Vector3 normal = trackSegment.getNormal(t);
 		Vector3 trackPivot = getTrackPivot(trackSegment.getPoint(t), normal);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
-		Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
-		Vector3 position = trackPivot + normalized * trackWidth / 2f;
-		Vector3 position2 = trackPivot - normalized * trackWidth / 2f;
-		Vector3 position3 = trackPivot + normal * getCenterPointOffsetY();
-		leftBeamExtruder.extrude(position, tangentPoint, normal);
-		rightBeamExtruder.extrude(position2, tangentPoint, normal);
+		Vector3 sideDirection = Vector3.Cross(normal, tangentPoint).normalized;
+		Vector3 leftBeamPosition = trackPivot + sideDirection * trackWidth / 2f;
+		Vector3 rightBeamPosition = trackPivot - sideDirection * trackWidth / 2f;
+		Vector3 centerPosition = trackPivot + normal * getCenterPointOffsetY();
+		leftBeamExtruder.extrude(leftBeamPosition, tangentPoint, normal);
+		rightBeamExtruder.extrude(rightBeamPosition, tangentPoint, normal);
 		collisionMeshExtruder.extrude(trackPivot, tangentPoint, normal);
 		foreach (Extruder liftExtruder in liftExtruders)
 		{
-			liftExtruder.extrude(position3 - normal * 0.006f, tangentPoint, normal);
+			liftExtruder.extrude(centerPosition - normal * 0.006f, tangentPoint, normal);
 		}
 	}
 
@@ -100,76 +100,76 @@ public class MineTrainCoasterMeshGenerator : MeshGenerator
 	{
 		base.afterExtrusion(trackSegment, putMeshOnGO);
 		CrossedTiles crossedTiles = trackSegment.getCrossedTiles();
-		int num = Mathf.RoundToInt(trackSegment.getLength() / 0.5f);
-		float num2 = trackSegment.getLength() / (float)num;
-		float num3 = 0f;
-		while (num3 < trackSegment.getLength())
+		int supportCount = Mathf.RoundToInt(trackSegment.getLength() / 0.5f);
+		float supportSpacing = trackSegment.getLength() / (float)supportCount;
+		float distance = 0f;
+		while (distance < trackSegment.getLength())
 		{
-			float tForDistance = trackSegment.getTForDistance(num3);
-			num3 += num2;
+			float tForDistance = trackSegment.getTForDistance(distance);
+			distance += supportSpacing;
 			Vector3 normal = trackSegment.getNormal(tForDistance);
 			Vector3 trackPivot = getTrackPivot(trackSegment.getPoint(tForDistance), normal);
 			Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
-			Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
-			float num5 = trackPivot.y;
-			Vector3 vector = trackPivot + normalized * (getRailWidth() / 2f);
-			Vector3 vector2 = trackPivot - normalized * (getRailWidth() / 2f);
-			float num6 = Mathf.Min(vector.y, vector2.y);
-			int x = Mathf.FloorToInt(vector.x);
-			int z = Mathf.FloorToInt(vector.z);
+			Vector3 sideDirection = Vector3.Cross(normal, tangentPoint).normalized;
+			float minYOnRails = trackPivot.y;
+			Vector3 leftEdge = trackPivot + sideDirection * (getRailWidth() / 2f);
+			Vector3 rightEdge = trackPivot - sideDirection * (getRailWidth() / 2f);
+			float lowestRailY = Mathf.Min(leftEdge.y, rightEdge.y);
+			int x = Mathf.FloorToInt(leftEdge.x);
+			int z = Mathf.FloorToInt(leftEdge.z);
 			if (crossedTiles.isCrossed(x, z))
 			{
-				num5 = crossedTiles.getCrossedTile(x, z).getMinYOnRails();
+				minYOnRails = crossedTiles.getCrossedTile(x, z).getMinYOnRails();
 			}
-			x = Mathf.FloorToInt(vector2.x);
-			z = Mathf.FloorToInt(vector2.z);
+			x = Mathf.FloorToInt(rightEdge.x);
+			z = Mathf.FloorToInt(rightEdge.z);
 			if (crossedTiles.isCrossed(x, z))
 			{
-				num5 = Mathf.Max(num5, crossedTiles.getCrossedTile(x, z).getMinYOnRails());
+				minYOnRails = Mathf.Max(minYOnRails, crossedTiles.getCrossedTile(x, z).getMinYOnRails());
 			}
-			float num7 = MathUtility.floorToNearest(num5, 0.5f);
-			if (num6 - num7 > 0.2f && num7 >= GameController.Instance.park.getHeightAt(trackPivot))
+			float supportBaseY = MathUtility.floorToNearest(minYOnRails, 0.5f);
+			if (lowestRailY - supportBaseY > 0.2f && supportBaseY >= GameController.Instance.park.getHeightAt(trackPivot))
 			{
 				supportConnectorExtruder.closeEnds = true;
 				supportConnectorExtruder.setWidth(0.0943f);
 				supportConnectorExtruder.setHeight(0.09284f);
-				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f - normalized * 0.4f, normalized, normal);
-				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f + normalized * 0.4f, normalized, normal);
+				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f - sideDirection * 0.4f, sideDirection, normal);
+				supportConnectorExtruder.extrude(trackPivot + normal * 0.08744f + sideDirection * 0.4f, sideDirection, normal);
 				supportConnectorExtruder.end();
 				supportConnectorExtruder.setWidth(0.085f);
 				supportConnectorExtruder.setHeight(0.08294f);
 				Vector3 p = trackPivot + normal * 0.08744f;
-				p.y = num7 + 0.04147f;
-				Vector3 a = normalized;
+				p.y = supportBaseY + 0.04147f;
+				Vector3 a = sideDirection;
 				a.y = 0f;
 				a.Normalize();
 				supportConnectorExtruder.extrude(p - a * 0.525f, a, Vector3.down);
 				supportConnectorExtruder.extrude(p + a * 0.525f, a, Vector3.down);
 				supportConnectorExtruder.end();
 				supportConnectorExtruder.closeEnds = false;
-				Vector3 vector3 = tangentPoint;
-				vector3.y = 0f;
+				Vector3 flatTangent = tangentPoint;
+				flatTangent.y = 0f;
 				supportConnectorExtruder.setWidth(0.05645f);
 				supportConnectorExtruder.setHeight(0.05645f);
-				Vector3 vector4 = trackPivot + normal * 0.08744f - normalized * 0.30893f;
-				Vector3 p2 = vector4;
-				if (normalized.y < -0.1f)
+				Vector3 poleTop = trackPivot + normal * 0.08744f - sideDirection * 0.30893f;
+				Vector3 p2 = poleTop;
+				if (sideDirection.y < -0.1f)
 				{
 					p2 = p - a * 0.47249997f;
 				}
-				p2.y = num7;
-				supportConnectorExtruder.extrude(vector4, Vector3.down, vector3);
-				supportConnectorExtruder.extrude(p2, Vector3.down, vector3);
+				p2.y = supportBaseY;
+				supportConnectorExtruder.extrude(poleTop, Vector3.down, flatTangent);
+				supportConnectorExtruder.extrude(p2, Vector3.down, flatTangent);
 				supportConnectorExtruder.end();
-				vector4 = trackPivot + normal * 0.08744f + normalized * 0.30893f;
-				p2 = vector4;
-				if (normalized.y > 0.1f)
+				poleTop = trackPivot + normal * 0.08744f + sideDirection * 0.30893f;
+				p2 = poleTop;
+				if (sideDirection.y > 0.1f)
 				{
 					p2 = p + a * 0.47249997f;
 				}
-				p2.y = num7;
-				supportConnectorExtruder.extrude(vector4, Vector3.down, vector3);
-				supportConnectorExtruder.extrude(p2, Vector3.down, vector3);
+				p2.y = supportBaseY;
+				supportConnectorExtruder.extrude(poleTop, Vector3.down, flatTangent);
+				supportConnectorExtruder.extrude(p2, Vector3.down, flatTangent);
 				supportConnectorExtruder.end();
 			}
 			addExtruderUV2(supportConnectorExtruder, tForDistance);
