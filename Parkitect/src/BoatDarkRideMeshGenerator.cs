@@ -56,40 +56,40 @@ public class BoatDarkRideMeshGenerator : MeshGenerator
 
 		public void sampleAt(TrackSegment4 trackSegment, float t)
 		{
-			float y = trackSegment.getStartpoint().y;
-			float y2 = trackSegment.getEndpoint().y;
-			float num = Mathf.Min(y, y2);
+			float startY = trackSegment.getStartpoint().y;
+			float endY = trackSegment.getEndpoint().y;
+			float lowestY = Mathf.Min(startY, endY);
 			if (trackSegment is ChangeHeight4)
 			{
 				if (t > 0f && t < 1f)
 				{
 					return;
 				}
-				bool flag = y > y2;
-				if ((flag && t == 0f) || (!flag && t == 1f))
+				bool goesDown = startY > endY;
+				if ((goesDown && t == 0f) || (!goesDown && t == 1f))
 				{
 					float a = 0f;
 					float b = t;
 					Vector3 startpoint = trackSegment.getStartpoint();
-					for (float num2 = 0f; num2 < trackSegment.getLength(); num2 += 0.25f)
+					for (float distance = 0f; distance < trackSegment.getLength(); distance += 0.25f)
 					{
-						float tForDistance = trackSegment.getTForDistance(num2);
+						float tForDistance = trackSegment.getTForDistance(distance);
 						Vector3 point = trackSegment.getPoint(tForDistance);
-						if (point.y > num + 0.22f + 0.2f != flag)
+						if (point.y > lowestY + 0.22f + 0.2f != goesDown)
 						{
 							b = a;
-							Vector3 a2 = startpoint;
-							Vector3 b2 = trackSegment.getEndpoint();
-							if (!flag)
+							Vector3 waterStart = startpoint;
+							Vector3 waterEnd = trackSegment.getEndpoint();
+							if (!goesDown)
 							{
 								b = tForDistance;
-								a2 = trackSegment.getStartpoint();
-								b2 = point;
+								waterStart = trackSegment.getStartpoint();
+								waterEnd = point;
 							}
 							t = b;
-							a2.y = 0f;
-							b2.y = 0f;
-							float length = Vector3.Distance(a2, b2);
+							waterStart.y = 0f;
+							waterEnd.y = 0f;
+							float length = Vector3.Distance(waterStart, waterEnd);
 							waterExtruder.setUVRange(0f, 1f, length, 1f);
 							cutTerrainExtruder.setUVRange(0f, 1f, length, 1f);
 							break;
@@ -98,28 +98,28 @@ public class BoatDarkRideMeshGenerator : MeshGenerator
 						startpoint = point;
 					}
 					Vector3 down = Vector3.down;
-					Vector3 point2 = trackSegment.getPoint(b);
-					point2.y = num;
-					Vector3 position = meshGenerator.getTrackPivot(point2, down);
+					Vector3 capPoint = trackSegment.getPoint(b);
+					capPoint.y = lowestY;
+					Vector3 capPosition = meshGenerator.getTrackPivot(capPoint, down);
 					Vector3 tangentPoint = trackSegment.getTangentPoint(b);
 					tangentPoint.y = 0f;
 					tangentPoint.Normalize();
-					GameObject gameObject = Object.Instantiate(meshGenerator.tubeCapGO, position, Quaternion.LookRotation(tangentPoint, -down));
-					gameObject.transform.parent = trackSegment.transform;
+					GameObject tubeCap = Object.Instantiate(meshGenerator.tubeCapGO, capPosition, Quaternion.LookRotation(tangentPoint, -down));
+					tubeCap.transform.parent = trackSegment.transform;
 				}
 			}
-			Vector3 vector = Vector3.down;
-			Vector3 point3 = trackSegment.getPoint(t);
-			point3.y = num;
-			Vector3 vector2 = meshGenerator.getTrackPivot(point3, vector);
-			Vector3 tangentPoint2 = trackSegment.getTangentPoint(t);
-			tangentPoint2.y = 0f;
-			tangentPoint2.Normalize();
-			Vector3 normalized = Vector3.Cross(vector, tangentPoint2).normalized;
-			Vector3 position2 = vector2 + vector * 0f;
-			tubeExtruder.extrude(position2, tangentPoint2, vector);
-			waterExtruder.extrude(position2 - vector * 0.22f, tangentPoint2, vector);
-			cutTerrainExtruder.extrude(position2 - vector * 0.21f, tangentPoint2, vector);
+			Vector3 downward = Vector3.down;
+			Vector3 samplePoint = trackSegment.getPoint(t);
+			samplePoint.y = lowestY;
+			Vector3 trackPivot = meshGenerator.getTrackPivot(samplePoint, downward);
+			Vector3 flatTangent = trackSegment.getTangentPoint(t);
+			flatTangent.y = 0f;
+			flatTangent.Normalize();
+			Vector3 sideDirection = Vector3.Cross(downward, flatTangent).normalized;
+			Vector3 tubePosition = trackPivot + downward * 0f;
+			tubeExtruder.extrude(tubePosition, flatTangent, downward);
+			waterExtruder.extrude(tubePosition - downward * 0.22f, flatTangent, downward);
+			cutTerrainExtruder.extrude(tubePosition - downward * 0.21f, flatTangent, downward);
 		}
 	}
 
@@ -255,14 +255,14 @@ public class BoatDarkRideMeshGenerator : MeshGenerator
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
 		if (normalTrack)
 		{
-			Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
-			Vector3 position = trackPivot + normalized * trackWidth / 2f;
-			Vector3 position2 = trackPivot - normalized * trackWidth / 2f;
+			Vector3 sideDirection = Vector3.Cross(normal, tangentPoint).normalized;
+			Vector3 leftBeamPosition = trackPivot + sideDirection * trackWidth / 2f;
+			Vector3 rightBeamPosition = trackPivot - sideDirection * trackWidth / 2f;
 			Vector3 centerPoint = trackPivot + normal * getCenterPointOffsetY();
-			leftTopBeamExtruder.extrude(trackPivot - normal * 0.055032f + normalized * 0.401422f, tangentPoint, normal);
-			rightTopBeamExtruder.extrude(trackPivot - normal * 0.055032f - normalized * 0.401422f, tangentPoint, normal);
-			leftBottomBeamExtruder.extrude(trackPivot + normalized * 0.162553f, tangentPoint, normal);
-			rightBottomBeamExtruder.extrude(trackPivot - normalized * 0.162553f, tangentPoint, normal);
+			leftTopBeamExtruder.extrude(trackPivot - normal * 0.055032f + sideDirection * 0.401422f, tangentPoint, normal);
+			rightTopBeamExtruder.extrude(trackPivot - normal * 0.055032f - sideDirection * 0.401422f, tangentPoint, normal);
+			leftBottomBeamExtruder.extrude(trackPivot + sideDirection * 0.162553f, tangentPoint, normal);
+			rightBottomBeamExtruder.extrude(trackPivot - sideDirection * 0.162553f, tangentPoint, normal);
 			foreach (Extruder liftExtruder in liftExtruders)
 			{
 				liftExtruder.extrude(centerPoint - normal * (chainLiftHeight / 2f), tangentPoint, normal);
@@ -284,34 +284,34 @@ public class BoatDarkRideMeshGenerator : MeshGenerator
 		}
 		if (waterTrackExtruder.waterExtruder.vertices.Count > 0)
 		{
-			Mesh mesh = waterTrackExtruder.waterExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
-			trackSegment.addGeneratedMesh(mesh);
-			GameObject gameObject = new GameObject("Water");
-			gameObject.transform.parent = putMeshOnGO.transform;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localRotation = Quaternion.identity;
-			MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
-			meshRenderer.sharedMaterial = waterMaterial;
+			Mesh waterMesh = waterTrackExtruder.waterExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
+			trackSegment.addGeneratedMesh(waterMesh);
+			GameObject waterGO = new GameObject("Water");
+			waterGO.transform.parent = putMeshOnGO.transform;
+			waterGO.transform.localPosition = Vector3.zero;
+			waterGO.transform.localRotation = Quaternion.identity;
+			MeshRenderer waterRenderer = waterGO.AddComponent<MeshRenderer>();
+			waterRenderer.sharedMaterial = waterMaterial;
 			MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
-			meshRenderer.GetPropertyBlock(materialPropertyBlock);
+			waterRenderer.GetPropertyBlock(materialPropertyBlock);
 			materialPropertyBlock.SetFloat("_FlowSpeed", trackSegment.track.TrackedRide.targetVelocity * 0.2777778f * (1f / 3f));
-			meshRenderer.SetPropertyBlock(materialPropertyBlock);
-			MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
-			meshFilter.mesh = mesh;
+			waterRenderer.SetPropertyBlock(materialPropertyBlock);
+			MeshFilter waterMeshFilter = waterGO.AddComponent<MeshFilter>();
+			waterMeshFilter.mesh = waterMesh;
 		}
 		if (waterTrackExtruder.cutTerrainExtruder.vertices.Count > 0)
 		{
-			Mesh mesh2 = waterTrackExtruder.cutTerrainExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
-			trackSegment.addGeneratedMesh(mesh2);
-			GameObject gameObject2 = new GameObject("CutTerrain");
-			gameObject2.transform.parent = putMeshOnGO.transform;
-			gameObject2.transform.localPosition = Vector3.zero;
-			gameObject2.transform.localRotation = Quaternion.identity;
-			gameObject2.layer = 25;
-			MeshRenderer meshRenderer2 = gameObject2.AddComponent<MeshRenderer>();
-			meshRenderer2.sharedMaterial = cutTerrainMaterial;
-			MeshFilter meshFilter2 = gameObject2.AddComponent<MeshFilter>();
-			meshFilter2.mesh = mesh2;
+			Mesh cutTerrainMesh = waterTrackExtruder.cutTerrainExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
+			trackSegment.addGeneratedMesh(cutTerrainMesh);
+			GameObject cutTerrainGO = new GameObject("CutTerrain");
+			cutTerrainGO.transform.parent = putMeshOnGO.transform;
+			cutTerrainGO.transform.localPosition = Vector3.zero;
+			cutTerrainGO.transform.localRotation = Quaternion.identity;
+			cutTerrainGO.layer = 25;
+			MeshRenderer cutTerrainRenderer = cutTerrainGO.AddComponent<MeshRenderer>();
+			cutTerrainRenderer.sharedMaterial = cutTerrainMaterial;
+			MeshFilter cutTerrainMeshFilter = cutTerrainGO.AddComponent<MeshFilter>();
+			cutTerrainMeshFilter.mesh = cutTerrainMesh;
 		}
 	}
 
@@ -360,14 +360,14 @@ public class BoatDarkRideMeshGenerator : MeshGenerator
 	{
 		if (trackSegment.isSplashdown)
 		{
-			float y = trackSegment.getStartpoint().y;
-			float y2 = trackSegment.getEndpoint().y;
-			float num = Mathf.Min(y, y2);
-			Vector3 vector = samplePoint;
-			vector.y = num;
-			vector = getTrackPivot(vector, Vector3.down);
-			float num2 = vector.y + 0.22f;
-			if (num2 > obstacleY)
+			float startY = trackSegment.getStartpoint().y;
+			float endY = trackSegment.getEndpoint().y;
+			float lowestY = Mathf.Min(startY, endY);
+			Vector3 waterPivot = samplePoint;
+			waterPivot.y = lowestY;
+			waterPivot = getTrackPivot(waterPivot, Vector3.down);
+			float waterSurfaceY = waterPivot.y + 0.22f;
+			if (waterSurfaceY > obstacleY)
 			{
 				return false;
 			}
