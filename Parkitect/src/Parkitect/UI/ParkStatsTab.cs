@@ -54,8 +54,8 @@ namespace Parkitect.UI
 					Object.Destroy(componentsInChildren[i].gameObject);
 				}
 			}
-			bool flag = this.appendCategory(I18N.GetString("Guests"), this.getGuestsCategory()) | this.appendCategory(I18N.GetString("Employees"), this.getEmployeesCategory()) | this.appendCategory(I18N.GetString("Attractions"), this.getAttractionsCategory()) | this.appendCategory(I18N.GetString("Shops"), this.getShopsCategory());
-			if (!flag)
+			bool anyCategoryAppended = this.appendCategory(I18N.GetString("Guests"), this.getGuestsCategory()) | this.appendCategory(I18N.GetString("Employees"), this.getEmployeesCategory()) | this.appendCategory(I18N.GetString("Attractions"), this.getAttractionsCategory()) | this.appendCategory(I18N.GetString("Shops"), this.getShopsCategory());
+			if (!anyCategoryAppended)
 			{
 				this.appendCategory(null, I18N.GetString("No statistics are available."));
 			}
@@ -63,51 +63,51 @@ namespace Parkitect.UI
 
 		private string getGuestsCategory()
 		{
-			string text = null;
-			this.appendStat(ref text, "statTotalGuests", I18N.GetString("Total guests"), new Func<string>(this.getTotalGuests));
-			this.appendStat(ref text, "statsCustomersLastMonth", I18N.GetString("Customers last month"), new Func<string>(this.getCustomersLastMonth));
-			this.appendStat(ref text, "statMissedCustomersLastMonth", I18N.GetString("Missed customers last month"), new Func<string>(this.getMissedCustomersLastMonth));
-			this.appendStat(ref text, "statAvgTimeInPark", I18N.GetString("Average time in park"), new Func<string>(this.getTimeInPark));
-			this.appendStat(ref text, "statAvgMoneySpent", I18N.GetString("Average money spent"), new Func<string>(this.getMoneySpent));
-			this.appendStat(ref text, "statAvgAttractionsVisited", I18N.GetString("Average number of attractions visited"), new Func<string>(this.getAttractionsVisited));
-			this.appendStat(ref text, "statAvgQueueTime", I18N.GetString("Average queue time"), new Func<string>(this.getQueueTime));
-			this.appendStat(ref text, "statAvgFoodConsumed", I18N.GetString("Average amount of food consumed"), new Func<string>(this.getFoodConsumed));
-			return text;
+			string categoryText = null;
+			this.appendStat(ref categoryText, "statTotalGuests", I18N.GetString("Total guests"), new Func<string>(this.getTotalGuests));
+			this.appendStat(ref categoryText, "statsCustomersLastMonth", I18N.GetString("Customers last month"), new Func<string>(this.getCustomersLastMonth));
+			this.appendStat(ref categoryText, "statMissedCustomersLastMonth", I18N.GetString("Missed customers last month"), new Func<string>(this.getMissedCustomersLastMonth));
+			this.appendStat(ref categoryText, "statAvgTimeInPark", I18N.GetString("Average time in park"), new Func<string>(this.getTimeInPark));
+			this.appendStat(ref categoryText, "statAvgMoneySpent", I18N.GetString("Average money spent"), new Func<string>(this.getMoneySpent));
+			this.appendStat(ref categoryText, "statAvgAttractionsVisited", I18N.GetString("Average number of attractions visited"), new Func<string>(this.getAttractionsVisited));
+			this.appendStat(ref categoryText, "statAvgQueueTime", I18N.GetString("Average queue time"), new Func<string>(this.getQueueTime));
+			this.appendStat(ref categoryText, "statAvgFoodConsumed", I18N.GetString("Average amount of food consumed"), new Func<string>(this.getFoodConsumed));
+			return categoryText;
 		}
 
 		private string getEmployeesCategory()
 		{
-			string text = null;
-			this.appendStat(ref text, "statTotalFootpathsSwept", I18N.GetString("Total footpaths swept"), new Func<string>(this.getFootpathsSwept));
-			this.appendStat(ref text, "statTotalTrashBinsEmptied", I18N.GetString("Total trash bins emptied"), new Func<string>(this.getTrashBinsEmptied));
-			this.appendStat(ref text, "statTotalToiletsScrubbed", I18N.GetString("Total toilets scrubbed"), new Func<string>(this.getToiletsScrubbed));
-			this.appendStat(ref text, "statTotalCratesDelivered", I18N.GetString("Total crates delivered"), new Func<string>(this.getCratesDelivered));
-			this.appendStat(ref text, "statTotalAttractionsRepaired", I18N.GetString("Total attractions repaired"), new Func<string>(this.getAttractionsRepaired));
-			this.appendStat(ref text, "statTotalAttractionsMaintained", I18N.GetString("Total attractions maintained"), new Func<string>(this.getAttractionsMaintained));
-			this.appendStat(ref text, "statTotalPathAttachmentsRepaired", I18N.GetString("Total vandalized objects repaired"), new Func<string>(this.getPathAttachmentsRepaired));
-			this.appendStat(ref text, "statTotalVandalsCaught", I18N.GetString("Total vandals caught"), new Func<string>(this.getVandalsCaught));
-			this.appendStat(ref text, "statTotalGuestsEntertained", I18N.GetString("Total guests entertained"), new Func<string>(this.getGuestsEntertained));
-			return text;
+			string categoryText = null;
+			this.appendStat(ref categoryText, "statTotalFootpathsSwept", I18N.GetString("Total footpaths swept"), new Func<string>(this.getFootpathsSwept));
+			this.appendStat(ref categoryText, "statTotalTrashBinsEmptied", I18N.GetString("Total trash bins emptied"), new Func<string>(this.getTrashBinsEmptied));
+			this.appendStat(ref categoryText, "statTotalToiletsScrubbed", I18N.GetString("Total toilets scrubbed"), new Func<string>(this.getToiletsScrubbed));
+			this.appendStat(ref categoryText, "statTotalCratesDelivered", I18N.GetString("Total crates delivered"), new Func<string>(this.getCratesDelivered));
+			this.appendStat(ref categoryText, "statTotalAttractionsRepaired", I18N.GetString("Total attractions repaired"), new Func<string>(this.getAttractionsRepaired));
+			this.appendStat(ref categoryText, "statTotalAttractionsMaintained", I18N.GetString("Total attractions maintained"), new Func<string>(this.getAttractionsMaintained));
+			this.appendStat(ref categoryText, "statTotalPathAttachmentsRepaired", I18N.GetString("Total vandalized objects repaired"), new Func<string>(this.getPathAttachmentsRepaired));
+			this.appendStat(ref categoryText, "statTotalVandalsCaught", I18N.GetString("Total vandals caught"), new Func<string>(this.getVandalsCaught));
+			this.appendStat(ref categoryText, "statTotalGuestsEntertained", I18N.GetString("Total guests entertained"), new Func<string>(this.getGuestsEntertained));
+			return categoryText;
 		}
 
 		private string getAttractionsCategory()
 		{
-			string text = null;
-			this.appendStat(ref text, "statTotalAttractionBreakdowns", I18N.GetString("Total attraction breakdowns"), new Func<string>(this.getAttractionBreakdowns));
-			this.appendStat(ref text, "statTotalAttractionRevenue", I18N.GetString("Total attraction revenue"), new Func<string>(this.getAttractionRevenue));
-			this.appendStat(ref text, "statTotalAttractionProfit", I18N.GetString("Total attraction profit"), new Func<string>(this.getAttractionProfit));
-			this.appendStat(ref text, "statTotalAttractionCustomers", I18N.GetString("Total attraction customers"), new Func<string>(this.getAttractionCustomers));
-			this.appendStat(ref text, "statMostProfitableAttraction", I18N.GetString("Most profitable attraction"), new Func<string>(this.getMostProfitableAttraction));
-			return text;
+			string categoryText = null;
+			this.appendStat(ref categoryText, "statTotalAttractionBreakdowns", I18N.GetString("Total attraction breakdowns"), new Func<string>(this.getAttractionBreakdowns));
+			this.appendStat(ref categoryText, "statTotalAttractionRevenue", I18N.GetString("Total attraction revenue"), new Func<string>(this.getAttractionRevenue));
+			this.appendStat(ref categoryText, "statTotalAttractionProfit", I18N.GetString("Total attraction profit"), new Func<string>(this.getAttractionProfit));
+			this.appendStat(ref categoryText, "statTotalAttractionCustomers", I18N.GetString("Total attraction customers"), new Func<string>(this.getAttractionCustomers));
+			this.appendStat(ref categoryText, "statMostProfitableAttraction", I18N.GetString("Most profitable attraction"), new Func<string>(this.getMostProfitableAttraction));
+			return categoryText;
 		}
 
 		private string getShopsCategory()
 		{
-			string text = null;
-			this.appendStat(ref text, "statTotalShopRevenue", I18N.GetString("Total shop revenue"), new Func<string>(this.getShopRevenue));
-			this.appendStat(ref text, "statTotalShopProfit", I18N.GetString("Total shop profit"), new Func<string>(this.getShopProfit));
-			this.appendStat(ref text, "statMostProfitableShop", I18N.GetString("Most profitable shop"), new Func<string>(this.getMostProfitableShop));
-			return text;
+			string categoryText = null;
+			this.appendStat(ref categoryText, "statTotalShopRevenue", I18N.GetString("Total shop revenue"), new Func<string>(this.getShopRevenue));
+			this.appendStat(ref categoryText, "statTotalShopProfit", I18N.GetString("Total shop profit"), new Func<string>(this.getShopProfit));
+			this.appendStat(ref categoryText, "statMostProfitableShop", I18N.GetString("Most profitable shop"), new Func<string>(this.getMostProfitableShop));
+			return categoryText;
 		}
 
 		private string getTotalGuests()
@@ -142,17 +142,17 @@ namespace Parkitect.UI
 
 		private string getQueueTime()
 		{
-			float num = 0f;
+			float averageWaitingTime = 0f;
 			ReadOnlyCollection<Attraction> attractions = this.park.getAttractions();
 			for (int i = 0; i < attractions.Count; i++)
 			{
-				num += attractions[i].getAverageWaitingTime();
+				averageWaitingTime += attractions[i].getAverageWaitingTime();
 			}
 			if (attractions.Count != 0)
 			{
-				num /= (float)attractions.Count;
+				averageWaitingTime /= (float)attractions.Count;
 			}
-			return TextUtility.formatTime(Mathf.RoundToInt(num / 15f) * 15);
+			return TextUtility.formatTime(Mathf.RoundToInt(averageWaitingTime / 15f) * 15);
 		}
 
 		private string getFoodConsumed()
@@ -162,209 +162,209 @@ namespace Parkitect.UI
 
 		private string getFootpathsSwept()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Janitor janitor = employees[i] as Janitor;
 				if (janitor != null)
 				{
-					num += janitor.footpathsSwept;
+					total += janitor.footpathsSwept;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getTrashBinsEmptied()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Janitor janitor = employees[i] as Janitor;
 				if (janitor != null)
 				{
-					num += janitor.trashBinsEmptied;
+					total += janitor.trashBinsEmptied;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getToiletsScrubbed()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Janitor janitor = employees[i] as Janitor;
 				if (janitor != null)
 				{
-					num += janitor.toiletsScrubbed;
+					total += janitor.toiletsScrubbed;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getCratesDelivered()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Handyman handyman = employees[i] as Handyman;
 				if (handyman != null)
 				{
-					num += handyman.cratesDelivered;
+					total += handyman.cratesDelivered;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getAttractionsRepaired()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Mechanic mechanic = employees[i] as Mechanic;
 				if (mechanic != null)
 				{
-					num += mechanic.ridesRepaired;
+					total += mechanic.ridesRepaired;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getAttractionsMaintained()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Mechanic mechanic = employees[i] as Mechanic;
 				if (mechanic != null)
 				{
-					num += mechanic.ridesMaintained;
+					total += mechanic.ridesMaintained;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getPathAttachmentsRepaired()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Mechanic mechanic = employees[i] as Mechanic;
 				if (mechanic != null)
 				{
-					num += mechanic.pathAttachmentsRepaired;
+					total += mechanic.pathAttachmentsRepaired;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getVandalsCaught()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Security security = employees[i] as Security;
 				if (security != null)
 				{
-					num += security.vandalsCaught;
+					total += security.vandalsCaught;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getGuestsEntertained()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Employee> employees = this.park.getEmployees();
 			for (int i = 0; i < employees.Count; i++)
 			{
 				Entertainer entertainer = employees[i] as Entertainer;
 				if (entertainer != null)
 				{
-					num += entertainer.guestsEntertained;
+					total += entertainer.guestsEntertained;
 				}
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getAttractionRevenue()
 		{
-			float num = 0f;
+			float revenue = 0f;
 			List<MonthlyTransactions> monthlyTransactions = this.park.parkInfo.getMonthlyTransactions();
-			foreach (MonthlyTransactions monthlyTransactions2 in monthlyTransactions)
+			foreach (MonthlyTransactions month in monthlyTransactions)
 			{
-				num += monthlyTransactions2.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION);
+				revenue += month.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION);
 			}
-			return TextUtility.formatMoney(num);
+			return TextUtility.formatMoney(revenue);
 		}
 
 		private string getAttractionProfit()
 		{
-			float num = 0f;
+			float profit = 0f;
 			List<MonthlyTransactions> monthlyTransactions = this.park.parkInfo.getMonthlyTransactions();
-			foreach (MonthlyTransactions monthlyTransactions2 in monthlyTransactions)
+			foreach (MonthlyTransactions month in monthlyTransactions)
 			{
-				num += monthlyTransactions2.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION) + monthlyTransactions2.getSum(MonthlyTransactions.Transaction.RIDE_MAINTENANCE);
+				profit += month.getSum(MonthlyTransactions.Transaction.RIDE_ADMISSION) + month.getSum(MonthlyTransactions.Transaction.RIDE_MAINTENANCE);
 			}
-			return TextUtility.formatMoney(num);
+			return TextUtility.formatMoney(profit);
 		}
 
 		private string getShopRevenue()
 		{
-			float num = 0f;
+			float revenue = 0f;
 			List<MonthlyTransactions> monthlyTransactions = this.park.parkInfo.getMonthlyTransactions();
-			foreach (MonthlyTransactions monthlyTransactions2 in monthlyTransactions)
+			foreach (MonthlyTransactions month in monthlyTransactions)
 			{
-				num += monthlyTransactions2.getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) + monthlyTransactions2.getSum(MonthlyTransactions.Transaction.FOOD) + monthlyTransactions2.getSum(MonthlyTransactions.Transaction.SOUVENIR);
+				revenue += month.getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) + month.getSum(MonthlyTransactions.Transaction.FOOD) + month.getSum(MonthlyTransactions.Transaction.SOUVENIR);
 			}
-			return TextUtility.formatMoney(num);
+			return TextUtility.formatMoney(revenue);
 		}
 
 		private string getShopProfit()
 		{
-			float num = 0f;
+			float profit = 0f;
 			List<MonthlyTransactions> monthlyTransactions = this.park.parkInfo.getMonthlyTransactions();
-			foreach (MonthlyTransactions monthlyTransactions2 in monthlyTransactions)
+			foreach (MonthlyTransactions month in monthlyTransactions)
 			{
-				num += monthlyTransactions2.getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) + monthlyTransactions2.getSum(MonthlyTransactions.Transaction.FOOD) + monthlyTransactions2.getSum(MonthlyTransactions.Transaction.SOUVENIR) + monthlyTransactions2.getSum(MonthlyTransactions.Transaction.SUPPLIES);
+				profit += month.getSum(MonthlyTransactions.Transaction.SHOP_ADMISSION) + month.getSum(MonthlyTransactions.Transaction.FOOD) + month.getSum(MonthlyTransactions.Transaction.SOUVENIR) + month.getSum(MonthlyTransactions.Transaction.SUPPLIES);
 			}
-			return TextUtility.formatMoney(num);
+			return TextUtility.formatMoney(profit);
 		}
 
 		private string getAttractionCustomers()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Attraction> attractions = this.park.getAttractions();
 			for (int i = 0; i < attractions.Count; i++)
 			{
-				num += attractions[i].customersCount;
+				total += attractions[i].customersCount;
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getAttractionBreakdowns()
 		{
-			int num = 0;
+			int total = 0;
 			ReadOnlyCollection<Attraction> attractions = this.park.getAttractions();
 			for (int i = 0; i < attractions.Count; i++)
 			{
-				num += attractions[i].breakdowns;
+				total += attractions[i].breakdowns;
 			}
-			return TextUtility.formatNumber(num);
+			return TextUtility.formatNumber(total);
 		}
 
 		private string getMostProfitableAttraction()
 		{
 			Attraction attraction = null;
-			float num = 0f;
+			float highestProfit = 0f;
 			ReadOnlyCollection<Attraction> attractions = this.park.getAttractions();
 			for (int i = 0; i < attractions.Count; i++)
 			{
@@ -372,9 +372,9 @@ namespace Parkitect.UI
 				if (histories.Count >= 2)
 				{
 					float totalProfit = histories[histories.Count - 2].totalProfit;
-					if (attraction == null || totalProfit > num)
+					if (attraction == null || totalProfit > highestProfit)
 					{
-						num = totalProfit;
+						highestProfit = totalProfit;
 						attraction = attractions[i];
 					}
 				}
@@ -383,13 +383,13 @@ namespace Parkitect.UI
 			{
 				return "-";
 			}
-			return string.Format("{0} ({1})", attraction.getCustomizedName(), TextUtility.formatMoney(num));
+			return string.Format("{0} ({1})", attraction.getCustomizedName(), TextUtility.formatMoney(highestProfit));
 		}
 
 		private string getMostProfitableShop()
 		{
 			Shop shop = null;
-			float num = 0f;
+			float highestProfit = 0f;
 			ReadOnlyCollection<Shop> shops = this.park.getShops();
 			for (int i = 0; i < shops.Count; i++)
 			{
@@ -400,9 +400,9 @@ namespace Parkitect.UI
 					if (histories.Count >= 2)
 					{
 						float totalProfit = histories[histories.Count - 2].totalProfit;
-						if (shop == null || totalProfit > num)
+						if (shop == null || totalProfit > highestProfit)
 						{
-							num = totalProfit;
+							highestProfit = totalProfit;
 							shop = productShop;
 						}
 					}
@@ -412,7 +412,7 @@ namespace Parkitect.UI
 			{
 				return "-";
 			}
-			return string.Format("{0} ({1})", shop.getCustomizedName(), TextUtility.formatMoney(num));
+			return string.Format("{0} ({1})", shop.getCustomizedName(), TextUtility.formatMoney(highestProfit));
 		}
 
 		private void appendStat(ref string result, string referenceName, string name, Func<string> value)
@@ -421,13 +421,13 @@ namespace Parkitect.UI
 			{
 				return;
 			}
-			string text = string.Format("<b>{0}:</b> {1}", name, value());
+			string statLine = string.Format("<b>{0}:</b> {1}", name, value());
 			if (result == null)
 			{
-				result = text;
+				result = statLine;
 				return;
 			}
-			result = result + "\n" + text;
+			result = result + "\n" + statLine;
 		}
 
 		private bool appendCategory(string categoryName, string content)
