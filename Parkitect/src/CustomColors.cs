@@ -179,27 +179,27 @@ public class CustomColors : CustomColorsAbstract
 		{
 			customColors = new Color[Mathf.Min(4, values.Count)];
 		}
-		int num = 0;
+		int colorIndex = 0;
 		foreach (object value in values)
 		{
 			if (value is List<object>)
 			{
-				List<object> list = (List<object>)value;
-				customColors[num] = new Color((float)(double)list[0], (float)(double)list[1], (float)(double)list[2], customColors[num].a);
+				List<object> rgbValues = (List<object>)value;
+				customColors[colorIndex] = new Color((float)(double)rgbValues[0], (float)(double)rgbValues[1], (float)(double)rgbValues[2], customColors[colorIndex].a);
 			}
 			else
 			{
-				BuildableObject componentInParent = GetComponentInParent<BuildableObject>();
+				BuildableObject buildableObject = GetComponentInParent<BuildableObject>();
 				Palette palette = ScriptableSingleton<AssetManager>.Instance.treesPalette;
-				HashSet<string> hashSet = new HashSet<string> { "FenceStoneHigh", "FenceStoneLow", "StoneArch" };
-				if (componentInParent is Rock || hashSet.Contains(ScriptableSingleton<AssetManager>.Instance.resolvePrefabName(componentInParent.getPrefabType())))
+				HashSet<string> stonePrefabNames = new HashSet<string> { "FenceStoneHigh", "FenceStoneLow", "StoneArch" };
+				if (buildableObject is Rock || stonePrefabNames.Contains(ScriptableSingleton<AssetManager>.Instance.resolvePrefabName(buildableObject.getPrefabType())))
 				{
 					palette = ScriptableSingleton<AssetManager>.Instance.rocksPalette;
 				}
-				customColors[num] = palette.colors[(int)(long)value];
+				customColors[colorIndex] = palette.colors[(int)(long)value];
 			}
-			num++;
-			if (num >= 4)
+			colorIndex++;
+			if (colorIndex >= 4)
 			{
 				break;
 			}
@@ -266,11 +266,11 @@ public class CustomColors : CustomColorsAbstract
 
 	public void deserialize(object data)
 	{
-		List<object> list = (List<object>)data;
-		if (list != null)
+		List<object> values = (List<object>)data;
+		if (values != null)
 		{
 			isDeserialized = true;
-			doDeserialize(list);
+			doDeserialize(values);
 			apply();
 		}
 	}
@@ -283,12 +283,12 @@ public class CustomColors : CustomColorsAbstract
 
 	public override Color[] getColors()
 	{
-		Color[] array = new Color[customColorIndizes.Length];
-		for (int i = 0; i < array.Length; i++)
+		Color[] colors = new Color[customColorIndizes.Length];
+		for (int i = 0; i < colors.Length; i++)
 		{
-			array[i] = colorPalette.colors[customColorIndizes[i]];
+			colors[i] = colorPalette.colors[customColorIndizes[i]];
 		}
-		return array;
+		return colors;
 	}
 
 	public override object doSerialize()
@@ -298,16 +298,16 @@ public class CustomColors : CustomColorsAbstract
 
 	public override void doDeserialize(List<object> values)
 	{
-		int num = 0;
+		int colorIndex = 0;
 		if (customColorIndizes == null || customColorIndizes.Length < values.Count)
 		{
 			customColorIndizes = new int[Mathf.Min(4, values.Count)];
 		}
 		foreach (object value in values)
 		{
-			customColorIndizes[num] = (int)(long)value;
-			num++;
-			if (num >= 4)
+			customColorIndizes[colorIndex] = (int)(long)value;
+			colorIndex++;
+			if (colorIndex >= 4)
 			{
 				break;
 			}
@@ -502,8 +502,8 @@ public class CustomColors : CustomColorsAbstract
 		{
 			if (__instance == null)
 			{
-				GameObject gameObject = new GameObject("DebugConsole");
-				__instance = gameObject.AddComponent<DebugConsole>();
+				GameObject consoleGO = new GameObject("DebugConsole");
+				__instance = consoleGO.AddComponent<DebugConsole>();
 				UnityEngine.Object.DontDestroyOnLoad(__instance);
 			}
 			return __instance;
@@ -540,9 +540,9 @@ public class CustomColors : CustomColorsAbstract
 			logQueue.Dequeue();
 		}
 		StringBuilder stringBuilder = new StringBuilder();
-		foreach (string item in logQueue)
+		foreach (string logLine in logQueue)
 		{
-			stringBuilder.AppendLine(item);
+			stringBuilder.AppendLine(logLine);
 		}
 		logText = stringBuilder.ToString();
 	}
@@ -703,10 +703,10 @@ public class CustomColors : CustomColorsAbstract
 			isFollowing = true;
 		}
 		GUILayout.Label("Or hold \"G\" to only follow while key is pressed");
-		float num = GUILayout.HorizontalSlider(t, 0f, cameraPositions.Count - 1);
-		if (num != t)
+		float newT = GUILayout.HorizontalSlider(t, 0f, cameraPositions.Count - 1);
+		if (newT != t)
 		{
-			t = num;
+			t = newT;
 			updateFollow();
 		}
 		GUILayout.Space(20f);
@@ -718,14 +718,14 @@ public class CustomColors : CustomColorsAbstract
 		int.TryParse(GUILayout.TextField(captureFramerate.ToString()), out captureFramerate);
 		GUILayout.EndHorizontal();
 		recordAudio = GUILayout.Toggle(recordAudio, "Record audio");
-		GUIStyle gUIStyle = new GUIStyle(GUI.skin.button);
-		string text = "Record (\"R\")";
+		GUIStyle recordButtonStyle = new GUIStyle(GUI.skin.button);
+		string recordButtonLabel = "Record (\"R\")";
 		if (recorder.recording)
 		{
-			gUIStyle.normal.textColor = Color.red;
-			text = "Stop (\"R\")";
+			recordButtonStyle.normal.textColor = Color.red;
+			recordButtonLabel = "Stop (\"R\")";
 		}
-		if (GUILayout.Button(text, gUIStyle, GUILayout.Height(50f)))
+		if (GUILayout.Button(recordButtonLabel, recordButtonStyle, GUILayout.Height(50f)))
 		{
 			setRecording(!recorder.recording);
 		}
@@ -792,36 +792,36 @@ public class CustomColors : CustomColorsAbstract
 
 	private void updateFollow()
 	{
-		float num = Time.unscaledDeltaTime;
+		float timeStep = Time.unscaledDeltaTime;
 		if (recorder.recording)
 		{
-			num = 1f / (float)captureFramerate;
+			timeStep = 1f / (float)captureFramerate;
 		}
-		t = Mathf.Clamp(t + num / (float)duration, 0f, cameraPositions.Count - 1);
+		t = Mathf.Clamp(t + timeStep / (float)duration, 0f, cameraPositions.Count - 1);
 		if (t >= (float)(cameraPositions.Count - 1))
 		{
 			isFollowing = false;
 			return;
 		}
-		float num2 = t - (float)Mathf.FloorToInt(t);
-		float num3 = num2;
+		float segmentT = t - (float)Mathf.FloorToInt(t);
+		float easedT = segmentT;
 		if (hermite)
 		{
-			num3 = Mathfx.Hermite(0f, 1f, num2);
+			easedT = Mathfx.Hermite(0f, 1f, segmentT);
 		}
-		int num4 = Mathf.FloorToInt(t);
-		if (num4 != prevIndex)
+		int segmentIndex = Mathf.FloorToInt(t);
+		if (segmentIndex != prevIndex)
 		{
-			Camera.main.transform.position = cameraPositions[num4].position;
-			Camera.main.transform.rotation = cameraPositions[num4].rotation;
+			Camera.main.transform.position = cameraPositions[segmentIndex].position;
+			Camera.main.transform.rotation = cameraPositions[segmentIndex].rotation;
 			prevP = 0f;
-			prevIndex = num4;
+			prevIndex = segmentIndex;
 		}
-		Vector3 vector = Vector3.Lerp(cameraPositions[num4].focusPoint, cameraPositions[num4 + 1].focusPoint, num3);
-		Camera.main.transform.position = vector - Camera.main.transform.forward * Mathf.Lerp(cameraPositions[num4].distance, cameraPositions[num4 + 1].distance, num3);
-		float angle = Mathf.Lerp(0f, Mathf.DeltaAngle(cameraPositions[num4].rotation.eulerAngles.y, cameraPositions[num4 + 1].rotation.eulerAngles.y), num3) - Mathf.Lerp(0f, Mathf.DeltaAngle(cameraPositions[num4].rotation.eulerAngles.y, cameraPositions[num4 + 1].rotation.eulerAngles.y), prevP);
-		Camera.main.transform.RotateAround(vector, Vector3.up, angle);
-		prevP = num3;
+		Vector3 currentFocusPoint = Vector3.Lerp(cameraPositions[segmentIndex].focusPoint, cameraPositions[segmentIndex + 1].focusPoint, easedT);
+		Camera.main.transform.position = currentFocusPoint - Camera.main.transform.forward * Mathf.Lerp(cameraPositions[segmentIndex].distance, cameraPositions[segmentIndex + 1].distance, easedT);
+		float angle = Mathf.Lerp(0f, Mathf.DeltaAngle(cameraPositions[segmentIndex].rotation.eulerAngles.y, cameraPositions[segmentIndex + 1].rotation.eulerAngles.y), easedT) - Mathf.Lerp(0f, Mathf.DeltaAngle(cameraPositions[segmentIndex].rotation.eulerAngles.y, cameraPositions[segmentIndex + 1].rotation.eulerAngles.y), prevP);
+		Camera.main.transform.RotateAround(currentFocusPoint, Vector3.up, angle);
+		prevP = easedT;
 	}
 
 	private void startFollowing()
@@ -845,32 +845,32 @@ public class CustomColors : CustomColorsAbstract
 		segments = new List<Parkitect.UI.Segment>();
 		if (cameraPositions.Count == 2)
 		{
-			Parkitect.UI.Segment item = new Parkitect.UI.Segment();
-			item.p0 = cameraPositions[0].position;
-			item.p1 = item.p0;
-			item.p3 = cameraPositions[1].position;
-			item.p2 = item.p3;
-			segments.Add(item);
+			Parkitect.UI.Segment segment = new Parkitect.UI.Segment();
+			segment.p0 = cameraPositions[0].position;
+			segment.p1 = segment.p0;
+			segment.p3 = cameraPositions[1].position;
+			segment.p2 = segment.p3;
+			segments.Add(segment);
 			return;
 		}
-		List<Vector3> list = new List<Vector3>();
+		List<Vector3> controlPoints = new List<Vector3>();
 		for (int i = 0; i < cameraPositions.Count - 2; i++)
 		{
-			float num = Vector3.Distance(cameraPositions[i].position, cameraPositions[i + 1].position);
-			float num2 = Vector3.Distance(cameraPositions[i + 1].position, cameraPositions[i + 2].position);
-			float d = 0.5f * num / (num + num2);
-			float d2 = 0.5f - d;
-			list.Add(cameraPositions[i + 1].position + d * (cameraPositions[i].position - cameraPositions[i + 2].position));
-			list.Add(cameraPositions[i + 1].position - d2 * (cameraPositions[i].position - cameraPositions[i + 2].position));
+			float distanceBefore = Vector3.Distance(cameraPositions[i].position, cameraPositions[i + 1].position);
+			float distanceAfter = Vector3.Distance(cameraPositions[i + 1].position, cameraPositions[i + 2].position);
+			float incomingWeight = 0.5f * distanceBefore / (distanceBefore + distanceAfter);
+			float outgoingWeight = 0.5f - incomingWeight;
+			controlPoints.Add(cameraPositions[i + 1].position + incomingWeight * (cameraPositions[i].position - cameraPositions[i + 2].position));
+			controlPoints.Add(cameraPositions[i + 1].position - outgoingWeight * (cameraPositions[i].position - cameraPositions[i + 2].position));
 		}
 		for (int j = 1; j < cameraPositions.Count - 2; j++)
 		{
-			Parkitect.UI.Segment item2 = new Parkitect.UI.Segment();
-			item2.p0 = cameraPositions[j].position;
-			item2.p1 = list[2 * j - 1];
-			item2.p2 = list[2 * j];
-			item2.p3 = cameraPositions[j + 1].position;
-			segments.Add(item2);
+			Parkitect.UI.Segment segment = new Parkitect.UI.Segment();
+			segment.p0 = cameraPositions[j].position;
+			segment.p1 = controlPoints[2 * j - 1];
+			segment.p2 = controlPoints[2 * j];
+			segment.p3 = cameraPositions[j + 1].position;
+			segments.Add(segment);
 		}
 	}
 
