@@ -118,26 +118,26 @@ public class Toilet : AdmissionShop, IUpdateEvent, IEventedObject
 
 	protected override float calculateInterest(Person person)
 	{
-		float num = Mathf.Max(person.ToiletUrgency, person.Nausea);
-		if (num < 0.25f)
+		float urgency = Mathf.Max(person.ToiletUrgency, person.Nausea);
+		if (urgency < 0.25f)
 		{
 			return 0f;
 		}
-		return Mathf.Clamp01(num) * Mathf.Lerp(1f, dirtinessThresholdNeedsCleaning, this.dirtiness);
+		return Mathf.Clamp01(urgency) * Mathf.Lerp(1f, dirtinessThresholdNeedsCleaning, this.dirtiness);
 	}
 
 	public override float calculateRealisticValueFor(Person person)
 	{
-		float num = Mathf.Max(person.ToiletUrgency, person.Nausea);
-		float num2 = 3.125f * num * num + 1.875f * num;
-		return this.getIndividuallyAdjustedValue(num2, person);
+		float urgency = Mathf.Max(person.ToiletUrgency, person.Nausea);
+		float realisticValue = 3.125f * urgency * urgency + 1.875f * urgency;
+		return this.getIndividuallyAdjustedValue(realisticValue, person);
 	}
 
 	public override float calculatePerceivedValueFor(Person person)
 	{
-		float num = Mathf.Max(person.ToiletUrgency, person.Nausea);
-		float num2 = Mathf.Max(this.calculateRealisticValueFor(person), 52.0833f * num * num * num - 43.75f * num * num + 11.6667f * num);
-		return this.getIndividuallyAdjustedValue(num2, person);
+		float urgency = Mathf.Max(person.ToiletUrgency, person.Nausea);
+		float perceivedValue = Mathf.Max(this.calculateRealisticValueFor(person), 52.0833f * urgency * urgency * urgency - 43.75f * urgency * urgency + 11.6667f * urgency);
+		return this.getIndividuallyAdjustedValue(perceivedValue, person);
 	}
 
 	public override float getMinWalkRange()
