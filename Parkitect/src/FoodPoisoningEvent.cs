@@ -32,24 +32,24 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 			this.updateShops();
 			if (this.contagiousShops.Count > 0)
 			{
-				ProductShop productShop = this.contagiousShops[UnityEngine.Random.Range(0, this.contagiousShops.Count)];
-				float num = float.MaxValue;
-				ProductShop productShop2 = null;
-				foreach (ProductShop productShop3 in this.eligibleShops)
+				ProductShop sourceShop = this.contagiousShops[UnityEngine.Random.Range(0, this.contagiousShops.Count)];
+				float shortestDistance = float.MaxValue;
+				ProductShop nearestShop = null;
+				foreach (ProductShop candidateShop in this.eligibleShops)
 				{
-					if (!this.poisonedShops.Contains(productShop3))
+					if (!this.poisonedShops.Contains(candidateShop))
 					{
-						float num2 = Vector3.Distance(productShop3.transform.position, productShop.transform.position);
-						if (num2 < num)
+						float distance = Vector3.Distance(candidateShop.transform.position, sourceShop.transform.position);
+						if (distance < shortestDistance)
 						{
-							num = num2;
-							productShop2 = productShop3;
+							shortestDistance = distance;
+							nearestShop = candidateShop;
 						}
 					}
 				}
-				if (productShop2 != null)
+				if (nearestShop != null)
 				{
-					this.startServingBadFood(productShop2);
+					this.startServingBadFood(nearestShop);
 				}
 			}
 			if (this.entry == null && this.poisonedShops.Count >= 3)
@@ -158,13 +158,13 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float totalDirtiness = 0f;
 		foreach (ProductShop productShop in this.eligibleShops)
 		{
-			num += productShop.dirtiness;
+			totalDirtiness += productShop.dirtiness;
 		}
-		float num2 = num / (float)this.eligibleShops.Count;
-		return Mathf.Pow(1f / num2, 2f) / 2f;
+		float averageDirtiness = totalDirtiness / (float)this.eligibleShops.Count;
+		return Mathf.Pow(1f / averageDirtiness, 2f) / 2f;
 	}
 
 	public void notifyStart()

@@ -46,12 +46,12 @@ public class RidePartShortageEvent : SerializedRawObject, IRandomEvent
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float totalSafety = 0f;
 		foreach (Attraction attraction in GameController.Instance.park.getAttractions())
 		{
-			num += attraction.getSafety();
+			totalSafety += attraction.getSafety();
 		}
-		return Mathf.Pow(1f / (num / (float)GameController.Instance.park.getAttractions().Count), 2f);
+		return Mathf.Pow(1f / (totalSafety / (float)GameController.Instance.park.getAttractions().Count), 2f);
 	}
 
 	public void trigger()
