@@ -45,42 +45,42 @@ public class DebugRideInterests : DebugWindow
 		{
 		case 0:
 		{
-			foreach (Guest guest2 in this.gameController.park.getGuests())
+			foreach (Guest guest in this.gameController.park.getGuests())
 			{
-				GUILayout.Label(TextUtility.formatNumber(attraction.gaugeInterest(guest2), 2) + " / " + TextUtility.formatNumber(attraction.calculateIntensityBracketMatch(guest2), 2));
+				GUILayout.Label(TextUtility.formatNumber(attraction.gaugeInterest(guest), 2) + " / " + TextUtility.formatNumber(attraction.calculateIntensityBracketMatch(guest), 2));
 			}
 			break;
 		}
 		case 1:
 		{
-			int num = 0;
-			foreach (Guest guest3 in this.gameController.park.getGuests())
+			int highestInterestCount = 0;
+			foreach (Guest guest in this.gameController.park.getGuests())
 			{
-				Attraction attraction2 = attraction;
-				float num2 = attraction.gaugeInterest(guest3);
-				foreach (Attraction attraction3 in this.gameController.park.getAttractions())
+				Attraction topAttraction = attraction;
+				float interest = attraction.gaugeInterest(guest);
+				foreach (Attraction otherAttraction in this.gameController.park.getAttractions())
 				{
-					float num3 = attraction3.gaugeInterest(guest3);
-					if (num3 > num2)
+					float otherInterest = otherAttraction.gaugeInterest(guest);
+					if (otherInterest > interest)
 					{
-						attraction2 = null;
+						topAttraction = null;
 						break;
 					}
 				}
-				if (attraction2 == attraction)
+				if (topAttraction == attraction)
 				{
-					num++;
+					highestInterestCount++;
 				}
 			}
-			GUILayout.Label(TextUtility.formatNumber(num));
+			GUILayout.Label(TextUtility.formatNumber(highestInterestCount));
 			break;
 		}
 		case 2:
 		{
-			int num4 = 0;
-			foreach (Guest guest4 in this.gameController.park.getGuests())
+			int guestsBeenOnRide = 0;
+			foreach (Guest guest in this.gameController.park.getGuests())
 			{
-				foreach (Experience experience in guest4.experienceLog.getExperiences())
+				foreach (Experience experience in guest.experienceLog.getExperiences())
 				{
 					if (!(experience is LeftAttractionExperience))
 					{
@@ -89,33 +89,33 @@ public class DebugRideInterests : DebugWindow
 					LeftAttractionExperience leftAttractionExperience = experience as LeftAttractionExperience;
 					if (leftAttractionExperience.stationController != null && leftAttractionExperience.stationController.getAttraction() == attraction)
 					{
-						num4++;
+						guestsBeenOnRide++;
 						break;
 					}
 				}
 			}
-			GUILayout.Label(TextUtility.formatNumber(num4) + " - " + TextUtility.formatPercentage((float)num4 / (float)this.gameController.park.getGuestCount()));
+			GUILayout.Label(TextUtility.formatNumber(guestsBeenOnRide) + " - " + TextUtility.formatPercentage((float)guestsBeenOnRide / (float)this.gameController.park.getGuestCount()));
 			break;
 		}
 		case 3:
 		{
-			int num5 = 0;
-			foreach (Guest guest5 in this.gameController.park.getGuests())
+			int visitCount = 0;
+			foreach (Guest guest in this.gameController.park.getGuests())
 			{
-				foreach (Experience experience2 in guest5.experienceLog.getExperiences())
+				foreach (Experience experience in guest.experienceLog.getExperiences())
 				{
-					if (!(experience2 is LeftAttractionExperience))
+					if (!(experience is LeftAttractionExperience))
 					{
 						continue;
 					}
-					LeftAttractionExperience leftAttractionExperience2 = experience2 as LeftAttractionExperience;
-					if (leftAttractionExperience2.stationController != null && leftAttractionExperience2.stationController.getAttraction() == attraction)
+					LeftAttractionExperience leftAttractionExperience = experience as LeftAttractionExperience;
+					if (leftAttractionExperience.stationController != null && leftAttractionExperience.stationController.getAttraction() == attraction)
 					{
-						num5++;
+						visitCount++;
 					}
 				}
 			}
-			GUILayout.Label(TextUtility.formatNumber((float)num5 / (float)this.gameController.park.getGuestCount(), 2));
+			GUILayout.Label(TextUtility.formatNumber((float)visitCount / (float)this.gameController.park.getGuestCount(), 2));
 			break;
 		}
 		}
