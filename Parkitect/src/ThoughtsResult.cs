@@ -14,37 +14,37 @@ public class ThoughtsResult : SerializedRawObject
 	{
 		get
 		{
-			List<KeyValuePair<string, int>> list = new List<KeyValuePair<string, int>>();
+			List<KeyValuePair<string, int>> results = new List<KeyValuePair<string, int>>();
 			for (int i = 0; i < counts.Length; i++)
 			{
-				list.Add(new KeyValuePair<string, int>(thoughts[i], counts[i]));
+				results.Add(new KeyValuePair<string, int>(thoughts[i], counts[i]));
 			}
-			return list;
+			return results;
 		}
 	}
 
 	public void calculate(float reach)
 	{
-		Dictionary<string, int> dictionary = new Dictionary<string, int>();
-		foreach (Guest item in GameController.Instance.park.getGuests().Where((Guest g) => UnityEngine.Random.value > 1f - reach))
+		Dictionary<string, int> thoughtCounts = new Dictionary<string, int>();
+		foreach (Guest guest in GameController.Instance.park.getGuests().Where((Guest g) => UnityEngine.Random.value > 1f - reach))
 		{
-			foreach (Thought thought in item.thoughts)
+			foreach (Thought thought in guest.thoughts)
 			{
-				if (!dictionary.ContainsKey(thought.text))
+				if (!thoughtCounts.ContainsKey(thought.text))
 				{
-					dictionary.Add(thought.text, 0);
+					thoughtCounts.Add(thought.text, 0);
 				}
-				dictionary[thought.text]++;
+				thoughtCounts[thought.text]++;
 			}
 		}
-		counts = new int[dictionary.Count];
-		thoughts = new string[dictionary.Count];
-		int num = 0;
-		foreach (KeyValuePair<string, int> item2 in dictionary)
+		counts = new int[thoughtCounts.Count];
+		thoughts = new string[thoughtCounts.Count];
+		int index = 0;
+		foreach (KeyValuePair<string, int> thoughtCount in thoughtCounts)
 		{
-			thoughts[num] = item2.Key;
-			counts[num] = item2.Value;
-			num++;
+			thoughts[index] = thoughtCount.Key;
+			counts[index] = thoughtCount.Value;
+			index++;
 		}
 	}
 }

@@ -9,24 +9,24 @@ public class VandalismResult : GraphResult
 
 	public override void calculate(float reach)
 	{
-		Dictionary<int, float> dictionary = new Dictionary<int, float>();
+		Dictionary<int, float> guestPercentByBucket = new Dictionary<int, float>();
 		for (int i = 0; i < 10; i++)
 		{
-			dictionary.Add(i, 0f);
+			guestPercentByBucket.Add(i, 0f);
 		}
 		List<Guest> population = getPopulation(reach);
 		int count = population.Count;
-		foreach (Guest item in population)
+		foreach (Guest guest in population)
 		{
-			float vandalismRunningAverage = item.vandalismRunningAverage;
-			int num = Mathf.Clamp(Mathf.FloorToInt((vandalismRunningAverage * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
-			int num2 = Mathf.Clamp(Mathf.FloorToInt((vandalismRunningAverage * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
-			for (int j = num; j <= num2; j++)
+			float vandalismRunningAverage = guest.vandalismRunningAverage;
+			int lowestBucket = Mathf.Clamp(Mathf.FloorToInt((vandalismRunningAverage * 100f - base.spread / 2f + UnityEngine.Random.Range(0f - base.fuzzyRange, 0f) + base.skew) / 10f), 0, 9);
+			int highestBucket = Mathf.Clamp(Mathf.FloorToInt((vandalismRunningAverage * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
+			for (int j = lowestBucket; j <= highestBucket; j++)
 			{
-				dictionary[j] += 1f / (float)(num2 - num + 1) / (float)count * 100f;
+				guestPercentByBucket[j] += 1f / (float)(highestBucket - lowestBucket + 1) / (float)count * 100f;
 			}
 		}
-		vandalismRatings = dictionary.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
+		vandalismRatings = guestPercentByBucket.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
 	}
 
 	public override string getGraphTitle()
