@@ -98,8 +98,8 @@ public class Enterprise : FlatRide
 		}
 		else if (currentState == State.RAISING)
 		{
-			float num = Quaternion.Angle(armAxis.localRotation, armTargetRotation);
-			if (num > 1f)
+			float armAngleToRaised = Quaternion.Angle(armAxis.localRotation, armTargetRotation);
+			if (armAngleToRaised > 1f)
 			{
 				armAxis.localRotation = Quaternion.RotateTowards(armAxis.localRotation, armTargetRotation, liftSpeed * Time.deltaTime);
 				mainRotator.resetRotations();
@@ -115,8 +115,8 @@ public class Enterprise : FlatRide
 		}
 		else if (currentState == State.LOWERING)
 		{
-			float num2 = Quaternion.Angle(armAxis.localRotation, Quaternion.identity);
-			if (num2 > 1f)
+			float armAngleToLowered = Quaternion.Angle(armAxis.localRotation, Quaternion.identity);
+			if (armAngleToLowered > 1f)
 			{
 				armAxis.localRotation = Quaternion.RotateTowards(armAxis.localRotation, Quaternion.identity, liftSpeed * Time.deltaTime);
 			}
@@ -128,15 +128,15 @@ public class Enterprise : FlatRide
 				currentState = Enterprise.State.STOPPING;
 			}
 		}
-		float num3 = Mathf.Min(90f, radius * Mathf.Pow(mainRotator.getCurrentSpeed() * 0.017453292f, 2f) * 9f);
+		float gondolaTilt = Mathf.Min(90f, radius * Mathf.Pow(mainRotator.getCurrentSpeed() * 0.017453292f, 2f) * 9f);
 		using (List<Transform>.Enumerator enumerator = this.gondolaTransforms.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
 			{
-				Transform current = enumerator.Current;
-				Vector3 localEulerAngles = current.localEulerAngles;
-				localEulerAngles.z = -num3;
-				current.localEulerAngles = localEulerAngles;
+				Transform gondolaTransform = enumerator.Current;
+				Vector3 localEulerAngles = gondolaTransform.localEulerAngles;
+				localEulerAngles.z = -gondolaTilt;
+				gondolaTransform.localEulerAngles = localEulerAngles;
 			}
 		}
 	}

@@ -32,27 +32,27 @@ public class VisibilityGridUnitCell
         }
     }
 
-    private byte collectFlags( VisibilityGridObjectTypeFlag flag )
+    private byte collectFlags( VisibilityGridObjectTypeFlag requiredFlag )
     {
-        byte result = 0;
+        byte collectedCells = 0;
 
         for ( int i = 0; i < contents.Count; i++ )
         {
-            if ( ( contents[i].flags & flag ) != flag )
+            if ( ( contents[i].flags & requiredFlag ) != requiredFlag )
             {
                 continue;
             }
 
             //if cells were changed this would be horribly broken
-            result |= contents[i].cells;
+            collectedCells |= contents[i].cells;
 
-            if ( result == 0xFF )
+            if ( collectedCells == 0xFF )
             {
                 break;
             }
         }
 
-        return result;
+        return collectedCells;
     }
 
     public void add( VisibilityGridCellEntry entry )
