@@ -24,15 +24,15 @@ public class LogoGuestsAnimator : MonoBehaviour
     {
         this.arcLengths = new float[101];
         this.arcLengths[0] = 0f;
-        Vector3 vector = this.getPoint(0f);
+        Vector3 previousPoint = this.getPoint(0f);
         float d = 0f;
         for (int i = 1; i <= 100; i++)
         {
             float t = (float)i / 100f;
             Vector3 point = this.getPoint(t);
-            d += (point - vector).magnitude;
+            d += (point - previousPoint).magnitude;
             this.arcLengths[i] = d;
-            vector = point;
+            previousPoint = point;
         }
         LogoGuestsAnimator.LogoGuest logoGuest = new LogoGuestsAnimator.LogoGuest();
         logoGuest.gameObject = this.guest;
@@ -73,51 +73,51 @@ public class LogoGuestsAnimator : MonoBehaviour
         }
         for (int i = this.logoGuests.Count - 1; i >= 0; i--)
         {
-            LogoGuestsAnimator.LogoGuest logoGuest2 = this.logoGuests[i];
-            logoGuest2.walkingPosition += Time.unscaledDeltaTime * 12f * logoGuest2.walkingSpeed * logoGuest2.walkingDirection;
-            logoGuest2.walkingWobble += Time.unscaledDeltaTime * 8f * logoGuest2.walkingSpeed;
-            if (logoGuest2.walkingPosition > this.getLength() || logoGuest2.walkingPosition < 0f)
+            LogoGuestsAnimator.LogoGuest walkingGuest = this.logoGuests[i];
+            walkingGuest.walkingPosition += Time.unscaledDeltaTime * 12f * walkingGuest.walkingSpeed * walkingGuest.walkingDirection;
+            walkingGuest.walkingWobble += Time.unscaledDeltaTime * 8f * walkingGuest.walkingSpeed;
+            if (walkingGuest.walkingPosition > this.getLength() || walkingGuest.walkingPosition < 0f)
             {
                 this.logoGuests.RemoveAt(i);
-                this.inactiveLogoGuests.Add(logoGuest2);
+                this.inactiveLogoGuests.Add(walkingGuest);
             }
             else
             {
-                Vector3 point = this.getPoint(this.getTForDistance(logoGuest2.walkingPosition));
-                point.y += Mathf.Sin(logoGuest2.walkingWobble) * 0.6f;
-                logoGuest2.gameObject.transform.localPosition = point;
+                Vector3 point = this.getPoint(this.getTForDistance(walkingGuest.walkingPosition));
+                point.y += Mathf.Sin(walkingGuest.walkingWobble) * 0.6f;
+                walkingGuest.gameObject.transform.localPosition = point;
             }
         }
     }
 
     public float getTForDistance(float distance)
     {
-        int num = 0;
-        int num2 = 100;
-        int num3 = 0;
-        while (num < num2)
+        int low = 0;
+        int high = 100;
+        int index = 0;
+        while (low < high)
         {
-            num3 = num + (num2 - num) / 2;
-            if (this.arcLengths[num3] < distance)
+            index = low + (high - low) / 2;
+            if (this.arcLengths[index] < distance)
             {
-                num = num3 + 1;
+                low = index + 1;
             }
             else
             {
-                num2 = num3;
+                high = index;
             }
         }
-        if (this.arcLengths[num3] > distance)
+        if (this.arcLengths[index] > distance)
         {
-            num3--;
+            index--;
         }
-        float num4 = this.arcLengths[num3];
-        if (num4 == distance)
+        float segmentStartLength = this.arcLengths[index];
+        if (segmentStartLength == distance)
         {
-            return (float)num3 / 100f;
+            return (float)index / 100f;
         }
-        float num5 = (float)num3 + (distance - num4) / (this.arcLengths[num3 + 1] - num4);
-        return num5 / 100f;
+        float fractionalIndex = (float)index + (distance - segmentStartLength) / (this.arcLengths[index + 1] - segmentStartLength);
+        return fractionalIndex / 100f;
     }
 
     public float getLength()

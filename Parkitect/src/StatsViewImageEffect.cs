@@ -61,10 +61,10 @@ public class StatsViewImageEffect : ImageEffectBase
 	{
 		if (this.enabledEffects <= 0)
 		{
-			StatsViewImageEffect.ShaderReplacement[] array = this.replacedShaders;
-			for (int i = 0; i < array.Length; i++)
+			StatsViewImageEffect.ShaderReplacement[] shaderReplacements = this.replacedShaders;
+			for (int i = 0; i < shaderReplacements.Length; i++)
 			{
-				StatsViewImageEffect.ShaderReplacement shaderReplacement = array[i];
+				StatsViewImageEffect.ShaderReplacement shaderReplacement = shaderReplacements[i];
 				shaderReplacement.apply();
 			}
 			base.enabled = true;
@@ -108,10 +108,10 @@ public class StatsViewImageEffect : ImageEffectBase
 		this.enabledEffects--;
 		if (this.enabledEffects <= 0)
 		{
-			StatsViewImageEffect.ShaderReplacement[] array = this.replacedShaders;
-			for (int i = 0; i < array.Length; i++)
+			StatsViewImageEffect.ShaderReplacement[] shaderReplacements = this.replacedShaders;
+			for (int i = 0; i < shaderReplacements.Length; i++)
 			{
-				StatsViewImageEffect.ShaderReplacement shaderReplacement = array[i];
+				StatsViewImageEffect.ShaderReplacement shaderReplacement = shaderReplacements[i];
 				shaderReplacement.revert();
 			}
 			base.StopAllCoroutines();
@@ -198,10 +198,10 @@ public class StatsViewImageEffect : ImageEffectBase
 	protected override void OnDisable()
 	{
 		base.OnDisable();
-		StatsViewImageEffect.ShaderReplacement[] array = this.replacedShaders;
-		for (int i = 0; i < array.Length; i++)
+		StatsViewImageEffect.ShaderReplacement[] shaderReplacements = this.replacedShaders;
+		for (int i = 0; i < shaderReplacements.Length; i++)
 		{
-			StatsViewImageEffect.ShaderReplacement shaderReplacement = array[i];
+			StatsViewImageEffect.ShaderReplacement shaderReplacement = shaderReplacements[i];
 			shaderReplacement.revert();
 		}
 	}
