@@ -155,8 +155,8 @@ public class ResearchTeam : SerializedRawObject
 		case State.IN_RESEARCH:
 		{
 			ResearchCategory researchCategory = researchController.getCategory(researchItem.category);
-			int num = (int)(progress * (float)researchCategory.stages.Length);
-			return researchCategory.stages[num];
+			int stageIndex = (int)(progress * (float)researchCategory.stages.Length);
+			return researchCategory.stages[stageIndex];
 		}
 		case State.FAILED:
 			return I18N.GetString("Research failed! Cleaning up research lab");
@@ -230,8 +230,8 @@ public class ResearchTeam : SerializedRawObject
 			progress += Mathf.Clamp01(deltaTime / getDuration(researchCategory));
 			if (progress < 1f)
 			{
-				int stageIndex2 = getStageIndex();
-				if (stageIndex2 != stageIndex && this.onStatusUpdated != null)
+				int newStageIndex = getStageIndex();
+				if (newStageIndex != stageIndex && this.onStatusUpdated != null)
 				{
 					this.onStatusUpdated();
 				}
@@ -265,86 +265,86 @@ public class ResearchTeam : SerializedRawObject
 			if (items.Any((ResearchItem i) => ScriptableSingleton<AssetManager>.Instance.getPrefab<SerializedMonoBehaviour>(i.referenceName) is Toilet))
 			{
 				Toilet toilet = null;
-				bool flag = false;
-				int num = Random.Range(0, shopObjects.Count);
+				bool hasUnlockedToilet = false;
+				int toiletSearchStart = Random.Range(0, shopObjects.Count);
 				for (int i = 0; i < shopObjects.Count; i++)
 				{
-					int index2 = (i + num) % shopObjects.Count;
-					Toilet toilet2 = shopObjects[index2] as Toilet;
-					if (toilet2 == null)
+					int shopIndex = (i + toiletSearchStart) % shopObjects.Count;
+					Toilet candidateToilet = shopObjects[shopIndex] as Toilet;
+					if (candidateToilet == null)
 					{
 						continue;
 					}
-					string researchReferenceName = toilet2.getResearchReferenceName();
+					string researchReferenceName = candidateToilet.getResearchReferenceName();
 					if (researchController.isUnlocked(researchReferenceName))
 					{
-						flag = true;
+						hasUnlockedToilet = true;
 						break;
 					}
 					if (researchController.isResearchable(researchReferenceName))
 					{
-						toilet = toilet2;
+						toilet = candidateToilet;
 					}
 				}
-				if (!flag && toilet != null)
+				if (!hasUnlockedToilet && toilet != null)
 				{
 					return researchController.getItem(toilet.getResearchReferenceName());
 				}
 			}
-			ProductShop productShop = null;
-			ProductShop productShop2 = null;
-			float num2 = 0f;
-			float num3 = 0f;
-			bool flag2 = false;
-			bool flag3 = false;
-			int num4 = Random.Range(0, shopObjects.Count);
+			ProductShop foodShop = null;
+			ProductShop drinkShop = null;
+			float lowestHungerEffect = 0f;
+			float lowestThirstEffect = 0f;
+			bool hasUnlockedFoodShop = false;
+			bool hasUnlockedDrinkShop = false;
+			int shopSearchStart = Random.Range(0, shopObjects.Count);
 			for (int j = 0; j < shopObjects.Count; j++)
 			{
-				int index = (j + num4) % shopObjects.Count;
-				ProductShop productShop3 = shopObjects[index] as ProductShop;
-				if (productShop3 == null || !productShop3.requiresShopkeeper)
+				int index = (j + shopSearchStart) % shopObjects.Count;
+				ProductShop candidateShop = shopObjects[index] as ProductShop;
+				if (candidateShop == null || !candidateShop.requiresShopkeeper)
 				{
 					continue;
 				}
-				string productShopResearchName = productShop3.getResearchReferenceName();
+				string productShopResearchName = candidateShop.getResearchReferenceName();
 				if (researchController.isUnlocked(productShopResearchName))
 				{
-					if (productShop3.checkCanSellProductsAffectingStat(ConsumableEffect.AffectedStat.HUNGER))
+					if (candidateShop.checkCanSellProductsAffectingStat(ConsumableEffect.AffectedStat.HUNGER))
 					{
-						flag2 = true;
+						hasUnlockedFoodShop = true;
 					}
-					if (productShop3.checkCanSellProductsAffectingStat(ConsumableEffect.AffectedStat.THIRST))
+					if (candidateShop.checkCanSellProductsAffectingStat(ConsumableEffect.AffectedStat.THIRST))
 					{
-						flag3 = true;
+						hasUnlockedDrinkShop = true;
 					}
-					if (flag2 && flag3)
+					if (hasUnlockedFoodShop && hasUnlockedDrinkShop)
 					{
 						break;
 					}
 				}
 				if (items.Any((ResearchItem it) => it.referenceName == productShopResearchName))
 				{
-					float totalStatEffect = productShop3.getTotalStatEffect(ConsumableEffect.AffectedStat.HUNGER);
-					if (!flag2 && totalStatEffect < num2)
+					float hungerEffect = candidateShop.getTotalStatEffect(ConsumableEffect.AffectedStat.HUNGER);
+					if (!hasUnlockedFoodShop && hungerEffect < lowestHungerEffect)
 					{
-						productShop = productShop3;
-						num2 = totalStatEffect;
+						foodShop = candidateShop;
+						lowestHungerEffect = hungerEffect;
 					}
-					float totalStatEffect2 = productShop3.getTotalStatEffect(ConsumableEffect.AffectedStat.THIRST);
-					if (!flag3 && totalStatEffect2 < num3)
+					float thirstEffect = candidateShop.getTotalStatEffect(ConsumableEffect.AffectedStat.THIRST);
+					if (!hasUnlockedDrinkShop && thirstEffect < lowestThirstEffect)
 					{
-						productShop2 = productShop3;
-						num3 = totalStatEffect2;
+						drinkShop = candidateShop;
+						lowestThirstEffect = thirstEffect;
 					}
 				}
 			}
-			if (!flag2 && productShop != null)
+			if (!hasUnlockedFoodShop && foodShop != null)
 			{
-				return researchController.getItem(productShop.getResearchReferenceName());
+				return researchController.getItem(foodShop.getResearchReferenceName());
 			}
-			if (!flag3 && productShop2 != null)
+			if (!hasUnlockedDrinkShop && drinkShop != null)
 			{
-				return researchController.getItem(productShop2.getResearchReferenceName());
+				return researchController.getItem(drinkShop.getResearchReferenceName());
 			}
 		}
 		return items[Random.Range(0, items.Count)];
@@ -362,9 +362,9 @@ public class ResearchTeam : SerializedRawObject
 
 	public void setBudget(float value)
 	{
-		bool flag = !budget.Equals(value) && (budget.Equals(0f) || value.Equals(0f));
+		bool onHoldChanged = !budget.Equals(value) && (budget.Equals(0f) || value.Equals(0f));
 		budget = value;
-		if (flag)
+		if (onHoldChanged)
 		{
 			lastStateUpdate = ParkInfo.ParkTime;
 			if (this.onStatusUpdated != null)
@@ -399,10 +399,10 @@ public class ResearchTeam : SerializedRawObject
 
 	private float getDuration(ResearchCategory category)
 	{
-		float num = budget / 1500f;
-		float num2 = category.duration;
-		float num3 = num2 * Mathf.Clamp01(-0.43741f * Mathf.Pow(num, 3f) + 1.07774f * Mathf.Pow(num, 2f) - 1.16033f * num + 1f);
-		return num3;
+		float budgetFraction = budget / 1500f;
+		float baseDuration = category.duration;
+		float duration = baseDuration * Mathf.Clamp01(-0.43741f * Mathf.Pow(budgetFraction, 3f) + 1.07774f * Mathf.Pow(budgetFraction, 2f) - 1.16033f * budgetFraction + 1f);
+		return duration;
 	}
 
 	public void setCategory(ResearchCategoryType newCategory)
