@@ -322,11 +322,11 @@ public class Deco : BuildableObject, IResearchable, IVisibilityGridEntry, ITileL
 
         VisibilityGridObjectTypeFlag flagOpaque = canSeeThrough ? VisibilityGridObjectTypeFlag.TRANSPARENT : VisibilityGridObjectTypeFlag.OPAQUE;
         VisibilityGridObjectTypeFlag flagBlockRain = canBlockRain ? VisibilityGridObjectTypeFlag.SOLID : VisibilityGridObjectTypeFlag.TRANSPARENT;
-        var flag = (VisibilityGridObjectTypeFlag)((byte)flagOpaque | (byte)flagBlockRain);
+        var visibilityFlags = (VisibilityGridObjectTypeFlag)((byte)flagOpaque | (byte)flagBlockRain);
 
         return new VoxelizeInstruction
         {
-            flags = flag,
+            flags = visibilityFlags,
             obj = this,
             localToWorldMatrix = transform.localToWorldMatrix
         };

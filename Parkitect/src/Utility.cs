@@ -472,10 +472,10 @@ public abstract class Utility
     /// <returns></returns>
     public static float getWaveOffset(Vector3 position)
     {
-        float num = Mathf.Sin(ThreadTime.time + position.x * 1.69f)
+        float waveSum = Mathf.Sin(ThreadTime.time + position.x * 1.69f)
                     + Mathf.Sin(ThreadTime.time * 0.7f - position.x * 0.18f - position.z * 0.34f)
                     + Mathf.Sin(ThreadTime.time * 1.6f + position.z * 1.51f);
-        float waterWaveOffset = num / 3f * waterWaveHeight / 2; // multiply with 0.5 because this is a offset
+        float waterWaveOffset = waveSum / 3f * waterWaveHeight / 2; // multiply with 0.5 because this is a offset
 
         return waterWaveOffset + -0.05f;
     }
