@@ -88,77 +88,77 @@ public class WaterCoasterMeshGenerator : MeshGenerator
 
 		public void sampleAt(TrackSegment4 trackSegment, float t)
 		{
-			float y = trackSegment.getStartpoint().y;
-			float y2 = trackSegment.getEndpoint().y;
-			float num = Mathf.Min(y, y2);
+			float startY = trackSegment.getStartpoint().y;
+			float endY = trackSegment.getEndpoint().y;
+			float lowestY = Mathf.Min(startY, endY);
 			if (trackSegment is ChangeHeight4)
 			{
 				if (t > 0f && t < 1f)
 				{
 					return;
 				}
-				bool flag = y > y2;
-				if ((flag && t == 0f) || (!flag && t == 1f))
+				bool startsHigher = startY > endY;
+				if ((startsHigher && t == 0f) || (!startsHigher && t == 1f))
 				{
-					float t2 = 0f;
-					float num2 = t;
+					float previousT = 0f;
+					float capT = t;
 					Vector3 startpoint = trackSegment.getStartpoint();
-					for (float num3 = 0f; num3 < trackSegment.getLength(0); num3 += 0.25f)
+					for (float distance = 0f; distance < trackSegment.getLength(0); distance += 0.25f)
 					{
-						float tForDistance = trackSegment.getTForDistance(num3, 0);
+						float tForDistance = trackSegment.getTForDistance(distance, 0);
 						Vector3 point = trackSegment.getPoint(tForDistance, 0);
-						bool flag2 = point.y > num + 0.23f + 0.2f;
-						if (flag2 != flag)
+						bool isAboveWater = point.y > lowestY + 0.23f + 0.2f;
+						if (isAboveWater != startsHigher)
 						{
-							num2 = t2;
-							Vector3 vector = startpoint;
-							Vector3 vector2 = trackSegment.getEndpoint();
-							if (!flag)
+							capT = previousT;
+							Vector3 waterStart = startpoint;
+							Vector3 waterEnd = trackSegment.getEndpoint();
+							if (!startsHigher)
 							{
-								num2 = tForDistance;
-								vector = trackSegment.getStartpoint();
-								vector2 = point;
+								capT = tForDistance;
+								waterStart = trackSegment.getStartpoint();
+								waterEnd = point;
 							}
-							t = num2;
-							vector.y = 0f;
-							vector2.y = 0f;
-							float num4 = Vector3.Distance(vector, vector2);
-							this.waterExtruder.setUVRange(0f, 1f, num4, 1f);
-							this.cutTerrainExtruder.setUVRange(0f, 1f, num4, 1f);
+							t = capT;
+							waterStart.y = 0f;
+							waterEnd.y = 0f;
+							float waterLength = Vector3.Distance(waterStart, waterEnd);
+							this.waterExtruder.setUVRange(0f, 1f, waterLength, 1f);
+							this.cutTerrainExtruder.setUVRange(0f, 1f, waterLength, 1f);
 							break;
 						}
-						t2 = tForDistance;
+						previousT = tForDistance;
 						startpoint = point;
 					}
 					Vector3 down = Vector3.down;
-					Vector3 point2 = trackSegment.getPoint(num2, 0);
-					point2.y = num - 0.05f;
-					Vector3 position = this.meshGenerator.getTrackPivot(point2, down);
-					Vector3 tangentPoint = trackSegment.getTangentPoint(num2);
+					Vector3 capPoint = trackSegment.getPoint(capT, 0);
+					capPoint.y = lowestY - 0.05f;
+					Vector3 position = this.meshGenerator.getTrackPivot(capPoint, down);
+					Vector3 tangentPoint = trackSegment.getTangentPoint(capT);
 					tangentPoint.y = 0f;
 					tangentPoint.Normalize();
 					GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.meshGenerator.tubeCapGO, position, Quaternion.LookRotation(tangentPoint, -down));
 					gameObject.transform.parent = trackSegment.transform;
 				}
 			}
-			Vector3 down2 = Vector3.down;
-			Vector3 point3 = trackSegment.getPoint(t, 0);
-			point3.y = num;
-			Vector3 trackPivot = this.meshGenerator.getTrackPivot(point3, down2);
-			Vector3 tangentPoint2 = trackSegment.getTangentPoint(t);
-			tangentPoint2.y = 0f;
-			tangentPoint2.Normalize();
-			Vector3 normalized = Vector3.Cross(down2, tangentPoint2).normalized;
-			Vector3 vector3 = trackPivot + down2 * 0f;
-			this.leftSideTopBeamExtruder.extrude(vector3 - down2 * 0.303813f + normalized * 0.383209f, tangentPoint2, down2);
-			this.leftSideMiddleBeamExtruder.extrude(vector3 - down2 * 0.283731f + normalized * 0.383209f, tangentPoint2, down2);
-			this.leftSideBottomBeamExtruder.extrude(vector3 - down2 * 0.26331902f + normalized * 0.383209f, tangentPoint2, down2);
-			this.rightSideTopBeamExtruder.extrude(vector3 - down2 * 0.303813f - normalized * 0.383209f, tangentPoint2, down2);
-			this.rightSideMiddleBeamExtruder.extrude(vector3 - down2 * 0.283731f - normalized * 0.383209f, tangentPoint2, down2);
-			this.rightSideBottomBeamExtruder.extrude(vector3 - down2 * 0.26331902f - normalized * 0.383209f, tangentPoint2, down2);
-			this.tubeExtruder.extrude(vector3, tangentPoint2, down2);
-			this.waterExtruder.extrude(vector3 - down2 * 0.23f, tangentPoint2, down2);
-			this.cutTerrainExtruder.extrude(vector3 - down2 * 0.22f, tangentPoint2, down2);
+			Vector3 extrudeNormal = Vector3.down;
+			Vector3 samplePoint = trackSegment.getPoint(t, 0);
+			samplePoint.y = lowestY;
+			Vector3 trackPivot = this.meshGenerator.getTrackPivot(samplePoint, extrudeNormal);
+			Vector3 sampleTangent = trackSegment.getTangentPoint(t);
+			sampleTangent.y = 0f;
+			sampleTangent.Normalize();
+			Vector3 sideDirection = Vector3.Cross(extrudeNormal, sampleTangent).normalized;
+			Vector3 centerPoint = trackPivot + extrudeNormal * 0f;
+			this.leftSideTopBeamExtruder.extrude(centerPoint - extrudeNormal * 0.303813f + sideDirection * 0.383209f, sampleTangent, extrudeNormal);
+			this.leftSideMiddleBeamExtruder.extrude(centerPoint - extrudeNormal * 0.283731f + sideDirection * 0.383209f, sampleTangent, extrudeNormal);
+			this.leftSideBottomBeamExtruder.extrude(centerPoint - extrudeNormal * 0.26331902f + sideDirection * 0.383209f, sampleTangent, extrudeNormal);
+			this.rightSideTopBeamExtruder.extrude(centerPoint - extrudeNormal * 0.303813f - sideDirection * 0.383209f, sampleTangent, extrudeNormal);
+			this.rightSideMiddleBeamExtruder.extrude(centerPoint - extrudeNormal * 0.283731f - sideDirection * 0.383209f, sampleTangent, extrudeNormal);
+			this.rightSideBottomBeamExtruder.extrude(centerPoint - extrudeNormal * 0.26331902f - sideDirection * 0.383209f, sampleTangent, extrudeNormal);
+			this.tubeExtruder.extrude(centerPoint, sampleTangent, extrudeNormal);
+			this.waterExtruder.extrude(centerPoint - extrudeNormal * 0.23f, sampleTangent, extrudeNormal);
+			this.cutTerrainExtruder.extrude(centerPoint - extrudeNormal * 0.22f, sampleTangent, extrudeNormal);
 		}
 	}
 
@@ -336,20 +336,20 @@ public class WaterCoasterMeshGenerator : MeshGenerator
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
 		if (this.normalTrack)
 		{
-			Vector3 normalized = Vector3.Cross(normal, tangentPoint).normalized;
-			Vector3 position = trackPivot + normalized * this.trackWidth / 2f;
-			Vector3 position2 = trackPivot - normalized * this.trackWidth / 2f;
+			Vector3 sideDirection = Vector3.Cross(normal, tangentPoint).normalized;
+			Vector3 leftTubePosition = trackPivot + sideDirection * this.trackWidth / 2f;
+			Vector3 rightTubePosition = trackPivot - sideDirection * this.trackWidth / 2f;
 			Vector3 pivot = trackPivot + normal * this.getCenterPointOffsetY();
-			this.leftSideTopTubeExtruder.extrude(trackPivot - normal * 0.186186f + normalized * 0.289422f, tangentPoint, normal);
-			this.leftSideMiddleTubeExtruder.extrude(trackPivot - normal * 0.159528f + normalized * 0.316871f, tangentPoint, normal);
-			this.leftSideBottomTubeExtruder.extrude(trackPivot - normal * 0.127112f + normalized * 0.316871f, tangentPoint, normal);
-			this.rightSideTopTubeExtruder.extrude(trackPivot - normal * 0.186186f - normalized * 0.289422f, tangentPoint, normal);
-			this.rightSideMiddleTubeExtruder.extrude(trackPivot - normal * 0.159528f - normalized * 0.316871f, tangentPoint, normal);
-			this.rightSideBottomTubeExtruder.extrude(trackPivot - normal * 0.127112f - normalized * 0.316871f, tangentPoint, normal);
-			this.leftBottomBeamExtruder.extrude(trackPivot + normalized * 0.206765f, tangentPoint, normal);
-			this.rightBottomBeamExtruder.extrude(trackPivot - normalized * 0.206765f, tangentPoint, normal);
-			this.leftTubeExtruder.extrude(position, tangentPoint, normal);
-			this.rightTubeExtruder.extrude(position2, tangentPoint, normal);
+			this.leftSideTopTubeExtruder.extrude(trackPivot - normal * 0.186186f + sideDirection * 0.289422f, tangentPoint, normal);
+			this.leftSideMiddleTubeExtruder.extrude(trackPivot - normal * 0.159528f + sideDirection * 0.316871f, tangentPoint, normal);
+			this.leftSideBottomTubeExtruder.extrude(trackPivot - normal * 0.127112f + sideDirection * 0.316871f, tangentPoint, normal);
+			this.rightSideTopTubeExtruder.extrude(trackPivot - normal * 0.186186f - sideDirection * 0.289422f, tangentPoint, normal);
+			this.rightSideMiddleTubeExtruder.extrude(trackPivot - normal * 0.159528f - sideDirection * 0.316871f, tangentPoint, normal);
+			this.rightSideBottomTubeExtruder.extrude(trackPivot - normal * 0.127112f - sideDirection * 0.316871f, tangentPoint, normal);
+			this.leftBottomBeamExtruder.extrude(trackPivot + sideDirection * 0.206765f, tangentPoint, normal);
+			this.rightBottomBeamExtruder.extrude(trackPivot - sideDirection * 0.206765f, tangentPoint, normal);
+			this.leftTubeExtruder.extrude(leftTubePosition, tangentPoint, normal);
+			this.rightTubeExtruder.extrude(rightTubePosition, tangentPoint, normal);
 			foreach (Extruder extruder in this.liftExtruders)
 			{
 				extruder.extrude(pivot - normal * (this.chainLiftHeight / 2f), tangentPoint, normal);
@@ -369,34 +369,34 @@ public class WaterCoasterMeshGenerator : MeshGenerator
 		{
 			if (this.waterTrackExtruder.waterExtruder.vertices.Count > 0)
 			{
-				Mesh mesh = this.waterTrackExtruder.waterExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
-				trackSegment.addGeneratedMesh(mesh);
-				GameObject gameObject = new GameObject("Water");
-				gameObject.transform.parent = putMeshOnGO.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localRotation = Quaternion.identity;
-				MeshRenderer meshRenderer = gameObject.AddComponent<MeshRenderer>();
-				meshRenderer.sharedMaterial = this.waterMaterial;
+				Mesh waterMesh = this.waterTrackExtruder.waterExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
+				trackSegment.addGeneratedMesh(waterMesh);
+				GameObject waterGO = new GameObject("Water");
+				waterGO.transform.parent = putMeshOnGO.transform;
+				waterGO.transform.localPosition = Vector3.zero;
+				waterGO.transform.localRotation = Quaternion.identity;
+				MeshRenderer waterRenderer = waterGO.AddComponent<MeshRenderer>();
+				waterRenderer.sharedMaterial = this.waterMaterial;
 				MaterialPropertyBlock materialPropertyBlock = new MaterialPropertyBlock();
-				meshRenderer.GetPropertyBlock(materialPropertyBlock);
+				waterRenderer.GetPropertyBlock(materialPropertyBlock);
 				materialPropertyBlock.SetFloat("_FlowSpeed", trackSegment.track.TrackedRide.targetVelocity * 0.2777778f * 0.33333334f);
-				meshRenderer.SetPropertyBlock(materialPropertyBlock);
-				MeshFilter meshFilter = gameObject.AddComponent<MeshFilter>();
-				meshFilter.mesh = mesh;
+				waterRenderer.SetPropertyBlock(materialPropertyBlock);
+				MeshFilter waterMeshFilter = waterGO.AddComponent<MeshFilter>();
+				waterMeshFilter.mesh = waterMesh;
 			}
 			if (this.waterTrackExtruder.cutTerrainExtruder.vertices.Count > 0)
 			{
-				Mesh mesh2 = this.waterTrackExtruder.cutTerrainExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
-				trackSegment.addGeneratedMesh(mesh2);
-				GameObject gameObject2 = new GameObject("CutTerrain");
-				gameObject2.transform.parent = putMeshOnGO.transform;
-				gameObject2.transform.localPosition = Vector3.zero;
-				gameObject2.transform.localRotation = Quaternion.identity;
-				gameObject2.layer = 25;
-				MeshRenderer meshRenderer2 = gameObject2.AddComponent<MeshRenderer>();
-				meshRenderer2.sharedMaterial = this.cutTerrainMaterial;
-				MeshFilter meshFilter2 = gameObject2.AddComponent<MeshFilter>();
-				meshFilter2.mesh = mesh2;
+				Mesh cutTerrainMesh = this.waterTrackExtruder.cutTerrainExtruder.getMesh(putMeshOnGO.transform.worldToLocalMatrix);
+				trackSegment.addGeneratedMesh(cutTerrainMesh);
+				GameObject cutTerrainGO = new GameObject("CutTerrain");
+				cutTerrainGO.transform.parent = putMeshOnGO.transform;
+				cutTerrainGO.transform.localPosition = Vector3.zero;
+				cutTerrainGO.transform.localRotation = Quaternion.identity;
+				cutTerrainGO.layer = 25;
+				MeshRenderer cutTerrainRenderer = cutTerrainGO.AddComponent<MeshRenderer>();
+				cutTerrainRenderer.sharedMaterial = this.cutTerrainMaterial;
+				MeshFilter cutTerrainMeshFilter = cutTerrainGO.AddComponent<MeshFilter>();
+				cutTerrainMeshFilter.mesh = cutTerrainMesh;
 			}
 		}
 	}
@@ -458,14 +458,14 @@ public class WaterCoasterMeshGenerator : MeshGenerator
 	{
 		if (trackSegment.isSplashdown)
 		{
-			float y = trackSegment.getStartpoint().y;
-			float y2 = trackSegment.getEndpoint().y;
-			float num = Mathf.Min(y, y2);
-			Vector3 samplePoint2 = samplePoint;
-			samplePoint2.y = num;
-			samplePoint2 = base.getTrackPivot(samplePoint2, Vector3.down);
-			float num2 = samplePoint2.y + 0.23f;
-			if (num2 > obstacleY)
+			float startY = trackSegment.getStartpoint().y;
+			float endY = trackSegment.getEndpoint().y;
+			float lowestY = Mathf.Min(startY, endY);
+			Vector3 waterPivot = samplePoint;
+			waterPivot.y = lowestY;
+			waterPivot = base.getTrackPivot(waterPivot, Vector3.down);
+			float waterSurfaceY = waterPivot.y + 0.23f;
+			if (waterSurfaceY > obstacleY)
 			{
 				return false;
 			}
