@@ -148,20 +148,20 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			bankingAngleSlider.OnDeltaAngleChanged += onSetBankingDeltaAngle;
 		}
-		CurveButton[] array = curveButtons;
-		foreach (CurveButton obj in array)
+		CurveButton[] allCurveButtons = curveButtons;
+		foreach (CurveButton curveButton in allCurveButtons)
 		{
-			obj.toggle.OnConfirmClick += build;
-			obj.toggle.OnHasBeenChangedThroughClick += delegate
+			curveButton.toggle.OnConfirmClick += build;
+			curveButton.toggle.OnHasBeenChangedThroughClick += delegate
 			{
 				generateNewGhost(snapDeltaAngle: true);
 			};
 		}
-		SlopeButton[] array2 = slopeButtons;
-		foreach (SlopeButton obj2 in array2)
+		SlopeButton[] allSlopeButtons = slopeButtons;
+		foreach (SlopeButton slopeButton in allSlopeButtons)
 		{
-			obj2.toggle.OnConfirmClick += build;
-			obj2.toggle.OnHasBeenChangedThroughClick += delegate
+			slopeButton.toggle.OnConfirmClick += build;
+			slopeButton.toggle.OnHasBeenChangedThroughClick += delegate
 			{
 				generateNewGhost(snapDeltaAngle: true);
 			};
@@ -307,33 +307,33 @@ public class TrackBuilder : TabbedBuilderBase
 		trackedRide.OnKilled += onRideKilled;
 		trackedRide.onStartEditing();
 		trackedRide.setState(Attraction.State.CLOSED);
-		Train obj = trackedRide.addTrain(trackedRide.trainGO, initialize: false);
-		ghostTrainControl = obj.gameObject.AddComponent<GhostTrainControl>();
+		Train ghostTrain = trackedRide.addTrain(trackedRide.trainGO, initialize: false);
+		ghostTrainControl = ghostTrain.gameObject.AddComponent<GhostTrainControl>();
 		ghostTrainControl.ghostMaterial = ghostTrainMaterial;
 		ghostTrainControl.showStats(showGhostStatsToggle.isOn);
-		obj.Initialize();
+		ghostTrain.Initialize();
 		isEditing = true;
 		canvasGroup.interactable = isEditing;
 		this.trackCursorPosition = trackCursorPosition;
 		bankingAngleSlider.angleLimit = trackedRide.maxBankingAngle;
 		bankingModule.SetActive(trackedRide.maxBankingAngle != 0);
-		SlopeButton[] array = slopeButtons;
-		foreach (SlopeButton slopeButton in array)
+		SlopeButton[] allSlopeButtons = slopeButtons;
+		foreach (SlopeButton slopeButton in allSlopeButtons)
 		{
 			bool active = true;
-			bool flag = true;
-			bool flag2 = true;
-			flag = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightUp && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightUp;
-			flag2 = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightDown && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightDown;
+			bool upSlopeAllowed = true;
+			bool downSlopeAllowed = true;
+			upSlopeAllowed = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightUp && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightUp;
+			downSlopeAllowed = Mathf.Abs(slopeButton.deltaHeight) <= trackedRide.maxDeltaHeightDown && Mathf.Abs(slopeButton.deltaHeight) >= trackedRide.minDeltaHeightDown;
 			if (slopeButton.deltaHeight > 0f)
 			{
-				active = flag;
+				active = upSlopeAllowed;
 			}
 			else
 			{
-				active = flag2;
+				active = downSlopeAllowed;
 			}
-			if (flag == flag2)
+			if (upSlopeAllowed == downSlopeAllowed)
 			{
 				slopeButton.toggle.gameObject.SetActive(active);
 				continue;
@@ -353,12 +353,12 @@ public class TrackBuilder : TabbedBuilderBase
 		buildSplashBattleTargetButton.gameObject.SetActive(trackedRide is SplashBattle);
 		changeCannonAimLockToggle.gameObject.SetActive(trackedRide is SplashBattle);
 		changeTrainTargetVelocityToggle.gameObject.SetActive(trackedRide.canChangeTargetVelocityPerSegment);
-		foreach (Transform item in specialSegmentContentPanel)
+		foreach (Transform child in specialSegmentContentPanel)
 		{
-			Transform transform = item;
+			Transform transform = child;
 			UnityEngine.Object.Destroy(transform.gameObject);
 		}
-		List<TrackBuilderSpecialSegmentEntry> list = new List<TrackBuilderSpecialSegmentEntry>();
+		List<TrackBuilderSpecialSegmentEntry> newSpecialSegmentEntries = new List<TrackBuilderSpecialSegmentEntry>();
 		foreach (SpecialSegmentSettings specialSegment in ScriptableSingleton<AssetManager>.Instance.specialSegments)
 		{
 			if (!trackedRide.specialSegments.hasSpecialSegment(specialSegment) || (specialSegment.isInverted && trackedRide.maxBankingAngle <= 90 && !Global.NO_TRACKBUILDER_RESTRICTIONS))
@@ -375,9 +375,9 @@ public class TrackBuilder : TabbedBuilderBase
 			trackBuilderSpecialSegmentEntry.trackBuilder = this;
 			trackBuilderSpecialSegmentEntry.segmentSettings = specialSegment;
 			trackBuilderSpecialSegmentEntry.transform.SetParent(specialSegmentContentPanel, worldPositionStays: false);
-			list.Add(trackBuilderSpecialSegmentEntry);
+			newSpecialSegmentEntries.Add(trackBuilderSpecialSegmentEntry);
 		}
-		specialSegmentEntries = list.ToArray();
+		specialSegmentEntries = newSpecialSegmentEntries.ToArray();
 		showHeightMarksToggle.isOn = Settings.Instance.trackBuilderShowHeightmarks;
 		showGhostStatsToggle.isOn = Settings.Instance.trackBuilderShowGhostStats;
 		moveTrackCursorPosition(0);
@@ -569,10 +569,10 @@ public class TrackBuilder : TabbedBuilderBase
 			generateNewGhost();
 		}
 		GUILayout.EndHorizontal();
-		bool flag = GUILayout.Toggle(trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL), "Lifthill");
-		if (flag != trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL))
+		bool useLifthill = GUILayout.Toggle(trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL), "Lifthill");
+		if (useLifthill != trackSegmentSettings.hasSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL))
 		{
-			trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL, flag);
+			trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.LIFTHILL, useLifthill);
 			generateNewGhost();
 		}
 		GUILayout.EndVertical();
@@ -657,25 +657,25 @@ public class TrackBuilder : TabbedBuilderBase
 			{
 				trackSegment.destructCollidingObjects();
 			}
-			TrackSegment4 trackSegment2 = UnityEngine.Object.Instantiate(currentSegmentPrefab);
-			trackSegment2.initiateFromSettings(trackSegmentSettings);
+			TrackSegment4 newSegment = UnityEngine.Object.Instantiate(currentSegmentPrefab);
+			newSegment.initiateFromSettings(trackSegmentSettings);
 			trackCursorPosition++;
-			trackedRide.Track.addSegment(trackSegment2, trackCursorPosition);
-			trackSegment2.Initialize();
-			if (trackSegment2.isConnectedTo(trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)]))
+			trackedRide.Track.addSegment(newSegment, trackCursorPosition);
+			newSegment.Initialize();
+			if (newSegment.isConnectedTo(trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)]))
 			{
-				Utility.attachMaterialManagerRecursive(trackSegment2.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance);
+				Utility.attachMaterialManagerRecursive(newSegment.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance);
 				mode = Mode.SELECTION;
 			}
-			float num = trackSegment2.getRealPrice();
-			gameController.park.parkInfo.moneyTransaction(0f - num, MonthlyTransactions.Transaction.CONSTRUCTION);
+			float segmentPrice = newSegment.getRealPrice();
+			gameController.park.parkInfo.moneyTransaction(0f - segmentPrice, MonthlyTransactions.Transaction.CONSTRUCTION);
 			if (priceTag != null)
 			{
-				priceTag.setMoney(0f - num);
+				priceTag.setMoney(0f - segmentPrice);
 				priceTag.floatAwayFast();
 				priceTag = null;
 			}
-			trackSegment2.onBuild();
+			newSegment.onBuild();
 			if (segmentValidator != null)
 			{
 				segmentValidator.onBuilt();
@@ -706,12 +706,12 @@ public class TrackBuilder : TabbedBuilderBase
 	{
 		if (!(trackedRide == null) && trackCursorPosition >= 0 && trackCursorPosition < trackedRide.Track.trackSegments.Count)
 		{
-			TrackSegment4 trackSegment4 = trackedRide.Track.trackSegments[trackCursorPosition];
-			if (!trackSegment4.canBeDestroyedByPlayer())
+			TrackSegment4 selectedSegment = trackedRide.Track.trackSegments[trackCursorPosition];
+			if (!selectedSegment.canBeDestroyedByPlayer())
 			{
 				ErrorMessageController.showErrorMessage(GlobalStrings.OBJECT_CANT_REMOVE);
 			}
-			else if (trackSegment4.destruct())
+			else if (selectedSegment.destruct())
 			{
 				mode = Mode.EDIT;
 				destroySegmentSound.play2D();
@@ -727,10 +727,10 @@ public class TrackBuilder : TabbedBuilderBase
 				onStopEditing();
 				trackedRide.destruct();
 				trackedRide = null;
-				if (ScriptableSingleton<AssetManager>.Instance.getPrefab(referenceName) is TrackedRide trackedRide2)
+				if (ScriptableSingleton<AssetManager>.Instance.getPrefab(referenceName) is TrackedRide trackedRidePrefab)
 				{
 					TrackedRideBuilder instanceObj = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.trackedRideBuilderGO);
-					instanceObj.setBuiltObject(trackedRide2);
+					instanceObj.setBuiltObject(trackedRidePrefab);
 					stopActiveBuilder();
 					activeBuilder = instanceObj;
 				}
@@ -798,10 +798,10 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			if (ghost != null)
 			{
-				TrackSegment4 component = ghost.GetComponent<TrackSegment4>();
-				if (component != null)
+				TrackSegment4 ghostSegment = ghost.GetComponent<TrackSegment4>();
+				if (ghostSegment != null)
 				{
-					HeightTooltip heightTooltip = addHeightmarkForSegment(component);
+					HeightTooltip heightTooltip = addHeightmarkForSegment(ghostSegment);
 					heightTooltip.canScale = false;
 					heightTooltip.showInstantly();
 				}
@@ -827,10 +827,10 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			return null;
 		}
-		if (!heightMarks.TryGetValue(trackSegment, out var value))
+		if (!heightMarks.TryGetValue(trackSegment, out var heightTooltip))
 		{
-			value = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.heightTooltipGO);
-			heightMarks.Add(trackSegment, value);
+			heightTooltip = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.heightTooltipGO);
+			heightMarks.Add(trackSegment, heightTooltip);
 		}
 		float t = 1f;
 		if (!trackSegment.isPreview && !trackSegment.isConnectedToPreviousSegment)
@@ -839,18 +839,18 @@ public class TrackBuilder : TabbedBuilderBase
 		}
 		Vector3 point = trackSegment.getPoint(t);
 		Vector3 position = trackedRide.meshGenerator.getTrackPivot(point, trackSegment.getNormal(t));
-		value.setData(position, TextUtility.formatHeightmark(point.y));
+		heightTooltip.setData(position, TextUtility.formatHeightmark(point.y));
 		if (!trackSegment.isConnectedToNextSegment || !trackSegment.isConnectedToPreviousSegment || (Mathf.Abs(trackSegment.getStartpoint().y - trackSegment.getEndpoint().y) > 0.1f && Mathf.Abs(trackSegment.getDirection().y) < 0.1f))
 		{
-			value.canScale = false;
-			value.showInstantly();
+			heightTooltip.canScale = false;
+			heightTooltip.showInstantly();
 		}
 		else
 		{
-			value.canScale = true;
-			value.enableButHide();
+			heightTooltip.canScale = true;
+			heightTooltip.enableButHide();
 		}
-		return value;
+		return heightTooltip;
 	}
 
 	private AngleTooltip addAnglemarkForSegment(TrackSegment4 trackSegment)
@@ -858,17 +858,17 @@ public class TrackBuilder : TabbedBuilderBase
 		float segmentStartRotation = trackSegment.getSegmentStartRotation();
 		if (!trackSegment.isPreview && !trackSegment.isConnectedToPreviousSegment && segmentStartRotation % 360f != 0f)
 		{
-			if (!angleMarks.TryGetValue(trackSegment, out var value))
+			if (!angleMarks.TryGetValue(trackSegment, out var angleTooltip))
 			{
-				value = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.angleTooltipGO);
-				angleMarks.Add(trackSegment, value);
+				angleTooltip = UnityEngine.Object.Instantiate(ScriptableSingleton<UIAssetManager>.Instance.angleTooltipGO);
+				angleMarks.Add(trackSegment, angleTooltip);
 			}
 			float t = 0f;
-			Vector3 vector = trackSegment.getPoint(t) - Vector3.up * 0.001f;
-			Vector3 position = trackedRide.meshGenerator.getTrackPivot(vector, trackSegment.getNormal(t));
-			value.setData(position, segmentStartRotation);
-			value.showInstantly();
-			return value;
+			Vector3 point = trackSegment.getPoint(t) - Vector3.up * 0.001f;
+			Vector3 position = trackedRide.meshGenerator.getTrackPivot(point, trackSegment.getNormal(t));
+			angleTooltip.setData(position, segmentStartRotation);
+			angleTooltip.showInstantly();
+			return angleTooltip;
 		}
 		return null;
 	}
@@ -893,18 +893,18 @@ public class TrackBuilder : TabbedBuilderBase
 
 	private void removeHeightmarks()
 	{
-		foreach (HeightTooltip value in heightMarks.Values)
+		foreach (HeightTooltip heightTooltip in heightMarks.Values)
 		{
-			value.kill();
+			heightTooltip.kill();
 		}
 		heightMarks.Clear();
 	}
 
 	private void removeAnglemarks()
 	{
-		foreach (AngleTooltip value in angleMarks.Values)
+		foreach (AngleTooltip angleTooltip in angleMarks.Values)
 		{
-			value.kill();
+			angleTooltip.kill();
 		}
 		angleMarks.Clear();
 	}
@@ -979,20 +979,20 @@ public class TrackBuilder : TabbedBuilderBase
 
 	public void onChangeSegmentSize(string value)
 	{
-		int result = 1;
-		int.TryParse(value, out result);
-		if (result > 0)
+		int newSize = 1;
+		int.TryParse(value, out newSize);
+		if (newSize > 0)
 		{
-			if (trackSegmentSettings.size == result)
+			if (trackSegmentSettings.size == newSize)
 			{
 				return;
 			}
-			if (result > currentSegmentPrefab.getMaximumSize())
+			if (newSize > currentSegmentPrefab.getMaximumSize())
 			{
 				segmentSizeInputField.text = currentSegmentPrefab.getMaximumSize().ToString();
 				return;
 			}
-			trackSegmentSettings.size = result;
+			trackSegmentSettings.size = newSize;
 		}
 		generateNewGhost(snapDeltaAngle: true);
 	}
@@ -1125,16 +1125,16 @@ public class TrackBuilder : TabbedBuilderBase
 		trackSegment.calculateLengthAndNormals(previousSegment);
 		if (snapDeltaAngle && nextSegment != null && (nextSegment.getStartpoint() - trackSegment.getEndpoint()).magnitude <= 0.1f)
 		{
-			float num = MathUtility.normalizeAngle180(nextSegment.getSegmentStartRotation());
-			float num2 = MathUtility.normalizeAngle180(trackSegment.totalRotation);
-			int num3 = Mathf.RoundToInt(num % 180f - num2 % 180f);
+			float nextStartBanking = MathUtility.normalizeAngle180(nextSegment.getSegmentStartRotation());
+			float ghostBanking = MathUtility.normalizeAngle180(trackSegment.totalRotation);
+			int bankingDelta = Mathf.RoundToInt(nextStartBanking % 180f - ghostBanking % 180f);
 			if (trackedRide.maxBankingAngle >= 180)
 			{
-				num3 = Mathf.RoundToInt(Mathf.DeltaAngle(num2, num));
+				bankingDelta = Mathf.RoundToInt(Mathf.DeltaAngle(ghostBanking, nextStartBanking));
 			}
-			if (num3 != 0 && Mathf.Abs(num3) <= 90 * trackSegment.size)
+			if (bankingDelta != 0 && Mathf.Abs(bankingDelta) <= 90 * trackSegment.size)
 			{
-				bankingAngleSlider.angle = Mathf.RoundToInt(num2 + (float)num3);
+				bankingAngleSlider.angle = Mathf.RoundToInt(ghostBanking + (float)bankingDelta);
 				return;
 			}
 		}
@@ -1145,8 +1145,8 @@ public class TrackBuilder : TabbedBuilderBase
 			heightTooltip.canScale = false;
 			heightTooltip.showInstantly();
 		}
-		BuildableObject component = ghost.GetComponent<BuildableObject>();
-		BuildableObject.CanBuild canBuild = component.canBuild();
+		BuildableObject ghostObject = ghost.GetComponent<BuildableObject>();
+		BuildableObject.CanBuild canBuild = ghostObject.canBuild();
 		Material material = ghostCantBuildMaterial;
 		if (canBuild.result)
 		{
@@ -1169,53 +1169,53 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			priceTag.screenOffset = new Vector3(60f, -20f, 0f);
 			priceTag.worldPosition = trackSegment.getEndpoint();
-			priceTag.setMoney(0f - component.getRealPrice());
+			priceTag.setMoney(0f - ghostObject.getRealPrice());
 		}
 		CrossedTiles crossedTiles = trackSegment.getCrossedTiles();
 		foreach (CrossedTileInfo crossedTilesInfo in crossedTiles.crossedTilesInfo)
 		{
 			int crossedSides = crossedTiles.getCrossedSides(crossedTilesInfo.getWorldX(), crossedTilesInfo.getWorldZ());
-			bool flag = false;
+			bool isDiagonal = false;
 			Vector3 forward = Vector3.forward;
 			if (crossedSides == 3)
 			{
-				flag = true;
+				isDiagonal = true;
 				forward = Vector3.back;
 			}
 			else if (crossedSides == 6)
 			{
-				flag = true;
+				isDiagonal = true;
 				forward = Vector3.right;
 			}
 			else if (crossedSides == 12)
 			{
-				flag = true;
+				isDiagonal = true;
 				forward = Vector3.forward;
 			}
 			else if (crossedSides == 9)
 			{
-				flag = true;
+				isDiagonal = true;
 				forward = Vector3.left;
 			}
-			GameObject gameObject;
-			if (flag)
+			GameObject gridProjector;
+			if (isDiagonal)
 			{
-				gameObject = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellDiagonalProjectorGO);
-				gameObject.transform.forward = forward;
+				gridProjector = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellDiagonalProjectorGO);
+				gridProjector.transform.forward = forward;
 			}
 			else
 			{
-				gameObject = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
+				gridProjector = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
 			}
-			gameObject.transform.parent = ghost.transform;
-			gameObject.transform.position = new Vector3((float)crossedTilesInfo.getWorldX() + 0.5f, 20f, (float)crossedTilesInfo.getWorldZ() + 0.5f);
+			gridProjector.transform.parent = ghost.transform;
+			gridProjector.transform.position = new Vector3((float)crossedTilesInfo.getWorldX() + 0.5f, 20f, (float)crossedTilesInfo.getWorldZ() + 0.5f);
 		}
-		GameObject gameObject2 = UnityEngine.Object.Instantiate(buildDirectionIndicatorGO);
+		GameObject directionIndicator = UnityEngine.Object.Instantiate(buildDirectionIndicatorGO);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(1f);
-		Vector3 normalized = trackSegment.getNormal(1f).normalized;
-		gameObject2.transform.parent = ghost.transform;
-		gameObject2.transform.position = trackSegment.getPoint(1f) - normalized * 0.15f + tangentPoint * 0.1f;
-		gameObject2.transform.rotation = Quaternion.LookRotation(tangentPoint, -normalized);
+		Vector3 normal = trackSegment.getNormal(1f).normalized;
+		directionIndicator.transform.parent = ghost.transform;
+		directionIndicator.transform.position = trackSegment.getPoint(1f) - normal * 0.15f + tangentPoint * 0.1f;
+		directionIndicator.transform.rotation = Quaternion.LookRotation(tangentPoint, -normal);
 		updateSegmentSettingsUI();
 		gameController.cameraController.panToIfOutsideScreenBounds(trackSegment.getPoint(1f));
 	}
@@ -1230,28 +1230,28 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 		}
 		int nextSegmentPosition = getNextSegmentPosition(trackCursorPosition, delta);
-		TrackSegment4 trackSegment2 = trackedRide.Track.trackSegments[trackCursorPosition];
-		TrackSegment4 b = trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)];
-		TrackSegment4 trackSegment3 = trackedRide.Track.trackSegments[nextSegmentPosition];
-		TrackSegment4 trackSegment4 = trackedRide.Track.trackSegments[getNextSegmentPosition(nextSegmentPosition, 1)];
-		if (delta > 0 && mode == Mode.SELECTION && !trackSegment2.isConnectedTo(b))
+		TrackSegment4 currentSegment = trackedRide.Track.trackSegments[trackCursorPosition];
+		TrackSegment4 segmentAfterCurrent = trackedRide.Track.trackSegments[getNextSegmentPosition(trackCursorPosition, 1)];
+		TrackSegment4 targetSegment = trackedRide.Track.trackSegments[nextSegmentPosition];
+		TrackSegment4 segmentAfterTarget = trackedRide.Track.trackSegments[getNextSegmentPosition(nextSegmentPosition, 1)];
+		if (delta > 0 && mode == Mode.SELECTION && !currentSegment.isConnectedTo(segmentAfterCurrent))
 		{
 			mode = Mode.EDIT;
 		}
-		else if (delta < 0 && mode == Mode.SELECTION && !trackSegment3.isConnectedTo(trackSegment4))
+		else if (delta < 0 && mode == Mode.SELECTION && !targetSegment.isConnectedTo(segmentAfterTarget))
 		{
 			mode = Mode.EDIT;
 			trackCursorPosition = nextSegmentPosition;
 		}
-		else if (delta < 0 && mode == Mode.EDIT && !trackSegment2.isConnectedTo(b))
+		else if (delta < 0 && mode == Mode.EDIT && !currentSegment.isConnectedTo(segmentAfterCurrent))
 		{
-			Utility.attachMaterialManagerRecursive(trackSegment2.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance);
+			Utility.attachMaterialManagerRecursive(currentSegment.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance);
 			mode = Mode.SELECTION;
 		}
 		else
 		{
 			trackCursorPosition = nextSegmentPosition;
-			if (trackSegment3.isConnectedToNextSegment)
+			if (targetSegment.isConnectedToNextSegment)
 			{
 				mode = Mode.SELECTION;
 			}
@@ -1261,10 +1261,10 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			if (mode == Mode.SELECTION)
 			{
-				Utility.attachMaterialManagerRecursive(trackSegment3.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance);
+				Utility.attachMaterialManagerRecursive(targetSegment.transform, "SelectedSegmentHighlight", currentlySelectedSegmentMaterialInstance);
 			}
 		}
-		gameController.park.checkForceEnableUndergroundMode(trackedRide.meshGenerator.getTunnelSampleBottom(trackSegment3, trackSegment3.getPoint(1f), trackSegment3.getNormal(1f)));
+		gameController.park.checkForceEnableUndergroundMode(trackedRide.meshGenerator.getTunnelSampleBottom(targetSegment, targetSegment.getPoint(1f), targetSegment.getNormal(1f)));
 		generateNewGhost(snapDeltaAngle: true);
 		updateSegmentSettingsUI();
 		if (mode == Mode.SELECTION && priceTag != null)
@@ -1276,16 +1276,16 @@ public class TrackBuilder : TabbedBuilderBase
 
 	private int getNextSegmentPosition(int currentPosition, int delta)
 	{
-		int num = currentPosition + delta;
-		if (num < 0)
+		int nextPosition = currentPosition + delta;
+		if (nextPosition < 0)
 		{
-			num = trackedRide.Track.trackSegments.Count - 1;
+			nextPosition = trackedRide.Track.trackSegments.Count - 1;
 		}
 		if (trackedRide.Track.trackSegments.Count > 0)
 		{
-			num %= trackedRide.Track.trackSegments.Count;
+			nextPosition %= trackedRide.Track.trackSegments.Count;
 		}
-		return num;
+		return nextPosition;
 	}
 
 	private void updateBuildOptions()
@@ -1297,13 +1297,13 @@ public class TrackBuilder : TabbedBuilderBase
 			trackOptions.merge(segmentValidator.getTrackOptions());
 		}
 		TrackSegment4 trackSegment = trackedRide.Track.trackSegments[trackCursorPosition];
-		int num = (trackCursorPosition + 1) % trackedRide.Track.trackSegments.Count;
-		TrackSegment4 b = trackedRide.Track.trackSegments[num];
+		int nextPosition = (trackCursorPosition + 1) % trackedRide.Track.trackSegments.Count;
+		TrackSegment4 nextSegment = trackedRide.Track.trackSegments[nextPosition];
 		float deltaHeight = trackSegment.getDeltaHeight();
-		bool flag = trackSegment.isSplashdown && trackSegment is Splashdown;
+		bool isSplashdownSegment = trackSegment.isSplashdown && trackSegment is Splashdown;
 		if (!Global.NO_TRACKBUILDER_RESTRICTIONS)
 		{
-			if (trackSegment.isConnectedTo(b) || mode != Mode.EDIT)
+			if (trackSegment.isConnectedTo(nextSegment) || mode != Mode.EDIT)
 			{
 				trackOptions.canCurve45.isAvailable = false;
 				trackOptions.canCurve90.isAvailable = false;
@@ -1391,7 +1391,7 @@ public class TrackBuilder : TabbedBuilderBase
 			{
 				trackOptions.canBuildHoldingBrakes.addNotAvailableReason(GlobalStrings.TRACKBUILDER_CAN_ONLY_BUILD_ON_DOWNWARD_SLOPES);
 			}
-			if (flag)
+			if (isSplashdownSegment)
 			{
 				if (Mathf.Abs(trackSegmentSettings.deltaHeight) < 0.1f || trackSegmentSettings.curveAngle != 0f)
 				{
@@ -1413,8 +1413,8 @@ public class TrackBuilder : TabbedBuilderBase
 				trackOptions.canIncreaseSize.isAvailable = false;
 			}
 		}
-		CurveButton[] array = curveButtons;
-		foreach (CurveButton curveButton in array)
+		CurveButton[] allCurveButtons = curveButtons;
+		foreach (CurveButton curveButton in allCurveButtons)
 		{
 			if (Mathf.Abs(curveButton.angle) == 90)
 			{
@@ -1427,13 +1427,13 @@ public class TrackBuilder : TabbedBuilderBase
 		}
 		straightToggle.setAvailability(trackOptions.canBuildStraight);
 		removePanel.interactable = trackOptions.canRemove.isAvailable;
-		Toggle active = curveToggleGroup.GetActive();
-		if (active != null && !active.interactable)
+		Toggle activeCurveToggle = curveToggleGroup.GetActive();
+		if (activeCurveToggle != null && !activeCurveToggle.interactable)
 		{
 			straightToggle.isOn = true;
 		}
-		SlopeButton[] array2 = slopeButtons;
-		foreach (SlopeButton slopeButton in array2)
+		SlopeButton[] allSlopeButtons = slopeButtons;
+		foreach (SlopeButton slopeButton in allSlopeButtons)
 		{
 			bool interactable = trackOptions.canSlope.isAvailable;
 			if (Mathf.Abs(deltaHeight) < 0.1f || slopeButton.deltaHeight == 0f || Mathf.Sign(deltaHeight) == Mathf.Sign(slopeButton.deltaHeight) || (trackedRide.canInvertSlopes && trackSegmentSettings.curveAngle == 0f && Mathf.Abs(Mathf.Abs(deltaHeight) - Mathf.Abs(slopeButton.deltaHeight)) < 0.1f))
@@ -1444,7 +1444,7 @@ public class TrackBuilder : TabbedBuilderBase
 			{
 				interactable = false;
 			}
-			if (flag && (slopeButton.deltaHeight < 0f || slopeButton.deltaHeight == 0.25f))
+			if (isSplashdownSegment && (slopeButton.deltaHeight < 0f || slopeButton.deltaHeight == 0.25f))
 			{
 				interactable = false;
 			}
@@ -1454,8 +1454,8 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			slopeButton.toggle.interactable = interactable || Global.NO_TRACKBUILDER_RESTRICTIONS;
 		}
-		TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+		TrackBuilderSpecialSegmentEntry[] allSpecialSegmentEntries = specialSegmentEntries;
+		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in allSpecialSegmentEntries)
 		{
 			TrackSegment4 segmentPrefab = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab;
 			TrackOptionAvailability trackOptionAvailability = segmentPrefab.checkValidBuildOption(trackSegment).merge(trackOptions.canBuildSpecial);
@@ -1481,10 +1481,10 @@ public class TrackBuilder : TabbedBuilderBase
 			float startAngle = trackSegment.totalRotation;
 			if (currentSegmentPrefab != null)
 			{
-				bool flag2 = flag;
-				bankingAngleSlider.interactable = currentSegmentPrefab.canControlBanking() && !flag2;
+				bool splashdownBlocksBanking = isSplashdownSegment;
+				bankingAngleSlider.interactable = currentSegmentPrefab.canControlBanking() && !splashdownBlocksBanking;
 				startAngle += currentSegmentPrefab.getAdditionalStartRotationForUI();
-				if (!currentSegmentPrefab.canBeBanked() || flag2)
+				if (!currentSegmentPrefab.canBeBanked() || splashdownBlocksBanking)
 				{
 					bankingAngleSlider.angle = 0;
 				}
@@ -1510,8 +1510,8 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			resetBankingAngleButton.interactable = bankingAngleSlider.interactable;
 		}
-		Toggle active2 = slopeToggleGroup.GetActive();
-		if (active2 != null && !active2.interactable)
+		Toggle activeSlopeToggle = slopeToggleGroup.GetActive();
+		if (activeSlopeToggle != null && !activeSlopeToggle.interactable)
 		{
 			flatToggle.isOn = true;
 			trackSegmentSettings.deltaHeight = 0f;
@@ -1521,27 +1521,27 @@ public class TrackBuilder : TabbedBuilderBase
 
 	private void updateSegmentSettingsUI()
 	{
-		TrackSegment4 trackSegment4 = trackedRide.Track.trackSegments[trackCursorPosition];
+		TrackSegment4 cursorSegment = trackedRide.Track.trackSegments[trackCursorPosition];
 		foreach (SegmentSettingsUI specialSegmentSettingsUI in trackSegmentSettings.specialSegmentSettingsUIs)
 		{
 			UnityEngine.Object.Destroy(specialSegmentSettingsUI.gameObject);
 		}
 		trackSegmentSettings.specialSegmentSettingsUIs.Clear();
-		TrackSegment4 trackSegment5 = null;
+		TrackSegment4 settingsSegment = null;
 		if (ghost != null)
 		{
-			trackSegment5 = ghost.GetComponent<TrackSegment4>();
+			settingsSegment = ghost.GetComponent<TrackSegment4>();
 		}
 		if (mode == Mode.SELECTION)
 		{
-			trackSegment5 = trackSegment4;
+			settingsSegment = cursorSegment;
 		}
-		if (trackSegment5 != null)
+		if (settingsSegment != null)
 		{
-			IEnumerable<SegmentSettingsUI> array = trackSegment5.loadSettingsToUI();
-			foreach (SegmentSettingsUI segmentSettingsUI in array)
+			IEnumerable<SegmentSettingsUI> settingsUIs = settingsSegment.loadSettingsToUI();
+			foreach (SegmentSettingsUI segmentSettingsUI in settingsUIs)
 			{
-				segmentSettingsUI.trackSegment = trackSegment5;
+				segmentSettingsUI.trackSegment = settingsSegment;
 				segmentSettingsUI.trackBuilder = this;
 				if (segmentSettingsUI.GetComponent<RectTransform>() != null)
 				{
@@ -1613,21 +1613,21 @@ public class TrackBuilder : TabbedBuilderBase
 		trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.CHANGE_TRAIN_TARGET_VELOCITY, changeTrainTargetVelocityToggle.isOn);
 		trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.LAUNCH, launchToggle.isOn);
 		trackSegmentSettings.setSpecialFlag(TrackSegment4.SpecialFlags.HOLDING_BRAKE, holdingBrakeToggle.isOn);
-		Toggle active = slopeToggleGroup.GetActive();
-		SlopeButton[] array = slopeButtons;
-		foreach (SlopeButton slopeButton in array)
+		Toggle activeSlopeToggle = slopeToggleGroup.GetActive();
+		SlopeButton[] allSlopeButtons = slopeButtons;
+		foreach (SlopeButton slopeButton in allSlopeButtons)
 		{
-			if (slopeButton.toggle == active)
+			if (slopeButton.toggle == activeSlopeToggle)
 			{
 				trackSegmentSettings.deltaHeight = slopeButton.deltaHeight;
 				break;
 			}
 		}
-		Toggle active2 = curveToggleGroup.GetActive();
-		CurveButton[] array2 = curveButtons;
-		foreach (CurveButton curveButton in array2)
+		Toggle activeCurveToggle = curveToggleGroup.GetActive();
+		CurveButton[] allCurveButtons = curveButtons;
+		foreach (CurveButton curveButton in allCurveButtons)
 		{
-			if (curveButton.toggle == active2)
+			if (curveButton.toggle == activeCurveToggle)
 			{
 				trackSegmentSettings.curveAngle = curveButton.angle;
 				break;
@@ -1647,11 +1647,11 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			trackSegmentSettings.segmentPrefab = getTrackSegmentPrefab(Prefabs.BlockBrake);
 		}
-		Toggle active3 = specialSegmentToggleGroup.GetActive();
-		TrackBuilderSpecialSegmentEntry[] array3 = specialSegmentEntries;
-		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in array3)
+		Toggle activeSpecialSegmentToggle = specialSegmentToggleGroup.GetActive();
+		TrackBuilderSpecialSegmentEntry[] allSpecialSegmentEntries = specialSegmentEntries;
+		foreach (TrackBuilderSpecialSegmentEntry trackBuilderSpecialSegmentEntry in allSpecialSegmentEntries)
 		{
-			if (trackBuilderSpecialSegmentEntry.toggle == active3)
+			if (trackBuilderSpecialSegmentEntry.toggle == activeSpecialSegmentToggle)
 			{
 				trackSegmentSettings.specialSegmentSettings = trackBuilderSpecialSegmentEntry.segmentSettings;
 				trackSegmentSettings.segmentPrefab = trackBuilderSpecialSegmentEntry.segmentSettings.segmentPrefab;
@@ -1695,10 +1695,10 @@ public class TrackBuilder : TabbedBuilderBase
 		{
 			currentSegmentPrefab = trackSegmentSettings.segmentPrefab;
 		}
-		int num = Mathf.Clamp(trackSegmentSettings.size, 1, currentSegmentPrefab.getMaximumSize());
-		if (num != trackSegmentSettings.size)
+		int clampedSize = Mathf.Clamp(trackSegmentSettings.size, 1, currentSegmentPrefab.getMaximumSize());
+		if (clampedSize != trackSegmentSettings.size)
 		{
-			trackSegmentSettings.size = num;
+			trackSegmentSettings.size = clampedSize;
 			segmentSizeInputField.text = trackSegmentSettings.size.ToString();
 		}
 	}
@@ -1707,16 +1707,16 @@ public class TrackBuilder : TabbedBuilderBase
 	{
 		if (ghost != null)
 		{
-			TrackSegment4 component = ghost.GetComponent<TrackSegment4>();
-			if (component != null)
+			TrackSegment4 ghostSegment = ghost.GetComponent<TrackSegment4>();
+			if (ghostSegment != null)
 			{
-				removeHeightmarkForSegment(component);
-				removeAnglemarkForSegment(component);
+				removeHeightmarkForSegment(ghostSegment);
+				removeAnglemarkForSegment(ghostSegment);
 			}
-			SerializedMonoBehaviour component2 = ghost.GetComponent<SerializedMonoBehaviour>();
-			if (component2 != null)
+			SerializedMonoBehaviour ghostObject = ghost.GetComponent<SerializedMonoBehaviour>();
+			if (ghostObject != null)
 			{
-				component2.Kill();
+				ghostObject.Kill();
 			}
 			UnityEngine.Object.Destroy(ghost);
 		}
