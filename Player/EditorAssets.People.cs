@@ -55,7 +55,11 @@ namespace Player
             sticker.AddComponent<MeshRenderer>();
             delivery.sticker = sticker;
             prefabs[Prefabs.ResourceDelivery] = delivery.gameObject;
-            prefabs[Prefabs.BurgerStall] = productShopPrefab(Prefabs.BurgerStall, "Burger Stall", 250f, hamburger, fries).gameObject;
+            // a food stall gets dirty as it sells (a janitor cleans it); one serving poisoned food gives off a dirt fog
+            ProductShop burgerStall = productShopPrefab(Prefabs.BurgerStall, "Burger Stall", 250f, hamburger, fries);
+            burgerStall.needsCleaning = true;
+            burgerStall.dirtyFogGO = prefab<ParticleSystem>("Dirty Fog").gameObject;
+            prefabs[Prefabs.BurgerStall] = burgerStall.gameObject;
             ConsumableProduct softDrink = foodPrefab(Prefabs.SoftDrink, "Soft Drink", 2f, null,
                 ingredientOf(resourceAsset("Soft Drink", 0.3f, ConsumableEffect.AffectedStat.THIRST, -0.6f)));
             ConsumableProduct tea = foodPrefab(Prefabs.Tea, "Iced Tea", 2f, null,

@@ -487,6 +487,37 @@ public class ManagementTests : GameTest
             Assert.True(ParkInfo.ParkTime > 900);
             Assert.InRange(vandals, 1, 2);
         }
+
+        // a burger stall on a path under the guests: their purchases make it dirty, and a dirty food stall may be struck
+        // by food poisoning; the manager's food poisoning event poisons it
+        BuildPath(40, 50, 59, 50);
+        ProductShop stall = Build<ProductShop>(Prefabs.BurgerStall, new Vector3(45.5f, Park.defaultLandHeight, 51.5f), Vector3.back);
+        Park.settings.resourcesEnabled = false;
+        FoodPoisoningEvent poisoning = events.foodPoisoningEvent;
+        Assert.False(poisoning.canTrigger());
+        guests.AddRange(guestsInPark(20));
+        guests.ForEach(g => g.Hunger = 0.9f);
+        Time.timeScale = 30f;
+        RunUntil(() => stall.dirtiness > 0.2f, 6000);
+        Time.timeScale = 1f;
+        Assert.True(poisoning.triggerChance() > 0f);
+        if (!stall.servesPoisonedFood) // unless the manager just drew it on its own
+        {
+            Assert.True(poisoning.canTrigger());
+            events.trigger(poisoning);
+        }
+        Assert.True(stall.servesPoisonedFood);
+
+        // the clean button of its window calls a hired janitor (set down on its path: the park has no entrance he'd come
+        // in by), who cleans it and so ends the poisoning
+        PeopleTests.Hire<Janitor>("Janitors", new Vector3(43.5f, Park.defaultLandHeight, 50.5f));
+        ClickAt(stall.transform.position + Vector3.up);
+        click(Object.FindObjectOfType<ShopInfoWindow>(), "Clean");
+        Time.timeScale = 30f;
+        RunUntil(() => stall.isClean(), 3000);
+        Time.timeScale = 1f;
+        Assert.False(stall.servesPoisonedFood);
+        Assert.True(poisoning.mayStop());
         AssertNoErrors();
     }
 }

@@ -168,8 +168,9 @@ public class PeopleTests : GameTest
         return window;
     }
 
-    // Hires one employee on the staff window's tab of the job, as the player clicks.
-    private static T Hire<T>(string tab) where T : Employee
+    // Hires one employee on the staff window's tab of the job, as the player clicks (and sets him down at a point, if
+    // given).
+    internal static T Hire<T>(string tab, Vector3? setDownAt = null) where T : Employee
     {
         Parkitect.UI.StaffManagementWindow window = StaffWindow(tab);
         int count = Park.getEmployees().OfType<T>().Count();
@@ -179,7 +180,10 @@ public class PeopleTests : GameTest
         // the new employee hangs at the pick-up tool; cancelling it drops him where he came in
         PersonPickUpTool tool = Object.FindObjectOfType<PersonPickUpTool>();
         T hired = Assert.IsType<T>(tool.pickedUpPerson);
-        GameController.Instance.removeMouseTool(tool);
+        if (setDownAt.HasValue)
+            ClickAt(setDownAt.Value);
+        else
+            GameController.Instance.removeMouseTool(tool);
         Frames(1);
         return hired;
     }
