@@ -592,7 +592,7 @@ public class CustomColors : CustomColorsAbstract
 
 	private void OnAudioFilterRead(float[] samples, int channels)
 	{
-		if (videoRecorder.recording && (bool)videoRecorder.m_config.audio)
+		if (videoRecorder.recording && videoRecorder.m_config.audio)
 		{
 			fcAPI.fcMP4AddAudioSamples(videoRecorder.m_ctx, samples, samples.Length);
 		}
@@ -795,15 +795,15 @@ public class CustomColors : CustomColorsAbstract
 		float timeStep = Time.unscaledDeltaTime;
 		if (recorder.recording)
 		{
-			timeStep = 1f / (float)captureFramerate;
+			timeStep = 1f / captureFramerate;
 		}
-		t = Mathf.Clamp(t + timeStep / (float)duration, 0f, cameraPositions.Count - 1);
-		if (t >= (float)(cameraPositions.Count - 1))
+		t = Mathf.Clamp(t + timeStep / duration, 0f, cameraPositions.Count - 1);
+		if (t >= (cameraPositions.Count - 1))
 		{
 			isFollowing = false;
 			return;
 		}
-		float segmentT = t - (float)Mathf.FloorToInt(t);
+		float segmentT = t - Mathf.FloorToInt(t);
 		float easedT = segmentT;
 		if (hermite)
 		{

@@ -66,13 +66,13 @@ public class DoubleFerrisWheel : FlatRide
 	public override void eventStart()
 	{
 		base.eventStart();
-		mainRotator.Initialize(mainAxis, (float)accelerationSpeed, maxSpeed, Vector3.forward);
-		mainRotator.setInitialRotation(Quaternion.Euler(0f, 0f, (float)(180 * nextUnloadedWheel)));
+		mainRotator.Initialize(mainAxis, accelerationSpeed, maxSpeed, Vector3.forward);
+		mainRotator.setInitialRotation(Quaternion.Euler(0f, 0f, (180 * nextUnloadedWheel)));
 		mainRotator.setDirection(-1);
-		wheel0Rotator.Initialize(wheels[0], (float)(accelerationSpeed / 2), maxSpeed, Vector3.forward);
+		wheel0Rotator.Initialize(wheels[0], (accelerationSpeed / 2), maxSpeed, Vector3.forward);
 		wheel0Rotator.setDirection(-1);
 		wheel0Rotator.setMinRotationSpeedPercent(0.8f);
-		wheel1Rotator.Initialize(wheels[1], (float)(accelerationSpeed / 2), maxSpeed, Vector3.forward);
+		wheel1Rotator.Initialize(wheels[1], (accelerationSpeed / 2), maxSpeed, Vector3.forward);
 		wheel1Rotator.setInitialRotation(Quaternion.Euler(0f, 0f, 180f));
 		wheel1Rotator.setDirection(-1);
 		wheel1Rotator.setMinRotationSpeedPercent(0.8f);
@@ -103,7 +103,7 @@ public class DoubleFerrisWheel : FlatRide
 			}
 			loading = false;
 			triggerAccelerateSound();
-			mainRotator.resetInitialRotation(Quaternion.Euler(0f, 0f, (float)(180 * nextUnloadedWheel)));
+			mainRotator.resetInitialRotation(Quaternion.Euler(0f, 0f, (180 * nextUnloadedWheel)));
 			mainRotator.start();
 		}
 	}
@@ -123,8 +123,8 @@ public class DoubleFerrisWheel : FlatRide
 		}
 		if (loading)
 		{
-			float fromAngle = 360f / (float)gondolasPerWheel * (float)(nextGondola - 1) + (float)(180 * nextUnloadedWheel);
-			float toAngle = 360f / (float)gondolasPerWheel * (float)nextGondola + (float)(180 * nextUnloadedWheel);
+			float fromAngle = 360f / gondolasPerWheel * (nextGondola - 1) + (180 * nextUnloadedWheel);
+			float toAngle = 360f / gondolasPerWheel * nextGondola + (180 * nextUnloadedWheel);
 			Quaternion from = Quaternion.Euler(0f, 0f, -fromAngle);
 			Quaternion to = Quaternion.Euler(0f, 0f, -toAngle);
 			loadingProgress += Time.deltaTime / lerpTimeBetweenGondolas;

@@ -43,7 +43,7 @@ public class FerrisWheel : FlatRide
 	{
 		base.eventStart();
 		int gondolaAfterNext = (this.nextGondola + 1) % this.gondolas.Length;
-		this.mainAxis.Rotate(Vector3.forward, (float)(this.gondolas.Length - gondolaAfterNext) * 360f / (float)this.gondolas.Length + this.spinSoFar);
+		this.mainAxis.Rotate(Vector3.forward, (this.gondolas.Length - gondolaAfterNext) * 360f / this.gondolas.Length + this.spinSoFar);
 		this.updateGondolas();
 	}
 
@@ -71,10 +71,10 @@ public class FerrisWheel : FlatRide
 		{
 			if (this.speed < this.maxSpeed)
 			{
-				this.speed += Time.deltaTime * (float)this.accelerationSpeed;
+				this.speed += Time.deltaTime * this.accelerationSpeed;
 			}
 			this.spinSoFar += deltaSpin;
-			if (this.spinSoFar >= (float)(this.roundSettings.value * 360))
+			if (this.spinSoFar >= (this.roundSettings.value * 360))
 			{
 				this.currentState = FerrisWheel.State.SLOW_DOWN;
 				this.triggerDecelerateSound();
@@ -82,7 +82,7 @@ public class FerrisWheel : FlatRide
 		}
 		else if (this.currentState == FerrisWheel.State.SLOW_DOWN)
 		{
-			Quaternion stopRotation = Quaternion.Euler(0f, 0f, 360f / (float)this.gondolas.Length * (float)(this.gondolas.Length - this.nextGondola));
+			Quaternion stopRotation = Quaternion.Euler(0f, 0f, 360f / this.gondolas.Length * (this.gondolas.Length - this.nextGondola));
 			float remainingAngle = Quaternion.Angle(stopRotation, this.mainAxis.localRotation);
 			this.speed = Mathf.Max(1f, Mathf.Min(this.speed, remainingAngle));
 			deltaSpin = this.speed * Time.deltaTime;

@@ -31,8 +31,8 @@ public class FlatRideBuilder : Builder
     private void instantiateBuildIndicatorBlueprints(GameObject bluePrintSprite)
     {
         buildIndicator = new GameObject("BuildIndicator");
-        int xSize = (int)flatRide.getXSizeReal(Vector3.forward);
-        int zSize = (int)flatRide.getZSizeReal(Vector3.forward);
+        int xSize = flatRide.getXSizeReal(Vector3.forward);
+        int zSize = flatRide.getZSizeReal(Vector3.forward);
         for (int x = 0; x < xSize; x++)
         {
             for (int z = 0; z < zSize; z++)
@@ -84,10 +84,10 @@ public class FlatRideBuilder : Builder
 
     protected override Vector3 makeValidBuildPosition(Vector3 position)
     {
-        int xSize = (int)this.flatRide.getXSizeReal(this.forward);
-        int zSize = (int)this.flatRide.getZSizeReal(this.forward);
-        float diffx = (float)xSize / 2f - (float)(xSize / 2);
-        float diffz = (float)zSize / 2f - (float)(zSize / 2);
+        int xSize = this.flatRide.getXSizeReal(this.forward);
+        int zSize = this.flatRide.getZSizeReal(this.forward);
+        float diffx = xSize / 2f - (xSize / 2);
+        float diffz = zSize / 2f - (zSize / 2);
         position = new Vector3(Mathf.FloorToInt(position.x + 0.0001f) + diffx, getRoundedHeight(position.y), Mathf.FloorToInt(position.z + 0.0001f) + diffz);
         if (!changeHeight && !useFixedGhostHeight && this.currentMousePositionInfo.hitLayerMask == 4096)
         {
@@ -146,6 +146,6 @@ public class FlatRideBuilder : Builder
     protected override float getShockAmount(BuildableObject builtObjectInstance)
     {
         FlatRide flatRideInstance = builtObjectInstance as FlatRide;
-        return (float)Mathf.Max(1, flatRideInstance.getXSizeReal() * flatRideInstance.getZSizeReal() / 20);
+        return Mathf.Max(1, flatRideInstance.getXSizeReal() * flatRideInstance.getZSizeReal() / 20);
     }
 }

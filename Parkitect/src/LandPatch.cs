@@ -368,7 +368,7 @@ public class LandPatch : ISurface
     {
       if (__centerPosition == Vector3.zero)
       {
-        __centerPosition = new Vector3((float)x + 0.5f, getLowestHeight(), (float)z + 0.5f);
+        __centerPosition = new Vector3(x + 0.5f, getLowestHeight(), z + 0.5f);
       }
       return __centerPosition;
     }
@@ -380,7 +380,7 @@ public class LandPatch : ISurface
     {
       if (__baseCenterPosition == Vector3.zero)
       {
-        __baseCenterPosition = new Vector3((float)x + 0.5f, 0f, (float)z + 0.5f);
+        __baseCenterPosition = new Vector3(x + 0.5f, 0f, z + 0.5f);
       }
       return __baseCenterPosition;
     }
@@ -936,7 +936,7 @@ public class LandPatch : ISurface
       for (int i = 0; i < count; i++)
       {
         GameObject decoratorPrefab = terrain.sideDecoratorGOs[Random.Range(0, terrain.sideDecoratorGOs.Length)];
-        Matrix4x4 offset = Matrix4x4.TRS(p2b + bottomEdge * (((float)i + 0.5f) / (float)count), Quaternion.LookRotation(bottomEdge, Vector3.up), Vector3.one);
+        Matrix4x4 offset = Matrix4x4.TRS(p2b + bottomEdge * ((i + 0.5f) / count), Quaternion.LookRotation(bottomEdge, Vector3.up), Vector3.one);
         LandChunk.SideDecoratorsManager.SideDecoratorEntry sideDecoratorEntry = landChunk.sideDecoratorsManager.add(decoratorPrefab.GetComponent<MeshFilter>().sharedMesh, decoratorPrefab.GetComponent<MeshRenderer>().sharedMaterial, offset);
         sideDecoratorEntry.side = side;
         tileSideDecoratorsBottom.Add(sideDecoratorEntry);
@@ -975,7 +975,7 @@ public class LandPatch : ISurface
       int sprinkledCount = Random.Range(1, 5);
       for (int j = 0; j < sprinkledCount; j++)
       {
-        Vector3 pos = new Vector3((float)x + Random.value, 0f, (float)z + Random.value);
+        Vector3 pos = new Vector3(x + Random.value, 0f, z + Random.value);
         if (-getNormal(pos) != Vector3.up)
         {
           continue;
@@ -991,7 +991,7 @@ public class LandPatch : ISurface
       int decoratorCount = Random.Range(1, 2);
       for (int i = 0; i < decoratorCount; i++)
       {
-        Vector3 position = new Vector3((float)x + Random.value, 0f, (float)z + Random.value);
+        Vector3 position = new Vector3(x + Random.value, 0f, z + Random.value);
         if (-getNormal(position) != Vector3.up)
         {
           continue;

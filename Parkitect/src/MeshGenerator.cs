@@ -120,7 +120,7 @@ public abstract class MeshGenerator : ScriptableObject
 		}
 		liftExtruders.Clear();
 		liftExtruder = null;
-		if (trackSegment.isLifthill && (trackSegment.usesChainLift() || (UnityEngine.Object)frictionWheelsGO == (UnityEngine.Object)null))
+		if (trackSegment.isLifthill && (trackSegment.usesChainLift() || frictionWheelsGO == null))
 		{
 			Extruder extruder = instantiateLiftExtruder(trackSegment);
 			if (extruder != null)
@@ -141,7 +141,7 @@ public abstract class MeshGenerator : ScriptableObject
 			Vector3 tangentPoint = trackSegment.getTangentPoint(0f);
 			brakeExtruder = new BrakeExtruder(point, tangentPoint, normal);
 		}
-		if ((UnityEngine.Object)tunnelMeshGenerator != (UnityEngine.Object)null)
+		if (tunnelMeshGenerator != null)
 		{
 			tunnelMeshGenerator.prepare(trackSegment);
 		}
@@ -154,7 +154,7 @@ public abstract class MeshGenerator : ScriptableObject
 
 	public virtual void sampleAt(TrackSegment4 trackSegment, float t)
 	{
-		if ((UnityEngine.Object)tunnelMeshGenerator != (UnityEngine.Object)null)
+		if (tunnelMeshGenerator != null)
 		{
 			tunnelMeshGenerator.sampleAt(trackSegment, t);
 		}
@@ -207,7 +207,7 @@ public abstract class MeshGenerator : ScriptableObject
 			foreach (Extruder liftExtruder in liftExtruders)
 			{
 				GameObject gameObject = new GameObject("ChainLift");
-				if ((UnityEngine.Object)trackSegment.track != (UnityEngine.Object)null)
+				if (trackSegment.track != null)
 				{
 					ChainLiftAnimator chainLiftAnimator = gameObject.AddComponent<ChainLiftAnimator>();
 					chainLiftAnimator.setTrackedRide(trackSegment.track.TrackedRide);
@@ -221,7 +221,7 @@ public abstract class MeshGenerator : ScriptableObject
 				gameObject.transform.localPosition = Vector3.zero;
 				gameObject.transform.localRotation = Quaternion.identity;
 			}
-			if (useFrictionWheels() && (UnityEngine.Object)frictionWheelsGO != (UnityEngine.Object)null)
+			if (useFrictionWheels() && frictionWheelsGO != null)
 			{
 				addLiftFrictionWheels(trackSegment, putMeshOnGO);
 			}
@@ -232,7 +232,7 @@ public abstract class MeshGenerator : ScriptableObject
 			{
 				float brakeDistance = 0f;
 				int brakeCount = (int)trackSegment.getLength();
-				float brakeLength = trackSegment.getLength() / (float)brakeCount - frictionWheelSpacing;
+				float brakeLength = trackSegment.getLength() / brakeCount - frictionWheelSpacing;
 				while (brakeDistance < trackSegment.getLength() - brakeLength)
 				{
 					brakeDistance += frictionWheelSpacing / 2f;
@@ -240,9 +240,9 @@ public abstract class MeshGenerator : ScriptableObject
 					Vector3 normal = trackSegment.getNormal(tForDistance);
 					Vector3 samplePosition = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
 					Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
-					if ((UnityEngine.Object)frictionWheelsGO != (UnityEngine.Object)null)
+					if (frictionWheelsGO != null)
 					{
-						GameObject frictionWheel = (GameObject)UnityEngine.Object.Instantiate(frictionWheelsGO, samplePosition, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
+						GameObject frictionWheel = UnityEngine.Object.Instantiate(frictionWheelsGO, samplePosition, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
 						frictionWheel.transform.parent = putMeshOnGO.transform;
 					}
 					brakeDistance += frictionWheelSpacing / 2f;
@@ -312,27 +312,27 @@ public abstract class MeshGenerator : ScriptableObject
 		Vector3 endPivot = getTrackPivot(trackSegment.getPoint(tForDistance3), normal3);
 		Vector3 tangentPoint3 = trackSegment.getTangentPoint(tForDistance3);
 		buildVolumeMeshExtruder.extrude(endPivot - normal3 * (buildVolumeMeshExtruder.height / 2f + getBuildVolumeOffsetY()), tangentPoint3, -normal3);
-		if (trackSegment.canHaveSupports() && (UnityEngine.Object)supportInstantiator != (UnityEngine.Object)null)
+		if (trackSegment.canHaveSupports() && supportInstantiator != null)
 		{
 			supportInstantiator.instantiateSupports(this, trackSegment, putMeshOnGO);
 		}
-		if (trackSegment.isChangeCarRotation && (UnityEngine.Object)rotationIndicatorGO != (UnityEngine.Object)null)
+		if (trackSegment.isChangeCarRotation && rotationIndicatorGO != null)
 		{
 			Vector3 normal4 = trackSegment.getNormal(0f);
 			Vector3 rotationIndicatorPivot = getTrackPivot(trackSegment.getPoint(0f), normal4);
 			Vector3 tangentPoint4 = trackSegment.getTangentPoint(0f);
-			TrackSegmentRotationIndicator trackSegmentRotationIndicator = (TrackSegmentRotationIndicator)UnityEngine.Object.Instantiate(rotationIndicatorGO);
+			TrackSegmentRotationIndicator trackSegmentRotationIndicator = UnityEngine.Object.Instantiate(rotationIndicatorGO);
 			trackSegmentRotationIndicator.transform.parent = putMeshOnGO.transform;
 			trackSegmentRotationIndicator.transform.position = rotationIndicatorPivot + normal4 * getRotationIndicatorOffsetY();
 			trackSegmentRotationIndicator.transform.rotation = Quaternion.LookRotation(tangentPoint4, -normal4);
 			trackSegmentRotationIndicator.setTrackSegment(trackSegment);
 		}
-		if (trackSegment.isChangeTrainTargetVelocity && (UnityEngine.Object)targetVelocityIndicatorGO != (UnityEngine.Object)null)
+		if (trackSegment.isChangeTrainTargetVelocity && targetVelocityIndicatorGO != null)
 		{
 			Vector3 normal5 = trackSegment.getNormal(0f);
 			Vector3 velocityIndicatorPivot = getTrackPivot(trackSegment.getPoint(0f), normal5);
 			Vector3 tangentPoint5 = trackSegment.getTangentPoint(0f);
-			GameObject velocityIndicator = (GameObject)UnityEngine.Object.Instantiate(targetVelocityIndicatorGO);
+			GameObject velocityIndicator = UnityEngine.Object.Instantiate(targetVelocityIndicatorGO);
 			velocityIndicator.transform.parent = putMeshOnGO.transform;
 			velocityIndicator.transform.position = velocityIndicatorPivot + normal5 * getRotationIndicatorOffsetY();
 			velocityIndicator.transform.rotation = Quaternion.LookRotation(tangentPoint5, -normal5);
@@ -342,7 +342,7 @@ public abstract class MeshGenerator : ScriptableObject
 	public virtual void afterMeshGeneration(TrackSegment4 trackSegment, GameObject putMeshOnGO)
 	{
 		addCrossbeams(trackSegment, putMeshOnGO);
-		if ((UnityEngine.Object)tunnelMeshGenerator != (UnityEngine.Object)null)
+		if (tunnelMeshGenerator != null)
 		{
 			tunnelMeshGenerator.afterMeshGeneration(trackSegment);
 		}
@@ -359,7 +359,7 @@ public abstract class MeshGenerator : ScriptableObject
 		if (!trackSegment.isPreview)
 		{
 			int trackerCount = Mathf.RoundToInt(trackSegment.getLength() / decoScoreTrackerSpacing);
-			decoScoreTrackerSpacing = trackSegment.getLength() / (float)trackerCount;
+			decoScoreTrackerSpacing = trackSegment.getLength() / trackerCount;
 			float distance = decoScoreTrackerSpacing / 2f;
 			while (distance < trackSegment.getLength())
 			{
@@ -376,7 +376,7 @@ public abstract class MeshGenerator : ScriptableObject
 	{
 		float usableLength = trackSegment.getLength() - liftFrictionWheelSpacing;
 		int wheelCount = Mathf.RoundToInt(usableLength / liftFrictionWheelSpacing);
-		float wheelSpacing = trackSegment.getLength() / (float)wheelCount;
+		float wheelSpacing = trackSegment.getLength() / wheelCount;
 		float distance = liftFrictionWheelSpacing / 2f;
 		int iterations = 0;
 		while (distance < trackSegment.getLength())
@@ -385,7 +385,7 @@ public abstract class MeshGenerator : ScriptableObject
 			Vector3 normal = trackSegment.getNormal(tForDistance);
 			Vector3 wheelPosition = getTrackPivot(trackSegment.getPoint(tForDistance), normal) + normal * getFrictionWheelOffsetY();
 			Vector3 tangentPoint = trackSegment.getTangentPoint(tForDistance);
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(frictionWheelsGO, wheelPosition, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
+			GameObject gameObject = UnityEngine.Object.Instantiate(frictionWheelsGO, wheelPosition, Quaternion.LookRotation(tangentPoint, -normal * getInverted()));
 			gameObject.transform.parent = putMeshOnGO.transform;
 			distance += wheelSpacing;
 			iterations++;
@@ -399,7 +399,7 @@ public abstract class MeshGenerator : ScriptableObject
 
 	protected virtual void addCrossbeams(TrackSegment4 trackSegment, GameObject putMeshOnGO)
 	{
-		if ((UnityEngine.Object)crossBeamGO == (UnityEngine.Object)null)
+		if (crossBeamGO == null)
 		{
 			return;
 		}
@@ -477,7 +477,7 @@ public abstract class MeshGenerator : ScriptableObject
 	protected virtual void instantiatePositionedCrossbeams(TrackSegment4 trackSegment, CrossbeamData crossbeamData, CrossbeamVariation getCrossbeamVariation, float crossBeamSpacing)
 	{
 		int beamCount = Mathf.RoundToInt(trackSegment.getLength() / crossBeamSpacing);
-		float beamSpacing = trackSegment.getLength() / (float)beamCount;
+		float beamSpacing = trackSegment.getLength() / beamCount;
 		float distance = beamSpacing;
 		for (int i = 0; i < beamCount; i++)
 		{
@@ -500,7 +500,7 @@ public abstract class MeshGenerator : ScriptableObject
 	protected void instantiateBentCrossbeams(TrackSegment4 trackSegment, CrossbeamData crossbeamData, CrossbeamVariation getCrossBeamVariation, float crossBeamSpacing)
 	{
 		int beamCount = Mathf.RoundToInt(trackSegment.getLength() / crossBeamSpacing);
-		float beamSpacing = trackSegment.getLength() / (float)beamCount;
+		float beamSpacing = trackSegment.getLength() / beamCount;
 		float distance = beamSpacing;
 		Vector3 normal = trackSegment.getNormal(0f);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(0f);
@@ -524,7 +524,7 @@ public abstract class MeshGenerator : ScriptableObject
 			Vector3 rhs = bendRotation.MultiplyPoint3x4(v);
 			Vector3 point = beamMatrix.MultiplyPoint3x4(rhs);
 			Matrix4x4 bendTranslation = Matrix4x4.TRS(inverse.MultiplyVector(previousBeamPosition - point), Quaternion.identity, Vector3.one);
-			Mesh mesh = (Mesh)UnityEngine.Object.Instantiate(sharedMesh);
+			Mesh mesh = UnityEngine.Object.Instantiate(sharedMesh);
 			cleanedUpMeshes.Add(mesh);
 			mesh.GetVertices(vertices);
 			Vector2 beamUV2 = new Vector2(tForDistance, 0f);
@@ -563,12 +563,12 @@ public abstract class MeshGenerator : ScriptableObject
 
 	public Vector3 getTunnelBottom(Vector3 samplePoint, Vector3 normal)
 	{
-		return getTrackPivot(samplePoint, normal) + normal * ((float)getInverted() * getTunnelOffsetY());
+		return getTrackPivot(samplePoint, normal) + normal * (getInverted() * getTunnelOffsetY());
 	}
 
 	public Vector3 getTunnelSampleBottom(TrackSegment4 trackSegment, Vector3 samplePoint, Vector3 normal)
 	{
-		return getTrackPivot(samplePoint, normal) + normal * ((float)getInverted() * getTunnelSampleOffsetY(trackSegment));
+		return getTrackPivot(samplePoint, normal) + normal * (getInverted() * getTunnelSampleOffsetY(trackSegment));
 	}
 
 	public virtual bool shouldCreateTunnel(TrackSegment4 trackSegment, Vector3 samplePoint, float obstacleY)
@@ -582,7 +582,7 @@ public abstract class MeshGenerator : ScriptableObject
 		Vector3 pivot = getTrackPivot(trackSegment.getPoint(t), normal);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(t);
 		Vector3 side = Vector3.Cross(normal, tangentPoint).normalized;
-		return pivot + side * ((float)dir * getRailWidth() / 2f);
+		return pivot + side * (dir * getRailWidth() / 2f);
 	}
 
 	public virtual float getCenterPointOffsetY()
