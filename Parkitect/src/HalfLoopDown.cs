@@ -6,14 +6,14 @@ public class HalfLoopDown : TrackSegment4
 {
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
-		float loopSize = (float)(1 + this.size);
+		float loopSize = (1 + this.size);
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		Vector3 sideOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * (float)this.offset;
-		float firstQuarterLength = (float)Mathf.CeilToInt(loopSize / 2f) * lengthMultiplicatorHorizontal;
-		float firstQuarterDrop = (float)Mathf.RoundToInt(firstQuarterLength * 4f) / 4f;
+		Vector3 sideOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * this.offset;
+		float firstQuarterLength = Mathf.CeilToInt(loopSize / 2f) * lengthMultiplicatorHorizontal;
+		float firstQuarterDrop = Mathf.RoundToInt(firstQuarterLength * 4f) / 4f;
 		float secondQuarterLength = loopSize * lengthMultiplicatorHorizontal;
-		float secondQuarterDrop = (float)Mathf.RoundToInt(secondQuarterLength * 4f) / 4f;
+		float secondQuarterDrop = Mathf.RoundToInt(secondQuarterLength * 4f) / 4f;
 		float totalDrop = firstQuarterDrop + secondQuarterDrop;
 		CubicBezier quarterCircle = this.getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * firstQuarterLength, Vector3.down * firstQuarterDrop);
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();

@@ -6,14 +6,14 @@ public class HalfLoopUp : TrackSegment4
 {
 	protected override void initiate(TrackSegment4 previousSegment)
 	{
-		float loopSize = (float)(1 + this.size);
+		float loopSize = (1 + this.size);
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		Vector3 sidewaysOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * (float)this.offset;
+		Vector3 sidewaysOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * this.offset;
 		float firstQuarterLength = loopSize * lengthMultiplicatorHorizontal;
-		float firstQuarterHeight = (float)Mathf.RoundToInt(firstQuarterLength * 4f) / 4f;
-		float secondQuarterLength = (float)Mathf.CeilToInt(loopSize / 2f) * lengthMultiplicatorHorizontal;
-		float secondQuarterHeight = (float)Mathf.RoundToInt(secondQuarterLength * 4f) / 4f;
+		float firstQuarterHeight = Mathf.RoundToInt(firstQuarterLength * 4f) / 4f;
+		float secondQuarterLength = Mathf.CeilToInt(loopSize / 2f) * lengthMultiplicatorHorizontal;
+		float secondQuarterHeight = Mathf.RoundToInt(secondQuarterLength * 4f) / 4f;
 		float totalHeight = firstQuarterHeight + secondQuarterHeight;
 		CubicBezier firstQuarterCircle = this.getQuarterCircle(previousSegment.getEndpoint(), horizontalDirection * firstQuarterLength, Vector3.up * firstQuarterHeight);
 		firstQuarterCircle.p0 = firstQuarterCircle.p0.RoundToValidTracksegmentEndpointPosition();

@@ -28,7 +28,7 @@ public class LogoGuestsAnimator : MonoBehaviour
         float d = 0f;
         for (int i = 1; i <= 100; i++)
         {
-            float t = (float)i / 100f;
+            float t = i / 100f;
             Vector3 point = this.getPoint(t);
             d += (point - previousPoint).magnitude;
             this.arcLengths[i] = d;
@@ -56,7 +56,7 @@ public class LogoGuestsAnimator : MonoBehaviour
                 LogoGuestsAnimator.LogoGuest logoGuest = this.inactiveLogoGuests[this.inactiveLogoGuests.Count - 1];
                 this.inactiveLogoGuests.RemoveAt(this.inactiveLogoGuests.Count - 1);
                 logoGuest.walkingSpeed = UnityEngine.Random.Range(0.75f, 1.25f);
-                logoGuest.walkingDirection = (float)((UnityEngine.Random.Range(0, 2) != 0) ? -1 : 1);
+                logoGuest.walkingDirection = ((UnityEngine.Random.Range(0, 2) != 0) ? -1 : 1);
                 logoGuest.walkingWobble = UnityEngine.Random.value * 10f;
                 logoGuest.gameObject.transform.localScale = new Vector3(logoGuest.walkingDirection, 1f, 1f);
                 if (logoGuest.walkingDirection < 0f)
@@ -114,9 +114,9 @@ public class LogoGuestsAnimator : MonoBehaviour
         float segmentStartLength = this.arcLengths[index];
         if (segmentStartLength == distance)
         {
-            return (float)index / 100f;
+            return index / 100f;
         }
-        float fractionalIndex = (float)index + (distance - segmentStartLength) / (this.arcLengths[index + 1] - segmentStartLength);
+        float fractionalIndex = index + (distance - segmentStartLength) / (this.arcLengths[index + 1] - segmentStartLength);
         return fractionalIndex / 100f;
     }
 

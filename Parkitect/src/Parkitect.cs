@@ -186,7 +186,7 @@ public class AttractionSettingDuration : AttractionSetting
 			{
 				return __minimumDuration / 15;
 			}
-			return Mathf.Max(1, (defaultDuration - Mathf.RoundToInt((float)defaultDuration / 2f)) / 15);
+			return Mathf.Max(1, (defaultDuration - Mathf.RoundToInt(defaultDuration / 2f)) / 15);
 		}
 	}
 
@@ -198,7 +198,7 @@ public class AttractionSettingDuration : AttractionSetting
 			{
 				return __maximumDuration / 15;
 			}
-			return Mathf.Max(defaultDuration / 15 + 1, (defaultDuration + Mathf.RoundToInt((float)defaultDuration / 2f)) / 15);
+			return Mathf.Max(defaultDuration / 15 + 1, (defaultDuration + Mathf.RoundToInt(defaultDuration / 2f)) / 15);
 		}
 	}
 
@@ -288,7 +288,7 @@ public class AttractionSettingRounds : AttractionSettingNumberSlider
 	}
 
 	public AttractionSettingRounds(int defaultRounds, string labelText)
-		: base(defaultRounds, Mathf.Max(1, defaultRounds - Mathf.RoundToInt((float)defaultRounds / 2f)), Mathf.Max(defaultRounds + 1, defaultRounds + Mathf.RoundToInt((float)defaultRounds / 2f)), labelText)
+		: base(defaultRounds, Mathf.Max(1, defaultRounds - Mathf.RoundToInt(defaultRounds / 2f)), Mathf.Max(defaultRounds + 1, defaultRounds + Mathf.RoundToInt(defaultRounds / 2f)), labelText)
 	{
 	}
 }

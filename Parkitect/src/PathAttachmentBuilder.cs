@@ -50,7 +50,7 @@ public class PathAttachmentBuilder : Builder
 			{
 				BuildableObject buildableObject = GameObject.Instantiate(builtObjectGO) as BuildableObject;
 				buildableObject.transform.parent = ghost.transform;
-				buildableObject.transform.forward = pathBeneathMouse.getAttachmentForward(attachPoints.side) * (float)pathAttachment.getFacingDirection();
+				buildableObject.transform.forward = pathBeneathMouse.getAttachmentForward(attachPoints.side) * pathAttachment.getFacingDirection();
 				buildableObject.transform.localPosition = pathBeneathMouse.getAttachmentLocalPosition(attachPoints.side);
 				buildableObject.gameObject.layer = 0;
 				buildableObject.canBeRefunded = false;
@@ -123,7 +123,7 @@ public class PathAttachmentBuilder : Builder
 		if(!this.multiBuild || this.pathBeneathMouse == null)
 		{
 			PathAttachment pathAttachmentInstance = GameObject.Instantiate(builtObjectGO) as PathAttachment;
-			pathAttachmentInstance.transform.forward = this.pathAttachmentPoint.path.getAttachmentForward(this.pathAttachmentPoint.side) * (float)pathAttachmentInstance.getFacingDirection();
+			pathAttachmentInstance.transform.forward = this.pathAttachmentPoint.path.getAttachmentForward(this.pathAttachmentPoint.side) * pathAttachmentInstance.getFacingDirection();
 			pathAttachmentInstance.attachToPath(this.pathAttachmentPoint.path);
 			pathAttachmentInstance.Initialize();
 			yield return pathAttachmentInstance;
@@ -133,7 +133,7 @@ public class PathAttachmentBuilder : Builder
 			foreach(Path.PathAttachmentPoint attachmentPoint in this.pathBeneathMouse.getAttachmentPoints(pathAttachment))
 			{
 				PathAttachment pathAttachmentInstance = GameObject.Instantiate(builtObjectGO) as PathAttachment;
-				pathAttachmentInstance.transform.forward = this.pathBeneathMouse.getAttachmentForward(attachmentPoint.side) * (float)pathAttachmentInstance.getFacingDirection();
+				pathAttachmentInstance.transform.forward = this.pathBeneathMouse.getAttachmentForward(attachmentPoint.side) * pathAttachmentInstance.getFacingDirection();
 				pathAttachmentInstance.attachToPath(this.pathBeneathMouse);
 				pathAttachmentInstance.Initialize();
 				yield return pathAttachmentInstance;
@@ -223,7 +223,7 @@ public class PathAttachmentBuilder : Builder
 		{
 			if (snappedToAttachmentPoint)
 			{
-				return pathAttachmentPoint.path.getAttachmentForward(pathAttachmentPoint.side) * (float)this.pathAttachment.getFacingDirection();
+				return pathAttachmentPoint.path.getAttachmentForward(pathAttachmentPoint.side) * this.pathAttachment.getFacingDirection();
 			}
 
 		}

@@ -51,7 +51,7 @@ public class RidePartShortageEvent : SerializedRawObject, IRandomEvent
 		{
 			totalSafety += attraction.getSafety();
 		}
-		return Mathf.Pow(1f / (totalSafety / (float)GameController.Instance.park.getAttractions().Count), 2f);
+		return Mathf.Pow(1f / (totalSafety / GameController.Instance.park.getAttractions().Count), 2f);
 	}
 
 	public void trigger()
@@ -76,7 +76,7 @@ public class RidePartShortageEvent : SerializedRawObject, IRandomEvent
 
 	private float getCompletionPercent()
 	{
-		return Mathf.InverseLerp((float)this.startTime, (float)this.endTime, (float)ParkInfo.ParkTime);
+		return Mathf.InverseLerp(this.startTime, this.endTime, ParkInfo.ParkTime);
 	}
 
 	public void notifyStart()
