@@ -68,7 +68,7 @@ public class AttractionBoostEvent : SerializedRawObject, IRandomEvent
 
 	private float getCompletionPercent()
 	{
-		return Mathf.InverseLerp((float)this.startTime, (float)this.endTime, (float)ParkInfo.ParkTime);
+		return Mathf.InverseLerp(this.startTime, this.endTime, ParkInfo.ParkTime);
 	}
 
 	public void end()

@@ -255,14 +255,14 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
 
 
             if (!InputManager.getKey(keysMoveLeftRight) ||
-                Mathf.Sign((float) InputManager.getAxisRaw("CameraMoveLeft", "CameraMoveRight")) !=
+                Mathf.Sign(InputManager.getAxisRaw("CameraMoveLeft", "CameraMoveRight")) !=
                 Mathf.Sign(panButtonAcceleration.x))
             {
                 panButtonAcceleration.x = 0f;
             }
 
             if (!InputManager.getKey(keysMoveUpDown) ||
-                Mathf.Sign((float) InputManager.getAxisRaw("CameraMoveDown", "CameraMoveUp")) !=
+                Mathf.Sign(InputManager.getAxisRaw("CameraMoveDown", "CameraMoveUp")) !=
                 Mathf.Sign(panButtonAcceleration.y))
             {
                 panButtonAcceleration.y = 0f;
@@ -615,7 +615,7 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
             {
                 controlledCamera.farClipPlane = Mathf.CeilToInt(distance * 1.15f);
                 controlledCamera.nearClipPlane =
-                    (float) Mathf.Max(1, Mathf.CeilToInt(controlledCamera.farClipPlane * 0.04f));
+                    Mathf.Max(1, Mathf.CeilToInt(controlledCamera.farClipPlane * 0.04f));
                 if (Settings.Instance.graphicsShadowFadeoutDistance >= 1f)
                 {
                     QualitySettings.shadowDistance = Single.MaxValue;

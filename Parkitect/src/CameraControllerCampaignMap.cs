@@ -74,7 +74,7 @@ public class CameraControllerCampaignMap : MonoBehaviour
         }
         else if (!UIUtility.isInputFieldFocused() && InputManager.getKey(keysMoveLeftRight))
         {
-            if (Mathf.Sign((float)InputManager.getAxisRaw("CameraMoveLeft", "CameraMoveRight")) != Mathf.Sign(panButtonAcceleration))
+            if (Mathf.Sign(InputManager.getAxisRaw("CameraMoveLeft", "CameraMoveRight")) != Mathf.Sign(panButtonAcceleration))
             {
                 panButtonAcceleration = 0f;
                 cameraSpeed = 0f;
@@ -112,7 +112,7 @@ public class CameraControllerCampaignMap : MonoBehaviour
 
             if (panDirection != 0)
             {
-                if (Mathf.Sign((float)panDirection) != Mathf.Sign((float)previousPanDirection))
+                if (Mathf.Sign(panDirection) != Mathf.Sign(previousPanDirection))
                 {
                     edgeScrollAcceleration = 0;
                     cameraSpeed = 0;

@@ -50,11 +50,11 @@ public class DebugSettingsMenu : DebugWindow
 		GUILayout.Space(20f);
 		GUILayout.Label("Controls", headerStyle);
 		GUILayout.Label("Camera Pan Speed " + Settings.Instance.cameraPanSpeed.ToString("F2"));
-		Settings.Instance.cameraPanSpeed = (float)Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraPanSpeed, 0f, 1f) * 100f) / 100f;
+		Settings.Instance.cameraPanSpeed = Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraPanSpeed, 0f, 1f) * 100f) / 100f;
 		GUILayout.Label("Camera Rotation Speed " + Settings.Instance.cameraRotationSpeed.ToString("F2"));
-		Settings.Instance.cameraRotationSpeed = (float)Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraRotationSpeed, 0f, 1f) * 100f) / 100f;
+		Settings.Instance.cameraRotationSpeed = Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraRotationSpeed, 0f, 1f) * 100f) / 100f;
 		GUILayout.Label("Camera Zoom Speed " + Settings.Instance.cameraZoomSpeed.ToString("F2"));
-		Settings.Instance.cameraZoomSpeed = (float)Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraZoomSpeed, 0f, 1f) * 100f) / 100f;
+		Settings.Instance.cameraZoomSpeed = Mathf.RoundToInt(GUILayout.HorizontalSlider(Settings.Instance.cameraZoomSpeed, 0f, 1f) * 100f) / 100f;
 		Global.CONTROL_ZOOM_UNLOCKED = GUILayout.Toggle(Global.CONTROL_ZOOM_UNLOCKED, "Unlocked zoom range");
 		GUILayout.Space(20f);
 		GUILayout.Label("Globals", headerStyle);

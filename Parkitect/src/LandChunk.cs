@@ -406,7 +406,7 @@ public class LandChunk : MonoBehaviour
 	{
 		float uvTileSizeX = 0.0078125f;
 		float uvTileSizeZ = 0.0078125f;
-		Vector2 uvTileOffset = new Vector2((float)(patch.x % tilesPerTexture) * uvTileSizeX, (float)(patch.z % tilesPerTexture) * uvTileSizeZ);
+		Vector2 uvTileOffset = new Vector2((patch.x % tilesPerTexture) * uvTileSizeX, (patch.z % tilesPerTexture) * uvTileSizeZ);
 
 
 		Vector3[] cornerPoints = patch.CornerPoints;
@@ -543,7 +543,7 @@ public class LandChunk : MonoBehaviour
 		this.getNormalAt(position + new Vector3(0.1f, 0f, -0.2f), ref c, ref normal);
 		this.getNormalAt(position + new Vector3(-0.1f, 0f, 0.2f), ref c, ref normal);
 		this.getNormalAt(position + new Vector3(-0.1f, 0f, -0.2f), ref c, ref normal);
-		normal = normal / (float)c;
+		normal = normal / c;
 		return normal;
 	}
 

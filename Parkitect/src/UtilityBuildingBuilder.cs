@@ -124,8 +124,8 @@ public class UtilityBuildingBuilder : Builder
         var xSize = utilityBuilding.getXSizeReal(this.forward);
         var zSize = utilityBuilding.getZSizeReal(this.forward);
 
-        float shiftX = ((float)xSize) / 2f - (float)(xSize / 2);
-        float shiftZ = ((float)zSize) / 2f - (float)(zSize / 2);
+        float shiftX = (xSize) / 2f - (xSize / 2);
+        float shiftZ = (zSize) / 2f - (zSize / 2);
 
         position = new Vector3
         (
