@@ -21,11 +21,11 @@ public class LeftCurve4 : TrackSegment4
 		}
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
 		Vector3 direction = previousSegment.getDirection();
-		direction *= previousSegment.getLengthMultiplicator() * ((float)curveSize - 0.5f);
+		direction *= previousSegment.getLengthMultiplicator() * (curveSize - 0.5f);
 		Vector3 corner = cubicBezier.p0 + direction;
 		cubicBezier.p1 = cubicBezier.p0 + (corner - cubicBezier.p0) * 0.55191505f;
-		cubicBezier.p3 = corner - Vector3.Cross(Vector3.up, cubicBezier.p1 - cubicBezier.p0).normalized * ((float)curveSize - 0.5f);
-		cubicBezier.p3.y += deltaHeight * ((float)curveSize - 0.5f);
+		cubicBezier.p3 = corner - Vector3.Cross(Vector3.up, cubicBezier.p1 - cubicBezier.p0).normalized * (curveSize - 0.5f);
+		cubicBezier.p3.y += deltaHeight * (curveSize - 0.5f);
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
 		cubicBezier.p2 = cubicBezier.p3 - (cubicBezier.p3 - corner) * 0.55191505f;
 		if (deltaHeight == 0f)

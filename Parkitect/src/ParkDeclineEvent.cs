@@ -72,7 +72,7 @@ public class ParkDeclineEvent : SerializedRawObject, IRandomEvent
 
 	private float getCompletionPercent()
 	{
-		return Mathf.InverseLerp((float)this.startTime, (float)this.endTime, (float)ParkInfo.ParkTime);
+		return Mathf.InverseLerp(this.startTime, this.endTime, ParkInfo.ParkTime);
 	}
 
 	public void end()

@@ -25,7 +25,7 @@ namespace Parkitect.UI
 
 		private void OnDestroy()
 		{
-			if ((bool)dragBox && dragBox.gameObject.activeSelf)
+			if (dragBox && dragBox.gameObject.activeSelf)
 			{
 				Object.Destroy(dragBox.gameObject);
 			}
@@ -33,7 +33,7 @@ namespace Parkitect.UI
 
 		private void OnDisable()
 		{
-			if ((bool)dragBox && dragBox.gameObject.activeSelf)
+			if (dragBox && dragBox.gameObject.activeSelf)
 			{
 				dragBox.gameObject.SetActive(false);
 			}
@@ -61,7 +61,7 @@ namespace Parkitect.UI
 
 		public void OnDrag(PointerEventData eventData)
 		{
-			if ((bool)dragBox)
+			if (dragBox)
 			{
 				dragBox.position = Input.mousePosition;
 			}

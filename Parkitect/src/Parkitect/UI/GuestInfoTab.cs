@@ -33,7 +33,7 @@ namespace Parkitect.UI
 			base.Update();
 			string infoString = I18N.GetString("Guest #{0}", new object[]
 			{
-				TextUtility.formatNumber((long)base.getObject().guestNumber)
+				TextUtility.formatNumber(base.getObject().guestNumber)
 			});
 			infoString = infoString + "\n" + I18N.GetString("Time in park: {0}", new object[]
 			{
@@ -45,7 +45,7 @@ namespace Parkitect.UI
 			});
 			infoString = infoString + "\n" + I18N.GetString("Attractions visited: {0}", new object[]
 			{
-				TextUtility.formatNumber((long)base.getObject().getAttractionsVisitedCount())
+				TextUtility.formatNumber(base.getObject().getAttractionsVisitedCount())
 			});
 			if (base.getObject().favoriteAttraction != null)
 			{
@@ -60,7 +60,7 @@ namespace Parkitect.UI
 			}
 			infoString = infoString + "\n" + I18N.GetString("Products bought: {0}", new object[]
 			{
-				TextUtility.formatNumber((long)base.getObject().getProductsBoughtCount())
+				TextUtility.formatNumber(base.getObject().getProductsBoughtCount())
 			});
 			this.infoText.text = infoString;
 		}

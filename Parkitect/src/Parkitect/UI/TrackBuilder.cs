@@ -1134,7 +1134,7 @@ public class TrackBuilder : TabbedBuilderBase
 			}
 			if (bankingDelta != 0 && Mathf.Abs(bankingDelta) <= 90 * trackSegment.size)
 			{
-				bankingAngleSlider.angle = Mathf.RoundToInt(ghostBanking + (float)bankingDelta);
+				bankingAngleSlider.angle = Mathf.RoundToInt(ghostBanking + bankingDelta);
 				return;
 			}
 		}
@@ -1208,7 +1208,7 @@ public class TrackBuilder : TabbedBuilderBase
 				gridProjector = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.gridCellProjectorGO);
 			}
 			gridProjector.transform.parent = ghost.transform;
-			gridProjector.transform.position = new Vector3((float)crossedTilesInfo.getWorldX() + 0.5f, 20f, (float)crossedTilesInfo.getWorldZ() + 0.5f);
+			gridProjector.transform.position = new Vector3(crossedTilesInfo.getWorldX() + 0.5f, 20f, crossedTilesInfo.getWorldZ() + 0.5f);
 		}
 		GameObject directionIndicator = UnityEngine.Object.Instantiate(buildDirectionIndicatorGO);
 		Vector3 tangentPoint = trackSegment.getTangentPoint(1f);
