@@ -29,7 +29,7 @@ public class BoatRideEntranceExitBuilder : BlockBuilder {
 
 			if ( blockNeighbour.block is BoatRidePlatform ) {
 				BoatRidePlatform stationPlatform = (BoatRidePlatform)blockNeighbour.block;
-				if ( (Attraction)stationPlatform.attraction == boatRide ) {
+				if ( stationPlatform.attraction == boatRide ) {
 					return base.canBuildAt();
 				}
 			}
@@ -80,7 +80,7 @@ public class BoatRideEntranceExitBuilder : BlockBuilder {
 		BoatRidePlatform boatRidePlatform = null;
 		foreach ( BlockNeighbour blockNeighbour in ghostBlock.findAdjacent( ghostPos, gameController.park.blockData, false ) ) {
 			BoatRidePlatform platform = blockNeighbour.block as BoatRidePlatform;
-			if ( platform != null && (Attraction)platform.attraction == boatRide ) {
+			if ( platform != null && platform.attraction == boatRide ) {
 				boatRidePlatform = platform;
 				break;
 			}

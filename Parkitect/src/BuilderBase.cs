@@ -154,8 +154,8 @@ public class BuilderBase : MonoBehaviour, IMouseTool {
         if (materials[i].HasProperty(mainTexturePropertyID)) {
           tex = materials[i].GetTexture(mainTexturePropertyID);
         }
-        commandBufferStencil.SetGlobalTexture(mainTexturePropertyID, (RenderTargetIdentifier) tex);
-        commandBuffer.SetGlobalTexture(mainTexturePropertyID, (RenderTargetIdentifier) tex);
+        commandBufferStencil.SetGlobalTexture(mainTexturePropertyID, tex);
+        commandBuffer.SetGlobalTexture(mainTexturePropertyID, tex);
         commandBufferStencil.DrawRenderer(renderer, ghostStencilMaterial, i);
         commandBuffer.DrawRenderer(renderer, material, i);
       }

@@ -27,8 +27,8 @@ public class ChangeHeight4 : TrackSegment4
 		{
 			heightSteps = Mathf.Max(2, heightSteps);
 		}
-		float minTiles = (float)Mathf.Max(1, Mathf.RoundToInt(Mathf.Abs(clampedDeltaHeight - clampedPreviousDeltaHeight) / 2f));
-		float tilesCount = (float)(this.size + (heightSteps - 1)) + minTiles - 1f;
+		float minTiles = Mathf.Max(1, Mathf.RoundToInt(Mathf.Abs(clampedDeltaHeight - clampedPreviousDeltaHeight) / 2f));
+		float tilesCount = (this.size + (heightSteps - 1)) + minTiles - 1f;
 		float sizeMultiplier = tilesCount / minTiles;
 		Debug.Log(string.Concat(new object[]
 		{

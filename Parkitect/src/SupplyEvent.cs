@@ -98,7 +98,7 @@ public abstract class SupplyEvent : SerializedRawObject, IRandomEvent
 
 	protected float getCompletionPercent()
 	{
-		return Mathf.InverseLerp((float)this.startTime, (float)this.endTime, (float)ParkInfo.ParkTime);
+		return Mathf.InverseLerp(this.startTime, this.endTime, ParkInfo.ParkTime);
 	}
 
 	public virtual void end()

@@ -155,17 +155,17 @@ public abstract class TextUtility
 	{
 		if (time >= 3600)
 		{
-			int years = Mathf.RoundToInt((float)time / 3600f);
+			int years = Mathf.RoundToInt(time / 3600f);
 			time -= years * 300 * 12;
 			if (time > 300)
 			{
-				return I18N.GetPluralString("{0} year", "{0} years", years) + ", " + I18N.GetPluralString("{0} month", "{0} months", Mathf.RoundToInt((float)time / 300f));
+				return I18N.GetPluralString("{0} year", "{0} years", years) + ", " + I18N.GetPluralString("{0} month", "{0} months", Mathf.RoundToInt(time / 300f));
 			}
 			return I18N.GetPluralString("{0} year", "{0} years", years);
 		}
 		else if (time >= 300)
 		{
-			return I18N.GetPluralString("{0} month", "{0} months", Mathf.RoundToInt((float)time / 300f));
+			return I18N.GetPluralString("{0} month", "{0} months", Mathf.RoundToInt(time / 300f));
 		}
 		else if (time >= 75)
 		{

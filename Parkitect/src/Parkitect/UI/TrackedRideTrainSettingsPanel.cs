@@ -36,7 +36,7 @@ namespace Parkitect.UI
 				this.trainLengthSlider.onValueChanged.RemoveAllListeners();
 				this.updateMinTrainLength();
 				this.updateMaxTrainLength();
-				this.trainLengthSlider.value = (float)this.trackedRide.trainLength;
+				this.trainLengthSlider.value = this.trackedRide.trainLength;
 				this.updateTrainLengthLabel();
 				this.trackedRide.OnTrainSettingsMightHaveChanged += new TrackedRide.OnTrainSettingsMightHaveChangedHandler(this.onTrainSettingsMightHaveChanged);
 				this.trainLengthSlider.onValueChanged.AddListener(new UnityAction<float>(this.onTrainLengthChanged));
@@ -106,13 +106,13 @@ namespace Parkitect.UI
 
 		private void updateMinTrainLength()
 		{
-			this.trainLengthSlider.minValue = (float)this.trackedRide.getVehicleInstantiator().minTrainLength;
+			this.trainLengthSlider.minValue = this.trackedRide.getVehicleInstantiator().minTrainLength;
 			this.updateTrainLengthLabel();
 		}
 
 		private void updateMaxTrainLength()
 		{
-			this.trainLengthSlider.maxValue = (float)this.trackedRide.Track.calculateMaxTrainLength();
+			this.trainLengthSlider.maxValue = this.trackedRide.Track.calculateMaxTrainLength();
 			this.updateTrainLengthLabel();
 		}
 
