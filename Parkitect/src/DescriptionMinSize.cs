@@ -22,9 +22,9 @@ public class DescriptionMinSize : MonoBehaviour
 			return;
 		}
 		this.requiredSize = Mathf.Max(this.requiredSize, this.rectTransform.rect.height);
-		if (this.requiredSize > (float)Screen.height * 0.4f)
+		if (this.requiredSize > Screen.height * 0.4f)
 		{
-			this.layoutElement.preferredHeight = (float)Screen.height * 0.4f;
+			this.layoutElement.preferredHeight = Screen.height * 0.4f;
 		}
 		else
 		{

@@ -103,7 +103,7 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		{
 			Shop shop = GameController.Instance.park.shops[i];
 			ProductShop productShop = shop as ProductShop;
-			if (productShop != null && productShop.sellsFood && productShop.canBeCleaned && (double)productShop.dirtiness > 0.2)
+			if (productShop != null && productShop.sellsFood && productShop.canBeCleaned && productShop.dirtiness > 0.2)
 			{
 				this.eligibleShops.Add(productShop);
 			}
@@ -163,7 +163,7 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		{
 			totalDirtiness += productShop.dirtiness;
 		}
-		float averageDirtiness = totalDirtiness / (float)this.eligibleShops.Count;
+		float averageDirtiness = totalDirtiness / this.eligibleShops.Count;
 		return Mathf.Pow(1f / averageDirtiness, 2f) / 2f;
 	}
 

@@ -53,12 +53,12 @@ public class GLock : FlatRide
 	public override void eventStart()
 	{
 		base.eventStart();
-		this.mainRotator.Initialize(this.mainAxis, (float)this.accelerationSpeed, this.maxSpeed);
+		this.mainRotator.Initialize(this.mainAxis, this.accelerationSpeed, this.maxSpeed);
 		this.armAudioManagers = new GLock.ArmAudioManager[this.arms.Length];
 		for (int i = 0; i < this.arms.Length; i++)
 		{
 			this.armAudioManagers[i] = new GLock.ArmAudioManager(this.chairRunloopSound);
-			this.armRotators[i].Initialize(this.arms[i], (float)this.armAccelerationSpeed, this.armMaxSpeed, Vector3.right);
+			this.armRotators[i].Initialize(this.arms[i], this.armAccelerationSpeed, this.armMaxSpeed, Vector3.right);
 			this.armRotators[i].OnStateChanged += this.armAudioManagers[i].onArmRotatorStateChanged;
 		}
 	}

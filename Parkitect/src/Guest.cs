@@ -500,7 +500,7 @@ public class Guest : Person
         int blocksWalked = this.tilesWalked / 7;
         if (blocksWalked > 0)
         {
-            rating = Mathf.Clamp01(1f - (dirtEncountered / (float)blocksWalked));
+            rating = Mathf.Clamp01(1f - (dirtEncountered / blocksWalked));
         }
 
         return rating;
@@ -928,7 +928,7 @@ public class Guest : Person
             currentBlockIsCovered = true;
             if (!onlyOpen && umbrellaOpened && leftHand.ItemInHand is Umbrella)
             {
-                ExecuteOnMainThread.add<ActionPutItemInHand>().set(leftHand, (Item) null);
+                ExecuteOnMainThread.add<ActionPutItemInHand>().set(leftHand, null);
             }
         }
     }

@@ -10,7 +10,7 @@ public class HalfHelix : TrackSegment4
 		{
 			this.deltaHeight = -this.track.TrackedRide.halfHelixDeltaHeightChange;
 		}
-		float radius = (float)(1 + (this.track.TrackedRide.minHalfHelixSize - 1)) + (float)this.size / 2f;
+		float radius = (1 + (this.track.TrackedRide.minHalfHelixSize - 1)) + this.size / 2f;
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
 		Vector3 turnDirection = Vector3.Cross(Vector3.up, horizontalDirection).normalized * Mathf.Sign(this.angle);

@@ -23,7 +23,7 @@ public class HungerResult : GraphResult
 			int maxBucket = Mathf.Clamp(Mathf.FloorToInt((hunger * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
 			for (int j = minBucket; j <= maxBucket; j++)
 			{
-				guestPercentPerBucket[j] += 1f / (float)(maxBucket - minBucket + 1) / (float)count * 100f;
+				guestPercentPerBucket[j] += 1f / (maxBucket - minBucket + 1) / count * 100f;
 			}
 		}
 		guestsHunger = guestPercentPerBucket.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
