@@ -28,7 +28,7 @@ public class IntensityDistributionResult : GraphResult
 			int maxBucket = Mathf.Clamp(Mathf.RoundToInt((guest.MaxIntensity * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
 			for (int j = minBucket; j <= maxBucket; j++)
 			{
-				dictionary[j] += 1f / (float)(maxBucket - minBucket + 1) / (float)count * 100f;
+				dictionary[j] += 1f / (maxBucket - minBucket + 1) / count * 100f;
 			}
 		}
 		intensityPreference = dictionary.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();

@@ -15,7 +15,7 @@ public class Loop4 : TrackSegment4
 		float lengthMultiplicatorHorizontal = previousSegment.getLengthMultiplicatorHorizontal();
 		scaledSize *= lengthMultiplicatorHorizontal;
 		Vector3 horizontalDirection = previousSegment.getHorizontalDirection();
-		Vector3 sideOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * (float)direction * (float)track.TrackedRide.loopHorizontalSize;
+		Vector3 sideOffset = Vector3.Cross(Vector3.up, horizontalDirection).normalized * direction * track.TrackedRide.loopHorizontalSize;
 		float size = scaledSize + 1f * lengthMultiplicatorHorizontal;
 		CubicBezier quarterCircle = getQuarterCircle(size, previousSegment.getEndpoint(), horizontalDirection, Vector3.up);
 		quarterCircle.p0 = quarterCircle.p0.RoundToValidTracksegmentEndpointPosition();

@@ -131,8 +131,8 @@ namespace Parkitect.UI
 			byte[] serialized = blueprintSerializer.getSerialized();
 			long usedBits = serialized.Length * 8;
 			long availableBits = BlueprintSerializer.getAvailableBitsCount();
-			this.remainingSpaceSlider.maxValue = (float)availableBits;
-			this.remainingSpaceSlider.value = (float)(availableBits - usedBits);
+			this.remainingSpaceSlider.maxValue = availableBits;
+			this.remainingSpaceSlider.value = (availableBits - usedBits);
 			this.createButton.interactable = usedBits < availableBits;
 		}
 		public void createBlueprint()

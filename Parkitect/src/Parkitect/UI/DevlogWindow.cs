@@ -77,13 +77,13 @@ namespace Parkitect.UI
 			}
 			devlogImagePanel.gameObject.SetActive(false);
 			devlogVideoPlayerPanel.gameObject.SetActive(false);
-			if ((bool)devlogEntry.picture)
+			if (devlogEntry.picture)
 			{
 				devlogImagePanel.gameObject.SetActive(true);
 				devlogImage.sprite = devlogEntry.picture;
 				devlogImage.preserveAspect = true;
 			}
-			else if ((bool)devlogEntry.videoClip)
+			else if (devlogEntry.videoClip)
 			{
 				devlogVideoPlayerPanel.gameObject.SetActive(true);
 				playClipCoroutine = StartCoroutine(playClip(devlogEntry.videoClip));

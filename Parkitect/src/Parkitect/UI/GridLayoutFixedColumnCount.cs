@@ -24,7 +24,7 @@ namespace Parkitect.UI
 			if (rectTransform != null)
 			{
 				float width = rectTransform.rect.size.x - gridLayout.spacing.x - gridLayout.padding.horizontal;
-				gridLayout.cellSize = new Vector2(width / (float)columnCount, width / (float)columnCount);
+				gridLayout.cellSize = new Vector2(width / columnCount, width / columnCount);
 			}
 		}
 	}

@@ -60,7 +60,7 @@ namespace Parkitect.UI
 				this.trainCountSlider.onValueChanged.RemoveAllListeners();
 				this.updateMaxTrainCount();
 				this.updateCanModify();
-				this.trainCountSlider.value = (float)this.vehicleRide.trainCount;
+				this.trainCountSlider.value = this.vehicleRide.trainCount;
 				this.updateTrainCountLabel();
 				this.trainCountSlider.onValueChanged.AddListener(new UnityAction<float>(this.onTrainCountChanged));
 			}
@@ -141,7 +141,7 @@ namespace Parkitect.UI
 
 		protected void updateMaxTrainCount()
 		{
-			this.trainCountSlider.maxValue = (float)this.vehicleRide.calculateMaxTrainCount();
+			this.trainCountSlider.maxValue = this.vehicleRide.calculateMaxTrainCount();
 			this.updateTrainCountLabel();
 		}
 
