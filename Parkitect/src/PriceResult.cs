@@ -23,7 +23,7 @@ public class PriceResult : GraphResult
 			int lastBucket = Mathf.Clamp(Mathf.FloorToInt((priceSatisfactionRating * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
 			for (int j = firstBucket; j <= lastBucket; j++)
 			{
-				guestPercentByBucket[j] += 1f / (float)(lastBucket - firstBucket + 1) / (float)count * 100f;
+				guestPercentByBucket[j] += 1f / (lastBucket - firstBucket + 1) / count * 100f;
 			}
 		}
 		priceRatings = guestPercentByBucket.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();

@@ -863,7 +863,7 @@ public class ProductShop : Shop
 
 	public void addOrderedResourceDelivery(ResourceDelivery resourceDelivery)
 	{
-		this.resourcesInTransit.modify(resourceDelivery.resource, (float) resourceDelivery.amount);
+		this.resourcesInTransit.modify(resourceDelivery.resource, resourceDelivery.amount);
 	}
 	
 	public void removeOrderedResourceDelivery(ResourceDelivery resourceDelivery)
@@ -873,7 +873,7 @@ public class ProductShop : Shop
 
     public virtual void onReceiveResourceDelivery(ResourceDelivery resourceDelivery)
 	{
-		this.stock.modify(resourceDelivery.resource, (float) resourceDelivery.amount);
+		this.stock.modify(resourceDelivery.resource, resourceDelivery.amount);
 		resourceDelivery.Kill();
 		this.checkOrderIngredients();
 		EventManager.Instance.RaiseOnCrateDelivered(resourceDelivery);

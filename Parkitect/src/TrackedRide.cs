@@ -338,7 +338,7 @@ public class TrackedRide : VehicleRide, ITerraformListener, ITileListenerTerrafo
 
     override public Builder instantiateBuilder()
     {
-        Builder trackedRideBuilder = (Builder)UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.trackedRideBuilderGO);
+        Builder trackedRideBuilder = UnityEngine.Object.Instantiate(ScriptableSingleton<AssetManager>.Instance.trackedRideBuilderGO);
         trackedRideBuilder.setBuiltObject(this);
         return trackedRideBuilder;
     }
@@ -475,7 +475,7 @@ public class TrackedRide : VehicleRide, ITerraformListener, ITileListenerTerrafo
 
     public Train addTrain(Train trainGO, bool initialize = true)
     {
-        Train train = (Train)UnityEngine.Object.Instantiate(trainGO);
+        Train train = UnityEngine.Object.Instantiate(trainGO);
         train.track = this.track;
         
         if (initialize) train.Initialize();

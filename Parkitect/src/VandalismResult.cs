@@ -23,7 +23,7 @@ public class VandalismResult : GraphResult
 			int highestBucket = Mathf.Clamp(Mathf.FloorToInt((vandalismRunningAverage * 100f + base.spread / 2f + UnityEngine.Random.Range(0f, base.fuzzyRange) + base.skew) / 10f), 0, 9);
 			for (int j = lowestBucket; j <= highestBucket; j++)
 			{
-				guestPercentByBucket[j] += 1f / (float)(highestBucket - lowestBucket + 1) / (float)count * 100f;
+				guestPercentByBucket[j] += 1f / (highestBucket - lowestBucket + 1) / count * 100f;
 			}
 		}
 		vandalismRatings = guestPercentByBucket.Select((KeyValuePair<int, float> c) => new Vector2(c.Key, c.Value)).ToList();
