@@ -322,7 +322,7 @@ namespace Caldavo
                 }
 
                 // This instance is the one that we need to virtualize
-                if (highObj == (object)this)
+                if (highObj == this)
                     return true;
 
                 // Virtualize that instance and toggle off a voice (we are taking its place)

@@ -220,6 +220,6 @@ public class AchievementController : SerializedRawObject, IAchievementAdapter
 
     public void resetStatUpdateSpan(string stat)
     {
-        updateTimes[stat] = (float) ParkInfo.ParkTime;
+        updateTimes[stat] = ParkInfo.ParkTime;
     }
 }

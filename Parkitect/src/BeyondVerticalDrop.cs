@@ -9,7 +9,7 @@ public class BeyondVerticalDrop : TrackSegment4
 		float horizontalLength = 1.5f * lengthMultiplicatorHorizontal;
 		CubicBezier cubicBezier = new CubicBezier();
 		cubicBezier.p0 = previousSegment.getEndpoint().RoundToValidTracksegmentEndpointPosition();
-		cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * horizontalLength + Vector3.down * (float)this.getRealSize();
+		cubicBezier.p3 = cubicBezier.p0 + horizontalDirection * horizontalLength + Vector3.down * this.getRealSize();
 		cubicBezier.p3 = cubicBezier.p3.RoundToValidTracksegmentEndpointPosition();
 		cubicBezier.p1 = cubicBezier.p0 + horizontalDirection * 3f * lengthMultiplicatorHorizontal;
 		cubicBezier.p2 = cubicBezier.p3 + Vector3.up * 1.5f;

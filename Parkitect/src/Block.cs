@@ -155,7 +155,7 @@ public abstract class Block : BuildableObject, ITerraformListener, IWaterChanged
     public override Builder instantiateBuilder()
     {
         Builder instanceGO =
-            (Builder) Instantiate(ScriptableSingleton<AssetManager>.Instance.blockBuilderGO);
+            Instantiate(ScriptableSingleton<AssetManager>.Instance.blockBuilderGO);
         instanceGO.setBuiltObject(this);
 
         return instanceGO;

@@ -120,7 +120,7 @@ public class BlockBuilder : Builder {
 		cellProjectorGO.transform.localPosition = new Vector3( 0, 1, 0 );
 
 
-		var indicator = (BuildAreaIndicator)Instantiate( AssetManager.Instance.buildAreaIndicatorGO );
+		var indicator = Instantiate( AssetManager.Instance.buildAreaIndicatorGO );
 		indicator.transform.parent = buildIndicator.transform;
 		indicator.transform.localPosition = Vector3.zero;
 		indicator.setSize( 1, 1 );

@@ -92,12 +92,12 @@ public class VomitBehaviour : PersonBehaviour, OnReachNewBlockListener
             var randomVomitStonePrefab = ScriptableSingleton<AssetManager>.Instance.vomit[Random.Range(0,
                 ScriptableSingleton<AssetManager>.Instance.vomit.Length)];
 
-            var vomit = (Vomit) SerializedMonoBehaviour.Instantiate(randomVomitStonePrefab);
+            var vomit = SerializedMonoBehaviour.Instantiate(randomVomitStonePrefab);
 
             var loc = person.cachedTransform.position;
             loc.y = person.currentBlock.getTopSideY(loc);
             vomit.transform.position = loc + person.cachedTransform.forward * 0.3f;
-            vomit.transform.Rotate(0f, 0f, (float) Random.Range(0, 360));
+            vomit.transform.Rotate(0f, 0f, Random.Range(0, 360));
 
             vomit.Initialize();
         }
