@@ -466,7 +466,7 @@ public class Boat : Vehicle, IUpdateEvent
 
 		float boatFrontPos = (transform.position-transform.forward*offsetBack)[axis];
 		float destinationBack = boatRide.getBoatStoppingPosition()[axis];
-		float destinationFront = (boatRide.getBoatStoppingPosition()-boatRide.transform.forward*(float)boatRide.stationLength)[axis];
+		float destinationFront = (boatRide.getBoatStoppingPosition()-boatRide.transform.forward*boatRide.stationLength)[axis];
 
 		if(destinationFront > destinationBack) {
 			float tmp = destinationFront;

@@ -297,7 +297,7 @@ public class BoatRide : VehicleRide, ITileListenerTerraformingChange, ITileListe
         platform.dontRenderOnStart = isPreview;
         platform.dontRegisterBlock = isPreview;
         platform.Initialize();
-        stationPlatformTiles.Add((AttractionPlatform)platform);
+        stationPlatformTiles.Add(platform);
       }
 
 

@@ -266,7 +266,7 @@ public abstract class Builder : BuilderBase
 	{
 		if (builtObjectGO != null)
 		{
-			BuildableObject buildableObjectInstance = (BuildableObject) Instantiate(builtObjectGO);
+			BuildableObject buildableObjectInstance = Instantiate(builtObjectGO);
 
 			onNewGhostInstantiated(buildableObjectInstance);
 

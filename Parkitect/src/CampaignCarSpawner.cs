@@ -36,7 +36,7 @@ public class CampaignCarSpawner : MonoBehaviour
             resetCountdown();
 
             CarInstance newInstance = new CarInstance();
-            newInstance.car = (GameObject)GameObject.Instantiate(carGOs[UnityEngine.Random.Range(0, carGOs.Length)]);
+            newInstance.car = GameObject.Instantiate(carGOs[UnityEngine.Random.Range(0, carGOs.Length)]);
             newInstance.car.transform.parent = transform;
             newInstance.car.transform.localScale = Vector3.one;
             newInstance.car.transform.position = transform.position;

@@ -112,7 +112,7 @@ public class CampaignMapTrigger : MonoBehaviour
 		transform.position = position;
 
 		if (plopParticlesGO != null) {
-			GameObject go = (GameObject)Instantiate(plopParticlesGO);
+			GameObject go = Instantiate(plopParticlesGO);
 			go.transform.position = position;
 		}
 

@@ -34,7 +34,7 @@ public class Carousel : FlatRide
 	{
 		base.eventStart();
 		defaultHorseLocalPositionY = evenHorses[0].localPosition.y;
-		mainRotator.Initialize(mainAxis, (float) accelerationSpeed, maxSpeed);
+		mainRotator.Initialize(mainAxis, accelerationSpeed, maxSpeed);
 		repositionHorses();
 	}
 
