@@ -16,7 +16,7 @@ public class CloudLayer : MonoBehaviour {
 			GameObject cloud = GameObject.Instantiate( cloudGOs[ UnityEngine.Random.Range(0, cloudGOs.Length) ], transform );
 			cloud.transform.forward = -Vector3.right;
 			cloud.transform.localScale = Vector3.one * UnityEngine.Random.Range( 1f, 1.5f );
-			cloud.transform.localPosition = new Vector3( UnityEngine.Random.Range(0f, (float)sizeX), UnityEngine.Random.Range(0, 0.5f), UnityEngine.Random.Range( -sizeZ/2f, sizeZ/2f ) );
+			cloud.transform.localPosition = new Vector3( UnityEngine.Random.Range(0f, sizeX), UnityEngine.Random.Range(0, 0.5f), UnityEngine.Random.Range( -sizeZ/2f, sizeZ/2f ) );
 
 			clouds.Add(cloud);
 		}

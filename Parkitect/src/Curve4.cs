@@ -10,7 +10,7 @@ public class Curve4 : TrackSegment4
 		Vector3 direction = previousSegment.getDirection();
 		Vector3 axisDirection = previousSegment.getAxisDirection();
 		float angleSign = Mathf.Sign(this.angle);
-		float segmentSize = (float)this.size;
+		float segmentSize = this.size;
 		float sideLeg = 1f * segmentSize;
 		float forwardLeg = 2.5f * segmentSize;
 		forwardLeg = 2f * segmentSize + 0.5f;

@@ -128,6 +128,6 @@ public class DebugRideInterests : DebugWindow
 
 	protected override float getWidth()
 	{
-		return (float)Screen.width - 200f;
+		return Screen.width - 200f;
 	}
 }

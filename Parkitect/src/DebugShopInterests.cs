@@ -85,6 +85,6 @@ public class DebugShopInterests : DebugWindow
 
 	protected override float getWidth()
 	{
-		return (float)Screen.width - 200f;
+		return Screen.width - 200f;
 	}
 }

@@ -138,7 +138,7 @@ public class DeliveriesBuilding : UtilityBuilding
 
     public void receiveTrashBag(TrashBag trashBag)
     {
-        Vector3 dropPosition = (Vector3) trashDumpPlatform.tilePosition +
+        Vector3 dropPosition = trashDumpPlatform.tilePosition +
                                new Vector3(UnityEngine.Random.value, 0, UnityEngine.Random.value);
 
         //instantly drop the trash bag when not rendered

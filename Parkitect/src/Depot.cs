@@ -226,7 +226,7 @@ public class Depot : UtilityBuilding, ITrashBagReceiver, IUpdateEvent, IEventedO
 	{
 		string txt = I18N.GetString("<b>Crates delivered:</b> {0}", new object[]
 		{
-			TextUtility.formatNumber((long)this.cratesDelivered)
+			TextUtility.formatNumber(this.cratesDelivered)
 		});
 
 		return txt;
