@@ -62,7 +62,7 @@ public class Elevator : TowerRide, ITerraformListener
 		}
 		float maxSpeed = Mathf.Min(5.555556f, remainingDistance * 2f + 0.34722224f);
 		this.currentSpeed = Mathf.Clamp(this.currentSpeed, -maxSpeed, maxSpeed);
-		this.currentHeight += this.currentSpeed * (float)this.currentDirection * 0.33333334f * Time.deltaTime;
+		this.currentHeight += this.currentSpeed * this.currentDirection * 0.33333334f * Time.deltaTime;
 		if (currentHeight < 0f)
 		{
 			currentSpeed = 0f;

@@ -54,7 +54,7 @@ public class Enterprise : FlatRide
 	public override void eventStart()
 	{
 		base.eventStart();
-		mainRotator.Initialize(wheelAxis, (float)accelerationSpeed, maxSpeed);
+		mainRotator.Initialize(wheelAxis, accelerationSpeed, maxSpeed);
 	}
 
 	public override void onStartRide()

@@ -10,7 +10,7 @@ public class FlySwarm : MonoBehaviour {
 		flies = new Fly[Random.Range(3, 7)];
 
 		for (int i = 0; i < flies.Length; i++) {
-			Fly fly = (Fly) Instantiate(flyGO);
+			Fly fly = Instantiate(flyGO);
 			fly.transform.parent = transform;
 			flies[i] = fly;
 		}

@@ -15,7 +15,7 @@ public class FrictionWheelAnimator : MonoBehaviour
 
 	private void Update()
 	{
-		base.transform.Rotate(rotationAxis * (Time.deltaTime * 200f * (float)direction));
+		base.transform.Rotate(rotationAxis * (Time.deltaTime * 200f * direction));
 	}
 
 	private void OnBecameVisible()

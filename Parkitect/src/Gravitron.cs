@@ -29,7 +29,7 @@ public class Gravitron : FlatRide
 	public override void eventStart()
 	{
 		base.eventStart();
-		mainRotator.Initialize(mainAxis, (float)accelerationSpeed, maxSpeed);
+		mainRotator.Initialize(mainAxis, accelerationSpeed, maxSpeed);
 	}
 
 	public override void onStartRide()

@@ -87,7 +87,7 @@ public class HydraulicLaunchSystem : Straight4, IUpdateEvent, IEventedObject
 	{
 		if (train == caughtTrain)
 		{
-			float trainPositionT = train.currentTrackPosition - (float)trackSegmentIndex;
+			float trainPositionT = train.currentTrackPosition - trackSegmentIndex;
 			if (state == State.PREPARING)
 			{
 				float brakeApproachProgress = Mathf.InverseLerp((enterVelocity > 0f) ? 0f : 1f, brakePositionT, trainPositionT);
