@@ -101,7 +101,7 @@ public class MineTrainCoasterMeshGenerator : MeshGenerator
 		base.afterExtrusion(trackSegment, putMeshOnGO);
 		CrossedTiles crossedTiles = trackSegment.getCrossedTiles();
 		int supportCount = Mathf.RoundToInt(trackSegment.getLength() / 0.5f);
-		float supportSpacing = trackSegment.getLength() / (float)supportCount;
+		float supportSpacing = trackSegment.getLength() / supportCount;
 		float distance = 0f;
 		while (distance < trackSegment.getLength())
 		{

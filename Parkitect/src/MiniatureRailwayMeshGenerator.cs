@@ -88,7 +88,7 @@ public class MiniatureRailwayMeshGenerator : MeshGenerator
 		base.afterExtrusion(trackSegment, putMeshOnGO);
 		CrossedTiles crossedTiles = trackSegment.getCrossedTiles();
 		int connectorCount = Mathf.RoundToInt(trackSegment.getLength() / 0.5f);
-		float connectorSpacing = trackSegment.getLength() / (float)connectorCount;
+		float connectorSpacing = trackSegment.getLength() / connectorCount;
 		float distance = connectorSpacing;
 		while (distance < trackSegment.getLength())
 		{

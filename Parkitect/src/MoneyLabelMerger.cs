@@ -84,7 +84,7 @@ public class MoneyLabelMerger : MonoBehaviour
                 moneyLabel.speed = MoneyLabel.Speed.SLOW;
             }
         }
-        moneyLabel.worldPosition /= (float)this.labels.Count;
+        moneyLabel.worldPosition /= this.labels.Count;
         this.showLabel(moneyLabel);
         this.labels.Clear();
     }

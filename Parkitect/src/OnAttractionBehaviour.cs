@@ -139,7 +139,7 @@ public class OnAttractionBehaviour : PersonBehaviour  {
             
             var timeSpentOnAttraction = acceptableTimeOnAttraction * person.getPatienceMultiplicator();
             
-            var happinessModifier = Mathf.Lerp(deltaHappiness, -1f / (float)(5 * 60), Mathf.InverseLerp(timeSpentOnAttraction, timeSpentOnAttraction * 1.2f, ParkInfo.ParkTime - enteredAttractionTime));
+            var happinessModifier = Mathf.Lerp(deltaHappiness, -1f / (5 * 60), Mathf.InverseLerp(timeSpentOnAttraction, timeSpentOnAttraction * 1.2f, ParkInfo.ParkTime - enteredAttractionTime));
 
             person.Happiness += happinessModifier * deltaTime;
 

@@ -56,7 +56,7 @@ namespace Parkitect.UI
 
         private void updatePosition()
         {
-            this.rectTransform.position = this.boatRide.transform.position - this.boatRide.transform.forward * ((float)this.boatRide.stationLength + this.dragAmount);
+            this.rectTransform.position = this.boatRide.transform.position - this.boatRide.transform.forward * (this.boatRide.stationLength + this.dragAmount);
         }
 
         public void setBoatRide(BoatRide boatRide)

@@ -167,7 +167,7 @@ namespace Parkitect.UI
 
 		private void OnDisable()
 		{
-			if ((bool)window)
+			if (window)
 			{
 				window.windowFrame.close();
 				window = null;
