@@ -128,7 +128,7 @@ namespace Parkitect.UI
 			rectTransform.position = targetPosition;
 			Vector3[] corners = new Vector3[4];
 			rectTransform.GetWorldCorners(corners);
-			if (corners[2].x > (float)Screen.width)
+			if (corners[2].x > Screen.width)
 			{
 				targetPosition = position;
 				targetPosition -= offset;

@@ -53,7 +53,7 @@ namespace Parkitect.UI
 			else
 			{
 				float exactExperienceLevel = this.employee.calculateExperienceLevel();
-				this.experienceSlider.value = exactExperienceLevel - (float)Mathf.FloorToInt(exactExperienceLevel);
+				this.experienceSlider.value = exactExperienceLevel - Mathf.FloorToInt(exactExperienceLevel);
 			}
 			this.experienceLevelText.text = I18N.GetString("Level {0}", new object[]
 			{

@@ -245,7 +245,7 @@ namespace Parkitect.UI
         
         private string tooltipLabelerInteger (WMG_Series series, WMG_Node node)
         {
-	        return TextUtility.formatNumber((long)Mathf.RoundToInt(series.getNodeValue(node).y)) ;
+	        return TextUtility.formatNumber(Mathf.RoundToInt(series.getNodeValue(node).y)) ;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Parkitect.UI
 
 		private void updateRatingUI()
 		{
-			this.ratingValueLabel.text = TextUtility.formatNumber((long)(Mathf.RoundToInt(this.coastersGoal.minimumRatingValue * 100f)));
+			this.ratingValueLabel.text = TextUtility.formatNumber((Mathf.RoundToInt(this.coastersGoal.minimumRatingValue * 100f)));
 		}
 
 		private void onCoasterCountValueChanged(int newValue)

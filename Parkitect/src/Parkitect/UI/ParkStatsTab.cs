@@ -150,7 +150,7 @@ namespace Parkitect.UI
 			}
 			if (attractions.Count != 0)
 			{
-				averageWaitingTime /= (float)attractions.Count;
+				averageWaitingTime /= attractions.Count;
 			}
 			return TextUtility.formatTime(Mathf.RoundToInt(averageWaitingTime / 15f) * 15);
 		}

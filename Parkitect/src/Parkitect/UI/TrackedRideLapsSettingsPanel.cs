@@ -23,7 +23,7 @@ namespace Parkitect.UI
 			int laps = this.trackedRide.laps;
 			this.lapsCountSlider.minValue = 1;
 			this.lapsCountSlider.maxValue = 10;
-			this.lapsCountSlider.value = (float) laps;
+			this.lapsCountSlider.value = laps;
 			this.updateLapsCountLabel();
 		}
 
