@@ -1959,7 +1959,7 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
             // item was valid
             if (currentBlock != null)
             {
-                item.drop((Vector3) currentBlock.tilePosition + new Vector3(UnityEngine.Random.value, 0, UnityEngine.Random.value));
+                item.drop(currentBlock.tilePosition + new Vector3(UnityEngine.Random.value, 0, UnityEngine.Random.value));
                 item.transform.localRotation = Quaternion.identity;
             }
             else

@@ -17,7 +17,7 @@ public class PersonLODManager {
         public List<Vector4[]> customColor4 = new List<Vector4[]>();
 
         public void add(Matrix4x4 transform, MaterialPropertyBlock materialPropertyBlock) {
-            int currentLayer = Mathf.FloorToInt((float)(this.instanceCount / maxInstancingListSize));
+            int currentLayer = Mathf.FloorToInt((this.instanceCount / maxInstancingListSize));
 
             if (currentLayer >= this.transforms.Count) {
                 this.transforms.Add(new Matrix4x4[maxInstancingListSize]);

@@ -118,7 +118,7 @@ public class SavegameDeserializer : IDisposable
                             Debug.LogWarning("Header ID bytes don't match (" + id1 + ", " + id2 + ").");
                             return new StreamReaderInfo();
                         }
-                        headerVersion = (byte) binaryReader.ReadByte();
+                        headerVersion = binaryReader.ReadByte();
                         dataLength = binaryReader.ReadUInt32();
                         md5 = binaryReader.ReadBytes(16);
                     }

@@ -225,7 +225,7 @@ public class ScenarioConnection : MonoBehaviour {
 
 		float step = 1f / curves.Count;
 		int index = Mathf.Min( (int)(global_t / step), curves.Count-1);
-		t = global_t / step - (float)index;
+		t = global_t / step - index;
 
 		return index;
 	}

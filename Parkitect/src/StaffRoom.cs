@@ -88,7 +88,7 @@ public class StaffRoom : UtilityBuilding, IUpdateEvent, IEventedObject
 	{
 		string txt = I18N.GetString("<b>Staff served:</b> {0}", new object[]
 		{
-			TextUtility.formatNumber((long)this.staffServedCount)
+			TextUtility.formatNumber(this.staffServedCount)
 		});
 
 		return txt;

@@ -151,7 +151,7 @@ public class TrashChute : UtilityBuilding, ITrashBagReceiver, IUpdateEvent, IEve
 	{
 		string txt = I18N.GetString("<b>Trash bags transported:</b> {0}", new object[]
 		{
-			TextUtility.formatNumber((long)this.trashBagsTransported)
+			TextUtility.formatNumber(this.trashBagsTransported)
 		});
 
 		return txt;
