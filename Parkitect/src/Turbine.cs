@@ -46,7 +46,7 @@ public class Turbine : FlatRide
     public override void eventStart()
     {
         base.eventStart();
-        mainRotator.Initialize(mainAxis, (float)mainRotatorAccelerationSpeed, mainRotatorMaxSpeed, Vector3.right);
+        mainRotator.Initialize(mainAxis, mainRotatorAccelerationSpeed, mainRotatorMaxSpeed, Vector3.right);
         if (currentState == State.LOADING)
         {
             updateArmLoading();
