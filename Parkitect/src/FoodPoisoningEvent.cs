@@ -78,7 +78,7 @@ public class FoodPoisoningEvent : SerializedRawObject, IRandomEvent
 		List<ProductShop> eligibleShops = this.getEligibleShops();
 		if (eligibleShops.Count > 0)
 		{
-			this.startServingBadFood(eligibleShops[UnityEngine.Random.Range(0, eligibleShops.Count - 1)]);
+			this.startServingBadFood(eligibleShops[UnityEngine.Random.Range(0, eligibleShops.Count)]);
 		}
 	}
 

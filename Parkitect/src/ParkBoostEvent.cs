@@ -90,7 +90,7 @@ public class ParkBoostEvent : SerializedRawObject, IRandomEvent
 
 	public void notifyStart()
 	{
-		this.message = UnityEngine.Random.Range(0, this.messages.Count - 1);
+		this.message = UnityEngine.Random.Range(0, this.messages.Count);
 		this.showNotification(this.messages[this.message], false);
 	}
 
