@@ -430,16 +430,25 @@ public class ManagementTests : GameTest
         click(research, "Market Research");
         click(research, "Start");
         Assert.Equal(3, Park.campaignRunner.runningCampaigns.Count);
+        Button researchStart = find<Button>(research, "Start");
+        Assert.False(researchStart.interactable);
+        research.windowFrame.openTabByTag(UITabSettings.TabTag.RESEARCH);
 
         // once over, the campaigns end and their effects go
         parkSeconds(910);
         Assert.Equal(1, Park.lastMarketResearchResults.population);
+        click(research, "Market Research");
         Assert.True(find<RectTransform>(research, "Results").gameObject.activeSelf);
         Assert.Empty(Park.campaignRunner.runningCampaigns);
         Assert.Equal(3, Park.campaignRunner.endedCampaigns.Count());
         Assert.Equal(1f, Park.getExtraCampaignInterestMultiplier(shop));
         Assert.Equal(attractedGuests, Park.maxGuestCount);
         Assert.Equal(2, tab.endedCampaignsHolder.childCount);
+
+        // the research ended while its tab was closed: reopened, the tab starts a new one
+        Assert.True(researchStart.interactable);
+        click(research, "Start");
+        Assert.IsType<MarketResearchCampaign>(Park.campaignRunner.runningCampaigns.Single());
         AssertNoErrors();
     }
 
