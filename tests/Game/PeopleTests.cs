@@ -572,6 +572,20 @@ public class PeopleTests : GameTest
         Assert.Equal("Lakeside", zone.Name);
         Janitor janitor = Hire<Janitor>("Janitors");
 
+        // with the zone window's staff tab open, the janitor sent to the zone in his own window is listed there with
+        // his marker; sent on to a second zone (drawn in the zones tab), he leaves the list
+        StaffWindow("Zones");
+        Drag(new Vector3(53.5f, Park.defaultLandHeight, 6.5f), new Vector3(54.5f, Park.defaultLandHeight, 6.5f));
+        StaffWindow("Staff");
+        OpenTab(zoneWindow, "Staff");
+        TMPro.TMP_Dropdown hisZone = ClickPerson<Parkitect.UI.EmployeeInfoWindow>(janitor).GetComponentInChildren<Parkitect.UI.ZoneSelectionDropdown>().GetComponent<TMPro.TMP_Dropdown>();
+        hisZone.value = 1;
+        RunUntil(() => zoneWindow.GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().Any(e => e.getObject() == janitor));
+        Assert.Contains(Object.FindObjectsOfType<Parkitect.UI.InfoPip>(), p => p.target == janitor.transform && !p.killed);
+        hisZone.value = 2;
+        Assert.Equal(Park.getZones()[1], janitor.assignedToZone);
+        RunUntil(() => !zoneWindow.GetComponentsInChildren<Parkitect.UI.EmployeeEntry>().Any(e => e.getObject() == janitor));
+
         // assigned to a zone in the staff window, the janitor walks there and stays there
         TMPro.TMP_Dropdown zones = Entry(janitor).GetComponentInChildren<TMPro.TMP_Dropdown>();
         zones.value = 1;
