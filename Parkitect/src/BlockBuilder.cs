@@ -11,7 +11,7 @@ public class BlockBuilder : Builder {
 
 	protected override void OnEnable() {
 		base.OnEnable();
-		hitLayerMask |= 1 << 4;
+		hitLayerMask |= 1 << LayerMasks.ID_WATER;
 	}
 
 	protected override void onNewGhostInstantiated( BuildableObject buildableObjectInstance ) {
@@ -33,7 +33,7 @@ public class BlockBuilder : Builder {
 	protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask) {
 
 		BuilderMousePositionInfo baseInfo = base.getHitInfo( mousePosition, layerMask );
-		if ( baseInfo.hitLayerMask == 1 << 9 ) {
+		if ( baseInfo.hitLayerMask == 1 << LayerMasks.ID_PATHS ) {
 			Block block = baseInfo.hitObject.GetComponent<Block>();
 			if ( block != null ) {
 				baseInfo.hitPosition.y = block.centerPosition.y;
@@ -84,7 +84,7 @@ public class BlockBuilder : Builder {
 		// Round to block size
 		position = new Vector3( Mathf.FloorToInt( position.x + 0.0001f ) + 0.5f, getRoundedHeight( position.y ), Mathf.FloorToInt( position.z + 0.0001f ) + 0.5f );
 
-		if ( !changeHeight && !useFixedGhostHeight && currentMousePositionInfo.hitLayerMask == 1 << 12 ) {
+		if ( !changeHeight && !useFixedGhostHeight && currentMousePositionInfo.hitLayerMask == 1 << LayerMasks.ID_TERRAIN ) {
 			LandPatch patch = gameController.park.getTerrain( position );
 			position.y = patch.getHighestHeight();
 			position = gameController.park.clampToValidPosition( position, 0f );

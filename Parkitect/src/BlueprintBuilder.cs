@@ -30,7 +30,7 @@ public class BlueprintBuilder : Builder {
 	protected override void OnEnable() {
 		base.OnEnable();
 
-		this.hitLayerMask = 1 << 12;
+		this.hitLayerMask = 1 << LayerMasks.ID_TERRAIN;
 
 		forward = Vector3.forward;
 

@@ -10,7 +10,7 @@ public class BoatRideBuilder : Builder {
 	protected override void OnEnable() {
 		base.OnEnable();
 
-		hitLayerMask = 1 << 4;
+		hitLayerMask = 1 << LayerMasks.ID_WATER;
 	}
 
 	protected override float getHeightChangeDelta() {

@@ -5,7 +5,7 @@ public abstract class BuildDebugWindow : DebugWindow {
 
 	protected override void Awake() {
 		base.Awake();
-		removableMask = ( 1 << 9 ) | ( 1 << 14 ) | ( 1 << 16 );
+		removableMask = ( 1 << LayerMasks.ID_PATHS ) | ( 1 << LayerMasks.ID_SHOPS ) | ( 1 << LayerMasks.ID_FLAT_RIDES );
 	}
 
 	private void Update() {

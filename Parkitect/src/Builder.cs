@@ -99,7 +99,7 @@ public abstract class Builder : BuilderBase
 	{
 		base.OnEnable();
 		
-		hitLayerMask = 4608;
+		hitLayerMask = LayerMasks.TERRAIN | LayerMasks.PATHS;
 		ghostChanged = true;
 		
 		if(canEscapeOut)
@@ -488,7 +488,7 @@ public abstract class Builder : BuilderBase
 			
 			buildStartWorldHitPosition = mouseDownWorldPosition;
 
-			clickedOnPath = hitInfo.hitLayerMask != 4096;
+			clickedOnPath = hitInfo.hitLayerMask != LayerMasks.TERRAIN;
 			
 			setMouseDown(true);
 		}
@@ -808,7 +808,7 @@ public abstract class Builder : BuilderBase
 			return result;
 		}
 		
-		if ((layerMask & 2097152) != 0)
+		if ((layerMask & LayerMasks.MOUSECOLLIDERS) != 0)
 		{
 			MouseCollider.HitInfo[] uiHitInfo = MouseCollisions.Instance.raycastAll(ray, result.hitDistance);
 			foreach (var hit in uiHitInfo)
@@ -836,12 +836,12 @@ public abstract class Builder : BuilderBase
 		}
 		
 		
-		if ((layerMask & ~2097152) != 0)
+		if ((layerMask & ~LayerMasks.MOUSECOLLIDERS) != 0)
 		{
 			// first hit buildable objects
-			if (gameController.park.isInUndergroundMode() && (layerMask & 4096) != 0)
+			if (gameController.park.isInUndergroundMode() && (layerMask & LayerMasks.TERRAIN) != 0)
 			{
-				int buildableObjectLayerMask = layerMask &~4096;
+				int buildableObjectLayerMask = layerMask &~LayerMasks.TERRAIN;
 				if (buildableObjectLayerMask != 0)
 				{
 					RaycastHit[] hitInfo = Physics.RaycastAll(ray, result.hitDistance, buildableObjectLayerMask);
@@ -874,7 +874,7 @@ public abstract class Builder : BuilderBase
 			if(!gameController.park.isInUndergroundMode() || !result.hitObject)
 			{
 				RaycastHit[] hitInfo =
-					Physics.RaycastAll(ray, result.hitDistance, layerMask | 4096);// hit path as last
+					Physics.RaycastAll(ray, result.hitDistance, layerMask | LayerMasks.TERRAIN);// hit path as last
 				foreach (var hit in hitInfo)
 				{
 					if (hit.distance < result.hitDistance)
@@ -899,7 +899,7 @@ public abstract class Builder : BuilderBase
 				}
 			}
 			
-			if (result.hitLayerMask == 16 && hitLayerMask != 16)
+			if (result.hitLayerMask == LayerMasks.WATER && hitLayerMask != LayerMasks.WATER)
 			{
 				result.hitPosition.y = MathUtility.ceilToNearest(result.hitPosition.y, .5f);
 			}

@@ -140,7 +140,7 @@ public class BuilderBase : MonoBehaviour, IMouseTool {
     }
 
     foreach (Renderer renderer in transform.GetComponentsInChildren<Renderer>()) {
-      if (renderer.gameObject.layer == 1) {
+      if (renderer.gameObject.layer == LayerMasks.ID_TRANSPARENTFX) {
         continue;
       }
       // Skip renderers that we don't need to render in the stencil buffer/behind the environment.

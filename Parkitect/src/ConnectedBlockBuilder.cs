@@ -102,7 +102,7 @@ public class ConnectedBlockBuilder : Builder, IPointerEnterHandler, IPointerExit
     {
         base.OnEnable();
         blockDrawer = new BlockDrawer(gameController);
-        this.hitLayerMask |= (1 << 4);
+        this.hitLayerMask |= (1 << LayerMasks.ID_WATER);
 
         this.multiObjectBuildType = MultiObjectBuildType.ONLY_BUILD_NON_FAILING_OBJECTS;
         this.clickDragThreshold = 0f;
@@ -962,7 +962,7 @@ public class ConnectedBlockBuilder : Builder, IPointerEnterHandler, IPointerExit
                 // check if mouse is on an occupied spot, blocking out terrain
                 RaycastHit raycastHit;
                 ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-                if (Physics.Raycast(ray, out raycastHit, float.PositiveInfinity, 4096))
+                if (Physics.Raycast(ray, out raycastHit, float.PositiveInfinity, LayerMasks.TERRAIN))
                 {
                     if (raycastHit.point.y > currentWorldPos.y)
                     {

@@ -13,7 +13,7 @@ public class FlatRideBuilder : Builder
     {
         base.OnEnable();
 
-        this.hitLayerMask = this.hitLayerMask | 16;
+        this.hitLayerMask = this.hitLayerMask | LayerMasks.WATER;
         this.acceleration = 0.04f;
         this.drag = 0.45f;
     }
@@ -89,7 +89,7 @@ public class FlatRideBuilder : Builder
         float diffx = xSize / 2f - (xSize / 2);
         float diffz = zSize / 2f - (zSize / 2);
         position = new Vector3(Mathf.FloorToInt(position.x + 0.0001f) + diffx, getRoundedHeight(position.y), Mathf.FloorToInt(position.z + 0.0001f) + diffz);
-        if (!changeHeight && !useFixedGhostHeight && this.currentMousePositionInfo.hitLayerMask == 4096)
+        if (!changeHeight && !useFixedGhostHeight && this.currentMousePositionInfo.hitLayerMask == LayerMasks.TERRAIN)
         {
             for (int x = 0; x < xSize; x++)
             {

@@ -52,7 +52,7 @@ public class PathAttachmentBuilder : Builder
 				buildableObject.transform.parent = ghost.transform;
 				buildableObject.transform.forward = pathBeneathMouse.getAttachmentForward(attachPoints.side) * pathAttachment.getFacingDirection();
 				buildableObject.transform.localPosition = pathBeneathMouse.getAttachmentLocalPosition(attachPoints.side);
-				buildableObject.gameObject.layer = 0;
+				buildableObject.gameObject.layer = LayerMasks.ID_DEFAULT;
 				buildableObject.canBeRefunded = false;
 				buildableObject.dontSerialize = true;
 				buildableObject.isPreview = true;

@@ -13,11 +13,11 @@ public class TrackedRideBuilder : Builder
 	protected override void Start()
 	{
 		base.Start();
-		this.hitLayerMask = 16;
+		this.hitLayerMask = LayerMasks.WATER;
 		TrackedRide trackedRide = builtObjectGO as TrackedRide;
 		if (!trackedRide.canOnlyPlaceOnWater)
 		{
-			this.hitLayerMask = (this.hitLayerMask | 4096);
+			this.hitLayerMask = (this.hitLayerMask | LayerMasks.TERRAIN);
 		}
 	}
 
@@ -140,7 +140,7 @@ public class TrackedRideBuilder : Builder
 	protected override BuilderMousePositionInfo getHitInfo(Vector3 mousePosition, int layerMask)
 	{
 		BuilderMousePositionInfo builderMousePositionInfo = base.getHitInfo(mousePosition, layerMask);
-		if(builderMousePositionInfo.hitLayerMask == 4096)
+		if(builderMousePositionInfo.hitLayerMask == LayerMasks.TERRAIN)
 		{
 			LandPatch terrain = gameController.park.getTerrain(builderMousePositionInfo.hitPosition + new Vector3(0.0001f, 0f, 0.0001f));
 			builderMousePositionInfo.hitPosition.y = terrain.getHighestHeight();

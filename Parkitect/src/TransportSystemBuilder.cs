@@ -127,7 +127,7 @@ public class TransportSystemBuilder : ConnectedBlockBuilder
 
             foreach (Renderer renderer in gameObject.transform.GetComponentsInChildren<Renderer>())
             {
-                if (renderer.gameObject.layer == 1 || renderer is ParticleSystemRenderer || renderer is TrailRenderer)
+                if (renderer.gameObject.layer == LayerMasks.ID_TRANSPARENTFX || renderer is ParticleSystemRenderer || renderer is TrailRenderer)
                 {
                     continue;
                 }

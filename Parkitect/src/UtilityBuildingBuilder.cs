@@ -135,7 +135,7 @@ public class UtilityBuildingBuilder : Builder
         );
 
         // if there is no height change, but the cursor is on terrain, set the position height to the height of the terrain
-        if (!this.changeHeight && !this.useFixedGhostHeight && this.currentMousePositionInfo.hitLayerMask == 4096)
+        if (!this.changeHeight && !this.useFixedGhostHeight && this.currentMousePositionInfo.hitLayerMask == LayerMasks.TERRAIN)
         {
             for (int x = 0; x < xSize; x++)
             {
