@@ -670,7 +670,7 @@ public class BoatRide : VehicleRide, ITileListenerTerraformingChange, ITileListe
     markups.Add(mark);
 
     //get land patches that must set to be non-walkable
-    NavMeshBuilder.CollectSources(bounds, 4096, NavMeshCollectGeometry.PhysicsColliders, 0, markups, landBorderSources);
+    NavMeshBuilder.CollectSources(bounds, LayerMasks.TERRAIN, NavMeshCollectGeometry.PhysicsColliders, 0, markups, landBorderSources);
 
     mark.root = GameController.Instance.park.transform;
     NavMeshBuilder.CollectSources(bounds, 67150336, NavMeshCollectGeometry.RenderMeshes, 0, markups, pillarBorderSources);

@@ -1159,7 +1159,7 @@ public class CameraController : MonoBehaviour, IUpdateEvent, IFixedUpdateEvent, 
         Ray ray = controlledCamera.ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2));
 
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, float.MaxValue, 4096))
+        if (Physics.Raycast(ray, out hit, float.MaxValue, LayerMasks.TERRAIN))
         {
             cameraFocusPoint = hit.point;
         }

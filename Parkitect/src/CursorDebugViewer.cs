@@ -19,7 +19,7 @@ public class CursorDebugViewer : MonoBehaviour
         {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
-            if (Physics.Raycast(ray, out hit, float.PositiveInfinity, 4608))
+            if (Physics.Raycast(ray, out hit, float.PositiveInfinity, LayerMasks.TERRAIN | LayerMasks.PATHS))
             {
                 Vector3 terrainGrabPoint = hit.point;
 
@@ -46,7 +46,7 @@ public class CursorDebugViewer : MonoBehaviour
         {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hit;
-            if (Physics.Raycast(ray, out hit, float.PositiveInfinity, 4096))
+            if (Physics.Raycast(ray, out hit, float.PositiveInfinity, LayerMasks.TERRAIN))
             {
                 mouseDown = hit.point;
             }

@@ -884,7 +884,7 @@ public class CustomColors : CustomColorsAbstract
 	{
 		Ray ray = Camera.main.ScreenPointToRay(new Vector3(Screen.width / 2, Screen.height / 2, 0f));
 		RaycastHit hitInfo;
-		if (Physics.Raycast(ray, out hitInfo, float.MaxValue, 4096))
+		if (Physics.Raycast(ray, out hitInfo, float.MaxValue, LayerMasks.TERRAIN))
 		{
 			return hitInfo.point;
 		}

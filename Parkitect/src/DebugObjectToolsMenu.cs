@@ -85,7 +85,7 @@ public class DebugObjectToolsMenu : DebugWindow
 			if (Input.GetMouseButtonDown(0))
 			{
 				Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
-				if (Physics.Raycast(ray, out var hitInfo, float.PositiveInfinity, 512))
+				if (Physics.Raycast(ray, out var hitInfo, float.PositiveInfinity, LayerMasks.PATHS))
 				{
 					Vector3 point = hitInfo.point;
 					point.y += 0.5f;

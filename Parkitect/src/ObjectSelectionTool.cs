@@ -334,7 +334,7 @@ public class ObjectSelectionTool : AbstractMouseTool, IMouseToolTicked
         BuilderMousePositionInfo info;
         info = new BuilderMousePositionInfo();
         info.hitDistance = Single.MaxValue;
-        int terrainLayer = 12;
+        int terrainLayer = LayerMasks.ID_TERRAIN;
 
         foreach (RaycastHit hit in Physics.RaycastAll(mouseRay, Single.PositiveInfinity, 1 << terrainLayer))
         {

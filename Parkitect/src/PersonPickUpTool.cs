@@ -89,11 +89,11 @@ public class PersonPickUpTool : MonoBehaviour, IMouseTool
 		Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 		RaycastHit hitInfo = new RaycastHit();
 
-		int layerMask = 512;
+		int layerMask = LayerMasks.PATHS;
 		if (!GameController.Instance.park.isInUndergroundMode())
 		{
-			layerMask |= 4096;
-			layerMask |= 16;
+			layerMask |= LayerMasks.TERRAIN;
+			layerMask |= LayerMasks.WATER;
 		}
 
 		Vector3 positionToPlacePerson = pickedUpFrom;

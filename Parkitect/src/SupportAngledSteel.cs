@@ -16,7 +16,7 @@ public class SupportAngledSteel : SupportSteel
         
         Ray ray = new Ray(g_point, this.direction);
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, float.PositiveInfinity, 1 << 12))
+        if (Physics.Raycast(ray, out hit, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
         {
             this.bottom = hit.point;
         }

@@ -16,7 +16,7 @@ public class SupportSteelABeams : SupportSteel
 
 		Ray r = new Ray(a, leftDirection);
 		RaycastHit rhit;
-		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << 12))
+		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
 		{
 			leftBottom = rhit.point;
 		}
@@ -26,7 +26,7 @@ public class SupportSteelABeams : SupportSteel
 		}
 
 		r = new Ray(a, rightDirection);
-		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << 12))
+		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
 		{
 			rightBottom = rhit.point;
 		}

@@ -17,7 +17,7 @@ public class SupportSteelRectangularABeams : SupportTrackedRide
 
 		Ray r = new Ray(right, leftDi);
 		RaycastHit rhit;
-		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << 12))
+		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
 		{
 			leftBottom = rhit.point;
 		}
@@ -27,7 +27,7 @@ public class SupportSteelRectangularABeams : SupportTrackedRide
 		}
 
 		r = new Ray(leftPoint, rightDi);
-		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << 12))
+		if (Physics.Raycast(r, out rhit, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
 		{
 			rightBottom = rhit.point;
 		}

@@ -211,7 +211,7 @@ public abstract class Utility
         //raycast for anything else that wants to be hit
         int merged = additionalLayerMasksFlag;
         if (!GameController.Instance.park.isInUndergroundMode())
-            merged |= 1 << 12; //when not in underground mode this layer is not wanted
+            merged |= 1 << LayerMasks.ID_TERRAIN; //when not in underground mode this layer is not wanted
         if (merged != 0)
         {
             RaycastHit[] rayHits = Physics.RaycastAll(ray, info.hitDistance, merged);

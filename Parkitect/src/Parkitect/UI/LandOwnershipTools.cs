@@ -177,7 +177,7 @@ namespace Parkitect.UI
 
             var mouseRay = Camera.main.ScreenPointToRay(Input.mousePosition);
             RaycastHit hitInfo;
-            if (Physics.Raycast(mouseRay, out hitInfo, float.PositiveInfinity, 1 << 12))
+            if (Physics.Raycast(mouseRay, out hitInfo, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
             {
                 mouseInfo.hitPosition = hitInfo.point;
                 mouseInfo.hitSomething = true;

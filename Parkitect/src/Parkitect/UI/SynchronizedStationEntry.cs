@@ -130,7 +130,7 @@ namespace Parkitect.UI
 		{
 			if (Input.GetMouseButtonDown(0))
 			{
-				Utility.ObjectBelowMouseInfo hit = Utility.getObjectBelowMouse<SerializedMonoBehaviour>(512);
+				Utility.ObjectBelowMouseInfo hit = Utility.getObjectBelowMouse<SerializedMonoBehaviour>(LayerMasks.PATHS);
 
 				if (hit.hitObject != null)
 				{

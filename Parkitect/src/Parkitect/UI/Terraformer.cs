@@ -211,7 +211,7 @@ namespace Parkitect.UI
 
 			var mouseRay = Camera.main.ScreenPointToRay(Input.mousePosition);
 			RaycastHit hitInfo;
-			if (Physics.Raycast(mouseRay, out hitInfo, float.PositiveInfinity, 1 << 12))
+			if (Physics.Raycast(mouseRay, out hitInfo, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
 			{
 				mouseInfo.hitPosition = hitInfo.point;
 				mouseInfo.hitSomething = true;
@@ -355,7 +355,7 @@ namespace Parkitect.UI
 			{
 				var mouseRay = Camera.main.ScreenPointToRay(Input.mousePosition);
 				RaycastHit hitInfo;
-				if (Physics.Raycast(mouseRay, out hitInfo, float.PositiveInfinity, 1 << 12))
+				if (Physics.Raycast(mouseRay, out hitInfo, float.PositiveInfinity, 1 << LayerMasks.ID_TERRAIN))
 				{
 					setMouseDownWorldPosition(hitInfo.point + new Vector3(0.0001f, 0, 0.0001f));
 				}

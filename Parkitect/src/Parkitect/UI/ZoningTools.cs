@@ -195,7 +195,7 @@ namespace Parkitect.UI
 			Ray cameraRay = Camera.main.ScreenPointToRay(Input.mousePosition);
 
 			RaycastHit hit;
-			if (Physics.Raycast(cameraRay, out hit, float.PositiveInfinity, 4096))
+			if (Physics.Raycast(cameraRay, out hit, float.PositiveInfinity, LayerMasks.TERRAIN))
 			{
 				hitInfo.hitPosition = hit.point;
 				hitInfo.hitSomething = true;
