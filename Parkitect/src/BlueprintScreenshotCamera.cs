@@ -22,14 +22,14 @@ public class BlueprintScreenshotCamera : MonoBehaviour {
                     !renderer.gameObject.activeInHierarchy)
                     continue;
 
-                if (renderer.gameObject.layer != 22 &&
-                    renderer.gameObject.layer != 25) {
+                if (renderer.gameObject.layer != LayerMasks.ID_PREVIEWRENDERER &&
+                    renderer.gameObject.layer != LayerMasks.ID_TERRAINCLIPS) {
                     TemporaryLayerReplacement layerReplacement =
                         renderer.gameObject.GetComponent<TemporaryLayerReplacement>();
 
                     if (layerReplacement == null) {
                         layerReplacement = renderer.gameObject.AddComponent<TemporaryLayerReplacement>();
-                        layerReplacement.setLayer(22);
+                        layerReplacement.setLayer(LayerMasks.ID_PREVIEWRENDERER);
                     }
                 }
 

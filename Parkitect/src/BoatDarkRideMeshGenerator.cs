@@ -307,7 +307,7 @@ public class BoatDarkRideMeshGenerator : MeshGenerator
 			cutTerrainGO.transform.parent = putMeshOnGO.transform;
 			cutTerrainGO.transform.localPosition = Vector3.zero;
 			cutTerrainGO.transform.localRotation = Quaternion.identity;
-			cutTerrainGO.layer = 25;
+			cutTerrainGO.layer = LayerMasks.ID_TERRAINCLIPS;
 			MeshRenderer cutTerrainRenderer = cutTerrainGO.AddComponent<MeshRenderer>();
 			cutTerrainRenderer.sharedMaterial = cutTerrainMaterial;
 			MeshFilter cutTerrainMeshFilter = cutTerrainGO.AddComponent<MeshFilter>();

@@ -53,7 +53,7 @@ public class Deco : BuildableObject, IResearchable, IVisibilityGridEntry, ITileL
         // make decos destroyable by default. Objects will still decide if their overrideable because they need to set this value in Initialize()
         canAutoRemove = true;
         // move decos to deco layer
-        gameObject.SetLayerRecursively(26);
+        gameObject.SetLayerRecursively(LayerMasks.ID_DECO);
     }
 
     public override void Initialize()

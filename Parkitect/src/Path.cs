@@ -583,7 +583,7 @@ public class Path : ConnectedBlock, IVisibilityGridEntry
 				tile = new GameObject("Tile");
 				tileMeshRenderer = tile.AddComponent<MeshRenderer>();
 				tileMeshFilter = tile.AddComponent<MeshFilter>();
-				tile.SetLayerRecursively(9);
+				tile.SetLayerRecursively(LayerMasks.ID_PATHS);
 
 				tile.transform.parent = transform;
 
@@ -701,7 +701,7 @@ public class Path : ConnectedBlock, IVisibilityGridEntry
 			tunnel.transform.position = transform.position;
 		}
 
-		tunnel.layer = 9;
+		tunnel.layer = LayerMasks.ID_PATHS;
 		hasTunnel = true;
 
 		if (!isPreview)

@@ -151,7 +151,7 @@ public class PreviewRenderer : MonoBehaviour {
         }
         
         foreach (Transform transform in itemInstance.GetComponentsInChildren<Transform>(true)) {
-			if(transform.gameObject.layer != 25) transform.gameObject.layer = 22;
+			if(transform.gameObject.layer != LayerMasks.ID_TERRAINCLIPS) transform.gameObject.layer = LayerMasks.ID_PREVIEWRENDERER;
         }
         itemInstance.SetActive(true);
 

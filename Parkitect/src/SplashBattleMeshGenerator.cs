@@ -164,7 +164,7 @@ public class SplashBattleMeshGenerator : MeshGenerator
             gameObject2.transform.parent = putMeshOnGO.transform;
             gameObject2.transform.localPosition = Vector3.zero;
             gameObject2.transform.localRotation = Quaternion.identity;
-            gameObject2.layer = 25;
+            gameObject2.layer = LayerMasks.ID_TERRAINCLIPS;
             MeshRenderer renderer2 = gameObject2.AddComponent<MeshRenderer>();
             renderer2.sharedMaterial = cutTerrainMaterial;
             MeshFilter meshFilter2 = gameObject2.AddComponent<MeshFilter>();

@@ -392,7 +392,7 @@ public class WaterCoasterMeshGenerator : MeshGenerator
 				cutTerrainGO.transform.parent = putMeshOnGO.transform;
 				cutTerrainGO.transform.localPosition = Vector3.zero;
 				cutTerrainGO.transform.localRotation = Quaternion.identity;
-				cutTerrainGO.layer = 25;
+				cutTerrainGO.layer = LayerMasks.ID_TERRAINCLIPS;
 				MeshRenderer cutTerrainRenderer = cutTerrainGO.AddComponent<MeshRenderer>();
 				cutTerrainRenderer.sharedMaterial = this.cutTerrainMaterial;
 				MeshFilter cutTerrainMeshFilter = cutTerrainGO.AddComponent<MeshFilter>();

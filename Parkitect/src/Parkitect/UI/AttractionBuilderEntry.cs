@@ -194,7 +194,7 @@ namespace Parkitect.UI
             previewInstance.Initialize();
 
             UnityEngine.GameObject previewInstanceGO = previewInstance.gameObject;
-            previewInstanceGO.layer = 0;
+            previewInstanceGO.layer = LayerMasks.ID_DEFAULT;
 
             BoatRidePlatform previewInstancePlatform = UnityEngine.Object.Instantiate(boatRide.boatRidePlatformGO);
             previewInstancePlatform.canBeRefunded = false;
@@ -273,7 +273,7 @@ namespace Parkitect.UI
             previewInstance.Initialize();
 
             UnityEngine.GameObject previewInstanceGO = previewInstance.gameObject;
-            previewInstanceGO.layer = 0;
+            previewInstanceGO.layer = LayerMasks.ID_DEFAULT;
 
             Track4 previewInstanceTrack = ScriptableSingleton<AssetManager>.Instance.instantiatePrefab<Track4>(Prefabs.Track);
             previewInstance.Track = previewInstanceTrack;
