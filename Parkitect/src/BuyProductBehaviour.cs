@@ -73,7 +73,7 @@ public class BuyProductBehaviour : PersonBehaviour, OnReachNewBlockListener, Wal
                 person.setCooldownOn(Person.COOLDOWN_GET_FOOD, 60);
                 return;
             }
-            if (person.Nausea > 0.66f) {
+            if (person.Nausea > Person.nauseaThresholdIsSick) {
                 person.think(new Thought(GlobalStrings.PERSON_THOUGHT_FEELING_SICK, Thought.Emotion.SICK, null));
                 person.instantlyChangeBehaviour<TurnAroundBehaviour>();
                 person.setCooldownOn(Person.COOLDOWN_GET_FOOD, 120);

@@ -106,7 +106,7 @@ public class ConsumableProduct : Product , CarriedItem {
 	public override float calculateInterestFor(Person person) {
         float interest = base.calculateInterestFor(person);
 
-        if (person.Thirst < 0.75f && person.Hunger < 0.75f) {
+        if (person.Thirst < Person.thirstThresholdIsThirsty && person.Hunger < Person.hungerThresholdIsHungry) {
     		float needTemperaturePreference = Utility.getTemperaturePreferenceFit(temperaturePreference);
 	    	interest *= Mathf.Lerp(0.25f, 1.75f, needTemperaturePreference * needTemperaturePreference * needTemperaturePreference);
         }

@@ -36,7 +36,7 @@ public class FirstAidRoom : AdmissionShop, IUpdateEvent {
 	}
 
 	public override float gaugeInterest(Person person) {
-        if (person.Nausea > 0.66f) {
+        if (person.Nausea > Person.nauseaThresholdIsSick) {
             return 1f;
         }else{
             return base.gaugeInterest(person);   

@@ -611,7 +611,7 @@ public class Guest : Person
 
         restoreBigEquippedItems();
 
-        if (Nausea < 0.66f)
+        if (Nausea < nauseaThresholdIsSick)
         {
             rightHand.ItemInHand = getFromInventoryFirst<ConsumableProduct>();
         }
@@ -874,11 +874,11 @@ public class Guest : Person
                 {
                     sound = voiceContainer.murmur;
                 }
-                else if (Nausea > 0.66f)
+                else if (Nausea > nauseaThresholdIsSick)
                 {
                     sound = voiceContainer.feelingSick;
                 }
-                else if (ToiletUrgency > 0.75f)
+                else if (ToiletUrgency > toiletUrgencyThresholdReallyNeedsToilet)
                 {
                     sound = voiceContainer.gottaPee;
                 }
@@ -1069,7 +1069,7 @@ public class Guest : Person
             else if (currentBlock is Path && !(currentBlock is GuestEntrance) && !(gameController.park.blockData.getBlock(cachedTransform.position + cachedTransform.forward*0.5f) is GuestEntrance))
             {
                 setPukeCountdown();
-                if (Nausea > 0.66f && visitingState == VisitingState.IN_PARK)
+                if (Nausea > nauseaThresholdIsSick && visitingState == VisitingState.IN_PARK)
                 {
                     instantlyChangeBehaviour<VomitBehaviour>();
                 }
@@ -1171,16 +1171,16 @@ public class Guest : Person
 	        {
 				startLongTermPlan(new GetMoneyPlan(this));
 	        }
-	        else if (!hasCooldownOn(COOLDOWN_GO_TO_TOILET) && ToiletUrgency > 0.75f)
+	        else if (!hasCooldownOn(COOLDOWN_GO_TO_TOILET) && ToiletUrgency > toiletUrgencyThresholdReallyNeedsToilet)
 	        {
 				startLongTermPlan(new GoToToiletPlan(this));
 	        }
-            else if (!hasCooldownOn(COOLDOWN_GO_TO_FIRST_AID_ROOM) && Nausea > 0.66f)
+            else if (!hasCooldownOn(COOLDOWN_GO_TO_FIRST_AID_ROOM) && Nausea > nauseaThresholdIsSick)
             {
                 startLongTermPlan(new GoToToFirstAidRoomPlan(this));
             }
-			else if (!hasCooldownOn(COOLDOWN_GET_FOOD) && Nausea < 0.66f &&
-					!IsConsuming && (Hunger > 0.75f * 0.75f || Thirst > 0.75f * 0.75f))
+			else if (!hasCooldownOn(COOLDOWN_GET_FOOD) && Nausea < nauseaThresholdIsSick &&
+					!IsConsuming && (Hunger > hungerThresholdIsHungry * 0.75f || Thirst > thirstThresholdIsThirsty * 0.75f))
 	        {
 		        startLongTermPlan(new GetFoodPlan(this));
 	        }
@@ -1319,11 +1319,11 @@ public class Guest : Person
         {
             return Mathf.Clamp01(neededMoreMoneyTimes / 4f);
         }
-        if (Money > 10f)
+        if (Money > moneyThresholdNeedsMoney)
         {
             return 0f;
         }
-        return (10f - Money) / 10f;
+        return (moneyThresholdNeedsMoney - Money) / moneyThresholdNeedsMoney;
 
     }
 

@@ -282,11 +282,11 @@ public class ParkInfo : SerializedRawObject
         foreach (Guest g in GameController.Instance.park.getGuests())
         {
             happiness += g.Happiness;
-            if (g.Tiredness > 0.7f) tiredness += 1;
+            if (g.Tiredness > Person.tirednessThresholdIsTired) tiredness += 1;
             else tiredness += g.Tiredness*0.65f;
-            if (g.Hunger > 0.75f) hunger += 1;
+            if (g.Hunger > Person.hungerThresholdIsHungry) hunger += 1;
             else hunger += g.Hunger*0.65f;
-            if (g.Thirst > 0.75f) thirst += 1;
+            if (g.Thirst > Person.thirstThresholdIsThirsty) thirst += 1;
             else thirst += g.Thirst*0.65f;
             cleanliness += g.getCleanlinessRating();
             decoration += g.getDecorationRating();

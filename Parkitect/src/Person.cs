@@ -2440,7 +2440,7 @@ public abstract class Person : SerializedMonoBehaviour, IPathfindingAgent, IAttr
             return 1f;
         }
 
-        if (Nausea > 0.66f)
+        if (Nausea > nauseaThresholdIsSick)
         {
             return Nausea;
         }

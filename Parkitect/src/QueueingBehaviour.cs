@@ -192,11 +192,11 @@ public class QueueingBehaviour : TreeBehaviour, OnReachNewBlockListener, WalkToI
 
         var interest = attraction.gaugeInterest(person);
 
-        if (person.Hunger > 0.75f) {
+        if (person.Hunger > Person.hungerThresholdIsHungry) {
             interest *= 0.75f;
         }
         
-        if (person.Thirst > 0.75f) {
+        if (person.Thirst > Person.thirstThresholdIsThirsty) {
             interest *= 0.75f;
         }
         
@@ -287,7 +287,7 @@ public class QueueingBehaviour : TreeBehaviour, OnReachNewBlockListener, WalkToI
                 return;
             }
 
-            if (person.Nausea > 0.66f && person.getNauseaProducedFromNauseaRating(attraction.getNauseaRating()) > 0.17f) {
+            if (person.Nausea > Person.nauseaThresholdIsSick && person.getNauseaProducedFromNauseaRating(attraction.getNauseaRating()) > 0.17f) {
                 person.think(new Thought(I18N.GetString("I'm not going on {0} now, I'm sick already!", attraction.getCustomizedColorizedName()), Thought.Emotion.SICK, attraction));
                 person.instantlyChangeBehaviour<TurnAroundBehaviour>();
                 person.setCooldownOn(attraction, 120);

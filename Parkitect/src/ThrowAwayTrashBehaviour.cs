@@ -49,7 +49,7 @@ public class ThrowAwayTrashBehaviour : PersonBehaviour, OnReachNewBlockListener
                 }
             }
 
-            if (wasTrashTossedOut && person.Tidiness > 0.25f)
+            if (wasTrashTossedOut && person.Tidiness > Person.tidinessThresholdLitterer)
             {
                 person.think(new Thought(I18N.GetString("There are no trash bins around here!"), Thought.Emotion.SAD));
             }
@@ -79,7 +79,7 @@ public class ThrowAwayTrashBehaviour : PersonBehaviour, OnReachNewBlockListener
             }
 
             // default behaviour: if there are no trash bins or the tile is full, we keep the trash for a bit.
-            if (!carryleggy && (!path.hasTrashBins() || (person.Tidiness > 0.25f && path.getEmptyTrashBin() == null)))
+            if (!carryleggy && (!path.hasTrashBins() || (person.Tidiness > Person.tidinessThresholdLitterer && path.getEmptyTrashBin() == null)))
             {
                 return;
             }

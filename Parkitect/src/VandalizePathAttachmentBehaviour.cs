@@ -45,7 +45,7 @@ public class VandalizePathAttachmentBehaviour : PersonBehaviour, OnReachNewBlock
         ExecuteOnMainThread.add<ActionSetAnimatorBool>()
             .set(person.animator, Guest.animationParamIsActingInnocent, false);
 
-        if (person.Happiness < 0.16f || person.isVandal)
+        if (person.Happiness < Person.happinessThresholdIsAngry || person.isVandal)
         {
             if (nextAttachmentToVandalize == null && person.currentBlock is Path)
             {
@@ -140,7 +140,7 @@ public class VandalizePathAttachmentBehaviour : PersonBehaviour, OnReachNewBlock
             return;
         }
 
-        if ((person.Grumpiness > 0.66f && person.Happiness < 0.16f) || person.isVandal)
+        if ((person.Grumpiness > Person.grumpinessThresholdIsVandal && person.Happiness < Person.happinessThresholdIsAngry) || person.isVandal)
         {
             if (person.currentBlock is Path && person.currentBlock.belongsToPark())
             {

@@ -135,7 +135,7 @@ public class VomitBehaviour : PersonBehaviour, OnReachNewBlockListener
     #region OnReachNewBlockListener implements
     public void onReachNewBlock(Person person)
     {
-        if (person.Nausea > 0.66f && RandomGenerator.value < 0.75f && ((Guest) person).visitingState == Guest.VisitingState.IN_PARK)
+        if (person.Nausea > Person.nauseaThresholdIsSick && RandomGenerator.value < 0.75f && ((Guest) person).visitingState == Guest.VisitingState.IN_PARK)
         {
             var path = person.currentBlock as Path;
             if (path == null) return;

@@ -64,7 +64,7 @@ namespace Parkitect.UI
                 traitStrings.Add(I18N.GetString("Grumpy"));
             }
 
-            if (person.Tidiness < 0.25f)
+            if (person.Tidiness < Person.tidinessThresholdLitterer)
             {
                 traitStrings.Add(I18N.GetString("Litterer"));
             }
