@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 
 /// <summary>
-/// A min-heap: Insert adds an item, ExtractMin takes out the smallest by the comparer, both in O(log n).
+/// A min-heap: Insert adds an item, ExtractMin takes out the smallest by the comparer, both in O(log n); Update puts back
+/// in order an item whose key has decreased.
 /// </summary>
 public class BinaryHeap<T>
 {
@@ -31,7 +32,19 @@ public class BinaryHeap<T>
     public void Insert(T item)
     {
         items.Add(item);
-        int index = items.Count - 1;
+        siftUp(items.Count - 1);
+    }
+
+    /// <summary>
+    /// Moves an item up to its place after its key has decreased.
+    /// </summary>
+    public void Update(T item)
+    {
+        siftUp(items.IndexOf(item));
+    }
+
+    private void siftUp(int index)
+    {
         while (index > 0)
         {
             int parent = (index - 1) / 2;

@@ -403,6 +403,8 @@ public class Pathfinding {
 			if (!isOpen) {
 				pathNode.isOpen = true;
 				pathfindingData.openNodes.Insert(pathNode);
+			} else {
+				pathfindingData.openNodes.Update(pathNode);
 			}
 		}
     }
