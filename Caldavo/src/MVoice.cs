@@ -408,8 +408,8 @@ namespace Caldavo
 
         bool GetChild()
         {
-            // The below is only evaluated if culling is disabled
-            if (!MManager.Config.EnableCulling)
+            // The below is only evaluated if culling is enabled
+            if (MManager.Config.EnableCulling)
             {
                 if (_sourceData.Group != null)
                 {

@@ -20,6 +20,7 @@ public class CaldavoJobTests : CaldavoTest {
 		PlayerLoopHost.RunFrame();
 		Assert.Equal(new Vector3(3f, 0f, 4f), MListener.Position);
 		Assert.Equal(5f, MListener.GetDistance(Vector3.zero), 3);
+
 	}
 
 	[Fact]
@@ -107,6 +108,19 @@ public class CaldavoJobTests : CaldavoTest {
 		Assert.Equal(Config.MaxVoiceCount, PlayingSources().Length);
 		Assert.Equal(0, MManager.Pool.GetVirtualVoiceCount());
 		Assert.InRange(SourceOf(handles[0]).time, 0.6f, 0.8f);
+
+		// a sound's own limit makes its newest voice virtual until one of its voices stops
+		foreach (MHandle handle in handles) handle.Stop(0f);
+		Seconds(0.2f);
+		MSound limited = Sound(1f, loop: true, new MAdvancedProp { MaxVoices = 2, VoiceLimitBehaviour = MUtil.VoiceLimitBehaviour.VirtualizeNew, VirtualizationBehaviour = MUtil.VirtualizationBehaviour.Virtualize });
+		MHandle[] limitedHandles = Enumerable.Range(0, 3).Select(i => limited.Play2D()).ToArray();
+		Seconds(0.2f);
+		Assert.Equal(2, PlayingSources().Length);
+		Assert.Equal(1, MManager.Pool.GetVirtualVoiceCount());
+		limitedHandles[0].Stop(0f);
+		Seconds(0.2f);
+		Assert.Equal(2, PlayingSources().Length);
+		Assert.NotNull(SourceOf(limitedHandles[2]));
 	}
 
 	[Fact]
