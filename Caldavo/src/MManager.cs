@@ -236,8 +236,11 @@ namespace Caldavo
 
             // Update the listener based on the Attenuation, in case we're using that.
             if (Listener == null) Listener = MListener.CreateInstance(_listenerObject);
-            Listener.UpdatePosition();
-            Listener.UpdateOcclusion();
+            if (Listener != null)
+            {
+                Listener.UpdatePosition();
+                Listener.UpdateOcclusion();
+            }
 
             // Update the RtpcManager
             RtpcManager.Update();

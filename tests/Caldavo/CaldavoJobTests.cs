@@ -21,6 +21,13 @@ public class CaldavoJobTests : CaldavoTest {
 		Assert.Equal(new Vector3(3f, 0f, 4f), MListener.Position);
 		Assert.Equal(5f, MListener.GetDistance(Vector3.zero), 3);
 
+		// with its listener gone and no camera to take over, the manager still runs what plays to its end
+		Object.Destroy(Listener);
+		PlayerLoopHost.RunFrame();
+		MHandle handle = Sound(0.2f).Play2D();
+		Seconds(0.3f);
+		Assert.False(handle.HasInstance);
+		Assert.Equal(Config.MinVoiceCount, MManager.Pool.GetAvailableChildCount());
 	}
 
 	[Fact]
