@@ -474,6 +474,15 @@ public class EventManager : MonoBehaviour
         OnTimeSpeedChanged?.Invoke(oldSpeed, newSpeed);
     }
 
+    public delegate void OnGameSavingStartedHandler();
+
+    public event OnGameSavingStartedHandler OnGameSavingStarted;
+
+    public void RaiseOnGameSavingStarted()
+    {
+        OnGameSavingStarted?.Invoke();
+    }
+
     public delegate void OnGameSavedHandler();
 
     public event OnGameSavedHandler OnGameSaved;

@@ -425,6 +425,7 @@ public class GameController : MonoBehaviour
             return;
         }
 
+        EventManager.Instance.RaiseOnGameSavingStarted();
         isSavingGame = true;
         finishedSavingGame = false;
 

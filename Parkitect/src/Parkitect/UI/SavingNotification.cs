@@ -23,6 +23,15 @@ namespace Parkitect.UI
             anchoredPos.x = rectTransform.rect.width;
             rectTransform.anchoredPosition = anchoredPos;
             canvasGroup.alpha = 0;
+
+            EventManager.Instance.OnGameSavingStarted += onGameSavingStarted;
+            EventManager.Instance.OnGameSaved += onGameSaved;
+        }
+
+        private void OnDestroy()
+        {
+            EventManager.Instance.OnGameSavingStarted -= onGameSavingStarted;
+            EventManager.Instance.OnGameSaved -= onGameSaved;
         }
 
         private void onGameSavingStarted()
